@@ -1,0 +1,86 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Xml;
+
+using SELLELIN.valreNo.EditModel;
+using SELLELIN.valreNo.EditModel.Adapters;
+using SELLELIN.valreNo.EditModel.Comm;
+using SELLELIN.valreNo.EditModel.Validation;
+using System.Data.Odbc;
+
+using MessageBox = System.Windows.MessageBox;
+using SELLELIN.HelpInterface;
+using System.Net.Security;
+
+namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
+{
+	public partial class DB2AdapterContent
+		: UserControl, IConnectionAdapterContent
+	{
+		private bool m_readonly = false;
+        private ConnectionAdapterControl ParentControl { get; set; }
+
+		public DB2AdapterContent()
+		{
+			InitializeComponent();
+		}
+
+        public bool CheckForAdapterChangeInPathsAndEndpoints { get; set; }
+
+        public void InitializeSpecificContent(Adapter a, ConnectionAdapterControl parent)
+        {
+
+        }
+
+		public bool ReadOnly
+		{
+			get
+			{
+				return m_readonly;
+
+			}
+			set
+			{
+				this.m_readonly = value;
+			}
+		}
+
+        public void ValidateSpecificContent()
+        {
+            
+        }
+
+        public int GetContextHelpID()
+        {
+            return 59;
+        }
+
+        public XmlElement ExportEditableObject(XmlDocument xmlDoc)
+        {
+           return null;
+        }
+
+		public void ChangeDatabaseName(string newName)
+		{
+		}
+
+
+        public void EnumerateDatabase_Click(object sender, RoutedEventArgs reArgs)
+        {}
+
+        public void adapterChangesApplied(object sender, EventArgs e)
+        {}
+
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Without edit permission enumeration is disabled; otherwise the button keeps the
+            // state set in markup.
+            if (!AppContainer.CheckPermission(ProjectPermission.EDIT))
+            {
+                EnumerateDatabase.IsEnabled = false;
+            }
+        }
+    }
+
+}

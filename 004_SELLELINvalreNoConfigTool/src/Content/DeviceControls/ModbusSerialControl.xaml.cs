@@ -1,0 +1,64 @@
+using System.Windows;
+using System.Windows.Controls;
+using SELLELIN.valreNo.EditModel;
+using SELLELIN.Data;
+using SELLELIN.valreNo.ConfigTool.UICommands;
+using SELLELIN.valreNo.EditModel.CmdMessenger;
+using SELLELIN.valreNo.EditModel.DeviceClasses;
+using SELLELIN.valreNo.EditModel.EditCommands;
+using SELLELIN.valreNo.EditModel.HWModel;
+using SELLELIN.valreNo.EditModel.ModbusIP;
+using SELLELIN.valreNo.EditModel.PrimaryFusion;
+using SELLELIN.valreNo.EditModel.Trajectories;
+
+namespace SELLELIN.valreNo.ConfigTool.Content.DeviceControls
+{
+    /// <summary>
+    /// Interaction logic for ModbusSerialControl.xaml
+    /// </summary>
+    public partial class ModbusSerialControl : UserControl, ICustomContent
+    {
+        public ModbusSerialControl()
+        {
+            InitializeComponent();
+        }
+
+        private bool m_readOnly;
+        public bool ReadOnly
+        {
+            get { return m_readOnly; }
+            set
+            {
+                m_readOnly = value;
+                // Only the mode combo is disabled; the control has no other editable fields.
+                mode.IsEnabled = !value;
+            }
+        }
+
+        public void Load(ConfigObject obj)
+        {
+            // Clearing the DataContext first forces bindings to refresh even when the same object
+            // is loaded again.
+            this.DataContext = null;
+
+            this.DataContext = obj;
+        }
+
+        /// <summary>
+        /// Always passes; this control adds no validation of its own.
+        /// </summary>
+        public bool Valid(out string message)
+        {
+            message = "Validation successful.";
+            return true;
+        }
+
+        /// <summary>
+        /// Nothing to apply because the mode combo carries no binding in its own code, so changes
+        /// go nowhere from here.
+        /// </summary>
+        public void ApplyChanges()
+        {
+        }
+    }
+}

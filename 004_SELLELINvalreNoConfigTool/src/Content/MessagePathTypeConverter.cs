@@ -1,0 +1,48 @@
+using SELLELIN.valreNo.EditModel;
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace SELLELIN.valreNo.ConfigTool.Content
+{
+    /// <summary>
+    /// Turns a MessagePathType into the label shown in the UI; binding is one-way only.
+    /// </summary>
+    public class MessagePathTypeConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Anything that is not a MessagePathType, including null, falls through to an empty
+            // label.
+            if (value is MessagePathType)
+            {
+                switch ((MessagePathType)value)
+                {
+                    case MessagePathType.dbInsert:
+                        return "DB Insert";
+                    case MessagePathType.dbUpdate:
+                        return "DB Update";
+                    case MessagePathType.dbSelect:
+                        return "DB Select";
+                    case MessagePathType.unidirectional:
+                        return "Uni-Directional";
+                    case MessagePathType.bidirectional:
+                        return "Bi-Directional";
+                    case MessagePathType.procedure:
+                        return "Procedure/Function";
+                    case MessagePathType.getData:
+                        return "Get Data";
+                }
+            }
+            // Reached also for enum values with no case above, so a new path type shows blank
+            // until a case is added.
+            return "";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Any TwoWay binding through this converter throws once the target writes back.
+            throw new NotImplementedException("Cannot back convert value!");
+        }
+    }
+}

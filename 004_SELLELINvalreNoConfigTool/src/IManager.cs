@@ -1,0 +1,10 @@
+namespace SELLELIN.valreNo.ConfigTool
+{
+    /// <summary>
+    /// Anything the application can shut down through a single Close call.
+    /// </summary>
+    public interface IManager
+    {
+        void Close();
+    }
+}

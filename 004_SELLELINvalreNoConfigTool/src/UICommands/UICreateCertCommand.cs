@@ -1,0 +1,34 @@
+using System.Xml;
+using SELLELIN.valreNo.EditModel;
+using SELLELIN.valreNo.EditModel.Comm;
+using SELLELIN.valreNo.EditModel.EditCommands;
+using SELLELIN.valreNo.EditModel.Adapters;
+using SELLELIN.valreNo.ConfigTool.Content;
+
+namespace SELLELIN.valreNo.ConfigTool.UICommands
+{
+	/// <summary>
+	/// Creates a certificate; only undo touches the UI, removing the certificate from the
+	/// certificate manager view model.
+	/// </summary>
+	internal class UICreateCertCommand : CreateCertCommand
+	{
+		public UICreateCertCommand(int configVersion, Cert cert) : base(configVersion, cert) { }
+		public UICreateCertCommand(XmlElement elem) : base(elem) { }
+		protected override CommandResponse DoIt(string username, Config config, bool redo)
+		{
+			CommandResponse response = base.DoIt(username, config, redo);
+			return response;
+		}
+
+		protected override CommandResponse UndoIt(string username, Config config)
+		{
+			CommandResponse response = base.UndoIt(username, config);
+			if (response.Status == CommandResponse.CommandStatus.Success)
+			{
+				CertManagerVM.GetInstance().Remove(this.Cert);
+			}
+			return response;
+		}
+	}
+}

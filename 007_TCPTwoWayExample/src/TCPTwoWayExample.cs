@@ -1,0 +1,94 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using Utils;
+
+namespace TCPTwoWayExample
+{
+    class TCPTwoWayExample
+    {
+        static Socket serverSocket;
+        /// <summary>
+        ///The main entry point for the application.
+        /// </summary>
+        static void Main(string[] args)
+        {
+            if (args.Length == 1)
+            {
+                // int.Parse throws on text that is not a number. That exception is outside
+                // Listen's try, so it ends the program.
+                if (!Listen (int.Parse (args [0])))
+                    return;
+            } else
+            {
+                Console.Write("Enter port:");
+                string port_s = Console.ReadLine ();
+                if (!Listen (int.Parse (port_s)))
+                    return;
+            }
+
+            ReceiveMessages ();
+        }
+
+        static bool Listen(int listenPort)
+        {
+            try
+            {
+                serverSocket = new Socket (AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                IPEndPoint ipeEnd = new IPEndPoint (IPAddress.Any, listenPort);
+                serverSocket.Bind (ipeEnd);
+                // This is the backlog, the number of pending connections the OS may queue while
+                // one client is being served.
+                serverSocket.Listen (10);
+                return true;
+            } catch(Exception e)
+            {
+                Console.WriteLine (e.Message);
+                return false;
+            }
+
+        }
+
+        static void ReceiveMessages()
+        {
+            while (true)
+            {
+                try
+                {
+                    Console.WriteLine ("Listening for connection...");
+                    // Wait for a connection request from a Client
+                    Socket client = serverSocket.Accept ();
+                    Console.WriteLine ("Connection received from " + client.RemoteEndPoint.ToString());
+                    // A connection request was received -- now read from the 
+                    // socket the send receive the message and display the message
+                    while (true) // read messages until the client closes connection
+                    {
+                        // Each message is framed as a uint header followed by a string, and the
+                        // reply uses the same framing. The header value has to match what the
+                        // client writes, or every message counts as missing its header.
+                        uint magic = Utils.Util.ReadUint (client);
+                        if (magic != 408715741u) {
+                            Console.WriteLine ("Message missing header.  Closing connection");
+                            // This returns from ReceiveMessages, so Main exits and the server
+                            // stops. Other clients are not served after this.
+                            return;
+                        }
+                        string message_s = Utils.Util.ReadString (client);
+                        Console.WriteLine ("Received message \"" + message_s + "\", sending back");
+                        Utils.Util.WriteUint (client, 408715741u);
+                        Utils.Util.WriteString (client, message_s);
+
+                    }
+
+
+
+                } catch(Exception e)
+                {
+                    // Any exception inside the loop, such as a client disconnecting, is printed
+                    // here, and the outer loop then goes back to Accept for the next client.
+                    Console.WriteLine (e.Message);
+                }
+            }
+        }
+    }
+}

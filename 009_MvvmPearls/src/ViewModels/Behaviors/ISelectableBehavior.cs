@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel;
+
+namespace MvvmPearls.ViewModels.Behaviors
+{
+    /// <summary>
+    /// Selection state with an event raised when it changes.
+    /// </summary>
+    public interface ISelectableBehavior : INotifyPropertyChanged
+    {
+        event EventHandler<SelectedChangedEventArgs> SelectedChanged;
+        bool IsSelected { get; set; }
+    }
+}

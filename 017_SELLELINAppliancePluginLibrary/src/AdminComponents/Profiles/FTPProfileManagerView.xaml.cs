@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media.Animation;
+
+namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles
+{
+    /// <summary>
+    /// Interaction logic for FTPProfileManagerView.xaml
+    /// </summary>
+    public partial class FTPProfileManagerView : UserControl
+    {
+        public FTPProfileManagerView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Runs when ApplicationCommands.Help is executed within this control, as bound in the
+        /// XAML, and opens the help topic for this screen over the main window.
+        /// </summary>
+        public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(),HelpTagHolder.FTPProfileManagerView);
+        }
+    }
+
+}

@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+using SELLELIN.AppliancePluginLibrary.Help;
+
+namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles
+{
+    /// <summary>
+    /// Interaction logic for FTPProfileDlg.xaml
+    /// </summary>
+    public partial class FTPProfileDlg : UserControl
+    {
+        public FTPProfileDlg()
+        {
+            InitializeComponent();
+        }
+
+        // Implement context sensitive help
+        public void ContextHelp_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
+        {
+            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), (int)Help.HelpContext.ID.FTPProfileDlg);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace SELLELIN.valreNo.CommBase.Commands.Licensing
+{
+    /// <summary>
+    /// Built by the appliance command factory for the "GetLicenseInfoCommand" type.
+    /// </summary>
+    public class RTGetLicenseInfoCommand : GetLicenseInfoCommand
+    {
+        public RTGetLicenseInfoCommand()
+            : base()
+        {
+        }
+
+        public RTGetLicenseInfoCommand(Tools.IXmlElement elem) :
+            base(elem)
+        {
+        }
+    }
+}

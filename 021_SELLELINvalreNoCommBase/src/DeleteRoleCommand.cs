@@ -1,0 +1,37 @@
+using System;
+
+namespace SELLELIN.valreNo.CommBase
+{
+    /// <summary>
+    /// Removes a role by name. The name is persisted in the "Name" attribute and only ADMIN users
+    /// may run it.
+    /// </summary>
+    public class DeleteRoleCommand : Command
+    {
+        public string Name;
+
+        public DeleteRoleCommand(string name)
+        {
+            Name = name;
+        }
+
+        public DeleteRoleCommand(Tools.IXmlElement elem)
+            : base(elem)
+        {
+            Name = elem.GetAttribute("Name");
+        }
+
+        public override Tools.IXmlElement Export(Tools.IXmlDocument doc)
+        {
+            Tools.IXmlElement elem = base.Export(doc);
+            elem.SetAttribute("Type", "DeleteRoleCommand");
+            elem.SetAttribute("Name", Name);
+            return elem;
+        }
+
+        public override bool CheckPermissions(string username, ISecurityProvider provider, ConfigBase cfg)
+        {
+            return provider.CheckPermission(username, Security.Permission.ADMIN.Name);
+        }
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using SELLELIN.Tools;
+using SELLELIN.valreNo.CommBase.Security;
+using SELLELIN.valreNo.CommBase.Configurations;
+using System.Web.Script.Serialization;
+
+namespace SELLELIN.valreNo.CommBase
+{
+    /// <summary>
+    /// This class is used to list the events of the appliance.
+    /// </summary>
+    public class ListEventsCommand : Command
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public ListEventsCommand()
+        {
+        }
+
+        /// <summary>
+        /// Constructor invoked when command is received over the network.
+        /// </summary>
+        /// <param name="elem">Element representing the command</param>
+        public ListEventsCommand(IXmlElement elem)
+            : base(elem)
+        {
+        }
+
+         /// <summary>
+         /// Events can be listed before login.
+         /// </summary>
+         public override bool AllowBeforeLogin
+        {
+            get { return true; }
+        }
+
+        public override string URL
+        {
+            get { return "/runtime/appliance/events"; }
+        }
+
+        /// <summary>
+        /// Exports the configuration as an XML element.
+        /// </summary>
+        /// <param name="doc">The XML document to which this instance will
+        ///   be exported.  This method can use this reference to create XML sub-elements.</param>
+        /// <returns>The XML element that was created for this instance</returns>
+        public override IXmlElement Export(IXmlDocument doc)
+        {
+            IXmlElement elem = base.Export(doc);
+
+            elem.SetAttribute("Type", "ListEventsCommand");
+            return elem;
+        }
+
+        /// <summary>
+        /// This method is used to see if this command can be executed by the specified user
+        /// </summary>
+        /// <param name="username">Name of the user to authenticate</param>
+        /// <param name="provider">Provider that could test credentials for validity and permissions</param>
+        /// <param name="cfg">Configuration that might be interrogated to check permissions</param>
+        /// <returns>true if the command can be executed</returns>
+        public override bool CheckPermissions(string username, ISecurityProvider provider, ConfigBase cfg)
+        {
+            // Any user may list events.
+            return true;
+        }
+
+
+    }
+}

@@ -1,0 +1,32 @@
+namespace SELLELIN.HelpInterface;
+
+using System;
+using System.Windows;
+using System.Windows.Interop;
+
+
+/// <summary>
+/// Opens the help file that sits next to the executable, docked to a WPF window. Each call builds
+/// its own help API object, so no state is shared between calls.
+/// </summary>
+public static class Help {
+
+    public static bool ShowContextHelp(Window parentWindow, int contextID) {
+        var helpWindow = new RoboHelpAPI.CSH_API();
+        var parentHwnd = (IntPtr)new WindowInteropHelper(parentWindow).Handle;
+
+        var strHelpFile = System.Windows.Forms.Application.StartupPath + "\\ATMHelp.chm";
+        // Command 1 opens the topic given by contextID, while ShowHelpTOC passes 2 and a zero
+        // topic to open the contents. The handle is narrowed to int for this API.
+        return helpWindow.RH_ShowLocalHelp((int)parentHwnd, strHelpFile, 1, contextID);
+    }
+
+    public static bool ShowHelpTOC(Window parentWindow) {
+        var helpWindow = new RoboHelpAPI.CSH_API();
+        var parentHwnd = (IntPtr)new WindowInteropHelper(parentWindow).Handle;
+
+        var strHelpFile = System.Windows.Forms.Application.StartupPath + "\\ATMHelp.chm";
+        return helpWindow.RH_ShowLocalHelp((int)parentHwnd, strHelpFile, 2, 0);
+    }
+
+}
