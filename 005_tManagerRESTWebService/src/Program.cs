@@ -41,7 +41,7 @@ namespace tManagerRESTWebService
             endPoint.Binding.Namespace = "http://" + baseNamespace;
 
             // Add WebHttpBehavior to the endpoint  
-            WebHttpBehavior httpBehavior = new WebHttpBehavior();
+            WebHttpBehavior httpBehavior = new XmlSerializerWebHttpBehavior();
             // Only the default; operations below set their own formats.
             httpBehavior.DefaultOutgoingResponseFormat = WebMessageFormat.Xml;
             endPoint.Behaviors.Add(httpBehavior);

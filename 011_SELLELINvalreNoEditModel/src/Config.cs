@@ -12,14 +12,9 @@ using log4net.Repository.Hierarchy;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.EditCommands;
-using SELLELIN.valreNo.EditModel.EnhancedTags;
-using SELLELIN.valreNo.EditModel.ExportXml;
 using SELLELIN.valreNo.EditModel.Functoids;
-using SELLELIN.valreNo.EditModel.FtpProfiles;
-using SELLELIN.valreNo.EditModel.MessagePaths;
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
 using SELLELIN.valreNo.EditModel.Security;
-using SELLELIN.valreNo.EditModel.SmtpProfiles;
 using SELLELIN.valreNo.EditModel.Visitors;
 using SELLELIN.valreNo.EditModel.UISchemas;
 

@@ -4,11 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Threading;
 using System.Xml;
-using SELLELIN.valreNo.Support;
-using SELLELIN.valreNo.EditModel.Driver;
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Schemas.EnIP;
 using SELLELIN.valreNo.EditModel.Visitors;
 using System.Globalization;
 

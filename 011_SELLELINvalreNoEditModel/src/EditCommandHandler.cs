@@ -7,6 +7,11 @@ using SELLELIN.valreNo.EditModel.Services;
 
 namespace SELLELIN.valreNo.EditModel
 {
+   /// <summary>
+   /// Called when an edit command has been answered (and applied when it succeeded).
+   /// </summary>
+   public delegate void EditCommandCallback(CommandResponse resp, Command cmd, Object contextObj);
+
    public class EditCommandInfo
    {
       public Command cmd;
@@ -62,7 +67,7 @@ namespace SELLELIN.valreNo.EditModel
       /// Constructor
       ///</summary>
       public EditCommandHandler(ManagerObjects.Appliance appliance, Config config, ICommClient commClient, ICommandFactory commandFactory,
-         bool IsOffline, string filename)
+         bool IsOffline = false, string filename = null)
       {
          m_appliance = appliance;
          m_config = config;
@@ -98,7 +103,7 @@ namespace SELLELIN.valreNo.EditModel
       ///See CreateResolveReferencesWrapperCommand
       ///</summary>
       ///
-      public void ExecuteCommandWithResolveReferences(EditCommands.EditCommand cmd, EditCommandCallback callback, Dispatcher dispatcher, Object contextObj)
+      public void ExecuteCommandWithResolveReferences(EditCommands.EditCommand cmd, EditCommandCallback callback, Dispatcher dispatcher, Object contextObj = null)
       {
          EditCommands.CompositeEditCommand wrapperCmd = CreateResolveReferencesWrapperCommand(cmd);
          ExecuteCommand(wrapperCmd, callback, dispatcher, contextObj);
@@ -119,7 +124,7 @@ namespace SELLELIN.valreNo.EditModel
          }
       }
 
-      public void ExecuteCommand(Command cmd, EditCommandCallback callback, Dispatcher dispatcher, Object contextObj)
+      public void ExecuteCommand(Command cmd, EditCommandCallback callback, Dispatcher dispatcher, Object contextObj = null)
       {
          if (m_commClient != null)
          {

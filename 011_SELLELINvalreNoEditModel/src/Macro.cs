@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using SELLELIN.valreNo.EditModel.Schemas;
-using EvriRo.Collection;
 
 
 namespace SELLELIN.valreNo.EditModel {

@@ -1,5 +1,4 @@
 namespace SELLELIN.valreNo.EditModel {
-    using Com.Milarex.SELLELINCommon;
     using System;
     using System.Collections;
     using System.Collections.Generic;

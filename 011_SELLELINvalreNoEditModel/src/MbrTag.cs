@@ -1,6 +1,5 @@
 namespace SELLELIN.valreNo.EditModel
 {
-    using Com.Milarex.SELLELINCommon;
     using System;
     using System.Data;
     using System.Globalization;

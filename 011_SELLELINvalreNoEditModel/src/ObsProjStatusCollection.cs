@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using SELLELIN.valreNo.EditModel.Schemas;
-using EvriRo.Collection;
 
 
 namespace SELLELIN.valreNo.EditModel {

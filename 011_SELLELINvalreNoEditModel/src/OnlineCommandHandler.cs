@@ -173,7 +173,7 @@ namespace SELLELIN.valreNo.EditModel
                     // Scan statistics are kept only for Scan_Optimized PLC triggers. For every
                     // other trigger, including non-PLC triggers, they are set to -1 before the
                     // status is stored.
-                    if (plcTrigger == null || plcTrigger.Type != Trigger.TriggerType.Scan_Optimized)
+                    if (plcTrigger == null || plcTrigger.Type != TriggerType.Scan_Optimized)
                     {
                         // The statistics for these values should only be available on Scan_Optimized triggers
                         statusReply.TriggerStatus.LastScan = -1;
@@ -224,7 +224,7 @@ namespace SELLELIN.valreNo.EditModel
                             PLCTrigger plcTrigger = trigger as PLCTrigger;
                             // Same Scan_Optimized rule as the single-trigger path, so batched and
                             // single polls store the same values.
-                            if (plcTrigger == null || plcTrigger.Type != Trigger.TriggerType.Scan_Optimized)
+                            if (plcTrigger == null || plcTrigger.Type != TriggerType.Scan_Optimized)
                             {
                                 // The statistics for these values should only be available on Scan_Optimized triggers
                                 statusReply.TriggerStatus.LastScan = -1;
@@ -931,7 +931,7 @@ namespace SELLELIN.valreNo.EditModel
                         PLCTrigger plcTrigger = trigger as PLCTrigger;
                         // Same Scan_Optimized rule applied to trigger statuses that come in with a
                         // project status.
-                        if (plcTrigger == null || plcTrigger.Type != Trigger.TriggerType.Scan_Optimized)
+                        if (plcTrigger == null || plcTrigger.Type != TriggerType.Scan_Optimized)
                         {
                             // The statistics for these values should only be available on Scan_Optimized triggers
                             status.LastScan = -1;
@@ -1027,7 +1027,7 @@ namespace SELLELIN.valreNo.EditModel
             // The context is always the TriggerCommandData passed by SetTriggerState, so unboxing
             // it cannot fail.
             TriggerCommandData data = (TriggerCommandData)contextObj;
-            if (CommandResponse.CommandStatus.Succeeded == resp.Status)
+            if (CommandResponse.CommandStatus.Success == resp.Status)
             {
                 UpdateTriggerState(data.Trigger, data.State);
             }
@@ -1190,7 +1190,7 @@ namespace SELLELIN.valreNo.EditModel
         private void SetProjectResponse(CommandResponse resp, object contextObj)
         {
             ProjectCommandData data = (ProjectCommandData)contextObj;
-            if (CommandResponse.CommandStatus.Succeeded == resp.Status)
+            if (CommandResponse.CommandStatus.Success == resp.Status)
             {
                 // With override, the state goes into both the UI and the PLC enable bit (fromUI =
                 // null). Without it, only the UI bit is set.
@@ -1318,7 +1318,7 @@ namespace SELLELIN.valreNo.EditModel
         private void SetEndpointResponse(CommandResponse resp, object contextObj)
         {
             EndpointCommandData data = (EndpointCommandData)contextObj;
-            if (CommandResponse.CommandStatus.Succeeded == resp.Status)
+            if (CommandResponse.CommandStatus.Success == resp.Status)
             {
                 UpdateEndpointState(data.ApplianceMode, data.Endpoint, data.State);
             }

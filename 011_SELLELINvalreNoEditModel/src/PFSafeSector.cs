@@ -1,4 +1,3 @@
-using Core.Application.Common;
 using System;
 using System.IO;
 

@@ -289,7 +289,7 @@ namespace SELLELIN.valreNo.EditModel
         /// Records problems in IsValid and ReasonInvalid instead of throwing. Each failed check
         /// overwrites ReasonInvalid, so only the last failure found is reported.
         /// </summary>
-        public override void ResolveReferences(SELLELIN.valreNo.EditModel.Configuration.Config config)
+        public override void ResolveReferences(SELLELIN.valreNo.EditModel.Config config)
         {
             base.ResolveReferences(config);
 
@@ -333,7 +333,7 @@ namespace SELLELIN.valreNo.EditModel
                     // reference could also be a constant, test for this here
                     try
                     {
-                        SELLELIN.valreNo.EditModel.Configuration.Config.DataType returnType;
+                        SELLELIN.valreNo.EditModel.DataType returnType;
                         Util.checkConst(Reference, false, out returnType);
                     }
                     catch (Exception)
@@ -576,7 +576,7 @@ namespace SELLELIN.valreNo.EditModel
         /// Only message path status tags are counted as outputs; the variable and reference are
         /// only read.
         /// </summary>
-        public override bool checkForTagUsedAsOutput(String tagPath, SELLELIN.valreNo.EditModel.Configuration.Config config)
+        public override bool checkForTagUsedAsOutput(String tagPath, SELLELIN.valreNo.EditModel.Config config)
         {
             foreach (CMessagePathLink link in messagePathLinks)
             {
@@ -1028,7 +1028,7 @@ namespace SELLELIN.valreNo.EditModel
                                     {
                                         string sConversionError;
                                         if (Util.CanConvert(varTag.Type, entry.DestType, out sConversionError) ==
-                                            ConvertResultType.IncompatibleConversion)
+                                            ConversionType.Illegal)
                                         {
                                             throw new ValidationException("Trigger '" + Name + "' is linked to map '" + map.Name +
                                                 "'.\nThe VARIABLE macro in this map is mapped to a type that is not " +
@@ -1052,7 +1052,7 @@ namespace SELLELIN.valreNo.EditModel
                                     if (refTag == null)
                                     {
                                         // we may have a const instead, so let's check this
-                                        SELLELIN.valreNo.EditModel.Configuration.Config.DataType constDataType;
+                                        SELLELIN.valreNo.EditModel.DataType constDataType;
                                         try 
                                         { 
                                             // A constant reference gets its type from the
@@ -1070,7 +1070,7 @@ namespace SELLELIN.valreNo.EditModel
                                     {
                                         string sConversionError;
                                         if (Util.CanConvert(refTag.Type, entry.DestType, out sConversionError) ==
-                                            ConvertResultType.IncompatibleConversion)
+                                            ConversionType.Illegal)
                                         {
                                             throw new ValidationException("Trigger '" + Name + "' is linked to map '" + map.Name +
                                                 "'.\nThe REFERENCE macro in this map is mapped to a type that is not " +

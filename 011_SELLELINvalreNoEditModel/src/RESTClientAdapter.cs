@@ -1,12 +1,7 @@
 #if !CONFIGCHECKERCONSOLE
 using System;
-using SELLELIN.valreNo.EditModel.Configuration;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.valreNo.IxroRo_IO.Utils;
-using SELLELIN.Utils;
 using System.Xml;
-using SELLELIN.HWRouter;
-using SELLELIN.ATM.Router.Concurrent;
 using System.Reflection;
 using System.Net;
 using System.Net.Security;

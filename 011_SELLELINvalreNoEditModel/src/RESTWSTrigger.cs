@@ -1,12 +1,6 @@
 using System;
 using System.Xml;                                                                   // for: XmlElement
-using SELLELIN.valreNo.EditModel.UAP;
-using SELLELIN.valreNo.EditModel.Configuration;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.valreNo.IxroRo_IO.Utils;
-using SELLELIN.ATM.Router.Concurrent;
-using SELLELIN.Utils;
-using SELLELIN.HWRouter;
 
 namespace SELLELIN.valreNo.EditModel
 {

@@ -1,12 +1,7 @@
 using System;
-using SELLELIN.valreNo.EditModel.Configuration; 
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.Utils;
 using System.Xml;
-using SELLELIN.ATM.Router.Concurrent;
-using SELLELIN.valreNo.IxroRo_IO.Utils;
-using SELLELIN.HWRouter;
 
 using System.Net.Sockets;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using log4net;
-using EvriRo;
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
 using SELLELIN.valreNo.EditModel.Visitors;
 using System.Globalization;

@@ -1,11 +1,6 @@
 using System;
-using SELLELIN.valreNo.EditModel.Configuration;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.Utils;
 using System.Xml;
-using SELLELIN.ATM.Router.Concurrent;
-using SELLELIN.valreNo.IxroRo_IO.Utils;
-using SELLELIN.HWRouter;
 
 using System.Net.Sockets;
 

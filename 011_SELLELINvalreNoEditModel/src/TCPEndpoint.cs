@@ -1,9 +1,6 @@
 using System;
-using SELLELIN.valreNo.EditModel.Configuration;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.Utils;
 using System.Xml;
-using SELLELIN.HWRouter;
 using System.Net.Sockets;
 
 namespace SELLELIN.valreNo.EditModel

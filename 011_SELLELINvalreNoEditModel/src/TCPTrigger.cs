@@ -1,10 +1,8 @@
 using System;
 using System.Xml;
 using System.Net.Sockets;
-using SELLELIN.valreNo.CommServer;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using EvriRoUtils;
 using System.Globalization;
 
 namespace SELLELIN.valreNo.EditModel

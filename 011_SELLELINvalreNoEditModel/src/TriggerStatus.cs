@@ -6,7 +6,6 @@ using System.Xml;
 using log4net;
 
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
-using SELLELIN.valreNo.ATMgtwySim;
 
 
 namespace SELLELIN.valreNo.EditModel

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using SELLELIN.valreNo.EditModel.Adapters;
-using SELLELIN.valreNo.EditModel.Commands;
 using SELLELIN.valreNo.EditModel.DeviceClasses;
 
 namespace SELLELIN.valreNo.EditModel

@@ -1,6 +1,5 @@
 #if WPFGUI
 using System.Collections.Generic;
-using SELLELIN.valreNo.EditModel.Configuration;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using System.Xml;
 

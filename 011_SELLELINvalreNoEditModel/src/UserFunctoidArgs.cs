@@ -9,8 +9,6 @@ using Newtonsoft.Json.Schema;
 using Formatting = Newtonsoft.Json.Formatting;
 
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
-using SELLELIN.valreNo.EditModel.EvriRoIO;
-using SELLELIN.valreNo.ATMgtwySim.LogConsumers;
 
 
 namespace SELLELIN.valreNo.EditModel

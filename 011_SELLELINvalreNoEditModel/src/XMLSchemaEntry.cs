@@ -4,7 +4,7 @@ namespace SELLELIN.valreNo.EditModel
 	using System.Xml;
 	using System.Globalization;
 	using EvriRoUtils;
-	using Config;
+	using static Config;
 	using System.Collections.Generic;
 
 	/// <summary>

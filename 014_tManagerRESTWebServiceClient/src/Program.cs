@@ -54,7 +54,9 @@ namespace tManagerRESTWebServiceClient
             // The URI is built from raw console input, so an empty or malformed address or port
             // makes the Uri constructor throw here, before any data is gathered and outside the
             // try block below.
-            WebChannelFactory<IRESTWebService> channelFactory = new WebChannelFactory<IRESTWebService>(new Uri(uri));
+            // The binding is given: Mono's WebChannelFactory(Uri) looks for a client endpoint in the config file.
+            WebChannelFactory<IRESTWebService> channelFactory = new WebChannelFactory<IRESTWebService>(new WebHttpBinding(), new Uri(uri));
+            channelFactory.Endpoint.Behaviors.Add(new XmlSerializerWebHttpBehavior());
             IRESTWebService channel = channelFactory.CreateChannel();
 
             bool done = false;

@@ -39,7 +39,7 @@ namespace SELLELIN.AppliancePluginLibrary
         /// <param name="cancellation">Cancellation token for cancelling the operation</param>
         /// <param name="progress">Progress model for completion of the download</param>
         /// <returns>True/False indicating if the update was successful</returns>
-        bool UpdatePlugin(IAppliance appliance, GetPluginInfoResponse verResp, CancellationToken cancellation, SELLELIN.Tools.ProgressNamespace.IProgress<SequentialFileProgress> progress);
+        bool UpdatePlugin(IAppliance appliance, GetPluginInfoResponse verResp, CancellationToken cancellation, IProgress<SequentialFileProgress> progress);
         /// <summary>
         /// Event for responding to download progress notifications
         /// </summary>

@@ -10,6 +10,20 @@ namespace SELLELIN.Tools
 		RunMany,
 		ReturnCurrent,
 		CancelAndReplace,
-		ThowException
+		ThowException,
+
+		// The names the callers use for the same four behaviours.
+		Allow = RunMany,
+		QUEUE = RunMany,
+		Ignore = ReturnCurrent,
+		IGNORE = ReturnCurrent,
+		Reject = ReturnCurrent,
+		DenyAdditional = ReturnCurrent,
+		ONLY_PROCESS_ONE = ReturnCurrent,
+		ConsolidateNew = ReturnCurrent,
+		Cancel = CancelAndReplace,
+		Restart = CancelAndReplace,
+		Throw = ThowException,
+		DuplicateFails = ThowException
 	}
 }

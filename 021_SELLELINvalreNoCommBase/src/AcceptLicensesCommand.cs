@@ -50,7 +50,7 @@ namespace SELLELIN.valreNo.CommBase
         }
         #endregion
 
-        public override bool CheckPermissions(string username, SELLELIN.valreNo.CommBase.Security.ISecurityProvider provider, SELLELIN.valreNo.CommBase.Config.ConfigBase cfg)
+        public override bool CheckPermissions(string username, ISecurityProvider provider, ConfigBase cfg)
         {
             return provider.CheckPermission(username, SELLELIN.valreNo.CommBase.Security.Permission.ADMIN.Name);
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SELLELIN.Tools;
-using SELLELIN.valreNo.CommBase.Configuration;
 using SELLELIN.valreNo.CommBase.Security;
 
 namespace SELLELIN.valreNo.CommBase

@@ -26,6 +26,8 @@ namespace SELLELIN.valreNo.CommBase
         public const int HTTPPUTMethod = 3;
         public const int HTTPDELETEMethod = 4;
 
+        public enum HTTPCommandMethod { Get = HTTPGETMethod, Post = HTTPPOSTMethod, PostXml = HTTPPOSTXmlMethod, Put = HTTPPUTMethod, Delete = HTTPDELETEMethod }
+
         public bool IsSystemCommand = false;
 
         private int cmdId;

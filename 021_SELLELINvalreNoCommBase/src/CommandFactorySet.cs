@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using SELLELIN.Logging;
 using SELLELIN.Tools;
 
 namespace SELLELIN.valreNo.CommBase

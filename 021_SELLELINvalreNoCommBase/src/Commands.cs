@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using log4net;
 using log4net.Appender;
 using System.Management;
-using SELLELIN.valreNo.Tools.CommandLineProcess;
+using static SELLELIN.valreNo.Tools.CommandLineProcess;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase.Security;
 using SELLELIN.valreNo.CommBase;
@@ -255,6 +255,11 @@ namespace SELLELIN.valreNo.CommBase
 			IXmlElement respElem = base.Export(doc);
 			respElem.SetAttribute("Type", "RTLicenseExpiredEvent");
 			return respElem;
+		}
+
+		public override bool CheckPermissions(string username, ISecurityProvider provider, ConfigBase cfg)
+		{
+			return true;
 		}
 	}
 	

@@ -215,6 +215,10 @@ namespace SELLELIN.valreNo.CommBase
 	{
 		public static readonly string COMMANDFILE_PATH = CBUtil.MakePath("Commands.xml");
 
+		/// <summary>Values returned by WillRequireRestart: 0 needs no restart; a larger value
+		/// scales the time the restart takes.</summary>
+		public enum RestartType { None = 0, RestartRuntime = 1, RestartAppliance = 2 }
+
 		/// <summary>Message written to the audit log when the command is executed
 		/// </summary>
 		public abstract string GetAuditMessage(string username);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SELLELIN.Tools;
-using SELLELIN.valreNo.CommBase.Validation;
 
 namespace SELLELIN.valreNo.CommBase
 {

@@ -10,7 +10,7 @@ namespace SELLELIN.valreNo.CommBase
 	/// </summary>
 	public abstract class ConfigBase
 	{
-		public enum BaseType { BOOL, INT8, INT16, INT32, INT64, UINT8, UINT16, UINT32, UINT64, FLOAT32, FLOAT64, CHAR, WCHAR, STRING, WSTRING, INCOMPATIBLE_TYPE, STRUCT, XML, DATETIME, BLOB, XMLFRAGMENT, DECIMAL, REFCURSOR, ANY_NUM };
+		public enum BaseType { BOOL, INT8, INT16, INT32, INT64, UINT8, UINT16, UINT32, UINT64, FLOAT32, FLOAT64, CHAR, WCHAR, STRING, WSTRING, INCOMPATIBLE_TYPE, STRUCT, XML, DATETIME, BLOB, XMLFRAGMENT, DECIMAL, REFCURSOR, ANY_NUM, BIT };
 		public enum Mode { Halted = 1, Suspended, Running };
 
 		private static Dictionary<string, BaseType> stringToBaseType;
@@ -246,6 +246,41 @@ namespace SELLELIN.valreNo.CommBase
 		}
 
 		public abstract IXmlElement Export(IXmlDocument doc);
+
+		/// <summary>
+		/// Loads the .xsd named by an XML-typed tag; with a sub path the schema must declare that
+		/// element or type. On failure retVal turns false and reasonInvalid says why.
+		/// </summary>
+		public virtual object ResolveXMLSchema(string schemaPath, string subPath, ref bool retVal, ref string reasonInvalid)
+		{
+			try
+			{
+				System.Xml.Schema.XmlSchemaSet schemas = new System.Xml.Schema.XmlSchemaSet();
+				schemas.Add(null, CBUtil.MakePath(schemaPath));
+				schemas.Compile();
+				if (!String.IsNullOrEmpty(subPath))
+				{
+					bool found = false;
+					foreach (System.Xml.Schema.XmlSchemaElement e in schemas.GlobalElements.Values)
+						found |= e.Name == subPath;
+					foreach (System.Xml.Schema.XmlSchemaType t in schemas.GlobalTypes.Values)
+						found |= t.Name == subPath;
+					if (!found)
+					{
+						retVal = false;
+						reasonInvalid = "Couldn't resolve " + subPath + " in XML schema " + schemaPath;
+						return null;
+					}
+				}
+				return schemas;
+			}
+			catch (Exception ex)
+			{
+				retVal = false;
+				reasonInvalid = "Couldn't resolve XML schema " + schemaPath + ": " + ex.Message;
+				return null;
+			}
+		}
 
 		public virtual string[] GetDrivers()
 		{

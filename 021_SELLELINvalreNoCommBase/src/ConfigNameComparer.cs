@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using SELLELIN.Tools.StringUtility;
+using static SELLELIN.Tools.StringUtility;
 
 namespace SELLELIN.valreNo.CommBase
 {

@@ -152,6 +152,14 @@ namespace SELLELIN.valreNo.CommBase {
 		}
 
 		/// <summary>
+		/// Types exported under a fixed element name override this; the base has no element name to
+		/// use.
+		/// </summary>
+		public virtual IXmlElement Export(IXmlDocument doc) {
+			throw new NotImplementedException();
+		}
+
+		/// <summary>
 		/// Gets and/or set the name of the configuration object.
 		/// </summary>
 		public virtual string Name {

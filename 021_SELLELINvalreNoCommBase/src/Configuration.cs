@@ -3,7 +3,6 @@ namespace SELLELIN.valreNo.CommBase
     #region Using section
     using log4net;
     using SELLELIN.Tools;
-    using SELLELIN.valreNo.CommBase.Channels;
     using SELLELIN.valreNo.CommBase.DeviceModel;
     using SELLELIN.valreNo.CommBase.Security;
     using System;

@@ -18,7 +18,7 @@ namespace SELLELIN.valreNo.CommBase
 
         public override int HTTPMethod
         {
-            get { return HTTPUtility.POST_METHOD; }
+            get { return (int)HTTPCommandMethod.PostXml; }
         }
 
         public override bool NotifyAllClients { get { return true; } }
@@ -38,7 +38,7 @@ namespace SELLELIN.valreNo.CommBase
             this.Password = password;
         }
 
-        public ConfigureNetworkSettingsCommand(Tools.IXmlElement elem)
+        public ConfigureNetworkSettingsCommand(SELLELIN.Tools.IXmlElement elem)
             : base(elem)
         {
             // Username and password are stored as plain attributes next to the NetworkSettings
@@ -46,13 +46,13 @@ namespace SELLELIN.valreNo.CommBase
             Username = elem.GetAttribute("Username");
             Password = elem.GetAttribute("Password");
 
-            Tools.IXmlElement settingsNode = (Tools.IXmlElement)elem.SelectSingleNode("NetworkSettings");
+            SELLELIN.Tools.IXmlElement settingsNode = (SELLELIN.Tools.IXmlElement)elem.SelectSingleNode("NetworkSettings");
             Settings = new NetworkSettings(settingsNode);
         }
 
-        public override Tools.IXmlElement Export(Tools.IXmlDocument doc)
+        public override SELLELIN.Tools.IXmlElement Export(SELLELIN.Tools.IXmlDocument doc)
         {
-            Tools.IXmlElement elem = base.Export(doc);
+            SELLELIN.Tools.IXmlElement elem = base.Export(doc);
             elem.SetAttribute("Type", "ConfigureNetworkSettingsCommand");
             elem.SetAttribute("Username", Username);
             elem.SetAttribute("Password", Password);

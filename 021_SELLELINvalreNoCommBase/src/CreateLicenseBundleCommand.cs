@@ -14,16 +14,16 @@ namespace SELLELIN.valreNo.CommBase
             Path = path;
         }
 
-        public CreateLicenseBundleCommand(Tools.IXmlElement elem) :
+        public CreateLicenseBundleCommand(SELLELIN.Tools.IXmlElement elem) :
             base(elem)
         {
             // Path is persisted as an attribute and is not sent in the request.
             Path = elem.GetAttribute("Path");
         }
 
-        public override Tools.IXmlElement Export(Tools.IXmlDocument doc)
+        public override SELLELIN.Tools.IXmlElement Export(SELLELIN.Tools.IXmlDocument doc)
         {
-            Tools.IXmlElement elem = base.Export(doc);
+            SELLELIN.Tools.IXmlElement elem = base.Export(doc);
             elem.SetAttribute("Type", "CreateLicenseBundleCommand");
             elem.SetAttribute("Path", Path);
             return elem;
@@ -45,7 +45,7 @@ namespace SELLELIN.valreNo.CommBase
 
         public override int HTTPMethod
         {
-            get { return HTTPUtility.GET_METHOD; }
+            get { return (int)HTTPCommandMethod.Get; }
         }
 
         /// <summary>

@@ -15,15 +15,15 @@ namespace SELLELIN.valreNo.CommBase
             Name = name;
         }
 
-        public DeleteRoleCommand(Tools.IXmlElement elem)
+        public DeleteRoleCommand(SELLELIN.Tools.IXmlElement elem)
             : base(elem)
         {
             Name = elem.GetAttribute("Name");
         }
 
-        public override Tools.IXmlElement Export(Tools.IXmlDocument doc)
+        public override SELLELIN.Tools.IXmlElement Export(SELLELIN.Tools.IXmlDocument doc)
         {
-            Tools.IXmlElement elem = base.Export(doc);
+            SELLELIN.Tools.IXmlElement elem = base.Export(doc);
             elem.SetAttribute("Type", "DeleteRoleCommand");
             elem.SetAttribute("Name", Name);
             return elem;

@@ -1,6 +1,5 @@
 using System;
 using SELLELIN.Tools;
-using SELLELIN.valreNo.CommBase.Configuration;
 using SELLELIN.valreNo.CommBase.Commands;
 using SELLELIN.valreNo.CommBase;
 

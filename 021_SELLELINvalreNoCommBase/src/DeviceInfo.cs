@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using SELLELIN.Tools;
-using SELLELIN.valreNo.CommBase.Licensing;
 
 namespace SELLELIN.valreNo.CommBase
 {

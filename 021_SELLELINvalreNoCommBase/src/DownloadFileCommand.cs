@@ -62,11 +62,11 @@ namespace SELLELIN.valreNo.CommBase {
 			get {
 				switch (m_ravenLogFileType) {
 				case ERavenLogFileType.SystemLog:
-					return (int)CommandToURL.HTTPMethods.Get;
+					return (int)HTTPCommandMethod.Get;
 				case ERavenLogFileType.AuditLog:
-					return (int)CommandToURL.HTTPMethods.Get;
+					return (int)HTTPCommandMethod.Get;
 				default:
-					return (int)CommandToURL.HTTPMethods.Post;
+					return (int)HTTPCommandMethod.PostXml;
 				}
 			}
 		}

@@ -284,7 +284,7 @@ namespace SELLELIN.valreNo.CommBase
             // is returned as is, before DoIt runs.
             CommandResponse rsp = cfg.PrepareForEditCommand(username, this, locks, StopList, ClearList);
 
-            if (CommandResponse.CommandStatus.OK != rsp.Status)
+            if (CommandResponse.CommandStatus.Success != rsp.Status)
             {
                 return rsp;
             }
@@ -298,7 +298,7 @@ namespace SELLELIN.valreNo.CommBase
             // returned OK.
             bool result = cfg.LockManager.ReleaseLocks(username, locks, out skippedLocks);
 
-            if (rsp.Status == CommandResponse.CommandStatus.OK)
+            if (rsp.Status == CommandResponse.CommandStatus.Success)
             {
                 if (!result)
                 {
@@ -324,7 +324,7 @@ namespace SELLELIN.valreNo.CommBase
         {
             CommandResponse rsp = cfg.PrepareForEditCommand(username, this, locks, UndoStopList, UndoClearList);
 
-            if (CommandResponse.CommandStatus.OK != rsp.Status)
+            if (CommandResponse.CommandStatus.Success != rsp.Status)
             {
                 return rsp;
             }
@@ -346,7 +346,7 @@ namespace SELLELIN.valreNo.CommBase
         {
             CommandResponse rsp = cfg.PrepareForEditCommand(username, this, locks, StopList, ClearList);
 
-            if (CommandResponse.CommandStatus.OK != rsp.Status)
+            if (CommandResponse.CommandStatus.Success != rsp.Status)
             {
                 return rsp;
             }

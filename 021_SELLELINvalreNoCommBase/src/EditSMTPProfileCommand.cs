@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using SELLELIN.Runtime.Appliances;
 
 using SELLELIN.Tools;
 
@@ -33,7 +32,7 @@ namespace SELLELIN.valreNo.CommBase
 
         public override int HTTPMethod
         {
-            get { return HTTPUtility.PUT_METHOD; }
+            get { return (int)HTTPCommandMethod.Post; }
         }
 
         public override string HTTPPostData    // HTTP request data

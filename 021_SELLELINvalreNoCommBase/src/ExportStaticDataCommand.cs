@@ -28,7 +28,7 @@ namespace SELLELIN.valreNo.CommBase
         /// </summary>
         public override int HTTPMethod
         {
-            get { return HTTPPost.METHOD; }
+            get { return (int)HTTPCommandMethod.PostXml; }
         }
 
         /// <summary>

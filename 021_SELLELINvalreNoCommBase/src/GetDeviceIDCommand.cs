@@ -29,7 +29,7 @@ namespace SELLELIN.valreNo.CommBase
         }
         #endregion
 
-        public override bool CheckPermissions(string username, SELLELIN.valreNo.CommBase.Security.ISecurityProvider provider, SELLELIN.valreNo.CommBase.Config.ConfigBase cfg)
+        public override bool CheckPermissions(string username, ISecurityProvider provider, ConfigBase cfg)
         {
             return true;
         }

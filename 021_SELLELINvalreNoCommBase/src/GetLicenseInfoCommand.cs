@@ -13,14 +13,14 @@ namespace SELLELIN.valreNo.CommBase
         {
         }
 
-        public GetLicenseInfoCommand(Tools.IXmlElement elem) :
+        public GetLicenseInfoCommand(SELLELIN.Tools.IXmlElement elem) :
             base(elem)
         {
         }
 
-        public override Tools.IXmlElement Export(Tools.IXmlDocument doc)
+        public override SELLELIN.Tools.IXmlElement Export(SELLELIN.Tools.IXmlDocument doc)
         {
-            Tools.IXmlElement elem = base.Export(doc);
+            SELLELIN.Tools.IXmlElement elem = base.Export(doc);
             elem.SetAttribute("Type", "GetLicenseInfoCommand");
             return elem;
         }
@@ -41,7 +41,7 @@ namespace SELLELIN.valreNo.CommBase
 
         public override int HTTPMethod
         {
-            get { return HTTPUtility.GET_METHOD; }
+            get { return (int)HTTPCommandMethod.Get; }
         }
 
         /// <summary>

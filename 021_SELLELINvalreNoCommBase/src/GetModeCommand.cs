@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase.Security;
-using SELLELIN.valreNo.CommBase.Configurations;
 using System.Web.Script.Serialization;
 
 namespace SELLELIN.valreNo.CommBase

@@ -48,9 +48,9 @@ namespace SELLELIN.valreNo.CommBase
 
         }
 
-        public override Tools.IXmlElement Export(Tools.IXmlDocument doc)
+        public override SELLELIN.Tools.IXmlElement Export(SELLELIN.Tools.IXmlDocument doc)
         {
-            Tools.IXmlElement elem = base.Export(doc);
+            SELLELIN.Tools.IXmlElement elem = base.Export(doc);
             elem.SetAttribute("Type", "GetModuleStatusResponse");
             elem.SetAttribute("PercentCPU", PercentCPU.ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
             elem.SetAttribute("FreeMemory", FreeMemory.ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat));

@@ -1,7 +1,6 @@
 using System;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase.Security;
-using SELLELIN.valreNo.CommBase.Configurations;
 using System.Globalization;
 using System.Web.Script.Serialization;
 
@@ -46,9 +45,7 @@ namespace SELLELIN.valreNo.CommBase
         public override IXmlElement Export(IXmlDocument doc)
         {
             IXmlElement elem = base.Export(doc);
-            // The exported type string is spelled differently from the class name and ends in a
-            // space, so any reader matching it must use the exact same string.
-            elem.SetAttribute("Type", "GetNeworkDiagnosticsCommand ");
+            elem.SetAttribute("Type", "GetNetworkDiagnosticsCommand");
             elem.SetAttribute("Id", Id.ToString(CultureInfo.InvariantCulture.NumberFormat));
             return elem;
         }

@@ -1,7 +1,6 @@
 using System;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase.Security;
-using SELLELIN.valreNo.CommBase.Configurations;
 
 namespace SELLELIN.valreNo.CommBase
 {

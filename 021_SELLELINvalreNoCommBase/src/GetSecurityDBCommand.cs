@@ -2,7 +2,6 @@ using System;
 using SELLELIN.valreNo.CommBase.Security;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase.Commands;
-using SELLELIN.Logging;
 
 namespace SELLELIN.valreNo.CommBase
 {

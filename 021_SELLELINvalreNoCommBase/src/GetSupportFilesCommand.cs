@@ -1,7 +1,6 @@
 using System;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase;
-using SELLELIN.valreNo.CommBase.Configuration;
 using SELLELIN.valreNo.CommBase.DeviceModel;
 
 namespace SELLELIN.valreNo.CommBase

@@ -7,12 +7,6 @@ using log4net;
 
 namespace SELLELIN.valreNo.CommBase
 {
-    public enum PowerMode
-    {
-        UPS,
-        NoBackup
-    }
-
     /// <summary>
     /// Class that contains global settings. This represents the global settings for a single machine
     /// </summary>

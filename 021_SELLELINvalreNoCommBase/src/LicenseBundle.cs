@@ -51,7 +51,7 @@ namespace SELLELIN.valreNo.CommBase
 
         public void Save(string filename, RSACryptoServiceProvider sellelinKey)
         {
-            IXmlDocument doc = new Tools.XmlDocumentImpl();
+            IXmlDocument doc = new SELLELIN.Tools.XmlDocumentImpl();
             doc.AppendChild(Export(doc));
 
             byte[] encryptedData = CryptoUtility.EncryptXML(doc, sellelinKey);

@@ -68,9 +68,9 @@ namespace SELLELIN.valreNo.CommBase
                 {
                     case ELogFileType.RavenSystemLog:
                     case ELogFileType.RavenAuditLog:
-                        return HTTPGet.METHOD;
+                        return (int)HTTPCommandMethod.Get;
                     default:
-                        return HTTPPost.METHOD; 
+                        return (int)HTTPCommandMethod.PostXml; 
                 }
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using log4net;
 using System.IO;
-using System.Windows.Forms;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase.Security;
 

@@ -34,5 +34,10 @@ namespace SELLELIN.valreNo.CommBase
             elem.SetAttribute("Level", Level);
             return elem;
         }
+
+        public override bool CheckPermissions(string username, ISecurityProvider provider, ConfigBase cfg)
+        {
+            return true;
+        }
     }
 }

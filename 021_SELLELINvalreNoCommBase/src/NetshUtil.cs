@@ -1005,7 +1005,7 @@ namespace SELLELIN.valreNo.CommBase
 
 						// The Default NetBIOS value is replaced only on the static path. A DHCP
 						// adapter keeps Default and passes it to SetTcpipNetbios as is.
-						if (newAdapterSettings.NetBT == NetworkAdapterSettings.NetBIOSTCPSetting.Default)
+						if (newAdapterSettings.NetBT == NetworkAdapterSettings.NetBIOSTCPSetting.EnableViaDHCP)
 						{
 							systemLog.Error("Changing invalid NetBIOS setting to Enable");
 							newAdapterSettings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.Enable;

@@ -1,5 +1,4 @@
 using SELLELIN.Tools;
-using SELLELIN.valreNo.CommBase.Configuration;
 using SELLELIN.valreNo.CommBase.DeviceModel;
 
 namespace SELLELIN.valreNo.CommBase

@@ -22,7 +22,7 @@ namespace SELLELIN.valreNo.CommBase
             this.name = name;
         }
 
-        public DeleteChildCommand(Tools.IXmlElement elem)
+        public DeleteChildCommand(SELLELIN.Tools.IXmlElement elem)
             : base(elem)
         {
             name = elem.GetAttribute("Name");
@@ -32,9 +32,9 @@ namespace SELLELIN.valreNo.CommBase
                 throw new ConfigException("Name is required");
         }
 
-        public override Tools.IXmlElement Export(Tools.IXmlDocument doc)
+        public override SELLELIN.Tools.IXmlElement Export(SELLELIN.Tools.IXmlDocument doc)
         {
-            Tools.IXmlElement elem = base.Export(doc);
+            SELLELIN.Tools.IXmlElement elem = base.Export(doc);
             elem.SetAttribute("Name", name);
             return elem;
         }
@@ -53,14 +53,14 @@ namespace SELLELIN.valreNo.CommBase
             config.GetTagDependencyStopEntries(tagInst, this.StopList);
         }
 
-        public DeleteTagInstCommand(Tools.IXmlElement elem)
+        public DeleteTagInstCommand(SELLELIN.Tools.IXmlElement elem)
             : base(elem)
         {
         }
 
-        public override Tools.IXmlElement Export(Tools.IXmlDocument doc)
+        public override SELLELIN.Tools.IXmlElement Export(SELLELIN.Tools.IXmlDocument doc)
         {
-            Tools.IXmlElement elem = base.Export(doc);
+            SELLELIN.Tools.IXmlElement elem = base.Export(doc);
             elem.SetAttribute("Type", "DeleteTagInstCommand");
             return elem;
         }

@@ -20,7 +20,7 @@ namespace SELLELIN.valreNo.CommBase
             this.configVersion = configVersion;
         }
 
-        public UndoCommand(Tools.IXmlElement elem)
+        public UndoCommand(SELLELIN.Tools.IXmlElement elem)
             : base(elem)
         {
             // The version is parsed with the invariant culture to match Export, so the stored
@@ -28,9 +28,9 @@ namespace SELLELIN.valreNo.CommBase
             this.configVersion = Int32.Parse(elem.GetAttribute("ConfigVersion"), CultureInfo.InvariantCulture);
         }
 
-        public override Tools.IXmlElement Export(Tools.IXmlDocument doc)
+        public override SELLELIN.Tools.IXmlElement Export(SELLELIN.Tools.IXmlDocument doc)
         {
-            Tools.IXmlElement elem = base.Export(doc);
+            SELLELIN.Tools.IXmlElement elem = base.Export(doc);
             elem.SetAttribute("Type", "UndoCommand");
             elem.SetAttribute("ConfigVersion", configVersion.ToString(CultureInfo.InvariantCulture.NumberFormat));
             return elem;
@@ -60,14 +60,14 @@ namespace SELLELIN.valreNo.CommBase
         {
         }
 
-        public  ListRestorePointsCommand(Tools.IXmlElement elem)
+        public  ListRestorePointsCommand(SELLELIN.Tools.IXmlElement elem)
             : base(elem)
         {
         }
 
-        public override Tools.IXmlElement Export(Tools.IXmlDocument doc)
+        public override SELLELIN.Tools.IXmlElement Export(SELLELIN.Tools.IXmlDocument doc)
         {
-            Tools.IXmlElement elem = base.Export(doc);
+            SELLELIN.Tools.IXmlElement elem = base.Export(doc);
             elem.SetAttribute("Type", "ListRestorePointsCommand");
             return elem;
         }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using SELLELIN.Logging;
 using SELLELIN.Tools;
 using System.Threading;
-using SELLELIN.valreNo.CommBase.IO;
 using log4net;
 
 namespace SELLELIN.valreNo.CommBase

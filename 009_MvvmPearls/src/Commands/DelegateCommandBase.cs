@@ -39,7 +39,7 @@ namespace MvvmPearls.Commands
             // Set only after OnExecute returns; if it throws, the flag stays unchanged and no
             // completion is raised.
             IsCommandComplete = true;
-            m_completedEvent.Raise(new CommandCompletedEventArgs(this, parameter));
+            m_completedEvent.Raise(this, new CommandCompletedEventArgs(this, parameter));
         }
 
         public bool InvalidateOnCommandRequery
@@ -60,7 +60,7 @@ namespace MvvmPearls.Commands
                             foreach (var h in handlers)
                             {
                                 var handler = (EventHandler)h;
-                                CommandManager.RequerySuggested += handler;
+                                AddRequerySuggested(handler);
                             }
                         }
                         else
@@ -69,7 +69,7 @@ namespace MvvmPearls.Commands
                             foreach (var h in handlers)
                             {
                                 var handler = (EventHandler)h;
-                                CommandManager.RequerySuggested -= handler;
+                                RemoveRequerySuggested(handler);
                             }
                         }
                     }
@@ -86,14 +86,27 @@ namespace MvvmPearls.Commands
                 // requery forwarding is on.
                 m_evaluate += value;
                 if (this.InvalidateOnCommandRequery)
-                    CommandManager.RequerySuggested += value;
+                    AddRequerySuggested(value);
             }
             remove
             {
                 m_evaluate -= value;
                 if (this.InvalidateOnCommandRequery)
-                    CommandManager.RequerySuggested -= value;            
+                    RemoveRequerySuggested(value);
             }
+        }
+
+        // CommandManager (PresentationCore) is touched only in these two methods, so the
+        // methods above also run where PresentationCore cannot be loaded (Mono) while no
+        // handler follows CommandManager's requeries.
+        static void AddRequerySuggested(EventHandler handler)
+        {
+            CommandManager.RequerySuggested += handler;
+        }
+
+        static void RemoveRequerySuggested(EventHandler handler)
+        {
+            CommandManager.RequerySuggested -= handler;
         }
 
         protected abstract bool OnCanExecute(object parameter);

@@ -13,7 +13,6 @@ using MvvmPearls.Utilities;
 using MvvmPearls.Utilities.Reflection;
 using SELLELIN.Tools;
 using MvvmPearls.ViewModels.Behaviors;
-using SELLELIN.Tools.Observables;
 
 namespace MvvmPearls.ViewModels
 {

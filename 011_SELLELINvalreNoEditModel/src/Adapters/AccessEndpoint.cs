@@ -2,7 +2,7 @@ using System;
 using System.Windows.Controls;
 using System.Xml;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.valreNo.EditModel.Util;
+using static SELLELIN.valreNo.EditModel.Util;
 
 namespace SELLELIN.valreNo.EditModel.Adapters {
     /// <summary>

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
-using SELLELIN.valreNo.EditModel.Generic;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.valreNo.EditModel.Util;
+using static SELLELIN.valreNo.EditModel.Util;
 using static SELLELIN.valreNo.EditModel.Adapters.AccessAdapter;
 
 namespace SELLELIN.valreNo.EditModel.Adapters {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SELLELIN.valreNo.EditModel.Schemas;
-using SELLELIN.valreNo.Log;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,9 +1,8 @@
 using SELLELIN.valreNo.EditModel.Adapters;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
 using SELLELIN.valreNo.EditModel.Schemas;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.valreNo.Log;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

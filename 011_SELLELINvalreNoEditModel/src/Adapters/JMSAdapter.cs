@@ -1,8 +1,7 @@
 using System;
-using SELLELIN.valreNo.EditModel.Project;
 using System.Xml;
 using System.Globalization;
-using EditProject = SELLELIN.valreNo.EditModel.Project.Project;
+using EditProject = SELLELIN.valreNo.EditModel.Project;
 
 
 namespace SELLELIN.valreNo.EditModel.Adapters

@@ -1,7 +1,6 @@
 using System;
-using SELLELIN.valreNo.EditModel.Project;
 using System.Xml;
-using EditProject = SELLELIN.valreNo.EditModel.Project.Project;
+using EditProject = SELLELIN.valreNo.EditModel.Project;
 
 
 namespace SELLELIN.valreNo.EditModel.Adapters

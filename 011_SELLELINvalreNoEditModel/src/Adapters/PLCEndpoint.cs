@@ -4,11 +4,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.valreNo.EditModel.Comparison;
-using SELLELIN.valreNo.EditModel.Viewmodel;
-using SELLELIN.valreNo.EditModel.PropertyExplorer;
-using SELLELIN.valreNo.EditModel.PropertyExplorer.ViewModel;
-using SELLELIN.valreNo.EditModel.Templates;
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
 
 namespace SELLELIN.valreNo.EditModel.Adapters

@@ -12,7 +12,6 @@ using NpgsqlTypes;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Schemas;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.valreNo.EditModel.Templates;
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
 
 namespace SELLELIN.valreNo.EditModel.Adapters

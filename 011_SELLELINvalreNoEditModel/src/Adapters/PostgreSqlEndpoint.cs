@@ -4,14 +4,8 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.valreNo.EditModel.Routines;
-using SELLELIN.valreNo.EditModel.Templates;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.EditModel.Schemas;
-using SELLELIN.valreNo.EditModel.Comparison;
-using SELLELIN.valreNo.EditModel.Viewmodel;
-using SELLELIN.valreNo.EditModel.PropertyExplorer;
-using SELLELIN.valreNo.EditModel.PropertyExplorer.ViewModel;
 
 namespace SELLELIN.valreNo.EditModel.Adapters
 {

@@ -21,8 +21,23 @@ namespace SELLELIN.valreNo.EditModel.Comm
         /// </summary>
         public bool IsSystemCommand = false;
 
-        public abstract bool CheckPermissions(string username, Security.ISecurityProvider provider, Config config);
-        public abstract CommandResponse Execute(string username, Config config);
+        /// <summary>
+        /// Events the appliance sends to its clients do not override this; no client may run one,
+        /// so the check refuses.
+        /// </summary>
+        public virtual bool CheckPermissions(string username, Security.ISecurityProvider provider, Config config)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Commands that only the appliance carries out do not override this; run here, they
+        /// answer Failure.
+        /// </summary>
+        public virtual CommandResponse Execute(string username, Config config)
+        {
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
+        }
 
         /// <summary>
         /// These flags are read by CommandHandler after a successful run to decide on notifying

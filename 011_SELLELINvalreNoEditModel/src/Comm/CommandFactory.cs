@@ -137,6 +137,8 @@ namespace SELLELIN.valreNo.EditModel.Comm
                     return new GetLicenseInfoCommand(elem);
                 case "GetLicenseRecordCommand":
                     return new GetLicenseRecordCommand(elem);
+                case "GetMassUpdateableCommand":
+                    return new GetMassUpdateableCommand(elem);
                 case "GetModeCommand":
                     return new GetModeCommand(elem);
                 case "GetModuleStatusCommand":

@@ -2,7 +2,6 @@ using System;
 using System.Security;
 using System.Xml;
 using SELLELIN.valreNo.EditModel.Security;
-using SELLELIN.valreNo.DB;
 
 namespace SELLELIN.valreNo.EditModel.Comm {
     public class DeleteStoreCertCommand : SettingsCommand {

@@ -66,6 +66,12 @@ namespace SELLELIN.valreNo.EditModel.Comm
 			_currentCommands = new Dictionary<int, CommandInfo>();
 		}
 
+		// Without a dispatcher the callbacks run on the read thread.
+		public SslNetCommClient(string ipAddr, int port, ICommandFactory commandFactory, CommCallback unsolicitedCommandCallback, ConnectionLostCallback connectionLostCallback)
+			: this(ipAddr, port, commandFactory, null, unsolicitedCommandCallback, connectionLostCallback)
+		{
+		}
+
 		public bool Connect()
 		{
 			try
@@ -270,7 +276,7 @@ namespace SELLELIN.valreNo.EditModel.Comm
 						{
 							if (_dispatcher != null && !_dispatcher.HasShutdownFinished)
 							{
-								_dispatcher.BeginInvoke(DispatcherPriority.Normal, _unsolicitedCommandCallback, commandResponse);
+								_dispatcher.BeginInvoke(DispatcherPriority.Normal, _unsolicitedCommandCallback, commandResponse, (object)null);
 							}
 							else
 							{

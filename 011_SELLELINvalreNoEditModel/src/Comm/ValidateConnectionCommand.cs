@@ -19,7 +19,7 @@ namespace SELLELIN.valreNo.EditModel.Comm
         public ValidateType ValidateType;
         public SELLELIN.valreNo.EditModel.Adapters.Adapter Adapter;
         public SELLELIN.valreNo.EditModel.Adapters.Endpoint Endpoint;
-        public SELLELIN.valreNo.EditModel.Adapters.Trigger Trigger;
+        public SELLELIN.valreNo.EditModel.Trigger Trigger;
         public SMTPSettings SmtpSettings;
         public FtpSettings FtpSettings;
 

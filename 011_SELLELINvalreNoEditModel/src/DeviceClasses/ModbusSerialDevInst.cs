@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using SELLELIN.valreNo.EditModel.HWModel;
-using SELLELIN.valreNo.EditModel.RockwellLogix5k;
 
 namespace SELLELIN.valreNo.EditModel.DeviceClasses
 {

@@ -5,9 +5,7 @@ using System.Threading;
 using System.Xml;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Configs;
 using SELLELIN.valreNo.EditModel.Security;
-using SELLELIN.valreNo.EditModel.Structures;
 using SELLELIN.valreNo.EditModel.UISchemas;
 
 namespace SELLELIN.valreNo.EditModel.EditCommands

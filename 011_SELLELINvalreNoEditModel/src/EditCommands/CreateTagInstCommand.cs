@@ -1,9 +1,7 @@
 using System;
 using System.Xml;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Configs;
 using SELLELIN.valreNo.EditModel.Security;
-using SELLELIN.valreNo.EditModel.Structures;
 
 namespace SELLELIN.valreNo.EditModel.EditCommands
 {

@@ -61,7 +61,7 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
                 // endpoints, so those are stopped and their message paths cleared.
                 if (newSettings.Name != oldSettings.Name)
                 {
-                    List<MessagePath> endpointMsgPaths = endpoint.GetEndpointMessagePaths(config);
+                    IList<MessagePath> endpointMsgPaths = endpoint.GetEndpointMessagePaths(config);
                     foreach (MessagePath messagePath in endpointMsgPaths)
                     {
                         IEnumerable<KeyValuePair<String, Trigger>> triggers = config.GetMessagePathTriggers(new UIConfigObjectFactory(), "", messagePath.Path, messagePath);

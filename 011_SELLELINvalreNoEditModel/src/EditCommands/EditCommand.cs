@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
-using SELLELIN.valreNo.EditModel.State;
 using SELLELIN.valreNo.EditModel.Comm;
 
 
@@ -88,13 +87,13 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
                 switch (entry.Type)
                 {
                     case StopEntryType.Project:
-                        return (config.Projects[entry.Name].ExtendedData as ProjectStatus).State == (isRunning ? ProjectStatusCodes.Running : ProjectStatusCodes.Stopped);
+                        return (config.Projects[entry.Name].ExtendedData as ProjectStatus).State == (isRunning ? ProjectState.Running : ProjectState.Stopped);
                     case StopEntryType.Endpoint:
-                        return (config.ResolveEndpoint(entry.Name).ExtendedData as EndpointSFQStatus).EndpointStatus.State == (isRunning ? EndpointStatusCodes.Open : EndpointStatusCodes.Closed);
+                        return (config.ResolveEndpoint(entry.Name).ExtendedData as EndpointSFQStatus).EndpointStatus.State == (isRunning ? Adapters.EndpointState.Running : Adapters.EndpointState.Stopped);
                     case StopEntryType.Trigger:
                         Trigger trigger = config.ResolveTrigger(entry.Name);
                         if (trigger != null)
-                            return (trigger.ExtendedData as TriggerStatus).State == (isRunning ? TriggerStatusCodes.Running : TriggerStatusCodes.Stopped);
+                            return (trigger.ExtendedData as TriggerStatus).State == (isRunning ? TriggerState.Running : TriggerState.Stopped);
                         return false;
                     default:
                         return false;

@@ -69,7 +69,7 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
 			// cleared in both directions, because the queue behind them is recreated.
 			if (restartSFQ)
 			{
-				MessagePath[] paths = oldSettings.GetEndpointMessagePaths(config);
+				IList<MessagePath> paths = oldSettings.GetEndpointMessagePaths(config);
 				foreach (MessagePath path in paths)
 				{
 					Dictionary<string, Trigger> triggers = config.GetMessagePathTriggers(

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
+using SELLELIN.Tools;
 
 namespace SELLELIN.valreNo.EditModel.EvriRoUtils
 {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 using SELLELIN.valreNo.EditModel.Exceptions;
 
 namespace SELLELIN.valreNo.EditModel.Functoids

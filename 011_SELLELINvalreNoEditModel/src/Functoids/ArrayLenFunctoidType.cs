@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Config = SELLELIN.valreNo.EditModel.ConfigUtility.Config;
+using Config = SELLELIN.valreNo.EditModel.Config;
 
 namespace SELLELIN.valreNo.EditModel.Functoids
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 
 namespace SELLELIN.valreNo.EditModel.Functoids
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Config = SELLELIN.valreNo.EditModel.ConfigUtility.Config;
+using Config = SELLELIN.valreNo.EditModel.Config;
 
 namespace SELLELIN.valreNo.EditModel.Functoids
 {

@@ -42,7 +42,7 @@ namespace SELLELIN.valreNo.EditModel.Functoids
 
             if (elem.HasAttribute("Password"))
             {
-                Password = EvriRo.Util.PasswordFromBase64(elem.GetAttribute("Password"));
+                Password = Util.PasswordFromBase64(elem.GetAttribute("Password"));
                 if (Password == string.Empty)
                     Password = null;
             }
@@ -76,7 +76,7 @@ namespace SELLELIN.valreNo.EditModel.Functoids
 
             if (!String.IsNullOrEmpty(Password))
             {
-                ret.SetAttribute("Password", EvriRo.Util.PasswordToBase64(Password));
+                ret.SetAttribute("Password", Util.PasswordToBase64(Password));
             }
 
             return ret;

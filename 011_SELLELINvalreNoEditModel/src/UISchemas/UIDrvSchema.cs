@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Xml;
 using log4net;
-using SELLELIN.Logging;
 using System.Linq;
 using SELLELIN.valreNo.EditModel.Schemas;
 using SELLELIN.valreNo.EditModel.EditCommands;

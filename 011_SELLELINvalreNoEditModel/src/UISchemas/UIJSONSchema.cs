@@ -6,7 +6,6 @@ using System.Data;
 using System.Windows;
 
 using log4net;
-using SELLELIN.Logging;
 
 using SELLELIN.valreNo.EditModel.Schemas;
 using SELLELIN.valreNo.EditModel.EditCommands;

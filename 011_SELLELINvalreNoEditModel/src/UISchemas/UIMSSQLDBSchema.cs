@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Windows;
 
 using log4net;
-using SELLELIN.Logging;
 
 using SELLELIN.valreNo.EditModel.Schemas;
 using SELLELIN.valreNo.EditModel.EditCommands;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Data.SqlClient;
 
 using log4net;
-using SELLELIN.Logging;
 
 using SELLELIN.valreNo.EditModel.Schemas;
 using SELLELIN.valreNo.EditModel.EditCommands;

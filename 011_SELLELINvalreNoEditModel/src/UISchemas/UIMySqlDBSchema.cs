@@ -1,5 +1,4 @@
 using MySql.Data.MySqlClient;
-using SELLELIN.Logging;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.Schemas;
 using SELLELIN.valreNo.EditModel.Visitors;

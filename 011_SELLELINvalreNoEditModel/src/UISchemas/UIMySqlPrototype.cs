@@ -1,4 +1,3 @@
-using SELLELIN.Logging;
 using SELLELIN.valreNo.EditModel.Schemas;
 using System.Linq;
 using System.Windows;

@@ -1,5 +1,4 @@
 using Npgsql; 
-using SELLELIN.Logging;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using log4net;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 using SELLELIN.Tools;
 using System.IO;
 using System.Xml;

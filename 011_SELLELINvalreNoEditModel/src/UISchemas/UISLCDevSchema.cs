@@ -1,13 +1,9 @@
 using System;
 using System.Xml;
-using SELLELIN.valreNo.EditModel.Stomp;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
 using SELLELIN.valreNo.EditModel.Visitors;
-using SELLELIN.valreNo.EditModel.unique;
-using SELLELIN.valreNo.EditModel.Adapters.PlugIn2DevAdapters.SLC2100;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Adapters.PlugIn2DevAdapters;
 
 namespace SELLELIN.valreNo.EditModel.UISchemas
 {

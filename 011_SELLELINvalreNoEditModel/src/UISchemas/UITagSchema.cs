@@ -1,5 +1,5 @@
 using System.Globalization;
-using Sv = SELLELIN.valreNo.EditModel.Schemas;
+using Sv = SELLELIN.valreNo.EditModel;
 using System.Xml;
 using System.Collections.Generic;
 using System;
@@ -27,7 +27,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         /// </summary>
         private bool bChildrenRealized = false;
 
-        private Schemas.TagInst tagInst;
+        private TagInst tagInst;
 
         /// <summary>
         ///     A reference to the device schema.
@@ -95,19 +95,19 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             {
                 // The Data setter accepts only MbrTag values, so this is the one kind of entry
                 // that can come from XML.
-                Data = new Schemas.MbrTag(mbrTag);
+                Data = new MbrTag(mbrTag);
             }
 
             XmlElement uiTagInst = (XmlElement)elem.SelectSingleNode("UITagInst");
             if (uiTagInst != null)
             {
-                tagInst = new Schemas.TagInst(uiTagInst);
+                tagInst = new TagInst(uiTagInst);
             }
 
             // Now that TagInst is imported, set the TagInst for the MbrTag (not imported before)
-            if (Data is Schemas.MbrTag)
+            if (Data is MbrTag)
             {
-                (Data as Schemas.MbrTag).TagInst = tagInst;
+                (Data as MbrTag).TagInst = tagInst;
             }
         }
 
@@ -143,7 +143,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         /// <summary>
         ///     The UI Tag instance.
         /// </summary>
-        public Schemas.TagInst TagInst
+        public TagInst TagInst
         {
             get
             {
@@ -186,7 +186,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
                 // Any value that is not an MbrTag is dropped without notice, so Data keeps its
                 // previous value. GetTagInst and the child builders rely on Data always being an
                 // MbrTag.
-                if (value is Schemas.MbrTag)
+                if (value is MbrTag)
                 {
                     base.Data = value;
                 }
@@ -357,13 +357,13 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         /// </summary>
         public void RetrieveWriteableState()
         {
-            if (Data is Schemas.MbrTag)
+            if (Data is MbrTag)
             {
-                Schemas.MbrTag mbrTag = Data as Schemas.MbrTag;
+                MbrTag mbrTag = Data as MbrTag;
 
                 // Writeability is looked up on the device's own tag for this path. If the path
                 // cannot be resolved, both this node and the MbrTag are marked not writeable.
-                Schemas.TagInst tagInst = DevSchema.Device.ResolvePath(mbrTag.Name) as Schemas.TagInst;
+                TagInst tagInst = DevSchema.Device.ResolvePath(mbrTag.Name) as TagInst;
 
                 if (tagInst != null)
                 {
@@ -383,9 +383,9 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         /// </summary>
         /// <param name="config">The configuration containing the device.</param>
         /// <returns>The configured TagInst.</returns>
-        public Schemas.TagInst GetConfiguredTagInst(Config config)
+        public TagInst GetConfiguredTagInst(Config config)
         {
-            return config.ResolvePath((Data as Schemas.MbrTag).Name) as Schemas.TagInst;
+            return config.ResolvePath((Data as MbrTag).Name) as TagInst;
         }
 
         /// <summary>
@@ -408,18 +408,18 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         /// Creates a MbrTag structure from the given TagInst C structure
         /// </summary>
         /// <param name="inst">The TagInst C structure to convert to MbrTag C structure</param>
-        public void CreateMbrTag(Schemas.TagInst inst)
+        public void CreateMbrTag(TagInst inst)
         {
-            Schemas.MbrTag mbrTag = new Schemas.MbrTag(inst);
+            MbrTag mbrTag = new MbrTag(inst);
             Data = mbrTag;
         }
 
         /// <summary>
         /// Returns the TagInst structure for this tag.
         /// </summary>
-        public Schemas.TagInst GetTagInst()
+        public TagInst GetTagInst()
         {
-            return (Data as Schemas.MbrTag).TagInst;
+            return (Data as MbrTag).TagInst;
         }
 
 
@@ -452,9 +452,9 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         /// </summary>
         public void SetSeparators()
         {
-            if (Data is Schemas.MbrTag)
+            if (Data is MbrTag)
             {
-                Schemas.MbrTag mbrTag = Data as Schemas.MbrTag;
+                MbrTag mbrTag = Data as MbrTag;
                 int[] dims = mbrTag.Type.ArrayDims;
                 // Parent and its data may be missing here, so each link is checked before dims are
                 // read.
@@ -502,7 +502,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         {
             // Expands one level lazily: only element 0 or the first struct member is built. Parent
             // must not be null. The rest waits for GenerateSubsequentChildren.
-            Schemas.MbrTag mbrTag = Data as Schemas.MbrTag;
+            MbrTag mbrTag = Data as MbrTag;
 
             // There are no realized children anymore
             bChildrenRealized = false;
@@ -524,7 +524,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             else if (Data.Type.BaseType == Config.BaseType.STRUCT)
             {
                 SetDefaultSort(null);
-                Schemas.StructDef structDef = DevSchema.StructDefs[mbrTag.Type.StructName];
+                StructDef structDef = DevSchema.StructDefs[mbrTag.Type.StructName];
                 if (structDef.StructMbrs.Count > 0)
                 {
                     UITagSchema firstChild = CreateStructChild(structDef.StructMbrs[0], EChildGenerationType.firstChild);
@@ -548,7 +548,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         /// </summary>
         public void GenerateSubsequentChildren()
         {
-            Schemas.MbrTag mbrTag = Data as Schemas.MbrTag;
+            MbrTag mbrTag = Data as MbrTag;
 
             int[] dims = mbrTag.Type.ArrayDims;
             bool isParentArray = ((Parent.Data != null) && (Parent.Data.Type != null) &&
@@ -570,7 +570,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             }
             else if (Data.Type.BaseType == Config.BaseType.STRUCT)
             {
-                Schemas.StructDef structDef = DevSchema.StructDefs[mbrTag.Type.StructName];
+                StructDef structDef = DevSchema.StructDefs[mbrTag.Type.StructName];
 
                 // Also starts at 1 because the first member already exists. Calling this without
                 // GenerateFirstChild would leave member 0 missing.
@@ -590,7 +590,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         /// <param name="name">The name of the child to generate.</param>
         public UITagSchema GenerateChild(string name)
         {
-            Schemas.MbrTag mbrTag = Data as Schemas.MbrTag;
+            MbrTag mbrTag = Data as MbrTag;
 
             int[] dims = mbrTag.Type.ArrayDims;
             bool isParentArray = ((Parent.Data != null) && (Parent.Data.Type != null) &&
@@ -615,8 +615,8 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             }
             else if (Data.Type.BaseType == Config.BaseType.STRUCT)
             {
-                Schemas.StructDef structDef = DevSchema.StructDefs[mbrTag.Type.StructName];
-                foreach (Schemas.StructMbr mbr in structDef.StructMbrs)
+                StructDef structDef = DevSchema.StructDefs[mbrTag.Type.StructName];
+                foreach (StructMbr mbr in structDef.StructMbrs)
                 {
                     if (mbr.Name == name)
                     {
@@ -633,7 +633,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         /// </summary>
         public void InitSeparators()
         {
-            Schemas.MbrTag mbrTag = Data as Schemas.MbrTag;
+            MbrTag mbrTag = Data as MbrTag;
 
             int[] dims = mbrTag.Type.ArrayDims;
             bool isParentArray = ((Parent.Data != null) && (Parent.Data.Type != null) &&
@@ -692,7 +692,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         public UITagSchema CreateArrayChild(int subscript, int[] arrayDims, bool isParentArray,
             EChildGenerationType childGenerationType)
         {
-            Schemas.MbrTag mbrTag = Data as Schemas.MbrTag;
+            MbrTag mbrTag = Data as MbrTag;
 
             // create new child
             int newChildSubscript = subscript;
@@ -704,7 +704,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
                 newChildSubscript = EvriRoUtils.NumericalUtility.decimalToOctal(subscript);
             }
 
-            Schemas.TagInst newChildTagInst = DevSchema.Device.CreateArrayChild(mbrTag, isParentArray,
+            TagInst newChildTagInst = DevSchema.Device.CreateArrayChild(mbrTag, isParentArray,
                 newChildSubscript, DevSchema);
             // The child is named by the converted subscript, so lookups by name must use the
             // device's numbering.
@@ -747,12 +747,12 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         /// <param name="childGenerationType">The child generation type for newly created children within this
         /// child object.</param>
         /// <returns>The new child.</returns>
-        private UITagSchema CreateStructChild(Schemas.StructMbr member, EChildGenerationType childGenerationType)
+        private UITagSchema CreateStructChild(StructMbr member, EChildGenerationType childGenerationType)
         {
-            Schemas.MbrTag mbrTag = Data as Schemas.MbrTag;
+            MbrTag mbrTag = Data as MbrTag;
 
             // create new child
-            Schemas.TagInst newChildTagInst = DevSchema.Device.CreateStructChild(mbrTag, member, DevSchema);
+            TagInst newChildTagInst = DevSchema.Device.CreateStructChild(mbrTag, member, DevSchema);
             UITagSchema newChild = CreateChild(member.Name) as UITagSchema;
             newChild.tagInst = newChildTagInst;
             if (tagInst != null)

@@ -181,7 +181,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         /// <returns>The new runtime schema.</returns>
         protected override Schema GenerateRuntimeSchema()
         {
-            return new Schemas.XMLSchema(Name);
+            return new XMLSchema(Name);
         }
 
         /// <summary>

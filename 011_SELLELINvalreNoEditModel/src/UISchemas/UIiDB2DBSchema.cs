@@ -7,7 +7,6 @@ using ParameterDirection = System.Data.ParameterDirection;
 using System.Linq;
 
 using log4net;
-using SELLELIN.Logging;
 
 using SELLELIN.valreNo.EditModel.Schemas;
 using SELLELIN.valreNo.EditModel.EditCommands;

@@ -2,7 +2,6 @@ using System.Xml;
 using System.Windows;
 
 using log4net;
-using SELLELIN.Logging;
 
 using SELLELIN.valreNo.EditModel.Schemas;
 using SELLELIN.valreNo.EditModel.EditCommands;

@@ -1,11 +1,4 @@
 using SELLELIN.valreNo.EditModel.DeviceClasses;
-using SELLELIN.valreNo.EditModel.DeviceClasses.BACnetClasses;
-using SELLELIN.valreNo.EditModel.DeviceClasses.DNPClasses;
-using SELLELIN.valreNo.EditModel.DeviceClasses.MTConnectClasses;
-using SELLELIN.valreNo.EditModel.DeviceClasses.ModbusClasses;
-using SELLELIN.valreNo.EditModel.DeviceClasses.OPCDAClasses;
-using SELLELIN.valreNo.EditModel.DeviceClasses.RestAPIClasses;
-using SELLELIN.valreNo.EditModel.DeviceClasses.UAClasses;
 
 namespace SELLELIN.valreNo.EditModel.Visitors
 {

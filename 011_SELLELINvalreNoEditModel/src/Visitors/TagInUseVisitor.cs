@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using SELLELIN.valreNo.EditModel.Adapters;
-using SELLELIN.valreNo.EditModel.Maps;
 
 
 namespace SELLELIN.valreNo.EditModel.Visitors

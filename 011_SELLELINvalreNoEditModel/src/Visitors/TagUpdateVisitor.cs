@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.EditCommands;
-using SELLELIN.valreNo.EditModel.Maps;
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
 
 using log4net;

@@ -1,5 +1,4 @@
 using SELLELIN.valreNo.EditModel.Adapters;
-using SELLELIN.valreNo.EditModel.Maps;
 using SELLELIN.valreNo.EditModel.UISchemas;
 
 

@@ -330,6 +330,33 @@ namespace SELLELIN.Tools
             }
         }
 
+        /// <summary>
+        /// Gives the item after item in next; false when there is none.
+        /// </summary>
+        public delegate bool TryGetNext<T>(T item, out T next);
+
+        /// <summary>
+        /// Yields item and then each next item while GetNext gives one.
+        /// </summary>
+        public static IEnumerable<T> RecursiveTraverse<T>(T item, TryGetNext<T> GetNext)
+        {
+            yield return item;
+            T next;
+            while (GetNext(item, out next))
+            {
+                yield return next;
+                item = next;
+            }
+        }
+
+        /// <summary>
+        /// A sequence holding only item.
+        /// </summary>
+        public static IEnumerable<T> MakeEnum<T>(this T item)
+        {
+            yield return item;
+        }
+
         public static IEnumerable<T> RecursiveTraverse<T>(T item, Func<T, T> GetNext)
         {
             // Stops on null or on a node that returns itself. The check compares only with the

@@ -152,6 +152,11 @@ namespace SELLELIN.Tools
         /// <param name="predicate">The predicate to evaluate to determine
         /// if an item should be removed</param>
         /// <returns>Whether the item was found or not</returns>
+        public static bool RemoveFirst<T>(this IList<T> list)
+        {
+            return list.RemoveFirst(item => true);
+        }
+
         public static bool RemoveFirst<T>(this IList<T> list, Func<T, bool> predicate)
         {
             for (int i = 0; i < list.Count; i++)

@@ -27,6 +27,19 @@ namespace SELLELIN.Tools
 			return CompareAddresses(0, ipb, lowb, highb);
 		}
 
+		/// <summary>
+		/// False for an address of all zero bytes (0.0.0.0), which names no target.
+		/// </summary>
+		public static bool ValidateIPBytes(byte[] bytes)
+		{
+			foreach (byte b in bytes)
+			{
+				if (b != 0)
+					return true;
+			}
+			return false;
+		}
+
 		#endregion
 
 		#region Private

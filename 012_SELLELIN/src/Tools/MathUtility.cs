@@ -201,5 +201,44 @@ namespace SELLELIN.Tools
 			// throws OverflowException outside the int range.
 			return Convert.ToInt32(Math.Round(val));
 		}
+
+		/// <summary>
+		/// The value kept within [min, max].
+		/// </summary>
+		public static T Constrain<T>(T value, T min, T max) where T : IComparable<T>
+		{
+			if (value.CompareTo(min) < 0)
+				return min;
+			if (value.CompareTo(max) > 0)
+				return max;
+			return value;
+		}
+
+		/// <summary>
+		/// Maps value from the range [fromLow, fromHigh] onto [toLow, toHigh] linearly; an empty
+		/// source range gives toLow.
+		/// </summary>
+		public static double Translate(double value, double fromLow, double fromHigh, double toLow, double toHigh)
+		{
+			if (fromHigh == fromLow)
+				return toLow;
+			return toLow + (value - fromLow) * (toHigh - toLow) / (fromHigh - fromLow);
+		}
+
+		public static double ToRadians(double degrees)
+		{
+			return degrees * Math.PI / 180.0;
+		}
+	}
+
+	/// <summary>
+	/// Extension forms of MathUtility's conversions.
+	/// </summary>
+	public static class MathExtensions
+	{
+		public static int RoundToInt(this double val)
+		{
+			return MathUtility.RoundToInt(val);
+		}
 	}
 }

@@ -14,6 +14,14 @@ namespace SELLELIN.Tools
             // Area of the size; with Width 3 and Height 4 this gives 12.
             return sz.Width * sz.Height;
         }
+
+        /// <summary>
+        /// The size with each dimension cut down to the limit's.
+        /// </summary>
+        public static Size ConstrainWithin(this Size sz, Size limits)
+        {
+            return new Size(System.Math.Min(sz.Width, limits.Width), System.Math.Min(sz.Height, limits.Height));
+        }
     }
 
 }

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using MvvmPearls.Commanding;
 using MvvmPearls.Metadata;
 using MvvmPearls.ViewModels;
 using MvvmPearls.ViewModels.Behaviors;

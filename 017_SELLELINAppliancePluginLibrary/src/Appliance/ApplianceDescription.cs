@@ -4,7 +4,6 @@ using SELLELIN.valreNo.CommBase;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;
-using SELLELIN.Tools.Extensions;
 using System.Xml.XPath;
 
 namespace SELLELIN.AppliancePluginLibrary.Appliance

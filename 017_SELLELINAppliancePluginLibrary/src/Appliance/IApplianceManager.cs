@@ -7,7 +7,6 @@ using SELLELIN.AppliancePluginLibrary.Plugin;
 using SELLELIN.Tools;
 using SELLELIN.Tools.DataStructures;
 using SELLELIN.Tools.Tasking;
-using SELLELIN.Tools.TimingNamespace;
 
 
 namespace SELLELIN.AppliancePluginLibrary.Appliance

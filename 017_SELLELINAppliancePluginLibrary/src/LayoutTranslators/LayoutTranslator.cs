@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows;
-using SELLELIN.UiInterfaces;
 
 namespace SELLELIN.AppliancePluginLibrary.LayoutTranslators {
     /// <summary>

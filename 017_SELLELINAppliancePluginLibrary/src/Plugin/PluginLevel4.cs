@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using SELLELIN.AppliancePluginLibrary.AdminComponents;
 using SELLELIN.AppliancePluginLibrary.Navigation;
-using SELLELIN.Configuration;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.AppliancePluginLibrary.Plugin;
-using SELLELIN.Tools.Extensions;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using System.Windows;
 using MvvmPearls.Utilities;
@@ -16,7 +14,6 @@ using System.ComponentModel;
 using MvvmPearls.ViewModels;
 using System.Diagnostics.CodeAnalysis;
 using MvvmPearls.Metadata;
-using MvvmPearls.Windows;
 
 namespace SELLELIN.AppliancePluginLibrary.Plugin
 {

@@ -9,7 +9,9 @@ namespace SELLELIN.Tools.ProgressNamespace
 		public enum ProgressReportMethod
 		{
 			Percent,
-			Duration
+			Duration,
+			// Paced by duration: the caller has no real progress to report.
+			Indeterminate = Duration
 		}
 
 		private Timer m_timer;

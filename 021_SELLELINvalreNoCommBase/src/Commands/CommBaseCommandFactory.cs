@@ -1,12 +1,8 @@
 using System;
 using SELLELIN.Tools;
-using SELLELIN.Logging;
-using SELLELIN.Net;
 using SELLELIN.valreNo.CommBase.Security;
-using SELLELIN.valreNo.CommBase.IO;
 using SELLELIN.valreNo.CommBase.Commands;
 using SELLELIN.valreNo.CommBase.Commands.Files;
-using SELLELIN.Utilities;
 using SELLELIN.valreNo.CommBase.DeviceModel;
 using SELLELIN.valreNo.CommBase.Commands.System;
 

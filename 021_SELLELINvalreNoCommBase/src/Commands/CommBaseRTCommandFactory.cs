@@ -18,7 +18,7 @@ namespace SELLELIN.valreNo.CommBase.Commands
 
         public CommBaseRTCommandFactory(DeviceModel.IDeviceConfigObjectFactory factory) : base(factory) { }
 
-        public override Command CreateCommand(Tools.IXmlElement elem, CommandFactorySet commandFactories)
+        public override Command CreateCommand(SELLELIN.Tools.IXmlElement elem, CommandFactorySet commandFactories)
         {
             string type = elem.GetAttribute("Type");
 

@@ -5,7 +5,6 @@ using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.valreNo.CommBase.Commands;
 using SELLELIN.valreNo.CommBase.DeviceModel;
-using SELLELIN.valreNo.CommBase.Commands.Config;
 using SELLELIN.valreNo.CommBase.Security;
 
 namespace SELLELIN.valreNo.CommBase.DeviceClasses

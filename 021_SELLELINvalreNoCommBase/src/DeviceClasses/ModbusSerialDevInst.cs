@@ -182,7 +182,7 @@ namespace SELLELIN.valreNo.CommBase.DeviceClasses
 			// outside a rack.
 			moduleTypes[0].networkAddressPrefix = "Node.";
 			moduleTypes[0].networkAddressText = "Node Number";
-			moduleTypes[0].moduleType = (int)HWObject.EDeviceType.MODBUS_NODE;
+			moduleTypes[0].moduleType = (int)ModuleType.Node;
 			moduleTypes[0].moduleName = "Modbus Node";
 			
 			return moduleTypes;

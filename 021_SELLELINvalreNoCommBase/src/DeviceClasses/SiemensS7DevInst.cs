@@ -1,13 +1,6 @@
 using System;
-using SELLELIN.Logging;
-using SELLELIN.Net;
-using SELLELIN.valreNo.CommBase.COMM;
 using SELLELIN.valreNo.CommBase.DeviceClasses;
 using SELLELIN.valreNo.CommBase.DeviceModel;
-using SELLELIN.valreNo.CommBase.Units;
-using SELLELIN.Tools.ExtensionMethods;
-using SELLELIN.valreNo.CommBase.COMM.GOOSE;
-using SELLELIN.Utilities;
 using SELLELIN.Tools;
 using System.Globalization;
 

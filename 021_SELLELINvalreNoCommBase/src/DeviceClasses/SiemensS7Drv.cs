@@ -2,7 +2,6 @@ using System;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase.HWModel;
 using SELLELIN.valreNo.CommBase.DeviceModel;
-using SELLELIN.valreNo.CommBase.Utility;
 
 namespace SELLELIN.valreNo.CommBase.DeviceClasses
 {

@@ -16,7 +16,7 @@ namespace SELLELIN.valreNo.CommBase.DeviceModel
         /// </summary>
         void SendCommandAsync(Command cmd, CommCallback callback, bool useDispatcher);
         bool HasCommClient();
-        void DownloadXmlFileAsync(FileDetails fd, Action<Tools.IXmlDocument, object> callback);
+        void DownloadXmlFileAsync(FileDetails fd, Action<SELLELIN.Tools.IXmlDocument, object> callback);
         ConfigBase GetConfig();
         void InsertSerialPort(DevInst port);
     }

@@ -1,6 +1,5 @@
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase.DeviceModel;
-using SELLELIN.valreNo.CommBase.SettingsModel;
 
 namespace SELLELIN.valreNo.CommBase.HWModel
 {

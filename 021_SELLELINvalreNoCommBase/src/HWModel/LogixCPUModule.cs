@@ -1,7 +1,5 @@
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase.DeviceModel;
-using SELLELIN.valreNo.CommBase.DeviceModel.Alarms;
-using SELLELIN.valreNo.CommBase.DeviceModel.IO;
 
 namespace SELLELIN.valreNo.CommBase.HWModel
 {

@@ -310,15 +310,15 @@ namespace SELLELIN.valreNo.CommBase.HWModel
 					subModuleInfo[i].networkAddressPrefix = "Slot.";
 					subModuleInfo[i].networkAddressText = "Slot Number";
 				}
-				subModuleInfo[0].moduleType = (int)IDCClx.ModuleType.BPIB;
+				subModuleInfo[0].moduleType = (int)CLXBPDevInst.EModuleFamily.LogixSlotEthernetBridge;
 				subModuleInfo[0].moduleName = "Logix EtherNet/IP Bridge";
-				subModuleInfo[1].moduleType = (int)IDCClx.ModuleType.BPBR;
+				subModuleInfo[1].moduleType = (int)CLXBPDevInst.EModuleFamily.LogixSlotDHRIOBridge;
 				subModuleInfo[1].moduleName = "Logix DHRIO Bridge";
-				subModuleInfo[2].moduleType = (int)IDCClx.ModuleType.BPDH;
+				subModuleInfo[2].moduleType = (int)CLXBPDevInst.EModuleFamily.LogixSlotDH485Bridge;
 				subModuleInfo[2].moduleName = "Logix DH485 Bridge";
-				subModuleInfo[3].moduleType = (int)IDCClx.ModuleType.BPCN;
+				subModuleInfo[3].moduleType = (int)CLXBPDevInst.EModuleFamily.LogixSlotControlNetBridge;
 				subModuleInfo[3].moduleName = "Logix ControlNet Bridge";
-				subModuleInfo[4].moduleType = (int)IDCClx.ModuleType.CLX;
+				subModuleInfo[4].moduleType = (int)CLXBPDevInst.EModuleFamily.LogixCPU;
 				subModuleInfo[4].moduleName = "ControlLogix";
 			}
 			else
@@ -345,9 +345,9 @@ namespace SELLELIN.valreNo.CommBase.HWModel
 					subModuleInfo[i].networkAddressPrefix = "Slot.";
 					subModuleInfo[i].networkAddressText = "Slot Number";
 				}
-				subModuleInfo[0].moduleType = (int)IDCClx.ModuleType.BPIB;
+				subModuleInfo[0].moduleType = (int)CLXBPDevInst.EModuleFamily.LogixSlotEthernetBridge;
 				subModuleInfo[0].moduleName = "Logix EtherNet/IP Bridge";
-				subModuleInfo[1].moduleType = (int)IDCClx.ModuleType.CLX;
+				subModuleInfo[1].moduleType = (int)CLXBPDevInst.EModuleFamily.LogixCPU;
 				subModuleInfo[1].moduleName = "ControlLogix";
 			}
 			else

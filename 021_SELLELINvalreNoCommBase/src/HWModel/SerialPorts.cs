@@ -1,6 +1,5 @@
 using System.IO.Ports;
 using SELLELIN.valreNo.CommBase.DeviceModel;
-using SELLELIN.valreNo.CommBase.OIP.SharedUIs;
 using SELLELIN.Tools;
 
 namespace SELLELIN.valreNo.CommBase.HWModel

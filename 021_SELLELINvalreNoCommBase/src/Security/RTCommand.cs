@@ -4,7 +4,6 @@ using System.Web;
 using System.Security.Principal;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase.DeviceModel;
-using SELLELIN.valreNo.CommBase.DeviceModel.IO;
 using SELLELIN.valreNo.CommBase.Security;
 using SELLELIN.valreNo.CommBase.HWModel;
 
@@ -125,8 +124,8 @@ namespace SELLELIN.valreNo.CommBase
         public override int WillRequireRestart(ConfigBase config)
         {
             if (AllowRestart)
-                return (int)RestartResponse.RESTART_ACTION.RESTART_RUNTIME;
-            return (int)RestartResponse.RESTART_ACTION.NONE;
+                return (int)RestartType.RestartRuntime;
+            return (int)RestartType.None;
         }
 
         public InstallLicenseCommand(byte[] licenseData, bool startGracePeriod, bool allowRestart)
@@ -187,7 +186,7 @@ namespace SELLELIN.valreNo.CommBase
 
         public override int HTTPMethod
         {
-            get { return (int)SELLELIN.valreNo.CommBase.WebClient.HTTPCommand.HTTPMethod.PUT; }
+            get { return (int)HTTPCommandMethod.Put; }
         }
 
         /// <summary>
@@ -242,7 +241,7 @@ namespace SELLELIN.valreNo.CommBase
 
         public override int HTTPMethod
         {
-            get { return (int)RestClient.RestMethod.GET; }
+            get { return (int)HTTPCommandMethod.Get; }
         }
 
         /// <summary>

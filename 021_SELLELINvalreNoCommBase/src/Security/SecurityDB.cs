@@ -365,7 +365,7 @@ namespace SELLELIN.valreNo.CommBase.Security
 		{
 			// Initial Groups
 			Role defaultRole = new Role("Administrators", "Administrators");
-			defaultRole.Permissions.Add("AppAmin");
+			defaultRole.Permissions.Add("AppAdmin");
 			defaultRole.Permissions.Add("ITAdmin");
 			defaultRole.Permissions.Add("Run");
 			defaultRole.Permissions.Add("Edit");
@@ -418,7 +418,7 @@ namespace SELLELIN.valreNo.CommBase.Security
 				{
 					// Initial Groups
 					Role administratorsRole = new Role(keyVal.Value, keyVal.Value);
-					administratorsRole.Permissions.Add("AppAmin");
+					administratorsRole.Permissions.Add("AppAdmin");
 					administratorsRole.Permissions.Add("ITAdmin");
 					administratorsRole.Permissions.Add("Run");
 					administratorsRole.Permissions.Add("Edit");

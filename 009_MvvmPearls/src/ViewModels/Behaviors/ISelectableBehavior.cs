@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using SELLELIN.Tools;
 
 namespace MvvmPearls.ViewModels.Behaviors
 {

@@ -7,11 +7,26 @@ namespace SELLELIN.Tools.DataStructures
     /// </summary>
     public class StatusResult
     {
+        // The callers name the same outcome several ways; the other names are aliases.
         public enum Type
         {
             Successful,
             Cancelled,
-            Error
+            Error,
+            Warning,
+            Info,
+            Success = Successful,
+            SUCCESSFUL = Successful,
+            SUCCESS = Successful,
+            OK = Successful,
+            Normal = Successful,
+            CANCELLED = Cancelled,
+            Canceled = Cancelled,
+            FAILED = Error,
+            Failure = Error,
+            FAILURE = Error,
+            ERROR = Error,
+            Information = Info
         }
 
         public static readonly StatusResult Success = new StatusResult(Type.Successful, "Successful");

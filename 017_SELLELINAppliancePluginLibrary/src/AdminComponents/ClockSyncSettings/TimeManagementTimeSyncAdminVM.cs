@@ -15,7 +15,6 @@ using System.Windows.Threading;
 using MvvmPearls.ViewModels;
 using MvvmPearls.Metadata;
 using MvvmPearls.Threading;
-using MvvmPearls.Bindings;
 using MvvmPearls.Controls;
 
 using SELLELIN;

@@ -2,7 +2,6 @@ using System;
 
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase;
-using SELLELIN.AppliancePluginLibrary.HelpNamespaces;
 
 namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Commands
 {

@@ -1,5 +1,4 @@
 using SELLELIN.AppliancePluginLibrary.Appliance;
-using SELLELIN.AppliancePluginLibrary.UI;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase;
 

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using SELLELIN.AppliancePluginLibrary.Appliance;
-using SELLELIN.AppliancePluginLibrary.Commands;
 using SELLELIN.AppliancePluginLibrary.Exceptions;
 using SELLELIN.Tools;
 using SELLELIN.Tools.DataStructures;
@@ -17,12 +16,9 @@ using UITools.Utilities;
 using SELLELIN.AppliancePluginLibrary.AdminComponents.Controls;
 using SELLELIN.AppliancePluginLibrary.AdminComponents.Commands;
 using MvvmPearls.Utilities;
-using SELLELIN.AppliancePluginLibrary.Lockers;
 using MvvmPearls.ViewModels;
 using MvvmPearls.Threading;
 using MvvmPearls.Metadata;
-using SELLELIN.Tools.Logging;
-using SELLELIN.AppliancePluginLibrary.AdminComponents.Progress;
 
 namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Licensing
 {

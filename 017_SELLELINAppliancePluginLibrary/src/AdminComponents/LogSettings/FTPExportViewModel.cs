@@ -5,7 +5,6 @@ using MvvmPearls.ViewModels;
 using MvvmPearls.Metadata;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase;
-using SELLELIN.Tools.Diagnostics;
 using SELLELIN.AppliancePluginLibrary;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.AppliancePluginLibrary.Overlays;

@@ -15,7 +15,6 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.LogSettings
 {
     using MvvmPearls.Threading;
     using SELLELIN.Tools.ValidationRules;
-    using SELLELIN.Tools.Threading;
     using SELLELIN.valreNo.CommBase;
     /// <summary>
     /// The log settings screen and its view model are created once per component. The same view

@@ -1,6 +1,5 @@
 using MvvmPearls.Metadata;
 using MvvmPearls.ViewModels;
-using SELLELIN.AppliancePluginLibrary.AdminComponents.Models;
 using SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.AppliancePluginLibrary.LayoutTranslators;

@@ -6,12 +6,10 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using MvvmPearls.Utilities;
-using SELLELIN.AppliancePluginLibrary.Resources;
 using SELLELIN.Tools;
 using SELLELIN.Tools.ValidationRules;
 using SELLELIN.Tools.ViewModels;
 using SELLELIN.valreNo.CommBase;
-using SELLELIN.valreNo.Services;
 
 #endregion
 

@@ -8,7 +8,6 @@ using MvvmPearls.ViewModels;
 using MvvmPearls.Metadata;
 using MvvmPearls.Threading;
 using System.ComponentModel;
-using SELLELIN.Tools.SuperBinding;
 
 namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespace
 {

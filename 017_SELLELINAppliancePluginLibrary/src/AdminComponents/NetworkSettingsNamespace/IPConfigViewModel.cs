@@ -2,9 +2,7 @@ using MvvmPearls.Metadata;
 using MvvmPearls.ViewModels;
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.Tools;
-using MvvmPearls.Controls.Generic.Diagnostics;
 using System.Windows.Controls;
-using SELLELIN.Tools.ComponentModel;
 
 namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespace
 {

@@ -1,7 +1,6 @@
 using MvvmPearls.Utilities;
 using SELLELIN.Tools.ValidationRules;
 using SELLELIN.Tools.ViewModels;
-using SELLELIN.Tools.ViewModels.Metadata;
 using SELLELIN.valreNo.CommBase;
 using MvvmPearls.Commands;
 using System.Windows.Input;

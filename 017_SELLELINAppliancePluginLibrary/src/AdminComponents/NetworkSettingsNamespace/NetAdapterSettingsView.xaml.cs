@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SELLELIN.AppliancePluginLibrary.Admin;
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.Tools;
 

@@ -9,15 +9,11 @@ using System.Windows.Input;
 using SELLELIN;
 using SELLELIN.Tools;
 using SELLELIN.Tools.DataStructures;
-using SELLELIN.Tools.Helpers;
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.Tools.Services;
 using SELLELIN.Tools.Tasking;
-using SELLELIN.Tools.WPF;
 
-using SELLELIN.AppliancePluginLibrary.Datasource;
 using SELLELIN.AppliancePluginLibrary.Overlays;
-using SELLELIN.AppliancePluginLibrary.CommandFramework;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 
 using MvvmPearls;

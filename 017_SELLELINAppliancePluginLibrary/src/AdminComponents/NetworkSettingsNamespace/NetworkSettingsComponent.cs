@@ -8,17 +8,11 @@ using MvvmPearls.Metadata;
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.valreNo.CommBase.Security;
 using SELLELIN.Tools;
-using SELLELIN.Tools.Extensions;
 using SELLELIN.AppliancePluginLibrary.Plugin;
 using SELLELIN.AppliancePluginLibrary.Appliance;
-using SELLELIN.AppliancePluginLibrary.Operations;
 using SELLELIN.AppliancePluginLibrary.Navigation;
-using SELLELIN.AppliancePluginLibrary.SmartViews;
-using SELLELIN.Configuration;
 using SELLELIN.AppliancePluginLibrary;
 using MvvmPearls.Utilities;
-using SELLELIN.valreNo.CommBase.Errors;
-using MvvmPearls.Windows;
 
 namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespace
 {

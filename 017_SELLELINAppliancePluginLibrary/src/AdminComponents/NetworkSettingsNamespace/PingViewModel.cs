@@ -1,11 +1,8 @@
 using System;
 using System.ComponentModel;
 using MvvmPearls.Metadata;
-using SELLELIN.Tools.Validation;
 using SELLELIN.Tools.ViewModels;
 using SELLELIN.valreNo.CommBase;
-using SELLELIN.valreNo.CommBase.Serializers;
-using SELLELIN.AppliancePluginLibrary.Devices;
 
 
 namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespace

@@ -1,11 +1,9 @@
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.Tools.ViewModels;
-using SELLELIN.Tools.Logging;
 using SELLELIN.Tools;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using System.Windows.Data;
 
-using ATMHTTPTools;
 using System.Net.NetworkInformation;
 
 using System.Windows.Controls;

@@ -1,11 +1,8 @@
 using System.Linq;
-using SELLELIN.AppliancePluginLibrary.Conditions;
 using SELLELIN.AppliancePluginLibrary.Overlays;
 using SELLELIN.Tools;
 using System.Collections.Generic;
 using SELLELIN.Tools.ViewModels;
-using SELLELIN.Tools.ViewModels.EnumerableConverters;
-using SELLELIN.Tools.ViewModels.EnumerableConverters.Converters;
 using SELLELIN.valreNo.CommBase;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -14,7 +11,6 @@ using MvvmPearls.Utilities;
 using MvvmPearls.ViewModels;
 using MvvmPearls.ViewModels.Behaviors;
 using SELLELIN.AppliancePluginLibrary.Appliance;
-using SELLELIN.Tools.ViewModels.Behaviors;
 
 namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles
 {

@@ -15,8 +15,6 @@ using SELLELIN.Tools.Tasking;
 using SELLELIN.AppliancePluginLibrary.Overlays;
 using MvvmPearls.Metadata;
 using MvvmPearls.Commands;
-using MvvmPearls.Common;
-using MvvmPearls.ViewModels.Behaviors.Validators;
 using SELLELIN.AppliancePluginLibrary.Utilities;
 using MvvmPearls.Utilities;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using SELLELIN.Tools.HelpInterface;
 
 namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles
 {

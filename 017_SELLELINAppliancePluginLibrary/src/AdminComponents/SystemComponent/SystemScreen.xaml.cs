@@ -4,21 +4,12 @@ using System.Windows.Input;
 
 
 using SELLELIN;
-using SELLELIN.Tools.Helpers;
 using SELLELIN.Tools.Services;
-using SELLELIN.Tools.Environment32;
-using SELLELIN.Tools.BackupRestore;
 using SELLELIN.Tools.DataStructures;
-using SELLELIN.Tools.WPF;
-using SELLELIN.Tools.BackupRestore.ApplicationType;
 using SELLELIN.valreNo.CommBase;
 
-using SELLELIN.AppliancePluginLibrary.CommandFramework;
-using SELLELIN.AppliancePluginLibrary.Datasource;
-using SELLELIN.AppliancePluginLibrary.Helpers;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.AppliancePluginLibrary.Overlays;
-using SELLELIN.AppliancePluginLibrary.ConfigFileMigration;
 
 namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
 {

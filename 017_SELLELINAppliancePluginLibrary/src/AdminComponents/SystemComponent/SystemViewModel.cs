@@ -6,9 +6,7 @@ using MvvmPearls.Metadata;
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.Tools;
 using SELLELIN.Tools.DataStructures;
-using SELLELIN.Tools.ObjectModel;
 using SELLELIN.Tools.Tasking;
-using SELLELIN.Tools.Utility;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.AppliancePluginLibrary.AdminComponents.Controls;
 

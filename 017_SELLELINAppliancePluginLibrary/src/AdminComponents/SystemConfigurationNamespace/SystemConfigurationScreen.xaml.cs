@@ -6,7 +6,6 @@ using SELLELIN.AppliancePluginLibrary.Appliance;
 namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemConfigurationNamespace
 {
     using SELLELIN.Tools.ValidationRules;
-    using SELLELIN.AppliancePluginLibrary.UIControls;
 
     /// <summary>
     /// Interaction logic for SystemConfigurationScreen.xaml

@@ -3,11 +3,8 @@ using MvvmPearls.ViewModels;
 using MvvmPearls.Metadata;
 using MvvmPearls.Interactivity;
 
-using SELLELIN.Ldi.Application;
-using SELLELIN.Ldi.Types;
 using SELLELIN.Tools;
 using SELLELIN.Tools.DataStructures;
-using SELLELIN.Tools.Parameters;
 using SELLELIN.Tools.Services;
 using SELLELIN.Tools.Tasking;
 using SELLELIN.Tools.ValidationRules;
@@ -22,8 +19,6 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemConfigurationNam
     using MvvmPearls.Metadata;
 
     using SELLELIN.AppliancePluginLibrary.Appliance;
-    using SELLELIN.AppliancePluginLibrary.UIControls;
-    using SELLELIN.Tools.Parameters;
     using SELLELIN.Tools.Services;
     using SELLELIN.Tools.Tasking;
     using SELLELIN.Tools.ViewModels;

@@ -1,11 +1,8 @@
-using MvvmPearls.TransactionHandling;
 using SELLELIN.AppliancePluginLibrary.AdminComponents.Controls;
-using SELLELIN.AppliancePluginLibrary.AdminComponents.Exceptions;
 using SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.Tools;
 using SELLELIN.Tools.DataStructures;
-using SELLELIN.Tools.File;
 using SELLELIN.Tools.ProgressNamespace;
 using SELLELIN.Tools.Tasking;
 using SELLELIN.valreNo.CommBase;

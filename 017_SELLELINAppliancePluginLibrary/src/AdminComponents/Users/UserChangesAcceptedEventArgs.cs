@@ -2,11 +2,7 @@ using System;
 
 using System.Collections.Generic;
 using SELLELIN.AppliancePluginLibrary.Appliance;
-using SELLELIN.AppliancePluginLibrary.Dialogs;
 using SELLELIN.Tools;
-using SELLELIN.Tools.UndoRedo;
-using SELLELIN.Tools.WPF;
-using SELLELIN.UITools;
 using SELLELIN.valreNo.CommBase.Security;
 using SELLELIN.AppliancePluginLibrary.AdminComponents.Users;
 using System.Collections;

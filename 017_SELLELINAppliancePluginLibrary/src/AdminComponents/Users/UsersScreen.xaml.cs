@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using SELLELIN.Tools.Parameters;
 using SELLELIN.Tools.ValidationRules;
 using SELLELIN.Tools.Services;
 

@@ -1,4 +1,3 @@
-using SELLELIN.StatusComponents.LogViewer;
 using System;
 using System.Text.RegularExpressions;
 

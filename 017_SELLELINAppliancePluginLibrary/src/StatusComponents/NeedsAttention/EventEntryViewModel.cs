@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SELLELIN.AppliancePluginLibrary.Appliance;
-using SELLELIN.AppliancePluginLibrary.Services;
 using SELLELIN.Tools;
 using SELLELIN.Tools.DataStructures;
 using SELLELIN.Tools.Tasking;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using SELLELIN.UiInterfaces;
 
 namespace SELLELIN.AppliancePluginLibrary.StatusComponents.NeedsAttention {
     /// <summary>

@@ -1,6 +1,5 @@
 using SELLELIN.AppliancePluginLibrary.AdminComponents.Commands;
 using SELLELIN.AppliancePluginLibrary.Appliance;
-using SELLELIN.AppliancePluginLibrary.Log;
 using SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer.LogInstances;
 using SELLELIN.Tools;
 using System.Windows;

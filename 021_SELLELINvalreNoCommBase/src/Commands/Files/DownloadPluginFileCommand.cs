@@ -1,6 +1,5 @@
 using System;
 
-using SELLELIN.Runtime.Appliances;
 using SELLELIN.Tools;
 
 namespace SELLELIN.valreNo.CommBase.Commands.Files
@@ -23,7 +22,7 @@ namespace SELLELIN.valreNo.CommBase.Commands.Files
 
         public override int HTTPMethod
         {
-            get { return HTTPUtility.POST_METHOD; }
+            get { return (int)HTTPCommandMethod.PostXml; }
         }
 
         /// <summary>

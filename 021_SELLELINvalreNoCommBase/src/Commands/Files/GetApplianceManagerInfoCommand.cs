@@ -1,8 +1,8 @@
 namespace SELLELIN.valreNo.CommBase.Commands.Files
 {
-	using System;
-	using System.IO;
-	using System.Web.Script.Serialization;
+	using global::System;
+	using global::System.IO;
+	using global::System.Web.Script.Serialization;
     using SELLELIN.Tools;
 
 	/// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase;
-using SELLELIN.valreNo.CommBase.Configuration;
 using SELLELIN.valreNo.CommBase.DeviceModel;
 
 namespace SELLELIN.valreNo.CommBase.Commands.Files

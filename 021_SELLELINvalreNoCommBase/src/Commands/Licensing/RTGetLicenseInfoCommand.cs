@@ -10,7 +10,7 @@ namespace SELLELIN.valreNo.CommBase.Commands.Licensing
         {
         }
 
-        public RTGetLicenseInfoCommand(Tools.IXmlElement elem) :
+        public RTGetLicenseInfoCommand(SELLELIN.Tools.IXmlElement elem) :
             base(elem)
         {
         }

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.AppliancePluginLibrary.Overlays;
-using SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer.Filters;
 
 namespace SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer.LogInstances
 {

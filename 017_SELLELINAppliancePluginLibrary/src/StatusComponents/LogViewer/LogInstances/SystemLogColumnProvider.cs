@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using SELLELIN.Tools.Persistance;
 
 namespace SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer.LogInstances {
   public class SystemLogColumnProvider : ILogColumnProvider {

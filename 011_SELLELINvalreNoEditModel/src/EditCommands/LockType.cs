@@ -1,0 +1,24 @@
+namespace SELLELIN.valreNo.EditModel.EditCommands
+{
+    /// <summary>
+    /// The kinds of lockable item; a Lock's string form starts with the member name.
+    /// </summary>
+    public enum LockType
+    {
+        Adapter,
+        Endpoint,
+        Enumeration,
+        FTPProfile,
+        Functoid,
+        HWObject,
+        Map,
+        MessagePath,
+        Project,
+        SMTPProfile,
+        Schema,
+        StructDef,
+        Tag,
+        Trigger,
+        UISchema
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Input;
+
+namespace SELLELIN.Tools.Commanding
+{
+    /// <summary>
+    /// Holds the execute/can-execute handlers a view model registers for commands, and runs them
+    /// when asked. Handled tells whether the command was registered here.
+    /// </summary>
+    public class CommandSink
+    {
+        private readonly Dictionary<ICommand, Action<object>> m_execute = new Dictionary<ICommand, Action<object>>();
+        private readonly Dictionary<ICommand, Func<object, bool>> m_canExecute = new Dictionary<ICommand, Func<object, bool>>();
+
+        /// <summary>
+        /// Registers a command; without canExecute the command can always execute.
+        /// </summary>
+        public void RegisterCommand(ICommand command, Action<object> execute, Func<object, bool> canExecute = null)
+        {
+            if (command == null)
+                throw new ArgumentNullException(nameof(command));
+            if (execute == null)
+                throw new ArgumentNullException(nameof(execute));
+
+            m_execute[command] = execute;
+            m_canExecute[command] = canExecute ?? (param => true);
+        }
+
+        public void UnregisterCommand(ICommand command)
+        {
+            m_execute.Remove(command);
+            m_canExecute.Remove(command);
+        }
+
+        public virtual bool CanExecuteCommand(ICommand command, object parameter, out bool handled)
+        {
+            Func<object, bool> canExecute;
+            handled = m_canExecute.TryGetValue(command, out canExecute);
+            return handled && canExecute(parameter);
+        }
+
+        public virtual void ExecuteCommand(ICommand command, object parameter, out bool handled)
+        {
+            Action<object> execute;
+            handled = m_execute.TryGetValue(command, out execute);
+            if (handled)
+            {
+                execute(parameter);
+            }
+        }
+    }
+}
