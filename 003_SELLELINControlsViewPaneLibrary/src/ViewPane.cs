@@ -618,7 +618,7 @@ namespace SELLELIN.Controls.ViewPaneLibrary
             ViewPane pane = depObj as ViewPane;
             // An attached setting on a descendant is passed up to the nearest enclosing ViewPane.
             if( pane == null )
-                pane = VisualUtility.FindVisualParent<ViewPane>( depObj );
+                pane = depObj.FindVisualParent<ViewPane>();
             if( pane != null )
                 pane.CanResize = resize;
         }

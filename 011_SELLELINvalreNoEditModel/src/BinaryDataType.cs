@@ -144,6 +144,14 @@ namespace SELLELIN.valreNo.EditModel
             this.ElementSize = size;
         }
 
+        /// <summary>
+        /// A structure type; its size comes from the StructDef the name resolves to.
+        /// </summary>
+        public BinaryDataType(BinaryBaseType binaryBaseType, string structName)
+            : this(binaryBaseType, structName, 0)
+        {
+        }
+
         public BinaryDataType(BinaryBaseType binaryBaseType, int elementSize)
             : base(BinaryBaseTypeToBaseType(binaryBaseType))
         {

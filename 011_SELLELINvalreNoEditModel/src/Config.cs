@@ -2850,7 +2850,28 @@ namespace SELLELIN.valreNo.EditModel
             REFCURSOR,
             BIT,
             JSON,
-            ANY_NUM
+            ANY_NUM,
+            RAW,
+            HEX,
+            INT1
+        }
+
+        /// <summary>
+        /// ModuleInfo.moduleType codes the drivers give their modules: the Logix family codes
+        /// (CLXBPDevInst.EModuleFamily) for EtherNet/IP, the Modbus bridge/node codes, GE TCP.
+        /// </summary>
+        public enum EnumHWType
+        {
+            GETCP = 1,
+            PLC5 = 0x3,
+            SLC500 = 0x4,
+            CommPkCLP = 0x9,
+            FLEXLOGIX = 0xA,
+            MICROLOGIX = 0xC,
+            MICROLOGIX_1400 = 0xD,
+            EIP_CLP_BRIDGE = 0x81,
+            MBM = 170,
+            NODE = 171
         }
     }
 

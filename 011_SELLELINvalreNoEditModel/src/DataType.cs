@@ -137,6 +137,14 @@ namespace SELLELIN.valreNo.EditModel
         /// <summary>
         /// Constructor for arrays of STRUCT
         /// </summary>
+        /// <summary>
+        /// A one-dimensional array of numElems elements (the functoids' array parameters).
+        /// </summary>
+        public DataType(Config.BaseType bType, string structName, int numElems)
+            : this(bType, structName, new int[] { numElems })
+        {
+        }
+
         public DataType(Config.BaseType bType, string structName, int[] dimensions)
         {
             baseType = bType;

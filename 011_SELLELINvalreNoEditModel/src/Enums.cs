@@ -134,6 +134,15 @@ namespace SELLELIN.valreNo.EditModel
     }
 
     /// <summary>
+    /// ModuleInfo.moduleType codes of Modbus modules (same codes as Config.EnumHWType MBM/NODE).
+    /// </summary>
+    public enum ModuleType
+    {
+        MODBUS_BRIDGE = 170,
+        MODBUS_DEVICE = 171
+    }
+
+    /// <summary>
     /// Kind of appliance (GetDeviceID); the order sets the numeric values, with Unknown last.
     /// </summary>
     public enum ApplianceType

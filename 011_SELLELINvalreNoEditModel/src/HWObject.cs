@@ -410,6 +410,11 @@ namespace SELLELIN.valreNo.EditModel
 		// -1 = strAddr1 < strAddr2
 		// 0 = strAddr1 == strAddr2
 		// 1 = strAddr1 > strAddr2
+		public static int CompareAddresses(string strAddr1, string strAddr2)
+		{
+			return CompareAddresses(strAddr1, null, strAddr2, null);
+		}
+
 		public static int CompareAddresses(string strAddr1, string channel1, string strAddr2, string channel2)
 		{
 			int num1;

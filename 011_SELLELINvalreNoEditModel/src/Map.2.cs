@@ -1,4 +1,5 @@
-namespace SELLELIN.valreNo.EditModel {
+
+using SELLELIN.Tools;namespace SELLELIN.valreNo.EditModel {
     using System;
     using System.Collections;
     using System.Collections.Generic;

@@ -7,6 +7,7 @@ using SELLELIN.valreNo.EditModel.EvriRoUtils;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.EditModel.Visitors;
 using System;
+using SELLELIN.Tools;
 
 namespace SELLELIN.valreNo.EditModel
 {
@@ -293,9 +294,9 @@ namespace SELLELIN.valreNo.EditModel
         /// Finds the element at the given end of an entry. A negative entry index matches the first
         /// element with that name.
         /// </summary>
-        public MapElement GetElement(MapEntry entry, bool input)
+        public MapElement GetElement(MapEntry entry, bool inElement)
         {
-            if (input)
+            if (inElement)
             {
                 MapElement elem = MapElements.FirstOrDefault(delegate(MapElement elem1)
                 {
@@ -348,9 +349,9 @@ namespace SELLELIN.valreNo.EditModel
         /// <summary>
         /// Matches by name and direction only. Index is ignored, so the first match wins.
         /// </summary>
-        public MapElement GetElement(string name, bool input)
+        public MapElement GetElement(string name, bool inElement)
         {
-            if (input)
+            if (inElement)
             {
                 return MapElements.FirstOrDefault(delegate(MapElement elem)
                 {

@@ -930,7 +930,7 @@ namespace SELLELIN.valreNo.EditModel
                 string reasonInvalid;
                 // Only constant-schema input elements refer to other objects and need resolving.
                 // Any failure marks the path invalid.
-                if (me.ValueType == DynamicMapElementType.ConstantSchema && me.Input)
+                if (me.ValueType == ItemValueType.SchemaEntry && me.Input)
                     if (!me.ResolveReferences(config, _whereMap.SrcSchemaType, _whereMap.SrcSchemaPath, out reasonInvalid))
                     {
                         this.IsValid = false;

@@ -92,7 +92,7 @@ namespace SELLELIN.valreNo.EditModel
             return this.MemberwiseClone();
         }
 
-		public void ResolveReferences(Config.Config config)
+		public void ResolveReferences(Config config)
 		{
 			if (this.SMTPSettings != null)
 				this.SMTPSettings.ResolveReferences(config);

@@ -352,7 +352,7 @@ namespace SELLELIN.valreNo.EditModel
 		/// Look up profile name, when applicable.
 		/// </summary>
 		/// <param name="config">The configuration holding the SMTP profiles.</param>
-		public void ResolveReferences(Config.Config config)
+		public void ResolveReferences(Config config)
 		{
 			if (!string.IsNullOrEmpty(profileName))
 			{

@@ -513,6 +513,14 @@ namespace SELLELIN.valreNo.EditModel
             }
         }
 
+        /// <summary>
+        /// A member whose offset CalculateMemberOffsets sets later.
+        /// </summary>
+        public StructMbr(string name, BinaryDataType type)
+            : this(name, type, 0)
+        {
+        }
+
         public StructMbr(string name, BinaryDataType type, int offset)
             : base(name, type)
         {

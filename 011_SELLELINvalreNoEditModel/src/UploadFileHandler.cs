@@ -100,7 +100,7 @@ namespace SELLELIN.valreNo.EditModel
 				rsp = _com.SendCommand(cmd);
 
 				_position += _size;
-			} while (rsp.Status == CommStatusCode.Success && _size >= ChunkSize);
+			} while (rsp.Status == CommandResponse.CommandStatus.Success && _size >= ChunkSize);
 
 			_reader.Close();
 		}
@@ -181,7 +181,7 @@ namespace SELLELIN.valreNo.EditModel
 
 			// A missing or failed response ends the upload through the same callback used for
 			// completion.
-			if (resp == null || resp.Status != CommStatusCode.Success)
+			if (resp == null || resp.Status != CommandResponse.CommandStatus.Success)
 			{
 				if (_callback != null)
 				{

@@ -113,11 +113,17 @@ namespace SELLELIN
             byte[] ivBytes = provider.Encrypt(rm.IV, false);
             result.WriteByte((byte)ivBytes.Length);
             result.Write(ivBytes, 0, ivBytes.Length);
+            // DecryptXML reads a 4-byte message size before the encrypted text.
+            string xml = doc.OuterXml;
+            byte[] sizeBytes = new byte[sizeof(int)];
+            int sizeOffset = 0;
+            ByteUtility.AppendUint(sizeBytes, (uint)new System.Text.UTF8Encoding(false).GetByteCount(xml), ref sizeOffset);
+            result.Write(sizeBytes, 0, sizeBytes.Length);
 
             ICryptoTransform encryptor = rm.CreateEncryptor();
             CryptoStream cs = new CryptoStream(result, encryptor, CryptoStreamMode.Write);
             StreamWriter stw = new StreamWriter(cs);
-            stw.Write(doc.OuterXml);
+            stw.Write(xml);
             stw.Close();
             cs.Close();
             result.Close();

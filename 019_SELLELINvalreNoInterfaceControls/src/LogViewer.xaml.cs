@@ -222,7 +222,7 @@ namespace SELLELIN.valreNo.InterfaceControls
         private void EventLogRead(CommandResponse resp, object contextObj)
         {
             ReadEventLogResponse response = resp as ReadEventLogResponse;
-            if (response != null && response.Status == CommandResponse.CommandStatus.Complete)
+            if (response != null && response.Status == CommandResponse.CommandStatus.ReadEventLog)
             {
                 // Event-log data arriving before any file download is not merged; the download
                 // completion merges later.

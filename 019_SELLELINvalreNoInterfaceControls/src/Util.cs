@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using System;
 using System.Collections.Generic;
@@ -370,10 +370,10 @@ namespace SELLELIN.valreNo.InterfaceControls
                     {
                         // See if this path connects a UISchema of this project to a root XML or JSON schema.
                         Map map = messagePath.Map;
-                        if (map.Project.Name == project.Name && messagePath.Type == MessagePathType.Adapter)
+                        if (map.Project.Name == project.Name && messagePath.Type == MessagePathType.UniDirectional)
                         {
-                            if (map.SrcSchemaType == SchemaType.UISchema && (map.DestSchemaType == UISchemas.SchemaType.UIRootJSONSchema ||
-                                map.DestSchemaType == UISchemas.SchemaType.UIRootXMLSchema))
+                            if (map.SrcSchemaType == SchemaType.Generic && (map.DestSchemaType == UISchemas.SchemaType.JSON ||
+                                map.DestSchemaType == UISchemas.SchemaType.XML))
                             {
                                 // Add transaction asset child for the endpoint path.
                                 AssetChildren assetChildren = new AssetChildren(messagePath.Name);
@@ -462,17 +462,17 @@ namespace SELLELIN.valreNo.InterfaceControls
                         }
                         if (destUISchema != null)
                         {
-                            SchemaType schemaType = UISchemas.SchemaType.Unknown;
+                            SchemaType schemaType = UISchemas.SchemaType.None;
                             if (destUISchema is UIRootXMLSchema)
                             {
-                                schemaType = UISchemas.SchemaType.UIRootXMLSchema;
+                                schemaType = UISchemas.SchemaType.XML;
                             }
                             else if (destUISchema is UIRootJSONSchema)
                             {
-                                schemaType = UISchemas.SchemaType.UIRootJSONSchema;
+                                schemaType = UISchemas.SchemaType.JSON;
                             }
 
-                            if (schemaType != SchemaType.Unknown)
+                            if (schemaType != SchemaType.None)
                             {
                                 AssetModelList amList = new AssetModelList(destUISchema.Name);
                                 amList.assetModelType = "Schema";
@@ -558,7 +558,7 @@ namespace SELLELIN.valreNo.InterfaceControls
             {
                 switch (schemaType)
                 {
-                    case UISchemas.SchemaType.UIRootXMLSchema:
+                    case UISchemas.SchemaType.XML:
                         foreach (UISchema childUISchema in uiSchema.Children)
                         {
                             if (childUISchema.Data == null)
@@ -570,9 +570,9 @@ namespace SELLELIN.valreNo.InterfaceControls
                             {
                                 SchemaEntry se = childUISchema.Data;
                                 CreateProperty(saml, se);
-                                if (se.Type.BaseType == BaseType.XSD_ANY_TYPE)
+                                if (se.Type.BaseType == BaseType.XMLFRAGMENT)
                                 {
-                                    ExportJsonSchema(saml, childUISchema, SchemaType.UIRootXMLSchema);
+                                    ExportJsonSchema(saml, childUISchema, SchemaType.XML);
                                 }
                             }
                             catch (Exception ex)
@@ -582,7 +582,7 @@ namespace SELLELIN.valreNo.InterfaceControls
                             }
                         }    // end for
                         break;
-                    case UISchemas.SchemaType.UIRootJSONSchema:
+                    case UISchemas.SchemaType.JSON:
                         foreach (UISchema childUISchema in uiSchema.Children)
                         {
                             if (childUISchema.Data == null)
@@ -594,9 +594,9 @@ namespace SELLELIN.valreNo.InterfaceControls
                             {
                                 SchemaEntry se = childUISchema.Data;
                                 CreateProperty(saml, se);
-                                if (se.Type.BaseType == BaseType.JSON_ANY)
+                                if (se.Type.BaseType == BaseType.JSON)
                                 {
-                                    ExportJsonSchema(saml, childUISchema, SchemaType.UIRootJSONSchema);
+                                    ExportJsonSchema(saml, childUISchema, SchemaType.JSON);
                                 }
                             }
                             catch (Exception ex)
@@ -654,28 +654,28 @@ namespace SELLELIN.valreNo.InterfaceControls
         {
             switch (dataType.BaseType)
             {
-                case BaseType.Boolean:
+                case BaseType.BOOL:
                     return "Boolean";
-                case BaseType.Int64:
-                case BaseType.Int32:
-                case BaseType.Int16:
-                case BaseType.Int8:
-                case BaseType.UInt64:
-                case BaseType.UInt32:
-                case BaseType.UInt16:
-                case BaseType.UInt8:
-                case BaseType.Bit:
+                case BaseType.INT64:
+                case BaseType.INT32:
+                case BaseType.INT16:
+                case BaseType.INT8:
+                case BaseType.UINT64:
+                case BaseType.UINT32:
+                case BaseType.UINT16:
+                case BaseType.UINT8:
+                case BaseType.BIT:
                     return "Integer";
-                case BaseType.Float32:
-                case BaseType.Float64:
+                case BaseType.FLOAT32:
+                case BaseType.FLOAT64:
                     return "Number";
-                case BaseType.Char8:
-                case BaseType.String:
+                case BaseType.CHAR:
+                case BaseType.STRING:
                     return "String";
-                case BaseType.XSD_BASE64BINARY_TYPE:
-                case BaseType.XSD_ANY_TYPE:
-                case BaseType.JSON_ANY:
-                case BaseType.JSON_TYPE:
+                case BaseType.BLOB:
+                case BaseType.XMLFRAGMENT:
+                case BaseType.JSON:
+                case BaseType.STRUCT:
                     return "Object";
                 default:
                     throw new Exception("Mapping from " + dataType.BaseType.ToString() + " to a JSON type is not supported.");
@@ -690,38 +690,38 @@ namespace SELLELIN.valreNo.InterfaceControls
         {
             switch (dataType.BaseType)
             {
-                case BaseType.Boolean:
+                case BaseType.BOOL:
                     return "BOOL";
-                case BaseType.Bit:
+                case BaseType.BIT:
                     return "BIT";
-                case BaseType.Int8:
+                case BaseType.INT8:
                     return "INT8";
-                case BaseType.UInt8:
+                case BaseType.UINT8:
                     return "UINT8";
-                case BaseType.Int16:
+                case BaseType.INT16:
                     return "INT16";
-                case BaseType.UInt16:
+                case BaseType.UINT16:
                     return "UINT16";
-                case BaseType.Int32:
+                case BaseType.INT32:
                     return "INT32";
-                case BaseType.UInt32:
+                case BaseType.UINT32:
                     return "UINT32";
-                case BaseType.Int64:
+                case BaseType.INT64:
                     return "INT64";
-                case BaseType.UInt64:
+                case BaseType.UINT64:
                     return "UINT64";
-                case BaseType.Float32:
+                case BaseType.FLOAT32:
                     return "FLOAT32";
-                case BaseType.Float64:
+                case BaseType.FLOAT64:
                     return "FLOAT64";
-                case BaseType.Char8:
+                case BaseType.CHAR:
                     return "CHAR";
-                case BaseType.String:
+                case BaseType.STRING:
                     return "STRING";
-                case BaseType.XSD_BASE64BINARY_TYPE:
-                case BaseType.XSD_ANY_TYPE:
-                case BaseType.JSON_ANY:
-                case BaseType.JSON_TYPE:
+                case BaseType.BLOB:
+                case BaseType.XMLFRAGMENT:
+                case BaseType.JSON:
+                case BaseType.STRUCT:
                     return "UDT (STRUCT)";
                 default:
                     throw new Exception("Mapping from " + dataType.BaseType.ToString() + " to a tManager type is not supported.");

@@ -194,7 +194,7 @@ namespace SELLELIN.valreNo.CommBase
 		{
 		}
 
-		private int procId;
+		protected int procId;
 
 		public void OutputHandler (object sender, OutputLineEventArgs e)
 		{

@@ -61,6 +61,7 @@ namespace SELLELIN.valreNo.CommBase
             this.commandFactories = commandFactories;
             this.commandHandler = handler;
             Instance = this;
+            CommandServer.Instance = this;
         }
         #endregion
 

@@ -23,6 +23,7 @@ namespace Appliance
 				case "tcp-endpoint": return TcpEndpoint.Run(rest);
 				case "ws-trigger":   return WebServiceTrigger.Run(rest);
 				case "rest-trigger": return RestTrigger.Run(rest);
+				case "command":      return CommandChannel.Run(rest);
 				default:
 					Console.Error.WriteLine("unknown mode: " + args[0]);
 					return 2;

@@ -60,6 +60,18 @@ namespace MvvmPearls.Commands
         public DelegateCommand(Action<T1> execute, Func<T1, bool> canExecute, bool update = true)
             : base(execute, canExecute, update)
         { }
+
+        /// <summary>
+        /// The forms ViewModelBase.BuildCommands looks up for a command method whose parameter is
+        /// on one side only: a parameterless preview, or a parameterless execute method.
+        /// </summary>
+        public DelegateCommand(Action<T1> execute, Func<bool> canExecute, bool update = true)
+            : base(execute, canExecute == null ? null : new Func<T1, bool>(p => canExecute()), update)
+        { }
+
+        public DelegateCommand(Action execute, Func<T1, bool> canExecute, bool update = true)
+            : base(execute == null ? null : new Action<T1>(p => execute()), canExecute, update)
+        { }
     }
 
     public class DelegateCommand : DelegateCommandBase

@@ -135,8 +135,8 @@ namespace MvvmPearls.Controls
     }
 
     /// <summary>
-    /// Mirrors source changes into the wrapper list by index. The indexes line up only if nothing
-    /// is placed before the source items, yet the none entry at index 0 shifts them by one.
+    /// Mirrors source changes into the wrapper list by index, shifted by one past the none entry
+    /// at index 0 when there is one.
     /// </summary>
     private void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
@@ -144,13 +144,14 @@ namespace MvvmPearls.Controls
       // UI.
       Execute.OnUIThread(() =>
       {
+        int offset = CanSelectNone ? 1 : 0;
         switch (e.Action)
         {
           case NotifyCollectionChangedAction.Add:
             for (var i = 0; i < e.NewItems.Count; i++)
             {
               var item = e.NewItems[i];
-              InternalItemsList.Insert(e.NewStartingIndex + i,
+              InternalItemsList.Insert(offset + e.NewStartingIndex + i,
                   new ObjectSelectorWrapper<object>
                   {
                     Object = item,
@@ -161,8 +162,8 @@ namespace MvvmPearls.Controls
           case NotifyCollectionChangedAction.Move:
             for (int i = 0; i < e.OldItems.Count; i++)
             {
-              int oldIndex = e.OldStartingIndex + i;
-              int newIndex = e.NewStartingIndex + i;
+              int oldIndex = offset + e.OldStartingIndex + i;
+              int newIndex = offset + e.NewStartingIndex + i;
               object item = e.OldItems[i];
               InternalItemsList.RemoveAt(oldIndex);
               InternalItemsList.Insert(newIndex + i, new ObjectSelectorWrapper<object>
@@ -178,7 +179,7 @@ namespace MvvmPearls.Controls
               // Each removal shifts the following items down, so the same starting index is
               // removed repeatedly. For example, removing 3 items at index 2 calls RemoveAt(2)
               // three times.
-              InternalItemsList.RemoveAt(e.OldStartingIndex);
+              InternalItemsList.RemoveAt(offset + e.OldStartingIndex);
             }
             break;
           // Replace and Reset rebuild the whole list rather than patching it.

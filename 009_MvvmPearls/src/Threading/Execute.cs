@@ -22,7 +22,7 @@ namespace MvvmPearls.Threading
 			if (dispatcher == null || dispatcher.CheckAccess())
 				action();
 			else
-				dispatcher.Invoke(action);
+				dispatcher.Invoke((Delegate)action);
 		}
 
 		/// <summary>
@@ -34,7 +34,7 @@ namespace MvvmPearls.Threading
 			if (dispatcher == null)
 				action();
 			else
-				dispatcher.BeginInvoke(action);
+				dispatcher.BeginInvoke((Delegate)action);
 		}
 
 		private static Dispatcher UIDispatcher

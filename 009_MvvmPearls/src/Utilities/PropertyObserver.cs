@@ -2,20 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
-using System.Windows;
 
 namespace MvvmPearls.Utilities
 {
     /// <summary>
-    /// Calls a handler when a given property of the source changes. The source holds this observer
-    /// only weakly (PropertyChangedEventManager), so the owner keeps the observer for as long as it
-    /// wants the calls; a change of every property (empty name) calls every handler.
+    /// Calls a handler when a given property of the source changes; a change of every property
+    /// (empty name) calls every handler. The source holds this observer only weakly, so the owner
+    /// keeps the observer for as long as it wants the calls; once the observer is collected, the
+    /// source's next change takes the forwarding handler off the source.
     /// </summary>
-    public class PropertyObserver<TPropertySource> : IWeakEventListener
+    public class PropertyObserver<TPropertySource>
         where TPropertySource : INotifyPropertyChanged
     {
         readonly Dictionary<string, Action<TPropertySource>> m_propertyNameToHandlerMap = new Dictionary<string, Action<TPropertySource>>();
         readonly WeakReference m_propertySourceRef;
+        PropertyChangedEventHandler m_forwarder;
 
         public PropertyObserver(TPropertySource propertySource)
         {
@@ -41,7 +42,11 @@ namespace MvvmPearls.Utilities
             if (propertySource != null)
             {
                 m_propertyNameToHandlerMap[propertyName] = handler;
-                PropertyChangedEventManager.AddListener(propertySource, this, propertyName);
+                if (m_forwarder == null)
+                {
+                    m_forwarder = CreateForwarder(new WeakReference(this));
+                    propertySource.PropertyChanged += m_forwarder;
+                }
             }
 
             return this;
@@ -55,9 +60,10 @@ namespace MvvmPearls.Utilities
         public PropertyObserver<TPropertySource> UnregisterHandler(string propertyName)
         {
             TPropertySource propertySource = GetPropertySource();
-            if (propertySource != null && m_propertyNameToHandlerMap.Remove(propertyName))
+            if (propertySource != null && m_propertyNameToHandlerMap.Remove(propertyName) && m_propertyNameToHandlerMap.Count == 0)
             {
-                PropertyChangedEventManager.RemoveListener(propertySource, this, propertyName);
+                propertySource.PropertyChanged -= m_forwarder;
+                m_forwarder = null;
             }
 
             return this;
@@ -68,17 +74,27 @@ namespace MvvmPearls.Utilities
             return (TPropertySource)m_propertySourceRef.Target;
         }
 
-        bool IWeakEventListener.ReceiveWeakEvent(Type managerType, object sender, EventArgs e)
+        /// <summary>
+        /// The handler the source holds: it reaches the observer through a weak reference only.
+        /// </summary>
+        static PropertyChangedEventHandler CreateForwarder(WeakReference observerRef)
         {
-            if (managerType != typeof(PropertyChangedEventManager))
-                return false;
+            PropertyChangedEventHandler forwarder = null;
+            forwarder = (sender, e) =>
+            {
+                var observer = (PropertyObserver<TPropertySource>)observerRef.Target;
+                if (observer != null)
+                    observer.OnPropertyChanged((TPropertySource)sender, e.PropertyName);
+                else
+                    ((TPropertySource)sender).PropertyChanged -= forwarder;
+            };
+            return forwarder;
+        }
 
-            string propertyName = ((PropertyChangedEventArgs)e).PropertyName;
-            TPropertySource propertySource = (TPropertySource)sender;
-
+        void OnPropertyChanged(TPropertySource propertySource, string propertyName)
+        {
             if (String.IsNullOrEmpty(propertyName))
             {
-                // Every property changed: each handler is called once.
                 foreach (Action<TPropertySource> handler in new List<Action<TPropertySource>>(m_propertyNameToHandlerMap.Values))
                     handler(propertySource);
             }
@@ -88,8 +104,6 @@ namespace MvvmPearls.Utilities
                 if (m_propertyNameToHandlerMap.TryGetValue(propertyName, out handler))
                     handler(propertySource);
             }
-
-            return true;
         }
     }
 }

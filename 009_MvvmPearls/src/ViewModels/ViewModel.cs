@@ -29,7 +29,6 @@ namespace MvvmPearls.ViewModels
 		private TModel m_model;
 		private TModel m_savedModel;
 		private bool m_protectModel;
-		private bool m_updatingModel;
 
 		private readonly Dictionary<string, object> m_wrapped = new Dictionary<string, object>();
 		private readonly List<IUpdate> m_wrappedCollections = new List<IUpdate>();
@@ -86,15 +85,8 @@ namespace MvvmPearls.ViewModels
 		/// </summary>
 		public bool UpdatingModel
 		{
-			get { return m_updatingModel; }
-			set
-			{
-				if (m_updatingModel != value)
-				{
-					m_updatingModel = value;
-					RaisePropertyChanged(_updatingModelArgs);
-				}
-			}
+			get;
+			set;
 		}
 
 		/// <summary>
@@ -298,6 +290,5 @@ namespace MvvmPearls.ViewModels
 
 		private static readonly PropertyChangedEventArgs _modelArgs = ObservableHelper.CreateArgs<ViewModel<TModel>>(x => x.Model);
 		private static readonly PropertyChangedEventArgs _savedModelArgs = ObservableHelper.CreateArgs<ViewModel<TModel>>(x => x.SavedModel);
-		private static readonly PropertyChangedEventArgs _updatingModelArgs = ObservableHelper.CreateArgs<ViewModel<TModel>>(x => x.UpdatingModel);
 	}
 }

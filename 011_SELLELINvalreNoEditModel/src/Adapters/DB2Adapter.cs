@@ -5,6 +5,7 @@ using Config = SELLELIN.valreNo.EditModel.Config;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using IBM.Data.DB2;
 using SELLELIN.Tools;
+using BooleanUtility = SELLELIN.valreNo.EditModel.EvriRoUtils.BooleanUtility;
 using System.Collections.Generic;
 using System.Xml;
 

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml;
+using SELLELIN.Tools;
 
 namespace SELLELIN.valreNo.EditModel.Adapters
 {
@@ -278,6 +279,26 @@ namespace SELLELIN.valreNo.EditModel.Adapters
         }
 
         public virtual IList<string> GetDBs(string enumItem)
+        {
+            return null;
+        }
+
+        public virtual UITableSchema GetTableSchema(DBTableInfo tableInfo)
+        {
+            return null;
+        }
+
+        public virtual UIPrototypeSchema GetPrototypeSchema(DBTableInfo info)
+        {
+            return null;
+        }
+
+        public virtual UISchema GetUISchema()
+        {
+            return null;
+        }
+
+        public virtual UISchema GetUIPrototypeGroup()
         {
             return null;
         }

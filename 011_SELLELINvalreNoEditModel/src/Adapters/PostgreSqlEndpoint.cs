@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.EditModel.Schemas;
+using SchemaType = SELLELIN.valreNo.EditModel.UISchemas.SchemaType;
 
 namespace SELLELIN.valreNo.EditModel.Adapters
 {

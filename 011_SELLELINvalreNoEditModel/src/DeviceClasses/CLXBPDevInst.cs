@@ -1704,6 +1704,8 @@ namespace SELLELIN.valreNo.EditModel.DeviceClasses
 			FlexLogixCPU = 0xA,
 			MicroLogixCPU = 0xC,
 			MicroLogix1400CPU = 0xD,
+			LogixRemoteEthernetIO = 0x8E,
+			LogixRemoteSerialIO = 0x8F,
 		}
 
 		public Boolean BridgeHome;

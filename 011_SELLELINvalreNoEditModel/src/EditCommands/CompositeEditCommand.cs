@@ -40,7 +40,7 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
             // reverse of the order UndoIt runs them.
             foreach(XmlElement cmdElem in elem.SelectNodes("Command"))
             {
-                EditCommand sc = commandFactory.CreateCommand(cmdElem);
+                EditCommand sc = (EditCommand)commandFactory.CreateCommand(cmdElem);
                 this.AddCommand(sc);
             }
         }

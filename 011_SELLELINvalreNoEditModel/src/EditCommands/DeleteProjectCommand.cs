@@ -38,11 +38,11 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
             {
                 locks.Add(new Lock(LockType.Adapter, adapter.Path));
 
-                foreach (SELLELIN.valreNo.EditModel.Adapters.Trigger trigger in adapter.Triggers)
+                foreach (SELLELIN.valreNo.EditModel.Trigger trigger in adapter.Triggers)
                 {
                     locks.Add(new Lock(LockType.Trigger, trigger.Path));
 
-                    foreach (SELLELIN.valreNo.EditModel.Adapters.CMessagePathLink link in trigger.MessagePathLinks)
+                    foreach (SELLELIN.valreNo.EditModel.CMessagePathLink link in trigger.MessagePathLinks)
                     {
                         // Every message path a trigger links to is queued for clearing, even paths
                         // owned by other projects.
@@ -55,11 +55,11 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
                     StopList.Add(new StopEntry(StopEntryType.Endpoint, endpoint.Path, ""));
                 }
             }
-            foreach (SELLELIN.valreNo.EditModel.Adapters.Map map in project.Maps)
+            foreach (SELLELIN.valreNo.EditModel.Map map in project.Maps)
             {
                 locks.Add(new Lock(LockType.Map, map.Path));
             }
-            foreach (SELLELIN.valreNo.EditModel.Adapters.MessagePath msgPath in project.MessagePaths)
+            foreach (SELLELIN.valreNo.EditModel.MessagePath msgPath in project.MessagePaths)
             {
                 locks.Add(new Lock(LockType.MessagePath, msgPath.Path));
             }

@@ -5,7 +5,7 @@ using SELLELIN.valreNo.EditModel.Functoids;
 namespace SELLELIN.valreNo.EditModel.Functoids
 {
 	/// <summary>
-	/// Opens a loop; it defines no Execute of its own here.
+	/// Opens a loop; the map itself iterates it (FunctoidEntry.GetValue), not Execute.
 	/// </summary>
 	public class ForeachBeginFunctoidType : IFunctoidType
 	{
@@ -41,6 +41,14 @@ namespace SELLELIN.valreNo.EditModel.Functoids
 			{
 				return new List<FunctoidParm>() { new FunctoidParm("Element", DataType.STRING) };
 			}
+		}
+
+		/// <summary>
+		/// The loop is run by FunctoidEntry.GetValue, which never calls Execute on it.
+		/// </summary>
+		public override Dictionary<string, object> Execute(Dictionary<string, object> parms, Dictionary<string, string> cfgParms)
+		{
+			throw new InvalidOperationException("FOREACH_BEGIN is evaluated by its map");
 		}
 	}
 }

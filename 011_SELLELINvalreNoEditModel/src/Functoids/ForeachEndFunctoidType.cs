@@ -41,5 +41,13 @@ namespace SELLELIN.valreNo.EditModel.Functoids
 				return outputs;
 			}
 		}
+
+		/// <summary>
+		/// The loop is run by FunctoidEntry.GetValue, which never calls Execute on it.
+		/// </summary>
+		public override Dictionary<string, object> Execute(Dictionary<string, object> parms, Dictionary<string, string> cfgParms)
+		{
+			throw new InvalidOperationException("FOREACH_END is evaluated by its map");
+		}
 	}
 }

@@ -68,6 +68,11 @@ namespace SELLELIN.valreNo.EditModel.Functoids
         /// </summary>
         public string DefaultValue;
 
+        public StaticParm(string name, string desc)
+            : this(name, desc, null)
+        {
+        }
+
         public StaticParm(string name, string desc, string defaultValue)
         {
             Name = name;

@@ -120,7 +120,7 @@ namespace SELLELIN.valreNo.EditModel.HWModel
             switch (status)
             {
                 case CommandResponse.CommandStatus.Success:
-                    EnumCommand enumCmd = new EnumCommand(EnumCommand.Type.Devices, DevicePath);
+                    EnumCommand enumCmd = new EnumCommand(EnumCommand.Type.Devices, DevicePath, null);
                     commInterfaceInfo.commClient.SendCommandAsync(enumCmd, commInterfaceInfo, EnumComplete, commInterfaceInfo.dispatcher);
                     break;
                 case CommandResponse.CommandStatus.LockFailed:

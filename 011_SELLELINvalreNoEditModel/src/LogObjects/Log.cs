@@ -270,7 +270,7 @@ namespace SELLELIN.valreNo.EditModel.LogObjects
 
         private void DownloadCurrentLog()
         {
-            m_downloader.DownloadFileAsync(files[currentFile], LogFileDownloaded, Dispatcher);
+            m_downloader.DownloadFileAsync(files[currentFile], LogFileDownloaded, Dispatcher, null);
         }
 
         /// <summary>

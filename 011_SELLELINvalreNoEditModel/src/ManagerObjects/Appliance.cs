@@ -18,6 +18,7 @@ using SELLELIN.valreNo.EditModel.HWModel;
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
 using SELLELIN.valreNo.EditModel.Security;
 using SELLELIN.valreNo.EditModel.Services;
+using SELLELIN.Tools;
 
 namespace SELLELIN.valreNo.EditModel.ManagerObjects
 {

@@ -22,6 +22,11 @@ namespace SELLELIN.valreNo.EditModel.Schemas
         {
         }
 
+        public MacroEntry(string name, DataType type)
+            : base(name, type)
+        {
+        }
+
         public MacroEntry(IConfigObjectFactory factory, XmlElement elem)
             : base(elem)
         {

@@ -51,7 +51,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         {
             PathSeparator = "\\";
             SchemaType = SchemaType.ASCII;
-            SetDefaultSort();
+            SetDefaultSort(null);
         }
 
         public override XmlElement Export(XmlDocument doc)
@@ -109,7 +109,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             AsciiSchema schema = new AsciiSchema(Name, root.FormatType);
             // A template is copied only for the NODELIMIT format; the delimiter is copied for
             // every format.
-            if (root.FormatType == AsciiFormatType.NODELIMIT)
+            if (root.FormatType == AsciiSchemaType.FixedLength)
             {
                 schema.Template = Root.Template;
             }
@@ -122,7 +122,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         {
             // For NODELIMIT schemas, entries are never added to the runtime schema; the template
             // is used instead.
-            if (root.FormatType != AsciiFormatType.NODELIMIT)
+            if (root.FormatType != AsciiSchemaType.FixedLength)
             {
                 AddDataEntryToSchema(entry, entry.Data.Clone() as SchemaEntry);
             }
@@ -224,7 +224,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             get
             {
                 // A NODELIMIT schema is not treated as an input schema. Throws if root is null.
-                return (root.FormatType != AsciiFormatType.NODELIMIT);
+                return (root.FormatType != AsciiSchemaType.FixedLength);
             }
         }
 

@@ -47,7 +47,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         {
             PathSeparator = "\\";
             SchemaType = SchemaType.Binary;
-            SetDefaultSort();
+            SetDefaultSort(null);
         }
 
         public override XmlElement Export(XmlDocument doc)

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Schema;
-using Newtonsoft.Json.Schema.Generation;
 using static SELLELIN.valreNo.EditModel.Config;
 using System;
 using SELLELIN.Tools;

@@ -10,6 +10,7 @@ using SELLELIN.valreNo.EditModel.Visitors;
 using SELLELIN.valreNo.EditModel.EvriRoUtils;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Schemas;
+using SELLELIN.Tools;
 
 namespace SELLELIN.valreNo.EditModel.UISchemas
 {
@@ -1855,7 +1856,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             clonedConfig.TagLists = config.TagLists;
             // now clone the reverse commands from the active fix and resolve references
             // to get the active config to the point it was in before we got here for a warning
-            CompositeEditCommand resolveWrappedCommands = EditCommandHandler.CreateResolveReferencesWrapperCommand(compositeCmd.CleanCommand(commandFactory));
+            CompositeEditCommand resolveWrappedCommands = EditCommandHandler.CreateResolveReferencesWrapperCommand((EditCommand)compositeCmd.CleanCommand(commandFactory));
             CommandResponse resp = clonedConfig.ExecuteCommand("user", resolveWrappedCommands);
             // Reverses the version bump caused by ExecuteCommand, so later edits generated against
             // the clone are accepted.
@@ -1863,7 +1864,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
 
             // now, if the active command fix was successful, apply it to the clone and figure
             // out what other changes would happen if the map fix were committed
-            if (resp != null && resp.Status == CommandResponse.CommandStatus.SUCCESS)
+            if (resp != null && resp.Status == CommandResponse.CommandStatus.Success)
             {
                 CompositeEditCommand postfixWrappedCommands = GetSchemaUpdateEdits(clonedConfig);
 

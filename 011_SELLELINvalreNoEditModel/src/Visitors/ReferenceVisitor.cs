@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Text;
+using SELLELIN.Tools;
+using StringUtility = SELLELIN.valreNo.EditModel.EvriRoUtils.StringUtility;
 
 #pragma warning disable CA1303
 #pragma warning disable CA1305

@@ -157,6 +157,17 @@ namespace SELLELIN.Tools
             return list.RemoveFirst(item => true);
         }
 
+        /// <summary>
+        /// Removes the last item; false for an empty list.
+        /// </summary>
+        public static bool RemoveLast<T>(this IList<T> list)
+        {
+            if (list.Count == 0)
+                return false;
+            list.RemoveAt(list.Count - 1);
+            return true;
+        }
+
         public static bool RemoveFirst<T>(this IList<T> list, Func<T, bool> predicate)
         {
             for (int i = 0; i < list.Count; i++)

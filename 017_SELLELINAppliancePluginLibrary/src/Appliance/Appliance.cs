@@ -54,7 +54,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
     /// <summary>
     /// Handles the management of data to and from the appliance.
     /// </summary>
-    public interface IAppliance : IEquatable<IAppliance>, IDisposable
+    public interface IAppliance : IEquatable<IAppliance>, IDisposable, System.ComponentModel.INotifyPropertyChanged
     {
 
         #region Properties

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using SELLELIN.valreNo.CommBase.Security;
-using Port=SELLELIN.valreNo.CommBase.Security.Port;
 
 namespace SELLELIN.AppliancePluginLibrary.Appliance
 {

@@ -6,11 +6,9 @@ namespace SELLELIN.AppliancePluginLibrary.Help
     /// </summary>
     public class Help : IHelp
     {
-        HelpInterface.Help m_help;
-
         public Help (string helpFile)
         {
-            m_help = new HelpInterface.Help(helpFile);
+            // HelpInterface.Help is static and opens ATMHelp.chm next to the executable.
         }
         #region IHelp Members
 
@@ -22,12 +20,12 @@ namespace SELLELIN.AppliancePluginLibrary.Help
         {
             // Returns the underlying result unchanged; false is passed back to the caller without
             // raising an error.
-            return m_help.ShowContextHelp(parentWindow, contextID);
+            return HelpInterface.Help.ShowContextHelp(parentWindow, contextID);
         }
 
         public bool ShowHelpTOC(System.Windows.Window parentWindow)
         {
-            return m_help.ShowHelpTOC(parentWindow);
+            return HelpInterface.Help.ShowHelpTOC(parentWindow);
         }
 
         #endregion

@@ -166,7 +166,7 @@ namespace SELLELIN.valreNo.InterfaceControls.ViewModels
         /// </summary>
         public void OnEditFinished(CommandResponse resp, Command cmd, object contextObj)
         {
-            if (resp.Status == CommandResponse.CommandStatus.CMDSTATUS_SUCCESS)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 EditBehavior.EndEdit();
                 ClosableBehavior.Close();

@@ -81,6 +81,10 @@ namespace SELLELIN.valreNo.CommBase.Commands
                     return new EditFTPProfileCommand(elem);
                 case "EditGeneralInfoCommand":
                     return new EditGeneralInfoCommand(elem);
+                case "EditLogSettingsCommand":
+                    return new EditLogSettingsCommand(elem);
+                case "GetConfigCommand":
+                    return new GetConfigCommand(elem);
                 case "EditRouteCommand":
                     return new EditRouteCommand(elem);
                 case "EditSMTPProfileCommand":
@@ -186,6 +190,8 @@ namespace SELLELIN.valreNo.CommBase.Commands
                     return new CreateDevInstCommand(configObjectFactory, elem);
                 case "EditDevInstCommand":
                     return new EditDevInstCommand(configObjectFactory, elem);
+                case "CompositeEditCommand":
+                    return new CompositeEditCommand(factories, elem);
                 case "DeleteDevInstCommand":
                     return new DeleteDevInstCommand(elem);
 

@@ -47,6 +47,8 @@ namespace SELLELIN.valreNo.CommBase.Commands
                     return new RTDeleteUserCommand(elem);
                 case "DiagnosticCommand":
                     return new RTDiagnosticCommand(elem);
+                case "EditLogSettingsCommand":
+                    return new RTEditLogSettingsCommand(elem);
                 case "EnumCommand":
                     return new RTEnumCommand(elem);
                 case "GetNetworkRoutesCommand":

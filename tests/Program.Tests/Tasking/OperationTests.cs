@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using SELLELIN.Tools;
@@ -164,6 +165,8 @@ namespace Program.Tests.Tasking
         [Fact]
         public void ProgressReportsReachProgressReported()
         {
+            // Progress<T> posts to the context of the starting thread: the pool here, not xunit's few threads.
+            SynchronizationContext.SetSynchronizationContext(null);
             var op = new OperationWithProgress<StatusResult, IProgressPercentage>((progress, token) =>
             {
                 progress.Report(new ProgressPercentageArgs(50));
@@ -181,6 +184,8 @@ namespace Program.Tests.Tasking
         [Fact]
         public void StatusFollowsProgressDetailAndResult()
         {
+            // Progress<T> posts to the context of the starting thread: the pool here, not xunit's few threads.
+            SynchronizationContext.SetSynchronizationContext(null);
             var detailSeen = new ManualResetEventSlim();
             var status = new OperationWithStatus(new OperationWithProgress<StatusResult, IProgressPercentage>((progress, token) =>
             {
@@ -201,6 +206,29 @@ namespace Program.Tests.Tasking
             Assert.False(status.WasSuccessful);
             Assert.Equal("no link", status.ErrorMessage);
             Assert.Equal("no link", status.LastResult.Detail);
+        }
+
+        [Fact]
+        public void ProcessWithProgressRunsWorkerWithArgumentAndReports()
+        {
+            // Progress<T> posts to the context of the starting thread: the pool here, not xunit's few threads.
+            SynchronizationContext.SetSynchronizationContext(null);
+            var process = new ProcessWithProgress<int, ProgressPercentageArgs>((count, progress, token) =>
+            {
+                for (int i = 1; i <= count; i++)
+                    progress.Report(new ProgressPercentageArgs(i * 100d / count));
+            });
+            var reports = new List<double>();
+            var four = new CountdownEvent(4);
+            process.ProgressReported += (s, e) => { lock (reports) reports.Add(e.Value.CompletionPercent); four.Signal(); };
+            bool finished = false;
+            process.Finished += (s, e) => finished = true;
+
+            Assert.True(process.Start(4).Wait(Timeout));
+            Assert.True(four.Wait(Timeout));
+            Assert.True(finished);
+            lock (reports)
+                Assert.Equal(new[] { 25d, 50d, 75d, 100d }, reports.OrderBy(r => r));
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using Microsoft.Expression.Interactivity.Core;
 using MvvmPearls.Commands;
 
 namespace MvvmPearls.Interactivity.Triggers

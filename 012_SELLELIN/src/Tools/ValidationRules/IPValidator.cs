@@ -4,8 +4,8 @@ using System.Globalization;
 namespace SELLELIN.Tools.ValidationRules
 {
 	/// <summary>
-	/// Checks a dotted IPv4 address with the rules of IPValidation; the message is null when the
-	/// address is valid.
+	/// Checks a dotted IPv4 address (NetUtility.ValidateIP: four numbers 0-255); the message is
+	/// null when the address is valid. Unlike IPValidation it needs no WPF, so view models use it.
 	/// </summary>
 	public class IPValidator : SELLELIN.Validations.IValidator<string>
 	{
@@ -22,13 +22,14 @@ namespace SELLELIN.Tools.ValidationRules
 
 		public static String Validate(string str)
 		{
-			string message;
-			return IPValidation.Validate(str, out message) ? null : message;
+			if (NetUtility.ValidateIP(str))
+				return null;
+			return string.Format("'{0}' is not a valid IP address: four numbers from 0 to 255 separated by dots are needed.", str);
 		}
 
 		public static bool IsValid(string str)
 		{
-			return IPValidation.Validate(str);
+			return NetUtility.ValidateIP(str);
 		}
 	}
 }

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SELLELIN.AppliancePluginLibrary.Overlays;
+using SELLELIN.Tools;
 using SELLELIN.Tools.Tasking;
 using SELLELIN.Tools.DataStructures;
 using MvvmPearls.Commands;

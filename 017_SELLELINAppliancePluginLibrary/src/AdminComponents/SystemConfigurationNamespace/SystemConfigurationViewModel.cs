@@ -1,7 +1,6 @@
 using MvvmPearls.Commands;
 using MvvmPearls.ViewModels;
 using MvvmPearls.Metadata;
-using MvvmPearls.Interactivity;
 
 using SELLELIN.Tools;
 using SELLELIN.Tools.DataStructures;

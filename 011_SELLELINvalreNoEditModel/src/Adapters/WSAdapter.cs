@@ -1,0 +1,132 @@
+using System.Xml;
+using SELLELIN.valreNo.EditModel.UISchemas;
+
+namespace SELLELIN.valreNo.EditModel.Adapters
+{
+    /// <summary>
+    /// SOAP web-service adapter: the appliance's web service receives documents for its WSTriggers
+    /// (settings in WebServiceSettings).
+    /// </summary>
+    public class WSAdapter : Adapter
+    {
+        public override string Type() { return "WSAdapter"; }
+
+        public WSAdapter(Project project)
+            : base(project)
+        {
+            CommonInit();
+        }
+
+        public WSAdapter(Project project, IConfigObjectFactory factory, XmlElement elem)
+            : base(project, factory, elem)
+        {
+            CommonInit();
+        }
+
+        private void CommonInit() { InputAdapter = true; }
+
+        public override XmlElement Export(XmlDocument doc)
+        {
+            XmlElement elem = base.Export(doc);
+            elem.SetAttribute("Type", Type());
+            return elem;
+        }
+
+        public override bool HasBiDirectionalEndpoints { get { return false; } }
+    }
+
+    /// <summary>
+    /// A trigger fired by a document posted to the appliance's SOAP web service.
+    /// </summary>
+    public class WSTrigger : Trigger
+    {
+        public override string GetTriggerType() { return "WSTrigger"; }
+
+        public override AdapterType GetAdapterType() { return AdapterType.Application; }
+
+        public WSTrigger(Adapter parent)
+            : base(parent)
+        {
+        }
+
+        public WSTrigger(Adapter parent, XmlElement elem, IConfigObjectFactory factory)
+            : base(parent, elem, factory)
+        {
+        }
+
+        public override XmlElement Export(string elemName, XmlDocument doc)
+        {
+            XmlElement elem = base.Export(elemName, doc);
+            elem.SetAttribute("Type", "WSTrigger");
+            return elem;
+        }
+
+        public override bool IsSchemaTypeCompatible(SchemaType schemaType)
+        {
+            return schemaType == SchemaType.XML;
+        }
+    }
+
+    /// <summary>
+    /// SOAP web-service client adapter: its endpoints call a web service.
+    /// </summary>
+    public class WSClientAdapter : Adapter
+    {
+        public override string Type() { return "WSClientAdapter"; }
+
+        public WSClientAdapter(Project project)
+            : base(project)
+        {
+            CommonInit();
+        }
+
+        public WSClientAdapter(Project project, IConfigObjectFactory factory, XmlElement elem)
+            : base(project, factory, elem)
+        {
+            CommonInit();
+        }
+
+        private void CommonInit() { OutputAdapter = true; }
+
+        public override XmlElement Export(XmlDocument doc)
+        {
+            XmlElement elem = base.Export(doc);
+            elem.SetAttribute("Type", Type());
+            return elem;
+        }
+    }
+
+    /// <summary>
+    /// An endpoint that sends its document to a SOAP web service (URL in "Url").
+    /// </summary>
+    public class WSClientEndpoint : Endpoint
+    {
+        public string Url { get; set; }
+
+        public override AdapterType GetAdapterType() { return AdapterType.Application; }
+
+        public WSClientEndpoint(Adapter adapter)
+            : base(adapter)
+        {
+        }
+
+        public WSClientEndpoint(Adapter adapter, XmlElement elem)
+            : base(adapter, elem)
+        {
+            Url = elem.GetAttribute("Url");
+        }
+
+        public override XmlElement Export(XmlDocument doc)
+        {
+            XmlElement n = base.Export(doc);
+            n.SetAttribute("Type", "WSClientEndpoint");
+            n.SetAttribute("Url", Url ?? "");
+            return n;
+        }
+
+        public override bool IsSchemaTypeCompatible(SchemaType schemaType)
+        {
+            return schemaType == SchemaType.XML;
+        }
+    }
+}

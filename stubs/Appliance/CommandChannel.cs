@@ -1,0 +1,161 @@
+// Stand-in for the appliance's command channel: the TLS command server (port from the arguments) and the plain TCP
+// heartbeat. The server, its client connections, the command handler, the lock, security and licence managers are
+// 021 CommBase's own appliance-side classes (SSLCommandServer, CommandHandler, LockManager, SecurityMgr, LicenseMgr);
+// this file starts them. CommandChannelCommands.cs gives the commands whose appliance-side Execute is not in the code
+// their answers, computed from what this stand-in holds.
+//   mono Appliance.exe command <address> <port> <heartbeatPort> <dataDir> <user:password>... [version=4.1.0] [heartbeat-replies=N]
+// <dataDir> receives the TLS certificate (ca.pem, the CA clients may trust; command.pfx, the server's, host name
+// SSLCommandServer), the licence and grace-period files; module.key/sellelin.key are read from it when present (none
+// is shipped: without them every licence is refused).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using SELLELIN;
+using SELLELIN.Tools;
+using SELLELIN.valreNo.CommBase;
+using SELLELIN.valreNo.CommBase.Commands;
+using SELLELIN.valreNo.CommBase.Security;
+
+namespace Appliance
+{
+	static class CommandChannel
+	{
+		public static string DataDir;
+		public static string Version = typeof(Command).Assembly.GetName().Version.ToString(3);
+		public static readonly DateTime StartTime = DateTime.Now;
+
+		/// <summary>The hardware id a licence must name (LicenseInfo.HWData): this machine's name.</summary>
+		public static string HardwareId
+		{
+			get { return Environment.MachineName; }
+		}
+
+		public static int Run(string[] args)
+		{
+			if (args.Length < 5)
+			{
+				Console.Error.WriteLine("usage: Appliance.exe command <address> <port> <heartbeatPort> <dataDir> <user:password>... [version=X.Y.Z] [heartbeat-replies=N]");
+				return 2;
+			}
+			IPAddress address = IPAddress.Parse(args[0]);
+			int port = int.Parse(args[1]);
+			int heartbeatPort = int.Parse(args[2]);
+			DataDir = Path.GetFullPath(args[3]);
+			Directory.CreateDirectory(DataDir);
+			int heartbeatReplies = int.MaxValue;
+
+			SecurityDB db = new SecurityDB();
+			foreach (Permission p in new Permission[] { Permission.ADMIN, Permission.ITADMIN, Permission.RUN, Permission.EDIT, Permission.EDIT_DEVTREE })
+				db.AddPermission(p);
+			db.AddDefaultRoles();
+			for (int i = 4; i < args.Length; i++)
+			{
+				if (args[i].StartsWith("version="))
+					Version = args[i].Substring(8);
+				else if (args[i].StartsWith("heartbeat-replies="))
+					heartbeatReplies = int.Parse(args[i].Substring(18));
+				else
+				{
+					string[] userPw = args[i].Split(new char[] { ':' }, 2);
+					User user = SecurityMgr.CreateUser(userPw[0], userPw[1]);
+					user.Roles.Add("Administrators");
+					db.Users[user.Name] = user;
+				}
+			}
+
+			log4net.Config.BasicConfigurator.Configure();
+			((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Root.Level = log4net.Core.Level.Warn;
+
+			SecurityMgr.Instance = new StandInSecurityMgr(db);
+			string licenseFile = Path.Combine(DataDir, "license.lic");
+			LicenseMgr.Instance = new LicenseMgr(Path.Combine(DataDir, "module.key"), Path.Combine(DataDir, "sellelin.key"),
+				licenseFile, Path.Combine(DataDir, "gp.dat"), 30);
+			LicenseMgr.Instance.Init(licenseFile, HardwareId);
+
+			StandInConfig config = new StandInConfig();
+			CommandHandler handler = new CommandHandler(config, SecurityMgr.Instance);
+			CommandFactorySet factories = new CommandFactorySet(new List<ICommandFactory> {
+				new StandInCommandFactory(),
+				new CommBaseRTCommandFactory(new SELLELIN.valreNo.CommBase.DeviceClasses.DeviceConfigObjectFactory()) });
+			string certFile = CommandChannelCertificate.Ensure(DataDir);
+			new SSLCommandServer(port, factories, handler, certFile);
+
+			TcpListener heartbeat = new TcpListener(address, heartbeatPort);
+			heartbeat.Start();
+			new Thread(() => AcceptHeartbeats(heartbeat, heartbeatReplies)) { IsBackground = true }.Start();
+
+			Console.WriteLine("command channel listening on port " + port + " (TLS), heartbeat on " + address + ":" + heartbeatPort + ", version " + Version);
+			Thread.Sleep(Timeout.Infinite);
+			return 0;
+		}
+
+		/// <summary>Heartbeat: each uint32-length-prefixed ASCII string a client sends is answered with one, the
+		/// first <paramref name="replies"/> per connection; after that the connection stays silent.</summary>
+		static void AcceptHeartbeats(TcpListener listener, int replies)
+		{
+			while (true)
+			{
+				TcpClient client = listener.AcceptTcpClient();
+				new Thread(() =>
+				{
+					try
+					{
+						using (client)
+						{
+							Stream s = client.GetStream();
+							for (int n = 0; ; n++)
+							{
+								string beat = ByteUtility.ReadString(s);
+								if (n < replies)
+									ByteUtility.WriteString(s, beat);
+							}
+						}
+					}
+					catch (Exception)
+					{
+					}
+				}) { IsBackground = true }.Start();
+			}
+		}
+	}
+
+	/// <summary>The appliance's configuration as the stand-in holds it: mode, locks, profiles (ConfigBase's own).</summary>
+	class StandInConfig : ConfigBase
+	{
+		public StandInConfig()
+		{
+			Name = Environment.MachineName;
+		}
+
+		public override IXmlElement Export(IXmlDocument doc)
+		{
+			IXmlElement root = doc.CreateElement("Configuration");
+			Export(doc, root);
+			return root;
+		}
+
+		public override bool CanApplySystemChange()
+		{
+			return State != Mode.Running;
+		}
+	}
+
+	/// <summary>The security database is kept in memory for the run.</summary>
+	class StandInSecurityMgr : SecurityMgr
+	{
+		public StandInSecurityMgr(SecurityDB db) : base(db)
+		{
+		}
+
+		public override void Save()
+		{
+		}
+
+		public override void Load()
+		{
+		}
+	}
+}

@@ -1,0 +1,221 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Threading;
+using Program.Tests.Consoles;
+using SELLELIN.valreNo.CommBase;
+using SELLELIN.valreNo.CommBase.Commands;
+using SELLELIN.valreNo.CommBase.DeviceClasses;
+using SELLELIN.valreNo.CommBase.Security;
+using Xunit;
+
+namespace Program.Tests.CommBase
+{
+    /// <summary>
+    /// Starts the appliance stand-in's command channel once (users admin and operator); the module key and the vendor's
+    /// public key it reads are throwaway keys made here, so that a licence reaches the signature check.
+    /// </summary>
+    public sealed class ApplianceFixture : IDisposable
+    {
+        public readonly int Port;
+        public readonly string DataDir = Path.Combine(Path.GetTempPath(), "commbase-" + Guid.NewGuid().ToString("N"));
+        public readonly RSACryptoServiceProvider ModuleKey = new RSACryptoServiceProvider(1024);
+        readonly ConsoleProgram appliance;
+
+        public ApplianceFixture()
+        {
+            Directory.CreateDirectory(DataDir);
+            File.WriteAllText(Path.Combine(DataDir, "module.key"), ModuleKey.ToXmlString(true));
+            File.WriteAllText(Path.Combine(DataDir, "sellelin.key"), new RSACryptoServiceProvider(1024).ToXmlString(false));
+            Port = FreePort();
+            appliance = new ConsoleProgram("Appliance.exe", "command 127.0.0.1 " + Port + " " + FreePort() + " \"" + DataDir + "\" admin:secret operator:op");
+            Assert.True(appliance.WaitFor("listening"), appliance.Output);
+        }
+
+        static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public SSLNetCommClient Connect(CommCallback unsolicited = null)
+        {
+            CommandFactorySet factories = new CommandFactorySet(new List<ICommandFactory> { new CommBaseCommandFactory(new DeviceConfigObjectFactory()) });
+            // Built through reflection: the constructor's WPF Dispatcher parameter (null here) is in WindowsBase, which
+            // the test project does not reference.
+            SSLNetCommClient client = (SSLNetCommClient)Activator.CreateInstance(typeof(SSLNetCommClient), "127.0.0.1", Port, factories, null, unsolicited, null);
+            Assert.True(client.Connect());
+            return client;
+        }
+
+        public SSLNetCommClient Login(string user, string password, CommCallback unsolicited = null)
+        {
+            SSLNetCommClient client = Connect(unsolicited);
+            Assert.Equal(CommandResponse.CommandStatus.LoginSuccessful, client.SendCommand(new LoginCommand(user, password)).Status);
+            return client;
+        }
+
+        /// <summary>Waits until the stand-in has logged <paramref name="text"/>.</summary>
+        public bool Logged(string text)
+        {
+            return appliance.WaitFor(text);
+        }
+
+        public void Dispose()
+        {
+            appliance.Dispose();
+            try { Directory.Delete(DataDir, true); } catch (IOException) { }
+        }
+    }
+
+    public class CommandChannelTests : IClassFixture<ApplianceFixture>
+    {
+        readonly ApplianceFixture appliance;
+
+        public CommandChannelTests(ApplianceFixture appliance)
+        {
+            this.appliance = appliance;
+        }
+
+        [Fact]
+        public void ConnectsChecksVersionAndLogsIn()
+        {
+            SSLNetCommClient client = appliance.Connect();
+            try
+            {
+                GetApplianceTypeResponse type = Assert.IsType<GetApplianceTypeResponse>(client.SendCommand(new GetApplianceTypeCommand()));
+                Version mine = typeof(Command).Assembly.GetName().Version;
+                Version theirs = new Version(type.ApplianceVersion);
+                Assert.Equal(mine.Major + "." + mine.Minor, theirs.Major + "." + theirs.Minor);
+
+                Assert.Equal(CommandResponse.CommandStatus.AccessDenied, client.SendCommand(new LoginCommand("admin", "wrong")).Status);
+                LoginResponse login = Assert.IsType<LoginResponse>(client.SendCommand(new LoginCommand("admin", "secret")));
+                Assert.Equal("admin", login.Username);
+                Assert.Contains(Permission.ADMIN, login.Permissions);
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void CompositeCommandRoundTrip()
+        {
+            SSLNetCommClient client = appliance.Connect();
+            try
+            {
+                CompositeCommand cmd = new CompositeCommand();
+                cmd.AddCommand(new GetGenericDeviceIDCommand());
+                cmd.AddCommand(new GetModeCommand());
+                CompositeCommandResponse resp = Assert.IsType<CompositeCommandResponse>(client.SendCommand(cmd));
+                Assert.True(resp.WasSuccessful());
+                Assert.Equal(Environment.MachineName, Assert.IsType<GetDeviceIDResponse>(resp.Responses[0]).ComputerName);
+                Assert.IsType<GetModeResponse>(resp.Responses[1]);
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void CommandBeforeLoginIsRefused()
+        {
+            SSLNetCommClient client = appliance.Connect();
+            try
+            {
+                Assert.Equal(CommandResponse.CommandStatus.NotLoggedIn, client.SendCommand(new GetSecurityDBCommand()).Status);
+                client.SendCommand(new LoginCommand("admin", "secret"));
+                Assert.Equal(CommandResponse.CommandStatus.GotSecurityDB, client.SendCommand(new GetSecurityDBCommand()).Status);
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void LockHeldByAnotherUserFails()
+        {
+            SSLNetCommClient admin = appliance.Login("admin", "secret");
+            SSLNetCommClient op = appliance.Login("operator", "op");
+            try
+            {
+                LockCommand take = new LockCommand();
+                take.Locks.Add(new Lock(CommBaseLockType.FILE, "backup.dat"));
+                Assert.Equal(CommandResponse.CommandStatus.Success, admin.SendCommand(take).Status);
+
+                LockCommand again = new LockCommand();
+                again.Locks.Add(new Lock(CommBaseLockType.FILE, "backup.dat"));
+                LockFailedResponse failed = Assert.IsType<LockFailedResponse>(op.SendCommand(again));
+                Assert.Equal("admin", Assert.Single(failed.ConflictingLocks).Owner);
+
+                UnlockCommand release = new UnlockCommand();
+                release.Locks.Add(new Lock(CommBaseLockType.FILE, "backup.dat"));
+                Assert.Equal(CommandResponse.CommandStatus.LocksRequired, op.SendCommand(release).Status);
+                Assert.Equal(CommandResponse.CommandStatus.Success, admin.SendCommand(release).Status);
+            }
+            finally
+            {
+                admin.Disconnect();
+                op.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void ModeChangeReachesTheOtherConnection()
+        {
+            List<UnsolicitedCommandResponse> events = new List<UnsolicitedCommandResponse>();
+            ManualResetEvent received = new ManualResetEvent(false);
+            SSLNetCommClient watcher = appliance.Login("operator", "op", (resp, ctx) => { lock (events) events.Add((UnsolicitedCommandResponse)resp); received.Set(); });
+            SSLNetCommClient admin = appliance.Login("admin", "secret");
+            try
+            {
+                Assert.Equal(CommandResponse.CommandStatus.Success, admin.SendCommand(new SetModeCommand(ConfigBase.Mode.Suspended)).Status);
+                Assert.True(received.WaitOne(10000));
+                lock (events)
+                    Assert.Equal(ConfigBase.Mode.Suspended, Assert.IsType<SetModeCommand>(Assert.Single(events).Cmd).Mode);
+                Assert.Equal(ConfigBase.Mode.Suspended, Assert.IsType<GetModeResponse>(watcher.SendCommand(new GetModeCommand())).Mode);
+            }
+            finally
+            {
+                admin.Disconnect();
+                watcher.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void LicenceWithForeignSignatureIsRefused()
+        {
+            // Right module key, this machine, next version, not expired: only the signature (by a key that is not the
+            // vendor's) is wrong.
+            LicenseInfo licence = new LicenseInfo();
+            licence.Version = 1;
+            licence.HWData = Environment.MachineName;
+            licence.ExpirationTime = DateTime.Now.AddYears(1);
+            string file = Path.Combine(appliance.DataDir, "foreign.lic");
+            licence.Save(file, new RSACryptoServiceProvider(1024), appliance.ModuleKey);
+
+            SSLNetCommClient admin = appliance.Login("admin", "secret");
+            try
+            {
+                CommandResponse resp = admin.SendCommand(new InstallLicenseCommand(File.ReadAllBytes(file), false, false));
+                Assert.False(resp.WasSuccessful());
+                Assert.True(appliance.Logged("License signature invalid"));
+                LicenseInfoResponse info = Assert.IsType<LicenseInfoResponse>(admin.SendCommand(new GetLicenseInfoCommand()));
+                Assert.False(info.LicenseInfo.IsValid);
+            }
+            finally
+            {
+                admin.Disconnect();
+            }
+        }
+    }
+}
