@@ -32,10 +32,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Newtonsoft.Json;
 using System.ComponentModel;
-using SELLELIN.valreNo.EditModel.PlugIns;
 using System.Windows.Markup;
 using Newtonsoft.Json.Linq;
-using SELLELIN.Tools.Applications;
 
 namespace SELLELIN.valreNo.ConfigTool
 	{

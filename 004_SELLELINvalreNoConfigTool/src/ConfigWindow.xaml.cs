@@ -12,7 +12,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
-using SELLELIN.valreNo.EditModel.Props;
 using SELLELIN.valreNo.EditModel.Security;
 using SELLELIN.valreNo.InterfaceControls;
 using SELLELIN.valreNo.InterfaceControls.Services;
@@ -32,7 +31,6 @@ using SELLELIN.HelpInterface;
 using SELLELIN.valreNo.InterfaceControls.ViewModels;
 using SELLELIN.Tools.Services;
 using SELLELIN.valreNo.EditModel.EditCommands;
-using SELLELIN.valreNo.ConfigTool.Content.CertManager;
 
 namespace SELLELIN.valreNo.ConfigTool
 {
@@ -313,7 +311,7 @@ namespace SELLELIN.valreNo.ConfigTool
                     return;
                 }
             }
-            else if ((args.Result & ConnectionResults.SUCCESS) == ConnectionResults.SUCCESS)
+            else if (args.Result == ConnectionResults.CONNECT_SUCCESS)
             {
                 GotoConnected(args.Address, args.Port);
 
@@ -322,17 +320,17 @@ namespace SELLELIN.valreNo.ConfigTool
                 // StartBlocking and StopBlocking once per connect.
                 AppContainer.onlineCommandHandler.StartingSetEndpointMode += delegate(object s, EndpointState m)
                 {
-                    StartBlocking((m == EndpointState.Start) ? "Starting endpoint..." : "Stopping endpoint...");
+                    StartBlocking((m == EndpointState.Running) ? "Starting endpoint..." : "Stopping endpoint...");
                 };
 
                 AppContainer.onlineCommandHandler.StartingSetProjectMode += delegate(object s, ProjectState m)
                 {
-                    StartBlocking((m == ProjectState.Start) ? "Starting project..." : "Stopping project...");
+                    StartBlocking((m == ProjectState.Started) ? "Starting project..." : "Stopping project...");
                 };
 
                 AppContainer.onlineCommandHandler.StartingSetTriggerMode += delegate(object s, TriggerState m)
                 {
-                    StartBlocking((m == TriggerState.Start) ? "Starting trigger..." : "Stopping trigger...");
+                    StartBlocking((m == TriggerState.Running) ? "Starting trigger..." : "Stopping trigger...");
                 };
 
                 AppContainer.onlineCommandHandler.FinishedSetEndpointMode += delegate(object s)
@@ -359,7 +357,7 @@ namespace SELLELIN.valreNo.ConfigTool
                 // project on a later manual connect.
                 App.args = null;
 
-                if (args.Result == ConnectionResults.ACCESS_VIOLATION)
+                if (args.Result == ConnectionResults.LOGIN_FAILED)
                 {
                     if (AppContainer.ShowMessageBox(
                             "User login failed. Would you like to attempt to login as a different user?",
@@ -372,7 +370,7 @@ namespace SELLELIN.valreNo.ConfigTool
                         ConnectBar.LoginConnect( args.Address );
                     }
                 }
-                else if (args.Result == ConnectionResults.SERVER_INCOMPATIBLE)
+                else if (args.Result == ConnectionResults.VERSION_MISMATCH)
                 {
                     AppContainer.ShowMessageBox(
                         args.Message + "\nShutdown all instances of the tManager Project Editor and the valreNo Manager.\nRestart the appliance.",
@@ -1135,7 +1133,7 @@ namespace SELLELIN.valreNo.ConfigTool
         {
             // Lock listings are only acted on when the status is Locked and the locks list is not
             // empty.
-            if (resp.Status == CommandResponse.CommandStatus.Locked && resp is ListLocksResponse)
+            if (resp.Status == CommandResponse.CommandStatus.LockFailed && resp is ListLocksResponse)
             {
                 ListLocksResponse llresp = resp as ListLocksResponse;
                 if (llresp.Locks.Count > 0)
@@ -1908,7 +1906,7 @@ namespace SELLELIN.valreNo.ConfigTool
 
                 // set StateBits here. Will be overridden when sent to manager
                 importedProject.StartupStateBits = ProjectStatus.SetStateBit(importedProject.StartupStateBits, Project.UI_ENABLE_BIT,
-                    ProjectState.Stop);
+                    ProjectState.Stopped);
                 importedProject.Name = newProjectName;
                 // An ID clash is resolved by taking a fresh unused ID, so an import never reuses
                 // an existing project's ID.
@@ -1960,7 +1958,7 @@ namespace SELLELIN.valreNo.ConfigTool
                     Project p = contextObj as Project;
                     LoadProject(p.Name, new ProjectSelectInfo(AppContainer.CurAppliance.ComputerName, false, ProjectType.BF_ONLINE));
                     break;
-                case CommandResponse.CommandStatus.AlreadyExists:
+                case CommandResponse.CommandStatus.ObjectAlreadyExists:
                     AppContainer.ShowMessageBox("Project already exists!.", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation,
                         MessageBoxResult.OK);
                     break;
@@ -2013,7 +2011,7 @@ namespace SELLELIN.valreNo.ConfigTool
             project.Name = name;
             // The clone starts stopped and gets a fresh ID, so it never shares runtime state or ID
             // with its source.
-            project.StartupStateBits = ProjectStatus.SetStateBit(project.StartupStateBits, Project.UI_ENABLE_BIT, ProjectState.Stop);
+            project.StartupStateBits = ProjectStatus.SetStateBit(project.StartupStateBits, Project.UI_ENABLE_BIT, ProjectState.Stopped);
             project.Id = AppContainer.Config.FindUnusedProjectID();
 
             // Prepare to get rid of current edits, if such edits exist, they are valid on this appliance until
@@ -2139,7 +2137,7 @@ namespace SELLELIN.valreNo.ConfigTool
 
             // InUse is reported separately, because endpoints with messages in flight block
             // deletion. Success shows nothing here.
-            if (resp.Status == CommandResponse.CommandStatus.InUse )
+            if (resp.Status == CommandResponse.CommandStatus.SFQNotEmpty )
         {
                 AppContainer.ShowMessageBox("Delete could not be completed because messages are in process for one or more dependent endpoints.", "Messages in process"
                     , MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK );

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using SELLELIN.valreNo.Interfaces;
 using ViewPaneLibrary = SELLELIN.Controls.ViewPaneLibrary;
 
 namespace SELLELIN.valreNo.ConfigTool

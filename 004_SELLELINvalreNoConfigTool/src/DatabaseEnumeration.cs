@@ -181,7 +181,7 @@ namespace SELLELIN.valreNo.ConfigTool
 			EnumSchemaData enumSchemaData = (EnumSchemaData)context;
 			DbAdapter dbAdapter = enumSchemaData.provider as DbAdapter;
 
-			if( resp.Status == CommandResponse.CommandStatus.SchemasEnumerated )
+			if( resp.Status == CommandResponse.CommandStatus.EnumeratedSchemas )
 			{
 				IList<UISchema> enumeratedSchemas = new List<UISchema>();
 
@@ -231,7 +231,7 @@ namespace SELLELIN.valreNo.ConfigTool
 					// Retained attributes are saved before the create command is built, so values
 					// kept from the old schema survive the replacement.
 					NavigationPaneContent.SaveRetainedAttributesForSchema( tableOrViewSchema );
-					CreateUISchemaCommand createTableOrViewCmd = new CreateUISchemaCommand( AppContainer.Config, AppContainer.Project.Name, SchemaGroup.TableSchemas, tableOrViewSchema );
+					CreateUISchemaCommand createTableOrViewCmd = new CreateUISchemaCommand( AppContainer.Config, AppContainer.Project.Name, SchemaGroup.TableOrView, tableOrViewSchema );
 					enumSchemaCommand.AddCommand( createTableOrViewCmd );
 				}
 
@@ -254,7 +254,7 @@ namespace SELLELIN.valreNo.ConfigTool
 					//	read only condition,
 					SaveRecordsetForSchema( sprocSchema );
 
-					CreateUISchemaCommand createSprocCmd = new CreateUISchemaCommand( AppContainer.Config, AppContainer.Project.Name, SchemaGroup.PrototypeSchemas, sprocSchema );
+					CreateUISchemaCommand createSprocCmd = new CreateUISchemaCommand( AppContainer.Config, AppContainer.Project.Name, SchemaGroup.Prototype, sprocSchema );
 					enumSchemaCommand.AddCommand( createSprocCmd );
 				}
 
@@ -496,13 +496,13 @@ namespace SELLELIN.valreNo.ConfigTool
 			}
 			if( response.Status != CommandResponse.CommandStatus.Success )
 			{
-				if( response.Status == CommandResponse.CommandStatus.SchemaAlreadyExists )
+				if( response.Status == CommandResponse.CommandStatus.ObjectAlreadyExists )
 				{
 					AppContainer.ShowMessageBox( "Database schema update failed because of locked objects.\n"
 						+ "Try database schema update again after users have completed their edits.", "Error" );
 					return;
 				}
-				else if( response.Status == CommandResponse.CommandStatus.EditInProgress )
+				else if( response.Status == CommandResponse.CommandStatus.LockFailed )
 				{
 					AppContainer.ShowMessageBox( "Database schema update failed because of edits in progress.\n"
 						+ "Try database schema update again after users have completed their edits.", "Error" );

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using SELLELIN.valreNo.Interfaces;
 using Colors = System.Windows.Media.Colors;
 
 namespace SELLELIN.valreNo.ConfigTool

@@ -167,7 +167,7 @@ namespace SELLELIN.valreNo.ConfigTool
         /// </summary>
         private static void WriteableEditComplete(CommandResponse resp, Command cmd, object contextObj)
         {
-            Boolean bSuccessful = resp.Status == CommandResponse.CommandStatus.SUCCESS;
+            Boolean bSuccessful = resp.Status == CommandResponse.CommandStatus.Success;
             if (bSuccessful)
             {
                 foreach (UITagSchema uts in _tagEntryList)

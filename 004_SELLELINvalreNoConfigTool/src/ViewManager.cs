@@ -187,7 +187,7 @@ namespace SELLELIN.valreNo.ConfigTool
             CommandResponse cmdResponse = AppContainer.commClient.SendCommand(cmd);
             if (cmdResponse.Status == CommandResponse.CommandStatus.Success)
                 return true; // success
-            else if (cmdResponse.Status == CommandResponse.CommandStatus.ObjectsLocked)
+            else if (cmdResponse.Status == CommandResponse.CommandStatus.LockFailed)
             {
                 AppContainer.ShowMessageBox("Tag list update failed. Another user is updating a tag list", "Error");
             }
@@ -485,13 +485,13 @@ namespace SELLELIN.valreNo.ConfigTool
                 UndoTagListUpdate(devName);
                 FinalizeTagListUpdate(devName);
 
-                if (response.Status == CommandResponse.CommandStatus.ObjectsLocked)
+                if (response.Status == CommandResponse.CommandStatus.LockFailed)
                 {
                     AppContainer.ShowMessageBox(
                         "Tag list update failed because of locked objects.\nTry tag list update again after users have completed their edits.",
                         "Error");
                 }
-                else if (response.Status == CommandResponse.CommandStatus.EditsInProgress)
+                else if (response.Status == CommandResponse.CommandStatus.LockFailed)
                 {
                     AppContainer.ShowMessageBox(
                         "Tag list update failed because of edits in progress.\nTry tag list update again after users have completed their edits.",
@@ -638,13 +638,13 @@ namespace SELLELIN.valreNo.ConfigTool
             {
                 UndoTagListUpdate(devName);
                 FinalizeTagListUpdate(devName);
-                if (response.Status == CommandResponse.CommandStatus.ObjectsLocked)
+                if (response.Status == CommandResponse.CommandStatus.LockFailed)
                 {
                     AppContainer.ShowMessageBox(
                         "Tag list update failed because of locked objects.\nTry tag list update again after users have completed their edits.",
                         "Error");
                 }
-                else if (response.Status == CommandResponse.CommandStatus.EditsInProgress)
+                else if (response.Status == CommandResponse.CommandStatus.LockFailed)
                 {
                     AppContainer.ShowMessageBox(
                         "Tag list update failed because of edits in progress.\nTry tag list update again after users have completed their edits.",
@@ -868,7 +868,7 @@ namespace SELLELIN.valreNo.ConfigTool
                 rootXMLSchema.LoadFromXSD(rootXMLSchema.Path, xmlSchema);
 
                 CreateUISchemaCommand cmd = new CreateUISchemaCommand(AppContainer.Config,
-                    AppContainer.Project.Name, SchemaGroup.standardSchemas, rootXMLSchema);
+                    AppContainer.Project.Name, SchemaGroup.Schema, rootXMLSchema);
                 AppContainer.editCommandHandler.ExecuteCommandWithResolveReferences(cmd,
                     NewXMLSchemaResult, Dispatcher.CurrentDispatcher, cmd);
             }
@@ -1274,7 +1274,7 @@ namespace SELLELIN.valreNo.ConfigTool
                 rootJSONSchema.LoadFromJSON(rootJSONSchema.Path, jsonSchema);
 
                 CreateUISchemaCommand cmd = new CreateUISchemaCommand(AppContainer.Config,
-                    AppContainer.Project.Name, SchemaGroup.standardSchemas, rootJSONSchema);
+                    AppContainer.Project.Name, SchemaGroup.Schema, rootJSONSchema);
                 AppContainer.editCommandHandler.ExecuteCommandWithResolveReferences(cmd,
                     NewJSONSchemaResult, Dispatcher.CurrentDispatcher, cmd);
             }
@@ -1434,7 +1434,7 @@ namespace SELLELIN.valreNo.ConfigTool
                 asciiSchema.LoadFromFile(strAsciiSchemaName, fileName);
 
                 CreateUISchemaCommand cmd = new CreateUISchemaCommand(AppContainer.Config,
-                    AppContainer.Project.Name, SchemaGroup.standardSchemas, asciiSchema);
+                    AppContainer.Project.Name, SchemaGroup.Schema, asciiSchema);
                 AppContainer.editCommandHandler.ExecuteCommandWithResolveReferences(cmd,
                     NewAsciiSchemaResult, Dispatcher.CurrentDispatcher, cmd);
             }
@@ -1616,7 +1616,7 @@ namespace SELLELIN.valreNo.ConfigTool
                 binarySchema.LoadFromXLS(strBinarySchemaName, fileName);
 
                 CreateUISchemaCommand cmd = new CreateUISchemaCommand(AppContainer.Config,
-                    AppContainer.Project.Name, SchemaGroup.standardSchemas, binarySchema);
+                    AppContainer.Project.Name, SchemaGroup.Schema, binarySchema);
                 AppContainer.editCommandHandler.ExecuteCommandWithResolveReferences(cmd,
                     NewBinarySchemaResult, Dispatcher.CurrentDispatcher, cmd);
             }
@@ -1717,7 +1717,7 @@ namespace SELLELIN.valreNo.ConfigTool
         static void UpdateSchema(UISchema originalSchema, UISchema newSchema, string logMsg)
         {
             EditUISchemaCommand cmd = new EditUISchemaCommand(AppContainer.Config,
-                AppContainer.Project.Name, SchemaGroup.standardSchemas, originalSchema, newSchema);
+                AppContainer.Project.Name, SchemaGroup.Schema, originalSchema, newSchema);
 
             // The live config is cloned through an XML round trip so the edit can be tried and its
             // knock-on edits computed without touching AppContainer.Config.
@@ -1835,13 +1835,13 @@ namespace SELLELIN.valreNo.ConfigTool
             }
             else if (response.Status != CommandResponse.CommandStatus.Success)
             {
-                if (response.Status == CommandResponse.CommandStatus.ObjectsLocked)
+                if (response.Status == CommandResponse.CommandStatus.LockFailed)
                 {
                     AppContainer.ShowMessageBox(
                         "Schema update failed because of locked objects.\nTry the schema update again after users have completed their edits.",
                         "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                 }
-                else if (response.Status == CommandResponse.CommandStatus.EditsInProgress)
+                else if (response.Status == CommandResponse.CommandStatus.LockFailed)
                 {
                     AppContainer.ShowMessageBox(
                         "Schema update failed because of edits in progress.\nTry the schema update again after users have completed their edits.",

@@ -1,5 +1,5 @@
 using SELLELIN.AppliancePluginLibrary.Logging;
-using SELLELIN.AppliancePluginLibrary.ServicesContainer;
+using SELLELIN.AppliancePluginLibrary;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -85,7 +85,7 @@ namespace SELLELIN.ApplianceManager
             String strPath = Environment.GetFolderPath(folder);
             // The bin folder sits under the common application data folder; the updater executable
             // is looked for there and not next to this program.
-            strPath = strPath + @"\Example Vendor\Appliance Manager\bin";
+            strPath = strPath + @"\Northwind Devices\Appliance Manager\bin";
             string strTempPath = strPath + @"\TEMP";
             string strFile = Path.Combine(strPath, UpdateTool.UPDATEAPPMGR_FILE);
             if (Directory.Exists(strTempPath))

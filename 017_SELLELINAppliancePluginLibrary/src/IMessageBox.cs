@@ -26,7 +26,7 @@ namespace SELLELIN.AppliancePluginLibrary
         /// <param name="icon">image displayed in the dialog</param>
         /// <param name="defaultResult">initially selected button</param>
         /// <returns></returns>
-        MessageBoxResult Show(string message, string caption, MessageBoxButton buttons, MessageBoxImage icon, MessageBoxResult defaultResult);
+        MessageBoxResult Show(string message, string caption, MessageBoxButton buttons, MessageBoxImage icon, MessageBoxResult defaultResult = MessageBoxResult.None);
 
         /// <summary>
         /// Display a message with a caption, the specified buttons, image and default result with the dialog centered

@@ -210,11 +210,11 @@ namespace SELLELIN.valreNo.InterfaceControls
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // show the associated help document for this window
-            Help.ShowContextHelp(Application.Current.MainWindow, valreNoContextHelpKeys.LogNotifySettings);
+            Help.ShowContextHelp(Application.Current.MainWindow, ContextIDs.Log_Configuration);
             // Opening help also writes an activity log entry through the edit handler, so Config
             // and editHandler must be set before help is used.
             string res = "Help Page: Log Configuration, accessed from Log Notify Settings Control";
-            LogMessageEditCommand cmdLog = new LogMessageEditCommand(Config.ConfigVersion, LogType.Activity, res);
+            LogMessageEditCommand cmdLog = new LogMessageEditCommand(Config.ConfigVersion, LogType.AUDIT, res);
             editHandler.ExecuteCommand(cmdLog, null, this.Dispatcher, null);
         }
 	}

@@ -149,7 +149,7 @@ namespace SELLELIN.valreNo.InterfaceControls
             // Ecp and Tg logs get a checkbox header that enables or disables the whole canvas.
             // When null settings come in, defaults are generated with the box unticked, so
             // Settings returns null until the user turns logging on.
-            if (type == LogType.EcpSettings)
+            if (type == LogType.TX_ENDPOINT)
             {
                 CheckBox enableLog = FindResource("enableLog") as CheckBox;
                 Box.Header = enableLog;
@@ -193,7 +193,7 @@ namespace SELLELIN.valreNo.InterfaceControls
                     BytesToLog = settings.BytesToLog;
                 }
             }
-            else if (type == LogType.TgSettings)
+            else if (type == LogType.TX_TRIGGER)
             {
                 CheckBox enableLog = FindResource("enableLog") as CheckBox;
                 Box.Header = enableLog;
@@ -236,7 +236,7 @@ namespace SELLELIN.valreNo.InterfaceControls
                 BindingOperations.ClearBinding(MainCanvas, UIElement.IsEnabledProperty);
                 MainCanvas.IsEnabled = true;
 
-                if (type == LogType.LocalLog)
+                if (type == LogType.SYSTEM)
                 {
                     // Show extra features for the LocalLog - log level and enable notification button
 
@@ -318,7 +318,7 @@ namespace SELLELIN.valreNo.InterfaceControls
         // Creates default log stuff
         public SELLELIN.valreNo.EditModel.LogSettings GenerateDefEpTransLog()
         {
-            return new SELLELIN.valreNo.EditModel.LogSettings(LogType.EcpSettings)
+            return new SELLELIN.valreNo.EditModel.LogSettings(LogType.TX_ENDPOINT)
             {
                 BytesToLog = Int32.MaxValue,
                 FileSize = 1,
@@ -330,7 +330,7 @@ namespace SELLELIN.valreNo.InterfaceControls
 
         public SELLELIN.valreNo.EditModel.LogSettings GenerateDefTgTransLog()
         {
-            return new SELLELIN.valreNo.EditModel.LogSettings(LogType.TgSettings)
+            return new SELLELIN.valreNo.EditModel.LogSettings(LogType.TX_TRIGGER)
             {
                 BytesToLog = Int32.MaxValue,
                 FileSize = 1,

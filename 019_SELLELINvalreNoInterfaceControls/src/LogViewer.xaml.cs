@@ -118,7 +118,7 @@ namespace SELLELIN.valreNo.InterfaceControls
         {
             get
             {
-                return (m_log.LogType == LogType.System);
+                return (m_log.LogType == LogType.SYSTEM);
             }
         }
         public ViewPane Host
@@ -212,7 +212,7 @@ namespace SELLELIN.valreNo.InterfaceControls
                 m_log.InitComm(commClient);
                 // System logs also need the terminal's event log. Its response merges into the
                 // view once a file has been downloaded.
-                if (m_log.LogType == LogType.System)
+                if (m_log.LogType == LogType.SYSTEM)
                 {
                     ReadSystemLog();
                 }
@@ -242,7 +242,7 @@ namespace SELLELIN.valreNo.InterfaceControls
             // System logs add a Level column after Timestamp and show the level check boxes.
             // SentMessage adds Trigger and Message Path columns. Other types keep only Timestamp
             // and Message.
-            if (type == LogType.System)
+            if (type == LogType.SYSTEM)
             {
                 GridViewColumn column = this.FindResource("LevelColumn") as GridViewColumn;
                 logGrid.Columns.Insert(1, column);
@@ -251,7 +251,7 @@ namespace SELLELIN.valreNo.InterfaceControls
                 LevelFilter.Visibility = Visibility.Visible;
                 Grid.SetRow(ButtonArea, 2);
             }
-            else if (type == LogType.SentMessage)
+            else if (type == LogType.TX_ENDPOINT)
             {
                 GridViewColumn column = this.FindResource("TriggerColumn") as GridViewColumn;
                 logGrid.Columns.Insert(1, column);
@@ -260,7 +260,7 @@ namespace SELLELIN.valreNo.InterfaceControls
             }
 
             // Without the level row, the buttons move up into row 1 to fill the gap.
-            if (type != LogType.System)
+            if (type != LogType.SYSTEM)
             {
                 LevelFilterBd.Visibility = Visibility.Collapsed;
                 LevelFilter.Visibility = Visibility.Collapsed;
@@ -388,7 +388,7 @@ namespace SELLELIN.valreNo.InterfaceControls
 
             IEnumerable<LogEntry> entries = m_log.LogEntries;
 
-            if (m_log.LogType == LogType.System)
+            if (m_log.LogType == LogType.SYSTEM)
             {
                 DateTime low, high;
                 GetDateRange(out low, out high);
@@ -800,7 +800,7 @@ namespace SELLELIN.valreNo.InterfaceControls
         {
             // For system logs the event log is read again before the file list, so both sources
             // come from the same refresh.
-            if (m_log.LogType == LogType.System)
+            if (m_log.LogType == LogType.SYSTEM)
             {
                 ReadSystemLog();
             }
@@ -969,7 +969,7 @@ namespace SELLELIN.valreNo.InterfaceControls
 
             // The level filter is always attached for system logs, even with every box checked,
             // which then accepts all levels.
-            if (m_log.LogType == LogType.System)
+            if (m_log.LogType == LogType.SYSTEM)
             {
                 //Create a boolean array, initialized to false with the same length as the logging level enum list
                 m_levelFilters = new bool[Enum.GetNames(typeof(LogSettings.Levels)).Length];
@@ -1194,16 +1194,16 @@ namespace SELLELIN.valreNo.InterfaceControls
             // back to page 1 and the overview topic.
             switch (m_log.LogType)
             {
-                case LogType.Audit:
+                case LogType.AUDIT:
                     selectedContent = 20;
                     topicId = "Help Page: Audit Log, accessed from Audit Log Viewer";
                     break;
-                case LogType.System:
+                case LogType.SYSTEM:
                     selectedContent = 21;
                     topicId = "Help Page: System Log, accessed from System Log Viewer";
                     break;
-                case LogType.ReceivedMessage:
-                case LogType.SentMessage:
+                case LogType.TX_TRIGGER:
+                case LogType.TX_ENDPOINT:
                     selectedContent = 22;
                     topicId = "Help Page: Transaction Log, accessed from Transaction Log Viewer";
                     break;
@@ -1217,7 +1217,7 @@ namespace SELLELIN.valreNo.InterfaceControls
             // Every help request is recorded as an audit log entry, whatever the type of the log
             // being viewed.
             LogMessageEditCommand command = new LogMessageEditCommand(
-                m_config.ConfigVersion, LogType.Audit, topicId);
+                m_config.ConfigVersion, LogType.AUDIT, topicId);
 
             m_editHandler.ExecuteCommand(
                 command, null, Dispatcher, null);
@@ -1337,7 +1337,7 @@ namespace SELLELIN.valreNo.InterfaceControls
                 // Uses whatever client is already in m_client, so InitializeConnection should run
                 // before Import for comm to be live.
                 m_log.InitComm(m_client);
-                if (m_log.LogType == LogType.System)
+                if (m_log.LogType == LogType.SYSTEM)
                 {
                     ReadSystemLog();
                 }

@@ -261,6 +261,31 @@ namespace SELLELIN.valreNo.InterfaceControls
             }
         }
 
+        /// <summary>
+        /// Lists at most ten names, one per line, and adds "- and others..." when there are more than
+        /// ten (the same text as 017's Util.CreateUsedByText). An empty list gives "Unknown".
+        /// </summary>
+        public static string CreateUsedByText(List<string> usedByList)
+        {
+            System.Text.StringBuilder result = new System.Text.StringBuilder();
+            if (usedByList.Count == 0)
+            {
+                result.AppendLine("Unknown");
+            }
+            else
+            {
+                for (int i = 0; i < usedByList.Count && i < 10; i++)
+                {
+                    result.AppendLine(usedByList[i]);
+                }
+                if (usedByList.Count > 10)
+                {
+                    result.AppendLine("- and others...");
+                }
+            }
+            return result.ToString();
+        }
+
         public static string GetBaseUserFolder()
         {
             // The trailing backslash lets callers append a subfolder directly, as in

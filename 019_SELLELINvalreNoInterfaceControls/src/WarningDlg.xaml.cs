@@ -141,7 +141,7 @@ namespace SELLELIN.valreNo.InterfaceControls
             // entry through the edit handler.
             HelpInterface.Help.ShowContextHelp(parentWindow, 1);
             string message = "Help Page: eATM tManager Overview, accessed from Warning Dialog";
-            LogMessageEditCommand cmd = new LogMessageEditCommand(m_config.ConfigVersion, LogType.Info, message);
+            LogMessageEditCommand cmd = new LogMessageEditCommand(m_config.ConfigVersion, LogType.AUDIT, message);
             m_editHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
         Config m_config;

@@ -11,8 +11,6 @@ using System.Windows.Input;
 using System.Xml;
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
 using SELLELIN.valreNo.ConfigTool.Mapper.View;
-using SELLELIN.valreNo.ConfigTool.MapperModel.Model;
-using SELLELIN.valreNo.ConfigTool.Services;
 using SELLELIN.valreNo.ConfigTool;
 using SELLELIN.valreNo.ConfigTool.Mapper.MapActions;
 using SELLELIN.valreNo.ConfigTool.ViewModels;
@@ -555,7 +553,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             m_locks = new List<Lock>();
 
             // Create and add locks required to perform a transaction edit:
-            m_locks.Add(new Lock(LockType.MESSAGE_PATH, m_pathPath));
+            m_locks.Add(new Lock(LockType.MessagePath, m_pathPath));
 
             // Holds exactly one lock, and ApplyChanges hands over m_locks[0] as that lock. The
             // path is null for new content.

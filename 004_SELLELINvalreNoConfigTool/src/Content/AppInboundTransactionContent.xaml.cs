@@ -426,7 +426,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     public List<Lock> AcquireLocks()
     {
       m_locks = new List<Lock>();
-      m_locks.Add(new Lock(LockType.MESSAGEPATH, m_pathPath));
+      m_locks.Add(new Lock(LockType.MessagePath, m_pathPath));
 
       return m_locks;
     }

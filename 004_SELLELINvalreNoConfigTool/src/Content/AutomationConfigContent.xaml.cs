@@ -450,12 +450,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             switch (response.Status)
             {
-                case SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.CMD_FAILED_LOCKS:
+                case SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.LockFailed:
                     LockFailedResponse r = response as LockFailedResponse;
                     AppContainer.ShowMessageBox("Failed to acquire locks!" + r.GetDetails(), "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                     break;
 
-                case CommandResponse.CommandStatus.CMD_SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     break;
 
                 default:
@@ -630,7 +630,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             switch (response.Status)
             {
-                case SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.CMD_SUCCESS:
+                case SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.Success:
                     {
                         EditCommand editCmd = cmd as EditCommand;
                         List<StopEntry> stopEntries = contextObj as List<StopEntry>;
@@ -648,7 +648,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     }
                     break;
 
-                case CommandResponse.CommandStatus.CMD_FAILED_LOCKS:
+                case CommandResponse.CommandStatus.LockFailed:
                     LockFailedResponse r = response as LockFailedResponse;
                     AppContainer.ShowMessageBox("Failed to acquire locks!" + r.GetDetails(), "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                     break;

@@ -362,7 +362,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 {
                     //Must reboot to import store cert
                     CompositeCommand cmd = new CompositeCommand();
-                    cmd.AddCommand(new SetModeCommand(Config.Mode.Config));
+                    cmd.AddCommand(new SetModeCommand(Config.Mode.Halted));
                     cmd.AddCommand(new CreateStoreCertCommand(cert));
                     AppContainer.CurAppliance.Comm.SendCommandAsync(cmd, null, CreateStoreCertCompleteCallback, AppContainer.configWindow.Dispatcher);
                 }
@@ -402,7 +402,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 AppContainer.configWindow.StopBlocking();
 
 
-            if (response.Status == CommandResponse.CommandStatus.Complete)
+            if (response.Status == CommandResponse.CommandStatus.Success)
             {
                 CreateCertCommand createCertCmd = cmd as CreateCertCommand;
 
@@ -417,7 +417,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 AppContainer.CurAppliance.Comm.SendCommandAsync(getCertCmd, null, GetCertCompleteCallback, AppContainer.configWindow.Dispatcher);
                 return;
             }
-            else if (response.Status == CommandResponse.CommandStatus.CertificateAlreadyExists)
+            else if (response.Status == CommandResponse.CommandStatus.ObjectAlreadyExists)
                 AppContainer.ShowMessageBox("Certificate import failed. Certificate with this filename already exists.", "Error");
             else
                 AppContainer.ShowMessageBox("Error importing certificate. " + response.FailureReason, "Error");
@@ -433,9 +433,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             else
                 AppContainer.configWindow.StopBlocking();
 
-            if (response.Status != CommandResponse.CommandStatus.Complete)
+            if (response.Status != CommandResponse.CommandStatus.Success)
             {
-                if (response.Status == CommandResponse.CommandStatus.CertificateNotFound)
+                if (response.Status == CommandResponse.CommandStatus.ObjectNotFound)
                     AppContainer.ShowMessageBox("Certificate import failed. Certificate with this filename already exists.", "Error");
                 else
                 {
@@ -453,7 +453,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void GetCertCompleteCallback(SELLELIN.valreNo.EditModel.Comm.CommandResponse response, object contextObj)
         {
             // The response is added to the list only when its status is GetCertificateComplete.
-            if (response.Status == CommandResponse.CommandStatus.GetCertificateComplete)
+            if (response.Status == CommandResponse.CommandStatus.GotCert)
             {
 
                 GetCertResponse getCertRes = response as GetCertResponse;
@@ -508,7 +508,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     {
                         //Must reboot to delete store cert
                         SELLELIN.valreNo.EditModel.Comm.CompositeCommand cmd = new SELLELIN.valreNo.EditModel.Comm.CompositeCommand();
-                        cmd.AddCommand(new SetModeCommand(Config.Mode.Config));
+                        cmd.AddCommand(new SetModeCommand(Config.Mode.Halted));
                         cmd.AddCommand(new DeleteStoreCertCommand(cert));
                         AppContainer.CurAppliance.Comm.SendCommandAsync(cmd, null, DeleteStoreCertCompleteCallback, AppContainer.configWindow.Dispatcher);
                     }
@@ -522,9 +522,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void DeleteCertCompleteCallback(SELLELIN.valreNo.EditModel.Comm.CommandResponse response, SELLELIN.valreNo.EditModel.Comm.Command cmd, object contextObj)
         {
             certManagerView.busy.StopBlocking();
-            if (response.Status != CommandResponse.CommandStatus.Complete)
+            if (response.Status != CommandResponse.CommandStatus.Success)
             {
-                if (response.Status == CommandResponse.CommandStatus.CertificateNotFound)
+                if (response.Status == CommandResponse.CommandStatus.ObjectNotFound)
                     AppContainer.ShowMessageBox("Certificate removal failed. Certificate was not found.", "Error");
                 else
                 {
@@ -545,9 +545,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void DeleteStoreCertCompleteCallback(CommandResponse resp, object context)
         {
             certManagerView.busy.StopBlocking();
-            if (resp.Status != CommandResponse.CommandStatus.Complete)
+            if (resp.Status != CommandResponse.CommandStatus.Success)
             {
-                if (resp.Status == CommandResponse.CommandStatus.CertificateNotFound)
+                if (resp.Status == CommandResponse.CommandStatus.ObjectNotFound)
                     AppContainer.ShowMessageBox("Certificate removal failed. Certificate was not found.", "Error");
                 else
                 {

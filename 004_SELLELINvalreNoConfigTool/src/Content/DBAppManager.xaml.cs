@@ -385,7 +385,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 						{
 							case CommandResponse.CommandStatus.Success:
 								break;
-							case CommandResponse.CommandStatus.Exists:
+							case CommandResponse.CommandStatus.ObjectAlreadyExists:
 								AppContainer.ShowMessageBox("Adapter already exists! Try import again.", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
 								break;
 							default:

@@ -591,7 +591,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             //  object I am about to modify.
             m_locks = new List<Lock>();
             // The lock is keyed by m_pathPath, which is null for a path that has never been saved.
-            Lock lockStruct1 = new Lock(LockType.eMapperMap, m_pathPath);
+            Lock lockStruct1 = new Lock(LockType.Map, m_pathPath);
             m_locks.Add(lockStruct1);
 
             return m_locks;

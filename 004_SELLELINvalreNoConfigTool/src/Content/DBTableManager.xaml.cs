@@ -10,7 +10,6 @@ using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.valreNo.ConfigTool.ViewModels;
-using SELLELIN.valreNo.EditModel.Monitoring;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.InterfaceControls;
 

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Threading;
-using SELLELIN.valreNo.EditModel.Monitoring;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.Controls.ViewPaneLibrary;
@@ -140,7 +139,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         private void ListSchemasfromResponse(SELLELIN.valreNo.EditModel.Comm.CommandResponse resp, object context)
         {
-            if (resp.Status == SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.Completed)
+            if (resp.Status == SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.Success)
             {
                 ListDBSchemasResponse r = resp as ListDBSchemasResponse;
                 DbAdapter adapter = this.m_adapter as DbAdapter;
@@ -250,7 +249,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 // Success here means only a Normal status. Any other status closes the pane and
                 // shows the status text.
                 Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
-                new ListSchemaCallback(ListTables), r.Status == SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.Normal, tables, r.Status.ToString());
+                new ListSchemaCallback(ListTables), r.Status == SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.Success, tables, r.Status.ToString());
             }
             else if (resp is StringListResponse)
             {

@@ -13,24 +13,18 @@ using System.Text;
 
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.EditCommands;
-using SELLELIN.valreNo.EditModel.EditCommands.Visitor;
 using SELLELIN.Tools;
-using SELLELIN.valreNo.EditModel.Helpers;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.valreNo.EditModel.Schemas.Visitors;
 using SELLELIN.valreNo.EditModel.Schemas;
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
 using SELLELIN.valreNo.ConfigTool.Mapper.View;
 using SELLELIN.valreNo.ConfigTool.Mapper.MapActions;
 using SELLELIN.Tools.Services;
-using SELLELIN.Tools.Services.Workspace;
 
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.valreNo.ConfigTool.ViewModels;
-using SELLELIN.valreNo.Controller;
-using SELLELIN.valreNo.ATMInterface.DataModel;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {

@@ -527,7 +527,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			
 			switch (response.Status)
 			{
-				case CommandResponse.CommandStatus.OK:
+				case CommandResponse.CommandStatus.Success:
 					{
 						// Local schema objects are updated only after the edit system reports OK;
 						// on any other status m_newSchema is left as it was.
@@ -535,13 +535,13 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 						m_newSchema = null;
 						break;
 					}
-				case CommandResponse.CommandStatus.LOCKS_FAILED:
+				case CommandResponse.CommandStatus.LockFailed:
 					{
 						LockFailedResponse lfr = response as LockFailedResponse;
 						AppContainer.ShowMessageBox("Failed to acquire locks!" + lfr.GetDetails(), "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
 						break;
 					}
-				case CommandResponse.CommandStatus.SFQ_EMPTY:
+				case CommandResponse.CommandStatus.SFQNotEmpty:
 					{
 						// A SFQ_EMPTY status only opens the dependency pane when the response is
 						// an SFQNotEmptyResponse; otherwise nothing is shown.

@@ -334,7 +334,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public List<Lock> AcquireLocks()
         {
             m_locks = new List<Lock>();
-            m_locks.Add(new Lock(SELLELIN.valreNo.EditModel.EditCommands.LockType.Device, m_device.DevicePath));
+            m_locks.Add(new Lock(SELLELIN.valreNo.EditModel.EditCommands.LockType.HWObject, m_device.DevicePath));
             return m_locks;
         }
 

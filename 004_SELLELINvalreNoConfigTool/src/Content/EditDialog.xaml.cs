@@ -6,7 +6,6 @@ using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.Exceptions;
 using SELLELIN.valreNo.EditModel.Services;
-using SELLELIN.valreNo.EditModel.Tools;
 using SELLELIN.valreNo.InterfaceControls;
 using SELLELIN.valreNo.ConfigTool.Content.AdapterControls;
 using SELLELIN.valreNo.ConfigTool.Layout;
@@ -507,20 +506,20 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             // Every status other than COMMAND_SENT is a failure: the busy overlay is dropped, a
             // message is shown, the pane stays open and keeps its locks and edit mode.
-            if (response.Status != CommandResponse.CommandStatus.COMMAND_SENT)
+            if (response.Status != CommandResponse.CommandStatus.Success)
             {
                 busy.StopBlocking();
 
                 switch (response.Status)
                 {
-                    case CommandResponse.CommandStatus.LOCK_FAILED:
+                    case CommandResponse.CommandStatus.LockFailed:
                         LockFailedResponse lockFailed = response as LockFailedResponse;
 
                         AppContainer.ShowMessageBox("Failed to acquire dependent locks!" + lockFailed.GetDetails(),
                             "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
 
                         break;
-                    case CommandResponse.CommandStatus.SFQ_NOT_EMPTY:
+                    case CommandResponse.CommandStatus.SFQNotEmpty:
                         SFQNotEmptyResponse sfqNotEmpty = response as SFQNotEmptyResponse;
                         if (sfqNotEmpty != null)
                         {
@@ -536,7 +535,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                                 (depPane.Content as SFQDependencyContent).FillSFQDependencyList(sfqNotEmpty.EndpointPaths);
                         }
                         break;
-                    case CommandResponse.CommandStatus.RUNTIME_BUSY:
+                    case CommandResponse.CommandStatus.BadMode:
                         AppContainer.ShowMessageBox("A change to the tManager is already in process!\n" +
                             "Try applying the change again.", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                         break;
@@ -717,11 +716,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.COMMAND_SENT:
+                case CommandResponse.CommandStatus.Success:
                     AcquireComplete();
                     break;
 
-                case CommandResponse.CommandStatus.LOCK_FAILED:
+                case CommandResponse.CommandStatus.LockFailed:
                     busy.StopBlocking();
 
                     LockFailedResponse lockFailed = response as LockFailedResponse;
@@ -733,7 +732,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     m_curLocks = null;
 
                     break;
-                case CommandResponse.CommandStatus.SENDING_FAILED:
+                case CommandResponse.CommandStatus.Failure:
                     busy.StopBlocking();
 
                     AppContainer.ShowMessageBox("Failed to acquire locks!", "Comm Status",

@@ -702,11 +702,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 {
                     case CommandResponse.CommandStatus.Success:
                         break;
-                    case CommandResponse.CommandStatus.ObjectExists:
+                    case CommandResponse.CommandStatus.ObjectAlreadyExists:
                         AppContainer.ShowMessageBox("Endpoint already exists! Try paste again.", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                         break;
-                    case CommandResponse.CommandStatus.InvalidArgument:
-                    case CommandResponse.CommandStatus.PartialSuccess:
+                    case CommandResponse.CommandStatus.ObjectInvalid:
+                    case CommandResponse.CommandStatus.CompositeCommandFailed:
                     default:
                         AppContainer.ShowMessageBox("Paste Endpoint failed!", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                         break;

@@ -255,7 +255,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // failed.
             AppContainer.configWindow.StopBlocking();
 
-            if (resp.Status != SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.SUCCESS)
+            if (resp.Status != SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.Success)
             {
                 AppContainer.ShowMessageBox("Failed to update mode.", "Mode Failed", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
             }
@@ -283,7 +283,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         private void ClearSFCallback(CommandResponse resp, object context)
         {
-            if (resp.Status != SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.SUCCESS)
+            if (resp.Status != SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.Success)
             {
                 AppContainer.ShowMessageBox("Failed to flush messages.", "Failed to Flush", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
             }
@@ -307,7 +307,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         private void ResetCallback(CommandResponse resp, object context)
         {
-            if (resp.Status != SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.SUCCESS)
+            if (resp.Status != SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.Success)
             {
                 AppContainer.ShowMessageBox("Failed to reset endpoint failover.", "Failed to Reset", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
             }

@@ -136,7 +136,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public List<Lock> AcquireLocks()
         {
             m_locks = new List<Lock>();
-            m_locks.Add(new Lock(LockType.IndividualDevTree, m_device.DevicePath));
+            m_locks.Add(new Lock(LockType.HWObject, m_device.DevicePath));
             return m_locks;
         }
 

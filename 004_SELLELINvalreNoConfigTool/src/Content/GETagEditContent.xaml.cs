@@ -440,7 +440,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 cmd = new EditTagInstCommand(AppContainer.Config, m_device.Path, m_tagInst, tagInst, false);
                 // The command gets the tag lock but must not release it. This pane releases it in
                 // ReleaseLock after completion.
-                Lock lockd = new Lock(LockType.Lock_Tag, m_tagInst.Path);
+                Lock lockd = new Lock(LockType.Tag, m_tagInst.Path);
                 // we don't want the command to release this lock.  This content object is the one in control of the lock
                 cmd.MoveLockToUIManagedLocks(lockd);
 
@@ -557,7 +557,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             clientConfig.ConfigVersion--;
 
             // if these fails, there was an error, return null
-            if ((response == null) || (response.Status != CommandResponse.CommandStatus.Succeeded))
+            if ((response == null) || (response.Status != CommandResponse.CommandStatus.Success))
             {
                 AppContainer.ShowMessageBox("Tag update failed.", "Error");
                 return null;
@@ -592,7 +592,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void EditCompleteCallback(CommandResponse response, Command cmd, object contextObj)
         {
             busy.StopBlocking();
-            if (response.Status == CommandResponse.CommandStatus.Succeeded)
+            if (response.Status == CommandResponse.CommandStatus.Success)
             {
                 // Get rid of the lock and close pane if this isn't a new command
                 if (m_new != true)
@@ -624,7 +624,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     CompositeCommandResponse cResp = response as CompositeCommandResponse;
                     if ((cResp != null) &&
                         (cResp.Responses.Count > 0) &&
-                        (cResp.Responses[cResp.Responses.Count - 1].Status == CommandResponse.CommandStatus.CannotDeleteDueToExistingTags))
+                        (cResp.Responses[cResp.Responses.Count - 1].Status == CommandResponse.CommandStatus.ObjectAlreadyExists))
                     {
                         AppContainer.ShowMessageBox("Create tag failed!\nA tag with this name already exists in this device." + response.FailureReason, "Error",
                         MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);

@@ -80,7 +80,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         private void ListSchemasfromResponse(CommandResponse resp, object context)
         {
-            if (resp.Status == CommandResponse.CommandStatus.SUCCESS)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 ListDBSchemasResponse schema = resp as ListDBSchemasResponse; 
 

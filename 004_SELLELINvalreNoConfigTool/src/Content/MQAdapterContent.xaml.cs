@@ -1,6 +1,5 @@
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
-using SELLELIN.valreNo.ConfigTool.Controls;
 using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using System;

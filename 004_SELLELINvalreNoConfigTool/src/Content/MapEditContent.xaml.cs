@@ -174,7 +174,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public List<Lock> AcquireLocks()
         {
             this.m_locks = new List<Lock>();
-            this.m_locks.Add(new Lock(LockType.LOCK_MAP, this.m_mapPath));
+            this.m_locks.Add(new Lock(LockType.Map, this.m_mapPath));
             return this.m_locks;
         }
 

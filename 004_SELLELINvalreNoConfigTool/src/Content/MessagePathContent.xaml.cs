@@ -6,16 +6,16 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SELLELIN.Controls.ViewPaneLibrary;
-
+using static SELLELIN.Tools.DragDropUtility;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
-using SELLELIN.valreNo.EditModel.Converters;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.Schemas;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.ConfigTool.Dialogs;
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {
@@ -664,7 +664,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             //lock the message path
             m_locks = new List<Lock>();
-            m_locks.Add(new Lock(LockType.MESSAGEPATH, m_pathPath));
+            m_locks.Add(new Lock(LockType.MessagePath, m_pathPath));
             return m_locks;
         }
 

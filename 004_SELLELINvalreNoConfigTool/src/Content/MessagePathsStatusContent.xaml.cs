@@ -1,4 +1,3 @@
-using SELLELIN.valreNo.ConfigTool.Controls;
 using SELLELIN.valreNo.ConfigTool.Layout;
 using System;
 using System.Windows;

@@ -320,7 +320,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
                 // The object edit lock on the tag's path is handed to the command, which then
                 // manages it as a UI lock.
-                Lock l = new Lock(LockType.LT_OBJECT_EDIT, m_tagInst.Path);
+                Lock l = new Lock(LockType.UISchema, m_tagInst.Path);
                 editCmd.MoveLockToUIManagedLocks(l);
 
                 CompositeEditCommand compoCmd = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
@@ -423,7 +423,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             /// Reset the configVersionNumber in the Clone of the Config object that we just used to generate the command because it was not responsible for creating any versioned changes
             TaglistSCloneConfig.ConfigVersion--;
 
-            if (response == null || response.Status != CommandResponse.CommandStatus.CMD_OK)
+            if (response == null || response.Status != CommandResponse.CommandStatus.Success)
             {
                 AppContainer.ShowMessageBox("Tag update failed.", "Error");
                 return null;
@@ -452,7 +452,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             busy.StopBlocking();
 
-            if (response.Status == CommandResponse.CommandStatus.CMD_OK)
+            if (response.Status == CommandResponse.CommandStatus.Success)
             {
                 if (m_new == false)
                 {
@@ -490,7 +490,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         CompositeCommandResponse compResponse = response as CompositeCommandResponse;
                         // A duplicate name shows up as NUCLEUS_EXISTS in the last sub-response of
                         // a composite response and gets its own message.
-                        if (compResponse.Responses.Count > 0 && compResponse.Responses[compResponse.Responses.Count - 1].Status == CommandResponse.CommandStatus.NUCLEUS_EXISTS)
+                        if (compResponse.Responses.Count > 0 && compResponse.Responses[compResponse.Responses.Count - 1].Status == CommandResponse.CommandStatus.ObjectAlreadyExists)
                         {
                             AppContainer.ShowMessageBox("Create tag failed!\nA tag with this name already exists in this device." + response.FailureReason, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                             return;

@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.IO;
 using System.Xml;
 using System.Windows.Documents;
+using System.Windows.Data;
 using System.Text;
 using System.Linq;
 
@@ -25,7 +26,7 @@ using SELLELIN.valreNo.ConfigTool.Popups;
 using SELLELIN.valreNo.ConfigTool.MenuBar;
 using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.Tools;
-using SELLELIN.Tools.DragDropUtility;
+using static SELLELIN.Tools.DragDropUtility;
 using SELLELIN.Controls;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.HelpInterface;
@@ -830,7 +831,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
          switch (response.Status)
          {
-            case CommandResponse.CommandStatus.CS_SUCCESS:
+            case CommandResponse.CommandStatus.Success:
                // The restart pane opens only on success and only if something was actually
                // stopped. An empty or null list opens nothing.
                if (cmd is EditCommand editCmd &&
@@ -853,7 +854,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                   }
                }
                break;
-            case CommandResponse.CommandStatus.CS_LOCK_FAILED:
+            case CommandResponse.CommandStatus.LockFailed:
                LockFailedResponse failedresp = response as LockFailedResponse;
                AppContainer.ShowMessageBox("Failed to acquire locks!" + failedresp.GetDetails(),
                   "Error",
@@ -861,7 +862,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                   MessageBoxImage.Exclamation,
                   MessageBoxResult.OK);
                break;
-            case CommandResponse.CommandStatus.CS_SFQ_NOT_EMPTY:
+            case CommandResponse.CommandStatus.SFQNotEmpty:
                SFQNotEmptyResponse sfqEmptyResponse = response as SFQNotEmptyResponse;
                // The cast is checked so that a response of another class with this status shows
                // nothing.
@@ -881,7 +882,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                   }
                }
                break;
-            case CommandResponse.CommandStatus.CS_FAILURE:
+            case CommandResponse.CommandStatus.Failure:
             default:
                AppContainer.ShowMessageBox("Delete failed!",
                   "Error",
@@ -1587,11 +1588,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
          object selection = adapters.SelectedItem;
          if(selection is Trigger)
          {
-            AppContainer.onlineCommandHandler.SetTriggerState(selection as Trigger, TriggerState.START, Dispatcher);
+            AppContainer.onlineCommandHandler.SetTriggerState(selection as Trigger, TriggerState.Running, Dispatcher);
          }
          else if(selection is Endpoint)
          {
-            AppContainer.onlineCommandHandler.SetEndpointState(AppContainer.CurAppliance.Mode, selection as Endpoint, EndpointState.STARTED, Dispatcher);
+            AppContainer.onlineCommandHandler.SetEndpointState(AppContainer.CurAppliance.Mode, selection as Endpoint, EndpointState.Running, Dispatcher);
          }
       }
 
@@ -1603,11 +1604,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
          object selection = adapters.SelectedItem;
          if(selection is Trigger)
          {
-            AppContainer.onlineCommandHandler.SetTriggerState(selection as Trigger, TriggerState.STOP, Dispatcher);
+            AppContainer.onlineCommandHandler.SetTriggerState(selection as Trigger, TriggerState.Stopped, Dispatcher);
          }
          else if(selection is Endpoint)
          {
-            AppContainer.onlineCommandHandler.SetEndpointState(AppContainer.CurAppliance.Mode, selection as Endpoint, EndpointState.STOPPED, Dispatcher);
+            AppContainer.onlineCommandHandler.SetEndpointState(AppContainer.CurAppliance.Mode, selection as Endpoint, EndpointState.Stopped, Dispatcher);
          }
       }
 
@@ -1750,7 +1751,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                   DeleteUISchemaCommand tableSchemaCmd = new DeleteUISchemaCommand(AppContainer.Config,
                                                                                    delete.Project.Name,
                                                                                    oldTableSchema,
-                                                                                   SchemaGroup.TablesAndViews);
+                                                                                   SchemaGroup.TableOrView);
                   cmd.AddCommand(tableSchemaCmd);
                }
 
@@ -1760,7 +1761,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                   DeleteUISchemaCommand protoSchemaCmd = new DeleteUISchemaCommand(AppContainer.Config,
                                                                                    delete.Project.Name,
                                                                                    oldProtoSchema,
-                                                                                   SchemaGroup.Prototypes);
+                                                                                   SchemaGroup.Prototype);
                   cmd.AddCommand(protoSchemaCmd);
                }
 
@@ -2445,9 +2446,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       {
          switch (response.Status)
          {
-            case CommandResponse.CommandStatus.CS_SUCCESS:
+            case CommandResponse.CommandStatus.Success:
                break;
-            case CommandResponse.CommandStatus.CS_DUPLICATE:
+            case CommandResponse.CommandStatus.ObjectAlreadyExists:
                AppContainer.ShowMessageBox("Adapter already exists! Try paste again.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                break;
             default:
@@ -2583,9 +2584,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       {
          switch (response.Status)
          {
-            case CommandResponse.CommandStatus.CS_SUCCESS:
+            case CommandResponse.CommandStatus.Success:
                break;
-            case CommandResponse.CommandStatus.CS_DUPLICATE:
+            case CommandResponse.CommandStatus.ObjectAlreadyExists:
                AppContainer.ShowMessageBox("Endpoint already exists! Try paste again.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                break;
             default:
@@ -2646,9 +2647,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       {
          switch (response.Status)
          {
-            case CommandResponse.CommandStatus.CS_SUCCESS:
+            case CommandResponse.CommandStatus.Success:
                break;
-            case CommandResponse.CommandStatus.CS_DUPLICATE:
+            case CommandResponse.CommandStatus.ObjectAlreadyExists:
                AppContainer.ShowMessageBox("Trigger already exists! Try paste again.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                break;
             default:
@@ -2860,9 +2861,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             {
                switch (response.Status)
                {
-                  case CommandResponse.CommandStatus.CS_SUCCESS:
+                  case CommandResponse.CommandStatus.Success:
                      break;
-               case CommandResponse.CommandStatus.CS_DUPLICATE:
+               case CommandResponse.CommandStatus.ObjectAlreadyExists:
                   AppContainer.ShowMessageBox("Map already exists! Try import again.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                   break;
                default:
@@ -3093,9 +3094,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       {
          switch (response.Status)
          {
-            case CommandResponse.CommandStatus.CS_SUCCESS:
+            case CommandResponse.CommandStatus.Success:
                break;
-            case CommandResponse.CommandStatus.CS_DUPLICATE:
+            case CommandResponse.CommandStatus.ObjectAlreadyExists:
                AppContainer.ShowMessageBox("Map already exists! Try paste again.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                break;
             default:
@@ -3673,9 +3674,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       {
          switch (response.Status)
          {
-            case CommandResponse.CommandStatus.CS_SUCCESS:
+            case CommandResponse.CommandStatus.Success:
                break;
-            case CommandResponse.CommandStatus.CS_DUPLICATE:
+            case CommandResponse.CommandStatus.ObjectAlreadyExists:
                AppContainer.ShowMessageBox("Message Path already exists! Try paste again.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                break;
             default:
@@ -3872,7 +3873,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             var deleteSchemaCmd = new UIDeleteUISchemaCommand(AppContainer.Config,
                                                               delete.Project.Name,
                                                               delete,
-                                                              SchemaGroup.TablesAndViews);
+                                                              SchemaGroup.TableOrView);
             cmd.AddCommand(deleteSchemaCmd);
 
             AppContainer.editCommandHandler.ExecuteCommand(cmd, DeleteCompleteCallback, Dispatcher, null);
@@ -3954,7 +3955,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             var deleteSchemaCmd = new UIDeleteUISchemaCommand(AppContainer.Config,
                                                               delete.Project.Name,
                                                               delete,
-                                                              SchemaGroup.TablesAndViews);
+                                                              SchemaGroup.TableOrView);
             cmd.AddCommand(deleteSchemaCmd);
 
             AppContainer.editCommandHandler.ExecuteCommand(cmd, DeleteCompleteCallback, Dispatcher, null);
@@ -4081,7 +4082,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             var deleteSchemaCmd = new UIDeleteUISchemaCommand(AppContainer.Config,
                                                               delete.Project.Name,
                                                               delete,
-                                                              SchemaGroup.Prototypes);
+                                                              SchemaGroup.Prototype);
 
             cmd.AddCommand(deleteSchemaCmd);
 

@@ -140,37 +140,37 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             {
                 switch (activeLock.Type)
                 {
-                    case LockType.ENDPOINT:
+                    case LockType.Endpoint:
                         if ((curObject.Object is Adapters.Endpoint) &&
                             (activeLock.Name == (curObject.Object as Adapters.Endpoint).Path))
                         {
                             dlg.ChangesApplied += RemoveObject;
                         }
                         break;
-                    case LockType.MAP:
+                    case LockType.Map:
                         if ((curObject.Object is Map) &&
                             (activeLock.Name == (curObject.Object as Map).Path))
                         {
                             dlg.ChangesApplied += RemoveObject;
                         }
                         break;
-                    case LockType.MESSAGEPATH:
+                    case LockType.MessagePath:
                         if ((curObject.Object is MessagePath) &&
                             (activeLock.Name == (curObject.Object as MessagePath).Path))
                         {
                             dlg.ChangesApplied += RemoveObject;
                         }
                         break;
-                    case LockType.TRIGGER:
+                    case LockType.Trigger:
                         if ((curObject.Object is Trigger) &&
                             (activeLock.Name == (curObject.Object as Trigger).Path))
                         {
                             dlg.ChangesApplied += RemoveObject;
                         }
                         break;
-                    case LockType.ENUM:
+                    case LockType.Enumeration:
                         break;
-                    case LockType.DB_EDIT:
+                    case LockType.UISchema:
                         break;
                 }
             }   

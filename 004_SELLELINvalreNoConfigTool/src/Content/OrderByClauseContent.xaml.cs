@@ -10,7 +10,7 @@ using System.Media;
 
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
-using SELLELIN.Tools.DragDropUtility;
+using static SELLELIN.Tools.DragDropUtility;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.ConfigTool.Layout;

@@ -18,12 +18,11 @@ using SELLELIN.valreNo.ConfigTool;
 using SELLELIN.valreNo.ConfigTool.UICommands;
 using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.valreNo.InterfaceControls;
-using SELLELIN.valreNo.EditModel.Comm.ECLog;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.Controls;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
-using SELLELIN.Tools.DragDropUtility;
+using static SELLELIN.Tools.DragDropUtility;
 using SELLELIN.HelpInterface;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
@@ -524,7 +523,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 busy.StartBlocking("Saving procedure/function changes...");
 
                 EditUISchemaCommand editCommand = new EditUISchemaCommand(AppContainer.Config, m_prototypeGroup.Project.Name,
-                    SchemaGroup.PROTOTYPE, m_prototypeGroup, m_newPrototypeGroup);
+                    SchemaGroup.Prototype, m_prototypeGroup, m_newPrototypeGroup);
                 // The group edit is resolved against references before it runs; the result arrives
                 // in EditUISchemaCompleteCallback on this Dispatcher, which also clears the busy
                 // overlay.
@@ -616,7 +615,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             CompositeEditCommand comEditCommand = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
             EditUISchemaCommand editCommand = new EditUISchemaCommand(AppContainer.Config, m_prototypeGroup.Project.Name,
-                        SchemaGroup.PROTOTYPE, m_prototypeGroup, m_newPrototypeGroup);
+                        SchemaGroup.Prototype, m_prototypeGroup, m_newPrototypeGroup);
             comEditCommand.AddCommand(editCommand);
 
             LogMessageEditCommand logMsgEditCommand = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, "added recordset return  '" + name + "' to " + m_prototype.Path);
@@ -638,13 +637,13 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             RecordsetNameContent.RecordsetNameCompleteDelegate recordsetNameComplete = contextObj as RecordsetNameContent.RecordsetNameCompleteDelegate;
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     {
                         AddRecordsetToLocalSchema(recordsetNameComplete);
                         m_newPrototypeGroup = null;
                         break;
                     }
-                case CommandResponse.CommandStatus.LOCK_FAILED:
+                case CommandResponse.CommandStatus.LockFailed:
                     {
                         LockFailedResponse resp = response as LockFailedResponse;
                         // resp is used without a null check, so a LOCK_FAILED status must always
@@ -654,7 +653,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     }
                 // If the response is not an SFQNotEmptyResponse, the pane is never told and stays
                 // waiting.
-                case CommandResponse.CommandStatus.SFQ_NOT_EMPTY:
+                case CommandResponse.CommandStatus.SFQNotEmpty:
                     {
                         SFQNotEmptyResponse resp = response as SFQNotEmptyResponse;
                         if (resp != null)
@@ -762,7 +761,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             CompositeEditCommand comEditCommand = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
             EditUISchemaCommand editCommand = new EditUISchemaCommand(AppContainer.Config, m_prototypeGroup.Project.Name,
-                        SchemaGroup.PROTOTYPE, m_prototypeGroup, m_newPrototypeGroup);
+                        SchemaGroup.Prototype, m_prototypeGroup, m_newPrototypeGroup);
             comEditCommand.AddCommand(editCommand);
 
             string deleteMsg;
@@ -790,19 +789,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     {
                         DeleteRecordsetFromLocalSchema();
                         m_newPrototypeGroup = null;
                         break;
                     }
-                case CommandResponse.CommandStatus.LOCK_FAILED:
+                case CommandResponse.CommandStatus.LockFailed:
                     {
                         LockFailedResponse resp = response as LockFailedResponse;
                         AppContainer.ShowMessageBox("Failed to acquire locks!" + resp.GetDetails(), "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                         break;
                     }
-                case CommandResponse.CommandStatus.SFQ_NOT_EMPTY:
+                case CommandResponse.CommandStatus.SFQNotEmpty:
                     {
                         SFQNotEmptyResponse resp = response as SFQNotEmptyResponse;
                         if (resp != null)
@@ -995,7 +994,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             CompositeEditCommand comEditCommand = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
             EditUISchemaCommand editCommand = new EditUISchemaCommand(AppContainer.Config, m_prototypeGroup.Project.Name,
-                        SchemaGroup.PROTOTYPE, m_prototypeGroup, m_newPrototypeGroup);
+                        SchemaGroup.Prototype, m_prototypeGroup, m_newPrototypeGroup);
             comEditCommand.AddCommand(editCommand);
 
             LogMessageEditCommand logMsgEditCommand = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, "added recordset entry  '" + newRSEntry.Name + "' to " + m_recordsetEntry.Path);
@@ -1058,19 +1057,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     {
                         AddRecordsetDataToLocalSchema(editSchemaEntryComplete);
                         m_newPrototypeGroup = null;
                         break;
                     }
-                case CommandResponse.CommandStatus.LOCK_FAILED:
+                case CommandResponse.CommandStatus.LockFailed:
                     {
                         LockFailedResponse resp = response as LockFailedResponse;
                         editSchemaEntryComplete(false, "Failed to acquire locks!" + resp.GetDetails(), null);
                         break;
                     }
-                case CommandResponse.CommandStatus.SFQ_NOT_EMPTY:
+                case CommandResponse.CommandStatus.SFQNotEmpty:
                     {
                         SFQNotEmptyResponse resp = response as SFQNotEmptyResponse;
                         if (resp != null)
@@ -1224,7 +1223,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             CompositeEditCommand comEditCommand = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
             EditUISchemaCommand editCommand = new EditUISchemaCommand(AppContainer.Config, m_prototypeGroup.Project.Name,
-                        SchemaGroup.PROTOTYPE, m_prototypeGroup, m_newPrototypeGroup);
+                        SchemaGroup.Prototype, m_prototypeGroup, m_newPrototypeGroup);
             comEditCommand.AddCommand(editCommand);
 
             string deleteMsg;
@@ -1250,19 +1249,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     {
                         DeleteRecordsetDataFromLocalSchema();
                         m_newPrototypeGroup = null;
                         break;
                     }
-                case CommandResponse.CommandStatus.LOCK_FAILED:
+                case CommandResponse.CommandStatus.LockFailed:
                     {
                         LockFailedResponse resp = response as LockFailedResponse;
                         AppContainer.ShowMessageBox("Failed to acquire locks!" + resp.GetDetails(), "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                         break;
                     }
-                case CommandResponse.CommandStatus.SFQ_NOT_EMPTY:
+                case CommandResponse.CommandStatus.SFQNotEmpty:
                     {
                         SFQNotEmptyResponse resp = response as SFQNotEmptyResponse;
                         if (resp != null)
@@ -1465,7 +1464,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             CompositeEditCommand comEditCommand = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
             EditUISchemaCommand editCommand = new EditUISchemaCommand(AppContainer.Config, m_prototypeGroup.Project.Name,
-                        SchemaGroup.PROTOTYPE, m_prototypeGroup, m_newPrototypeGroup);
+                        SchemaGroup.Prototype, m_prototypeGroup, m_newPrototypeGroup);
             comEditCommand.AddCommand(editCommand);
 
             var dragDropCommandFactory = new UICommandFactory(new UIConfigObjectFactory());
@@ -1500,19 +1499,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     {
                         EditRecordsetDataInLocalSchema(editSchemaEntryComplete);
                         m_newPrototypeGroup = null;
                         break;
                     }
-                case CommandResponse.CommandStatus.LOCK_FAILED:
+                case CommandResponse.CommandStatus.LockFailed:
                     {
                         LockFailedResponse resp = response as LockFailedResponse;
                         editSchemaEntryComplete(false, "Failed to acquire locks!" + resp.GetDetails(), null);
                         break;
                     }
-                case CommandResponse.CommandStatus.SFQ_NOT_EMPTY:
+                case CommandResponse.CommandStatus.SFQNotEmpty:
                     {
                         SFQNotEmptyResponse resp = response as SFQNotEmptyResponse;
                         if (resp != null)
@@ -1653,7 +1652,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             CompositeEditCommand comEditCommand = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
             EditUISchemaCommand editCommand = new EditUISchemaCommand(AppContainer.Config, m_prototypeGroup.Project.Name,
-                        SchemaGroup.PROTOTYPE, m_prototypeGroup, m_newPrototypeGroup);
+                        SchemaGroup.Prototype, m_prototypeGroup, m_newPrototypeGroup);
             comEditCommand.AddCommand(editCommand);
 
             LogMessageEditCommand logMsgEditCommand = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, "moved recordset entry  '" + movedRSEntry.Name + "' in " + m_recordsetEntry.Path);
@@ -1668,19 +1667,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     {
                         MoveRecordsetDataUpInLocalSchema();
                         m_newPrototypeGroup = null;
                         break;
                     }
-                case CommandResponse.CommandStatus.LOCK_FAILED:
+                case CommandResponse.CommandStatus.LockFailed:
                     {
                         LockFailedResponse resp = response as LockFailedResponse;
                         AppContainer.ShowMessageBox("Failed to acquire locks!" + resp.GetDetails(), "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                         break;
                     }
-                case CommandResponse.CommandStatus.SFQ_NOT_EMPTY:
+                case CommandResponse.CommandStatus.SFQNotEmpty:
                     {
                         SFQNotEmptyResponse resp = response as SFQNotEmptyResponse;
                         if (resp != null)
@@ -1818,7 +1817,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             CompositeEditCommand comEditCommand = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
             EditUISchemaCommand editCommand = new EditUISchemaCommand(AppContainer.Config, m_prototypeGroup.Project.Name,
-                        SchemaGroup.PROTOTYPE, m_prototypeGroup, m_newPrototypeGroup);
+                        SchemaGroup.Prototype, m_prototypeGroup, m_newPrototypeGroup);
             comEditCommand.AddCommand(editCommand);
 
             LogMessageEditCommand logMsgEditCommand = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, "moved recordset entry  '" + movedRSEntry.Name + "' in " + m_recordsetEntry.Path);
@@ -1833,19 +1832,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     {
                         MoveRecordsetDataDownInLocalSchema();
                         m_newPrototypeGroup = null;
                         break;
                     }
-                case CommandResponse.CommandStatus.LOCK_FAILED:
+                case CommandResponse.CommandStatus.LockFailed:
                     {
                         LockFailedResponse resp = response as LockFailedResponse;
                         AppContainer.ShowMessageBox("Failed to acquire locks!" + resp.GetDetails(), "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                         break;
                     }
-                case CommandResponse.CommandStatus.SFQ_NOT_EMPTY:
+                case CommandResponse.CommandStatus.SFQNotEmpty:
                     {
                         SFQNotEmptyResponse resp = response as SFQNotEmptyResponse;
                         if (resp != null)
@@ -2031,19 +2030,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     {
                         MakeEditsToLocalSchema();
                         m_newPrototypeGroup = null;
                         break;
                     }
-                case CommandResponse.CommandStatus.LOCK_FAILED:
+                case CommandResponse.CommandStatus.LockFailed:
                     {
                         LockFailedResponse resp = response as LockFailedResponse;
                         AppContainer.ShowMessageBox("Failed to acquire locks!" + resp.GetDetails(), "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                         break;
                     }
-                case CommandResponse.CommandStatus.SFQ_NOT_EMPTY:
+                case CommandResponse.CommandStatus.SFQNotEmpty:
                     {
                         SFQNotEmptyResponse resp = response as SFQNotEmptyResponse;
                         if (resp != null)

@@ -9,7 +9,6 @@ using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.Controls.ViewPaneLibrary;
-using SELLELIN.Controls.ViewPaneLibrary.ViewContents;
 using SELLELIN.valreNo.InterfaceControls;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.Services;

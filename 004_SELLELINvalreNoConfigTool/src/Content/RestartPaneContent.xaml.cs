@@ -13,10 +13,7 @@ using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.EditCommands;
-using SELLELIN.valreNo.ConfigTool.Communication;
 using SELLELIN.valreNo.ConfigTool.Layout;
-using SELLELIN.valreNo.CORE.Utils;
-using SELLELIN.valreNo.ConfigTool.Properties;
 using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
@@ -287,7 +284,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     Trigger updatedTrigger = (sender as Trigger);
                     var ext = updatedTrigger != null ? updatedTrigger.ExtendedData as TriggerStatus : null;
                     if (updatedTrigger != null && ext != null &&
-                        ext.DesiredState == TriggerState.TRIGGER_ON)
+                        ext.DesiredState == TriggerState.Running)
                     {
                         RemoveTrigger(updatedTrigger);
                     }
@@ -357,7 +354,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     Endpoint updatedEndpoint = (sender as Endpoint);
                     var ext = updatedEndpoint != null ? updatedEndpoint.ExtendedData as EndpointSFQStatus : null;
                     if (updatedEndpoint != null && ext != null &&
-                        ext.EndpointStatus.DesiredState == EndpointState.ACTIVATED)
+                        ext.EndpointStatus.DesiredState == EndpointState.Running)
                     {
                         RemoveEndpoint(updatedEndpoint);
                     }
@@ -641,11 +638,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                             {
                                 break;
                             }
-                            SetTriggerModeCommand setTriggerCmd = new SetTriggerModeCommand(TriggerState.TRIGGER_ON, restartInfo.path);
+                            SetTriggerModeCommand setTriggerCmd = new SetTriggerModeCommand(TriggerState.Running, restartInfo.path);
                             comp.AddCommand(setTriggerCmd);
                             break;
                         case StopEntryType.Project:
-                            SetProjectModeCommand setProjCmd = new SetProjectModeCommand(SELLELIN.valreNo.EditModel.ProjectState.IN, restartInfo.path);
+                            SetProjectModeCommand setProjCmd = new SetProjectModeCommand(SELLELIN.valreNo.EditModel.ProjectState.Started, restartInfo.path);
                             comp.AddCommand(setProjCmd);
                             break;
                     }
@@ -688,7 +685,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void RestartCompleteCallback(CommandResponse resp, Object contextObj)
         {
             AppContainer.configWindow.StopBlocking();
-            if (resp.Status != CommandResponse.CommandStatus.SUCCESS)
+            if (resp.Status != CommandResponse.CommandStatus.Success)
             {
                 CompositeCommandResponse msg = resp as CompositeCommandResponse;
                 if (msg != null && msg.Responses.Count > 0)
@@ -791,12 +788,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         Trigger trigger = AppContainer.Config.ResolveTrigger(restartInfo.path);
                         if (trigger != null && IsTriggerValid(trigger))
                         {
-                            SetTriggerModeCommand setTriggerCmd = new SetTriggerModeCommand(TriggerState.TRIGGER_ON, restartInfo.path);
+                            SetTriggerModeCommand setTriggerCmd = new SetTriggerModeCommand(TriggerState.Running, restartInfo.path);
                             comp.AddCommand(setTriggerCmd);
                         }
                         break;
                     case StopEntryType.Project:
-                        SetProjectModeCommand setProjCmd = new SetProjectModeCommand(SELLELIN.valreNo.EditModel.ProjectState.IN, restartInfo.path);
+                        SetProjectModeCommand setProjCmd = new SetProjectModeCommand(SELLELIN.valreNo.EditModel.ProjectState.Started, restartInfo.path);
                         comp.AddCommand(setProjCmd);
                         break;
                 }

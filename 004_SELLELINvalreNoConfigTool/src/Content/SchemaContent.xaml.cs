@@ -6,7 +6,6 @@ using SELLELIN.Tools;
 using System.Xml;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.valreNo.EditModel.XSD;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -8,11 +8,7 @@ using SELLELIN.Tools;
 using SELLELIN.valreNo.InterfaceControls;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.ConfigTool.Layout;
-using SELLELIN.valreNo.EditModel.Validators;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.Microsoft.Windows.Controls;
-using SELLELIN.Microsoft.Windows.Controls.Primitives;
-using SELLELIN.valreNo.EditModel.XSD;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {

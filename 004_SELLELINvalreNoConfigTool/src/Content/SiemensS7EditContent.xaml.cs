@@ -137,7 +137,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             // A new list is built on each call, replacing any locks held from an earlier call.
             m_locks = new List<EditCommands.Lock>();
-            m_locks.Add(new EditCommands.Lock(EditCommands.LockType.Control, m_device.DevicePath));
+            m_locks.Add(new EditCommands.Lock(EditCommands.LockType.HWObject, m_device.DevicePath));
             return m_locks;
         }
 

@@ -7,15 +7,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     using System.Windows.Data;
     using System.Xml;
     using SELLELIN.Controls;
-    using SELLELIN.Controls.History;
     using SELLELIN.Controls.ViewPaneLibrary;
-    using SELLELIN.Core.LibContainer;
     using SELLELIN.Tools;
     using SELLELIN.valreNo.EditModel;
     using SELLELIN.valreNo.EditModel.Adapters;
     using SELLELIN.valreNo.EditModel.DeviceClasses;
     using SELLELIN.valreNo.EditModel.EditCommands;
-    using SELLELIN.valreNo.EditModel.UICommands;
     using SELLELIN.valreNo.EditModel.Visitors;
     using SELLELIN.valreNo.ConfigTool.Layout;
     using SELLELIN.valreNo.ConfigTool.UICommands;
@@ -172,7 +169,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public List<Lock> AcquireLocks()
         {
             m_locks = new List<Lock>();
-            m_locks.Add(new Lock(LockType.DEVICE, m_device.DevicePath));
+            m_locks.Add(new Lock(LockType.HWObject, m_device.DevicePath));
             return m_locks;
         }
 

@@ -7,7 +7,7 @@ using System.Xml;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 using SELLELIN.valreNo.EditModel.DeviceClasses;
 
 namespace SELLELIN.valreNo.ConfigTool.Content

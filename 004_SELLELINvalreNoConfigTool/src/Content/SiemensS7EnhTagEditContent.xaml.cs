@@ -464,7 +464,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			// line with the live configuration.
 			config.ConfigVersion -= 1;	// revert version number change
 
-			if (response == null || response.Status != CommandResponse.CommandStatus.Complete)
+			if (response == null || response.Status != CommandResponse.CommandStatus.Success)
 			{
 				AppContainer.ShowMessageBox( "Tag update failed.", "Error" );
 				return null;
@@ -501,7 +501,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		{
 			busy.StopBlocking();
 
-			if (response.Status == CommandResponse.CommandStatus.Complete)
+			if (response.Status == CommandResponse.CommandStatus.Success)
 			{
 				// After a successful create the pane stays open with "Add" and "Done", so more
 				// tags can be added. Only an edit closes it.
@@ -525,7 +525,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					CompositeCommandResponse response2 = response as CompositeCommandResponse;
 					// A duplicate name is detected from the status of the last response inside the
 					// composite response.
-					if (response2 != null && response2.Responses.Count > 0 && response2.Responses[response2.Responses.Count-1].Status == CommandResponse.CommandStatus.DupName)
+					if (response2 != null && response2.Responses.Count > 0 && response2.Responses[response2.Responses.Count-1].Status == CommandResponse.CommandStatus.ObjectAlreadyExists)
 					{
 						AppContainer.ShowMessageBox( "Create tag failed!\nA tag with this name already exists in this device." + response.FailureReason, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK );
 					}

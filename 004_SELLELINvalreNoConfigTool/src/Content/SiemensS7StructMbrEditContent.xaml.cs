@@ -6,7 +6,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     using System.Windows;
     using System.Windows.Controls;
     using System.Xml;
-    using SELLELIN.valreNo.EditModel.Config;
+    using static SELLELIN.valreNo.EditModel.Config;
     using SELLELIN.valreNo.EditModel;
     using SELLELIN.valreNo.EditModel.DeviceClasses;
     using SELLELIN.valreNo.InterfaceControls;

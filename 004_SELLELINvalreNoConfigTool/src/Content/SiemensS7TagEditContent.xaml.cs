@@ -449,7 +449,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       // version aligned with the live configuration, which the generated commands are built
       // against.
       myDummyConfig.ConfigVersion--;
-      if (response == null || response.Status != CommandResponse.CommandStatus.SUCCESS)
+      if (response == null || response.Status != CommandResponse.CommandStatus.Success)
       {
         AppContainer.ShowMessageBox("Tag update failed.", "Error");
         return null;
@@ -479,7 +479,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     void EditCompleteCallback(CommandResponse response, Command cmd, object contextObj)
     {
       busy.StopBlocking();
-      if (response.Status == CommandResponse.CommandStatus.SUCCESS)
+      if (response.Status == CommandResponse.CommandStatus.Success)
       {
         if (!m_new)
         {
@@ -529,7 +529,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
           // Only the status of the last response in a composite is checked to detect a duplicate
           // name.
           if (tempResponse != null && tempResponse.Responses.Count > 0 &&
-            tempResponse.Responses[tempResponse.Responses.Count - 1].Status == CommandResponse.CommandStatus.ENTRY_EXISTS)
+            tempResponse.Responses[tempResponse.Responses.Count - 1].Status == CommandResponse.CommandStatus.ObjectAlreadyExists)
           {
             AppContainer.ShowMessageBox("Create tag failed!\nA tag with this name already exists in this device." + response.FailureReason,
               "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);

@@ -271,7 +271,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             // The one lock created here is later handed to the edit command as m_locks[0].
             m_locks = new List<Lock>();
-            m_locks.Add(new Lock(LockType.CONTROLSTATUS, "SupervisoryController"));
+            m_locks.Add(new Lock(LockType.HWObject, "SupervisoryController"));
             return m_locks;
         }
 
@@ -482,7 +482,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void ScheduledConnectionInfoReceived(CommandResponse resp, object contextObj)
         {
             // Replies that fail or come back as another response type leave the label unchanged.
-            if (resp.Status == CommandResponse.CommandStatus.SUCCESS)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 GetScheduledConnectionInfoResponse info = resp as GetScheduledConnectionInfoResponse;
                 if (info != null && AppContainer.Config != null && AppContainer.Config.ControlStatus != null)

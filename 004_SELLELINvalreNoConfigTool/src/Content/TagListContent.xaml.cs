@@ -13,7 +13,7 @@ using Newtonsoft.Json.Schema;
 using SELLELIN.Controls;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
-using SELLELIN.Tools.DragDropUtility;
+using static SELLELIN.Tools.DragDropUtility;
 using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.valreNo.ConfigTool.Popups;
 using SELLELIN.valreNo.InterfaceControls;
@@ -1175,7 +1175,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             busy.StopBlocking();
             UITagSchema tag = contextObj as UITagSchema;
-            if (resp.Status == CommandResponse.CommandStatus.SUCCESS)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 DoTagEditImpl(tag);
             }
@@ -1344,7 +1344,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void DeleteTagCompleteCallback(CommandResponse response, Command cmd, object contextObj)
         {
             busy.StopBlocking();
-            if (response.Status != CommandResponse.CommandStatus.SUCCESS)
+            if (response.Status != CommandResponse.CommandStatus.Success)
             {
                 AppContainer.ShowMessageBox("Delete tag(s) failed!\n" + response.FailureReason, "Error",
                                  MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);

@@ -291,9 +291,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void DropTagsComplete(CommandResponse resp, Command cmd, object context)
         {
             busy.StopBlocking();
-            if (resp.Status != CommandResponse.CommandStatus.OK)
+            if (resp.Status != CommandResponse.CommandStatus.Success)
             {
-                if (resp.Status == CommandResponse.CommandStatus.NO_PRIV)
+                if (resp.Status == CommandResponse.CommandStatus.AccessDenied)
                 {
                     AppContainer.ShowMessageBox(
                         "You don't have priviledge to add tags to the Tags View.",
@@ -646,8 +646,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void GetValuesCallback(CommandResponse resp, object context)
         {
             busy.StopBlocking();
-            if (resp.Status == CommandResponse.CommandStatus.OK ||
-                resp.Status == CommandResponse.CommandStatus.INVALID_TAG_QUALITY)
+            if (resp.Status == CommandResponse.CommandStatus.Success ||
+                resp.Status == CommandResponse.CommandStatus.ReadTags)
             {
                 // The response is a packed buffer of the values in request order. Each leaf is
                 // decoded at the running offset, which then advances by that type's DataSize; for
@@ -830,7 +830,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void WriteCompleted(CommandResponse resp, object context)
         {
             busy.StopBlocking();
-            if (resp.Status == CommandResponse.CommandStatus.OK)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 // The displayed value changes only after the controller accepts the write, and it
                 // uses the converted value, not the raw text.

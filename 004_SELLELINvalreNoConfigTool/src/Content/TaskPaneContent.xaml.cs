@@ -4,11 +4,8 @@ using System.Windows.Controls;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.ConfigTool.ViewModels;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.valreNo.EditModel.TypeInfoLibrary;
 using System.Windows.Shell;
-using SELLELIN.valreNo.SchemaModel;
 using SELLELIN.valreNo.ConfigTool.Dialogs;
-using SELLELIN.valreNo.ConfigTool.Tasks;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {

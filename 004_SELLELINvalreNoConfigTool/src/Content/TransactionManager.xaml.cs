@@ -9,7 +9,6 @@ using SELLELIN.Controls.ViewPaneLibrary;
 using System;
 using SELLELIN.valreNo.ConfigTool.ViewModels;
 using SELLELIN.valreNo.ConfigTool.Dialogs;
-using SELLELIN.valreNo.ConfigTool.NavTree;
 using Microsoft.Win32;
 using SELLELIN.HelpInterface;
 

@@ -16,7 +16,7 @@ using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.Tools;
 using SELLELIN.Controls.ViewPaneLibrary;
-using SELLELIN.Logging;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {

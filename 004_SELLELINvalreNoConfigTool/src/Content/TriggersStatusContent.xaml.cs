@@ -11,7 +11,7 @@ using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.Logging;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {
@@ -162,7 +162,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			CompositeCommand cmd = new CompositeCommand();
 			foreach (Trigger t in triggerStatusGrid.SelectedItems)
 			{
-				SetTriggerModeCommand modeCmd = new SetTriggerModeCommand(TriggerState.RUNNING, t.Path);
+				SetTriggerModeCommand modeCmd = new SetTriggerModeCommand(TriggerState.Running, t.Path);
 				cmd.AddCommand(modeCmd);
 			}
 			// The window stays blocked until ModeCallback runs, which calls StopBlocking on
@@ -177,7 +177,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			foreach (Trigger t in triggerStatusGrid.SelectedItems)
 			{
 				// Stopping a trigger means putting it in MANUAL mode.
-				SetTriggerModeCommand modeCmd = new SetTriggerModeCommand(TriggerState.MANUAL, t.Path);
+				SetTriggerModeCommand modeCmd = new SetTriggerModeCommand(TriggerState.Running, t.Path);
 				cmd.AddCommand(modeCmd);
 			}
 			AppContainer.configWindow.StartBlocking("Stopping triggers...");
@@ -209,7 +209,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		private void ModeCallback(CommandResponse resp, object context)
 		{
 			AppContainer.configWindow.StopBlocking();
-			if (resp.Status != CommandResponse.CommandStatus.SUCCESS)
+			if (resp.Status != CommandResponse.CommandStatus.Success)
 			{
 				AppContainer.ShowMessageBox("Failed to update mode.", "Mode Failed", MessageBoxButton.OK,
 					MessageBoxImage.Warning, MessageBoxResult.OK);

@@ -7,10 +7,8 @@ using System.Windows.Data;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Configuration;
 using SELLELIN.valreNo.EditModel.DeviceClasses;
 using SELLELIN.valreNo.EditModel.EditCommands;
-using SELLELIN.valreNo.ConfigTool.PropertyPanes;
 using SELLELIN.valreNo.EditModel.Visitors;
 using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.valreNo.ConfigTool.UICommands;
@@ -19,7 +17,6 @@ using System.Xml;
 using System.Threading;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
-using SELLELIN.valreNo.EditModel.Helpers;
 using SELLELIN.valreNo.ConfigTool;
 using SELLELIN.HelpInterface;
 
@@ -622,7 +619,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			// by one keeps the copy's version where it was before the run, so the tag update
 			// commands built from it below are not based on a bumped version.
 			uiconfig.ConfigVersion--;
-			if (response == null || response.Status != CommandResponse.CommandStatus.SUCCESS)
+			if (response == null || response.Status != CommandResponse.CommandStatus.Success)
 			{
 				AppContainer.ShowMessageBox("Tag update failed.", "Error");
 				return null;
@@ -647,7 +644,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		void EditCompleteCallback(CommandResponse response, Command cmd, object contextObj)
 		{
 			busy.StopBlocking();
-			if (response.Status == CommandResponse.CommandStatus.SUCCESS)
+			if (response.Status == CommandResponse.CommandStatus.Success)
 			{
 				if (m_new)
 				{
@@ -676,7 +673,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					CompositeCommandResponse multiResponse = response as CompositeCommandResponse;
 					// For a create, only the last response in a composite is checked for
 					// ALREADY_EXISTS, to pick the duplicate-name message.
-					if (multiResponse != null && multiResponse.Responses.Count > 0 && multiResponse.Responses[multiResponse.Responses.Count - 1].Status == CommandResponse.CommandStatus.ALREADY_EXISTS)
+					if (multiResponse != null && multiResponse.Responses.Count > 0 && multiResponse.Responses[multiResponse.Responses.Count - 1].Status == CommandResponse.CommandStatus.ObjectAlreadyExists)
 						AppContainer.ShowMessageBox("Create user defined type!\nA user defined type with this name already exists in this device." + response.FailureReason, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
 					else
 						AppContainer.ShowMessageBox("Create user defined type failed!\n" + response.FailureReason, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);

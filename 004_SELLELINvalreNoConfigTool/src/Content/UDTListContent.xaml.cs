@@ -274,7 +274,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 // The lock key is the device path plus "\" plus the type name, so two users
                 // editing the same type on the same device contend for one lock. Locks is kept on
                 // the instance so the edit pane can take it over once the lock succeeds.
-                Locks = new List<Lock>() { new Lock(LockType.STRUCTDEF, ((HWObject)m_dev).Path + "\\" + ((ConfigObject)structDef).Name) };
+                Locks = new List<Lock>() { new Lock(LockType.StructDef, ((HWObject)m_dev).Path + "\\" + ((ConfigObject)structDef).Name) };
                 lockcmd.Locks = this.Locks;
                 // The selected StructDef is passed as the context object and returns in
                 // LockComplete. The callback runs on this Dispatcher, so it may touch the busy
@@ -289,7 +289,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // lock is granted and when it is refused.
             busy.StopBlocking();
             StructDef udt = contextObj as StructDef;
-            if (resp.Status == CommandResponse.CommandStatus.RESPONSE_OK)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 DoUDTEditImpl(udt);
             }
@@ -409,7 +409,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             // Only failure is reported here. On success the grid is expected to update through its
             // bound StructDefs collection.
-            if (response.Status != CommandResponse.CommandStatus.RESPONSE_OK)
+            if (response.Status != CommandResponse.CommandStatus.Success)
             {
                 AppContainer.ShowMessageBox("Delete user defined type(s) failed!\n" + response.FailureReason, "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
             }

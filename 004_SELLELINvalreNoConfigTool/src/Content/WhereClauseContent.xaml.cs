@@ -11,8 +11,7 @@ using System.Resources;
 
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
-using SELLELIN.Tools.DragDropUtility;
-using SELLELIN.Tools.WaitCursor;
+using static SELLELIN.Tools.DragDropUtility;
 using SELLELIN.valreNo.ConfigTool.Popups;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.EditCommands;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SELLELIN.valreNo.ConfigTool.Exceptions;
-using FluentFTP;
 
 namespace SELLELIN.valreNo.ConfigTool.Dialogs
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.valreNo.EditModel.EndPt;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.InterfaceControls;
 

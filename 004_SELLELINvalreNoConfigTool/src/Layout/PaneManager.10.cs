@@ -25,7 +25,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             {
                 // An already open certificate manager on the active page is reused rather than
                 // opened a second time.
-                if (this.ActivePage.TryActivatePane(typeof(CertManagerContent), null, out ViewPane pane) is PanePageTryActivateState.NotFound)
+                if (this.ActivePage.TryActivatePane(typeof(CertManagerContent), null, out ViewPane pane) is PanePage.ActivePaneStatus.notFound)
                 {
                     var content = new CertManagerContent();
                     pane = CreateContentPane("Certificate Manager", @"Images\Certificate.png", new Size(13, 13), content, true, 1020, 530);

@@ -10,8 +10,7 @@ using SELLELIN.Tools;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.UISchemas;
-using SELLELIN.valreNo.ConfigTool.Util;
-using SELLELIN.valreNo.ConfigTool.Const;
+using ViewPaneLibrary = SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.valreNo.ConfigTool.Content;
 using SELLELIN.valreNo.ConfigTool.Content.AdapterControls;
 

@@ -8,7 +8,6 @@ using SELLELIN.valreNo.ConfigTool.Content;
 using SELLELIN.valreNo.ConfigTool.Mapper.Functoid_Palette;
 using SELLELIN.valreNo.ConfigTool.Mapper.View;
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
-using Controls;
 using SELLELIN.valreNo.ConfigTool.Dialogs;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.EditModel.Functoids;

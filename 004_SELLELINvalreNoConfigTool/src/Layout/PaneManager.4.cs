@@ -4,19 +4,9 @@ using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
 using SELLELIN.Tools.Services;
 using SELLELIN.valreNo.ConfigTool.Content;
-using SELLELIN.valreNo.ConfigTool.Content.AssignmentControls;
 using SELLELIN.valreNo.ConfigTool.Content.AdapterControls;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
-using SELLELIN.valreNo.EditModel.Assignments;
-using SELLELIN.valreNo.ConfigTool.Content.ACARS.Base;
-using SELLELIN.valreNo.ConfigTool.Content.ACARS.OpMsg;
-using SELLELIN.valreNo.ConfigTool.Content.ACARS.Security;
-using SELLELIN.valreNo.ConfigTool.Content.ACARS.Station;
-using SELLELIN.valreNo.ConfigTool.Content.ACARS.CLDN;
-using SELLELIN.valreNo.ConfigTool.Content.ACARS.FrameControl;
-using SELLELIN.valreNo.ConfigTool.Content.ACARS.ReceiverProfileControls;
-using SELLELIN.valreNo.ConfigTool.Content.Imports;
 
 namespace SELLELIN.valreNo.ConfigTool.Layout
 {
@@ -188,7 +178,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 PanePage.ActivePaneStatus status = ActivePage.TryActivatePane(typeof(Content.EndpointStatusContent), new string[] { endpoint.Path }, out connectionStatus);
                 // The content is built only when the page reports a fresh slot. In every other
                 // status, the pane found by TryActivatePane is returned as it is.
-                if (status == PanePage.ActivePaneStatus.openedNewPane)
+                if (status == PanePage.ActivePaneStatus.notFound)
                 {
                     EndpointStatusContent statusContent = new EndpointStatusContent();
                     // The content is initialised before the pane wraps it, so the pane is created
@@ -256,7 +246,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
 
                 // A new dialog is built only for a fresh slot. An existing pane keeps its current
                 // content and mode.
-                if (status == PanePage.ActivePaneStatus.openedNewPane)
+                if (status == PanePage.ActivePaneStatus.notFound)
                 {
                     OracleAdapterContent adapterContent = new OracleAdapterContent();
                     ConnectionAdapterControl connectionContent = new ConnectionAdapterControl(adapterContent);
@@ -326,7 +316,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 PanePage.ActivePaneStatus status = ActivePage.TryActivatePane(typeof(Content.EditDialog), Content.EditDialog.CreateKeyContent(typeof(Content.AdapterControls.ConnectionAdapterControl), Content.AdapterControls.ConnectionAdapterControl.CreateKeyContent(path)), out result);
 
                 // A dialog is built only when no pane exists for this path.
-                if (status == PanePage.ActivePaneStatus.openedNewPane)
+                if (status == PanePage.ActivePaneStatus.notFound)
                 {
                     MSSQLAdapterContent adapterContent = new MSSQLAdapterContent();
                     ConnectionAdapterControl connectionContent = new ConnectionAdapterControl(adapterContent);
@@ -389,7 +379,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 // MySQL adapter brings back its pane.
                 PanePage.ActivePaneStatus status = ActivePage.TryActivatePane(typeof(Content.EditDialog), Content.EditDialog.CreateKeyContent(typeof(Content.AdapterControls.ConnectionAdapterControl), Content.AdapterControls.ConnectionAdapterControl.CreateKeyContent(path)), out result);
 
-                if (status == PanePage.ActivePaneStatus.openedNewPane)
+                if (status == PanePage.ActivePaneStatus.notFound)
                 {
                     MySQLAdapterContent adapterContent = new MySQLAdapterContent();
                     ConnectionAdapterControl connectionContent = new ConnectionAdapterControl(adapterContent);
@@ -452,7 +442,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 // The key depends only on the path, not on the PostgreSQL type.
                 PanePage.ActivePaneStatus status = ActivePage.TryActivatePane(typeof(Content.EditDialog), Content.EditDialog.CreateKeyContent(typeof(Content.AdapterControls.ConnectionAdapterControl), Content.AdapterControls.ConnectionAdapterControl.CreateKeyContent(path)), out result);
 
-                if (status == PanePage.ActivePaneStatus.openedNewPane)
+                if (status == PanePage.ActivePaneStatus.notFound)
                 {
                     PostgreSqlAdapterContent adapterContent = new PostgreSqlAdapterContent();
                     ConnectionAdapterControl connectionContent = new ConnectionAdapterControl(adapterContent);
@@ -515,7 +505,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 // The key is the shared connection-control key built from the path.
                 PanePage.ActivePaneStatus status = ActivePage.TryActivatePane(typeof(Content.EditDialog), Content.EditDialog.CreateKeyContent(typeof(Content.AdapterControls.ConnectionAdapterControl), Content.AdapterControls.ConnectionAdapterControl.CreateKeyContent(path)), out result);
 
-                if (status == PanePage.ActivePaneStatus.openedNewPane)
+                if (status == PanePage.ActivePaneStatus.notFound)
                 {
                     iDB2AdapterContent adapterContent = new iDB2AdapterContent();
                     ConnectionAdapterControl connectionContent = new ConnectionAdapterControl(adapterContent);
@@ -579,7 +569,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 // The key is the shared connection-control key built from the path.
                 PanePage.ActivePaneStatus status = ActivePage.TryActivatePane(typeof(Content.EditDialog), Content.EditDialog.CreateKeyContent(typeof(Content.AdapterControls.ConnectionAdapterControl), Content.AdapterControls.ConnectionAdapterControl.CreateKeyContent(path)), out result);
 
-                if (status == PanePage.ActivePaneStatus.openedNewPane)
+                if (status == PanePage.ActivePaneStatus.notFound)
                 {
                     zDB2AdapterContent adapterContent = new zDB2AdapterContent();
                     ConnectionAdapterControl connectionContent = new ConnectionAdapterControl(adapterContent);
@@ -641,7 +631,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 // The key is the shared connection-control key built from the path.
                 PanePage.ActivePaneStatus status = ActivePage.TryActivatePane(typeof(Content.EditDialog), Content.EditDialog.CreateKeyContent(typeof(Content.AdapterControls.ConnectionAdapterControl), Content.AdapterControls.ConnectionAdapterControl.CreateKeyContent(path)), out result);
 
-                if (status == PanePage.ActivePaneStatus.openedNewPane)
+                if (status == PanePage.ActivePaneStatus.notFound)
                 {
                     DB2AdapterContent adapterContent = new DB2AdapterContent();
                     ConnectionAdapterControl connectionContent = new ConnectionAdapterControl(adapterContent);

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using SELLELIN.Tools;
-using SELLELIN.Tools.Logging;
 using SELLELIN.Controls;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.valreNo.ConfigTool.Content;

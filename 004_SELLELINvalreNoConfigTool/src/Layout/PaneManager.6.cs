@@ -1,10 +1,8 @@
 using log4net;
 using Newtonsoft.Json;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.Configuration;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.ConfigTool.Layout;
-using SELLELIN.valreNo.EditModel.Templates;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
 using SELLELIN.Tools.Services;
@@ -13,9 +11,7 @@ using SELLELIN.valreNo.ConfigTool.Content;
 using SELLELIN.valreNo.ConfigTool.Content.AdapterControls;
 using System.Windows.Controls;
 using System.Windows;
-using SELLELIN.valreNo.ConfigTool.Content.RuleControls;
 using SELLELIN.Controls;
-using SELLELIN.valreNo.ConfigTool.SkyDeck.Dialogs;
 
 namespace SELLELIN.valreNo.ConfigTool.Layout
 {

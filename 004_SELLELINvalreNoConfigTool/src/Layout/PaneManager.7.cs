@@ -12,6 +12,7 @@ using SELLELIN.valreNo.EditModel.Visitors;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Layout
     {

@@ -1,13 +1,10 @@
 namespace SELLELIN.valreNo.ConfigTool.Layout
 {
     using SELLELIN.Controls.ViewPaneLibrary;
-    using SELLELIN.Controls.ViewPaneLibrary.KeyProviding;
     using SELLELIN.valreNo.ConfigTool.Content;
     using SELLELIN.valreNo.ConfigTool.Dialogs;
-    using SELLELIN.valreNo.ConfigTool.Dialogs.ConstraintDialog;
     using SELLELIN.valreNo.EditModel;
-    using SELLELIN.valreNo.EditModel.AutomationSchemas;
-    using SELLELIN.valreNo.EditModel.Cert;
+    using static SELLELIN.valreNo.EditModel.Cert;
     using SELLELIN.valreNo.EditModel.UISchemas;
     using SELLELIN.valreNo.InterfaceControls;
     using SELLELIN.Tools;
@@ -18,11 +15,9 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
     using System.Windows.Controls;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
-    using SELLELIN.valreNo.ConfigTool.Content.TransactionManager;
+    using static SELLELIN.valreNo.ConfigTool.Content.TransactionManager;
     using System.Windows.Controls.Primitives;
     using SELLELIN.valreNo.ConfigTool.SearchReplace;
-    using SELLELIN.Tools.Core;
-    using SELLELIN.valreNo.ConfigTool.ProjectManagement.VM;
 
     public partial class PaneManager : IDisplayContentService, IConfigToolCommand, IXMLConvertable, IXMLExportable
     {
@@ -592,7 +587,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             ViewPane pane;
             // A new pane is built only when TryActivatePane reports Opened. Otherwise the pane it
             // returns is used as is, so only one restart pane exists at a time.
-            if (ActivePage.TryActivatePane(typeof(RestartPaneContent), null, out pane) == OpenOrActivate.Opened)
+            if (ActivePage.TryActivatePane(typeof(RestartPaneContent), null, out pane) == PanePage.ActivePaneStatus.notFound)
             {
                 RestartPaneContent restartContent = new RestartPaneContent();
                 pane = CreateContentPane(title, "Images\\device.png", new Size(16, 16), restartContent, false);
@@ -621,7 +616,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
         public ViewPane OpenRestartPane(String title, double xOffset, double yOffset, HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment)
         {
             ViewPane pane;
-            if (ActivePage.TryActivatePane(typeof(RestartPaneContent), null, out pane) == OpenOrActivate.Opened)
+            if (ActivePage.TryActivatePane(typeof(RestartPaneContent), null, out pane) == PanePage.ActivePaneStatus.notFound)
             {
                 RestartPaneContent restartContent = new RestartPaneContent();
                 pane = CreateContentPane(title, "Images\\device.png", new Size(16, 16), restartContent, false);
@@ -674,7 +669,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             ViewPane pane;
             // As with the restart pane, only one dependencies pane exists at a time. A second call
             // activates it.
-            if (ActivePage.TryActivatePane(typeof(SFQDependencyContent), null, out pane) == OpenOrActivate.Opened)
+            if (ActivePage.TryActivatePane(typeof(SFQDependencyContent), null, out pane) == PanePage.ActivePaneStatus.notFound)
             {
                 string title = "Messages in Process";
                 SFQDependencyContent dependenciesContent = new SFQDependencyContent();
@@ -756,7 +751,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             ViewPane pane;
             // Only one search and replace pane exists at a time. The view model and builders are
             // created only for a new one.
-            if (ActivePage.TryActivatePane(typeof(SearchAndReplaceView), null, out pane) == OpenOrActivate.Opened)
+            if (ActivePage.TryActivatePane(typeof(SearchAndReplaceView), null, out pane) == PanePage.ActivePaneStatus.notFound)
             {
                 ReferenceBuilder myReferenceBuilder = new ReferenceBuilder(AppContainer.Config);
                 SearchRepCmdBuilder myCommandBuilder = new SearchRepCmdBuilder(AppContainer.Config);

@@ -8,20 +8,14 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using SELLELIN.Controls.ViewPaneLibrary;
-using SELLELIN.Controls.RuleBuilder;
 using SELLELIN.Tools;
 using SELLELIN.Tools.Services;
-using SELLELIN.Tools.HelpPages;
 using SELLELIN.valreNo.ConfigTool.Content;
-using SELLELIN.valreNo.ConfigTool.Layout.Views;
 using SELLELIN.valreNo.ConfigTool.Exceptions;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
-using SELLELIN.valreNo.EditModel.Filters;
-using SELLELIN.valreNo.EditModel.RuleBuilder;
 using System.Diagnostics;
-using SELLELIN.valreNo.ConfigTool.Layout.Views.EditViews.Filters;
-using SELLELIN.valreNo.EditModel.Adapters.Topics;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Layout
 {

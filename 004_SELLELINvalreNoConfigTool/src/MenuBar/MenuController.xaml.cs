@@ -2,7 +2,6 @@ using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Visitors;
 using SELLELIN.valreNo.InterfaceControls;
-using SELLELIN.valreNo.MonitorModel;
 using System;
 using System.Windows.Controls;
 using System.Windows;
@@ -137,9 +136,9 @@ namespace SELLELIN.valreNo.ConfigTool.MenuBar
             };
         }
 
-        public bool IsOnline { get { return m_mode == ConfigType.ONLINE; } }
-        public bool IsOffline { get { return m_mode == ConfigType.OFFLINE; } }
-        public bool IsInactive { get { return m_mode == ConfigType.INACTIVE; } }
+        public bool IsOnline { get { return m_mode == ConfigType.Online; } }
+        public bool IsOffline { get { return m_mode == ConfigType.Offline; } }
+        public bool IsInactive { get { return m_mode == ConfigType.Inactive; } }
 
         /// <summary>
         /// Does nothing if already online. Otherwise the connect item becomes "Disconnect" and
@@ -149,7 +148,7 @@ namespace SELLELIN.valreNo.ConfigTool.MenuBar
         {
             if (IsOnline) { return; }
             connectItem.Header = "_Disconnect";
-            m_mode = ConfigType.ONLINE;
+            m_mode = ConfigType.Online;
             bool hasPermission = AppContainer.CurAppliance.UserPermissions.CheckPermission(
                 AppContainer.CurAppliance.Username, Permission.EDIT.Name);
             Projects.IsEnabled = hasPermission;
@@ -177,7 +176,7 @@ namespace SELLELIN.valreNo.ConfigTool.MenuBar
             if (IsInactive) { return; }
             (this.FindResource("TXFolders") as TXLogFolders).Unsubscribe();
             connectItem.Header = "_Connect...";
-            m_mode = ConfigType.INACTIVE;
+            m_mode = ConfigType.Inactive;
             Projects.IsEnabled = false;
             OnPropertyChanged("IsOffline");
             OnPropertyChanged("IsOnline");

@@ -8,7 +8,7 @@ using System.Linq;
 
 using SELLELIN.Tools;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 
 namespace SELLELIN.valreNo.ConfigTool.Popups
 {

@@ -1,5 +1,3 @@
-using SELLELIN.Interfaces;
-using SELLELIN.Logging;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Visitors;
 using System;

@@ -52,7 +52,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             foreach (var usage in from p in m_visitor.TagUses
                                   from entry in p.Value
                                   let pUsage = new { path = p.Key, usage = entry }
-                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.MAP && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_SOURCE_MAP && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_DEST_MAP)
+                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.Map && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_SOURCE_MAP && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_DEST_MAP)
             {
                 if (usage.Key)
                 {
@@ -199,7 +199,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             foreach (var usage in from p in m_visitor.DBColUses
                                   from entry in p.Value
                                   let pUsage = new { path = p.Key, usage = entry }
-                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.MAP && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_SOURCE_MAP && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_DEST_MAP)
+                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.Map && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_SOURCE_MAP && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_DEST_MAP)
             {
                 if (usage.Key)
                 {
@@ -325,7 +325,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             foreach (var usage in from p in m_visitor.AsciiSchemaEntryUses.Concat(m_visitor.BinarySchemaEntryUses).Concat(m_visitor.XMLSchemaElementUses)
                                   from entry in p.Value
                                   let pUsage = new { path = p.Key, usage = entry }
-                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.MAP && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_SOURCE_MAP && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_DEST_MAP)
+                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.Map && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_SOURCE_MAP && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_DEST_MAP)
             {
                 // Map uses here follow the same grouping as for tags and columns.
                 if (usage.Key)
@@ -412,7 +412,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             foreach (var usage in from p in m_visitor.ParameterUses
                                   from entry in p.Value
                                   let pUsage = new { path = p.Key, usage = entry }
-                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.MAP && pUsage.usage.UsageType != ReferenceUsage.RESPONSE_PARAM)
+                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.Map && pUsage.usage.UsageType != ReferenceUsage.RESPONSE_PARAM)
             {
                 if (usage.Key)
                 {

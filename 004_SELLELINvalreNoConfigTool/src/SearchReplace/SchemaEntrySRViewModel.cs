@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using SELLELIN.valreNo.ConfigTool.CmdBuilder;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.EditCommands;
 

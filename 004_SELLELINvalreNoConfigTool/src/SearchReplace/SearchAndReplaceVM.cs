@@ -12,7 +12,6 @@ using SELLELIN.Tools.ViewModels;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.InterfaceControls.Services;
 using SELLELIN.valreNo.EditModel.Services;
-using SELLELIN.valreNo.ConfigTool.CmdBuilder;
 using SELLELIN.valreNo.ConfigTool.SearchReplace.Parameters;
 using SELLELIN.valreNo.ConfigTool.SearchReplace.Schemas;
 using SELLELIN.valreNo.ConfigTool.SearchReplace.Maps;

@@ -136,7 +136,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                 // nothing is applied to Config.
                 CompositeEditCommand wrapperCmd = EditCommandHandler.CreateResolveReferencesWrapperCommand(cmd.CleanCommand(commandFactory) as EditCommand);
 
-                if (tempConfig.ExecuteCommand("user", wrapperCmd).Status != CommandResponse.CommandStatus.SUCCESS)
+                if (tempConfig.ExecuteCommand("user", wrapperCmd).Status != CommandResponse.CommandStatus.Success)
                 {
                     return null;
                 }
@@ -151,7 +151,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                 string new_path = $"{edit.NewParentPath}\\{edit.NewName}";
                 string old_path = $"{edit.OldParentPath}\\{edit.OldName}";
 
-                if (edit.ReferenceFromType == ReferenceType.MAP)
+                if (edit.ReferenceFromType == ReferenceType.Map)
                 {
                     UpdateMap(old_path, new_path, edit, modifiedMaps);
                 }
@@ -181,16 +181,16 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             {
                 switch (edit.ReferenceFromType)
                 {
-                    case ReferenceType.PROJECT:
+                    case ReferenceType.Project:
                         UpdateProject(edit, modifiedProjects);
                         break;
-                    case ReferenceType.TRIGGER:
+                    case ReferenceType.Trigger:
                         UpdateTrigger(edit, modifiedTriggers);
                         break;
-                    case ReferenceType.ENDPOINT:
+                    case ReferenceType.Endpoint:
                         UpdateEndpoint(edit, modifiedEndpoint);
                         break;
-                    case ReferenceType.MESSAGEPATH:
+                    case ReferenceType.MessagePath:
                         UpdateTagsInMessagePath(edit, modifiedMessagePaths);
                         break;
                 }
@@ -265,7 +265,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             {
                 switch (edit.ReferenceFromType)
                 {
-                    case ReferenceType.MAP:
+                    case ReferenceType.Map:
 
                         // Here plain names are passed, whereas CreateTagRenameCmd passes full
                         // "parent\\name" paths.
@@ -273,7 +273,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
                         break;
 
-                    case ReferenceType.MESSAGEPATH:
+                    case ReferenceType.MessagePath:
 
                         switch (edit.Usage)
                         {
@@ -306,7 +306,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             {
                 switch (edit.ReferenceFromType)
                 {
-                    case ReferenceType.MESSAGEPATH:
+                    case ReferenceType.MessagePath:
 
                         switch (edit.Usage)
                         {

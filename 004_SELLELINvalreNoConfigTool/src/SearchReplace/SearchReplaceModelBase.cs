@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Threading;
 using SELLELIN.Tools;
 using SELLELIN.Tools.ViewModels;
-using SELLELIN.Tools.Logging;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.EditModel.EditCommands;
@@ -317,7 +316,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
                     AppContainer.ShowMessageBox($"Failed to acquire dependent locks!{lockResp.GetDetails()}", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                     return;
                 }
-                if (resp.Status  == CommandResponse.CommandStatus.ConfigLockFailed) {
+                if (resp.Status  == CommandResponse.CommandStatus.LockFailed) {
                     AppContainer.ShowMessageBox($"A change to the tManager is already in process!\nTry applying the change again.", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                     return;
                 }

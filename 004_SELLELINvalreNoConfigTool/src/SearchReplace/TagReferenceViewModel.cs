@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SELLELIN.Tools.Logging;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Visitors;
 using SELLELIN.valreNo.EditModel.UISchemas;

@@ -206,7 +206,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             ReasonOldInvalid = itemElem.ReasonInvalid;
             ReferencedFromObject = mpObj;
             ReferenceFromPath = mp;
-            ReferenceFromType = ReferenceType.MAPPING;
+            ReferenceFromType = ReferenceType.Map;
             UsageReason = "WHERE clause";
             Usage = ReferenceUsage.WhereClause;
             Operation = operation;
@@ -229,7 +229,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             ReasonOldInvalid = reasonInvalid;
             ReferencedFromObject = mpObj;
             ReferenceFromPath = mp;
-            ReferenceFromType = ReferenceType.MAPPING;
+            ReferenceFromType = ReferenceType.Map;
             UsageReason = "WHERE clause";
             Usage = ReferenceUsage.WhereClause;
             Operation = operation;

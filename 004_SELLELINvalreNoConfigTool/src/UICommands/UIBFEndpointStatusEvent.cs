@@ -3,7 +3,6 @@ using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel;
 using System.Xml;
-using SELLELIN.valreNo.EditModel.IO;
 using SELLELIN.valreNo.ConfigTool;
 
 namespace SELLELIN.valreNo.ConfigTool.UICommands
@@ -33,7 +32,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
                 else
                 {
                     // The endpoint path is not in the config this tool has loaded.
-                    return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failed);
+                    return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
                 }
             }
             return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);

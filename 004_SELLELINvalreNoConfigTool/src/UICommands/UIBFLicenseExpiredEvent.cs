@@ -2,8 +2,7 @@ using System.Windows;
 using System.Xml;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Util;
-using SELLELIN.valreNo.NVConfigClient;
+using static SELLELIN.valreNo.EditModel.Util;
 
 namespace SELLELIN.valreNo.ConfigTool.UICommands
 {

@@ -36,7 +36,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
                 // Runs after the base succeeded; an unresolvable parent turns the result into
                 // InvalidParentPath even though the base change is already applied.
                 if ((parent = AppContainer.Config.ResolveUIDevicePath(this.parentPath) as HWObject) == null)
-                    return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.InvalidParentPath);
+                    return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.ParentMissing);
 
                 // A CPU device is enumerated from the live appliance only while connected; the
                 // flag marks the update in progress.

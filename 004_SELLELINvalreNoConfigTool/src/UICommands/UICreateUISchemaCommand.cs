@@ -26,7 +26,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         {
             CommandResponse retVal = base.DoIt(username, config, redo);
             // Notify only on success, so a failed create leaves listeners untouched.
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 AppContainer.NotifyUISchemaChanges();
             }

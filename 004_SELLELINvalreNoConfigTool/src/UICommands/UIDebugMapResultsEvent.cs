@@ -1,7 +1,7 @@
 using System.Xml;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Util;
+using static SELLELIN.valreNo.EditModel.Util;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.EditModel.EditCommands;
 
@@ -21,7 +21,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         {
             AppContainer.CurAppliance.FireDebugMapEvent(this);
             // Always reports OK; nothing is checked and the config is not changed.
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.OK);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         protected override CommandResponse DoIt(string username, Config config, bool redo)
         {
             CommandResponse retVal = base.DoIt(username, config, redo);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 // Refresh the remaining-object count before panes close and listeners are
                 // notified.
@@ -47,7 +47,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         {
             CommandResponse retVal = base.UndoIt(username, config);
             // Undo refreshes only on success, matching DoIt.
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 AppContainer.UpdateObjectsRemaining();
                 AppContainer.NotifyAdapterChanges();

@@ -23,7 +23,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         protected override CommandResponse DoIt(string username, Config config, bool redo)
         {
             CommandResponse retVal = base.DoIt(username, config, redo);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 // Only local certificates are removed from the view; CertName identifies the
                 // entry.
@@ -36,7 +36,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         protected override CommandResponse UndoIt(string username, Config config)
         {
             CommandResponse retVal = base.UndoIt(username, config);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 // Undo puts back the certificate object kept by the base command, not a copy built
                 // from the name.

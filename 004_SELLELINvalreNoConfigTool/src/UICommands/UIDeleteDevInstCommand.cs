@@ -31,7 +31,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
             object parentObj = config.ResolvePath(parentPath);
             HWObject parent = parentObj as HWObject;
             if (parent == null)
-                return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.ParentNotFound);
+                return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.ParentMissing);
 
             // Returns the same statuses as a missing parent or device, and does so before any UI
             // state has been touched.
@@ -42,7 +42,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
             RemoveTagListsAndEditPanes(parent.DevInsts[this.name]);
             // Tag lists and panes are already gone at this point, even if the base command fails.
             CommandResponse retVal = base.DoIt(username, config, redo);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 //
                 // Now remove from UI device instance
@@ -60,7 +60,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         protected override CommandResponse UndoIt(string username, Config config)
         {
             CommandResponse retVal = base.UndoIt(username, config);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 // A restored CPU on a connected appliance is marked as updating and enumerated
                 // again through the window dispatcher.

@@ -25,7 +25,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         protected override CommandResponse DoIt(string username, Config config, bool redo)
         {
             CommandResponse retVal = base.DoIt(username, config, redo);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 // The deleted endpoint may be null even on success, so guard before closing panes.
                 if (this.deletedEndpoint != null)

@@ -24,7 +24,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         protected override CommandResponse DoIt(string username, Config config, bool redo)
         {
             CommandResponse retVal = base.DoIt(username, config, redo);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 // Skip pane closing when the base command kept no map.
                 if (this.deletedMap != null)

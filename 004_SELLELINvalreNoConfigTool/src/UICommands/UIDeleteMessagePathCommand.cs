@@ -25,7 +25,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         protected override CommandResponse DoIt(string username, Config config, bool redo)
         {
             CommandResponse retVal = base.DoIt(username, config, redo);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 AppContainer.UpdateObjectsRemaining();
                 // The deleted path may be null even after success.
@@ -43,7 +43,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         {
             CommandResponse retVal = base.UndoIt(username, config);
             // Undo refreshes counts and listeners only on success, matching DoIt.
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 AppContainer.UpdateObjectsRemaining();
                 AppContainer.NotifyMessagePathChanges();

@@ -29,7 +29,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         protected override CommandResponse DoIt(string username, Config config, bool redo)
         {
             CommandResponse retVal = base.DoIt(username, config, redo);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 //
                 // Verify that we're actually editing the live config
@@ -65,7 +65,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         protected override CommandResponse UndoIt(string username, Config config)
         {
             CommandResponse retVal = base.UndoIt(username, config);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 //
                 // Verify that we're actually editing the live config

@@ -25,7 +25,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         protected override CommandResponse DoIt(string username, Config config, bool redo)
         {
             CommandResponse retVal = base.DoIt(username, config, redo);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 // Listeners are notified before the panes close, unlike the adapter and
                 // message-path commands.
@@ -44,7 +44,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         protected override CommandResponse UndoIt(string username, Config config)
         {
             CommandResponse retVal = base.UndoIt(username, config);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 AppContainer.UpdateObjectsRemaining();
                 AppContainer.NotifyTriggerChanges();

@@ -1,7 +1,7 @@
 using System.Xml;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Util;
+using static SELLELIN.valreNo.EditModel.Util;
 
 namespace SELLELIN.valreNo.ConfigTool.UICommands
 {
@@ -24,7 +24,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         {
             AppContainer.CurAppliance.DeleteUser(this.Username);
             // Always reports OK; the result of DeleteUser is not checked.
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.OK);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

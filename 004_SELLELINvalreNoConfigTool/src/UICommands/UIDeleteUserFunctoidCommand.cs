@@ -1,7 +1,7 @@
 using System.Xml;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Util;
+using static SELLELIN.valreNo.EditModel.Util;
 
 namespace SELLELIN.valreNo.ConfigTool.UICommands
 {

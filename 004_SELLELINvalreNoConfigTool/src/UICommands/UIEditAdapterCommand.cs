@@ -5,7 +5,6 @@ using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.EditModel.Visitors;
-using SELLELIN.valreNo.ConfigTool.Util;
 
 namespace SELLELIN.valreNo.ConfigTool.UICommands
 {

@@ -26,7 +26,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
         protected override CommandResponse DoIt(string username, Config config, bool redo)
         {
             CommandResponse retVal = base.DoIt(username, config, redo);
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 // The pane is optional; when it is missing, or holds other content, the edit
                 // applies without any refresh.
@@ -57,7 +57,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
             CommandResponse retVal = base.UndoIt(username, config);
             // Undo refreshes the same pane, and only on success, so the form shows the restored
             // settings.
-            if (retVal.Status == CommandResponse.CommandStatus.OK)
+            if (retVal.Status == CommandResponse.CommandStatus.Success)
             {
                 ViewPane pane = AppContainer.layout.GetSupervisoryControllerEditPane();
                 if (pane != null)

@@ -34,7 +34,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
                 if (status == null)
                     status = new ProjectStatus (project.Name);
                 // The enable bit is on only in SRV_RUN and is cleared in every other mode.
-                status.SetStateBit (SELLELIN.valreNo.EditModel.Project.APPLIANCE_ENABLE_BIT, Mode == Config.Mode.SRV_RUN);
+                status.SetStateBit (SELLELIN.valreNo.EditModel.Project.APPLIANCE_ENABLE_BIT, Mode == Config.Mode.Running);
             }
 
             StateVisitor visitor = new StateVisitor(this.Mode);

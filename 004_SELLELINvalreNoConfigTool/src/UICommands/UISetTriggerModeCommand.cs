@@ -30,7 +30,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
                 OnlineCommandHandler.UpdateTriggerState(trigger, this.State);
                 return base.Execute(username, config);
             }
-            return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.CommandNotExecutable);
+            return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Failure);
         }
 
     }

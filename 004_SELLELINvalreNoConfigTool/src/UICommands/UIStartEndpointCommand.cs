@@ -27,10 +27,10 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
             // CommandNotExecutable.
             if (ep != null)
             {
-                OnlineCommandHandler.UpdateEndpointState(AppContainer.CurAppliance.Mode, ep, EndpointState.Started);
+                OnlineCommandHandler.UpdateEndpointState(AppContainer.CurAppliance.Mode, ep, EndpointState.Running);
                 return base.Execute(username, config);
             }
-            return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.CommandNotExecutable);
+            return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Failure);
         }
 
     }

@@ -30,7 +30,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
                 OnlineCommandHandler.UpdateEndpointState(AppContainer.CurAppliance.Mode, ep, EndpointState.Stopped);
                 return base.Execute(username, config);
             }
-            return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.CommandNotExecutable);
+            return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Failure);
         }
 
     }

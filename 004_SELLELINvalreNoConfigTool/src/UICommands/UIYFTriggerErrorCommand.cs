@@ -28,9 +28,9 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
             if (trigger != null)
             {
                 OnlineCommandHandler.UpdateTriggerState(trigger, State);
-                return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Ok);
+                return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
             }
-            return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.CommandNotExecutable);
+            return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Failure);
         }
 
     }

@@ -104,7 +104,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels {
         private void Device_DeleteCompleteCallback(CommandResponse response, Command cmd, object? contextObj) {
             view.GetBusyControl().StopBlocking();
             switch (response.Status) {
-                case CommandResponse.CommandStatus.OK: {
+                case CommandResponse.CommandStatus.Success: {
                     // Open the Restart Objects pane, which displays all objects that were stopped as a result of
                     // a command execution for the purpose of allowing command execution.
                     if (cmd is EditCommand editCommand && contextObj is List<StopEntry> objs && objs.Any()) {

@@ -221,7 +221,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels {
                 UISchema uiSchema;
                 // A missing schema or prototype is skipped and does not block the delete.
                 if ( adapter.Project.UITablesAndViews.TryGetValue( adapter.Name, out uiSchema ) ) {
-                    DeleteUISchemaCommand uiCmd = new DeleteUISchemaCommand( AppContainer.Config, adapter.Project.Name, uiSchema, SchemaGroup.TableView );
+                    DeleteUISchemaCommand uiCmd = new DeleteUISchemaCommand( AppContainer.Config, adapter.Project.Name, uiSchema, SchemaGroup.TableOrView );
                     compCmd.AddCommand( uiCmd );
                 }
                 UISchema uiPrototype;
@@ -277,7 +277,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels {
         private void DeleteCompleteCallback( CommandResponse response, Command cmd, object? contextObj ) {
             dbManager.GetBusyControl().StopBlocking();
             switch ( response.Status ) {
-                case CommandResponse.CommandStatus.OK: {
+                case CommandResponse.CommandStatus.Success: {
                     // Open the Restart Objects pane, which displays all objects that were stopped as a result of
                     // a command execution for the purpose of allowing command execution.
                     if (cmd is EditCommand editCommand && contextObj is List<StopEntry> objs && objs.Any()) {
@@ -303,7 +303,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels {
                 }
                 // The delete is refused while dependent endpoints still have messages in process;
                 // a pane lists those endpoint paths.
-                case CommandResponse.CommandStatus.SFQDependenciesNotEmpty: {
+                case CommandResponse.CommandStatus.SFQNotEmpty: {
                     // The pattern check means a response with this status but another type shows
                     // nothing at all.
                     if (response is SFQNotEmptyResponse sfqNotEmptyResponse) {

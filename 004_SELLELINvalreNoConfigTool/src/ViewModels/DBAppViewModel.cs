@@ -95,7 +95,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels {
                 compCmd.AddCommand( cmd );
                 UISchema uiSchema;
                 if ( adapter.Project.UITablesAndViews.TryGetValue( adapter.Name, out uiSchema ) ) {
-                    DeleteUISchemaCommand uiCmd = new DeleteUISchemaCommand( AppContainer.Config, adapter.Project.Name, uiSchema, SchemaGroup.TableView );
+                    DeleteUISchemaCommand uiCmd = new DeleteUISchemaCommand( AppContainer.Config, adapter.Project.Name, uiSchema, SchemaGroup.TableOrView );
                     compCmd.AddCommand( uiCmd );
                 }
                 UISchema uiPrototype;
@@ -153,7 +153,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels {
         private void DeleteCompleteCallback( CommandResponse response, Command cmd, object? contextObj ) {
             view.GetBusyControl().StopBlocking();
             switch ( response.Status ) {
-                case CommandResponse.CommandStatus.OK: {
+                case CommandResponse.CommandStatus.Success: {
                     // Open the Restart Objects pane, which displays all objects that were stopped as a result of
                     // a command execution for the purpose of allowing command execution.
                     if (cmd is EditCommand editCommand && contextObj is List<StopEntry> objs && objs.Any()) {
@@ -176,7 +176,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels {
                 }
                 // The delete fails while dependent endpoints still have messages in process; their
                 // paths are listed in a pane.
-                case CommandResponse.CommandStatus.SFQDependenciesNotEmpty: {
+                case CommandResponse.CommandStatus.SFQNotEmpty: {
                     if (response is SFQNotEmptyResponse sfqNotEmptyResponse) {
                         AppContainer.ShowMessageBox("The delete failed because messages are in process for one or more dependent endpoints.",
                                                     "Warning");

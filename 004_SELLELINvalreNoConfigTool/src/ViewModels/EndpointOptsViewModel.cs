@@ -12,7 +12,6 @@ using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.ConfigTool.UICommands;
 using SELLELIN.valreNo.ConfigTool.Content;
-using SELLELIN.valreNo.EditModel.Validation;
 using SELLELIN.valreNo.EditModel.Visitors;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
@@ -261,7 +260,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
 
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     EditCommand editCmd = cmd as EditCommand;
                     List<StopEntry> runningList = contextObj as List<StopEntry>;
                     // The restart pane is offered only when objects were actually stopped for the
@@ -278,14 +277,14 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
 
                     endpointOptsManager.UpdateEndpointOptsList();
                     break;
-                case CommandResponse.CommandStatus.LOCK_FAILED:
+                case CommandResponse.CommandStatus.LockFailed:
                     LockFailedResponse resp = response as LockFailedResponse;
                     // This assumes that a LOCK_FAILED status always arrives as a
                     // LockFailedResponse; any other type would make resp null here.
                     AppContainer.ShowMessageBox("Failed to acquire locks!" + resp.GetDetails(), "Error",
                                                 MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                     break;
-                case CommandResponse.CommandStatus.NOT_EMPTY:
+                case CommandResponse.CommandStatus.SFQNotEmpty:
                     SFQNotEmptyResponse sfqResp = response as SFQNotEmptyResponse;
                     // A NOT_EMPTY status without SFQNotEmptyResponse details shows nothing to the
                     // user.
@@ -376,10 +375,10 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
             endpointOptsManager.GetBusyControl().StopBlocking();
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     endpointOptsManager.UpdateEndpointOptsList();
                     break;
-                case CommandResponse.CommandStatus.ALREADY_EXISTS:
+                case CommandResponse.CommandStatus.ObjectAlreadyExists:
                     AppContainer.ShowMessageBox("Endpoint already exists! Try paste again.", "Error",
                                                 MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                     break;

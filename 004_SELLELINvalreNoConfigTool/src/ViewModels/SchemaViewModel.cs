@@ -10,12 +10,10 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using SELLELIN.Controls.ViewPaneLibrary;
-using SELLELIN.ExtensionMethods;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.Services;
 using System.ComponentModel;
-using SELLELIN.valreNo.ConfigTool.UserCommans;
 
 namespace SELLELIN.valreNo.ConfigTool.ViewModels
 {
@@ -260,7 +258,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                 // The composite is built against the current config version; the delete is applied
                 // through the shared edit command handler with the result returned asynchronously.
                 CompositeEditCommand deleteCmds = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
-                UIDeleteUISchemaCommand deleteSchema = new UIDeleteUISchemaCommand(AppContainer.Config, uiSchema.Project.Name, uiSchema, SchemaGroup.Default);
+                UIDeleteUISchemaCommand deleteSchema = new UIDeleteUISchemaCommand(AppContainer.Config, uiSchema.Project.Name, uiSchema, SchemaGroup.Schema);
                 deleteCmds.AddCommand(deleteSchema);
                 // Blocks the schema UI until DeleteCompleteCallback runs; every status path there
                 // calls StopBlocking first, so the block is always released.
@@ -278,7 +276,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
             schemaManager.GetBusyControl().StopBlocking();
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     EditCommand executedCmd = cmd as EditCommand;
                     // On success the context may carry objects that were stopped because they
                     // depended on the schema; they are listed so the user can restart them.
@@ -299,13 +297,13 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                     // deleted schema disappears.
                     schemaManager.UpdateSchemaList();
                     break;
-                case CommandResponse.CommandStatus.LOCK_FAILED:
+                case CommandResponse.CommandStatus.LockFailed:
                     LockFailedResponse lockResponse = response as LockFailedResponse;
                     AppContainer.ShowMessageBox("Failed to acquire locks!" + lockResponse.GetDetails(), "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                     break;
                 // Fails when store-and-forward queues of dependent endpoints still hold messages;
                 // the endpoint paths are shown so the queues can be drained before retrying.
-                case CommandResponse.CommandStatus.SFQ_NOT_EMPTY:
+                case CommandResponse.CommandStatus.SFQNotEmpty:
                     SFQNotEmptyResponse sfqResponse = response as SFQNotEmptyResponse;
                     if (sfqResponse != null)
                     {

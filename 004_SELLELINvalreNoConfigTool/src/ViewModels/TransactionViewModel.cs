@@ -12,7 +12,6 @@ using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.valreNo.ConfigTool.Content;
 using SELLELIN.valreNo.ConfigTool.UICommands;
-using SELLELIN.valreNo.EditModel.ProcessModel;
 using SELLELIN.Tools;
 
 namespace SELLELIN.valreNo.ConfigTool.ViewModels
@@ -388,14 +387,14 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
             view.GetBusyControl().StopBlocking();
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.OK:
+                case CommandResponse.CommandStatus.Success:
                     view.UpdateTransactionList();
                     break;
                 case CommandResponse.CommandStatus.ObjectAlreadyExists:
                     AppContainer.ShowMessageBox("Transaction already exists! Try paste again.", "Error",
                         MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                     break;
-                case CommandResponse.CommandStatus.FAILED:
+                case CommandResponse.CommandStatus.Failure:
                 default:
                     AppContainer.ShowMessageBox("Transaction duplication failed!", "Error",
                         MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
@@ -635,7 +634,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
             view.GetBusyControl().StopBlocking();
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.OK:
+                case CommandResponse.CommandStatus.Success:
                     EditCommand editCmd = cmd as EditCommand;
                     List<StopEntry> restartList = contextObj as List<StopEntry>;
                     if (editCmd != null && restartList != null && restartList.Any())
@@ -669,7 +668,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                             (pane.Content as SFQDependencyContent).FillSFQDependencyList(sfqResponse.EndpointPaths);
                     }
                     break;
-                case CommandResponse.CommandStatus.FAILED:
+                case CommandResponse.CommandStatus.Failure:
                 default:
                     AppContainer.ShowMessageBox("Transaction delete failed!",
                         "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);

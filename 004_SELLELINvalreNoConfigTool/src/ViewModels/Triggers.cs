@@ -710,7 +710,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                 case EditModel.Comm.CommandResponse.CommandStatus.Success:
                     this.triggerManager.UpdateTriggerList();
                     break;
-                case EditModel.Comm.CommandResponse.CommandStatus.DuplicateName:
+                case EditModel.Comm.CommandResponse.CommandStatus.ObjectAlreadyExists:
                     AppContainer.ShowMessageBox("Trigger already exists! Try paste again.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
                     break;
                 default:

@@ -20,9 +20,6 @@ namespace MvvmPearls.Utilities
 
         public PropertyObserver(TPropertySource propertySource)
         {
-            if (propertySource == null)
-                throw new ArgumentNullException("propertySource");
-
             m_propertySourceRef = new WeakReference(propertySource);
         }
 
@@ -33,11 +30,6 @@ namespace MvvmPearls.Utilities
 
         public PropertyObserver<TPropertySource> RegisterHandler(string propertyName, Action<TPropertySource> handler)
         {
-            if (String.IsNullOrEmpty(propertyName))
-                throw new ArgumentException("'propertyName' cannot be null or empty.");
-            if (handler == null)
-                throw new ArgumentNullException("handler");
-
             TPropertySource propertySource = GetPropertySource();
             if (propertySource != null)
             {

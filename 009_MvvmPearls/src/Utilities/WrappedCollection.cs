@@ -223,29 +223,34 @@ namespace MvvmPearls.Utilities
     }
 
     /// <summary>
-    /// Keeps a target list in step with a source collection, one item built per source item:
-    /// Update builds them all, and each change the source reports (INotifyCollectionChanged)
-    /// builds them again.
+    /// Keeps a target list in step with a source collection, one new item per source item, filled
+    /// by the init action from its source item: Update builds them all, and each change the source
+    /// reports (INotifyCollectionChanged) builds them again.
     /// </summary>
     public class WrappedCollection<ViewModelType, ModelType> : IUpdate, IUnload
+        where ViewModelType : new()
     {
         readonly IEnumerable<ModelType> m_models;
         readonly IList<ViewModelType> m_wrappers;
-        readonly Func<ModelType, ViewModelType> m_build;
+        readonly Action<ViewModelType, ModelType> m_init;
         bool m_observing;
 
-        public WrappedCollection(IEnumerable<ModelType> models, IList<ViewModelType> wrappers, Func<ModelType, ViewModelType> build)
+        public WrappedCollection(IEnumerable<ModelType> models, IList<ViewModelType> wrappers, Action<ViewModelType, ModelType> init)
         {
             m_models = models;
             m_wrappers = wrappers;
-            m_build = build;
+            m_init = init;
         }
 
         public void Update()
         {
             m_wrappers.Clear();
             foreach (var model in m_models.ToList())
-                m_wrappers.Add(m_build(model));
+            {
+                var wrapper = new ViewModelType();
+                m_init(wrapper, model);
+                m_wrappers.Add(wrapper);
+            }
 
             var observed = m_models as INotifyCollectionChanged;
             if (observed != null && !m_observing)

@@ -58,6 +58,16 @@ namespace MvvmPearls.ViewModels
 		}
 
 		/// <summary>
+		/// To the collections that wrap models (WrappedCollection, CollectionSynchronizer) a view
+		/// model stands for the model it was given, SavedModel, also while it edits a copy.
+		/// </summary>
+		TModel IModelWrapper<TModel>.Model
+		{
+			get { return m_savedModel; }
+			set { Model = value; }
+		}
+
+		/// <summary>
 		/// Whether Model is an editable copy of the model given. Setting it while a model is loaded
 		/// loads a copy of the current model (on) or keeps the current copy as the model (off).
 		/// </summary>
@@ -189,7 +199,7 @@ namespace MvvmPearls.ViewModels
 			Action<ViewModelType> cleanup = null)
 			where ViewModelType : IModelWrapper<ModelType>, new()
 		{
-			var collection = new WrappedCollection<TModel, ViewModelType, ModelType>(this, getModels.Compile(), wrappers, init, cleanup);
+			var collection = new WrappedCollection<TModel, ViewModelType, ModelType>(this, ModelsOfModel(getModels), wrappers, init, cleanup);
 			AddWrappedCollection(MemberName(getModels.Body), collection, wrappers);
 			return collection;
 		}
@@ -205,9 +215,19 @@ namespace MvvmPearls.ViewModels
 			Action<ViewModelType> cleanup = null)
 			where ViewModelType : IModelWrapper<ModelType>, new()
 		{
-			var collection = new CollectionSynchronizer<TModel, ViewModelType, ModelType>(this, getModels.Compile(), wrappers, init, cleanup);
+			var collection = new CollectionSynchronizer<TModel, ViewModelType, ModelType>(this, ModelsOfModel(getModels), wrappers, init, cleanup);
 			AddWrappedCollection(MemberName(getModels.Body), collection, wrappers);
 			return collection;
+		}
+
+		/// <summary>
+		/// The collection is read from Model, the copy being edited when the model is protected
+		/// (as a container this view model gives SavedModel).
+		/// </summary>
+		private Func<TModel, IEnumerable<ModelType>> ModelsOfModel<ModelType>(Expression<Func<TModel, IEnumerable<ModelType>>> getModels)
+		{
+			var get = getModels.Compile();
+			return parent => get(m_model);
 		}
 
 		private void AddWrappedCollection(string name, IUpdate collection, IEnumerable wrappers)

@@ -25,12 +25,6 @@ namespace MvvmPearls.WeakEvents
 
 		private readonly List<EventEntry> eventEntries = new List<EventEntry>();
 
-		static SmartWeakEvent()
-		{
-			if (!typeof(T).IsSubclassOf(typeof(Delegate)))
-				throw new ArgumentException("T must be a delegate type");
-		}
-
 		public void Add(T eh)
 		{
 			if (eh == null)

@@ -34,7 +34,6 @@ namespace SELLELIN.valreNo.EditModel.Schemas
         public override XmlElement Export(XmlDocument doc)
         {
             XmlElement elem = base.Export(doc);
-            elem.SetAttribute("Type", "StoredProcSchemaEntry");
             elem.SetAttribute("Position", Position.ToString(CultureInfo.InvariantCulture));
             if (Size != 0)
                 elem.SetAttribute("Size", Size.ToString(CultureInfo.InvariantCulture));

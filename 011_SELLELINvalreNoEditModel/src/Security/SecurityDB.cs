@@ -86,8 +86,8 @@ namespace SELLELIN.valreNo.EditModel.Security
 
             foreach (string rolename in u.Roles)
             {
-                Role role;
-                if (Roles.TryGetValue(rolename, out role) && role.Permissions.Contains(perm))
+                Role role = Roles[rolename];
+                if (role.Permissions.Contains(perm))
                     return true;
             }
 

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 
 using SELLELIN.Tools;
 using SELLELIN.Tools.DataStructures;
-using SELLELIN.Tools.IO;
 using SELLELIN.Tools.ProgressNamespace;
 using SELLELIN.Tools.Tasking;
 using SELLELIN.Tools.Utilities;
@@ -20,7 +19,6 @@ using SELLELIN.valreNo.CommBase.Commands;
 using SELLELIN.valreNo.CommBase.Commands.Files;
 using SELLELIN.valreNo.CommBase.Security;
 
-using SELLELIN.ApplianceManager.ApplianceNamespace.UpdateNamespace;
 
 using SELLELIN.AppliancePluginLibrary;
 using SELLELIN.AppliancePluginLibrary.Appliance;

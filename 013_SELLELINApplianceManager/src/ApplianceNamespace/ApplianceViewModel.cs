@@ -6,13 +6,11 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 
     using SELLELIN.Tools;
     using SELLELIN.Tools.Tasking;
-    using SELLELIN.Tools.Logging;
     using SELLELIN.Tools.DataStructures;
 
     using MvvmPearls.Threading;
     using MvvmPearls.Metadata;
     using MvvmPearls.ViewModels;
-    using MvvmPearls.ComponentLinker;
     using MvvmPearls.Utilities;
 
     using SELLELIN.AppliancePluginLibrary;

@@ -1,5 +1,6 @@
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.valreNo.CommBase;
+using SELLELIN.Tools;
 
 namespace SELLELIN.ApplianceManager.ApplianceNamespace
 {
@@ -28,6 +29,14 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
         public override bool CanApplySystemChange()
         {
             return false;
+        }
+
+        /// <summary>
+        /// An empty configuration exports as a configuration element with nothing in it.
+        /// </summary>
+        public override IXmlElement Export(IXmlDocument doc)
+        {
+            return doc.CreateElement("TSConfig");
         }
         #endregion
     }

@@ -1,6 +1,5 @@
-using SELLELIN.ApplianceManager.Documents;
 using SELLELIN.ApplianceManager.ApplianceNamespace.ApplianceControls;
-using SELLELIN.AppliancePluginLibrary.ServicesContainer;
+using SELLELIN.AppliancePluginLibrary;
 using SELLELIN.Tools;
 using System.Windows;
 using System.Windows.Input;

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using SELLELIN.AppliancePluginLibrary.Overlays;
-using SELLELIN.AppliancePluginLibrary.ServicesContainer;
+using SELLELIN.AppliancePluginLibrary;
 
 namespace SELLELIN.ApplianceManager.Controls
 {

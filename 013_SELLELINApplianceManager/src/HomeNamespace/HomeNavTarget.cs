@@ -12,7 +12,6 @@ using SELLELIN.Tools;
 using SELLELIN.Tools.Collection;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.ApplianceManager.Assets;
-using SELLELIN.Tools.Collection.Wrappers;
 using SELLELIN.ApplianceManager.Serialization;
 
 namespace SELLELIN.ApplianceManager.HomeNamespace

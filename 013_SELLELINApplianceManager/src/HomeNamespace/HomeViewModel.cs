@@ -9,16 +9,15 @@ using MvvmPearls.Controls;
 using MvvmPearls.Metadata;
 using MvvmPearls.ViewModels;
 using MvvmPearls.ViewModels.Behaviors;
-using MvvmPearls.ViewModels.Collections;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.AppliancePluginLibrary.Overlays;
-using SELLELIN.ApplianceManager.AppListEditorNamespace;
 using SELLELIN.ApplianceManager.SubnetScanner;
 using SELLELIN.Tools;
 using SELLELIN.Tools.DataStructures;
 using SELLELIN.Tools.Tasking;
 using SELLELIN.Tools.ValidationRules;
-using SELLELIN.AppliancePluginLibrary.ServicesContainer;
+using SELLELIN.AppliancePluginLibrary;
+using static SELLELIN.AppliancePluginLibrary.ServicesContainer;
 using SELLELIN.Tools.Strings;
 
 #endregion

@@ -11,15 +11,11 @@ using SELLELIN.AppliancePluginLibrary;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.AppliancePluginLibrary.Navigation;
 using SELLELIN.ApplianceManager.ApplianceNamespace;
-using SELLELIN.ApplianceMgr;
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.Tools;
-using SELLELIN.Tools.Computation;
 using SELLELIN.Tools.DataStructures;
 using SELLELIN.Tools.Tasking;
 using SELLELIN.Tools.Utilities;
-using SELLELIN.Tools.Wizards;
-using SELLELIN.Tools.Auditing;
 
 namespace SELLELIN.ApplianceManager.HomeNamespace
 {

@@ -6,7 +6,6 @@ namespace SELLELIN.ApplianceManager.Main
 
     using SELLELIN.Tools;
     using SELLELIN.AppliancePluginLibrary.Navigation;
-    using SELLELIN.AppliancePluginLibrary.Security;
 
     public partial class ContentArea : UserControl, IContentArea
     {

@@ -5,19 +5,10 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using SELLELIN.AppliancePluginLibrary.ViewModels;
-using SELLELIN.AppliancePluginLibrary.ServicesContainer;
-using SELLELIN.AppliancePluginLibrary.Services;
 using SELLELIN.AppliancePluginLibrary.Logging;
-using SELLELIN.AppliancePluginLibrary.SystemConfig;
 using SELLELIN.Tools;
-using SELLELIN.Tools.Automation;
-using MvvmPearls.Messaging;
-using MvvmPearls.Messaging.Infrastructure;
 using SELLELIN.ApplianceManager.Main.Toolbox;
-using SELLELIN.AppliancePluginLibrary.ViewModels.Toolbox;
 using SELLELIN.AppliancePluginLibrary.Toolbox;
-using SELLELIN.AppliancePluginLibrary.ViewModels.DegradedMode;
 using ApplianceMgr;
 
 namespace SELLELIN.ApplianceManager.Main

@@ -14,8 +14,7 @@ using SELLELIN.AppliancePluginLibrary.Logging;
 using SELLELIN.Tools;
 using SELLELIN.Tools.DataStructures;
 using SELLELIN.valreNo.CommBase;
-using SELLELIN.AppliancePluginLibrary.ServicesContainer;
-using SELLELIN.valreNo.Metrics;
+using SELLELIN.AppliancePluginLibrary;
 using SELLELIN.AppliancePluginLibrary.AdminComponents.Commands;
 
 namespace SELLELIN.ApplianceManager.ServiceImplementations
@@ -545,7 +544,6 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                                                       Action onReconnect)
         {
             Log.Write(LogLevel.NET, "HandleApplianceStopAndRestart");
-            Action<Metrics> updateMetrics = null;
             // The default stop prompt is installed only when a stop was requested. requestStop is
             // only called under that same condition.
             if (stopAppliance && requestStop == null)
@@ -555,13 +553,6 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
             if (requestRestart == null)
             {
                 requestRestart = DefaultRestartRequest;
-            }
-
-            if (stopAppliance)
-            {
-                // A stop counts only toward the high-level restart metric. A restart without a
-                // stop also adds the low-level count, as set up further down.
-                updateMetrics = m => m.Other[Measure.DIDCFGMAN_RESTART_REQUIRED_HIGH_LEVEL] += 1;
             }
 
             // No stop is needed when the appliance is already Disabled. Because stopAppliance is a
@@ -584,19 +575,10 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                     // The value scales per unit of WillRequireRestart. For example, 30 seconds per
                     // unit and a result of 2 give a 60 second duration.
                     TimeSpan duration = TimeSpan.FromSeconds(SystemLimits.Instance.TimeReqdForRestartInSecs * baseRestartDuration);
-                    if (updateMetrics == null)
-                    {
-                        updateMetrics = m =>
-                        {
-                            m.Other[Measure.DIDCFGMAN_RESTART_REQUIRED_HIGH_LEVEL] += 1;
-                            m.Other[Measure.DIDCFGMAN_RESTART_REQUIRED_LOW_LEVEL] += 1;
-                        };
-                    }
-
                     Log.Write(LogLevel.NET, "HandleApplianceStopAndRestart initiate reconnect");
                     // The reconnect starts before the command is even sent. Every later failure or
                     // cancellation path calls CancelReconnect to undo it.
-                    m_appliance.InitiateReconnect(confirm, duration, ReconnectTime, onReconnect, updateMetrics);
+                    m_appliance.InitiateReconnect(confirm, duration, ReconnectTime, onReconnect);
                     
                 }
                 else

@@ -10,7 +10,6 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations {
 
     using SELLELIN.AppliancePluginLibrary.Overlays;
     using SELLELIN.ApplianceManager.Controls;
-    using SELLELIN.ApplianceManager.Utilities;
 
     // Implementation of modal overlay manager
     public class ModalOverlayManager : IModalOverlayManager {

@@ -3,9 +3,7 @@ using SELLELIN.AppliancePluginLibrary;
 using MvvmPearls.ViewModels;
 using SELLELIN.Tools;
 using MvvmPearls.Metadata;
-using SELLELIN.AppliancePluginLibrary.ServicesContainer;
 using MvvmPearls.ViewModels.Behaviors;
-using SELLELIN.AppliancePluginLibrary.ServicesContainer.Session;
 using System.Threading.Tasks;
 
 namespace SELLELIN.ApplianceManager.Session

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Net;
 
-using MvvmPearls.TestabilityExtensions;
 using MvvmPearls.ViewModels.Behaviors;
 
 using SELLELIN.Tools;

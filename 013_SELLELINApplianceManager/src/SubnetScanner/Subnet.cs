@@ -6,7 +6,6 @@ using System.Net;
 using System.Numerics;
 
 using MvvmPearls.Testability;
-using MvvmPearls.Testability.ExpressionParsing;
 using MvvmPearls.ViewModels;
 using MvvmPearls.ViewModels.Behaviors;
 

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows.Media;
 
 using MvvmPearls.Metadata;
-using MvvmPearls.TestabilityExtensions;
 using MvvmPearls.Threading;
 using MvvmPearls.ViewModels;
 using MvvmPearls.ViewModels.Behaviors;

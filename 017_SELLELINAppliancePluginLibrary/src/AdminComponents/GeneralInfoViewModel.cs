@@ -10,6 +10,7 @@ using SELLELIN.Tools.DataStructures;
 using SELLELIN.Tools.Tasking;
 using SELLELIN.Tools.ValidationRules;
 using SELLELIN.valreNo.CommBase;
+using Security = SELLELIN.valreNo.CommBase.Security;
 using MvvmPearls.Threading;
 
 namespace SELLELIN.AppliancePluginLibrary.AdminComponents

@@ -68,7 +68,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
             if (Appliance.Security.Restricted(Permission.RUN))
             {
                 // The verb in the message follows the action the click would have taken.
-                var action = Appliance.Mode == ConfigMode.Run ? "stop" : "start";
+                var action = Appliance.Mode == ConfigMode.Running ? "stop" : "start";
                 ServicesContainer.MessageBox.Show("You do not have the necessary privileges to " + action +
                     " this appliance. Please contact an administrator to get the appropriate permissions or have them " +
                     action + " the appliance.", "Permission denied", MessageBoxButton.OK,
@@ -76,18 +76,18 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
                 return;
             }
 
-            if (Appliance.Mode == ConfigMode.Run)
+            if (Appliance.Mode == ConfigMode.Running)
             {
                 // Once the stop task finishes, UpdateState re-reads Mode and repaints the control
                 // from it on the UI thread.
                 Appliance.Stop.Start().ContinueWith(task => Execute.OnUIThread(UpdateState));
-                Appliance.Mode = ConfigMode.Run;
+                Appliance.Mode = ConfigMode.Running;
                 mode.SetState(Controls.Mode.Stopped);
                 return;
             }
 
             Appliance.Run.Start().ContinueWith(task => Execute.OnUIThread(UpdateState));
-            Appliance.Mode = ConfigMode.Stop;
+            Appliance.Mode = ConfigMode.Halted;
             mode.SetState(Controls.Mode.Running);
         }
 
@@ -106,7 +106,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
                 mode.TurnOffTransitions = true;
             }
 
-            if (Appliance.Mode == ConfigMode.Run)
+            if (Appliance.Mode == ConfigMode.Running)
             {
                 mode.SetState(Controls.Mode.Running);
             }

@@ -6,7 +6,7 @@ namespace SELLELIN.AppliancePluginLibrary.LayoutTranslators
     /// <summary>
     /// Computes the area of content whose size may vary between a minimum and a maximum
     /// </summary>
-    public interface IFlexibleLayoutTranslator
+    public interface IFlexibleLayoutTranslator : ILayoutTranslator
     {
         /// <summary>
         /// Returns an area between minSize and maxSize, preferring desiredSize, inside limits near

@@ -125,7 +125,7 @@ namespace SELLELIN.AppliancePluginLibrary.Navigation {
       get {
         // Created once on first use, so every screen item shares the same command.
         if (m_exitCmd == null)
-          m_exitCmd = new DelegateCommand(() => ServicesContainer.Main.Exit());
+          m_exitCmd = new DelegateCommand(() => ServicesContainer.Main.Exit(), true);
         return m_exitCmd;
       }
     }

@@ -7,6 +7,7 @@ using SELLELIN.AppliancePluginLibrary.Plugin;
 using SELLELIN.Tools;
 using SELLELIN.Tools.Tasking;
 using SELLELIN.valreNo.CommBase;
+using Security = SELLELIN.valreNo.CommBase.Security;
 using MvvmPearls.Utilities;
 using MvvmPearls.ViewModels;
 using ConfigBase = SELLELIN.valreNo.CommBase.ConfigBase;
@@ -113,7 +114,7 @@ namespace SELLELIN.AppliancePluginLibrary.StatusComponents
             ModeText = app.Mode.ToString();
             // Only Online counts as running; every other mode shows red and makes the toggle issue
             // Run.
-            IsRunning = (app.Mode == ConfigBase.Mode.Online);
+            IsRunning = (app.Mode == ConfigBase.Mode.Running);
             ModeTextColor = IsRunning ? Brushes.Green : Brushes.Red;
         }
 
@@ -411,7 +412,7 @@ namespace SELLELIN.AppliancePluginLibrary.StatusComponents
             }
             if (Model.Comm != null)
             {
-                Model.Comm.Execute(new SELLELIN.AppliancePluginLibrary.AdminComponents.Commands.AdminClearEventCommand(clearOpenEventsOnly: true, eventList: null));
+                Model.Comm.Execute(new SELLELIN.AppliancePluginLibrary.AdminComponents.Commands.AdminClearEventCommand(true, null));
             }
         }
     }

@@ -8,6 +8,8 @@ namespace SELLELIN.AppliancePluginLibrary.Toolbox
 {
 	public partial class GenericToolCategory : IToolCategory, IDisplayItem
 	{
+		private ObservableCollection<IReportingActionItem> m_tools;
+
 		/// <summary>
 		/// The tool list starts empty and is exposed both as the editable collection and as
 		/// read-only Tools.

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Threading;
 
 using SELLELIN.Tools.Services;
+using SELLELIN.valreNo.EditModel.ManagerObjects;
 using SELLELIN.valreNo.EditModel.Services;
 
 namespace SELLELIN.valreNo.InterfaceControls.Services
@@ -334,8 +335,8 @@ namespace SELLELIN.valreNo.InterfaceControls.Services
                 }
                 else if (State == ReconnectionState.Connecting)
                 {
-                    // Success is tested as a flag within the result.
-                    if ((e.Result & AppConnectionResult.Completed) == AppConnectionResult.Completed)
+                    // Appliance reports success as CONNECT_SUCCESS, ApplianceImage as Success.
+                    if (e.Result == ConnectionResults.CONNECT_SUCCESS || e.Result == ConnectionResults.Success)
                     {
                         State = ReconnectionState.Completed;
 						ReconnectCompleted(this, EventArgs.Empty);

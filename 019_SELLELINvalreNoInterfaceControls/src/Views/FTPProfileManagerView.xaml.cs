@@ -53,7 +53,7 @@ namespace SELLELIN.valreNo.InterfaceControls.Views
             // Opens help page 78 over the main window and logs the access.
             HelpInterface.Help.ShowContextHelp(System.Windows.Application.Current.MainWindow, 78);
             string message = "Help Page: FTP Profiles, accessed from FTP Profile Manager View";
-            LogMessageEditCommand cmd = new LogMessageEditCommand(m_config.ConfigVersion, LogType.Info, message);
+            LogMessageEditCommand cmd = new LogMessageEditCommand(m_config.ConfigVersion, LogType.AUDIT, message);
             m_editHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
         Config m_config;

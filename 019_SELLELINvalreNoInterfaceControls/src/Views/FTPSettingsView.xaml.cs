@@ -87,7 +87,7 @@ namespace SELLELIN.valreNo.InterfaceControls.Views
             string msg = "Help Page: FTP Settings, accessed from FTP Settings View";
             // Help use is logged as an edit command, so a view model must have been set before
             // Help runs or m_config is null.
-            LogMessageEditCommand cmd = new LogMessageEditCommand(m_config.ConfigVersion, LogType.Message, msg);
+            LogMessageEditCommand cmd = new LogMessageEditCommand(m_config.ConfigVersion, LogType.AUDIT, msg);
             m_editHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
 

@@ -82,7 +82,7 @@ namespace SELLELIN.valreNo.InterfaceControls.Views
             string msg = "Help Page: SMTP Profiles, accessed from SMTP Profile Manager View";
             // Fails if no SMTPProfileManagerVM has ever been the DataContext, since m_config and
             // m_editHandler are then null.
-            LogMessageEditCommand cmd = new LogMessageEditCommand(m_config.ConfigVersion, LogType.Message, msg);
+            LogMessageEditCommand cmd = new LogMessageEditCommand(m_config.ConfigVersion, LogType.AUDIT, msg);
             m_editHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
 

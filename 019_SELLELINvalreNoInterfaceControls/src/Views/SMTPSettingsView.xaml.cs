@@ -159,7 +159,7 @@ namespace SELLELIN.valreNo.InterfaceControls.Views
 
             string msg = "Help Page: SMTP Settings, accessed from SMTP Settings View";
             // Needs a prior SMTPSettingsVM DataContext, as m_config and m_editHandler start null.
-            LogMessageEditCommand cmd = new LogMessageEditCommand(m_config.ConfigVersion, LogType.Message, msg);
+            LogMessageEditCommand cmd = new LogMessageEditCommand(m_config.ConfigVersion, LogType.AUDIT, msg);
             m_editHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
 

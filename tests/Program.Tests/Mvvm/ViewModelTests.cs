@@ -96,6 +96,7 @@ namespace Program.Tests.Mvvm
 
             vm.Model.Name = "b";
             Assert.Same(saved, vm.SavedModel);
+            Assert.Same(saved, ((IModelWrapper<Profile>)vm).Model);
             Assert.Equal("a", saved.Name);
 
             vm.RevertModel();

@@ -50,6 +50,37 @@ namespace Program.Tests.Mvvm
             GC.KeepAlive(live);
         }
 
+        class Source
+        {
+            public event EventHandler Changed;
+            public int Subscribers { get { return Changed == null ? 0 : Changed.GetInvocationList().Length; } }
+            public void Raise() { if (Changed != null) Changed(this, EventArgs.Empty); }
+            public static void Add(Source s, EventHandler h) { s.Changed += h; }
+            public static void Remove(Source s, EventHandler h) { s.Changed -= h; }
+        }
+
+        [Fact]
+        public void WeakEventHandlerDropsCollectedListenerFromSource()
+        {
+            var source = new Source();
+            s_deadCalls = 0;
+            var t = new Thread(() =>
+            {
+                var listener = new CountingListener();
+                WeakEventHandler.Register(source, Source.Add, Source.Remove, listener, listener.OnEvent);
+            });
+            t.Start();
+            t.Join();
+            Assert.Equal(1, source.Subscribers);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            source.Raise();
+
+            Assert.Equal(0, s_deadCalls);
+            Assert.Equal(0, source.Subscribers);
+        }
+
         [Fact]
         public void RemovedListenerIsNotCalled()
         {

@@ -177,7 +177,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             if (ParentControl.EditDlg != null)
                 ParentControl.EditDlg.busy.StopBlocking();
 
-            if (resp.Status == CommandResponse.CommandStatus.Ok)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
                 AppContainer.ShowMessageBox((resp as StringListResponse).Strings[0], "Connection Status",
                     MessageBoxButton.OK, MessageBoxImage.Information);
             else

@@ -202,7 +202,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             m_locks = new List<Lock>();
             // Only an adapter lock is taken. m_adapterPath is null while the adapter is being
             // created.
-            m_locks.Add(new Lock(LockType.ADAPTER_LOCK, m_adapterPath));
+            m_locks.Add(new Lock(LockType.Adapter, m_adapterPath));
             return m_locks;
         }
 

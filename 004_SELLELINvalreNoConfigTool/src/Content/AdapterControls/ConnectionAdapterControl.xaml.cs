@@ -132,7 +132,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         public List<Lock> AcquireLocks()
         {
             m_locks = new List<Lock>();
-            m_locks.Add(new Lock(LockType.ADAPTER, m_adapterPath));
+            m_locks.Add(new Lock(LockType.Adapter, m_adapterPath));
 
             return m_locks;
         }
@@ -513,7 +513,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                 EditDlg.busy.StopBlocking();
             }
 
-            if (resp.Status == CommandResponse.CommandStatus.SUCCESS)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 // On success the response is expected to be a StringListResponse with at least one
                 // string, and the first string is shown as the status.

@@ -6,7 +6,6 @@ using System.Xml;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Validation;
 using System.Data.Odbc;
 
 using MessageBox = System.Windows.MessageBox;

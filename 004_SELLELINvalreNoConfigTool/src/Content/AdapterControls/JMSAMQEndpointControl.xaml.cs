@@ -5,7 +5,6 @@ using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.EditCommands;
-using SELLELIN.valreNo.EditModel.Comm.JMS;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.valreNo.InterfaceControls;
 

@@ -8,6 +8,7 @@ using SELLELIN.Tools;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.valreNo.InterfaceControls;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 {

@@ -12,7 +12,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
     /// <summary>
     /// Interaction logic for JMSEndpointControl.xaml
     /// </summary>
-    public partial class JMSEndpointControl : UserControl, SELLELIN.valreNo.ConfigTool.Content.AdapterControls.ICustomContent, SELLELIN.Controls.ViewPaneLibrary.IPaneContent
+    public partial class JMSEndpointControl : UserControl, ICustomContent, SELLELIN.Controls.ViewPaneLibrary.IPaneContent
     {
         // local reference to the object
         private JmsEndpoint m_endpoint = null;
@@ -149,7 +149,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                 editDlg.busy.StopBlocking();
             }
 
-            if (resp.Status == CommandResponse.CommandStatus.Ok)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 // On Ok the response is expected to be a StringListResponse with at least one
                 // string; the first string is the message shown.

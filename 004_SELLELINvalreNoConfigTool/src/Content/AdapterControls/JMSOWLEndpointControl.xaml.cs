@@ -153,7 +153,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
             // An OK reply is expected to be a StringListResponse with at least one string, which
             // is shown as the status text.
-            if (resp.Status == CommandResponse.CommandStatus.OK)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
                 AppContainer.ShowMessageBox((resp as StringListResponse).Strings[0], "Connection Status", MessageBoxButton.OK, MessageBoxImage.Information);
             else
                 AppContainer.ShowMessageBox("The connection is invalid!", "Connection Status", MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -8,6 +8,7 @@ using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.Tools;
 using SELLELIN.HelpInterface;
 using SELLELIN.valreNo.EditModel.EditCommands;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 {
@@ -135,7 +136,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             if (editDlg != null)
                 editDlg.busy.StopBlocking();
 
-            if (resp.Status == CommandResponse.CommandStatus.OK)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
                 AppContainer.ShowMessageBox((resp as StringListResponse).Strings[0], "Connection Status", MessageBoxButton.OK, MessageBoxImage.Information);
             else
                 AppContainer.ShowMessageBox("The connection is invalid!", "Connection Status", MessageBoxButton.OK, MessageBoxImage.Warning);

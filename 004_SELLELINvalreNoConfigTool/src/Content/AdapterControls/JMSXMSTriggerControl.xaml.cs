@@ -1,10 +1,10 @@
-using SELLELIN.Application;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
 using System.Windows;
 using System.Windows.Controls;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 {

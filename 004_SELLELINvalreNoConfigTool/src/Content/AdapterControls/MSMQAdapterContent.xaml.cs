@@ -7,7 +7,6 @@ using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.EditModel.EditCommands;
-using SELLELIN.Tools.Json;
 using SELLELIN.valreNo.InterfaceControls;
 using Microsoft.Win32;
 

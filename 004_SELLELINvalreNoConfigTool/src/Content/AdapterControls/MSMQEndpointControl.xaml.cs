@@ -4,7 +4,6 @@ using SELLELIN.valreNo.InterfaceControls;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.EditModel.Adapters;
-using SELLELIN.valreNo.EditModel.Services.PathIO;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.Controls.ViewPaneLibrary;
@@ -135,7 +134,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
           {
                     editDlg.busy.StopBlocking();
           }
-          if (resp.Status == CommandResponse.CommandStatus.Good)
+          if (resp.Status == CommandResponse.CommandStatus.Success)
           {
               // A Good status is read as a StringListResponse, and its first string is shown.
               AppContainer.ShowMessageBox((resp as StringListResponse).Strings[0], "Connection Status", MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -2,7 +2,6 @@ using System;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.EditCommands;
-using SELLELIN.valreNo.EditModel.Services.PathIO;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.InterfaceControls;

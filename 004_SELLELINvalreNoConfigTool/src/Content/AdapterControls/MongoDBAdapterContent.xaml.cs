@@ -1,12 +1,8 @@
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
-using SELLELIN.Win32;
-using SELLELIN.valreNo.ConfigTool.Tools;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.Tools;
-using SELLELIN.valreNo.Transport;
 using System;
 using System.IO;
 using System.Windows;

@@ -5,15 +5,13 @@ using System.Windows.Input;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
-using SELLELIN.valreNo.EditModel.Appliance;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.HelpInterface;
 using SELLELIN.valreNo.InterfaceControls;
-using SELLELIN.valreNo.EditModel.Cert;
+using static SELLELIN.valreNo.EditModel.Cert;
 using System.Collections.Generic;
-using SELLELIN.valreNo.ConfigTool.Content.CertManager;
 using System.IO;
 
 namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls

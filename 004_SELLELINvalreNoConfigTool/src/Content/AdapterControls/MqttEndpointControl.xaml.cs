@@ -228,7 +228,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                 this.editDlg.busy.StopBlocking();
             }
 
-            if (resp.Status == CommandResponse.CommandStatus.Succeeded)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 // Assumes a successful response is a StringListResponse with at least one string;
                 // any other shape throws here.

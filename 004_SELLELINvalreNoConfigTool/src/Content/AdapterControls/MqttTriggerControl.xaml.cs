@@ -219,7 +219,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                 this.editDlg.busy.StopBlocking();
             }
 
-            if (resp.Status == CommandResponse.CommandStatus.Succeeded)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 // Assumes a successful response is a StringListResponse with at least one string.
                 AppContainer.ShowMessageBox((resp as StringListResponse).Strings[0], "Connection Status", MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -12,7 +12,7 @@ using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.InterfaceControls;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
-using SELLELIN.Tools.DragDropUtility;
+using static SELLELIN.Tools.DragDropUtility;
 
 namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 {

@@ -5,6 +5,7 @@ using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Controls;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 {

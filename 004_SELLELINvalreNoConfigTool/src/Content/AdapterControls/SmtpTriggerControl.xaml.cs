@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.Controls.ViewPaneLibrary;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 {

@@ -6,15 +6,12 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Xml.Linq;
 using SELLELIN.Controls.ViewPaneLibrary;
-using SELLELIN.Interfaces;
 using SELLELIN.Tools;
 using SELLELIN.Tools.Services;
 using SELLELIN.Tools.ViewModels;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.valreNo.EditModel.Files;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.InterfaceControls.ViewModels;
-using SELLELIN.valreNo.InterfaceControls.ViewModels.Services;
 
 namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 {

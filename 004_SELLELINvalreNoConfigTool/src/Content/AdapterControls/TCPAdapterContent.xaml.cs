@@ -6,11 +6,8 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Xml.Xsl;
-using SELLELIN.Interfaces;
 using SELLELIN.Tools;
-using SELLELIN.Interfaces.FormatProviders;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.valreNo.EditModel.Files;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.EditCommands;
 

@@ -8,13 +8,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using UserControl = System.Windows.Controls.UserControl;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 {
     /// <summary>
     /// Represents a user control that displays the settings for a WMQ Trigger.
     /// </summary>
-    public partial class WMQTriggerControl : UserControl, SELLELIN.valreNo.ConfigTool.ITriggerContent
+    public partial class WMQTriggerControl : UserControl, ITriggerContent
     {
         /// <summary>
         /// true, if the Advanced Trigger Settings dialog is open; otherwise false.

@@ -11,7 +11,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
     /// <summary>
     /// Represents a user control that allows the user to specify the properties of a WS Client endpoint.
     /// </summary>
-    public partial class WSClientEndpointControl : UserControl, SELLELIN.valreNo.ConfigTool.ICustomContent
+    public partial class WSClientEndpointControl : UserControl, ICustomContent
     {
 		/// <summary>
 		/// The endpoint to display.

@@ -10,7 +10,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
     /// <summary>
     /// Represents a user control that allows the user to specify the properties of a WS trigger.
     /// </summary>
-    public partial class WSTriggerControl : UserControl, SELLELIN.valreNo.ConfigTool.ITriggerContent
+    public partial class WSTriggerControl : UserControl, ITriggerContent
     {
         /// <summary>
         /// The trigger to display.

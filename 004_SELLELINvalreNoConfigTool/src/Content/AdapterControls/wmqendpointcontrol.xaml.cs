@@ -157,7 +157,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             {
                 if (editDlg != null)
                 editDlg.busy.StopBlocking();
-                if (resp.Status == SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.OK)
+                if (resp.Status == SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.Success)
                 {
                      // On success the response is assumed to be a StringListResponse whose first
                      // string is the status text.

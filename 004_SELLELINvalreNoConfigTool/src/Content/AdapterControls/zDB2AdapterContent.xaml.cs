@@ -13,7 +13,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
     /// <summary>
     /// Represents a user control that allows you to edit zDB2 adapter settings.
     /// </summary>
-    public partial class zDB2AdapterContent : UserControl, SELLELIN.valreNo.ConfigTool.AdapterControls.IConnectionAdapterContent
+    public partial class zDB2AdapterContent : UserControl, IConnectionAdapterContent
     {
         /// <summary>
 		/// Gets or sets the control managing this control.

@@ -1,15 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.Data;
 using SELLELIN.valreNo.ConfigTool.UICommands;
-using SELLELIN.valreNo.EditModel.CmdMessenger;
 using SELLELIN.valreNo.EditModel.DeviceClasses;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.HWModel;
-using SELLELIN.valreNo.EditModel.ModbusIP;
-using SELLELIN.valreNo.EditModel.PrimaryFusion;
-using SELLELIN.valreNo.EditModel.Trajectories;
 
 namespace SELLELIN.valreNo.ConfigTool.Content.DeviceControls
 {

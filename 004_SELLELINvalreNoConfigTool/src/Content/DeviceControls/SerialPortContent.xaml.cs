@@ -8,14 +8,10 @@ using System.Windows.Shapes;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.valreNo.ConfigTool.UICommands;
-using SELLELIN.valreNo.EditModel.CmdMessenger;
 using SELLELIN.valreNo.EditModel.DeviceClasses;
 using System.Xml;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.HWModel;
-using SELLELIN.valreNo.EditModel.ModbusIP;
-using SELLELIN.valreNo.EditModel.PrimaryFusion;
-using SELLELIN.valreNo.EditModel.Trajectories;
 
 namespace SELLELIN.valreNo.ConfigTool.Content.DeviceControls
 {
@@ -215,7 +211,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.DeviceControls
             m_locks = new List<Lock>();
             // One lock on the device path; ApplyChanges later hands over m_locks[0], so this lock
             // must stay first.
-            m_locks.Add(new Lock(LockType.DEVICE_ADVANCED, m_device.Path));
+            m_locks.Add(new Lock(LockType.HWObject, m_device.Path));
 
             return m_locks;
         }

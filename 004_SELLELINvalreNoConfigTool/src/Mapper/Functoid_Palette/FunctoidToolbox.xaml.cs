@@ -364,7 +364,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.Functoid_Palette
         {
             Busy.StopBlocking();
 
-            if (response.Status != CommandResponse.CommandStatus.Succeeded)
+            if (response.Status != CommandResponse.CommandStatus.Success)
             {
                 AppContainer.ShowMessageBox("Failed to import user functoid! " + response.FailureReason, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
             }
@@ -523,7 +523,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.Functoid_Palette
         {
             Busy.StopBlocking();
 
-            if (response.Status != CommandResponse.CommandStatus.Succeeded)
+            if (response.Status != CommandResponse.CommandStatus.Success)
             {
                 AppContainer.ShowMessageBox("Failed to update user functoid! " + response.FailureReason, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
             }

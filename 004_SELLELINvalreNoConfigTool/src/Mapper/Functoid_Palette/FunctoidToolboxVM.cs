@@ -12,7 +12,7 @@ using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.Functoids;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.InterfaceControls.Services;
-using ViewPaneLibrary;
+using SELLELIN.Controls.ViewPaneLibrary;
 
 namespace SELLELIN.valreNo.ConfigTool.Mapper.Functoid_Palette
 {

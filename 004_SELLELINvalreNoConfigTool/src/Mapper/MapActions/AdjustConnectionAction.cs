@@ -27,7 +27,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions {
         /// <param name="mapper">The mapper to track for movements.</param>
         /// <param name="entry">The entry to move.</param>
         /// <param name="adjustInput">Are we adjusting the input rope or the output rope?</param>
-        public AdjustConnectionAction(Mapper mapper, MapEntryViewModel entry, Boolean adjustInput) : base(mapper) {
+        public AdjustConnectionAction(View.Mapper mapper, MapEntryViewModel entry, Boolean adjustInput) : base(mapper) {
             AdjustInput = adjustInput;
             Entry = entry;
         }

@@ -8,7 +8,6 @@ using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.EditModel;
 using System.Windows;
 using System.Windows.Media;
-using SELLELIN.valreNo.ConfigTool.Mapper.Dialogs;
 using SELLELIN.Tools.Services;
 
 namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
@@ -42,7 +41,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
 		/// When adjustInput is true the element becomes the entry's output and the dragged end is
 		/// the input; otherwise the element is the input.
 		/// </summary>
-		public CreateElemConnectAction(Mapper mapper, MapElementView view, MapElementViewModel elem, bool adjustInput) :
+		public CreateElemConnectAction(View.Mapper mapper, MapElementView view, MapElementViewModel elem, bool adjustInput) :
 			base(mapper, view, elem)
 		{
 			AdjustInput = adjustInput;

@@ -43,7 +43,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
 		/// When adjustInput is true the item becomes the entry's output and the dragged end is the
 		/// input; otherwise the item is the input.
 		/// </summary>
-		public CreateParamConnectAction(Mapper mapper, IConnectItem item, bool adjustInput) : 
+		public CreateParamConnectAction(View.Mapper mapper, IConnectItem item, bool adjustInput) : 
             base(mapper)
 		{
 			ConnectItem = item;

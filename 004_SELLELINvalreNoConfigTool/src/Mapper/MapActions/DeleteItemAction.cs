@@ -1,7 +1,6 @@
 using System;
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
 using System.Collections.Generic;
-using SELLELIN.valreNo.ConfigTool.Mapper.Dialogs;
 using SELLELIN.Tools;
 using System.Collections;
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.EditModel;
 using System.Windows;
-using SELLELIN.valreNo.ConfigTool.Mapper.Dialogs;
 using SELLELIN.Tools;
 using System.Collections;
 

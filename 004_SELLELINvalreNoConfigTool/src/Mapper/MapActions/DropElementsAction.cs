@@ -2,13 +2,11 @@ using System;
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
 using SELLELIN.Tools;
 using System.Windows;
-using SELLELIN.Tools.Commands;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.ConfigTool.Mapper.Services;
 using System.Collections;
 using SELLELIN.valreNo.ConfigTool.Mapper.View;
 using System.Collections.Generic;
-using SELLELIN.valreNo.ConfigTool.Mapper.Dialogs;
 using SELLELIN.valreNo.EditModel;
 
 namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
@@ -126,7 +124,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
 					// Automatic entries become TARGET elements and all others STRING elements.
 					if (entry.AutomaticEntry)
 					{
-						item = Map.CreateElement(column, entry, ItemValueType.TARGET);
+						item = Map.CreateElement(column, entry, ItemValueType.Item);
 					}
 					else
 					{

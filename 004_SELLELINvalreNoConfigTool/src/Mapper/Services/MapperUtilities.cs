@@ -2,6 +2,7 @@ using SELLELIN.Tools;
 using SELLELIN.valreNo.ConfigTool.Mapper.MapActions;
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
 using SELLELIN.valreNo.EditModel;
+using SELLELIN.valreNo.EditModel.Functoids;
 using System;
 using System.Collections;
 using System.Collections.Generic;

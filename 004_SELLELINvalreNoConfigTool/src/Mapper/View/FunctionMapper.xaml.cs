@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SELLELIN.Tools;
-using SELLELIN.valreNo.ConfigTool.Data;
 using SELLELIN.valreNo.ConfigTool.Mapper.Services;
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
 

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.Tools;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 
 namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 {
@@ -75,7 +75,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 
 		#region ValueType Property
 		public static readonly DependencyProperty ValueTypeProperty = DependencyProperty.Register("ValueType",
-			typeof(ItemValueType), typeof(MapCtrl), new UIPropertyMetadata(ItemValueType.NORMAL, OnValueTypeChanged));
+			typeof(ItemValueType), typeof(MapCtrl), new UIPropertyMetadata(ItemValueType.Item, OnValueTypeChanged));
 		public ItemValueType ValueType
 		{
 			get { return (ItemValueType)GetValue(ValueTypeProperty); }
@@ -238,11 +238,11 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 				// items fall through to the data type checks.
 				switch (ValueType)
 				{
-					case ItemValueType.CONSTANT:
+					case ItemValueType.Constant:
 						return Application.Current.FindResource("Const_ItemFill") as Brush;
-					case ItemValueType.MACRO:
+					case ItemValueType.Macro:
 						return Application.Current.FindResource("Macro_ItemFill") as Brush;
-					case ItemValueType.FUNCTOID:
+					case ItemValueType.Parameter:
 						return Application.Current.FindResource("FunctoidFill") as Brush;
 				}
 

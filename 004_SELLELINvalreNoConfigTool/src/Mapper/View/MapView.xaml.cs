@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using SELLELIN.valreNo.ConfigTool.Mapper.Model;
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
 using SELLELIN.valreNo.ConfigTool.Mapper.Services;
-using SELLELIN.valreNo.UI;
 
 
 

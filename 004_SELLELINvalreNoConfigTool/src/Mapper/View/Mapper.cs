@@ -11,7 +11,7 @@ using System.Windows.Resources;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using SELLELIN.Tools;
-using SELLELIN.Tools.DragDropUtility;
+using static SELLELIN.Tools.DragDropUtility;
 using SELLELIN.Tools.Services;
 using SELLELIN.Tools.ViewModels;
 using SELLELIN.valreNo.ConfigTool.Mapper.Services;

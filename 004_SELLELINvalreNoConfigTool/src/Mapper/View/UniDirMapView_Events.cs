@@ -2,9 +2,7 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
-using SELLELIN.valreNo.UI;
 using SELLELIN.valreNo.ConfigTool.Mapper.Services;
-using SELLELIN.valreNo.ConfigTool.Mapper.Model;
 
 
 namespace SELLELIN.valreNo.ConfigTool.Mapper.View

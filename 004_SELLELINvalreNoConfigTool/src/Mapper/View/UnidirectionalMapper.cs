@@ -6,10 +6,8 @@ using System.Collections.Specialized;
 using System.Windows.Controls;
 
 using SELLELIN.Tools;
-using SELLELIN.valreNo.ConfigTool.Mapper.Model;
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
 using SELLELIN.valreNo.ConfigTool.Mapper.Services;
-using SELLELIN.valreNo.UI;
 
 
 

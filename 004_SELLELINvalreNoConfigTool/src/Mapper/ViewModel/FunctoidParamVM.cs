@@ -7,12 +7,9 @@ using System.Windows;
 using System.Windows.Media;
 
 using SELLELIN.Tools;
-using SELLELIN.valreNo.Connect.Interfaces;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 using SELLELIN.valreNo.EditModel.Functoids;
-using SELLELIN.valreNo.EditModel.Inputs;
-using SELLELIN.valreNo.EditModel.Inputs.Process;
 
 using SELLELIN.valreNo.ConfigTool.Mapper.Services;
 using SELLELIN.valreNo.ConfigTool.Mapper.View;

@@ -1,6 +1,5 @@
 using SELLELIN.Tools;
 using SELLELIN.Tools.ViewModels;
-using SELLELIN.valreNo.ConfigTool.Mapper.Model;
 using SELLELIN.valreNo.ConfigTool.Mapper.Services;
 using SELLELIN.valreNo.ConfigTool.Mapper.StaticFunctoidConfig;
 using SELLELIN.valreNo.EditModel;

@@ -399,9 +399,9 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
             {
                 switch (ValueType)
                 {
-                    case ItemValueType.CONSTANT:
+                    case ItemValueType.Constant:
                         return Application.Current.FindResource("Const_ItemFill") as Brush;
-                    case ItemValueType.MACRO:
+                    case ItemValueType.Macro:
                         return Application.Current.FindResource("Macro_ItemFill") as Brush;
                     default:
                         // Array wins over a structure type, which wins over a plain type;

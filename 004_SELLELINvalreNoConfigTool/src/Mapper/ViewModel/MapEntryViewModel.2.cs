@@ -2,7 +2,6 @@ using System.Windows;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.ConfigTool.Mapper.Services;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.valreNo.EditModel.Maps;
 
 namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
 {

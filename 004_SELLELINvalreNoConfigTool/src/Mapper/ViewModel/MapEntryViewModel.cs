@@ -511,7 +511,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                 {
                     // A constant carries its value in Name, so it goes to ConstString and the
                     // source name and type are cleared.
-                    if (Input.ValueType == ItemValueType.constant)
+                    if (Input.ValueType == ItemValueType.Constant)
                     {
                         SrcName = null;
                         SrcType = null;

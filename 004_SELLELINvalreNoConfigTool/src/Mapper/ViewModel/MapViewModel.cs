@@ -1289,10 +1289,10 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
 
             switch (elem.ValueType)
             {
-                case ItemValueType.CONSTANT:
+                case ItemValueType.Constant:
                     // No schema validation for constant value
                     return elem.Type;
-                case ItemValueType.SCHEMA:
+                case ItemValueType.SchemaEntry:
                     if (schema == null)
                         return null;
 
@@ -1304,7 +1304,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                     {
                         throw new ValidationException(e.ToString());
                     }
-                case ItemValueType.MACRO:
+                case ItemValueType.Macro:
                     if (schema == null)
                         return null;
 
@@ -1361,7 +1361,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                 // A quoted constant must be input-only and not two-way, and it must sit in a
                 // column that allows constants. checkConst may normalize the text, and the
                 // normalized value is written back to the element name.
-                case ItemValueType.CONSTANT_QUOTE:
+                case ItemValueType.Constant:
                     // Validate that this can be on the left of the map
                     if (!elem.Input || elem.TwoWay || !IsConstantAllowed(elem.Column))
                     {
@@ -1492,7 +1492,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
             DataType type;
             // A quoted constant is checked by converting its actual value to the target type, not
             // just by comparing types, so a value out of range for the target fails here.
-            if (from.ValueType == ItemValueType.CONSTANT_QUOTE)
+            if (from.ValueType == ItemValueType.Constant)
             {
                 try
                 {
@@ -1801,7 +1801,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                         .Where(a => a.schema != null && a.schema.SchemaType == SchemaType.E_TABLE)
                         .Select(a => new { Column = a.col, Schema = a.schema })
                         .SelectMany(col => GetElementCollection(col.Column), (col, element) => new { col, element })
-                        .Where(a => a.element.ValueType == ItemValueType.SCHEMA)
+                        .Where(a => a.element.ValueType == ItemValueType.SchemaEntry)
                         .Select(a => new { a.col, schemaElem = a.col.Schema.ParseChild(a.element.Name) })
                         .Select(a => new { a, ctrl = GetController(a.schemaElem) })
                         .Where(a => a.ctrl != null)

@@ -14,6 +14,7 @@ using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.EditModel.Schemas;
+using SchemaType = SELLELIN.valreNo.EditModel.UISchemas.SchemaType;
 
 namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
 {

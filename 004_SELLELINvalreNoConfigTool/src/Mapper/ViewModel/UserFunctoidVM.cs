@@ -256,7 +256,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                     );
                     //create the actual item and wrap it in the view model, stored up here as a member
                     //so we can know when it has been removed from the displayed column
-                    MapElement elem = Map.CreateElement(Map.InputItemsCol, input, ItemValueType.SCHEMA);
+                    MapElement elem = Map.CreateElement(Map.InputItemsCol, input, ItemValueType.SchemaEntry);
                     m_input = new MapElementViewModel(elem);
                     // Created lazily on first read and kept, so later reads return the same item
                     // and its removal from the column can be detected.
@@ -284,7 +284,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                     );
                     //create the actual item and wrap it in the view model, stored up here as a member
                     //so we can know when it has been removed from the displayed column
-                    MapElement elem = Map.CreateElement(Map.OutputItemsCol, input, ItemValueType.SCHEMA);
+                    MapElement elem = Map.CreateElement(Map.OutputItemsCol, input, ItemValueType.SchemaEntry);
                     m_output = new MapElementViewModel(elem);
                     m_output.Column = Map.OutputItemsCol;
                     m_output.IsArray = false;
@@ -391,7 +391,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
             functoid.Outputs.Clear();
             foreach (MapElement elem in functoid.map.MapElements)
             {
-                if (elem.ValueType != ItemValueType.FUNCTOID)
+                if (elem.ValueType != ItemValueType.Parameter)
                 {
                     //need a unique copy so that array dimension changes don't hurt the original schema
                     DataType elemtype = (DataType)elem.Type.Clone();

@@ -1,8 +1,6 @@
 using SELLELIN.Tools;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.valreNo.EditModel.Meta;
 using SELLELIN.valreNo.EditModel.Visitors;
-using SELLELIN.valreNo.EditModel.Visitors.CallbackVisitors;
 using System;
 
 namespace SELLELIN.valreNo.ConfigTool.SearchReplace.Maps

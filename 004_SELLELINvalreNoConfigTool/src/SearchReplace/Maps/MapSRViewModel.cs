@@ -1,5 +1,4 @@
 using SELLELIN.valreNo.EditModel.EditCommands;
-using SELLELIN.valreNo.EditModel.Meta;
 using System.Collections.Generic;
 using System.Linq;
 

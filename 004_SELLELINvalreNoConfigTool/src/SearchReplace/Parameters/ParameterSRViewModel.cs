@@ -1,7 +1,5 @@
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.EditCommands;
-using SELLELIN.valreNo.EditModel.Meta;
-using SELLELIN.valreNo.EditModel.Schemas.Defined;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -154,7 +154,7 @@ namespace MvvmPearls.ViewModels.Behaviors
             if (Validation != null && !Validation.IsValid)
                 return TaskUtility.GenerateTaskWithValue(new StatusResult(StatusResult.Type.Error, "The object is currently invalid. Properties must be corrected before changes can be saved."));
             if (!IsDirty)
-                return TaskUtility.GenerateTaskWithValue(new StatusResult(StatusResult.Type.Successful, "No changes were made"));
+                return TaskUtility.GenerateTaskWithValue(new StatusResult(StatusResult.Type.OK, "No changes were made"));
 
             var commit = m_save;
             if (commit != null)
@@ -180,7 +180,7 @@ namespace MvvmPearls.ViewModels.Behaviors
             // model.
             IsDirty = false;
             m_owner.Model.CopyTo(m_savedModel);
-            return TaskUtility.GenerateTaskWithValue(new StatusResult(StatusResult.Type.Successful, "Changes have been saved."));
+            return TaskUtility.GenerateTaskWithValue(new StatusResult(StatusResult.Type.OK, "Changes have been saved."));
         }
 
         /// <summary>

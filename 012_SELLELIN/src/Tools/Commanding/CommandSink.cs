@@ -25,6 +25,59 @@ namespace SELLELIN.Tools.Commanding
 
             m_execute[command] = execute;
             m_canExecute[command] = canExecute ?? (param => true);
+
+            try
+            {
+                RouteToSinks(command);
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                // PresentationCore is absent under Mono: the command is then run through
+                // ExecuteCommand only.
+            }
+        }
+
+        private static readonly HashSet<ICommand> s_routedCommands = new HashSet<ICommand>();
+
+        /// <summary>
+        /// The views name no binding for the commands their view models register, so one class
+        /// binding per routed command hands it to the CommandSink that is the DataContext of an
+        /// element on the command's route (bindings of the elements themselves come first).
+        /// </summary>
+        private static void RouteToSinks(ICommand command)
+        {
+            System.Windows.Input.RoutedCommand routed = command as System.Windows.Input.RoutedCommand;
+            if (routed == null)
+                return;
+            lock (s_routedCommands)
+            {
+                if (!s_routedCommands.Add(routed))
+                    return;
+            }
+            CommandManager.RegisterClassCommandBinding(typeof(System.Windows.FrameworkElement),
+                new CommandBinding(routed, OnSinkCommandExecuted, OnSinkCommandCanExecute));
+        }
+
+        private static void OnSinkCommandExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            CommandSink sink = (sender as System.Windows.FrameworkElement)?.DataContext as CommandSink;
+            if (sink != null)
+            {
+                bool handled;
+                sink.ExecuteCommand(e.Command, e.Parameter, out handled);
+                e.Handled = handled;
+            }
+        }
+
+        private static void OnSinkCommandCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            CommandSink sink = (sender as System.Windows.FrameworkElement)?.DataContext as CommandSink;
+            if (sink != null)
+            {
+                bool handled;
+                e.CanExecute = sink.CanExecuteCommand(e.Command, e.Parameter, out handled);
+                e.Handled = handled;
+            }
         }
 
         public void UnregisterCommand(ICommand command)

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using SELLELIN.AppliancePluginLibrary.ViewModels.Toolbox;
 using SELLELIN.AppliancePluginLibrary.Toolbox;
 using SELLELIN.Tools;
 using MvvmPearls.ViewModels;

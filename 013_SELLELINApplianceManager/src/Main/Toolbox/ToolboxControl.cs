@@ -17,7 +17,7 @@ namespace SELLELIN.ApplianceManager.Main.Toolbox {
     /// <summary>
     /// ToolboxControl
     /// </summary>
-    public partial class ToolboxControl : System.Windows.Controls.UserControl, SELLELIN.AppliancePluginLibrary.IToolbox, System.Windows.Markup.IComponentConnector {
+    public partial class ToolboxControl : System.Windows.Controls.UserControl, SELLELIN.AppliancePluginLibrary.IToolbox {
         
         private System.Collections.Generic.IEnumerable<SELLELIN.AppliancePluginLibrary.IToolCategory> m_categories;
         
@@ -43,40 +43,6 @@ namespace SELLELIN.ApplianceManager.Main.Toolbox {
         
         private static string TOOLS_ENABLED_STATE = "ToolsEnabled";
 
-        internal System.Windows.Controls.Grid LayoutRoot;
-        
-        internal System.Windows.VisualStateGroup MainStates;
-        
-        internal System.Windows.VisualState Closed;
-        
-        internal System.Windows.VisualState Opened;
-        
-        internal System.Windows.VisualState Disabled;
-        
-        internal System.Windows.VisualStateGroup EnabledStates;
-        
-        internal System.Windows.VisualState ToolsEnabled;
-        
-        internal System.Windows.VisualState ToolsDisabled;
-        
-        internal System.Windows.Shapes.Rectangle recentArea;
-        
-        internal System.Windows.Shapes.Rectangle categoryArea;
-        
-        internal System.Windows.Controls.DockPanel recentTools;
-        
-        internal System.Windows.Controls.Border collapseTools;
-        
-        internal System.Windows.Shapes.Path collapseToolsPath;
-        
-        internal System.Windows.Controls.ItemsControl recentToolCtrl;
-        
-        internal System.Windows.Controls.Menu toolCategories;
-        
-        internal System.Windows.Controls.ContentControl toolBox;
-        
-        private bool _contentLoaded;
-        
         public ToolboxControl() {
             this.InitializeComponent();
             this.Loaded += this.ToolboxControl_Loaded;
@@ -310,82 +276,6 @@ namespace SELLELIN.ApplianceManager.Main.Toolbox {
                         VisualStateManager.GoToElementState(LayoutRoot, TOOLS_DISABLED_STATE, true);
                 }
             }
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/ApplianceManager;V2.0.16.0;component/main/toolbox/toolboxcontrol.xaml" +
-                    "", System.UriKind.Relative);
-            
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-            ((System.Windows.Controls.MenuItem)(target)).Click += this.OnToolboxSettings;
-            return;
-            case 2:
-            this.LayoutRoot = ((System.Windows.Controls.Grid)(target));
-            return;
-            case 3:
-            this.MainStates = ((System.Windows.VisualStateGroup)(target));
-            return;
-            case 4:
-            this.Closed = ((System.Windows.VisualState)(target));
-            return;
-            case 5:
-            this.Opened = ((System.Windows.VisualState)(target));
-            return;
-            case 6:
-            this.Disabled = ((System.Windows.VisualState)(target));
-            return;
-            case 7:
-            this.EnabledStates = ((System.Windows.VisualStateGroup)(target));
-            return;
-            case 8:
-            this.ToolsEnabled = ((System.Windows.VisualState)(target));
-            return;
-            case 9:
-            this.ToolsDisabled = ((System.Windows.VisualState)(target));
-            return;
-            case 10:
-            this.recentArea = ((System.Windows.Shapes.Rectangle)(target));
-            return;
-            case 11:
-            this.categoryArea = ((System.Windows.Shapes.Rectangle)(target));
-            return;
-            case 12:
-            this.recentTools = ((System.Windows.Controls.DockPanel)(target));
-            return;
-            case 13:
-            this.collapseTools = ((System.Windows.Controls.Border)(target));
-            this.collapseTools.MouseLeftButtonDown += this.collapseTools_MouseLeftButtonDown;
-            return;
-            case 14:
-            this.collapseToolsPath = ((System.Windows.Shapes.Path)(target));
-            return;
-            case 15:
-            this.recentToolCtrl = ((System.Windows.Controls.ItemsControl)(target));
-            return;
-            case 16:
-            this.toolCategories = ((System.Windows.Controls.Menu)(target));
-            return;
-            case 17:
-            this.toolBox = ((System.Windows.Controls.ContentControl)(target));
-            this.toolBox.MouseLeftButtonDown += this.toolBox_MouseLeftButtonDown;
-            return;
-            }
-            this._contentLoaded = true;
         }
     }
 }

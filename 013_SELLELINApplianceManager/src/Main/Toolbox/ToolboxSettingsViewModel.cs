@@ -2,7 +2,6 @@ using MvvmPearls;
 using MvvmPearls.Metadata;
 using MvvmPearls.ViewModels;
 using MvvmPearls.ViewModels.Behaviors;
-using MvvmPearls.Wrappers;
 using SELLELIN.Tools;
 using SELLELIN.AppliancePluginLibrary;
 using SELLELIN.AppliancePluginLibrary.Toolbox;

@@ -91,7 +91,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.ClockSyncSettings
 
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), SELLELIN.AppliancePluginLibrary.Help.NoticeBoardHelpPage.ClockSynchronizationSetting);
+            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), Help.ContextIDs.Clock_Settings);
         }
 
         /// <summary>

@@ -24,6 +24,7 @@ using SELLELIN.Tools;
 using SELLELIN.Tools.Tasking;
 using SELLELIN.Tools.DataStructures;
 using SELLELIN.valreNo.CommBase;
+using DeviceModel = SELLELIN.valreNo.CommBase.DeviceModel;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespace;
 

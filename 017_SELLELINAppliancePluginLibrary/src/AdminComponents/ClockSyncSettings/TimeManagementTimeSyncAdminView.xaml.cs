@@ -21,6 +21,8 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.ClockSyncSettings
                 new UIPropertyMetadata(true, OnShowDevSyncChanged));
 
 
+        private ObservableCollection<SyncDest> m_timeSyncDests;
+
         public TimeManagementTimeSyncAdminView()
         {
             m_timeSyncDests = new ObservableCollection<SyncDest>();

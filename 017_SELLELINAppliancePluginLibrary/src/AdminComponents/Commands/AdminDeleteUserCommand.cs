@@ -24,7 +24,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Commands
             if ((uiCfg != null) && (uiCfg.Appliance != null))
                 uiCfg.Appliance.RaiseUserDeleted(Username);
 
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.OKAY);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
 
         #endregion

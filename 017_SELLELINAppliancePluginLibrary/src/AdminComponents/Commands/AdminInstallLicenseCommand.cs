@@ -24,7 +24,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Commands
                 uiConfig.Appliance.UpdateLicense.Start();
             }
 
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.SUCCESS);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

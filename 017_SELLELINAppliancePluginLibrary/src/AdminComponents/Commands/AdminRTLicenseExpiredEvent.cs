@@ -20,9 +20,9 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Commands
             if (iuiconfig != null && iuiconfig.Appliance != null)
             {
                 iuiconfig.Appliance.UpdateLicense.Start();
-                return new CommandResponse(CmdId, CommandResponse.CommandStatus.SUCCESS);
+                return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.FAIL);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Commands
 				uiCfg.Appliance.RaiseRoleRemoved(Username, Rolename);
 			}
 
-			return new CommandResponse(CmdId, CommandResponse.CommandStatus.SUCCESS);
+			return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

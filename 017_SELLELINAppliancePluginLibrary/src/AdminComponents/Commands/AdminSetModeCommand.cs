@@ -27,7 +27,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Commands
                 }
             }
 
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.SUCCESS);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

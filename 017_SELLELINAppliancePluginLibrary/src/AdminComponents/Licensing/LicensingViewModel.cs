@@ -347,7 +347,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Licensing
 							return SaveLicensingRequest( licenseFile );
 						}
 					}
-					else if (compositeCommandResponse.Responses[0].Status == CommandResponse.CommandStatus.FAILURE_LOCK)
+					else if (compositeCommandResponse.Responses[0].Status == CommandResponse.CommandStatus.LockFailed)
 					{
 						return new StatusResult( StatusResult.Type.Error, "License request is locked by another user." );
 					}
@@ -502,12 +502,12 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Licensing
 			{
 				switch (result.Data.Status)
 				{
-				case CommandResponse.CommandStatus.SUCCESS:
+				case CommandResponse.CommandStatus.Success:
 					// Only a plain success re-checks the license state; the grace-period success
 					// returns without that check.
 					UpdateLicense( installCmd );
 					return new StatusResult( StatusResult.Type.Information, "License was successfully updated." );
-				case CommandResponse.CommandStatus.SUCCESS_LICENSE_GRACE:
+				case CommandResponse.CommandStatus.LicenseGracePeriodStarted:
 					return new StatusResult( StatusResult.Type.Information, "License was successfully installed under a grace period.\nYou must get a new license for this appliance." );
 				default:
 				// this is handled below
@@ -524,12 +524,12 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Licensing
 				{
 					switch (result.Data.Status)
 					{
-					case CommandResponse.CommandStatus.FAILURE_LICENSE_NOT_UPDATED:
+					case CommandResponse.CommandStatus.LicenseHWMismatch:
 						// send an error to the screen
 						return new StatusResult( StatusResult.Type.Error, "License does not match FLASH. You must get a new license for this appliance." );
-					case CommandResponse.CommandStatus.FAILURE_LICENSE_WRONG_VER:
+					case CommandResponse.CommandStatus.WrongLicenseVersion:
 						return new StatusResult( StatusResult.Type.Error, "Update license failed. Wrong license version.\nThe version on this license file must be one greater than the version on the license request." );
-					case CommandResponse.CommandStatus.PERMISSION_CANCEL:
+					case CommandResponse.CommandStatus.RestartRequired:
 						// appliance could not be stopped automatically. attempt to install the license zip again, this time allowing the appliance to restart
 						if ( !installCmd.AllowRestart )
 						{
@@ -561,7 +561,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Licensing
 
 			// SUCCESS_2 from the license query means the new license is not yet active because the
 			// appliance was not restarted.
-			if ( (licenseInfoResp != null) && (licenseInfoResp.Status == CommandResponse.CommandStatus.SUCCESS_2) )
+			if ( (licenseInfoResp != null) && (licenseInfoResp.Status == CommandResponse.CommandStatus.RestartRequired) )
 			{
 				// did not update, we do not have permission from the user to restart the appliance
 				// inform and restart
@@ -619,6 +619,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Licensing
 		#region Private members
 
 		IAppliance m_appliance;
+		ObservableCollection<LicenseOption> m_licenseOptions;
 
 		// observable properties that we monitor
 

@@ -335,6 +335,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
             }
 
         string m_dns;
+        ObservableCollection<DNSAddressViewModel> m_dnsAddresses;
 
         public ObservableCollection<DNSAddressViewModel> DNSAddresses
             {

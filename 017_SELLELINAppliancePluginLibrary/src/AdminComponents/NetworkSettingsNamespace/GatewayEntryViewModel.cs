@@ -22,6 +22,19 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
 
         public SELLELIN.valreNo.CommBase.GatewayEntry Entry { get; private set; }
 
+        public GatewayEntryViewModel(IChildRemovable<GatewayEntryViewModel> parent, SELLELIN.valreNo.CommBase.GatewayEntry entry)
+        {
+            m_parent = parent;
+            Entry = entry;
+            m_autoMetric = entry.Metric == 0;
+            m_metricStr = entry.Metric != 0 ? entry.Metric.ToString() : "";
+            m_removeCmd = new DelegateCommand(Remove, false);
+
+            ValidationBehavior = new ValidationBehavior(this);
+            ValidationBehavior.RegisterValidation("Gateway", ValidateGateway);
+            ValidationBehavior.RegisterValidation("MetricStr", ValidateMetric);
+        }
+
         public bool AllowEmptyGateway { get; set; }
 
         #region SellelinBind

@@ -16,6 +16,17 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
     {
         private DelegateCommand m_removeCmd;
 
+        public IPEntryViewModel(IChildRemovable<IPEntryViewModel> parent, IPEntry entry)
+        {
+            m_parent = parent;
+            Entry = entry;
+            m_removeCmd = new DelegateCommand(Remove, false);
+
+            ValidationBehavior = new ValidationBehavior(this);
+            ValidationBehavior.RegisterValidation("IP", ValidateIP);
+            ValidationBehavior.RegisterValidation("Subnet", ValidateSubnet);
+        }
+
         // The commbase model containing relevant data for this entry
         public IPEntry Entry { get; private set; }
 

@@ -165,7 +165,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
                 if (Finished != null)
                     Finished();
 
-                if (resp is GetNetworkSettingsResponse && resp.Status == CommandResponse.CommandStatus.WasSuccessful)
+                if (resp is GetNetworkSettingsResponse && resp.Status == CommandResponse.CommandStatus.GotNetworkSettings)
                 {
                     // The adapter is matched by Name; First throws if the appliance no longer
                     // reports an adapter with that name.
@@ -469,7 +469,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
                         CompleteEdit();
                         break;
                     }
-                case CommandResponse.CommandStatus.Failed_No_Stop:
+                case CommandResponse.CommandStatus.BadMode:
                     {
                         lock (m_lock)
                             if (m_losingConnection)
@@ -575,15 +575,15 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
             // If all three NetBIOS flags are false, this writes Disabled.
             if (IsNetBIOSViaDHCP)
             {
-                settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.Default;
+                settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.EnableViaDHCP;
             }
             else if (IsNetBIOSEnabled)
             {
-                settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.Enabled;
+                settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.Enable;
             }
             else
             {
-                settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.Disabled;
+                settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.Disable;
             }
         }
 
@@ -596,12 +596,12 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
             // Any NetBT value other than Default or Enabled is shown as Disabled.
             switch (m_curSettings.NetBT)
             {
-                case NetworkAdapterSettings.NetBIOSTCPSetting.Default:
+                case NetworkAdapterSettings.NetBIOSTCPSetting.EnableViaDHCP:
                     {
                         IsNetBIOSViaDHCP = true;
                         break;
                     }
-                case NetworkAdapterSettings.NetBIOSTCPSetting.Enabled:
+                case NetworkAdapterSettings.NetBIOSTCPSetting.Enable:
                     {
                         IsNetBIOSEnabled = true;
                         break;

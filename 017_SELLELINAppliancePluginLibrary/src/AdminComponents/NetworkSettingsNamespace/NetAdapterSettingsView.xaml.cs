@@ -69,11 +69,11 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
             // NetAdapterSettingsVM.
             if (ViewModel.SimpleMode)
             {
-                ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), (int)HelpContextId.Main);
+                ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), Help.ContextIDs.Ethernet_Settings);
             }
             else
             {
-                ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), (int)HelpContextId.AdvancedNTPSettings);
+                ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), Help.ContextIDs.Advanced_Ethernet_Settings);
             }
         }
 

@@ -458,7 +458,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
             IntListResponse intResp = resp as IntListResponse;
             // The first value of a successful reply is the running command's ID; an empty list
             // counts as failure.
-            if (intResp != null && resp.Status == CommandResponse.CommandStatus.SUCCESS && intResp.values.Any())
+            if (intResp != null && resp.Status == CommandResponse.CommandStatus.Success && intResp.values.Any())
             {
                 loadingCtrl.HasError = false;
                 CmdID = intResp.values.First();
@@ -488,7 +488,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
             
             NetworkDiagnosticsResponse diagResp = resp as NetworkDiagnosticsResponse;
             // A failed or mistyped reply ends polling silently, leaving the control in abort mode.
-            if (diagResp != null && resp.Status == CommandResponse.CommandStatus.SUCCESS)
+            if (diagResp != null && resp.Status == CommandResponse.CommandStatus.Success)
             {
                 // This corrects the scenario where the user has already closed the network diagnostics dialog.
                 // In this case, we just want to stop the requesting of status for a command that is finished.
@@ -576,14 +576,14 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
 
             switch (args.EventType)
             {
-                case RTDiagnosticEventType.LINE_RECEIVED:
+                case RTDiagnosticEventType.Output:
                     AppendLine(args.EventMessage);
                     break;
-                case RTDiagnosticEventType.COMPLETED:
+                case RTDiagnosticEventType.Exited:
                     AppendLine("Request completed.");
                     GotoSendMode();
                     break;
-                case RTDiagnosticEventType.PENDING:
+                case RTDiagnosticEventType.Aborted:
                     AppendLine("Aborting request...");
                     break;
             }
@@ -628,7 +628,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
         //-----------------------------------------------------------------
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), (int)HelpMapping.HELP_NETWORK_DIAG);
+            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), Help.ContextIDs.Network_Diagnostics);
         }
 
         private void Ping_Loaded(object sender, RoutedEventArgs e)

@@ -125,7 +125,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
             GetNetworkSettingsResponse gResp = resp as GetNetworkSettingsResponse;
             // Both the response type and the NetworkIfGet status must match; anything else counts
             // as a failure and triggers a retry.
-            if (gResp != null && resp.Status == CommandResponse.CommandStatus.NetworkIfGet)
+            if (gResp != null && resp.Status == CommandResponse.CommandStatus.GotNetworkSettings)
             {
                 m_settings = gResp.Settings;
                 // The adapter list is bound to UI controls, so it is rebuilt on the UI thread.

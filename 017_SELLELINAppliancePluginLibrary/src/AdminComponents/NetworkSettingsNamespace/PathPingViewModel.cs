@@ -15,7 +15,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
         /// </summary>
         private PathPingCommandInfo m_info = new PathPingCommandInfo
         {
-            Address = "127.0.0.1",
+            Host = "127.0.0.1",
             MaxHops = 30,
             NumQueries = 3,
             Period = 250,            

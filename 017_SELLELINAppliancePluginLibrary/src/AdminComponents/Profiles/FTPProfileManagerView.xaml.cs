@@ -21,7 +21,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles
         /// </summary>
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(),HelpTagHolder.FTPProfileManagerView);
+            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(),Help.ContextIDs.FTP_Profiles);
         }
     }
 

@@ -17,7 +17,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles
         // Implement context sensitive help
         public void ContextHelp_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
-            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), (int)Help.HelpContext.ID.FTPProfileDlg);
+            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), Help.ContextIDs.FTP_Settings);
         }
     }
 }

@@ -32,6 +32,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles
         /// </summary>
         private CollectionSynchronizer<ConfigBase, SMTPProfileViewModel, SMTPProfile> m_profileSync;
         private IAppliance m_appliance;
+        private System.Collections.ObjectModel.ObservableCollection<SMTPProfileViewModel> m_profiles;
 
         #region Initialization
 

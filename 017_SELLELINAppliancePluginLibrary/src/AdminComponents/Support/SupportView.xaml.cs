@@ -45,7 +45,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Support
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // F1 opens the support topic, parented to the main window rather than this control.
-            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), (int)HelpMapping.HELP_SUPPORT);
+            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), Help.ContextIDs.Support);
         }
     }
 }

@@ -195,7 +195,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
             else
             {
                 // The trailing 10000 is passed to CBEnumCommand exactly as written here.
-                CBEnumCommand cmd = new CBEnumCommand(CBEnumCommand.Type.Configuration, null, null, 10000);
+                CBEnumCommand cmd = new CBEnumCommand(CBEnumCommand.Type.CurrentConfig, null, null, 10000);
                 Task<DataResult<CommandResponse>> task = m_appliance.Comm.Send(cmd, cancellation, false);
 
                 return task.ContinueWith(c =>
@@ -224,7 +224,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
         private Task<StatusResult> EnumConfigFinished(CommandResponse resp, IProgress<FileProgress> progress, CancellationToken token)
         {
             FileCreatedResponse fileResp = resp as FileCreatedResponse;
-            if (fileResp != null && resp.Status == CommandResponse.CommandStatus.CREATED_FILE_STATUS)
+            if (fileResp != null && resp.Status == CommandResponse.CommandStatus.FileCreated)
             {
                 DownloadFileHandler fileHandler = new DownloadFileHandler(m_appliance.Comm, DownloadType.Other);
                 Task<Stream> stream = fileHandler.DownloadFileAsync(fileResp.FileDetails, token, progress);
@@ -762,7 +762,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
                 ClearRestore(file);
                 return new StatusResult(StatusResult.Type.Success, "Restore was successful");
             }
-            else if (response != null && !gracePeriodStarted && response.Status == CommandResponse.CommandStatus.BEGIN_GRACE_PERIOD_ASSOCIATED)
+            else if (response != null && !gracePeriodStarted && response.Status == CommandResponse.CommandStatus.LicenseGracePeriodStarted)
             {
                 // The default is given as OK on a YesNo box. Only an explicit Yes starts the
                 // retry.
@@ -841,7 +841,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
                 DataResult<CommandResponse> cmdRes = op.LastResult as DataResult<CommandResponse>;
                 // COMMAND_FAILED is reported to the user as non-empty Store and Forward Queues.
                 // The response is also passed to the CommandComplete callback when one is set.
-                if (cmdRes != null && cmdRes.Data.Status == CommandResponse.CommandStatus.COMMAND_FAILED)
+                if (cmdRes != null && cmdRes.Data.Status == CommandResponse.CommandStatus.SFQNotEmpty)
                 {
                     op.LastResult.Detail = "Restore failed because one or more Store and Forward Queues are not empty.";
                     if (m_appliance.Comm.CommandComplete != null)

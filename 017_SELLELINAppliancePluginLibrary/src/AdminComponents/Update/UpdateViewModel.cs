@@ -249,7 +249,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Update
             CommandOperation<bool> op = new CommandOperation<bool>(this,
                                                  m_appliance.Comm,
                                                  CreateUpdateCommand,
-                                                 HandleCompositeResponse, processType: DuplicateProcessMode.Cancel)
+                                                 HandleCompositeResponse, duplicationMode: DuplicateProcessMode.Cancel)
             {
                 Description = "Updating appliance..."
             };

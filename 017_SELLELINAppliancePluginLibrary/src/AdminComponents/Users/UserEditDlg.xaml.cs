@@ -52,6 +52,10 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Users
 		/// </summary>
 		private string m_newPassword;
 
+		private ObservableCollection<Role> availRoles;
+
+		private ObservableCollection<Role> assignRoles;
+
 		#endregion Data Members
 
 		#region Constructor, Event Handler, Accessors

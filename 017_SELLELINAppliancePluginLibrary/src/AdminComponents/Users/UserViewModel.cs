@@ -40,8 +40,8 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Users
 				role.SecurityDB = m_security;
 			});
 
-			m_deleteOp = new OperationWithStatus(DoDeleteUser, "Deleting user...");
-			m_editOp = new OperationWithStatus<Command>(DoEditUser);
+			m_deleteOp = new OperationWithStatus(new Operation<StatusResult>(DoDeleteUser)) { Description = "Deleting user..." };
+			m_editOp = new OperationWithStatus<Command>(new Operation<Command, StatusResult>(DoEditUser));
 		}
 
 		public UsersViewModel Parent { get; set; }
@@ -216,7 +216,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Users
 					var response = editTask.Result.Data as CompositeCommandResponse;
 					// Only the last response in the composite is checked for a duplicate name, and
 					// an empty response list would throw here.
-					if (response != null && response.Responses[response.Responses.Count - 1].Status == CommandResponse.CommandStatus.COMMAND_ADD_DUP_NOT_ALLOWED)
+					if (response != null && response.Responses[response.Responses.Count - 1].Status == CommandResponse.CommandStatus.ObjectAlreadyExists)
 					{
 						return new StatusResult(StatusResult.Type.FAILURE, "A user with the specified username already exists.");
 					}

@@ -64,7 +64,7 @@ namespace SELLELIN.AppliancePluginLibrary.Overlays.LayoutTranslators {
                     }
             };
 
-            return LayoutTranslators.LayoutTranslator.ConstrainToLimits(res, limits, flexible, minSize, out fits);
+            return LayoutTranslator.ConstrainToLimits(res, limits, flexible, minSize, out fits);
         }
     }
 }

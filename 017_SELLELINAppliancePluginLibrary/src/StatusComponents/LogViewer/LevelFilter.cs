@@ -34,15 +34,15 @@ namespace SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer
                 return false;
             switch(level)
             {
-                case LogSettingsBase.Levels.Fatal:
+                case LogSettingsBase.Levels.FATAL:
                     return ShowFatal;
-                case LogSettingsBase.Levels.Error:
+                case LogSettingsBase.Levels.ERROR:
                     return ShowError;
-                case LogSettingsBase.Levels.Warn:
+                case LogSettingsBase.Levels.WARN:
                     return ShowWarn;
-                case LogSettingsBase.Levels.Info:
+                case LogSettingsBase.Levels.INFO:
                     return ShowInfo;
-                case LogSettingsBase.Levels.Debug:
+                case LogSettingsBase.Levels.DEBUG:
                     return ShowDebug;
                 // Any level outside the five listed is always hidden.
                 default:

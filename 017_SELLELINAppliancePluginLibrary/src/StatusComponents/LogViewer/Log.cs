@@ -38,7 +38,7 @@ namespace SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer
         public Log(IAppliance appliance, string name, ILogInstance instance)
         {
             m_appliance = appliance;
-            Name = name;
+            LogType = name;
             Instance = instance;
             m_downloader = new DownloadFileHandler(appliance.Comm, DownloadType.LogFile)
             {
@@ -48,8 +48,8 @@ namespace SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer
             };
         }
 
-        /// <summary> Name of the log (e.g. SYSTEM, AUDIT). </summary>
-        public string Name { get; private set; }
+        /// <summary> Type of the log (e.g. SYSTEM, AUDIT). </summary>
+        public string LogType { get; private set; }
 
         /// <summary> Where the log lives on the appliance and how it is parsed. </summary>
         public ILogInstance Instance { get; private set; }

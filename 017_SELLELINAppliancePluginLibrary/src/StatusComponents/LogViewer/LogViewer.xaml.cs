@@ -55,6 +55,7 @@ namespace SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer
         public ILogColumnProvider ColumnProvider
         {
             get { return m_colProvider; }
+            set { m_colProvider = value; }
         }
 
         #endregion ColumnProvider Property

@@ -100,24 +100,24 @@ namespace SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer
         {
             if (strLevel == "Error")
             {
-                return LogSettingsBase.Levels.Error;
+                return LogSettingsBase.Levels.ERROR;
             }
             else if (strLevel == "Warn")
             {
-                return LogSettingsBase.Levels.Warning;
+                return LogSettingsBase.Levels.WARN;
             }
             else if (strLevel == "Fatal")
             {
-                return LogSettingsBase.Levels.Fatal;
+                return LogSettingsBase.Levels.FATAL;
             }
             else if (strLevel == "Debug")
             {
-                return LogSettingsBase.Levels.Debug;
+                return LogSettingsBase.Levels.DEBUG;
             }
             else
             {
                 // Default to INFO log level
-                return LogSettingsBase.Levels.Info;
+                return LogSettingsBase.Levels.INFO;
             }
         }
 

@@ -3,6 +3,7 @@ using System.Linq;
 using MvvmPearls.ViewModels;
 using MvvmPearls.Metadata;
 using SELLELIN.AppliancePluginLibrary.Appliance;
+using SELLELIN.Tools;
 using SELLELIN.Tools.Tasking;
 using MvvmPearls.ViewModels.Behaviors;
 using SELLELIN.valreNo.CommBase;

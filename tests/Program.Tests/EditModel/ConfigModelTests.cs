@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography;
+using System.Xml;
+using SELLELIN.valreNo.EditModel;
+using SELLELIN.valreNo.EditModel.Adapters;
+using Xunit;
+
+namespace Program.Tests.EditModel
+{
+    public class ConfigModelTests
+    {
+        private static Config Load(string xml)
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml(xml);
+            return new Config(doc.DocumentElement, new ConfigObjectFactory());
+        }
+
+        private static string Save(Config config)
+        {
+            var doc = new XmlDocument();
+            config.Export(doc);
+            return doc.OuterXml;
+        }
+
+        [Fact]
+        public void ProjectBuiltThroughTheFactoryComesBackFromItsXmlIntact()
+        {
+            Config config = Load("<TSConfig StartupState=\"Halted\" _CfgName=\"Plant\" _ScnrVer=\"1\" _ConfigVersion=\"7\" />");
+            var project = new Project("Line1");
+            config.AddProject(project);
+            var adapter = new TCPAdapter(project, "Tcp1", "127.0.0.1", 5000);
+            project.AddAdapter(adapter);
+            var endpoint = new TCPEndpoint(adapter) { Name = "Out1" };
+            adapter.AddEndpoint(endpoint);
+            adapter.AddTrigger(new TCPTrigger(adapter) { Name = "In1" });
+            project.AddSchema(new AsciiSchema("Msg", ','));
+            var map = new Map(project, "Map1");
+            map.Entries.Add(new MapEntry("Out", DataType.STRING, "In", DataType.STRING));
+            project.AddMap(map);
+            project.AddMessagePath(new MessagePath(project, "Path1", map.Path, endpoint.Path, new Operation("Send", "Send")));
+
+            string first = Save(Load(Save(config)));
+            Config reloaded = Load(first);
+
+            Assert.Equal(first, Save(reloaded));
+            Project p = reloaded.Projects["Line1"];
+            Adapter a = p.Adapters["Tcp1"];
+            Assert.IsType<TCPAdapter>(a);
+            Assert.IsType<TCPTrigger>(a.Triggers["In1"]);
+            Assert.IsType<TCPEndpoint>(a.Endpoints["Out1"]);
+            Assert.IsType<AsciiSchema>(p.Schemas["Msg"]);
+            Assert.Equal("In", p.Maps["Map1"].Entries[0].SrcName);
+            Assert.Equal(@"\Line1\Tcp1\Out1", p.MessagePaths["Path1"].DestEndpointPath);
+        }
+
+        [Fact]
+        public void RenamingADeviceOrAStructTagRewritesTheMapReferencesToIt()
+        {
+            var map = new Map(null, "Map1");
+            map.Entries.Add(new MapEntry("Out", DataType.INT32, @"Dev1\Recipe.Speed", DataType.INT32));
+            map.Entries.Add(new MapEntry("Other", DataType.INT32, @"Dev10\Recipe", DataType.INT32));
+
+            Assert.True(map.CheckForDeviceUsed("Dev1"));
+            Assert.True(map.CheckForTagUsed(@"Dev1\Recipe", false));
+            Assert.False(map.CheckForTagUsed(@"Dev1\Recipe", true));
+
+            Assert.True(map.RenameSrcSchemaMapEntries(@"Dev1\Recipe", @"Dev1\Batch", false, true));
+            Assert.Equal(@"Dev1\Batch.Speed", map.Entries[0].SrcName);
+
+            Assert.True(map.ChangeElementNames("Dev1", "Press"));
+            Assert.Equal(@"Press\Batch.Speed", map.Entries[0].SrcName);
+            Assert.Equal(@"Dev10\Recipe", map.Entries[1].SrcName);
+        }
+
+        [Fact]
+        public void AMapConstantIsReadAndConvertedToItsDestinationType()
+        {
+            var frames = new Stack<ForeachFrame>();
+            var context = new Dictionary<string, object>();
+
+            Assert.Equal(42, new MapEntry("Count", DataType.INT32, "42").GetData(context, frames, null, null));
+            Assert.Equal("42", new MapEntry("Text", DataType.STRING, "'42'").GetData(context, frames, null, null));
+            Assert.Equal(2.5f, new MapEntry("Level", DataType.FLOAT32, "2.5").GetData(context, frames, null, null));
+        }
+
+        [Fact]
+        public void ALicenceFileLoadsOnlyWithAValidSignature()
+        {
+            var sellelinKey = new RSACryptoServiceProvider(1024);
+            var moduleKey = new RSACryptoServiceProvider(1024);
+            var otherKey = new RSACryptoServiceProvider(1024);
+            var licence = new LicenseInfo();
+            licence.Options["ControlLogix"] = "license installed";
+            string file = Path.GetTempFileName();
+            try
+            {
+                licence.Save(file, sellelinKey, moduleKey);
+
+                using (var stream = File.OpenRead(file))
+                    Assert.Equal("license installed", LicenseInfo.Load(stream, moduleKey, sellelinKey).Options["ControlLogix"]);
+                using (var stream = File.OpenRead(file))
+                    Assert.Throws<System.Exception>(() => LicenseInfo.Load(stream, moduleKey, otherKey));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}

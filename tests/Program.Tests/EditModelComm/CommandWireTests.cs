@@ -1,0 +1,79 @@
+using System.Xml;
+using SELLELIN.valreNo.EditModel;
+using SELLELIN.valreNo.EditModel.Adapters;
+using SELLELIN.valreNo.EditModel.Comm;
+using SELLELIN.valreNo.EditModel.EditCommands;
+using SELLELIN.valreNo.EditModel.EvriRoUtils;
+using SELLELIN.valreNo.EditModel.Security;
+using Xunit;
+
+namespace Program.Tests.EditModelComm
+{
+    /// <summary>
+    /// The command channel carries each command and reply as the XML text of its Export; the other
+    /// end rebuilds the class from the Type attribute through CommandFactory.
+    /// </summary>
+    public class CommandWireTests
+    {
+        private readonly CommandFactory factory = new CommandFactory(new ConfigObjectFactory());
+
+        private static XmlElement OverTheWire(XmlElement elem)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(elem.OuterXml);
+            return doc.DocumentElement;
+        }
+
+        [Fact]
+        public void CommandAndReplyAreRebuiltFromTheirXml()
+        {
+            CompositeCommand init = new CompositeCommand();
+            init.AddCommand(new GetDeviceIDCommand());
+            init.AddCommand(new LoginCommand("admin", "secret"));
+            init.CmdId = 7;
+
+            CompositeCommand sent = Assert.IsType<CompositeCommand>(factory.CreateCommand(OverTheWire(init.Export(new XmlDocument()))));
+            Assert.Equal(7, sent.CmdId);
+            Assert.IsType<GetDeviceIDCommand>(sent.GetCommand(0));
+            LoginCommand login = Assert.IsType<LoginCommand>(sent.GetCommand(1));
+            Assert.Equal("admin", login.Username);
+            Assert.Equal("secret", login.Password);
+
+            Set<Permission> permissions = new Set<Permission>();
+            permissions.Add(Permission.EDIT);
+            CompositeCommandResponse reply = new CompositeCommandResponse(7);
+            reply.AddResponse(new LoginResponse(7, "admin", permissions));
+
+            CompositeCommandResponse got = Assert.IsType<CompositeCommandResponse>(factory.CreateCommandResponse(OverTheWire(reply.Export(new XmlDocument()))));
+            Assert.Equal(7, got.CmdId);
+            Assert.True(got.WasSuccessful());
+            LoginResponse loginReply = Assert.IsType<LoginResponse>(got.Responses[0]);
+            Assert.Equal(CommandResponse.CommandStatus.LoginSuccessful, loginReply.Status);
+            Assert.Contains(loginReply.Permissions, p => p.Name == Permission.EDIT.Name);
+        }
+
+        [Fact]
+        public void OneFailedPartFailsTheCompositeReply()
+        {
+            CompositeCommandResponse reply = new CompositeCommandResponse(3);
+            reply.AddResponse(new CommandResponse(3, CommandResponse.CommandStatus.GotMode));
+            reply.AddResponse(new CommandResponse(3, CommandResponse.CommandStatus.AccessDenied, "no"));
+
+            CommandResponse got = factory.CreateCommandResponse(OverTheWire(reply.Export(new XmlDocument())));
+            Assert.Equal(CommandResponse.CommandStatus.CompositeCommandFailed, got.Status);
+            Assert.False(got.WasSuccessful());
+        }
+
+        [Fact]
+        public void UnsolicitedEventCarriesTheWholeCommand()
+        {
+            UnsolicitedCommandResponse evt = new UnsolicitedCommandResponse(new BFEndpointStatusEvent(@"\Line1\Tcp\Out", EndpointState.Running));
+
+            UnsolicitedCommandResponse got = Assert.IsType<UnsolicitedCommandResponse>(factory.CreateCommandResponse(OverTheWire(evt.Export(new XmlDocument()))));
+            BFEndpointStatusEvent status = Assert.IsType<BFEndpointStatusEvent>(got.Cmd);
+            Assert.Equal(@"\Line1\Tcp\Out", status.Path);
+            Assert.Equal(EndpointEventType.StateChanged, status.EventType);
+            Assert.Equal(EndpointState.Running, status.State);
+        }
+    }
+}
