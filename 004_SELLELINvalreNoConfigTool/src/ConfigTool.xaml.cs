@@ -177,7 +177,7 @@ namespace SELLELIN.valreNo.ConfigTool
 				}
 
 			// Log to Connected appliance if any
-			Comm.LogMessageCommand logCmd = new Comm.LogMessageCommand(LogType.ERROR_LOG, "UI exception: " + ex.ToString());
+			Comm.LogMessageCommand logCmd = new Comm.LogMessageCommand(LogType.SYSTEM, "UI exception: " + ex.ToString());
 			// CurAppliance is created in the AppContainer static constructor. The IsConnected
 			// check keeps the send from being attempted when there is no live link.
 			if (AppContainer.CurAppliance != null && AppContainer.CurAppliance.IsConnected)

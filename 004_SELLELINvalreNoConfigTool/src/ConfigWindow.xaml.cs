@@ -907,7 +907,7 @@ namespace SELLELIN.valreNo.ConfigTool
             if (AppContainer.CurAppliance.IsConnected)
             {
                 string message = "Help Page: eATM tManager Overview, accessed from ATM Overview";
-                LogMessageEditCommand msgCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.LOG_MESSAGE, message);
+                LogMessageEditCommand msgCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, message);
                 AppContainer.CurAppliance.EditHandler.ExecuteCommand(msgCmd, null, this.Dispatcher, null);
             }
         }
@@ -1704,11 +1704,11 @@ namespace SELLELIN.valreNo.ConfigTool
 
             switch(type) 
             { 
-                case SchemaType.ASCII_FIXED_WIDTH:
+                case SchemaType.ASCII:
                     ViewManager.ImportAsciiSchema();
                     break;
 
-                case SchemaType.BINARY:
+                case SchemaType.Binary:
                     ViewManager.ImportBinarySchema();
                     break;
 

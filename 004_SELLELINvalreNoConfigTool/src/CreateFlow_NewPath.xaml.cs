@@ -28,7 +28,7 @@ namespace SELLELIN.valreNo.ConfigTool
     private void Page_Loaded( object sender, RoutedEventArgs e )
     {
       //Create a new message path edit pane.
-      SELLELIN.Controls.ViewPaneLibrary.ViewPane pane = AppContainer.layout.OpenNewMessagePathPane( EditModel.MessagePathType.STR );
+      SELLELIN.Controls.ViewPaneLibrary.ViewPane pane = AppContainer.layout.OpenNewMessagePathPane( EditModel.MessagePathType.UniDirectional );
 
       //Make the new edit pane next to the create pane.
       SELLELIN.Controls.ViewPaneLibrary.ViewPane createPane = m_parent.DisplayPane;

@@ -221,7 +221,7 @@ namespace SELLELIN.valreNo.ConfigTool
 			if( success )
 			{
 				CompositeEditCommand enumSchemaCommand = new CompositeEditCommand( AppContainer.Config.ConfigVersion );
-				enumSchemaCommand.AddCommand( new LogMessageEditCommand( AppContainer.Config.ConfigVersion, LogType.Debug, data.logMsg ) );
+				enumSchemaCommand.AddCommand( new LogMessageEditCommand( AppContainer.Config.ConfigVersion, LogType.SYSTEM, data.logMsg ) );
 
 				// Reads by position, so the schema list must have at least two entries even when
 				// one of them is null.
@@ -467,7 +467,7 @@ namespace SELLELIN.valreNo.ConfigTool
 				}
 				if( updateSchema )
 				{
-					LogMessageEditCommand logCommand = new LogMessageEditCommand( AppContainer.Config.ConfigVersion, LogType.Info, "database schema '" + adapter.Path + "' updated" );
+					LogMessageEditCommand logCommand = new LogMessageEditCommand( AppContainer.Config.ConfigVersion, LogType.SYSTEM, "database schema '" + adapter.Path + "' updated" );
 					compositeResultCmd.AddCommand( logCommand );
 					// The original composite goes as context so the callback can find which
 					// schemas to redisplay.

@@ -21,8 +21,8 @@ namespace SELLELIN.valreNo.ConfigTool
         /// </summary>
         public static bool ValidateStatusBaseType(BaseType type, out string msg)
         {
-            if (type != BaseType.BIT_INT &&
-                type != BaseType.BIT_SHORT)
+            if (type != BaseType.BIT &&
+                type != BaseType.INT16)
             {
                 msg = "The status tag must be of type INT32 or INT16.";
                 return false;
@@ -38,7 +38,7 @@ namespace SELLELIN.valreNo.ConfigTool
 
         public static bool Validate32BitStatusBaseType(BaseType type, out string msg)
         {
-            if (type != BaseType.BIT_INT)
+            if (type != BaseType.BIT)
             {
                 msg = "The status tag must be of type INT32.";
                 return false;

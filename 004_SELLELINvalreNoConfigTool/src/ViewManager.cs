@@ -182,7 +182,7 @@ namespace SELLELIN.valreNo.ConfigTool
                 cmd.AddCommand(backupFileCmd);
             }
 
-            cmd.AddCommand(new LogMessageCommand(LogType.Transaction, "Begin tag list update."));
+            cmd.AddCommand(new LogMessageCommand(LogType.TX_TRIGGER, "Begin tag list update."));
 
             CommandResponse cmdResponse = AppContainer.commClient.SendCommand(cmd);
             if (cmdResponse.Status == CommandResponse.CommandStatus.Success)
@@ -592,7 +592,7 @@ namespace SELLELIN.valreNo.ConfigTool
                     // The log entry is appended last, after the user confirms, so a declined
                     // update leaves no configuration log line.
                     LogMessageEditCommand msgCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion,
-                        LogType.Configuration, "tag list '" + devName + "' updated");
+                        LogType.AUDIT, "tag list '" + devName + "' updated");
                     finalTagListUpdateCmd.AddCommand(msgCmd);
 
                     AppContainer.editCommandHandler.ExecuteCommandWithResolveReferences(finalTagListUpdateCmd,
@@ -1784,7 +1784,7 @@ namespace SELLELIN.valreNo.ConfigTool
 
             CompositeEditCommand finalCmd = new CompositeEditCommand(clonedConfig.ConfigVersion);
             finalCmd.AddCommand(new LogMessageEditCommand(AppContainer.Config.ConfigVersion,
-                LogType.Transaction, logMsg));
+                LogType.TX_TRIGGER, logMsg));
             finalCmd.AddCommand(editCmd);
 
             // Dependent edits are computed against the clone, where the new schema is already
@@ -1808,7 +1808,7 @@ namespace SELLELIN.valreNo.ConfigTool
             if (DoSchemaUpdate)
             {
                 LogMessageEditCommand msgCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion,
-                    LogType.Configuration, "schema '" + oldSchema.Path + "' updated");
+                    LogType.AUDIT, "schema '" + oldSchema.Path + "' updated");
                 finalCmd.AddCommand(msgCmd);
 
                 AppContainer.editCommandHandler.ExecuteCommandWithResolveReferences(finalCmd,

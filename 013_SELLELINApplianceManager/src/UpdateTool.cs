@@ -32,7 +32,7 @@ namespace SELLELIN.ApplianceManager
                         p.WaitForExit(15000);// block wait up to 15 seconds
                         if (!p.HasExited)
                         {
-                            LogMessage(LogLevel.Error, "Timeout expired waiting for SelraTec process to die.", null);
+                            LogMessage(LogLevel.ERROR, "Timeout expired waiting for SelraTec process to die.", null);
                         }
                         // return exit code back to AppMgr to handle the exit quick
                         errMsg = "Update Appliance Manager UI failed.";
@@ -41,11 +41,11 @@ namespace SELLELIN.ApplianceManager
                 }
                 catch (System.ComponentModel.Win32Exception winEx)
                 {
-                    LogMessage(LogLevel.Error, "Win32Exception occurred while trying to kill SelraTec process.", winEx);
+                    LogMessage(LogLevel.ERROR, "Win32Exception occurred while trying to kill SelraTec process.", winEx);
                 }
                 catch (Exception ex)
                 {
-                    LogMessage(LogLevel.Error, "Exception occurred while waiting for exit of SelraTec process.", ex);
+                    LogMessage(LogLevel.ERROR, "Exception occurred while waiting for exit of SelraTec process.", ex);
                 }
             }
             // The log file is released before the updater starts, so that process can use it;
@@ -108,13 +108,13 @@ namespace SELLELIN.ApplianceManager
                         }
                         catch (Exception ex)
                         {
-                            LogMessage(LogLevel.Error, "Exception occurred while trying to delete TEMP folder.", ex);
+                            LogMessage(LogLevel.ERROR, "Exception occurred while trying to delete TEMP folder.", ex);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    LogMessage(LogLevel.Error, "Exception occurred while trying to get files length in TEMP folder.", ex);
+                    LogMessage(LogLevel.ERROR, "Exception occurred while trying to get files length in TEMP folder.", ex);
                 }
             }
         }

@@ -53,7 +53,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private ViewPane? m_schemaPane;
         private ViewPane? m_returnSchemaPane;
 
-        private MessagePathType m_mpType = MessagePathType.AppBiDirTransaction;
+        private MessagePathType m_mpType = MessagePathType.BiDirectional;
 
         public MessagePath? Path => m_editPath;
         public UniDirMapVM? MapViewModel => m_mapVM;

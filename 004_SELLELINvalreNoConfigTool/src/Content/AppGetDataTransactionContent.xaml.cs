@@ -56,7 +56,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private TriggerEditHelper m_triggerEditHelper;   // Contains the content specific edit controls
         #endregion
 
-        private MessagePathType m_mpType = MessagePathType.GET_DATA;
+        private MessagePathType m_mpType = MessagePathType.GetData;
         private string selectedTrigger;
         private string selectedEndpoint;
         private string selectedReturnEndpoint;

@@ -36,7 +36,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     private string m_pathName;
     private string m_pathPath;
     private MessagePath m_editPath;
-    private MessagePathType m_mpType = MessagePathType.MACROSCHEMAMAP;
+    private MessagePathType m_mpType = MessagePathType.UniDirectional;
 
     private Map m_map;
     private UniDirMapVM m_mapVM;

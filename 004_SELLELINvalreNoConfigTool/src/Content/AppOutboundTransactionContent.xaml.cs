@@ -45,7 +45,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public event PropertyChangedEventHandler? PropertyChanged;
 
         // schema profile
-        private MessagePathType m_mpType = MessagePathType.NonBDOutbound;
+        private MessagePathType m_mpType = MessagePathType.UniDirectional;
         private string selectedSchemaPath = "";
 
         public MessagePath? Path

@@ -766,7 +766,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 3);
             string text = "Help Page: Automation Adapter, accessed from Automation Config Content";
-            LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.TYPE_NOTIFY, text);
+            LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, text);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logCmd, null, this.Dispatcher, null);
         }
 

@@ -61,7 +61,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private ViewPane m_tablePane;
         private ViewPane m_schemaPane;
 
-        private MessagePathType m_mpType = MessagePathType.DBInsert;
+        private MessagePathType m_mpType = MessagePathType.SQLInsert;
         private string selectedSchemaPath = "";
         private bool m_readonly = true;
 

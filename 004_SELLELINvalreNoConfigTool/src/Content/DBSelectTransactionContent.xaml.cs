@@ -42,7 +42,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public const string Unselected = "Unselected";
         public const string Multiple = "Multiple";
 
-        MessagePathType m_mpType = MessagePathType.DbSelect;
+        MessagePathType m_mpType = MessagePathType.SQLSelect;
         string m_newOrderByClause = "";
         string selectedSchemaPath = "";
         bool m_readonly = true;
@@ -612,8 +612,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             var inSchema = AppContainer.Config.ResolveUISchema(m_editPath.ReturnMap.SrcSchemaPath, m_editPath.ReturnMap.SrcSchemaType);
             if (inSchema == null)
                 throw new ValidationException("The source schema for the inbound map does not exist.");
-            else if (inSchema.SchemaType != SchemaType.eUserSchemaDatabase
-                && inSchema.SchemaType != SchemaType.eUserSchemaJSON)
+            else if (inSchema.SchemaType != SchemaType.Database
+                && inSchema.SchemaType != SchemaType.JSON)
             {
                 throw new ValidationException("The source schema for the inbound map must be a database or JSON schema for SQL Select message paths.");
             }
@@ -621,8 +621,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             var outSchema = AppContainer.Config.ResolveUISchema(m_editPath.ReturnMap.DestSchemaPath, m_editPath.ReturnMap.DestSchemaType);
             if (outSchema == null)
                 throw new ValidationException("The destination schema for the inbound map does not exist.");
-            else if (outSchema.SchemaType != SchemaType.eAutomationSchema
-                && outSchema.SchemaType != SchemaType.eUserSchemaXML)
+            else if (outSchema.SchemaType != SchemaType.Automation
+                && outSchema.SchemaType != SchemaType.XML)
             {
                 throw new ValidationException("The destination schema for the inbound map must be an automation or XML schema for SQL Select message paths.");
             }

@@ -486,7 +486,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             Help.ShowContextHelp(AppContainer.configWindow, 48);
 
             string message = "Help Page: Database Enumeration, accessed from Database Enumeration Pane";
-            AppContainer.CurAppliance.EditHandler.ExecuteCommand(new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.INFO, message), null, Dispatcher, null);
+            AppContainer.CurAppliance.EditHandler.ExecuteCommand(new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, message), null, Dispatcher, null);
         }
 
 

@@ -51,7 +51,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         UniDirMapVM m_mapVM;
         MapView m_mapView;
 
-        MessagePathType m_mpType = MessagePathType.DBUpdate;
+        MessagePathType m_mpType = MessagePathType.SQLUpdate;
 
         IList<WhereClauseEntry> whereEntries;
 
@@ -559,7 +559,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     throw new ValidationException("The source schema for the map must be an automation or XML schema for SQL Insert or SQL Update message paths.");
                 }
 
-                if (dest.SchemaType != SELLELIN.valreNo.EditModel.UISchemas.SchemaType.DatabaseTable)
+                if (dest.SchemaType != SELLELIN.valreNo.EditModel.UISchemas.SchemaType.Database)
                 {
                     throw new ValidationException("The destination schema for the map must be a database schema for SQL Insert or SQL Update message paths.");
                 }

@@ -352,7 +352,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				compCmd.AddCommand(uiCmd);
 
 				// Second an setting message to the library
-				LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.USER, 
+				LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.AUDIT, 
 																		 "required attribute set to '" + m_requiredValue + "' for " + names);
 				compCmd.AddCommand(logCmd);
 
@@ -618,7 +618,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		{
 			HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, (int)HelpContext.DATABASE);
             String logMessage = "Help Page: Tables/View Details, accessed from Database Schema Content page";
-            LogMessageEditCommand logMsg = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.USER, logMessage);
+            LogMessageEditCommand logMsg = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.AUDIT, logMessage);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logMsg, null, this.Dispatcher);
 		}
 	}

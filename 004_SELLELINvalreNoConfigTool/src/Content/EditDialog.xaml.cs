@@ -1034,7 +1034,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             }
             // The help access is recorded as an info log command on the current appliance, with no
             // callback.
-            LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.LOG_INFO, logmsg);
+            LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, logmsg);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logCmd, null, this.Dispatcher, null);
             
         }

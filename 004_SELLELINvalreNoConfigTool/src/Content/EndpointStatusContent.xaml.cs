@@ -274,7 +274,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.Help.Contents.ENDPOINT_STATUS);
             string strText = "Help Page: " + "Endpoint Status" + ", accessed from " + "Endpoint Status Content" + " page";
-            LogMessageEditCommand clientCommand = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.CLIENT_LOG, strText);
+            LogMessageEditCommand clientCommand = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, strText);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(clientCommand, null, this.Dispatcher, null);
         }
     }

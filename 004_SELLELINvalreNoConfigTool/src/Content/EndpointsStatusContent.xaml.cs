@@ -320,7 +320,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.Help.Contents.ENDPOINT_STATUS);
             string strText = "Help Page: " + "Endpoint Status" + ", accessed from " + "Endpoints Status Content" + " page";
-            LogMessageEditCommand clientCommand = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.CLIENT_LOG, strText);
+            LogMessageEditCommand clientCommand = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, strText);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(clientCommand, null, this.Dispatcher, null);
         }
         /// <summary>
@@ -363,7 +363,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 Endpoint entry = endpointStatusGrid.SelectedItem as Endpoint;
                 if (entry != null)
                 {
-                    AppContainer.layout.OpenLogPane(LogType.TRANS_LOG, entry.Path, entry.Path + " Transaction Log");
+                    AppContainer.layout.OpenLogPane(LogType.TX_TRIGGER, entry.Path, entry.Path + " Transaction Log");
                 }
             }
             else

@@ -817,7 +817,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             switch (DataType.Text)
             {
                 case "BOOL":
-                    type = new BinaryDataType(BinaryDataType.BinaryBaseType.BOOL, 1);
+                    type = new BinaryDataType(BinaryDataType.BinaryBaseType.BYTE_BOOL, 1);
                     type.BaseType = Config.BaseType.BOOL;
                     break;
                 case "BYTE":
@@ -1055,7 +1055,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             //write to log
             string msg = "Help Page: GE Tag, accessed from GE Tag Edit page";
             LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion,
-                LogType.INFO, msg);
+                LogType.SYSTEM, msg);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
 

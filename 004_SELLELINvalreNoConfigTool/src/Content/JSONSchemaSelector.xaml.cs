@@ -204,7 +204,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 48);
             // Log page accessed using F1
             string message = "Help Page: Database Enumeration, accessed from Database Enumeration Pane";
-            SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand cmd = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.USER_ACTION, message);
+            SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand cmd = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.AUDIT, message);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
         #endregion

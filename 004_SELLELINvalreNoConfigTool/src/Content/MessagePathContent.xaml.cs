@@ -391,9 +391,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 // The SQL preview makes sense only for relational destinations, so it is hidden
                 // for NoSQL endpoints on the database path types.
                 if (m_mpType == MessagePathType.None ||
-                    m_mpType == MessagePathType.Insert ||
-                    m_mpType == MessagePathType.Select ||
-                    m_mpType == MessagePathType.Update)
+                    m_mpType == MessagePathType.SQLInsert ||
+                    m_mpType == MessagePathType.SQLSelect ||
+                    m_mpType == MessagePathType.SQLUpdate)
                 {
                     if (endpoint.IsNoSQLDB)
                     {
@@ -434,7 +434,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             {
                 // Procedure/Function paths need a compound map. Both the outgoing and the return
                 // sub-map paths are taken from it, so one drop sets both maps.
-                if (m_editPath.Type == MessagePathType.ProcedureFunction)
+                if (m_editPath.Type == MessagePathType.FunctionCall)
                 {
                     var compoundMap = map as CompoundMap;
                     if (compoundMap == null)
@@ -508,7 +508,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             // For Procedure/Function, MapPath points to the outgoing sub-map, so the compound map
             // is resolved from the displayed path instead.
-            if (m_editPath.Type == MessagePathType.ProcedureFunction)
+            if (m_editPath.Type == MessagePathType.FunctionCall)
             {
                 var fullPath = AppContainer.GetFullPath(m_editPath.DisplayMapPath);
                 var map = AppContainer.Config.ResolveMap(fullPath) as CompoundMap;
@@ -693,12 +693,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             switch (m_editPath.Type)
             {
-                case MessagePathType.Insert:
-                case MessagePathType.Update:
+                case MessagePathType.SQLInsert:
+                case MessagePathType.SQLUpdate:
                     // A NoSQL destination passes the database check even when it does not report
                     // DB compatibility.
                     if (m_editPath.DestEndpoint.IsNoSQLDB == false
-                        && !m_editPath.DestEndpoint.IsSchemaTypeCompatible(SchemaType.DB))
+                        && !m_editPath.DestEndpoint.IsSchemaTypeCompatible(SchemaType.Database))
                     {
                         throw new ValidationException("Endpoint is not a database endpoint.\nFor SQL Insert or SQL Update message paths, the destination must be a database endpoint.");
                     }
@@ -712,14 +712,14 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                             // Update paths accept only PLC triggers, and Insert paths accept any
                             // trigger whose type fits the map source.
                             if (trigger.IsSchemaTypeCompatible(mapSrcSchema.SchemaType) == false ||
-                                (m_editPath.Type == MessagePathType.Update && !(trigger is PLCTrigger)))
+                                (m_editPath.Type == MessagePathType.SQLUpdate && !(trigger is PLCTrigger)))
                             {
                                 throw new ValidationException($"Trigger '{trigger.Path}' is not compatible with this message path.");
                             }
                         }
                     }
                     break;
-                case MessagePathType.Select:
+                case MessagePathType.SQLSelect:
                     var returnMapDestSchema = AppContainer.Config.ResolveUISchema(m_editPath.ReturnMap.DestSchemaPath, m_editPath.ReturnMap.DestSchemaType);
                     foreach (var pair in messagePathLinks)
                     {
@@ -734,7 +734,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                             }
                         }
                     }
-                    if (!m_editPath.DestEndpoint.IsSchemaTypeCompatible(SchemaType.DB) && !m_editPath.DestEndpoint.IsNoSQLDB)
+                    if (!m_editPath.DestEndpoint.IsSchemaTypeCompatible(SchemaType.Database) && !m_editPath.DestEndpoint.IsNoSQLDB)
                     {
                         throw new ValidationException("Endpoint is not a database or endpoint.\nFor SQL Select message paths, the destination must be a database endpoint.");
                     }
@@ -766,7 +766,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         }
                     }
                     break;
-                case MessagePathType.ProcedureFunction:
+                case MessagePathType.FunctionCall:
                     var pfSrcSchema = AppContainer.Config.ResolveUISchema(m_editPath.Map.SrcSchemaPath, m_editPath.Map.SrcSchemaType);
                     foreach (var pair in messagePathLinks)
                     {
@@ -782,7 +782,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                             }
                         }
                     }
-                    if (!m_editPath.DestEndpoint.IsSchemaTypeCompatible(SchemaType.JDBCPROCEDURE_FUNCTION))
+                    if (!m_editPath.DestEndpoint.IsSchemaTypeCompatible(SchemaType.Prototype))
                     {
                         throw new ValidationException("Endpoint is not compatible with prototype schema type.");
                     }
@@ -858,8 +858,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             switch (m_editPath.Type)
             {
-                case MessagePathType.Insert:
-                case MessagePathType.Update:
+                case MessagePathType.SQLInsert:
+                case MessagePathType.SQLUpdate:
                     var mapSrcSchema = AppContainer.Config.ResolveUISchema(m_editPath.Map.SrcSchemaPath, m_editPath.Map.SrcSchemaType);
                     if (mapSrcSchema == null)
                     {
@@ -881,11 +881,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     }
                     else
                     {
-                        if ((mapSrcSchema.SchemaType != SchemaType.AUTOMATION) && (mapSrcSchema.SchemaType != SchemaType.XML))
+                        if ((mapSrcSchema.SchemaType != SchemaType.Automation) && (mapSrcSchema.SchemaType != SchemaType.XML))
                         {
                             throw new ValidationException("The source schema for the map must be an automation or XML schema for SQL Insert or SQL Update message paths.");
                         }
-                        if (mapDestSchema.SchemaType != SchemaType.DB)
+                        if (mapDestSchema.SchemaType != SchemaType.Database)
                         {
                             throw new ValidationException("The destination schema for the map must be a database schema for SQL Insert or SQL Update message paths.");
                         }
@@ -901,7 +901,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         }
                     }
                     break;
-                case MessagePathType.Select:
+                case MessagePathType.SQLSelect:
                     var returnMapSrcSchema = AppContainer.Config.ResolveUISchema(m_editPath.ReturnMap.SrcSchemaPath, m_editPath.ReturnMap.SrcSchemaType);
                     if (returnMapSrcSchema == null)
                     {
@@ -909,7 +909,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     }
                     // A Select reads rows back, so the return map must start from a DB or JSON
                     // schema and end in an automation or XML schema.
-                    if (returnMapSrcSchema.SchemaType != SchemaType.DB && returnMapSrcSchema.SchemaType != SchemaType.JSON)
+                    if (returnMapSrcSchema.SchemaType != SchemaType.Database && returnMapSrcSchema.SchemaType != SchemaType.JSON)
                     {
                         throw new ValidationException("The source schema for the inbound map must be a database or JSON schema for SQL Select message paths.");
                     }
@@ -918,7 +918,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     {
                         throw new ValidationException("The destination schema for the inbound map does not exist.");
                     }
-                    if (returnMapDestSchema.SchemaType != SchemaType.AUTOMATION && returnMapDestSchema.SchemaType != SchemaType.XML)
+                    if (returnMapDestSchema.SchemaType != SchemaType.Automation && returnMapDestSchema.SchemaType != SchemaType.XML)
                     {
                         throw new ValidationException("The destination schema for the inbound map must be an automation or XML schema for SQL Select message paths.");
                     }
@@ -935,10 +935,10 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         throw new ValidationException("The destination schema for the map does not exist.");
                     }
                     break;
-                case MessagePathType.ProcedureFunction:
+                case MessagePathType.FunctionCall:
                     var mapPfSrcSchema = AppContainer.Config.ResolveUISchema(m_editPath.Map.SrcSchemaPath, m_editPath.Map.SrcSchemaType);
                     // A missing source schema is allowed here; only a DB source is rejected.
-                    if (mapPfSrcSchema != null && mapPfSrcSchema.SchemaType == SchemaType.DB)
+                    if (mapPfSrcSchema != null && mapPfSrcSchema.SchemaType == SchemaType.Database)
                     {
                         throw new ValidationException("The source schema for the map cannot be a database schema for Procedure/Function message paths.");
                     }
@@ -949,7 +949,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     {
                         throw new ValidationException("The prototype schema for the map does not exist.");
                     }
-                    if (mapPfDestPrototype.SchemaType != SchemaType.JDBCPROCEDURE_FUNCTION)
+                    if (mapPfDestPrototype.SchemaType != SchemaType.Prototype)
                     {
                         throw new ValidationException("The prototype schema for the map has an invalid type.");
                     }
@@ -958,13 +958,13 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     {
                         throw new ValidationException("The prototype schema for the map does not exist.");
                     }
-                    if (mapPfSrcPrototype.SchemaType != SchemaType.JDBCPROCEDURE_FUNCTION)
+                    if (mapPfSrcPrototype.SchemaType != SchemaType.Prototype)
                     {
                         throw new ValidationException("The prototype schema for the map has an invalid type.");
                     }
                     var mapPfRtnDestSchema = AppContainer.Config.ResolveUISchema(m_editPath.ReturnMap.DestSchemaPath, m_editPath.ReturnMap.DestSchemaType);
                     //procedure/function message paths can have a null return map
-                    if (mapPfRtnDestSchema != null && mapPfRtnDestSchema.SchemaType == SchemaType.DB)
+                    if (mapPfRtnDestSchema != null && mapPfRtnDestSchema.SchemaType == SchemaType.Database)
                     {
                         throw new ValidationException("The destination schema for the map cannot be a database schema for Procedure/Function message paths.");
                     }
@@ -976,7 +976,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         throw new ValidationException($"The source schema for the map '{m_editPath.Map.Name}' does not exist.");
                     }
                     // Bidirectional paths reject a DB schema on any side of either map.
-                    if (bdMapSrcSchema.SchemaType == SchemaType.DB)
+                    if (bdMapSrcSchema.SchemaType == SchemaType.Database)
                     {
                         throw new ValidationException($"The source schema for the map '{m_editPath.Map.Name}' cannot be a database schema for Bi-Directional message paths.");
                     }
@@ -985,7 +985,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     {
                         throw new ValidationException($"The destination schema for the map '{m_editPath.Map.Name}' does not exist.");
                     }
-                    if (bdMapDestSchema.SchemaType == SchemaType.DB)
+                    if (bdMapDestSchema.SchemaType == SchemaType.Database)
                     {
                         throw new ValidationException($"The destination schema for the map '{m_editPath.Map.Name}' cannot be a database schema for Bi-Directional message paths.");
                     }
@@ -994,7 +994,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     {
                         throw new ValidationException($"The source schema for the inbound map '{m_editPath.ReturnMap.Name}' does not exist.");
                     }
-                    if (bdRtnMapSrcSchema.SchemaType == SchemaType.DB)
+                    if (bdRtnMapSrcSchema.SchemaType == SchemaType.Database)
                     {
                         throw new ValidationException($"The source schema for the inbound map '{m_editPath.ReturnMap.Name}' cannot be a database schema for Bi-Directional message paths.");
                     }
@@ -1003,7 +1003,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     {
                         throw new ValidationException($"The destination schema for the inbound map '{m_editPath.ReturnMap.Name}' does not exist.");
                     }
-                    if (bdRtnMapDestSchema.SchemaType == SchemaType.DB)
+                    if (bdRtnMapDestSchema.SchemaType == SchemaType.Database)
                     {
                         throw new ValidationException($"The destination schema for the inbound map '{m_editPath.ReturnMap.Name}' cannot be a database schema for Bi-Directional message paths.");
                     }
@@ -1014,7 +1014,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     {
                         throw new ValidationException($"The source schema for the inbound map '{m_editPath.ReturnMap.Name}' does not exist.");
                     }
-                    if (gdRtnMapSrcSchema.SchemaType == SchemaType.DB)
+                    if (gdRtnMapSrcSchema.SchemaType == SchemaType.Database)
                     {
                         throw new ValidationException($"The source schema for the inbound map '{m_editPath.ReturnMap.Name}' cannot be a database schema for Get Data message paths.");
                     }
@@ -1023,7 +1023,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     {
                         throw new ValidationException($"The destination schema for the inbound map '{m_editPath.ReturnMap.Name}' does not exist.");
                     }
-                    if (gdRtnMapDestSchema.SchemaType == SchemaType.DB)
+                    if (gdRtnMapDestSchema.SchemaType == SchemaType.Database)
                     {
                         throw new ValidationException($"The destination schema for the inbound map '{m_editPath.ReturnMap.Name}' cannot be a database schema for Get Data message paths.");
                     }
@@ -1036,7 +1036,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // Only Select paths read Max Rows. Every other type returns -1, and that value is
             // passed on to CreateOutputSchema.
             var max_rows = -1;
-            if (m_editPath.Type == MessagePathType.Select)
+            if (m_editPath.Type == MessagePathType.SQLSelect)
             {
                 if (string.IsNullOrEmpty(MaxRows.Text))
                 {
@@ -1084,7 +1084,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             {
                 throw new ItemExistsException("The specified return endpoint does not exist.");
             }
-            if (m_editPath.Type == MessagePathType.BiDirectional || m_editPath.Type == MessagePathType.Select || m_editPath.Type == MessagePathType.GetData)
+            if (m_editPath.Type == MessagePathType.BiDirectional || m_editPath.Type == MessagePathType.SQLSelect || m_editPath.Type == MessagePathType.GetData)
             {
                 if (String.IsNullOrEmpty(m_editPath.ReturnMapPath))
                 {
@@ -1119,7 +1119,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 throw new ItemExistsException("The specified destination endpoint does not exist.");
             }
             // Select and Get Data paths have no outgoing map, so no map is required for them.
-            if (m_editPath.Type != MessagePathType.Select && m_editPath.Type != MessagePathType.GetData)
+            if (m_editPath.Type != MessagePathType.SQLSelect && m_editPath.Type != MessagePathType.GetData)
             {
                 if (String.IsNullOrEmpty(m_editPath.MapPath))
                 {
@@ -1132,7 +1132,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             }
             // These four types carry a return leg, and IsBidirectional is set from the type on
             // every apply.
-            if (m_editPath.Type == MessagePathType.BiDirectional || m_editPath.Type == MessagePathType.Select || m_editPath.Type == MessagePathType.ProcedureFunction || m_editPath.Type == MessagePathType.GetData)
+            if (m_editPath.Type == MessagePathType.BiDirectional || m_editPath.Type == MessagePathType.SQLSelect || m_editPath.Type == MessagePathType.FunctionCall || m_editPath.Type == MessagePathType.GetData)
             {
                 m_editPath.IsBidirectional = true;
                 ValidateBiDirectionalEntries();
@@ -1212,8 +1212,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             //generate where and order by schema and add where and order by maps to inbound map
             switch (m_editPath.Type)
             {
-                case MessagePathType.Update:
-                case MessagePathType.Select:
+                case MessagePathType.SQLUpdate:
+                case MessagePathType.SQLSelect:
                     if (!GetSchemaInfo(out UISchema uiSchema, out string errorMessage))
                     {
                         throw new ValidationException(errorMessage);
@@ -1549,13 +1549,13 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             switch (m_editPath.Type)
             {
-                case MessagePathType.Insert:
+                case MessagePathType.SQLInsert:
                     return (int)HelpFiles.NewInsertMessagePath;
-                case MessagePathType.Update:
+                case MessagePathType.SQLUpdate:
                     return (int)HelpFiles.NewUpdateMessagePath;
-                case MessagePathType.Select:
+                case MessagePathType.SQLSelect:
                     return (int)HelpFiles.NewSelectMessagePath;
-                case MessagePathType.ProcedureFunction:
+                case MessagePathType.FunctionCall:
                     return (int)HelpFiles.NewProcedureFunctionMessagePath;
                 case MessagePathType.File:
                     return (int)HelpFiles.NewFileMessagePath;
@@ -1607,7 +1607,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             switch (mpType)
             {
-                case MessagePathType.Insert:
+                case MessagePathType.SQLInsert:
                     // A new Insert path has no m_editPath yet, so the SQL button is shown by
                     // default.
                     if (m_editPath != null && m_editPath.DestEndpoint.IsNoSQLDB)
@@ -1622,20 +1622,20 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     databaseEndpointLabel.Visibility = Visibility.Visible;
                     SetMap(true);
                     break;
-                case MessagePathType.Update:
+                case MessagePathType.SQLUpdate:
                     endpointLabel.Visibility = Visibility.Collapsed;
                     databaseEndpointLabel.Visibility = Visibility.Visible;
                     SetDBOptions(true, false, false);
                     SetMap(true);
                     break;
-                case MessagePathType.Select: //includes where clause
+                case MessagePathType.SQLSelect: //includes where clause
                     endpointLabel.Visibility = Visibility.Collapsed;
                     databaseEndpointLabel.Visibility = Visibility.Visible;
                     SetDBOptions(true, true, true);
                     SetMap(false);
                     SetSelectReturnMap(true);
                     break;
-                case MessagePathType.ProcedureFunction:
+                case MessagePathType.FunctionCall:
                     SetTwoWayMap(true);
                     break;
                 case MessagePathType.File:
@@ -1883,12 +1883,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // types do nothing.
             switch (m_editPath.Type)
             {
-                case MessagePathType.Insert:
-                case MessagePathType.Update:
+                case MessagePathType.SQLInsert:
+                case MessagePathType.SQLUpdate:
                 case MessagePathType.File:
                     newMapPane = AppContainer.layout.OpenMapperNewPane(MapType.UNIDIRECTIONAL);
                     break;
-                case MessagePathType.ProcedureFunction:
+                case MessagePathType.FunctionCall:
                     newMapPane = AppContainer.layout.OpenMapperNewPane(MapType.FUNCTION_MAP);
                     break;
                 default:
@@ -1915,7 +1915,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             {
                 var editContent = (sender as EditDialog).EditableContent as MapEditContent;
                 var mapPath = $"\\{AppContainer.Project.Name}\\{editContent.MapName}";
-                if (m_editPath.Type == MessagePathType.ProcedureFunction)
+                if (m_editPath.Type == MessagePathType.FunctionCall)
                 {
                     if (AppContainer.Config.ResolveMap(mapPath) is CompoundMap compoundMap)
                     {
@@ -2028,7 +2028,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             uiSchema = null;
             error = "";
 
-            if (m_editPath.Type == MessagePathType.Select)
+            if (m_editPath.Type == MessagePathType.SQLSelect)
             {
                 if (String.IsNullOrEmpty(m_editPath.ReturnMapPath))
                 {

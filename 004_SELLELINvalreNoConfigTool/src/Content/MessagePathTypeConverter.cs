@@ -18,19 +18,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             {
                 switch ((MessagePathType)value)
                 {
-                    case MessagePathType.dbInsert:
+                    case MessagePathType.SQLInsert:
                         return "DB Insert";
-                    case MessagePathType.dbUpdate:
+                    case MessagePathType.SQLUpdate:
                         return "DB Update";
-                    case MessagePathType.dbSelect:
+                    case MessagePathType.SQLSelect:
                         return "DB Select";
-                    case MessagePathType.unidirectional:
+                    case MessagePathType.UniDirectional:
                         return "Uni-Directional";
-                    case MessagePathType.bidirectional:
+                    case MessagePathType.BiDirectional:
                         return "Bi-Directional";
-                    case MessagePathType.procedure:
+                    case MessagePathType.FunctionCall:
                         return "Procedure/Function";
-                    case MessagePathType.getData:
+                    case MessagePathType.GetData:
                         return "Get Data";
                 }
             }

@@ -601,8 +601,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             switch (DataType.Text)
             {
                 case "BOOL":
-                    dataType = new BinaryDataType(BinaryDataType.BinaryBaseType.BBT_INT, 1);
-                    dataType.BaseType = Config.BaseType.BOOLEAN;
+                    dataType = new BinaryDataType(BinaryDataType.BinaryBaseType.INT32, 1);
+                    dataType.BaseType = Config.BaseType.BOOL;
                     break;
                 case "INT16":
                     dataType = BinaryDataType.INT16.Clone() as BinaryDataType;
@@ -732,7 +732,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		{
             SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.Help.HelpPage.MODBUS_TAG);
             String logStr = "Help Page: Modbus Tag, accessed from Modbus Tag Edit page";
-            LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.LOG_DEBUG, logStr);
+            LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, logStr);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
     }

@@ -382,7 +382,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             Endpoint selectedEndpoint = endpointTreeItem.ItemContainerGenerator.ItemFromContainer(treeItem) as Endpoint;
             if(selectedEndpoint is Endpoint)
             {
-               AppContainer.layout.OpenLogPane(LogType.ENDPOINT, selectedEndpoint.Path, selectedEndpoint.Path + " Log");
+               AppContainer.layout.OpenLogPane(LogType.TX_ENDPOINT, selectedEndpoint.Path, selectedEndpoint.Path + " Log");
                return;
             }
             else
@@ -390,7 +390,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                Trigger selectedTrigger = endpointTreeItem.ItemContainerGenerator.ItemFromContainer(treeItem) as Trigger;
                if(selectedTrigger is Trigger)
                {
-                  AppContainer.layout.OpenLogPane(LogType.TRIGGER, selectedTrigger.Path, selectedTrigger.Path + " Log");
+                  AppContainer.layout.OpenLogPane(LogType.TX_TRIGGER, selectedTrigger.Path, selectedTrigger.Path + " Log");
                }
             }
          }
@@ -1173,7 +1173,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       {
          MenuItem item = sender as MenuItem;
          Endpoint selectedEndpoint = item.DataContext as Endpoint;
-         AppContainer.layout.OpenLogPane(LogType.ENDPOINT, selectedEndpoint.Path, selectedEndpoint.Path + " Transaction Log");
+         AppContainer.layout.OpenLogPane(LogType.TX_ENDPOINT, selectedEndpoint.Path, selectedEndpoint.Path + " Transaction Log");
       }
 
       /// <summary>
@@ -1183,7 +1183,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       {
          MenuItem item = sender as MenuItem;
          Trigger selectedTrigger = item.DataContext as Trigger;
-         AppContainer.layout.OpenLogPane(LogType.TRIGGER, selectedTrigger.Path, selectedTrigger.Path + " Transaction Log");
+         AppContainer.layout.OpenLogPane(LogType.TX_TRIGGER, selectedTrigger.Path, selectedTrigger.Path + " Transaction Log");
       }
 
       /// <summary>

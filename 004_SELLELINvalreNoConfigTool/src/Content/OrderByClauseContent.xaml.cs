@@ -544,9 +544,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // In DB mode the schema path is the DB path joined with the table name. In JSON mode
             // the stored schema's own path is opened.
             if(DBSchema != null)
-                return AppContainer.layout.OpenSchema(DBSchema.Path + "\\" + DBTable, SchemaType.TABLES, null);
+                return AppContainer.layout.OpenSchema(DBSchema.Path + "\\" + DBTable, SchemaType.Database, null);
             else
-                return AppContainer.layout.OpenSchema(this.uiSchema.Path, SchemaType.JSON_FILES, null); 
+                return AppContainer.layout.OpenSchema(this.uiSchema.Path, SchemaType.JSON, null); 
         }
 
         private void OpenSchemas()
@@ -563,7 +563,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 52);
 
             string message = "Help Page: Order By, accessed from Order By Pane";
-            LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.INFO, message);
+            LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, message);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand((Command)cmd, null, Dispatcher, null);
         }
         #endregion

@@ -41,7 +41,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private string m_pathPath;
 
         private MessagePath m_editPath;
-        private MessagePathType m_mpType = MessagePathType.ProcCall;
+        private MessagePathType m_mpType = MessagePathType.FunctionCall;
 
         private CompoundMap m_editMap;
 
@@ -538,7 +538,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 // Add the rowcount for the recordset, if we have any
                 if (setTrans.GetChildCount() > 0)
                 {
-                    SchemaEntry newEntry = new RecordSetEntry(setTrans.Name + "\\" + "ROWCOUNT", -1, new DataType(Config.BaseType.INT));
+                    SchemaEntry newEntry = new RecordSetEntry(setTrans.Name + "\\" + "ROWCOUNT", -1, new DataType(Config.BaseType.INT32));
                     newEntry.Direction = ParameterDirection.Output;
                     newEntry.AutomaticEntry = true;
                     entries.Add(newEntry);

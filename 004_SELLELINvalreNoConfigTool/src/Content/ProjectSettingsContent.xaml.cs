@@ -364,7 +364,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             // Log context request.
             string logmsg = $"Help Page: Project Settings, accessed from Project Settings Content page";
-            LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.Info, logmsg);
+            LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, logmsg);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
 

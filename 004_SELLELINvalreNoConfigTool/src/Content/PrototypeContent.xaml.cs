@@ -338,7 +338,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         // The row count gets the path "<recordset>\ROWCOUNT" with position -1 and
                         // INT type, for example "Recordset\ROWCOUNT"; this is why ROWCOUNT is
                         // refused as a column name.
-                        SchemaEntry rowCountEntry = new RecordSetEntry(recordsetEntry.Name + "\\ROWCOUNT", -1, new DataType(Config.BaseType.INT));
+                        SchemaEntry rowCountEntry = new RecordSetEntry(recordsetEntry.Name + "\\ROWCOUNT", -1, new DataType(Config.BaseType.INT32));
                         rowCountEntry.Direction = ParameterDirection.Output;
                         // Marked automatic so it is told apart from user-defined columns.
                         rowCountEntry.AutomaticEntry = true;
@@ -604,11 +604,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // class, and every other adapter uses the MSSQL one.
             if (AppContainer.Config.ResolveAdapter(m_newPrototypeGroup.Path) is PostgreSqlAdapter)
             {
-                m_recordsetEntry.Data = new PostgreSqlStoredProcSchemaEntry(name, new DataType(Config.BaseType.ROWCURS), ParameterDirection.Output);
+                m_recordsetEntry.Data = new PostgreSqlStoredProcSchemaEntry(name, new DataType(Config.BaseType.REFCURSOR), ParameterDirection.Output);
             }
             else 
             {
-                m_recordsetEntry.Data = new MSSQLStoredProcSchemaEntry(name, new DataType(Config.BaseType.ROWCURS), ParameterDirection.Output);
+                m_recordsetEntry.Data = new MSSQLStoredProcSchemaEntry(name, new DataType(Config.BaseType.REFCURSOR), ParameterDirection.Output);
             }
 
             newUIPrototypeSchema.AddChildUnsorted(m_recordsetEntry);

@@ -184,7 +184,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       // The logged text names a different help page from this pane; topic 89 is what is actually
       // shown.
       string logMessage = "Help Page: Modbus Tag, accessed from Recordset Name Content page";
-      LogMessageEditCommand command = new LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion, LogType.INFO, logMessage);
+      LogMessageEditCommand command = new LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion, LogType.SYSTEM, logMessage);
       AppContainer.CurAppliance.EditHandler.ExecuteCommand(command, null, Dispatcher, null);
     }
 

@@ -228,7 +228,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		{
 			SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.Help.HelpPage.Modbus_Tag);
 			string Log = "Help Page: Modbus Tag, accessed from Schema Entry Content page";
-			SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand lmec = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.LT_DEBUG, Log);
+			SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand lmec = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, Log);
 			AppContainer.CurAppliance.EditHandler.ExecuteCommand(lmec, null, this.Dispatcher, null);
 		}
 

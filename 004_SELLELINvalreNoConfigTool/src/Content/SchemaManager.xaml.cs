@@ -167,7 +167,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					ViewManager.ImportAsciiSchema();
 					break;
 
-				case SchemaType.BINARY:
+				case SchemaType.Binary:
 					ViewManager.ImportBinarySchema();
 					break;
 

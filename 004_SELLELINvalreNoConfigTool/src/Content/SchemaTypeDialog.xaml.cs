@@ -45,7 +45,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             // Radio buttons are checked in order XML, JSON, ASCII; if none of those is checked the
             // result falls back to binary.
-            SchemaType schemaType = this.XMLSelected.IsChecked == true ? SchemaType.TRAJECTORY_XML_FILE : this.JSONSelected.IsChecked == true ? SchemaType.TRAJECTORY_JSON_FILE : this.AsciiSelected.IsChecked == true ? SchemaType.TRAJECTORY_ASCII_FILE : SchemaType.TRAJECTORY_BINARY_FILE;
+            SchemaType schemaType = this.XMLSelected.IsChecked == true ? SchemaType.XML : this.JSONSelected.IsChecked == true ? SchemaType.JSON : this.AsciiSelected.IsChecked == true ? SchemaType.ASCII : SchemaType.Binary;
 
             this.m_dlgFinished?.Invoke(true, schemaType, this.m_contextObj);
             this.m_host?.Close();
@@ -55,7 +55,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             // The type passed on cancel is only a placeholder so the delegate signature is
             // satisfied; callers should check OK first.
-            this.m_dlgFinished?.Invoke(false, SchemaType.TRAJECTORY_ASCII_FILE, this.m_contextObj);
+            this.m_dlgFinished?.Invoke(false, SchemaType.ASCII, this.m_contextObj);
             this.m_host?.Close();
         }
 

@@ -513,7 +513,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     type = BinaryDataType.WORD.Clone() as BinaryDataType;
                     break;
                 case "DATE_AND_TIME":
-                    type = new BinaryDataType(BinaryDataType.BinaryBaseType.DATE_AND_TIME, 1);
+                    type = new BinaryDataType(BinaryDataType.BinaryBaseType.DATETIME, 1);
                     // DATE_AND_TIME is held as a fixed array of 8 elements. GetEditedStructMbr
                     // skips GetArrayDims for this type so the user's dimensions cannot overwrite
                     // it.

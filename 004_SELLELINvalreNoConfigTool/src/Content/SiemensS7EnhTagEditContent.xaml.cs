@@ -701,7 +701,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			switch (DataType.Text)
 			{
 				case "BOOL":
-					theType = new BinaryDataType(BinaryDataType.BinaryBaseType.BOOL, 1);
+					theType = new BinaryDataType(BinaryDataType.BinaryBaseType.BYTE_BOOL, 1);
 					theType.BaseType = Config.BaseType.BOOL;
 					break;
 				case "BYTE":
@@ -744,14 +744,14 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					// The edit model size includes the 2 control bytes of an S7 string, so a
 					// string size of 254 gives an element size of 256. InitializeContent subtracts
 					// the same 2 when it loads a tag.
-					theType = new BinaryDataType( BinaryDataType.BinaryBaseType.DATANTSTRING, stringSize + 2 );
-					theType.BaseType = Config.BaseType.DATANTSTRING;
+					theType = new BinaryDataType( BinaryDataType.BinaryBaseType.STRING, stringSize + 2 );
+					theType.BaseType = Config.BaseType.STRING;
 					break;
 				default:
 					StructDef structdef;
 					if (m_device.StructDefs.TryGetValue( DataType.Text, out structdef ))
 					{
-						theType = new BinaryDataType( BinaryDataType.BinaryBaseType.BINARY, DataType.Text, structdef.DataSize );
+						theType = new BinaryDataType( BinaryDataType.BinaryBaseType.BLOB, DataType.Text, structdef.DataSize );
 					}
 					else
 					{
@@ -1002,7 +1002,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			Help.ShowContextHelp( AppContainer.configWindow, 88 );
 			string helpMsg = "Help Page: Siemens Tag, accessed from Siemens Tag Edit page";
 			LogMessageEditCommand lmec = new LogMessageEditCommand( AppContainer.Config.ConfigVersion,
-				EditModel.LogType.XML_COMMANDS, helpMsg );
+				EditModel.LogType.SYSTEM, helpMsg );
 			AppContainer.CurAppliance.EditHandler.ExecuteCommand( lmec, null, Dispatcher, null );
 		}
 	}

@@ -214,7 +214,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             m_structMbr.Type = GetDataType();
             // Struct members store the literal "STRUCT" as their S7 type, and InitializeContent
             // turns that back into the struct name when showing the combo box.
-            if (m_structMbr.Type.BaseType == BaseType.BT_Struct)
+            if (m_structMbr.Type.BaseType == BaseType.STRUCT)
             {
                 m_structMbr.S7DataType = "STRUCT";
             }
@@ -552,7 +552,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             {
                 case "BOOL":
                     {
-                        dt = new BinaryDataType(BinaryDataType.BinaryBaseType.BBT_BOOL, 1);
+                        dt = new BinaryDataType(BinaryDataType.BinaryBaseType.BYTE_BOOL, 1);
                         break;
                     }
 
@@ -604,7 +604,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         // If TryParse fails it resets nLength to 0, but ValidateControls has
                         // already rejected non-integer sizes by the time this runs from
                         // GetEditedStructMbr.
-                        dt = new BinaryDataType(BinaryDataType.BinaryBaseType.BBT_STRING, nLength + 2);
+                        dt = new BinaryDataType(BinaryDataType.BinaryBaseType.STRING, nLength + 2);
                         // STRING is stored with BaseType BT_Enum rather than a string base type,
                         // so anything that compares BaseType must allow for this.
                         dt.BaseType = BaseType.BT_Enum;
@@ -614,7 +614,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
                 case "DATE_AND_TIME":
                     {
-                        dt = new BinaryDataType(BinaryDataType.BinaryBaseType.BBT_DATE_AND_TIME, 1);
+                        dt = new BinaryDataType(BinaryDataType.BinaryBaseType.DATETIME, 1);
                         // DATE_AND_TIME is stored as a fixed 8-element array of single-byte
                         // elements, so GetEditedStructMbr never overwrites ArrayDims for this type
                         // and its dimension boxes are hidden.

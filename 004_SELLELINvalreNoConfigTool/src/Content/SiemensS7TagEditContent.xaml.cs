@@ -741,7 +741,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       {
         case "BOOL":
           // For BOOL, the chosen bit is carried in BitId. A non-numeric bit falls back to 0.
-          dt = new BinaryDataType(BinaryDataType.BinaryBaseType.bOOLEAN, 1);
+          dt = new BinaryDataType(BinaryDataType.BinaryBaseType.BYTE_BOOL, 1);
           dt.BaseType = Config.BaseType.BOOL;
           int bitId = 0;
           int temp;
@@ -784,7 +784,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
           int ssize = 254;
           if (int.TryParse(StringSize.Text, out int tempSize))
             ssize = tempSize;
-          dt = new BinaryDataType(BinaryDataType.BinaryBaseType.bSTRING, ssize + 2);
+          dt = new BinaryDataType(BinaryDataType.BinaryBaseType.STRING, ssize + 2);
           dt.BaseType = Config.BaseType.STRING;
           break;
         default:
@@ -1105,7 +1105,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       string strLog = "Help Page: Siemens Tag, accessed from Siemens Tag Edit page";
 
       // Each help access is recorded through a log edit command on the current appliance.
-      LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, EditModel.LogType.MESSAGE, strLog);
+      LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, EditModel.LogType.SYSTEM, strLog);
       AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher);
     }
   }

@@ -160,7 +160,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,112);
 					str=@"Help Page: XML Schema, accessed from JSON Schema Content page";
 					break;
-				case EditModel.UISchemas.SchemaType.AFF:
+				case EditModel.UISchemas.SchemaType.ASCII:
 					HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,72);
 					str=@"Help Page: ASCII Schema, accessed from ASCII Schema Content page";
 					break;
@@ -171,14 +171,14 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				}
 
 				//log to Activity Monitor
-				SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logCmd=new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion,LogType.Event,str);
+				SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logCmd=new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion,LogType.SYSTEM,str);
 				AppContainer.CurAppliance.EditHandler.ExecuteCommand(logCmd,null,this.Dispatcher,null);
 			}
 			else
 			{
 				HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,41);
 				//log to Activity Monitor
-				SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logCmd=new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion,LogType.Event,str);
+				SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logCmd=new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion,LogType.SYSTEM,str);
 				AppContainer.CurAppliance.EditHandler.ExecuteCommand(logCmd,null,this.Dispatcher,null);
 			}
 		}

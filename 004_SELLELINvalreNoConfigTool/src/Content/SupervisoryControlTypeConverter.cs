@@ -20,7 +20,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         return "Backplane";
                     case ControlStatus.ControlMethod.YFI:
                         return "EtherNet/IP";
-                    case ControlStatus.ControlMethod.TAGS:
+                    case ControlStatus.ControlMethod.TAG:
                         return "Controller Tags";
                     case ControlStatus.ControlMethod.NONE:
                         return "None";
@@ -44,7 +44,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     case "EtherNet/IP":
                         return ControlStatus.ControlMethod.YFI;
                     case "Controller Tags":
-                        return ControlStatus.ControlMethod.TAGS;
+                        return ControlStatus.ControlMethod.TAG;
                     case "None":
                         return ControlStatus.ControlMethod.NONE;
                     default:

@@ -194,7 +194,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // Only drags from the tag schema are accepted, and only the first dragged entry is
             // used.
             if (textBox != null && obj != null && 
-                obj.ParentSchema.SchemaType == SELLELIN.valreNo.EditModel.UISchemas.SchemaType.TAGS &&
+                obj.ParentSchema.SchemaType == SELLELIN.valreNo.EditModel.UISchemas.SchemaType.Automation &&
 				obj.Entries.Count > 0)
             {
                 string tagPath = obj.Entries[0].Name;
@@ -215,7 +215,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             SchemaDragObj obj = args.Data as SchemaDragObj;
 
             if (textBox != null && obj != null &&
-				obj.ParentSchema.SchemaType == SELLELIN.valreNo.EditModel.UISchemas.SchemaType.TAGS &&
+				obj.ParentSchema.SchemaType == SELLELIN.valreNo.EditModel.UISchemas.SchemaType.Automation &&
 				obj.Entries.Count > 0)
             {
                 string tagPath = obj.Entries[0].Name;
@@ -280,7 +280,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             CompositeEditCommand compositeEditCommand = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
 
             // If we have control status access and we are using tags, we need to create the struct / tag containing these tags, if it hasn't been created yet.
-            if (m_editControlStatus.Method == ControlStatus.ControlMethod.TAGS)
+            if (m_editControlStatus.Method == ControlStatus.ControlMethod.TAG)
             {
                 if (!string.IsNullOrEmpty(m_editControlStatus.ControlTagPath))
                 {
@@ -462,7 +462,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
                 return;
             }
-            if (AppContainer.Config.ControlStatus.Method == ControlStatus.ControlMethod.TAGS)
+            if (AppContainer.Config.ControlStatus.Method == ControlStatus.ControlMethod.TAG)
             {
                 controller.Text = "Controller tags";
                 controller.Foreground = Brushes.Green;

@@ -654,31 +654,31 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 case BaseType.INT32: PCValue = Int32.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
                     break;
                 // Booleans are stored as 1 or 0, not as bool.
-                case BaseType.BOOLEAN: PCValue = Boolean.Parse(value) ? 1 : 0;
+                case BaseType.BOOL: PCValue = Boolean.Parse(value) ? 1 : 0;
                     break;
                 case BaseType.WCHAR: 
-                case BaseType.ANSI_CHAR: PCValue = Char.Parse(value);
+                case BaseType.CHAR: PCValue = Char.Parse(value);
                     break;
-                case BaseType.FLOAT: PCValue = Single.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
+                case BaseType.FLOAT32: PCValue = Single.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
                     break;
-                case BaseType.DOUBLE: PCValue = Double.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
+                case BaseType.FLOAT64: PCValue = Double.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
                     break;
                 case BaseType.INT64: PCValue = Int64.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
                     break;
                 // SCHAR is parsed into an Int16, so its range check here is Int16's, not
                 // signed-byte.
-                case BaseType.SCHAR: PCValue = Int16.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
+                case BaseType.INT8: PCValue = Int16.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
                     break;
                 // Internationalised strings are stored as the raw text.
-                case BaseType.WCHAR_I18N: PCValue = value;
+                case BaseType.WCHAR: PCValue = value;
                     break;
-                case BaseType.UNT16: PCValue = UInt16.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
+                case BaseType.UINT16: PCValue = UInt16.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
                     break;
-                case BaseType.UNT32: PCValue = UInt32.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
+                case BaseType.UINT32: PCValue = UInt32.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
                     break;
-                case BaseType.UNT64: PCValue = UInt64.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
+                case BaseType.UINT64: PCValue = UInt64.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
                     break;
-                case BaseType.UCHAR: PCValue = Byte.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
+                case BaseType.UINT8: PCValue = Byte.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
                     break;
                 default: throw new ValidationException("The type " + args.ValueType.ToString() + " is invalid or not supported!");
             }
@@ -1025,7 +1025,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             string logMsg = "Help Page: Tag List, accessed from Tag List Content page";
             LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion,
-                       SELLELIN.valreNo.EditModel.LogType.LOG_HELP_ACCESSED, logMsg);
+                       SELLELIN.valreNo.EditModel.LogType.AUDIT, logMsg);
 
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logCmd, null, Dispatcher, null);
         }
@@ -1062,7 +1062,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 contentPane.Title = "New Tag";
                 // Serialize is off so the temporary pane is not saved in the layout.
                 contentPane.Serialize = false;
-                contentPane.Content = m_dev.CreateNewTag("", new BinaryDataType(BinaryDataType.BinaryBaseType.INTEGER, 1));
+                contentPane.Content = m_dev.CreateNewTag("", new BinaryDataType(BinaryDataType.BinaryBaseType.INT32, 1));
 
                 contentPane.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 Vector offset = VisualUtility.GetOffset(m_host, tagGrid);

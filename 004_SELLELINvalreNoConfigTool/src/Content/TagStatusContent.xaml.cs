@@ -553,7 +553,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             Help.ShowContextHelp(System.Windows.Application.Current.MainWindow, 82);
 
             string initiatingPage = "Help Page: Tags View, accessed from Tags View Pane";
-            LogMessageEditCommand command = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.FILE_ONLY, initiatingPage);
+            LogMessageEditCommand command = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, initiatingPage);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(command, null, this.Dispatcher);
         }
 
@@ -814,7 +814,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             // The log entry is added first, so in the composite response the write result sits at
             // index 1. WriteCompleted reads Responses[1] for that reason.
-            request.AddCommand(new LogMessageCommand(LogType.FILE_ONLY, "Write to tag: " + this.writeTag.TagInst.ShortPath + ", value of: " + retVal.Data));
+            request.AddCommand(new LogMessageCommand(LogType.SYSTEM, "Write to tag: " + this.writeTag.TagInst.ShortPath + ", value of: " + retVal.Data));
             WriteTagsCommand cmd = new WriteTagsCommand(tagPaths, data);
             request.AddCommand(cmd);
 

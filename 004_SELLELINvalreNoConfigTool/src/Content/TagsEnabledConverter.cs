@@ -11,7 +11,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     {
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (value is ControlStatus.ControlMethod && (ControlStatus.ControlMethod)value == ControlStatus.ControlMethod.TAGS)
+            if (value is ControlStatus.ControlMethod && (ControlStatus.ControlMethod)value == ControlStatus.ControlMethod.TAG)
             {
                 return true;
             }

@@ -159,7 +159,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					}
 					break;
 
-				case MessagePathType.FUNC_CALL:
+				case MessagePathType.FunctionCall:
 					// Example: Path "X" needs "X\OutgoingMap" and "X\ReturnMap".
 					if (path.Path + "\\OutgoingMap" == path.MapPath && path.Path + "\\ReturnMap" == path.ReturnMapPath)
 					{
@@ -167,8 +167,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					}
 					break;
 
-				case MessagePathType.DB_SELECT:
-				case MessagePathType.GET_DATA:
+				case MessagePathType.SQLSelect:
+				case MessagePathType.GetData:
 					// These types are checked against the return map only; MapPath is ignored.
 					if (path.Path == path.ReturnMapPath)
 					{
@@ -374,26 +374,26 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 			switch (transaction.m_Transaction.Type)
 			{
-			case MessagePathType.DB_INSERT:
+			case MessagePathType.SQLInsert:
 				AppContainer.layout.OpenDBInsertTransactionPane(transaction.m_Transaction.Path, true);
 				break;
 
-			case MessagePathType.DB_UPDATE:
+			case MessagePathType.SQLUpdate:
 				AppContainer.layout.OpenDBUpdateTransactionPane(transaction.m_Transaction.Path, true);
 				break;
 
-			case MessagePathType.DB_SELECT:
+			case MessagePathType.SQLSelect:
 				AppContainer.layout.OpenDBSelectTransactionPane(transaction.m_Transaction.Path, true);
 				break;
 
-			case MessagePathType.FUNC_CALL:
+			case MessagePathType.FunctionCall:
 				AppContainer.layout.OpenProcTransactionPane(transaction.m_Transaction.Path, true);
 				break;
 
 			// One stored type serves both directions; an OUTPUT source schema means outbound, any
 			// other means inbound.
 			case MessagePathType.UX_APP:
-				if (transaction.m_Transaction.Map.SrcSchemaType == SchemaType.OUTPUT)
+				if (transaction.m_Transaction.Map.SrcSchemaType == SchemaType.Generic)
 				{
 					AppContainer.layout.OpenAppOutboundTransactionPane(transaction.m_Transaction.Path, true);
 				}
@@ -407,7 +407,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				AppContainer.layout.OpenAppBiDirTransactionPane(transaction.m_Transaction.Path, true);
 				break;
 
-			case MessagePathType.GET_DATA:
+			case MessagePathType.GetData:
 				AppContainer.layout.OpenAppGetDataTransactionPane(transaction.m_Transaction.Path, true);
 				break;
 

@@ -200,7 +200,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 47);
 
 			string msg = "Help Page: Trigger Status, accessed from Trigger Status Content page";
-			LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.DEBUG, msg);
+			LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, msg);
 			AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
 		}
 

@@ -221,7 +221,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 47);
 
 			string msg = "Help Page: Trigger Status, accessed from Triggers Status Content page";
-			LogMessageEditCommand cmd = new LogMessageEditCommand( AppContainer.Config.ConfigVersion, LogType.DEBUG, msg);
+			LogMessageEditCommand cmd = new LogMessageEditCommand( AppContainer.Config.ConfigVersion, LogType.SYSTEM, msg);
 			AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
 		}
 
@@ -271,7 +271,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				Trigger selected = triggerStatusGrid.SelectedItem as Trigger;
 				if (selected != null)
 				{
-					AppContainer.layout.OpenLogPane(LogType.TRANSACTION, selected.Path, selected.Path + " Transaction Log");
+					AppContainer.layout.OpenLogPane(LogType.TX_TRIGGER, selected.Path, selected.Path + " Transaction Log");
 				}
 			}
 			else

@@ -216,7 +216,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		{
 			Help.ShowContextHelp(AppContainer.configWindow, (int)Controls.HelpPages.valreNoTags_Edit);
 			string helpPageMessage = "Help Page: Tag List, accessed from UDT Edit page";
-			LogMessageEditCommand helpPageType = new LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion, LogType.HELP, helpPageMessage);
+			LogMessageEditCommand helpPageType = new LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion, LogType.AUDIT, helpPageMessage);
 			AppContainer.CurAppliance.EditHandler.ExecuteCommand(helpPageType, null, this.Dispatcher, null);
 		}
 
@@ -246,7 +246,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			ViewPane vp = new ViewPane();
 			vp.Title			= "New UDT member";
 			vp.Serialize		= false;
-			vp.Content			= new SiemensS7StructMbr("", new BinaryDataType(BinaryDataType.BinaryBaseType.BOOL, 1), 0);
+			vp.Content			= new SiemensS7StructMbr("", new BinaryDataType(BinaryDataType.BinaryBaseType.BYTE_BOOL, 1), 0);
 
 			vp.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
 			// The pane goes to the right of the host and is centred vertically on the member grid.

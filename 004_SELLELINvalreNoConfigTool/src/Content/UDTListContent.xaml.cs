@@ -166,7 +166,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             // logging implementation
             string str = "Help Page: Tag List, accessed from UDT List Content page";
-            LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.UI_Interactions, str);
+            LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.AUDIT, str);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logCmd, null, this.Dispatcher, null);
         }
 

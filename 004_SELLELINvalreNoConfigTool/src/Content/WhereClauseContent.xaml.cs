@@ -252,7 +252,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 {
                     // Automation values used as expressions must be scalar: complex types and
                     // arrays are refused.
-                    if (se.Type.BaseType == Config.BaseType.complex)
+                    if (se.Type.BaseType == Config.BaseType.STRUCT)
                         return false;
 
                     if (se.Type.ArrayDims != null)
@@ -691,9 +691,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // In DB mode the path points to the table under the database schema. Otherwise the
             // user data schema itself is opened.
             if (DBSchema != null)
-                return AppContainer.layout.OpenSchema(DBSchema.Path + "\\" + DBTable, SchemaType.DB, null);
+                return AppContainer.layout.OpenSchema(DBSchema.Path + "\\" + DBTable, SchemaType.Database, null);
 
-            return AppContainer.layout.OpenSchema(uiSchema.Path, SchemaType.UserData, null);
+            return AppContainer.layout.OpenSchema(uiSchema.Path, SchemaType.Generic, null);
         }
 
         void OpenExprSchema()
@@ -710,7 +710,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 53);
 
             string msg = "Help Page: Where Clause, accessed from Where Clause Pane";
-            LogMessageEditCommand logEdit = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.BF_PATH_CONFIGTOOLEDITOR, msg);
+            LogMessageEditCommand logEdit = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, msg);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logEdit, null, Dispatcher, null);
         }
 

@@ -194,7 +194,7 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
             // Only the first entry of an Import schema is taken as the tag.
             if (tb != null &&
                 sdo != null &&
-                sdo.ParentSchema.SchemaType == SchemaType.Import &&
+                sdo.ParentSchema.SchemaType == SchemaType.Generic &&
                 sdo.Entries.Any())
             {
                 string requestedTagName = sdo.Entries[0].Name;
@@ -446,7 +446,7 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
             string msg = "Help Page: Message Path Links, accessed from Message Path Link Dialog";
             LogMessageEditCommand log = new LogMessageEditCommand(
                 AppContainer.Config.ConfigVersion,
-                LogType.Info,
+                LogType.SYSTEM,
                 msg);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(log, null, Dispatcher, null);
         }

@@ -269,7 +269,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             contentIDs.Add(contID);
             contID = new ContentID();
             contID.type = typeof(LogContent);
-            contID.keys = LogContent.CreateKeyContent(LogType.Trigger, trigger.Path);
+            contID.keys = LogContent.CreateKeyContent(LogType.TX_TRIGGER, trigger.Path);
             contentIDs.Add(contID);
          }
          else if (obj is SELLELIN.valreNo.EditModel.Adapters.Endpoint endpoint)
@@ -285,7 +285,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             contentIDs.Add(contID);
             contID = new ContentID();
             contID.type = typeof(LogContent);
-            contID.keys = LogContent.CreateKeyContent(LogType.Endpoint, endpoint.Path);
+            contID.keys = LogContent.CreateKeyContent(LogType.TX_ENDPOINT, endpoint.Path);
             contentIDs.Add(contID);
          }
          else if (obj is UIDBSchema uidbSchema)

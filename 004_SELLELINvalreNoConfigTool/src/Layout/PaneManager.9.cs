@@ -216,10 +216,10 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             // opens through a separate menu, and for any input that is not handled.
             switch (type)
             {
-                case SchemaType.AutomationSchema:
+                case SchemaType.Automation:
                     OpenAutomationSchema(menuPlacementTarget);
                     return null;
-                case SchemaType.DatabaseSchema:
+                case SchemaType.Database:
                     string[] pathParts;
                     pathParts = path.Split('\\');
                     string tableType = "";
@@ -245,16 +245,16 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                         }
                     }
                     break;
-                case SchemaType.StandardSchema:
-                case SchemaType.ConfigSchema:
-                case SchemaType.ExternalXSDSchema:
-                case SchemaType.UISchema:
+                case SchemaType.XML:
+                case SchemaType.Generic:
+                case SchemaType.XML:
+                case SchemaType.Generic:
                     if (!String.IsNullOrEmpty(path))
                     {
                         return AppContainer.layout.OpenStandardSchemaPane(path);
                     }
                     break;
-                case SchemaType.PrototypeSchema:
+                case SchemaType.Prototype:
                     if (!String.IsNullOrEmpty(path))
                     {
                         return AppContainer.layout.OpenPrototypePane(path);

@@ -645,7 +645,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             idList.Add(id);
             id = new ContentID();
             id.type = typeof(LogContent);
-            id.keys = LogContent.CreateKeyContent(LogType.Endpoint, endpoint.Path);
+            id.keys = LogContent.CreateKeyContent(LogType.TX_ENDPOINT, endpoint.Path);
             idList.Add(id);
 
             foreach (ViewPane pane in GetPanes(idList, true))
@@ -668,7 +668,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             idList.Add(id);
             id = new ContentID();
             id.type = typeof(LogContent);
-            id.keys = LogContent.CreateKeyContent(LogType.Trigger, trig.Path);
+            id.keys = LogContent.CreateKeyContent(LogType.TX_TRIGGER, trig.Path);
             idList.Add(id);
 
             foreach (ViewPane pane in GetPanes(idList, true))

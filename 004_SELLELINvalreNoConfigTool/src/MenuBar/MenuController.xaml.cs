@@ -1012,14 +1012,14 @@ namespace SELLELIN.valreNo.ConfigTool.MenuBar
             Endpoint endpoint = mi.DataContext as Endpoint;
             if (endpoint != null)
             {
-                AppContainer.layout.OpenLogPane(LogType.ENDPOINT, (endpoint as Endpoint).Path, endpoint.Path + " Log");
+                AppContainer.layout.OpenLogPane(LogType.TX_ENDPOINT, (endpoint as Endpoint).Path, endpoint.Path + " Log");
             }
             else
             {
                 EditModel.Trigger trigger = mi.DataContext as EditModel.Trigger;
                 if (trigger != null)
                 {
-                    AppContainer.layout.OpenLogPane(LogType.TRIGGER, trigger.Path, trigger.Path + " Log");
+                    AppContainer.layout.OpenLogPane(LogType.TX_TRIGGER, trigger.Path, trigger.Path + " Log");
                 }
             }
         }

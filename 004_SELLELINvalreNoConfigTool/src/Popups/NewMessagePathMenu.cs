@@ -107,7 +107,7 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
         {
             // The handlers ignore the sender and the returned pane. There is no license check
             // here, and the count was checked only when the menu opened.
-            AppContainer.layout.OpenNewMessagePathPane(MessagePathType.SQL_INSERT);
+            AppContainer.layout.OpenNewMessagePathPane(MessagePathType.SQLInsert);
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
         /// </summary>
         private static void OnCreateSQLUpdatePath(object sender, RoutedEventArgs e)
         {
-            AppContainer.layout.OpenNewMessagePathPane(MessagePathType.SQL_UPDATE);
+            AppContainer.layout.OpenNewMessagePathPane(MessagePathType.SQLUpdate);
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
         /// </summary>
         private static void OnCreateSQLSelectPath(object sender, RoutedEventArgs e)
         {
-            AppContainer.layout.OpenNewMessagePathPane(MessagePathType.SQL_SELECT);
+            AppContainer.layout.OpenNewMessagePathPane(MessagePathType.SQLSelect);
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
         /// </summary>
         private static void OnCreateFunctionCallPath(object sender, RoutedEventArgs e)
         {
-            AppContainer.layout.OpenNewMessagePathPane(MessagePathType.PROCEDURE_CALLER);
+            AppContainer.layout.OpenNewMessagePathPane(MessagePathType.FunctionCall);
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
         /// </summary>
         private static void OnCreateUnidirectionalPath(object sender, RoutedEventArgs e)
         {
-            AppContainer.layout.OpenNewMessagePathPane(MessagePathType.UNIDIRECTIONAL);
+            AppContainer.layout.OpenNewMessagePathPane(MessagePathType.UniDirectional);
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
         /// </summary>
         private static void OnCreateBidirectionalPath(object sender, RoutedEventArgs e)
         {
-            AppContainer.layout.OpenNewMessagePathPane(MessagePathType.BIDIRECTIONAL);
+            AppContainer.layout.OpenNewMessagePathPane(MessagePathType.BiDirectional);
         }
     }
 }

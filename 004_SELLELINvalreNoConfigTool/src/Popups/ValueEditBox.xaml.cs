@@ -246,7 +246,7 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
 						}
 						break;
 
-					case BaseType.BOOLEAN:
+					case BaseType.BOOL:
 						if( StringUtility.checkBool( m_editItem ) )
 						{
 							if( StringUtility.checkNumbers( Item ) )
@@ -263,7 +263,7 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
 						break;
 					// Only 1-character letters
 					case BaseType.CHAR:
-					case BaseType.UCHAR:
+					case BaseType.UINT8:
 						if( m_editItem.Length >= 1 )
 						{
 							// char.Parse throws for more than one character, so exactly one

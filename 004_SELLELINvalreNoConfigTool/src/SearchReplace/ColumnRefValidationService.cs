@@ -40,7 +40,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             }
 
             var colType = column.Data.Type;
-            if (usage == ReferenceUsage.InsertSingleRow)
+            if (usage == ReferenceUsage.WHEREClause)
             {
                 // The type is cloned first so the shared column type is not changed. For example,
                 // an int column becomes an int array with dimensions {1}.

@@ -51,12 +51,12 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
             if (itemIsInput)
             {
-                Usage = ReferenceUsage.InputMappedItem;
+                Usage = ReferenceUsage.LinkedFrom;
                 ItemIsInput = true;
             }
             else
             {
-                Usage = ReferenceUsage.OutputMappedItem;
+                Usage = ReferenceUsage.LinkedTo;
                 ItemIsInput = false;
             }
 
@@ -125,7 +125,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                     // items depends on Usage, so Usage must be set before this setter runs.
                     if (IEnumerableUtility.AnyExist(value))
                     {
-                        UsageReason = Usage == ReferenceUsage.InputMappedItem ? "Linked input map item" : "Linked output map item";
+                        UsageReason = Usage == ReferenceUsage.LinkedFrom ? "Linked input map item" : "Linked output map item";
                     }
                     else
                     {

@@ -52,7 +52,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             foreach (var usage in from p in m_visitor.TagUses
                                   from entry in p.Value
                                   let pUsage = new { path = p.Key, usage = entry }
-                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.Map && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_SOURCE_MAP && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_DEST_MAP)
+                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.Map && pUsage.usage.UsageType != ReferenceUsage.WHEREClause && pUsage.usage.UsageType != ReferenceUsage.WHEREClause)
             {
                 if (usage.Key)
                 {
@@ -68,7 +68,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                         List<ConnectedItem> connectedItems = new List<ConnectedItem>();
                         // WHERE_CLAUSE groups count as output. The placeholder items below take
                         // the opposite direction.
-                        bool isOutput = item.Key.type == ReferenceUsage.WHERE_CLAUSE;
+                        bool isOutput = item.Key.type == ReferenceUsage.WHEREClause;
                         // Each use in the group adds one connected item, built from the element on
                         // the other side of the connection (RelatedObject).
                         foreach (var reference in item)
@@ -93,7 +93,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                                     Name = u.RelatedObject.ToString(),
                                     IsValid = false,
                                     ReasonInvalid = "MapElement missing",
-                                    ValueType = ItemValueType.UNKNOWN,
+                                    ValueType = ItemValueType.Item,
                                     Output = !isOutput
                                 };
                             }
@@ -125,7 +125,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
                         switch (usage2.UsageType)
                         {
-                            case ReferenceUsage.IO_PROCESS_LINK:
+                            case ReferenceUsage.MessagePathLink:
                                 {
                                     TagInst ti = usage2.UsedObject as TagInst;
                                     MessagePath mp = usage2.RelatedObject as MessagePath;
@@ -147,7 +147,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                                     }
                                 }
                                 break;
-                            case ReferenceUsage.WHERE_REPLACE_COLUMN:
+                            case ReferenceUsage.WHEREClause:
                                 {
                                     MapElement me = usage2.UsedObject as MapElement;
                                     
@@ -199,7 +199,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             foreach (var usage in from p in m_visitor.DBColUses
                                   from entry in p.Value
                                   let pUsage = new { path = p.Key, usage = entry }
-                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.Map && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_SOURCE_MAP && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_DEST_MAP)
+                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.Map && pUsage.usage.UsageType != ReferenceUsage.WHEREClause && pUsage.usage.UsageType != ReferenceUsage.WHEREClause)
             {
                 if (usage.Key)
                 {
@@ -219,7 +219,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                     foreach (var item in grouped)
                     {
                         List<ConnectedItem> connectedItems = new List<ConnectedItem>();
-                        bool isOutput = item.Key.type == ReferenceUsage.WHERE_CLAUSE;
+                        bool isOutput = item.Key.type == ReferenceUsage.WHEREClause;
                         foreach (var reference in item)
                         {
                             var u = reference.usage;
@@ -239,7 +239,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                                     Name = u.RelatedObject.ToString(),
                                     IsValid = false,
                                     ReasonInvalid = "MapElement missing",
-                                    ValueType = ItemValueType.UNKNOWN,
+                                    ValueType = ItemValueType.Item,
                                     Output = !isOutput
                                 };
                             }
@@ -266,7 +266,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                     var usage2 = reference.usage;
                     switch (usage2.UsageType)
                     {
-                        case ReferenceUsage.WHERE_REPLACE_COLUMN:
+                        case ReferenceUsage.WHEREClause:
                             {
                                 UISchema referencedSchema = usage2.UsedObject as UISchema;
                                 MessagePath mp = usage2.UsedIn as MessagePath;
@@ -287,7 +287,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                                 result.Add(col);
                             }
                             break;
-                        case ReferenceUsage.ORDER_BY_COLUMN:
+                        case ReferenceUsage.ORDERBYClause:
                             {
                                 UISchema referencedSchema = usage2.UsedObject as UISchema;
                                 MessagePath mp = usage2.UsedIn as MessagePath;
@@ -301,8 +301,8 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                                 result.Add(col);
                             }
                             break;
-                        case ReferenceUsage.WHERE_CLAUSE_SOURCE_MAP:
-                        case ReferenceUsage.WHERE_CLAUSE_DEST_MAP:
+                        case ReferenceUsage.WHEREClause:
+                        case ReferenceUsage.WHEREClause:
                             {
                                 MapElement me = usage2.UsedObject as MapElement;
 
@@ -325,7 +325,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             foreach (var usage in from p in m_visitor.AsciiSchemaEntryUses.Concat(m_visitor.BinarySchemaEntryUses).Concat(m_visitor.XMLSchemaElementUses)
                                   from entry in p.Value
                                   let pUsage = new { path = p.Key, usage = entry }
-                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.Map && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_SOURCE_MAP && pUsage.usage.UsageType != ReferenceUsage.WHERE_CLAUSE_DEST_MAP)
+                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.Map && pUsage.usage.UsageType != ReferenceUsage.WHEREClause && pUsage.usage.UsageType != ReferenceUsage.WHEREClause)
             {
                 // Map uses here follow the same grouping as for tags and columns.
                 if (usage.Key)
@@ -344,7 +344,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                     foreach (var item in grouped)
                     {
                         List<ConnectedItem> connectedItems = new List<ConnectedItem>();
-                        bool isOutput = item.Key.type == ReferenceUsage.WHERE_CLAUSE;
+                        bool isOutput = item.Key.type == ReferenceUsage.WHEREClause;
                         foreach (var reference in item)
                         {
                             var u = reference.usage;
@@ -364,7 +364,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                                     Name = u.RelatedObject.ToString(),
                                     IsValid = false,
                                     ReasonInvalid = "MapElement missing",
-                                    ValueType = ItemValueType.UNKNOWN,
+                                    ValueType = ItemValueType.Item,
                                     Output = !isOutput
                                 };
                             }
@@ -390,8 +390,8 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
                     switch (usage2.UsageType)
                     {
-                        case ReferenceUsage.WHERE_CLAUSE_SOURCE_MAP:
-                        case ReferenceUsage.WHERE_CLAUSE_DEST_MAP:
+                        case ReferenceUsage.WHEREClause:
+                        case ReferenceUsage.WHEREClause:
                             {
                                 MapElement me = usage2.UsedObject as MapElement;
 
@@ -412,7 +412,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             foreach (var usage in from p in m_visitor.ParameterUses
                                   from entry in p.Value
                                   let pUsage = new { path = p.Key, usage = entry }
-                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.Map && pUsage.usage.UsageType != ReferenceUsage.RESPONSE_PARAM)
+                                  group pUsage by pUsage.usage.UsedInType == ReferenceType.Map && pUsage.usage.UsageType != ReferenceUsage.EndpointResponseTag)
             {
                 if (usage.Key)
                 {
@@ -441,7 +441,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                             // group can mix usage types. Placeholder items here take the same
                             // direction as resolved ones, which is not the case for the other
                             // kinds.
-                            bool isOutput = reference.usage.UsageType == ReferenceUsage.WHERE_CLAUSE;
+                            bool isOutput = reference.usage.UsageType == ReferenceUsage.WHEREClause;
 
                             ConnectedItem connection;
                             if (element != null)
@@ -455,7 +455,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                                     Name = u.RelatedObject.ToString(),
                                     IsValid = false,
                                     ReasonInvalid = "MapElement missing",
-                                    ValueType = ItemValueType.UNKNOWN,
+                                    ValueType = ItemValueType.Item,
                                     Output = isOutput
                                 };
                             }
@@ -480,7 +480,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                 {
                     var usage2 = reference.usage;
                     // Only RESPONSE_PARAM uses outside map groups produce parameter entries.
-                    if (usage2.UsageType == ReferenceUsage.RESPONSE_PARAM)
+                    if (usage2.UsageType == ReferenceUsage.EndpointResponseTag)
                     {
                         MapElement me = usage2.UsedObject as MapElement;
 

@@ -507,11 +507,11 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             {
                 switch(Usage)
                 {
-                case ReferenceUsage.Declare:
-                case ReferenceUsage.Define:
-                case ReferenceUsage.Colorize:
-                case ReferenceUsage.Locus:
-                case ReferenceUsage.Map:
+                case ReferenceUsage.MapSourceSchema:
+                case ReferenceUsage.MapDestSchema:
+                case ReferenceUsage.MapFunctionSchema:
+                case ReferenceUsage.MessagePathMap:
+                case ReferenceUsage.MessagePathReturnMap:
                     return true;
 
                 default:

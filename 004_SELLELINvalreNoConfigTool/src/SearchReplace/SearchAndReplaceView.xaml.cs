@@ -70,7 +70,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
         {
             Help.ShowContextHelp((Window)AppContainer.configWindow, 97);
             string message = "Help Page: Search and Replace, accessed from Search and Replace View";
-            LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.LogHelp, message);
+            LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.AUDIT, message);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, this.Dispatcher, null);
         }
 

@@ -49,7 +49,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                         {
                             // Only tags that are not writable and are not BOOLEAN are removed; a
                             // writable or BOOLEAN tag instance is kept.
-                            if (!ti.Writeable && ti.Type.BaseType != SELLELIN.valreNo.EditModel.Config.BaseType.BOOLEAN)
+                            if (!ti.Writeable && ti.Type.BaseType != SELLELIN.valreNo.EditModel.Config.BaseType.BOOL)
                             {
                                 DeleteTagInstCommand cmdDelTag = new DeleteTagInstCommand(Config, edit.OldParentPath, ti);
 
@@ -277,8 +277,8 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
                         switch (edit.Usage)
                         {
-                            case ReferenceUsage.REFERENCEFROM_SRC_SCHEMA:
-                            case ReferenceUsage.REFERENCEFROM_DEST_SCHEMA:
+                            case ReferenceUsage.MapSourceSchema:
+                            case ReferenceUsage.MapDestSchema:
                                 UpdateMapInMessagePath(edit, modifiedMessagePaths);
                                 break;
                         }
@@ -310,8 +310,8 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
                         switch (edit.Usage)
                         {
-                            case ReferenceUsage.REFERENCEFROM_SRC_SCHEMA:
-                            case ReferenceUsage.REFERENCEFROM_DEST_SCHEMA:
+                            case ReferenceUsage.MapSourceSchema:
+                            case ReferenceUsage.MapDestSchema:
                                 break;
                             default:
                                 UpdateColumnsInMessagePath(edit, modifiedMessagePaths);
@@ -383,19 +383,19 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             }
             switch (edit.Usage)
             {
-                case ReferenceUsage.REFERENCEFROM_TRIGGER:
+                case ReferenceUsage.TriggerConditionRef:
                     modifiedTrigger.RenameRefTagPath(ref_path);
                     break;
-                case ReferenceUsage.REFERENCEFROM_TRIGGER_VARIABLES:
+                case ReferenceUsage.TriggerConditionVar:
                     modifiedTrigger.RenameVarTagPath(ref_path);
                     break;
-                case ReferenceUsage.REFERENCEFROM_TRIGGER_ADVSTATUS:
+                case ReferenceUsage.TriggerAdvStatusTag:
                     modifiedTrigger.RenameAdvStatusTag(ref_path);
                     break;
-                case ReferenceUsage.REFERENCEFROM_TRIGGER_RESET:
+                case ReferenceUsage.TriggerResetStatsTag:
                     modifiedTrigger.RenameResetStatsTag(ref_path);
                     break;
-                case ReferenceUsage.REFERENCEFROM_TRIGGER_HANDSHAKE:
+                case ReferenceUsage.HandshakeStatusTag:
                     // The remote endpoint path is "\\<project>\\<related object>"; when
                     // RelatedObject is null the second part is empty.
                     string remote_ep_path = $"\\{modifiedTrigger.Adapter.Project.Name}\\{edit.RelatedObject?.ToString()}";
@@ -417,19 +417,19 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             }
             switch (edit.Usage)
             {
-                case ReferenceUsage.REFERENCEFROM_ENDPOINT_STATUS:
+                case ReferenceUsage.EndpointStatusTag:
                     modifiedEP.RenameStatusTag(ref_path);
                     break;
-                case ReferenceUsage.REFERENCEFROM_ENDPOINT_ADVSTATUS:
+                case ReferenceUsage.EndpointAdvStatusTag:
                     modifiedEP.RenameAdvStatusTag(ref_path);
                     break;
-                case ReferenceUsage.REFERENCEFROM_ENDPOINT_RESET:
+                case ReferenceUsage.EndpointResetStatsTag:
                     modifiedEP.RenameResetStatsTag(ref_path);
                     break;
-                case ReferenceUsage.REFERENCEFROM_ENDPOINT_REQUEST:
+                case ReferenceUsage.EndpointRequestTag:
                     modifiedEP.RenameRequestTag(ref_path);
                     break;
-                case ReferenceUsage.REFERENCEFROM_ENDPOINT_RESPONSE:
+                case ReferenceUsage.EndpointResponseTag:
                     modifiedEP.RenameResponseTag(ref_path);
                     break;
 
@@ -457,29 +457,29 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
             switch (edit.Usage)
             {
-                case ReferenceUsage.REFERENCEFROM_MAP_DEST_SCHEMA:
+                case ReferenceUsage.MapDestSchema:
                     modifiedMap.RenameDestSchemaMapEntry(oldName, newName, edit.NewType, index);
                     break;
-                case ReferenceUsage.REFERENCEFROM_MAP_SRC_SCHEMA:
+                case ReferenceUsage.MapSourceSchema:
                     modifiedMap.RenameSrcSchemaMapEntry(oldName, newName, edit.NewType, index);
                     break;
-                case ReferenceUsage.REFERENCEFROM_MAP_RETURN:
+                case ReferenceUsage.MessagePathReturnMap:
                     modifiedMap.RenameMapElement(oldName, newName, edit.NewType, index, true);
                     break;
-                case ReferenceUsage.REFERENCEFROM_MAP:
+                case ReferenceUsage.MessagePathMap:
                     modifiedMap.RenameMapElement(oldName, newName, edit.NewType, index, false);
                     break;
-                case ReferenceUsage.REFERENCEFROM_MAP_SRC_SCHEMAREF:
+                case ReferenceUsage.MapSourceSchema:
                     modifiedMap.SrcSchemaName = newName;
                     modifiedMap.SrcSchemaPath = $"{edit.NewParentPath}\\{newName}";
                     break;
 
-                case ReferenceUsage.REFERENCEFROM_MAP_DEST_SCHEMAREF:
+                case ReferenceUsage.MapDestSchema:
                     modifiedMap.DestSchemaName = newName;
                     modifiedMap.DestSchemaPath = $"{edit.NewParentPath}\\{newName}";
                     break;
 
-                case ReferenceUsage.REFERENCEFROM_MAP_COMPOUNDMAP_SCHEMAREF:
+                case ReferenceUsage.MapFunctionSchema:
                     if (modifiedMap is CompoundMap modCompMap)
                     {
                         // both Outgoing and Return maps refer to git schema dest schema
@@ -492,8 +492,8 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
                     break;
 
-                case ReferenceUsage.REFERENCEFROM_MAP_PARAM_INPUT:
-                case ReferenceUsage.REFERENCEFROM_MAP_PARAM_OUTPUT:
+                case ReferenceUsage.LinkedFrom:
+                case ReferenceUsage.LinkedTo:
                     modifiedMap.RenameParamElement(oldName, newName, edit.NewType, index);
                     break;
 
@@ -514,7 +514,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             }
             switch (edit.Usage)
             {
-                case ReferenceUsage.REFERENCEFROM_MESSAGEPATH_WHERE_COMP:
+                case ReferenceUsage.WHEREClause:
                     UpdateTagsInWhereClause(old_tag_path, ref_path, edit, modifiedMessagePath);
                     break;
             }
@@ -549,10 +549,10 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             }
             switch (edit.Usage)
             {
-                case ReferenceUsage.REFERENCEFROM_MESSAGEPATH_WHERE_COMP:
+                case ReferenceUsage.WHEREClause:
                     UpdateColumnsInWhereClause(edit, modifiedMessagePath);
                     break;
-                case ReferenceUsage.REFERENCEFROM_MESSAGEPATH_ORDERBY_COMP:
+                case ReferenceUsage.ORDERBYClause:
                     UpdateColumnsInOrderByClause(edit, modifiedMessagePath);
                     break;
             }
@@ -573,8 +573,8 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
             switch (refFromMP.Type)
             {
-                case MessagePathType.CALL:
-                    if (edit.Usage == ReferenceUsage.REFERENCEFROM_SRC_SCHEMA)
+                case MessagePathType.FunctionCall:
+                    if (edit.Usage == ReferenceUsage.MapSourceSchema)
                     {
                         modifiedMessagePath.Map = map;
                         modifiedMessagePath.MapPath = map_path;

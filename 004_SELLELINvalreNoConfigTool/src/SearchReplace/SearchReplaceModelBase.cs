@@ -278,9 +278,9 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
             // completion of the replacement.
             CompositeEditCommand cmd = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
 
-            cmd.AddCommand(new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.Info, $"started search and replace of {(replacingAll ? "all" : "some")} occurrances in {ObjectName} of \"{SearchText}\" with \"{ReplaceText}\""));
+            cmd.AddCommand(new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, $"started search and replace of {(replacingAll ? "all" : "some")} occurrances in {ObjectName} of \"{SearchText}\" with \"{ReplaceText}\""));
             cmd.AddCommand(setCmd);
-            cmd.AddCommand(new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.Info, $"completed search and replace of {(replacingAll ? "all" : "some")} occurrances in {ObjectName} of \"{SearchText}\" with \"{ReplaceText}\""));
+            cmd.AddCommand(new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, $"completed search and replace of {(replacingAll ? "all" : "some")} occurrances in {ObjectName} of \"{SearchText}\" with \"{ReplaceText}\""));
 
             // The stop entries and the reference count travel as the context object and are read
             // back in OnCommandComplete.

@@ -89,12 +89,12 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
     /// </summary>
     public class TagHandshakingReferenceVM : TagReferenceViewModel {
         public TagHandshakingReferenceVM(UIConfig config, string path, string referencePath, ConfigObject refObj, string mpPath)
-            : base(config, path, referencePath, refObj, ReferenceType.TagRef, "Handshake status tag", ReferenceUsage.AdvancedTagHandshaking) {
+            : base(config, path, referencePath, refObj, ReferenceType.TagRef, "Handshake status tag", ReferenceUsage.HandshakeStatusTag) {
             this.PathName = mpPath;
         }
 
         public TagHandshakingReferenceVM(UIConfig config, TagInst tag, string referencePath, ConfigObject refObj, string mpPath)
-            : base(config, tag, referencePath, refObj, ReferenceType.TagRef, "Handshake status tag", ReferenceUsage.AdvancedTagHandshaking) {
+            : base(config, tag, referencePath, refObj, ReferenceType.TagRef, "Handshake status tag", ReferenceUsage.HandshakeStatusTag) {
             this.PathName = mpPath;
         }
 
@@ -259,11 +259,11 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
         /// </summary>
         public static bool ValidateTag(object referencedObj, ReferenceUsage usage, TagInst tag, out string reason) {
             switch (usage) {
-                case ReferenceUsage.MapEvent:
-                case ReferenceUsage.MapValue:
-                case ReferenceUsage.TriggerEvent:
-                case ReferenceUsage.TriggerStoppedType:
-                case ReferenceUsage.AdvancedTagHandshaking:
+                case ReferenceUsage.ProjectStatusTag:
+                case ReferenceUsage.EndpointStatusTag:
+                case ReferenceUsage.TriggerConditionVar:
+                case ReferenceUsage.EndpointRequestTag:
+                case ReferenceUsage.HandshakeStatusTag:
                     if (tag.Type.BaseType != SELLELIN.valreNo.EditModel.Config.BaseType.INT32 && tag.Type.BaseType != SELLELIN.valreNo.EditModel.Config.BaseType.INT16) {
                         reason = "Tag requires type INT32 or INT16";
                         return false;
@@ -278,7 +278,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
                     }
                     reason = null;
                     return true;
-                case ReferenceUsage.AdvancedTagStatus:
+                case ReferenceUsage.EndpointAdvStatusTag:
                     string msg = "";
                     if (!Endpoint.ValidateAdvStatusTag(tag, out msg)) {
                         reason = msg;
@@ -286,7 +286,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
                     }
                     reason = null;
                     return true;
-                case ReferenceUsage.ResetStatsHandshaking:
+                case ReferenceUsage.EndpointResetStatsTag:
                     string msgText = "";
                     if (!Endpoint.ValidateResetStatsTag(tag, out msgText)) {
                         reason = msgText;
@@ -294,7 +294,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
                     }
                     reason = null;
                     return true;
-                case ReferenceUsage.TriggerStatusTag:
+                case ReferenceUsage.TriggerConditionRef:
                 case ReferenceUsage.TriggerResetStatsTag:
                     // referencedObj is cast to PLCTrigger for these two usages.
                     PLCTrigger trigger = referencedObj as PLCTrigger;
@@ -310,7 +310,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
                     // The trigger accepted the tag; the break falls through to the shared success
                     // return.
                     break;
-                case ReferenceUsage.TriggerAdvStatusHandshaking:
+                case ReferenceUsage.TriggerAdvStatusTag:
                     string msgStatus = "";
                     if (!Trigger.ValidateAdvStatusTag(tag, out msgStatus)) {
                         reason = msgStatus;
@@ -318,7 +318,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
                     }
                     reason = null;
                     return true;
-                case ReferenceUsage.TriggerResetStatsHandshaking:
+                case ReferenceUsage.EndpointResponseTag:
                     string msgReset = "";
                     if (!Trigger.ValidateResetStatsTag(tag, out msgReset)) {
                         reason = msgReset;

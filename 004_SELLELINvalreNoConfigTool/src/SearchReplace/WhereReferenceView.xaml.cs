@@ -208,7 +208,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             ReferenceFromPath = mp;
             ReferenceFromType = ReferenceType.Map;
             UsageReason = "WHERE clause";
-            Usage = ReferenceUsage.WhereClause;
+            Usage = ReferenceUsage.WHEREClause;
             Operation = operation;
             OtherName = column;
             // RelatedObject is the other operand of the condition, the column here, so the
@@ -231,7 +231,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             ReferenceFromPath = mp;
             ReferenceFromType = ReferenceType.Map;
             UsageReason = "WHERE clause";
-            Usage = ReferenceUsage.WhereClause;
+            Usage = ReferenceUsage.WHEREClause;
             Operation = operation;
             OtherName = otherName;
             m_relatedObject = otherName;

@@ -133,16 +133,16 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
             // shown.
             switch (path.Type)
             {
-                case MessagePathType.DB_INSERT:
-                case MessagePathType.DB_UPDATE:
+                case MessagePathType.SQLInsert:
+                case MessagePathType.SQLUpdate:
                     this.ImageSource = "/Images/OutArrow.png";
                     break;
-                case MessagePathType.DB_SELECT:
-                case MessagePathType.GET_DATA:
+                case MessagePathType.SQLSelect:
+                case MessagePathType.GetData:
                     this.ImageSource = "/Images/InArrow.png";
                     break;
-                case MessagePathType.BI_DIRECTION:
-                case MessagePathType.PROCEDURE:
+                case MessagePathType.BiDirectional:
+                case MessagePathType.FunctionCall:
                     this.ImageSource = "/Images/InOutArrow.png";
                     break;
                 // A UI path whose destination is a PLC endpoint counts as inbound; any other
@@ -224,8 +224,8 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                     // which causes a NullReferenceException that the outer catch swallows.
                     switch (path.Type)
                     {
-                        case MessagePathType.DB_INSERT:
-                        case MessagePathType.DB_UPDATE:
+                        case MessagePathType.SQLInsert:
+                        case MessagePathType.SQLUpdate:
                         case MessagePathType.UI:
                             map = (Map)path.Map.Clone();
                             uniqueName = StringUtility.GetUniqueName(map.Name, new StringUtility.CheckForNameUsed(AppContainer.Project.CheckForMapNameUsed));
@@ -254,8 +254,8 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
 
                             editCommand.AddCommand(new CreateMapCommand(AppContainer.Config.ConfigVersion, AppContainer.Project.Name, map));
                             break;
-                        case MessagePathType.DB_SELECT:
-                        case MessagePathType.GET_DATA:
+                        case MessagePathType.SQLSelect:
+                        case MessagePathType.GetData:
                             returnMap = (Map)path.ReturnMap.Clone();
                             uniqueName = StringUtility.GetUniqueName(returnMap.Name, new StringUtility.CheckForNameUsed(AppContainer.Project.CheckForMapNameUsed));
                             returnMap.Name = uniqueName;
@@ -278,7 +278,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
 
                             editCommand.AddCommand(new CreateMapCommand(AppContainer.Config.ConfigVersion, AppContainer.Project.Name, returnMap));
                             break;
-                        case MessagePathType.BI_DIRECTION:
+                        case MessagePathType.BiDirectional:
                             map = (Map)path.Map.Clone();
                             uniqueName = StringUtility.GetUniqueName(map.Name, new StringUtility.CheckForNameUsed(AppContainer.Project.CheckForMapNameUsed));
                             map.Name = uniqueName;
@@ -325,7 +325,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                         // named after the path, and the map paths are built as
                         // \<project>\<pathName>\<mapName>. For example, project P, path T2 and map
                         // M give \P\T2\M.
-                        case MessagePathType.PROCEDURE:
+                        case MessagePathType.FunctionCall:
                             newPath = (MessagePath)path.Clone();
                             uniqueName = StringUtility.GetUniqueName(newPath.Name, new StringUtility.CheckForNameUsed(AppContainer.Project.CheckForMessagePathNameUsed));
 
@@ -533,8 +533,8 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                         // handler.
                         switch (path.Type)
                         {
-                            case MessagePathType.DB_INSERT:
-                            case MessagePathType.DB_UPDATE:
+                            case MessagePathType.SQLInsert:
+                            case MessagePathType.SQLUpdate:
                             case MessagePathType.UI:
                                 if (path.Map != null)
                                 {
@@ -552,8 +552,8 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                                     }
                                 }
                                 break;
-                            case MessagePathType.DB_SELECT:
-                            case MessagePathType.GET_DATA:
+                            case MessagePathType.SQLSelect:
+                            case MessagePathType.GetData:
                                 if (path.ReturnMap != null)
                                 {
                                     returnMap = (Map)path.ReturnMap.Clone();
@@ -567,7 +567,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                                     }
                                 }
                                 break;
-                            case MessagePathType.BI_DIRECTION:
+                            case MessagePathType.BiDirectional:
                                 if (path.Map != null && path.ReturnMap != null)
                                 {
                                     map = (Map)path.Map.Clone();
@@ -584,7 +584,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                                     }
                                 }
                                 break;
-                            case MessagePathType.PROCEDURE:
+                            case MessagePathType.FunctionCall:
                                 if (path.Map != null && path.ReturnMap != null)
                                 {
                                     tempCommandPtr = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
@@ -687,19 +687,19 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
         {
             switch (m_Transaction.Type)
             {
-                case MessagePathType.DB_INSERT:
+                case MessagePathType.SQLInsert:
                     return "DB Insert";
-                case MessagePathType.DB_UPDATE:
+                case MessagePathType.SQLUpdate:
                     return "DB Update";
-                case MessagePathType.DB_SELECT:
+                case MessagePathType.SQLSelect:
                     return "DB Select";
                 case MessagePathType.UI:
                     return m_Transaction.DestEndpoint is PLCEndpoint ? "Inbound" : "Outbound";
-                case MessagePathType.BI_DIRECTION:
+                case MessagePathType.BiDirectional:
                     return "Bi-Direction";
-                case MessagePathType.PROCEDURE:
+                case MessagePathType.FunctionCall:
                     return "Procedure";
-                case MessagePathType.GET_DATA:
+                case MessagePathType.GetData:
                     return "Get Data";
                 default:
                     return "";

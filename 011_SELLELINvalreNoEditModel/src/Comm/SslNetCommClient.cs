@@ -187,7 +187,7 @@ namespace SELLELIN.valreNo.EditModel.Comm
 		/// Returns at once; the result is delivered later through the callback on the given
 		/// dispatcher, and a lost connection delivers Failure.
 		/// </summary>
-		public void SendCommandAsync(Command cmd, object contextObj, CommCallback callback, Dispatcher dispatcher)
+		public void SendCommandAsync(Command cmd, object contextObj, CommCallback callback, Dispatcher dispatcher = null)
 		{
 			CommandInfo cmdInfo;
 

@@ -66,13 +66,13 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
         private void Init()
         {
             m_description = new ApplianceDescription();
-            Mode = ConfigBase.Mode.STOP;
+            Mode = ConfigBase.Mode.Halted;
             Status = new ApplianceStatus();
             Events = new ObsEventCollection();
             Events.CollectionChanged += Events_CollectionChanged;
             Security = new ApplianceSecurity();
 
-            State = ApplianceState.DISCONNECTED;
+            State = ApplianceState.Disconnected;
 
             ReconnectTimer = new ReconnectTimer();
 
@@ -431,19 +431,19 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
         private static PropertyChangedEventArgs _disconnectedArgs = ObservableHelper.CreateArgs<Appliance>(x => (object)x.IsDisconnected);
         public bool IsDisconnected
         {
-            get { return m_appState == ApplianceState.DISCONNECTED; }
+            get { return m_appState == ApplianceState.Disconnected; }
         }
 
         private static PropertyChangedEventArgs _connectedArgs = ObservableHelper.CreateArgs<Appliance>(x => (object)x.IsConnected);
         public bool IsConnected
         {
-            get { return m_appState == ApplianceState.CONNECTED || m_appState == ApplianceState.LOADED; }
+            get { return m_appState == ApplianceState.Connected || m_appState == ApplianceState.Loaded; }
         }
 
         private static PropertyChangedEventArgs _loadedArgs = ObservableHelper.CreateArgs<Appliance>(x => (object)x.IsLoaded);
         public bool IsLoaded
         {
-            get { return m_appState == ApplianceState.LOADED;  }
+            get { return m_appState == ApplianceState.Loaded;  }
         }
 
         public Task<StatusResult> Heartbeat()
@@ -455,7 +455,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 
             switch (this.State)
             {
-                case ApplianceState.DISCONNECTED:
+                case ApplianceState.Disconnected:
                     {
                         var task = Connect.Start();
                         return task.ContinueWith(t =>
@@ -464,7 +464,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                                 : new StatusResult(StatusResult.Type.SUCCESSFUL, "Connected to appliance");
                         });
                     }
-                case ApplianceState.CONNECTED:
+                case ApplianceState.Connected:
                     {
                         var cmd = new GetModeCommand();
 
@@ -473,7 +473,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                             this.Mode = response.Mode;
                         });
                     }
-                case ApplianceState.LOADED:
+                case ApplianceState.Loaded:
                     if (this.Comm.IsHTTPClient())
                     {
                         var cmd1 = new CompositeCommand();
@@ -559,7 +559,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                         {
                             // Catch-all for all other exceptions likely caused
                             // from GetModuleStatusCommand
-                            ServicesContainer.Log.Post(LogLevel.Trace, ex);
+                            ServicesContainer.Log.Post(LogLevel.DEBUG, ex);
                         }
                         return true;
                     });
@@ -576,14 +576,14 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             // already connected
             if (this.IsConnected)
             {
-                this.Connect.Data = new ConnectResult(ConnectResult.Result.ALREADY_CONNECTED);
+                this.Connect.Data = new ConnectResult(ConnectResult.Result.AlreadyConnected);
                 return new StatusResult(StatusResult.Type.SUCCESSFUL, "Appliance is already connected");
             }
 
             // cancelled 
             if (cancellation.IsCancellationRequested)
             {
-                this.Connect.Data = new ConnectResult(ConnectResult.Result.CANCELLED);
+                this.Connect.Data = new ConnectResult(ConnectResult.Result.Cancelled);
                 return new StatusResult(StatusResult.Type.CANCELLED, "Connect was cancelled");
             }
 
@@ -607,7 +607,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             if (!this.m_client.Connect())
             {
                 string message = "Failed to open TCP socket; either target is not available or target is not an appliance";
-                this.Connect.Data = new ConnectResult(ConnectResult.Result.FAILED_TO_CONNECT) { Message = message };
+                this.Connect.Data = new ConnectResult(ConnectResult.Result.OpenSocketFailed) { Message = message };
                 return new StatusResult(StatusResult.Type.FAILED, message);
             }
 
@@ -615,7 +615,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 
             if (cancellation.IsCancellationRequested)
             {
-                this.Connect.Data = new ConnectResult(ConnectResult.Result.CANCELLED);
+                this.Connect.Data = new ConnectResult(ConnectResult.Result.Cancelled);
                 return new StatusResult(StatusResult.Type.CANCELLED, "Connect was cancelled");
             }
 
@@ -636,7 +636,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 else
                 {
                     string failure = "Failed to get appliance state. " + cmdResponse.FailureReason;
-                    this.Connect.Data = new ConnectResult(ConnectResult.Result.FAILED_TO_GET_STATE) { Message = failure };
+                    this.Connect.Data = new ConnectResult(ConnectResult.Result.GetApplianceInfoFailed) { Message = failure };
                     return new StatusResult(StatusResult.Type.FAILED, failure);
                 }
 
@@ -655,7 +655,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     if (multiResponse == null || multiResponse.WasSuccessful() == false)
                     {
                         string failure = "Failed to connect to the appliance. " + cmdResponse.FailureReason;
-                        this.Connect.Data = new ConnectResult(ConnectResult.Result.FAILED_TO_GET_STATE) { Message = failure };
+                        this.Connect.Data = new ConnectResult(ConnectResult.Result.GetApplianceInfoFailed) { Message = failure };
                         return new SELLELIN.Tools.DataStructures.StatusResult(SELLELIN.Tools.DataStructures.StatusResult.Type.FAILED, failure);
                     }
 
@@ -674,7 +674,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     else
                     {
                         string failure = "Failed to get device information from the appliance. " + cmdResponse.FailureReason;
-                        this.Connect.Data = new ConnectResult(ConnectResult.Result.FAILED_TO_GET_STATE) { Message = failure };
+                        this.Connect.Data = new ConnectResult(ConnectResult.Result.GetApplianceInfoFailed) { Message = failure };
                         return new SELLELIN.Tools.DataStructures.StatusResult(SELLELIN.Tools.DataStructures.StatusResult.Type.FAILED, failure);
                     }
 
@@ -689,7 +689,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     else
                     {
                         string failure = "Failed to get appliance state. " + cmdResponse.FailureReason;
-                        this.Connect.Data = new ConnectResult(ConnectResult.Result.FAILED_TO_GET_STATE) { Message = failure };
+                        this.Connect.Data = new ConnectResult(ConnectResult.Result.GetApplianceInfoFailed) { Message = failure };
                         return new SELLELIN.Tools.DataStructures.StatusResult(SELLELIN.Tools.DataStructures.StatusResult.Type.FAILED, failure);
                     }
 
@@ -698,13 +698,13 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 
                     if (cancellation.IsCancellationRequested)
                     {
-                        this.Connect.Data = new ConnectResult(ConnectResult.Result.CANCELLED);
+                        this.Connect.Data = new ConnectResult(ConnectResult.Result.Cancelled);
                         return new StatusResult(StatusResult.Type.CANCELLED, "Connect was cancelled");
                     }
                 }
                 
                 // update the gui
-                this.State = ApplianceState.CONNECTED;
+                this.State = ApplianceState.Connected;
             }
             catch (AggregateException ae)
             {
@@ -714,7 +714,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 // if all were cancelled
                 if (ae.InnerExceptions.All(e => e is OperationCanceledException))
                 {
-                    this.Connect.Data = new ConnectResult(ConnectResult.Result.CANCELLED);
+                    this.Connect.Data = new ConnectResult(ConnectResult.Result.Cancelled);
                     return new StatusResult(StatusResult.Type.CANCELLED, "Connect was cancelled");
                 }
                 // else some where serious errors 
@@ -725,7 +725,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 }
             }
             ServicesContainer.Log.Debug("Appliance:DoConnect Exit");
-            this.Connect.Data = new ConnectResult(ConnectResult.Result.CONNECT_SUCCESS);
+            this.Connect.Data = new ConnectResult(ConnectResult.Result.Success);
             HeartbeatCounter = 0;
             return new SELLELIN.Tools.DataStructures.StatusResult(SELLELIN.Tools.DataStructures.StatusResult.Type.SUCCESSFUL,
                 "Connect was successful");
@@ -804,7 +804,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             {
                 this.Plugin = null;
                 this.Events.Clear();
-                this.State = ApplianceState.DISCONNECTED;
+                this.State = ApplianceState.Disconnected;
             });
 
             // unlock all for future
@@ -827,13 +827,13 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 // exist early if already loaded
                 if (this.IsLoaded)
                 {
-                    this.Load.Data = new LoadResult(LoadResult.Result.ALREADY_LOADED);
+                    this.Load.Data = new LoadResult(LoadResult.Result.AlreadyLoaded);
                     return new StatusResult(StatusResult.Type.SUCCESSFUL, "Appliance already loaded");
                 }
 
                 if (cancellation.IsCancellationRequested)
                 {
-                    this.Load.Data = new LoadResult(LoadResult.Result.CANCELLED) { Message = "Load was cancelled" };
+                    this.Load.Data = new LoadResult(LoadResult.Result.Cancelled) { Message = "Load was cancelled" };
                     return new StatusResult(StatusResult.Type.CANCELLED, "Load was cancelled");
                 }
 
@@ -877,13 +877,13 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 
                 if (cancellation.IsCancellationRequested)
                 {
-                    this.Load.Data = new LoadResult(LoadResult.Result.CANCELLED) { Message = "Load was cancelled" };
+                    this.Load.Data = new LoadResult(LoadResult.Result.Cancelled) { Message = "Load was cancelled" };
                     return new StatusResult(StatusResult.Type.CANCELLED, "Load was cancelled");
                 }
 
                 if (cancellation.IsCancellationRequested)
                 {
-                    this.Load.Data = new LoadResult(LoadResult.Result.CANCELLED) { Message = "Load was cancelled" };
+                    this.Load.Data = new LoadResult(LoadResult.Result.Cancelled) { Message = "Load was cancelled" };
                     return new StatusResult(StatusResult.Type.CANCELLED, "Load was cancelled");
                 }
 
@@ -897,7 +897,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 {
                     this.Connect.Operation.Unlock();
                     string failure = "User login failed";
-                    this.Load.Data = new LoadResult(LoadResult.Result.FAILED_TO_LOGIN) { Message = failure };
+                    this.Load.Data = new LoadResult(LoadResult.Result.LoginFailed) { Message = failure };
                     return new StatusResult(StatusResult.Type.FAILED, failure);
                 }
 
@@ -921,7 +921,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     // no need to go any furhter
                     //
                     string failure = "Load failed. " + UpdateManager.LastResult.Detail;
-                    this.Load.Data = new LoadResult(LoadResult.Result.FAILED) { Message = failure };
+                    this.Load.Data = new LoadResult(LoadResult.Result.LoadFailed) { Message = failure };
                     return new StatusResult(StatusResult.Type.FAILED, UpdateManager.LastResult.Detail);
                 }
                 ServicesContainer.Log.Debug("Appliance:DoLoad UpdateManager Success");
@@ -945,7 +945,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     // no need to go any furhter
                     //
                     string failure = this.UpdatePlugin.LastResult.Detail;
-                    this.Load.Data = new LoadResult(LoadResult.Result.FAILED) { Message = failure };
+                    this.Load.Data = new LoadResult(LoadResult.Result.LoadFailed) { Message = failure };
                     return new StatusResult(StatusResult.Type.FAILED, this.UpdatePlugin.LastResult.Detail);
                 }
 
@@ -965,7 +965,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 {
                     this.Connect.Operation.Unlock();
                     string failure = "User login failed";
-                    this.Load.Data = new LoadResult(LoadResult.Result.FAILED_TO_LOGIN) { Message = failure };
+                    this.Load.Data = new LoadResult(LoadResult.Result.LoginFailed) { Message = failure };
                     return new StatusResult(StatusResult.Type.FAILED, failure);
                 }
 
@@ -975,7 +975,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 if (cancellation.IsCancellationRequested)
                 {
                     this.Connect.Operation.Unlock();
-                    this.Load.Data = new LoadResult(LoadResult.Result.CANCELLED) { Message = "Load was cancelled" };
+                    this.Load.Data = new LoadResult(LoadResult.Result.Cancelled) { Message = "Load was cancelled" };
                     return new StatusResult(StatusResult.Type.CANCELLED, "Load was cancelled");
                 }
 
@@ -994,7 +994,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     // get UI elements
                     //
                     progress.Report(new ProgressDetailArgs("Loading plugin controls...", 85));
-                    LogMessage(LogLevel.Trace, string.Format("Load Plugin, plugin Version {0:D}.{1:D}.{2:D}",
+                    LogMessage(LogLevel.DEBUG, string.Format("Load Plugin, plugin Version {0:D}.{1:D}.{2:D}",
                         Plugin.Version.Major, Plugin.Version.Minor, Plugin.Version.Build), null);
 
                     Execute.OnUIThread(delegate
@@ -1005,7 +1005,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 
                     progress.Report(new ProgressDetailArgs("Loading plugin controls...", 100));
 
-                    this.State = ApplianceState.LOADED;
+                    this.State = ApplianceState.Loaded;
                 }
 
                 ServicesContainer.Log.Debug("Appliance:DoLoad LoadPlugin Success");
@@ -1021,13 +1021,13 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 ae = ae.Flatten();
                 if (ae.InnerExceptions.All(e => e is OperationCanceledException))
                 {
-                    this.Load.Data = new LoadResult(LoadResult.Result.CANCELLED) { Message = "Load was cancelled" };
+                    this.Load.Data = new LoadResult(LoadResult.Result.Cancelled) { Message = "Load was cancelled" };
                     return new StatusResult(StatusResult.Type.CANCELLED, "Load was cancelled");
                 }
                 else
                 {
                     string failure = "Load failed. " + TaskUtility.GenerateMessage(ae, " ");
-                    this.Load.Data = new LoadResult(LoadResult.Result.FAILED) { Message = failure };
+                    this.Load.Data = new LoadResult(LoadResult.Result.LoadFailed) { Message = failure };
                     return new StatusResult(StatusResult.Type.FAILED, failure);
                 }
             }
@@ -1041,7 +1041,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 CommandResponse loginResponse = m_client.SendCommandAndWait(loginCmd, cancellation);
 
                 LoginResponse respObj = loginResponse as LoginResponse;
-                if (respObj == null || respObj.Status != CommandResponse.CommandStatus.SUCCESS)
+                if (respObj == null || respObj.Status != CommandResponse.CommandStatus.Success)
                 {
                     return false;
                 }
@@ -1062,7 +1062,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             // query for more details, results below
             CompositeCommand cmds = new CompositeCommand();
 
-            cmds.AddCommand(new CBEnumCommand(CBEnumCommand.Type.GET_FILE,
+            cmds.AddCommand(new CBEnumCommand(CBEnumCommand.Type.CurrentConfig,
                 null, null, 10000));
 
             if (isAdmin)
@@ -1081,7 +1081,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             // customer cancelled request
             if (cancellation.IsCancellationRequested)
             {
-                this.Load.Data = new LoadResult(LoadResult.Result.CANCELLED) { Message = "Load was cancelled" };
+                this.Load.Data = new LoadResult(LoadResult.Result.Cancelled) { Message = "Load was cancelled" };
                 return new StatusResult(StatusResult.Type.CANCELLED, "Load was cancelled");
             }
 
@@ -1091,10 +1091,10 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 
                 // Retrieve Configuration file 
                 FileCreatedResponse fileResp = compResp.Responses[respCounter++] as FileCreatedResponse;
-                if (fileResp != null && fileResp.Status == CommandResponse.CommandStatus.FILE_CREATED)
+                if (fileResp != null && fileResp.Status == CommandResponse.CommandStatus.FileCreated)
                 {
                     
-                    var handler = new DownloadFileHandler(Comm, DownloadType.HARDWARE);
+                    var handler = new DownloadFileHandler(Comm, DownloadType.Other);
 
                     // reserve 75% of progress for document
                     var xmlDoc = handler.DownloadXmlFile(fileResp.FileDetails, cancellation,
@@ -1105,20 +1105,20 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     // customer cancelled request
                     if (cancellation.IsCancellationRequested)
                     {
-                        this.Load.Data = new LoadResult(LoadResult.Result.CANCELLED) { Message = "Load was cancelled" };
+                        this.Load.Data = new LoadResult(LoadResult.Result.Cancelled) { Message = "Load was cancelled" };
                         return new StatusResult(StatusResult.Type.CANCELLED, "Load was cancelled");
                     }
                     //
                     // convert xml doc into plug-in config
                     //
                     this.Config = this.Plugin.LoadConfig(xmlDoc.DocumentElement);
-                    LogMessage(LogLevel.Trace, string.Format("Config loaded, plugin Version {0:D}.{1:D}.{2:D}",
+                    LogMessage(LogLevel.DEBUG, string.Format("Config loaded, plugin Version {0:D}.{1:D}.{2:D}",
                         Plugin.Version.Major, Plugin.Version.Minor, Plugin.Version.Build), null);
                 }
                 else
                 {
                     this.Unload.Start();
-                    this.Load.Data = new LoadResult(LoadResult.Result.FAILED) { Message = "Failed while loading appliance configuration" };
+                    this.Load.Data = new LoadResult(LoadResult.Result.LoadFailed) { Message = "Failed while loading appliance configuration" };
 
                     return new StatusResult(StatusResult.Type.FAILED, "Failed while loading appliance configuration ");
                 }
@@ -1127,7 +1127,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 if (cancellation.IsCancellationRequested)
                 {
                     this.Unload.Start();
-                    this.Load.Data = new LoadResult(LoadResult.Result.CANCELLED) { Message = "Load was cancelled" };
+                    this.Load.Data = new LoadResult(LoadResult.Result.Cancelled) { Message = "Load was cancelled" };
                     return new StatusResult(StatusResult.Type.CANCELLED, "Load was cancelled");
                 }
 
@@ -1142,7 +1142,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     else
                     {
                         this.Unload.Start();
-                        this.Load.Data = new LoadResult(LoadResult.Result.FAILED) { Message = "Failed while loading security database from appliance" };
+                        this.Load.Data = new LoadResult(LoadResult.Result.LoadFailed) { Message = "Failed while loading security database from appliance" };
                         return new StatusResult(StatusResult.Type.FAILED, "Failed while loading security database from appliance");
                     }
                 }
@@ -1159,7 +1159,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     else
                     {
                         this.Unload.Start();
-                        this.Load.Data = new LoadResult(LoadResult.Result.FAILED) { Message = "Failed while loading status from appliance" };
+                        this.Load.Data = new LoadResult(LoadResult.Result.LoadFailed) { Message = "Failed while loading status from appliance" };
                         return new StatusResult(StatusResult.Type.FAILED, "Failed while loading status from appliance");
                     }
                 }
@@ -1174,14 +1174,14 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                         var result = this.HandleLicenseUpdate(licenseInfoResponse, licenseRecordResponse);
                         if (result.Successful == false)
                         { // if cancelled, we would have called unload at this point.
-                            this.Load.Data = new LoadResult(LoadResult.Result.FAILED) { Message = result.Detail };
+                            this.Load.Data = new LoadResult(LoadResult.Result.LoadFailed) { Message = result.Detail };
                             return result;
                         }
                     }
                     else
                     {
                         this.Unload.Start();
-                        this.Load.Data = new LoadResult(LoadResult.Result.FAILED) { Message = "Failed while loading licensing information from the appliance." };
+                        this.Load.Data = new LoadResult(LoadResult.Result.LoadFailed) { Message = "Failed while loading licensing information from the appliance." };
                         return new StatusResult(StatusResult.Type.FAILED, "Failed while loading licensing information from the appliance.");
                     }
                 }
@@ -1197,7 +1197,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     else
                     {
                         this.Unload.Start();
-                        this.Load.Data = new LoadResult(LoadResult.Result.FAILED) { Message = "Failed while loading system limits from appliance" };
+                        this.Load.Data = new LoadResult(LoadResult.Result.LoadFailed) { Message = "Failed while loading system limits from appliance" };
                         return new StatusResult(StatusResult.Type.FAILED, "Failed while loading system limits from appliance");
                     }
                 }
@@ -1205,11 +1205,11 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             else
             {
                 this.Unload.Start();
-                this.Load.Data = new LoadResult(LoadResult.Result.FAILED) { Message = "Load failed" };
+                this.Load.Data = new LoadResult(LoadResult.Result.LoadFailed) { Message = "Load failed" };
                 return new StatusResult(StatusResult.Type.FAILED, "Load failed." );
             }
 
-            this.Load.Data = new LoadResult(LoadResult.Result.LOAD_SUCCESS);
+            this.Load.Data = new LoadResult(LoadResult.Result.Success);
             return new StatusResult(StatusResult.Type.SUCCESSFUL, "Configuration loaded successfully");
         }
 
@@ -1228,14 +1228,14 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 // wait for cancel to take place
                 Load.Operation.Wait();
 
-                LogMessage(LogLevel.Debug, string.Format("Unload plugin, Version {0:D}.{1:D}.{2:D}",
+                LogMessage(LogLevel.DEBUG, string.Format("Unload plugin, Version {0:D}.{1:D}.{2:D}",
                 Plugin.Version.Major, Plugin.Version.Minor, Plugin.Version.Build), null);
                 
                 this.Plugin.Unload();
                 this.Security.Clear();
                 this.Config.DisposeIfNecessary();
                 this.Config = null;
-                this.State = ApplianceState.CONNECTED;
+                this.State = ApplianceState.Connected;
 
                 // unlock load as we want to allow future operations
                 Load.Operation.Unlock();
@@ -1461,7 +1461,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             CommandResponse resp = m_client.SendCommandAndWait(appMgrInfoCmd);
             var appMgrInfoResp = resp as GetApplianceManagerInfoResponse;
             if (appMgrInfoResp == null ||
-                (appMgrInfoResp != null && appMgrInfoResp.Status != CommandResponse.CommandStatus.APPLIANCE_MANAGER_INFO))
+                (appMgrInfoResp != null && appMgrInfoResp.Status != CommandResponse.CommandStatus.GotApplianceManagerInfo))
             {
                 return new StatusResult(StatusResult.Type.FAILED, "GetApplianceManagerInfoCommand failed.");
             }
@@ -1546,7 +1546,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
         private bool DownloadApplianceManagerUIComponents(string appMgrUITempDir, FileDetails appMgrFile, IEnumerable<FileDetails> dependencies,
             CancellationToken cancellation, IProgress<SequentialFileProgress> progress)
         {
-            DownloadFileHandler handler = new DownloadFileHandler(m_client, DownloadType.PLUGIN);
+            DownloadFileHandler handler = new DownloadFileHandler(m_client, DownloadType.PluginFile);
 
             /*
              * Used for FileProgressCompounding
@@ -1561,7 +1561,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             }
             catch (Exception ex)
             {
-                LogMessage(LogLevel.Warn, "Exception occurred while trying to create UI TEMP folder.", ex);
+                LogMessage(LogLevel.WARN, "Exception occurred while trying to create UI TEMP folder.", ex);
                 return false;
             }
 
@@ -1593,7 +1593,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             }
             catch (Exception ex)
             {
-                LogMessage(LogLevel.Warn, "Exception occurred while trying to download UI components.", ex);
+                LogMessage(LogLevel.WARN, "Exception occurred while trying to download UI components.", ex);
                 return false;
             }
 
@@ -1672,7 +1672,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             IPlugin1 locatedPlugin = parser.LocatePlugin(this.ApplianceType, deviceRunningVer);
             if (locatedPlugin != null)
             {
-                LogMessage(LogLevel.Trace, string.Format("Plugin Version is {0:D}.{1:D}.{2:D}",
+                LogMessage(LogLevel.DEBUG, string.Format("Plugin Version is {0:D}.{1:D}.{2:D}",
                             locatedPlugin.Version.Major, locatedPlugin.Version.Minor, locatedPlugin.Version.Build), null);
             }
             if (cancellation.IsCancellationRequested)
@@ -1706,7 +1706,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             if (m_client.Connect() == false)
             {
                 m_client = null;
-                this.State = ApplianceState.DISCONNECTED;
+                this.State = ApplianceState.Disconnected;
                 return new StatusResult(StatusResult.Type.FAILED, "Failed to reconnect to appliance using plugin!");
             }
 
@@ -1722,14 +1722,14 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 
         private Task<StatusResult> DoRun(CancellationToken cancel)
         {
-            return DoSetMode(cancel, ConfigBase.Mode.RUN);
+            return DoSetMode(cancel, ConfigBase.Mode.Running);
         }
 
         public OperationWithStatus Stop { get; private set; }
 
         private Task<StatusResult> DoStop(CancellationToken cancel)
         {
-            return DoSetMode(cancel, ConfigBase.Mode.STOP);
+            return DoSetMode(cancel, ConfigBase.Mode.Halted);
         }
 
         private Task<StatusResult> DoSetMode(CancellationToken cancel, ConfigBase.Mode mode)
@@ -1765,16 +1765,16 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     {
                         var resp = set2.Data as GetModeResponse;
                         this.Mode = resp.Mode;
-                        return new DataResult<CommandResponse>(StatusResult.Type.SUCCESSFUL, (mode == ConfigBase.Mode.RUN ? "Appliance state changed to running." : "Appliance state changed to stopped."));
+                        return new DataResult<CommandResponse>(StatusResult.Type.SUCCESSFUL, (mode == ConfigBase.Mode.Running ? "Appliance state changed to running." : "Appliance state changed to stopped."));
                     }
                     else
                     {
-                        return new DataResult<CommandResponse>(StatusResult.Type.FAILED, ( mode == ConfigBase.Mode.RUN ? "Failed to start appliance." : "Failed to stop appliance." ));
+                        return new DataResult<CommandResponse>(StatusResult.Type.FAILED, ( mode == ConfigBase.Mode.Running ? "Failed to start appliance." : "Failed to stop appliance." ));
                     }
 
                 }
 
-                return new DataResult<CommandResponse>(StatusResult.Type.FAILED, (mode == ConfigBase.Mode.RUN ? "Failed to start appliance." : "Failed to stop appliance."));
+                return new DataResult<CommandResponse>(StatusResult.Type.FAILED, (mode == ConfigBase.Mode.Running ? "Failed to start appliance." : "Failed to stop appliance."));
             }, cancel);
         }
 
@@ -1794,12 +1794,12 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                         var resp = task.Result.Data as GetModeResponse;
                         this.Mode = resp.Mode;
                         return new DataResult<CommandResponse>(StatusResult.Type.SUCCESSFUL,
-                            (mode == ConfigBase.Mode.RUN ? "Appliance state changed to running." : "Appliance state changed to stopped."));
+                            (mode == ConfigBase.Mode.Running ? "Appliance state changed to running." : "Appliance state changed to stopped."));
                     }
                     else
                     {
                         return new DataResult<CommandResponse>(StatusResult.Type.FAILED,
-                            (mode == ConfigBase.Mode.RUN ? "Failed to start appliance." : "Failed to stop appliance."));
+                            (mode == ConfigBase.Mode.Running ? "Failed to start appliance." : "Failed to stop appliance."));
                     }
 
                 }, cancel);
@@ -1807,7 +1807,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 
             return TaskUtility.GenerateTaskWithValue(
                 new StatusResult(StatusResult.Type.FAILED,
-                    (mode == ConfigBase.Mode.RUN ? "Failed to start appliance." : "Failed to stop appliance.")));
+                    (mode == ConfigBase.Mode.Running ? "Failed to start appliance." : "Failed to stop appliance.")));
         }
 
         public OperationWithStatus UpdateLicense { get; private set; }
@@ -1876,7 +1876,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             }
             catch (Exception ex)
             {
-                ServicesContainer.Log.Post(LogLevel.Error, ex);
+                ServicesContainer.Log.Post(LogLevel.ERROR, ex);
             }
         }
 
@@ -1949,7 +1949,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 this.Security.Clear();
                 this.Config.DisposeIfNecessary();
                 this.Config = null;
-                this.State = ApplianceState.CONNECTED;
+                this.State = ApplianceState.Connected;
             }
 
             if (this.IsConnected)
@@ -1958,7 +1958,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 m_client = null;
                 this.Plugin = null;
                 this.Events.Clear();
-                this.State = ApplianceState.DISCONNECTED;
+                this.State = ApplianceState.Disconnected;
             }
         }
  

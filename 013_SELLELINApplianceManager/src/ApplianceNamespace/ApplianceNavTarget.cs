@@ -341,7 +341,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace {
 
         // ------------------------------ CONSTRUCTORS ------------------------------
         public ApplianceNavTarget()
-            : base(null) { }
+            : base((INavigationTarget)null) { }
 
         // ================================ FIELDS ================================
         // ---------------------- Private Instance Fields -------------------------

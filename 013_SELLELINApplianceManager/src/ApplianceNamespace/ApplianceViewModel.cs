@@ -224,11 +224,11 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             // relogin.
             switch(result.Type)
             {
-                case LoadResult.Result.Connection:
+                case LoadResult.Result.ConnectFailed:
 
                     switch(result.Connection.Type)
                     {
-                        case ConnectResult.Result.ProtocolError:
+                        case ConnectResult.Result.GetApplianceInfoFailed:
                             ErrorMode = ErrorModes.Fatal;
                             break;
                         default:
@@ -237,15 +237,15 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     }
                     break;
 
-                case LoadResult.Result.InvalidCredentials:
+                case LoadResult.Result.LoginFailed:
                     ErrorMode = ErrorModes.Login;
                     break;
 
-                case LoadResult.Result.CredentialsExpired:
+                case LoadResult.Result.NoCredentials:
                     ErrorMode = ErrorModes.Relogin;
                     break;
 
-                case LoadResult.Result.Unknown:
+                case LoadResult.Result.LoadFailed:
                 default:
                     ErrorMode = ErrorModes.RetryLoad;
                     break;

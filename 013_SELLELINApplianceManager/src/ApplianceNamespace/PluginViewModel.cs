@@ -80,10 +80,8 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 		{
 			get
 			{
-				// Both Embedded and LocksUnused count as configuration shown inside this
-				// application.
-				return Model.ConfigMode == ConfigurationMode.Embedded
-					|| Model.ConfigMode == ConfigurationMode.LocksUnused;
+				// Integrated configuration is shown inside this application.
+				return Model.ConfigMode == ConfigurationMode.Integrated;
 			}
 		}
 
@@ -94,9 +92,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 		{
 			switch (Model.ConfigMode)
 			{
-			// AdminShare and other modes do nothing here.
-			case ConfigurationMode.AdminShare:
-				break;
+			// Other modes do nothing here.
 			case ConfigurationMode.RemoteDesktop:
 				{
 					System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo(

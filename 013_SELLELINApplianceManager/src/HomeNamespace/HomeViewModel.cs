@@ -33,7 +33,7 @@ namespace SELLELIN.ApplianceManager.HomeNamespace
         public HomeViewModel() {
             // Each appliance view model gets this instance as its parent as it is wrapped into the
             // collection.
-            WrapCollection(
+            WrapCollection<SimpleAppVM, IAppliance>(
                 model => model.Appliances, vm => vm.Parent = this);
 
             var onChangeValidation = new OnChangeValidationBehavior<HomeViewModel>(

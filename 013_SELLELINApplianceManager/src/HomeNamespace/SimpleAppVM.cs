@@ -174,7 +174,7 @@ namespace SELLELIN.ApplianceManager.HomeNamespace
 		{
 			// In MONITOR mode the toggle stops the appliance; in any other mode it starts it. This
 			// matches StartStopText.
-			if (Model.Mode == ConfigBase.Mode.MONITOR)
+			if (Model.Mode == ConfigBase.Mode.Running)
 			{
 				Model.Stop.Start();
 			}
@@ -232,7 +232,7 @@ namespace SELLELIN.ApplianceManager.HomeNamespace
 			get
 			{
 				// Any mode other than MONITOR counts as stopped.
-				if (Model.Mode != ConfigBase.Mode.MONITOR)
+				if (Model.Mode != ConfigBase.Mode.Running)
 				{
 					return "Start";
 				}

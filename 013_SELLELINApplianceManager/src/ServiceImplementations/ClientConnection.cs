@@ -366,7 +366,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
             // With no connected client, the caller gets an already completed task carrying
             // SEND_ERROR, and nothing is added to the pending list.
             if (m_client == null)
-                return TaskUtility.GenerateTaskWithValue<CommandResponse>(new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.SEND_ERROR));
+                return TaskUtility.GenerateTaskWithValue<CommandResponse>(new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.Failure));
 
             TaskCompletionSource<CommandResponse> tcs;
             lock (m_pendingRequests)
@@ -508,12 +508,12 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
         {
             try
             {
-                Log.Write(LogLevel.NET, "ClientConnection: SendImpl");
+                Log.Write(LogLevel.DEBUG, "ClientConnection: SendImpl");
                 // Prompt and stop errors come back as a completed DataResult here, not as a thrown
                 // exception. OperationCanceledException maps to Cancelled, and anything else maps
                 // to Failure.
                 cmd = HandleApplianceStopAndRestart(cmd, ref stopAppliance, requestStop, requestRestart, onReconnect);
-                Log.Write(LogLevel.NET, "HandleApplianceStopAndRestart Complete");
+                Log.Write(LogLevel.DEBUG, "HandleApplianceStopAndRestart Complete");
             }
             catch (OperationCanceledException e)
             {
@@ -524,7 +524,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                 return TaskUtility.GenerateTaskWithValue(new DataResult<CommandResponse>(StatusResult.Type.Failure, e.Message));
             }
 
-            Log.Write(LogLevel.NET, "ClientConnection: Sending command");
+            Log.Write(LogLevel.DEBUG, "ClientConnection: Sending command");
             Task<CommandResponse> sendTask = SendCommand(cmd, token);
             // A ref parameter cannot be captured in a lambda, so the final command is copied into
             // a local for the continuation.
@@ -543,7 +543,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                                                       Func<Command, string> requestRestart, 
                                                       Action onReconnect)
         {
-            Log.Write(LogLevel.NET, "HandleApplianceStopAndRestart");
+            Log.Write(LogLevel.DEBUG, "HandleApplianceStopAndRestart");
             // The default stop prompt is installed only when a stop was requested. requestStop is
             // only called under that same condition.
             if (stopAppliance && requestStop == null)
@@ -558,24 +558,24 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
             // No stop is needed when the appliance is already Disabled. Because stopAppliance is a
             // ref parameter, the caller also sees false, and HandleResponse then does not expect a
             // composite reply.
-            stopAppliance = stopAppliance && m_appliance.Mode != ConfigBase.Mode.Disabled;
+            stopAppliance = stopAppliance && m_appliance.Mode != ConfigBase.Mode.Halted;
 
-            Log.Write(LogLevel.NET, "HandleApplianceStopAndRestart before WillRequireRestart");
+            Log.Write(LogLevel.DEBUG, "HandleApplianceStopAndRestart before WillRequireRestart");
             int baseRestartDuration = cmd.WillRequireRestart(m_appliance.Config);
-            Log.Write(LogLevel.NET, "HandleApplianceStopAndRestart after WillRequireRestart");
+            Log.Write(LogLevel.DEBUG, "HandleApplianceStopAndRestart after WillRequireRestart");
             // A positive value means the command forces a restart. In that case the restart prompt
             // replaces the stop prompt, and the stop question is never asked.
             if (baseRestartDuration > 0)
             {
-                Log.Write(LogLevel.NET, "HandleApplianceStopAndRestart baseRestartDuration > 0");
+                Log.Write(LogLevel.DEBUG, "HandleApplianceStopAndRestart baseRestartDuration > 0");
                 string confirm = requestRestart(cmd);
-                Log.Write(LogLevel.NET, "HandleApplianceStopAndRestart after invoke");
+                Log.Write(LogLevel.DEBUG, "HandleApplianceStopAndRestart after invoke");
                 if (!string.IsNullOrEmpty(confirm))
                 {
                     // The value scales per unit of WillRequireRestart. For example, 30 seconds per
                     // unit and a result of 2 give a 60 second duration.
                     TimeSpan duration = TimeSpan.FromSeconds(SystemLimits.Instance.TimeReqdForRestartInSecs * baseRestartDuration);
-                    Log.Write(LogLevel.NET, "HandleApplianceStopAndRestart initiate reconnect");
+                    Log.Write(LogLevel.DEBUG, "HandleApplianceStopAndRestart initiate reconnect");
                     // The reconnect starts before the command is even sent. Every later failure or
                     // cancellation path calls CancelReconnect to undo it.
                     m_appliance.InitiateReconnect(confirm, duration, ReconnectTime, onReconnect);
@@ -601,13 +601,13 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                 // appliance.
                 if (cmd is EditCommand)
                 {
-                    Command stopCmd = new AdminSetModeCommand(ConfigBase.Mode.Disabled);
+                    Command stopCmd = new AdminSetModeCommand(ConfigBase.Mode.Halted);
                     this.SendCommand(stopCmd);
                 }
                 else
                 {
                     CompositeCommand stopCmd = new CompositeCommand();
-                    stopCmd.AddCommand(new AdminSetModeCommand(ConfigBase.Mode.Disabled));
+                    stopCmd.AddCommand(new AdminSetModeCommand(ConfigBase.Mode.Halted));
                     stopCmd.AddCommand(cmd);
                     cmd = stopCmd;
                 }
@@ -852,7 +852,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                 {
                     // A local apply error is only logged. The result stays successful and keeps
                     // the appliance's reply as its data.
-                    Log.Post(LogLevel.Warning, ex);
+                    Log.Post(LogLevel.WARN, ex);
                 }
                 response = new DataResult<CommandResponse>(response, commandResponse);
             }
@@ -1067,7 +1067,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
             }
             catch (Exception)
             {
-                return new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.SEND_ERROR);
+                return new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.Failure);
             }
             return tcs.Task.Result;
         }
@@ -1091,7 +1091,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
             }
             catch (Exception)
             {
-                return new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.SEND_ERROR);
+                return new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.Failure);
             }
             return tcs.Task.Result;
         }

@@ -169,7 +169,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
             }
             catch ( Exception ex )
             {
-                ServicesContainer.Log.Post(SELLELIN.AppliancePluginLibrary.Logging.LogLevel.Error, ex );
+                ServicesContainer.Log.Post(SELLELIN.AppliancePluginLibrary.Logging.LogLevel.ERROR, ex );
                 return null;
             }
         }
@@ -297,7 +297,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
         /// <returns></returns>
         private bool DownloadPlugin(IAppliance appliance, Version pluginVersion, FileDetails plugin, IEnumerable<FileDetails> dependencies, CancellationToken cancellation, IProgress<SequentialFileProgress> progress)
         {
-            DownloadFileHandler handler = new DownloadFileHandler(appliance.Comm, DownloadType.Plugin);
+            DownloadFileHandler handler = new DownloadFileHandler(appliance.Comm, DownloadType.PluginFile);
             long currentBytes = 0;
             long totalBytes = dependencies.Sum( dependency => dependency.FileSize ) + plugin.FileSize;
 

@@ -6,6 +6,11 @@ using System.Windows.Forms;
 namespace MassUpdateTool
 {
     /// <summary>
+    /// Checks the typed value: "" accepts it, any other text is the error shown.
+    /// </summary>
+    public delegate string InputBoxValidation(string value);
+
+    /// <summary>
     /// Builds a fresh modal WinForms prompt on every call. value is both the initial text and the
     /// result.
     /// </summary>

@@ -7,8 +7,6 @@ using System.Xml;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using SELLELIN.valreNo.EditModel;
-using SELLELIN.valreNo.EditModel.Devices;
-using SELLELIN.valreNo.EditModel.Config;
 using SELLELIN.valreNo.EditModel.ManagerObjects;
 using SELLELIN.valreNo.EditModel.Comm;
 

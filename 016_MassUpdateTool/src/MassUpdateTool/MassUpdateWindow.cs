@@ -17,7 +17,7 @@ using SELLELIN;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.Visitors;
 using Util = SELLELIN.valreNo.EditModel.Util;

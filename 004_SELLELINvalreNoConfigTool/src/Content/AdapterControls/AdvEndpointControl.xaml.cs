@@ -213,7 +213,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
 			// The help access is recorded through the edit handler as a normal log message tagged
 			// with the current configuration version.
-			Command cmd = new LogMessageEditCommand(SELLELIN.valreNo.ConfigTool.AppContainer.Config.ConfigVersion, LogType.Normal, helpCommandParamlist);
+			Command cmd = new LogMessageEditCommand(SELLELIN.valreNo.ConfigTool.AppContainer.Config.ConfigVersion, LogType.SYSTEM, helpCommandParamlist);
 			SELLELIN.valreNo.ConfigTool.AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, this.Dispatcher, null);
 		}
 		/// <summary>

@@ -179,7 +179,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 					break;
 			}
 
-			Command cmd = new LogMessageEditCommand(SELLELIN.valreNo.ConfigTool.AppContainer.Config.ConfigVersion, LogType.Normal, helpCommandParamlist);
+			Command cmd = new LogMessageEditCommand(SELLELIN.valreNo.ConfigTool.AppContainer.Config.ConfigVersion, LogType.SYSTEM, helpCommandParamlist);
 			SELLELIN.valreNo.ConfigTool.AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, this.Dispatcher, null);
 		}
 		/// <summary>

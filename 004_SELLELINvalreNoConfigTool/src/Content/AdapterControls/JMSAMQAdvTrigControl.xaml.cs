@@ -174,7 +174,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             Help.ShowContextHelp(AppContainer.configWindow, (int)HelpLocation.JMSTrigSettings);
             //log to the data logger
             string helpLink = "Help Page: JMS Trigger, accessed from JMSAMQ Trigger Advanced Settings page";
-            LogMessageEditCommand command = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.InfoLog, helpLink);
+            LogMessageEditCommand command = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, helpLink);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(command, null, Dispatcher);
         }
     }

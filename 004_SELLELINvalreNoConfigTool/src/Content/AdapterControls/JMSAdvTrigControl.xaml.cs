@@ -200,7 +200,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 			// log the opening of the help page
 			string logMsg = "Help Page: JMS Trigger, accessed from JMS Trigger Advanced Settings page";
 			LogMessageEditCommand logMsgCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion,
-				LogType.UserActivity, logMsg);
+				LogType.AUDIT, logMsg);
 			AppContainer.CurAppliance.EditHandler.ExecuteCommand(logMsgCmd, null, Dispatcher, null);
 		}
 						 

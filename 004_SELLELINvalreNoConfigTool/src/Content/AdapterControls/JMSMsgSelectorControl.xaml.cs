@@ -270,7 +270,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         {
             Help.ShowContextHelp(AppContainer.configWindow, 8);
             string contextMsg = "Help Page: JMS Endpoint, accessed from JMS Message Selector Control page";
-            LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.UserInteraction, contextMsg);
+            LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.AUDIT, contextMsg);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
     }

@@ -187,7 +187,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         {
             Help.ShowContextHelp(AppContainer.configWindow, 7);
             string message = "Help Page: JMS Trigger, accessed from JMSOWL Trigger Advanced Settings page";
-            LogMessageEditCommand logMessageCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.Normal, message);
+            LogMessageEditCommand logMessageCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, message);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logMessageCmd, null, this.Dispatcher, null);
         }
     }

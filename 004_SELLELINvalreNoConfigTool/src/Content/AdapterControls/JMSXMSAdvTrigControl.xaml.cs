@@ -172,7 +172,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 7);
             string logEvent = "Help Page: JMS Trigger, accessed from JMSXMS Trigger Advanced Settings page";
             SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand cmd = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion,
-                EditModel.LogType.Information, logEvent);
+                EditModel.LogType.SYSTEM, logEvent);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, this.Dispatcher, null);
         }
 

@@ -165,7 +165,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             const string MQT_TRIG_ADV_HELPPAGE = "Help Page: MSMQ Trigger, accessed from MSMQ Trigger Advanced Settings page";
 
             // Opening the help page is logged to the connected appliance as a notification.
-            var helpLog = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.NOTIFICATION, MQT_TRIG_ADV_HELPPAGE);
+            var helpLog = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, MQT_TRIG_ADV_HELPPAGE);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(helpLog, null, this.Dispatcher, null);
         }
     }

@@ -140,7 +140,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         {
             SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpContextID);
             string logMsg = "Help Page: MSSQL Adapter, accessed from MSSQL Advanced Adapter Control page";
-            LogMessageEditCommand comm = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.Info, logMsg);
+            LogMessageEditCommand comm = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, logMsg);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(comm, null, this.Dispatcher, null);
         }
     }

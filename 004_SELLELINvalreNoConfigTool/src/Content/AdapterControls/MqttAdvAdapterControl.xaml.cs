@@ -319,7 +319,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             // Create a log message and send it to the appliance
             //
             string message = "Help Page: Mqtt Adapter, accessed from Mqtt Adapter Advanced Settings page";
-            LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.Info, message);
+            LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, message);
             // The log message runs through the appliance edit handler on this control's
             // dispatcher.
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logCmd, null, this.Dispatcher, null);

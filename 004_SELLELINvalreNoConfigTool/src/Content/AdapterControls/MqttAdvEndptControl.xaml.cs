@@ -297,7 +297,7 @@ public partial class MqttAdvEndptControl : UserControl, IPaneContent
 
       // send a log message for the context help
       String message = "Help Page: Mqtt Endpoint, accessed from Mqtt Endpoint Advanced Settings page";
-      var cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.Info, message);
+      var cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, message);
       AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
    }
 

@@ -336,7 +336,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
 			// send a log message for the context help
 			String message = "Help Page: Mqtt Trigger, accessed from Mqtt Trigger Advanced Settings page";
-			var cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.Info, message);
+			var cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, message);
 			AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
 

@@ -103,7 +103,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             Help.ShowContextHelp(AppContainer.configWindow, 104);
             string description = "Help Page: Oracle Adapter Advanced Settings, accessed from Oracle Adapter Advanced Settings page";
 
-            LogMessageEditCommand entry = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.Manufacturer, description);
+            LogMessageEditCommand entry = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, description);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(entry, null, this.Dispatcher, null);
         }
     }

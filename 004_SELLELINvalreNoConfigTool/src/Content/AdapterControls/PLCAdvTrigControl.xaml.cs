@@ -164,7 +164,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
 			string helpCommandParamlist = "Help Page: Automation Trigger, accessed from Automation Advanced Trigger Control";
 
-			Command cmd = new LogMessageEditCommand(SELLELIN.valreNo.ConfigTool.AppContainer.Config.ConfigVersion, LogType.Normal, helpCommandParamlist);
+			Command cmd = new LogMessageEditCommand(SELLELIN.valreNo.ConfigTool.AppContainer.Config.ConfigVersion, LogType.SYSTEM, helpCommandParamlist);
 			SELLELIN.valreNo.ConfigTool.AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, this.Dispatcher, null);
 		}
 	}

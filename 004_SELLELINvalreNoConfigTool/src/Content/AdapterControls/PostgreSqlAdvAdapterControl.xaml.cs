@@ -125,7 +125,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         {
             SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpContextID);
             string TelemtryString = "Help Page: PostgreSql Adapter, accessed from PostgreSql Advanced Adapter Control page";
-            var logMsg = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.Info, TelemtryString);
+            var logMsg = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, TelemtryString);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logMsg, null, Dispatcher, null);
         }
     

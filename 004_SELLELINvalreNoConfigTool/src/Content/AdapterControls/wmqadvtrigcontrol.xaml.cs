@@ -169,7 +169,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                     HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, (int)HelpInterface.ContextHelpTag.WMQ_Adv_Trigger);
 
                     string description = "Help Page: WMQ Trigger, accessed from WMQ Trigger Advanced Settings page";
-                    SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand emec = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion, SELLELIN.valreNo.EditModel.LogType.Info, description);
+                    SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand emec = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, description);
                         AppContainer.CurAppliance.EditHandler.ExecuteCommand(emec, null, Dispatcher, null);
                 }
         }

@@ -227,7 +227,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.Functoid_Palette
 
             string strMsg = "Help Page: Functoids, accessed from Functoid Toolbox";
             // Opening help is written to the appliance log as an information entry.
-            EditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.INFORMATION, strMsg);
+            EditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, strMsg);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
 

@@ -46,7 +46,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions {
             foreach (MapElementViewModel item in Map.GetCollection(Column)) {
                 // Items whose value type is NONE are kept; every other item in the column is
                 // deleted with the schema.
-                if(item.ValueType != ItemValueType.NONE)
+                if(item.ValueType != ItemValueType.Item)
                     m_deletes.Add(new DeleteItemAction(Map, item));
             }
             m_deletes.ForEach(action => { action.Do(); });

@@ -128,7 +128,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
 					}
 					else
 					{
-						item = Map.CreateElement(column, entry, ItemValueType.STRING);
+						item = Map.CreateElement(column, entry, ItemValueType.Constant);
 					}
 
 					//check uniqueness!
@@ -214,12 +214,12 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
 
 			// Side effect on the entry: a message schema dropped on an input column is forced to a
 			// one-dimensional array of size 1.
-			if (newSchema.SchemaType == SchemaType.MSG && Map.IsInputColumn(column))
+			if (newSchema.SchemaType == SchemaType.Generic && Map.IsInputColumn(column))
 			{
 				entry.Type.ArrayDims = new int[1]{1};
 			}
 
-			if(entry.Type.BaseType == Config.BaseType.Xml && string.IsNullOrEmpty(entry.Type.XmlSchemaPath))
+			if(entry.Type.BaseType == Config.BaseType.XML && string.IsNullOrEmpty(entry.Type.XmlSchemaPath))
 			{
 				return  string.Format ("There is no schema associated with the XML column {0}", entry.Name);
 			}

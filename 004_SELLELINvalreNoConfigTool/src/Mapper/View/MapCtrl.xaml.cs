@@ -252,7 +252,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 				if(Type.ArrayDims != null)
 					return Application.Current.FindResource("Array_ItemFill") as Brush;
 				// A named structure or a UDT_NAME base type both count as UDT.
-				if(!StringUtility.IsEmpty(Type.StructName) || Type.BaseType == BaseType.UDT_NAME)
+				if(!StringUtility.IsEmpty(Type.StructName) || Type.BaseType == BaseType.STRUCT)
 					return Application.Current.FindResource("UDT_ItemFill") as Brush;
 				else
 					return Application.Current.FindResource("Normal_ItemFill") as Brush;
@@ -286,14 +286,14 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 					case BaseType.INT64:
 					case BaseType.FLOAT32:
 						return "123";
-					case BaseType.TIME_OF_DAY:
+					case BaseType.DATETIME:
 						return "0..1";
 					case BaseType.BOOL:
 						return "T/F";
 					case BaseType.CHAR:
 					case BaseType.STRING:
 					case BaseType.HEX:
-					case BaseType.BINARY_BLOB:
+					case BaseType.BLOB:
 						return "abc";
 					case BaseType.SPEED4:
 						return "0:0";
@@ -302,7 +302,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 					case BaseType.FLOAT64:
 						return "0.12";
 					case BaseType.ENTITY:
-					case BaseType.UDT_NAME:
+					case BaseType.STRUCT:
 						return "</>";
 					case BaseType.MACH:
 						return "0/1";
@@ -355,7 +355,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 				{
 					// Binary blobs add their element size, so a blob with ElementSize 4 shows its
 					// type text followed by "[4]".
-					if (Type is BinaryDataType && Type.BaseType == BaseType.BINARY_BLOB)
+					if (Type is BinaryDataType && Type.BaseType == BaseType.BLOB)
 						return Type.ToString() + "[" + (Type as BinaryDataType).ElementSize.ToString() + "]";
 					else
 						return Type.ToString();

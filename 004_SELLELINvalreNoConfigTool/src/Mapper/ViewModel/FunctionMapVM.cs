@@ -168,7 +168,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                     // set to Unknown, so a reload skips that schema because the path is empty.
                     cm.OutgoingMap.SrcSchemaName = null;
                     cm.OutgoingMap.SrcSchemaPath = null;
-                    cm.OutgoingMap.SrcSchemaType = UISchemas.SchemaType.Unknown;
+                    cm.OutgoingMap.SrcSchemaType = UISchemas.SchemaType.None;
                 }
 
                 // The prototype schema is written twice, as the outgoing destination and as the
@@ -189,11 +189,11 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                 {
                     cm.OutgoingMap.DestSchemaName = null;
                     cm.OutgoingMap.DestSchemaPath = null;
-                    cm.OutgoingMap.DestSchemaType = UISchemas.SchemaType.Unknown;
+                    cm.OutgoingMap.DestSchemaType = UISchemas.SchemaType.None;
 
                     cm.ReturnMap.SrcSchemaName = null;
                     cm.ReturnMap.SrcSchemaPath = null;
-                    cm.ReturnMap.SrcSchemaType = UISchemas.SchemaType.Unknown;
+                    cm.ReturnMap.SrcSchemaType = UISchemas.SchemaType.None;
                 }
 
                 var outputSchema = OutputSchema;
@@ -207,7 +207,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                 {
                     cm.ReturnMap.DestSchemaName = null;
                     cm.ReturnMap.DestSchemaPath = null;
-                    cm.ReturnMap.DestSchemaType = UISchemas.SchemaType.Unknown;
+                    cm.ReturnMap.DestSchemaType = UISchemas.SchemaType.None;
                 }
             }
         }
@@ -364,7 +364,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                 {
                     var changed = m_inputSchemaPath != null;
                     m_inputSchemaPath = null;
-                    m_inputSchemaType = UISchemas.SchemaType.Unknown;
+                    m_inputSchemaType = UISchemas.SchemaType.None;
                     if (changed)
                     {
                         OnPropertyChanged(nameof(InputSchema));
@@ -410,7 +410,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                 {
                     var changed = m_prototypeSchemaPath != null;
                     m_prototypeSchemaPath = null;
-                    m_prototypeSchemaType = UISchemas.SchemaType.Unknown;
+                    m_prototypeSchemaType = UISchemas.SchemaType.None;
                     if (changed)
                     {
                         OnPropertyChanged(nameof(PrototypeSchema));
@@ -456,7 +456,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                 {
                     var changed = m_outputSchemaPath != null;
                     m_outputSchemaPath = null;
-                    m_outputSchemaType = UISchemas.SchemaType.Unknown;
+                    m_outputSchemaType = UISchemas.SchemaType.None;
                     if (changed)
                     {
                         OnPropertyChanged(nameof(OutputSchema));

@@ -159,35 +159,35 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
             
             switch(Type.BaseType)
             {
-               case BaseType.Int:
-               case BaseType.Byte:
-               case BaseType.Word:
-               case BaseType.DWord:
-               case BaseType.SByte:
-               case BaseType.Short:
-               case BaseType.Int32:
-               case BaseType.UInt32:
+               case BaseType.INT32:
+               case BaseType.UINT8:
+               case BaseType.UINT16:
+               case BaseType.UINT32:
+               case BaseType.INT8:
+               case BaseType.INT16:
+               case BaseType.INT32:
+               case BaseType.UINT32:
                case BaseType.Enum:
                   return "123";
-               case BaseType.TimeSpan:
+               case BaseType.DATETIME:
                   return "0..1";
-               case BaseType.Bool:
+               case BaseType.BOOL:
                   return "T/F";
-               case BaseType.String:
+               case BaseType.STRING:
                case BaseType.ID1:
                case BaseType.ID2:
                case BaseType.ID3:
                   return "abc";
-               case BaseType.HHMM:
+               case BaseType.DATETIME:
                   return "0:0";
-               case BaseType.UTime:
-               case BaseType.Float:
-               case BaseType.LTime:
+               case BaseType.DATETIME:
+               case BaseType.FLOAT32:
+               case BaseType.DATETIME:
                   return "0.12";
-               case BaseType.Binary:
-               case BaseType.PrivateBinary:
+               case BaseType.BLOB:
+               case BaseType.BLOB:
                   return "</>";
-               case BaseType.UDT:
+               case BaseType.STRUCT:
                   return "UDT";
                default:
                   // Base types not listed get no label.
@@ -235,7 +235,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       }
       public ItemValueType ValueType
       {
-         get { return ItemValueType.UserVal; }
+         get { return ItemValueType.Constant; }
       }
 
       private int m_paramIndex;

@@ -442,10 +442,10 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
 
                 switch (Type.BaseType)
                 {
-                    case Config.BaseType.BOOLEAN:
+                    case Config.BaseType.BOOL:
                         return "T/F";
-                    case Config.BaseType.CHARACTER:
-                    case Config.BaseType.WCHARACTER:
+                    case Config.BaseType.CHAR:
+                    case Config.BaseType.WCHAR:
                     case Config.BaseType.STRING:
                     case Config.BaseType.WSTRING:
                         return "abc";
@@ -463,12 +463,12 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                     case Config.BaseType.FLOAT64:
                     case Config.BaseType.DECIMAL:
                         return "0.12";
-                    case Config.BaseType.TOD:
+                    case Config.BaseType.DATETIME:
                         return "0:0";
                     case Config.BaseType.DATETIME:
                     case Config.BaseType.STRUCT:
                         return "</>";
-                    case Config.BaseType.USINT:
+                    case Config.BaseType.UINT8:
                         return "0..1";
                     default:
                         return "";

@@ -200,7 +200,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       {
         m.SrcSchemaName = null;
         m.SrcSchemaPath = null;
-        m.SrcSchemaType = SchemaType.Unknown;
+        m.SrcSchemaType = SchemaType.None;
       }
       schema = OutputSchema;
       if (schema != null)
@@ -213,7 +213,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       {
         m.DestSchemaName = null;
         m.DestSchemaPath = null;
-        m.DestSchemaType = SchemaType.Unknown;
+        m.DestSchemaType = SchemaType.None;
       }
     }
 
@@ -317,7 +317,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
         {
           bool changed = m_inputSchemaPath != null;
           m_inputSchemaPath = null;
-          m_inputSchemaType = SchemaType.Unknown;
+          m_inputSchemaType = SchemaType.None;
           if (changed)
             OnPropertyChanged("InputSchema");
         }
@@ -367,7 +367,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
         {
           bool changed = m_outputSchemaPath != null;
           m_outputSchemaPath = null;
-          m_outputSchemaType = SchemaType.Unknown;
+          m_outputSchemaType = SchemaType.None;
           if (changed)
             OnPropertyChanged("OutputSchema");
         }

@@ -252,7 +252,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                     //create the parameter that will be added to the input column
                     //this will be removable by the user
                     UserFunctoidSchemaEntry input = new UserFunctoidSchemaEntry(
-                        new FunctoidParm("In1", MapElementViewModel.DataTypes.First(dt => dt.BaseType == Config.BaseType.CString), false)
+                        new FunctoidParm("In1", MapElementViewModel.DataTypes.First(dt => dt.BaseType == Config.BaseType.STRING), false)
                     );
                     //create the actual item and wrap it in the view model, stored up here as a member
                     //so we can know when it has been removed from the displayed column
@@ -280,7 +280,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                     //create the parameter that will be added to the output column
                     //this will be removable by the user
                     UserFunctoidSchemaEntry input = new UserFunctoidSchemaEntry(
-                        new FunctoidParm("Out1", MapElementViewModel.DataTypes.First(dt => dt.BaseType == Config.BaseType.CString), false)
+                        new FunctoidParm("Out1", MapElementViewModel.DataTypes.First(dt => dt.BaseType == Config.BaseType.STRING), false)
                     );
                     //create the actual item and wrap it in the view model, stored up here as a member
                     //so we can know when it has been removed from the displayed column

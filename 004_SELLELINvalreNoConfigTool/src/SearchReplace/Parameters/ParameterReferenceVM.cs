@@ -84,14 +84,14 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace.Parameters
             : base (itemPath, itemElem, map, mapObj, true)
         {
             m_config = config;
-            Usage = ReferenceUsage.MapParameter;
+            Usage = ReferenceUsage.UnlinkedParam;
         }
 
         public ParameterMapReferenceVM(Config config, string itemPath, MapElement itemElem, string map, ConfigObject mapObj, IEnumerable<ConnectedItem> connectedItems)
             : base(itemPath, itemElem, map, mapObj, true, connectedItems)
         {
             m_config = config;
-            Usage = ReferenceUsage.MapParameter;
+            Usage = ReferenceUsage.UnlinkedParam;
         }
 
         public override bool CanChangeParent

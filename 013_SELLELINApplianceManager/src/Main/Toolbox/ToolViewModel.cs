@@ -70,9 +70,8 @@ namespace SELLELIN.ApplianceManager.Main.Toolbox
             Model.Uses = 0;
             LastUsedString = "Never";
 
-            // The recent tools list is rebuilt only when a parent is set and handy mode is not
-            // disabled.
-            if (Parent != null && Parent.Model.HandyMode != AppliancePluginLibrary.HandyToolsMode.Disabled)
+            // The recent tools list is rebuilt only when a parent is set.
+            if (Parent != null)
                 Parent.Model.UpdateRecentTools(true);
         }
     }

@@ -169,21 +169,21 @@ namespace SELLELIN.ApplianceManager.Main.Toolbox {
                 RecentTools = Enumerable.Empty<IActionItem>();
             else {
                 switch (HandyMode) {
-                    case HandyToolsMode.FAVORITES: {
+                    case HandyToolsMode.Favorites: {
                             this.RecentTools = (from t in m_providerData.ToolData
                                                 where t.Favorite && t.ToolItem != null
                                                 orderby t.ToolName
                                                 select t.ToolItem).Take(HandyTools).ToArray();
                             break;
                         }
-                    case HandyToolsMode.RECENTLY_USED: {
+                    case HandyToolsMode.Recent: {
                             this.RecentTools = (from t in m_providerData.ToolData
                                                 where t.LastUsed > DateTime.MinValue && t.ToolItem != null
                                                 orderby t.LastUsed descending
                                                 select t.ToolItem).Take(HandyTools).ToArray();
                             break;
                         }
-                    case HandyToolsMode.WEIGHTED:
+                    case HandyToolsMode.HighestUses:
                     default:
                         RecentTools = (from t in m_providerData.ToolData
                                        where t.Uses > 0 && t.ToolItem != null

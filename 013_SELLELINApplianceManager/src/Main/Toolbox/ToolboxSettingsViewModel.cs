@@ -35,7 +35,7 @@ namespace SELLELIN.ApplianceManager.Main.Toolbox
                 case HandyToolsMode.Recent:
                     ShowRecentTools = true;
                     break;
-                case HandyToolsMode.Used:
+                case HandyToolsMode.HighestUses:
                     ShowUsedTools = true;
                     break;
                 case HandyToolsMode.Favorites:
@@ -183,7 +183,7 @@ namespace SELLELIN.ApplianceManager.Main.Toolbox
 			}
 			else if (ShowUsedTools)
 			{
-                Model.HandyMode = HandyToolsMode.Used;
+                Model.HandyMode = HandyToolsMode.HighestUses;
 			}
 			else
 			{

@@ -63,7 +63,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations.Navigation {
 		}
 
 		public bool Navigate(NavigationPath path) {
-			ServicesContainer.Log.Write(SELLELIN.AppliancePluginLibrary.Logging.LogLevel.Debug, "Navigate(path) [" + path + "]");
+			ServicesContainer.Log.Write(SELLELIN.AppliancePluginLibrary.Logging.LogLevel.DEBUG, "Navigate(path) [" + path + "]");
 			INavigationTarget startNode = null;
 
 			if( path.IsAbsolute ) {
@@ -98,7 +98,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations.Navigation {
 		}
 
 		public bool Navigate(INavigationTarget target) {
-			ServicesContainer.Log.Write(SELLELIN.AppliancePluginLibrary.Logging.LogLevel.Debug, "Navigate(target) [" + target.Description + "]");
+			ServicesContainer.Log.Write(SELLELIN.AppliancePluginLibrary.Logging.LogLevel.DEBUG, "Navigate(target) [" + target.Description + "]");
 			return Navigate(target, UpdateHistory);
 		}
 

@@ -23,6 +23,16 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
         IChildRemovable<DNSAddressViewModel>,
         IChildRemovable<GatewayEntryViewModel>
     {
+        public AdvancedLinuxNetAdapterVM(NetworkAdapterSettings settings)
+        {
+            m_curSettings = settings;
+            EditBehavior = new DataEditBehavior(this);
+            EditIP = new IPEntryViewModel(this, new IPEntry("", ""));
+            EditGateway = new GatewayEntryViewModel(this, new GatewayEntry("", 0));
+            InitCommands();
+            RestoreSettings();
+        }
+
         void InitCommands()
         {
             AddIPEntryCmd = new RelayCommand(

@@ -25,6 +25,16 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
 
         #region Creation & Initialization
 
+        public AdvancedNetAdapterVM(NetworkAdapterSettings settings)
+            {
+            m_curSettings = settings;
+            EditBehavior = new DataEditBehavior(this);
+            EditIP = new IPEntryViewModel(this, new IPEntry("", ""));
+            EditGateway = new GatewayEntryViewModel(this, new GatewayEntry("", 0));
+            InitCommands();
+            RestoreSettings();
+            }
+
         /// <summary>
         /// Each add command's can-execute gate rejects entries with validation errors and exact
         /// duplicates, so the lists never hold two identical rows.

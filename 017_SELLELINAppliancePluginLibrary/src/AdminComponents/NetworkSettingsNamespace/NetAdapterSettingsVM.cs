@@ -33,6 +33,48 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
         public readonly TimeSpan RECONNECT_DURATION;
         private object m_lock = new object();
 
+        public NetAdapterSettingsVM(NetworkAdapterSettings settings, IEnumerable<NetworkAdapterSettings> otherSettings, IAppliance appliance, System.Windows.Threading.Dispatcher dispatcher)
+        {
+            DISCONNECT_DELAY = TimeSpan.FromSeconds(5);
+            SETTINGS_CHANGE_DURATION = TimeSpan.FromSeconds(30);
+            RECONNECT_DURATION = TimeSpan.FromMinutes(2);
+
+            m_curSettings = settings;
+            m_otherSettings = otherSettings;
+            m_appliance = appliance;
+            m_dispatcher = dispatcher;
+            DisplayName = settings.Name;
+
+            // Linux appliances are edited with the Linux advanced editor and have no NetBIOS.
+            bool linux = appliance.Description != null && appliance.Description.DeviceInfo != null
+                && appliance.Description.DeviceInfo.PlatformType == "Linux";
+            CurrentProfile = linux ? SettingsProfile.Linux : SettingsProfile.Windows;
+            ShowNetBIOS = !linux;
+
+            ClosableBehavior = new ClosableBehavior(this);
+            NotifyBehavior = new NotifyBehavior(this);
+            QueryBehavior = new QueryBehavior(this);
+            var edit = new DataEditBehavior(this)
+            {
+                OnBeginEdit = OnBeginEdit,
+                OnCancelEdit = OnCancelEdit,
+                OnEndEdit = OnEndEdit
+            };
+            edit.ExecuteApply += OnApplyChanges;
+            edit.ExecuteCancel += OnCancelChanges;
+            EditBehavior = edit;
+
+            m_simpleAdapter = new SimpleNetAdapterVM(settings) { ShowDNSSuffix = !linux, ShowWINS = !linux };
+            m_advNetAdapter = new AdvancedNetAdapterVM(settings);
+            m_advLinuxNetAdapter = new AdvancedLinuxNetAdapterVM(settings);
+            m_simpleAdapter.EditBehavior.DirtyChanged += SimpleAdapter_DirtyChanged;
+            m_advNetAdapter.EditBehavior.DirtyChanged += AdvancedAdapter_DirtyChanged;
+            m_advLinuxNetAdapter.EditBehavior.DirtyChanged += AdvancedLinuxAdapter_DirtyChanged;
+
+            InitCommands();
+            RestoreSettings();
+        }
+
         /// <summary>
         /// Only a transition to dirty is passed up; a child turning clean never clears the parent's
         /// dirty flag, so one clean child cannot hide edits in another.

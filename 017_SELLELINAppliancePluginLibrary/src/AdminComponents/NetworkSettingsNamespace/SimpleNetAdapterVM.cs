@@ -35,6 +35,18 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
 
     private GatewayEntry m_oldGateway;
 
+    public SimpleNetAdapterVM( NetworkAdapterSettings settings ) {
+      m_curSettings = settings;
+      EditBehavior = new DataEditBehavior( this );
+      ValidationBehavior = new ValidationBehavior( this );
+      ValidationBehavior.RegisterValidation( "SimpleIPAddress", ValidateSimpleIP );
+      ValidationBehavior.RegisterValidation( "SimpleSubnetMask", ValidateSimpleSubnet );
+      ValidationBehavior.RegisterValidation( "SimpleGateway", ValidateSimpleGateway );
+      ValidationBehavior.RegisterValidation( "SimpleDNSAddress", ValidateSimpleDNS );
+      ValidationBehavior.RegisterValidation( "SimpleWINS", ValidateSimpleWINS );
+      RestoreSettings();
+    }
+
     /// <summary>
     /// Get or set the Simple IP address.
     /// </summary>
