@@ -140,7 +140,7 @@ namespace SELLELIN.valreNo.ConfigTool
 		void HandleException(bool showMsg, Exception ex)
 			{
 			// Pop up warning window
-			string file = String.Format("{0}\\FatalErrorLog.log", Util.GetBaseUserFolder());
+			string file = String.Format("{0}\\FatalErrorLog.log", InterfaceControls.Util.GetBaseUserFolder());
 
 			if (showMsg)
 				{
@@ -233,8 +233,8 @@ namespace SELLELIN.valreNo.ConfigTool
 		/// <summary>
 		/// Both paths are computed once at type initialization from the base user folder.
 		/// </summary>
-		public static readonly String LAYOUT_PATH = String.Format("{0}\\{1}", Util.GetBaseUserFolder(), "Layout.xml");
-		public static readonly String CONNECTIONS_PATH = String.Format("{0}\\{1}", Util.GetBaseUserFolder(), "Connections.dat");
+		public static readonly String LAYOUT_PATH = String.Format("{0}\\{1}", InterfaceControls.Util.GetBaseUserFolder(), "Layout.xml");
+		public static readonly String CONNECTIONS_PATH = String.Format("{0}\\{1}", InterfaceControls.Util.GetBaseUserFolder(), "Connections.dat");
 
 		public static ConfigWindow configWindow;
 		public static DragDropUtility dragDropManager;
@@ -366,7 +366,7 @@ namespace SELLELIN.valreNo.ConfigTool
 			// Initialize the license activator
 			LicenseActivation = new LicenseActivation(new LicenseActivation.ShowMessageBoxDelegate(ShowMessageBox), new LicenseActivation.LicenseUpdateCallbackDelegate(LicenseUpdateCallback));
 
-			Util.CheckAndCopyDemoFiles();
+			InterfaceControls.Util.CheckAndCopyDemoFiles();
 			}
 		#endregion // Static Constructor
 

@@ -901,7 +901,7 @@ namespace SELLELIN.valreNo.ConfigTool
         {
             // If only one page, show it, otherwise pull up contents page so they
             // can see all their options.
-            Help.ShowContextHelp(this, Help.HelpNamespace.VALRENO_CONFIGTOOL);
+            Help.ShowContextHelp(this, SELLELIN.HelpInterface.ContextIDs.ATM_Overview);
 
             // Log message to appliance
             if (AppContainer.CurAppliance.IsConnected)
@@ -1308,7 +1308,7 @@ namespace SELLELIN.valreNo.ConfigTool
                case "OracleAdapter":
                     // The adapter limit is checked before the licence, and each licence check
                     // receives true. SmtpNotificationAdapter needs no licence check.
-                    if(AppContainer.MaxAdapterLimitReached())
+                    if(AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsOracleLicensed(true))
@@ -1316,7 +1316,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewOracleAdapterPane();
                    break;
                 case "MsSqlAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsMSSQLLicensed(true))
@@ -1324,7 +1324,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewMSSQLAdapterPane();
                    break;
                 case "MySqlAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsMySQLLicensed(true))
@@ -1334,7 +1334,7 @@ namespace SELLELIN.valreNo.ConfigTool
 
                    break;
                case "PostgreSqlAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsPostgreSqlLicensed(true))
@@ -1343,7 +1343,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewPostgreSqlAdapterPane();
                    break;
                 case "iDB2Adapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsiDB2Licensed(true))
@@ -1351,7 +1351,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewiDB2AdapterPane();
                    break;
                 case "zDB2Adapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IszDB2Licensed(true))
@@ -1359,7 +1359,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewzDB2AdapterPane();
                    break;
                case "DB2Adapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsDB2Licensed(true))
@@ -1367,7 +1367,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewDB2AdapterPane();
                    break;
                case "CouchDBAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsCouchDBLicensed(true))
@@ -1375,7 +1375,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewCouchDBAdapterPane();
                    break;
                case "MongoDBAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsMongoDBLicensed(true))
@@ -1383,7 +1383,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewMongoDBAdapterPane();
                    break;
                case "JmsAdapter":
-                   if (AppContainer.MaxAdapterLimitReached())
+                   if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsJMSLicensed(true))
@@ -1391,7 +1391,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewJMSAdapterPane();
                    break;
                case "JmsOWLAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsJMSOWLLicensed(true))
@@ -1399,7 +1399,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewJMSOWLAdapterPane();
                    break;
                case "JmsAMQAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsJMSAMQLicensed(true))
@@ -1407,7 +1407,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewJMSAMQAdapterPane();
                    break;
                case "JmsXMSAdapter":
-                   if (AppContainer.MaxAdapterLimitReached())
+                   if (AppContainer.MaxAdapterLimitReached(null, "create"))
                        return;
 
                    if (!AppContainer.LicenseActivation.IsJMSXMSLicensed(true))
@@ -1415,7 +1415,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewJMSXMSAdapterPane();
                    break;
                case "WmqAdapter":
-                   if (AppContainer.MaxAdapterLimitReached())
+                   if (AppContainer.MaxAdapterLimitReached(null, "create"))
                        return;
 
                    if (!AppContainer.LicenseActivation.IsWMQLicensed(true))
@@ -1423,7 +1423,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewWMQAdapterPane();
                    break;
                case "MqttAdapter":
-                   if (AppContainer.MaxAdapterLimitReached())
+                   if (AppContainer.MaxAdapterLimitReached(null, "create"))
                        return;
 
                    if (!AppContainer.LicenseActivation.IsMqttLicensed(true))
@@ -1431,7 +1431,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewMqttAdapterPane();
                    break;
                 case "MsMqAdapter":
-                   if (AppContainer.MaxAdapterLimitReached())
+                   if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsMSMQLicensed(true))
@@ -1439,7 +1439,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewMSMQAdapterPane();
                    break;
                case "TCPAdapter":
-                   if (AppContainer.MaxAdapterLimitReached())
+                   if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsTCPLicensed(true))
@@ -1447,7 +1447,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewTCPAdapterPane();
                    break;
                case "WSAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsWSLicensed(true))
@@ -1455,7 +1455,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewWSAdapterPane();
                    break;
                case "WSClientAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsWSClientLicensed(true))
@@ -1463,7 +1463,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewWSClientAdapterPane();
                    break;
                case "RESTWSAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsRESTWSLicensed(true))
@@ -1471,7 +1471,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewRESTWSAdapterPane();
                    break;
                case "RESTWSClientAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsRESTWSClientLicensed(true))
@@ -1479,7 +1479,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewRESTWSClientAdapterPane();
                    break;
                case "RESTClientAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsRESTClientLicensed(true))
@@ -1487,7 +1487,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewRESTClientAdapterPane();
                    break;
                case "SmtpAdapter":
-                   if (AppContainer.MaxAdapterLimitReached())
+                   if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsSmtpLicensed(true))
@@ -1495,13 +1495,13 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewSmtpAdapterPane(false);
                    break;
                case "SmtpNotificationAdapter":
-                   if (AppContainer.MaxAdapterLimitReached())
+                   if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                    AppContainer.layout.OpenNewSmtpAdapterPane(true);
                    break;
                case "FtpAdapter":
-                   if (AppContainer.MaxAdapterLimitReached())
+                   if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsFtpLicensed(true))
@@ -1509,7 +1509,7 @@ namespace SELLELIN.valreNo.ConfigTool
                    AppContainer.layout.OpenNewFtpAdapterPane();
                    break;
                case "AccessAdapter":
-                    if (AppContainer.MaxAdapterLimitReached())
+                    if (AppContainer.MaxAdapterLimitReached(null, "create"))
                         return;
 
                     if (!AppContainer.LicenseActivation.IsAccessLicensed(true))
@@ -2085,7 +2085,7 @@ namespace SELLELIN.valreNo.ConfigTool
             {
                 try
                 {
-                    EditModel.Util.WriteXmlDocumentToFile(filename, xmlDoc);
+                    EditModel.Util.WriteXmlDocumentToFile(filename, xmlDoc, PowerMode.NoBackup);
                     AppContainer.ShowMessageBox("Project successfully exported.", "Information",
                 MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                 }

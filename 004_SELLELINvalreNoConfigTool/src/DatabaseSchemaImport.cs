@@ -61,14 +61,14 @@ namespace SELLELIN.valreNo.ConfigTool
             }
             dlgProps.CheckFileExists = false;
 
-            dlgProps.InitialDirectory = Util.GetBaseUserFolder() + "Files\\";
+            dlgProps.InitialDirectory = InterfaceControls.Util.GetBaseUserFolder() + "Files\\";
             // CreateDirectory does nothing when the folder already exists, and it ensures the
             // dialog opens in a folder that is really there.
             System.IO.Directory.CreateDirectory(dlgProps.InitialDirectory);
             dlgProps.Filter = "JSON Schema Files(*.json)|*.JSON";
             dlgProps.DefaultExt = "*.json";
             dlgProps.Title = "Save JSON Schema";
-            fileName = Util.ShowSaveFileDialog(dlgProps);
+            fileName = InterfaceControls.Util.ShowSaveFileDialog(dlgProps);
 
             // A null file name means the user cancelled the dialog, so nothing is written or
             // imported.
@@ -201,12 +201,12 @@ namespace SELLELIN.valreNo.ConfigTool
             }
             dlgProps.CheckFileExists = false;
 
-            dlgProps.InitialDirectory = Util.GetBaseUserFolder() + "Files\\";
+            dlgProps.InitialDirectory = InterfaceControls.Util.GetBaseUserFolder() + "Files\\";
             System.IO.Directory.CreateDirectory(dlgProps.InitialDirectory);
             dlgProps.Filter = "JSON Schema Files(*.json)|*.JSON";
             dlgProps.DefaultExt = "*.json";
             dlgProps.Title = "Save JSON Schema";
-            fileName = Util.ShowSaveFileDialog(dlgProps);
+            fileName = InterfaceControls.Util.ShowSaveFileDialog(dlgProps);
 
             if (fileName != null)
             {

@@ -168,7 +168,7 @@ namespace SELLELIN.valreNo.ConfigTool
             LockCommand lockCmd = new LockCommand();
             // The lock name must match the one released in FinalizeTagListUpdate, or the
             // global-group lock is never freed.
-            EditModel.EditCommands.Lock globalGroupLock = new EditModel.EditCommands.Lock(LockType.globalGroup, "TagEnumBackup.bak");
+            EditModel.EditCommands.Lock globalGroupLock = new EditModel.EditCommands.Lock(LockType.Project, "TagEnumBackup.bak");
             lockCmd.Locks.Add(globalGroupLock);
             cmd.AddCommand(lockCmd);
 
@@ -233,7 +233,7 @@ namespace SELLELIN.valreNo.ConfigTool
 
             UnlockCommand unlockCmd = new UnlockCommand();
             // Must name the same lock as PrepareTagListUpdate, so that this releases it.
-            EditModel.EditCommands.Lock globalGroupLock = new EditModel.EditCommands.Lock(LockType.globalGroup, "TagEnumBackup.bak");
+            EditModel.EditCommands.Lock globalGroupLock = new EditModel.EditCommands.Lock(LockType.Project, "TagEnumBackup.bak");
             unlockCmd.Locks.Add(globalGroupLock);
             cmd.AddCommand(unlockCmd);
 

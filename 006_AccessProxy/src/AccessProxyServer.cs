@@ -6,7 +6,7 @@ using System.Xml;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using System.Data.OleDb;
 using System.Data;
@@ -129,7 +129,7 @@ namespace AccessProxy
         {
             AccessAdapter.ProxyMessageType opType = (AccessAdapter.ProxyMessageType)Util.ReadUint(socket);
             string connStr = Util.ReadString(socket);
-            AccessAdapter.FileVersion dbVersion = AccessAdapter.FileVersion.V97;
+            AccessAdapter.FileVersion dbVersion = AccessAdapter.FileVersion.Access2003;
             DBTableInfo tableInfo = null;
             DBData dbData = null;
             String selCmdStr = null;
@@ -138,10 +138,10 @@ namespace AccessProxy
             List<BaseType> types = null;
             switch (opType)
             {
-                case AccessAdapter.ProxyMessageType.EnumerateTables:
+                case AccessAdapter.ProxyMessageType.ListTables:
                     dbVersion = (AccessAdapter.FileVersion)Util.ReadUint(socket);
                     break;
-                case AccessAdapter.ProxyMessageType.EnumerateTableDefinition:
+                case AccessAdapter.ProxyMessageType.EnumerateTable:
                     dbVersion = (AccessAdapter.FileVersion)Util.ReadUint(socket);
                     string xml = Util.ReadString(socket);
                     XmlDocument doc = new XmlDocument();
@@ -149,7 +149,7 @@ namespace AccessProxy
                     tableInfo = new DBTableInfo(doc.DocumentElement);
                     break;
                 case AccessAdapter.ProxyMessageType.Update:
-                case AccessAdapter.ProxyMessageType.Command:
+                case AccessAdapter.ProxyMessageType.Insert:
                     int nBytes = (int)Util.ReadUint(socket);
                     byte[] bData = new byte[nBytes];
                     Util.ReadBytes(socket, bData);
@@ -193,16 +193,16 @@ namespace AccessProxy
                     }
                     switch (opType)
                     {
-                        case AccessAdapter.ProxyMessageType.EnumerateTables:
+                        case AccessAdapter.ProxyMessageType.ListTables:
                             ListTables(socket, dbVersion, conn);
                             errMsg = null;
                             return EndpointResult.Success;
-                        case AccessAdapter.ProxyMessageType.EnumerateTableDefinition:
+                        case AccessAdapter.ProxyMessageType.EnumerateTable:
                             EnumerateTable(socket, dbVersion, conn, tableInfo);
                             errMsg = null;
                             return EndpointResult.Success;
                         case AccessAdapter.ProxyMessageType.Update:
-                        case AccessAdapter.ProxyMessageType.Command:
+                        case AccessAdapter.ProxyMessageType.Insert:
                             return ExecuteCommand(socket, conn, dbData, out errMsg);
                         case AccessAdapter.ProxyMessageType.Select:
                             return DoSelect(socket, conn, selCmdStr, selData, maxRows, types, out errMsg);
@@ -284,15 +284,15 @@ namespace AccessProxy
         {
             switch (type)
             {
-                case BaseType._bool:
+                case BaseType.BOOL:
                     return reader.GetBoolean(col);
-                case BaseType._int:
+                case BaseType.INT32:
                     return reader.GetInt32(col);
-                case BaseType._real:
+                case BaseType.FLOAT64:
                     return reader.GetDouble(col);
-                case BaseType._string:
+                case BaseType.STRING:
                     return reader.GetString(col);
-                case BaseType._dateTime:
+                case BaseType.DATETIME:
                     return reader.GetDateTime(col);
                 default:
                     throw new Exception("Unsupported type: " + type);

@@ -51,6 +51,9 @@ namespace SELLELIN.valreNo.EditModel
         public static readonly BinaryDataType UINT64 = new BinaryDataType(BinaryBaseType.UINT64, null, 8);
         public static readonly BinaryDataType FLOAT32 = new BinaryDataType(BinaryBaseType.FLOAT32, null, 4);
         public static readonly BinaryDataType FLOAT64 = new BinaryDataType(BinaryBaseType.FLOAT64, null, 8);
+        public static readonly BinaryDataType BYTE = new BinaryDataType(BinaryBaseType.BYTE, null, 1);
+        public static readonly BinaryDataType WORD = new BinaryDataType(BinaryBaseType.WORD, null, 2);
+        public static readonly BinaryDataType DWORD = new BinaryDataType(BinaryBaseType.DWORD, null, 4);
 
         /// <summary>
         /// Several binary types collapse onto one base type. BIT_BOOL and BYTE_BOOL both give BOOL;

@@ -21,6 +21,12 @@ namespace SELLELIN.valreNo.EditModel
             /// <returns>The type.</returns>
             public override string Type() { return "TCPAdapter"; }
 
+            /// <summary>
+            /// A new TCP adapter has no port of its own (0, not exported); its triggers and
+            /// endpoints carry theirs.
+            /// </summary>
+            public const int DefaultPort = 0;
+
             #endregion
 
             #region Constructor

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Text;
@@ -39,6 +40,17 @@ namespace SELLELIN.valreNo.EditModel
             InRack_1756_Win10,
             Standalone_1769_Win10,
             Standalone_AdvantechARK_Linux
+        }
+
+        /// <summary>
+        /// What the appliance lets the mass-update tool change (SystemLimits.MassUpdateable).
+        /// </summary>
+        public enum eMassUpdate
+        {
+            NO = 0,
+            Configuration,
+            License,
+            tManage
         }
 
         /// <summary>
@@ -719,6 +731,11 @@ namespace SELLELIN.valreNo.EditModel
         #region Streams (command channel framing)
 
         public static string ReadString(Stream stream) { return ByteUtility.ReadString(stream); }
+        public static string ReadString(Socket socket) { return ByteUtility.ReadString(socket); }
+        public static void WriteString(Socket socket, string s) { ByteUtility.WriteString(socket, s); }
+        public static uint ReadUint(Socket socket) { return ByteUtility.ReadUint(socket); }
+        public static void WriteUint(Socket socket, uint val) { ByteUtility.WriteUint(socket, val); }
+        public static void ReadBytes(Socket socket, byte[] buf) { ByteUtility.ReadBytes(socket, buf); }
         public static void WriteString(Stream stream, string s) { ByteUtility.WriteString(stream, s); }
         public static void WriteUint(Stream stream, uint val) { ByteUtility.WriteUint(stream, val); }
 
@@ -772,6 +789,84 @@ namespace SELLELIN.valreNo.EditModel
             }
             if (mode != PowerMode.NoBackup)
                 FileUtility.FlushMetadata(filename);
+        }
+
+        /// <summary>
+        /// The RSA key stored in keyFile (SELLELIN.CryptoUtility's format); null when the file is
+        /// missing or cannot be read.
+        /// </summary>
+        public static RSACryptoServiceProvider LoadKey(string keyFile)
+        {
+            try
+            {
+                return CryptoUtility.LoadKey(keyFile);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The key that signs and checks the XML files the programs export (checksum.dat beside the
+        /// program).
+        /// </summary>
+        private static string ChecksumKeyFile
+        {
+            get { return AppDomain.CurrentDomain.BaseDirectory + "checksum.dat"; }
+        }
+
+        /// <summary>
+        /// Signs an exported document with the checksum key, so that VerifyXMLDoc accepts it on import.
+        /// Throws when the key file is missing.
+        /// </summary>
+        public static void SignXMLDoc(XmlDocument doc)
+        {
+            RSACryptoServiceProvider key = LoadKey(ChecksumKeyFile);
+            if (key == null)
+                throw new CryptographicException("The SELLELIN encryption key file is missing.");
+            SignXML(doc, key);
+        }
+
+        /// <summary>
+        /// Checks a document's signature with the checksum key; error says why it is refused (empty on
+        /// success).
+        /// </summary>
+        public static bool VerifyXMLDoc(XmlDocument doc, out string error)
+        {
+            RSACryptoServiceProvider key = LoadKey(ChecksumKeyFile);
+            if (null == key)
+            {
+                error = "The SELLELIN encryption key file is missing.";
+                return false;
+            }
+
+            if (!VerifySignature(doc, key))
+            {
+                error = "The XML file has been edited outside of the tManager. The import of edited XML files is not supported.";
+                return false;
+            }
+
+            error = "";
+            return true;
+        }
+
+        /// <summary>
+        /// Loads an XML file and checks its signature as VerifyXMLDoc does.
+        /// </summary>
+        public static bool VerifyXMLFile(string filepath, out string error)
+        {
+            XmlDocument xml = new XmlDocument();
+            try
+            {
+                xml.Load(filepath);
+            }
+            catch (Exception)
+            {
+                error = "Error parsing the XML.";
+                return false;
+            }
+            return VerifyXMLDoc(xml, out error);
         }
 
         /// <summary>

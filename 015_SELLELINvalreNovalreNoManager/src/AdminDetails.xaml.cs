@@ -174,10 +174,10 @@ namespace SELLELIN.valreNo.valreNoManager {
             this.PowerModeUPS.IsChecked = false;
 
             switch (App.CurAppliance.PowerMode) {
-                case PowerMode.NO_BACKUP:
+                case PowerMode.NoBackup:
                     this.PowerModeNoBackup.IsChecked = true;
                     break;
-                case PowerMode.BATTERY:
+                case PowerMode.Battery:
                     this.PowerModeBattery.IsChecked = true;
                     break;
                 case PowerMode.UPS:
@@ -205,7 +205,7 @@ namespace SELLELIN.valreNo.valreNoManager {
         private void CreateLicenseFinished(CommandResponse resp, object contextObj) {
             string licenseRequestPath = contextObj as string;
 
-            if (resp != null && resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp != null && resp.Status == CommandResponse.CommandStatus.Success) {
                 var downloadHandler = new DownloadFileHandler(App.CurAppliance.Comm);
                 var fileDetails = new FileDetails(licenseRequestPath, DateTime.Now, 0);
                 downloadHandler.DownloadFileAsync(fileDetails, DownloadLicenseFileComplete, Dispatcher, null);
@@ -216,7 +216,7 @@ namespace SELLELIN.valreNo.valreNoManager {
                 var respList = resp as CompositeCommandResponse;
                 if (respList != null) {
                     // see if it was busy
-                    if (respList.Responses[0].Status == CommandResponse.CommandStatus.IS_LOCKED) {
+                    if (respList.Responses[0].Status == CommandResponse.CommandStatus.LockFailed) {
                         App.ShowMessageBox("License request is locked by another user.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     } else {
                         SendUnlockFileCommand(licenseRequestPath);
@@ -232,7 +232,7 @@ namespace SELLELIN.valreNo.valreNoManager {
         static public LockCommand GetLockFileCommand(string filename) {
             LockCommand lockFileCmd = new LockCommand();
             var lockList = new List<SELLELIN.valreNo.EditModel.EditCommands.Lock>();
-            lockList.Add(new SELLELIN.valreNo.EditModel.EditCommands.Lock(SELLELIN.valreNo.EditModel.EditCommands.LockType.FILE, filename));
+            lockList.Add(new SELLELIN.valreNo.EditModel.EditCommands.Lock(SELLELIN.valreNo.EditModel.EditCommands.LockType.File, filename));
             lockFileCmd.Locks = lockList;
             return lockFileCmd;
         }
@@ -240,7 +240,7 @@ namespace SELLELIN.valreNo.valreNoManager {
         static public void SendUnlockFileCommand(string filename) {
             var cmd = new UnlockCommand();
             var lockList = new List<SELLELIN.valreNo.EditModel.EditCommands.Lock>();
-            lockList.Add(new SELLELIN.valreNo.EditModel.EditCommands.Lock(SELLELIN.valreNo.EditModel.EditCommands.LockType.FILE, filename));
+            lockList.Add(new SELLELIN.valreNo.EditModel.EditCommands.Lock(SELLELIN.valreNo.EditModel.EditCommands.LockType.File, filename));
             cmd.Locks = lockList;
 
             App.CurAppliance.Comm.SendCommandAsync(cmd, null, null, null);
@@ -353,14 +353,14 @@ namespace SELLELIN.valreNo.valreNoManager {
             App.MainWindow.StopBlocking();
             if (resp != null) {
                 switch (resp.Status) {
-                    case CommandResponse.CommandStatus.SUCCESS:
+                    case CommandResponse.CommandStatus.Success:
                         App.MainWindow.SetJavaIconVisibility();
                         App.ShowMessageBox("License was successfully updated.", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
                         break;
-                    case CommandResponse.CommandStatus.E_LICENSE_NEW_VERSION:
+                    case CommandResponse.CommandStatus.LicenseGracePeriodStarted:
                         App.ShowMessageBox("License was successfully installed under a grace period.\nYou must get a new license for this appliance.", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
                         break;
-                    case CommandResponse.CommandStatus.E_LICENSE_RESTART_REQUIRED:
+                    case CommandResponse.CommandStatus.RestartRequired:
                         if (App.ShowMessageBox("Installing this license requires that the appliance be restarted.\nWould you like to install the license and restart the appliance?", "Warning", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes) {
                             var uc = cmd as valreNo.valreNoManager.ManagerCommands.ManagerInstallLicenseCommand;
                             if (uc != null) {
@@ -372,13 +372,13 @@ namespace SELLELIN.valreNo.valreNoManager {
                             }
                         }
                         break;
-                    case CommandResponse.CommandStatus.E_SERIAL_NUMBER:
+                    case CommandResponse.CommandStatus.LicenseHWMismatch:
                         App.ShowMessageBox("License does not match FLASH. You must get a new license for this appliance.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                         break;
-                    case CommandResponse.CommandStatus.E_BAD_VERSION:
+                    case CommandResponse.CommandStatus.WrongLicenseVersion:
                         App.ShowMessageBox("Update license failed. Wrong license version.\nThe version on this license file must be one greater than the version on the license request.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
                         break;
-                    case CommandResponse.CommandStatus.E_NODE_IS_RUNNING:
+                    case CommandResponse.CommandStatus.BadMode:
                         App.ShowMessageBox("Update license failed.\nThe appliance must be stopped before the license can be updated.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
                         break;
                     default:
@@ -401,17 +401,17 @@ namespace SELLELIN.valreNo.valreNoManager {
                 powerMode = PowerMode.UPS;
             }
             else if (this.PowerModeBattery.IsChecked == true) {
-                powerMode = PowerMode.BATTERY;
+                powerMode = PowerMode.Battery;
             }
             else {
-                powerMode = PowerMode.NO_BACKUP;
+                powerMode = PowerMode.NoBackup;
             }
 
             CompositeCommand comp = new CompositeCommand();
 
             // The appliance is put into EDIT mode first. SetPowerModeComplete reports a failure of
             // this first step as a failure to stop the appliance.
-            SetModeCommand changeModeCmd = new SetModeCommand(Config.Mode.EDIT);
+            SetModeCommand changeModeCmd = new SetModeCommand(Config.Mode.Halted);
             comp.AddCommand(changeModeCmd);
 
             SetPowerModeCommand changePowerModeCmd = new SetPowerModeCommand(powerMode);
@@ -429,13 +429,13 @@ namespace SELLELIN.valreNo.valreNoManager {
         private void SetPowerModeComplete(CommandResponse resp, object contextObj) {
             App.MainWindow.StopBlocking();
 
-            if (resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp.Status == CommandResponse.CommandStatus.Success) {
                 App.ShowMessageBox("The appliance power mode was successfully updated.", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
             } else {
                 // command failed
                 var respList = resp as CompositeCommandResponse;
                 if (respList != null) {
-                    if (respList.Responses[0].Status != CommandResponse.CommandStatus.SUCCESS) {
+                    if (respList.Responses[0].Status != CommandResponse.CommandStatus.Success) {
                         // failed to stop the appliance
                         App.ShowMessageBox("Failed to stop appliance. Failure response = " + respList.Responses[0].Status.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     } else {
@@ -466,7 +466,7 @@ namespace SELLELIN.valreNo.valreNoManager {
         }
 
         private void RestartComplete(CommandResponse resp, object contextObj) {
-            if (resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp.Status == CommandResponse.CommandStatus.Success) {
                 // A successful restart ends the session. ReconnectPending handles reconnecting.
                 App.CurAppliance.Disconnect();
             } else {
@@ -498,7 +498,7 @@ namespace SELLELIN.valreNo.valreNoManager {
         }
 
         private void ShutdownComplete(CommandResponse resp, object contextObj) {
-            if (resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp.Status == CommandResponse.CommandStatus.Success) {
                 App.CurAppliance.Disconnect();
             } else {
                 App.MainWindow.StopBlocking();
@@ -534,12 +534,12 @@ namespace SELLELIN.valreNo.valreNoManager {
 
             // A config-only backup asks the appliance to produce the configuration file.
             // EnumConfigFinished expects a FILE_CREATED response that carries the file details.
-            var enumCmd = new EnumCommand(EnumCommand.Type.enumCONFIG, null, null);    // retrieve config file
+            var enumCmd = new EnumCommand(EnumCommand.Type.CurrentConfig, null, null);    // retrieve config file
             if (App.CurAppliance.Comm != null) {
                 // Check for certs
-                var serverCerts = App.CurAppliance.Config.GetCerts(Cert.CertType.SERVER);
+                var serverCerts = App.CurAppliance.Config.GetCerts(Cert.CertType.User);
 
-                var trustCerts = App.CurAppliance.Config.GetCerts(Cert.CertType.TRUST);
+                var trustCerts = App.CurAppliance.Config.GetCerts(Cert.CertType.Store);
 
                 // Certificates are not part of a configuration-only backup, so the user is
                 // reminded to save them separately.
@@ -556,7 +556,7 @@ namespace SELLELIN.valreNo.valreNoManager {
 
         private void EnumConfigFinished(CommandResponse resp, object contextObj) {
             var fileCreated = resp as FileCreatedResponse;
-            if (fileCreated != null && resp.Status == CommandResponse.CommandStatus.FILE_CREATED) {
+            if (fileCreated != null && resp.Status == CommandResponse.CommandStatus.FileCreated) {
                 var dh = new DownloadFileHandler(App.CurAppliance.Comm);
                 dh.FileDownloadProgress += new EventHandler<UpdateProgressEventArgs>(UpdateProgress);
                 dh.DownloadFileAsync(fileCreated.FileDetails, DownloadConfigFileComplete, Dispatcher, null);
@@ -609,7 +609,7 @@ namespace SELLELIN.valreNo.valreNoManager {
         }
 
         private void CreateBackupFinished(CommandResponse resp, object contextObj) {
-            if (resp != null && resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp != null && resp.Status == CommandResponse.CommandStatus.Success) {
                 App.MainWindow.UpdateBlockingMessage("Retrieving the appliance backup file...");
 
                 var dh = new DownloadFileHandler(App.CurAppliance.Comm);
@@ -630,7 +630,7 @@ namespace SELLELIN.valreNo.valreNoManager {
                 var respList = resp as CompositeCommandResponse;
                 if (respList != null) {
                     // see if it was busy
-                    if (respList.Responses[0].Status == CommandResponse.CommandStatus.IS_LOCKED) {
+                    if (respList.Responses[0].Status == CommandResponse.CommandStatus.LockFailed) {
                         App.ShowMessageBox("Appliance backup is locked by another user.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     } else {
                         SendUnlockFileCommand(backupFile);
@@ -799,7 +799,7 @@ namespace SELLELIN.valreNo.valreNoManager {
             var restoreApplianceInfo = contextObj as RestoreApplianceInfo;
             string filePath = restoreApplianceInfo.RestorePath;
             string filename = StringUtility.GetFileNameFromPath(filePath);
-            if (resp != null && resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp != null && resp.Status == CommandResponse.CommandStatus.Success) {
                 UploadFileHandler uh = new UploadFileHandler(App.CurAppliance.Comm);
                 uh.FileUploadProgress += new EventHandler<UpdateProgressEventArgs>(UpdateProgress);
 
@@ -825,7 +825,7 @@ namespace SELLELIN.valreNo.valreNoManager {
                 var respList = resp as CompositeCommandResponse;
                 if (respList != null) {
                     // see if it was busy
-                    if (respList.Responses[0].Status == CommandResponse.CommandStatus.IS_LOCKED) {
+                    if (respList.Responses[0].Status == CommandResponse.CommandStatus.LockFailed) {
                         App.ShowMessageBox("Restore appliance is locked by another user.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     } else {
                         SendUnlockFileCommand(filename);
@@ -853,7 +853,7 @@ namespace SELLELIN.valreNo.valreNoManager {
             string filename = StringUtility.GetFileNameFromPath(restoreInfo.RestorePath);
 
             CompositeCommand comp = new CompositeCommand();
-            SetModeCommand changeModeCmd = new SetModeCommand(Config.Mode.EDIT);
+            SetModeCommand changeModeCmd = new SetModeCommand(Config.Mode.Halted);
             comp.AddCommand(changeModeCmd);
 
             var restoreBackupCmd = new RestoreBackupCommand(filename, App.CurAppliance.Username, App.CurAppliance.Password, false, false);
@@ -870,7 +870,7 @@ namespace SELLELIN.valreNo.valreNoManager {
 
         private void RestoreApplianceFinished(CommandResponse resp, object contextObj) {
             string file = contextObj as string;
-            if (resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp.Status == CommandResponse.CommandStatus.Success) {
                 // On success, online updates stop and the session disconnects before the file
                 // delete is sent.
                 App.CurAppliance.OnlineHandler.StopAllUpdates();
@@ -884,18 +884,18 @@ namespace SELLELIN.valreNo.valreNoManager {
                 if (respList != null) {
                     // Responses[0] is the switch to EDIT mode. Its failure is reported as failing
                     // to stop the appliance, and the uploaded file is removed.
-                    if (respList.Responses[0].Status != CommandResponse.CommandStatus.SUCCESS) {
+                    if (respList.Responses[0].Status != CommandResponse.CommandStatus.Success) {
                         // failed to stop the appliance
                         App.ShowMessageBox("Failed to stop appliance. Failure response = " + respList.Responses[0].Status.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
                         SendDeleteFileCommand(file);
                         App.MainWindow.CancelPendingReconnect();
-                    } else if (respList.Responses.Count > 1 && respList.Responses[1].Status == CommandResponse.CommandStatus.E_SERIAL_NUMBER) {
+                    } else if (respList.Responses.Count > 1 && respList.Responses[1].Status == CommandResponse.CommandStatus.LicenseHWMismatch) {
 
                         //offer to use grace period license
                         if (App.ShowMessageBox("Backup license does not match FLASH. You must get a new license for this appliance.\nWould you like to license this appliance with a grace period?\nIf you don't license the appliance with a grace period you cannot restore the appliance backup.", "Information", MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes) {
                             CompositeCommand comp = new CompositeCommand();
-                            SetModeCommand changeModeCmd = new SetModeCommand(Config.Mode.EDIT);
+                            SetModeCommand changeModeCmd = new SetModeCommand(Config.Mode.Halted);
                             comp.AddCommand(changeModeCmd);
                             var restoreCmd = new RestoreBackupCommand(file, App.CurAppliance.Username, App.CurAppliance.Password, false, true);
                             comp.AddCommand(restoreCmd);
@@ -961,7 +961,7 @@ namespace SELLELIN.valreNo.valreNoManager {
             string filePath = contextObj as string;
             string filename = StringUtility.GetFileNameFromPath(filePath);
 
-            if (resp != null && resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp != null && resp.Status == CommandResponse.CommandStatus.Success) {
                 UploadFileHandler uh = new UploadFileHandler(App.CurAppliance.Comm);
                 uh.FileUploadProgress += new EventHandler<UpdateProgressEventArgs>(UpdateProgress);
 
@@ -986,7 +986,7 @@ namespace SELLELIN.valreNo.valreNoManager {
                 var respList = resp as CompositeCommandResponse;
                 if (respList != null) {
                     // see if it was busy
-                    if (respList.Responses[0].Status == CommandResponse.CommandStatus.IS_LOCKED) {
+                    if (respList.Responses[0].Status == CommandResponse.CommandStatus.LockFailed) {
                         App.ShowMessageBox("Restore config is locked by another user.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     } else {
                         App.ShowMessageBox("Restore config failed in preparation." + " Failure response = " + respList.Responses[respList.Responses.Count - 1].Status.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -1004,7 +1004,7 @@ namespace SELLELIN.valreNo.valreNoManager {
             string filename = contextObj as string;
 
             CompositeCommand comp = new CompositeCommand();
-            SetModeCommand changeModeCmd = new SetModeCommand(Config.Mode.EDIT);
+            SetModeCommand changeModeCmd = new SetModeCommand(Config.Mode.Halted);
             comp.AddCommand(changeModeCmd);
             // The visitor adds the store-and-forward queue clears between the mode change and the
             // reconfigure. The queues are therefore emptied before the configuration is replaced,
@@ -1032,7 +1032,7 @@ namespace SELLELIN.valreNo.valreNoManager {
             SendDeleteFileCommand(contextStr);
 
             App.MainWindow.StopBlocking();
-            if (resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp.Status == CommandResponse.CommandStatus.Success) {
                 App.CurAppliance.OnlineHandler.StopAllUpdates();
                 // The old configuration is unloaded before the new one is loaded. If the load
                 // throws, the session disconnects rather than staying on a half-loaded
@@ -1057,10 +1057,10 @@ namespace SELLELIN.valreNo.valreNoManager {
                 if (respList != null) {
                     // Responses[0] is the EDIT-mode change. The last response is the reconfigure.
                     // A failure in one of the queue clears in between shows no message.
-                    if (respList.Responses[0].Status != CommandResponse.CommandStatus.SUCCESS) {
+                    if (respList.Responses[0].Status != CommandResponse.CommandStatus.Success) {
                         // failed to stop the appliance
                         App.ShowMessageBox("Failed to stop appliance. Failure response = " + respList.Responses[0].FailureReason, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                    } else if (respList.Responses[respList.Responses.Count - 1].Status != CommandResponse.CommandStatus.SUCCESS) {
+                    } else if (respList.Responses[respList.Responses.Count - 1].Status != CommandResponse.CommandStatus.Success) {
                         App.ShowMessageBox("Restore configuration failed." + " Failure response = " + respList.Responses[respList.Responses.Count - 1].FailureReason, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 } else {
@@ -1080,7 +1080,7 @@ namespace SELLELIN.valreNo.valreNoManager {
                 App.MainWindow.StartBlocking("Resetting appliance settings to factory default...");
 
                 CompositeCommand comp = new CompositeCommand();
-                SetModeCommand changeModeCmd = new SetModeCommand(Config.Mode.EDIT);
+                SetModeCommand changeModeCmd = new SetModeCommand(Config.Mode.Halted);
                 comp.AddCommand(changeModeCmd);
                 RestoreSystemCommand restoreSysCmd = new RestoreSystemCommand();
                 comp.AddCommand(restoreSysCmd);
@@ -1091,13 +1091,13 @@ namespace SELLELIN.valreNo.valreNoManager {
 
         private void RestoreSystemFinished(CommandResponse resp, object contextObj) {
             App.MainWindow.StopBlocking();
-            if (resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp.Status == CommandResponse.CommandStatus.Success) {
                 App.ShowMessageBox("Appliance reset successful.", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
             } else {
                 // command failed
                 var respList = resp as CompositeCommandResponse;
                 if (respList != null) {
-                    if (respList.Responses[0].Status != CommandResponse.CommandStatus.SUCCESS) {
+                    if (respList.Responses[0].Status != CommandResponse.CommandStatus.Success) {
                         // failed to stop the appliance
                         App.ShowMessageBox("Failed to stop appliance. Failure response = " + respList.Responses[0].Status.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     } else {
@@ -1126,7 +1126,7 @@ namespace SELLELIN.valreNo.valreNoManager {
         }
 
         private void CreateSupportInfoFinished(CommandResponse resp, object contextObj) {
-            if (resp != null && resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp != null && resp.Status == CommandResponse.CommandStatus.Success) {
                 App.MainWindow.UpdateBlockingMessage("Retrieving the support info file...");
 
                 string supportInfoPath = contextObj as string;
@@ -1145,7 +1145,7 @@ namespace SELLELIN.valreNo.valreNoManager {
                 var respList = resp as CompositeCommandResponse;
                 if (respList != null) {
                     // see if it was busy
-                    if (respList.Responses[0].Status == CommandResponse.CommandStatus.IS_LOCKED) {
+                    if (respList.Responses[0].Status == CommandResponse.CommandStatus.LockFailed) {
                         App.ShowMessageBox("Retrieve support info is locked by another user.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     } else {
                         SendUnlockFileCommand(supportInfoFile);
@@ -1275,9 +1275,9 @@ namespace SELLELIN.valreNo.valreNoManager {
             // Responses[0] in the callback is always the delete.
             if (App.CurAppliance.VersionLessThan(1, 0, 15) == false)
             {
-                comp.AddCommand(new LogMessageCommand(LogType.INFO, "Begin appliance update."));
+                comp.AddCommand(new LogMessageCommand(LogType.SYSTEM, "Begin appliance update."));
             }
-            var changeModeCmd = new SetModeCommand(Config.Mode.EDIT);
+            var changeModeCmd = new SetModeCommand(Config.Mode.Halted);
             comp.AddCommand(changeModeCmd);
 
             App.CurAppliance.Comm.SendCommandAsync(comp, supportSettingsPath, PrepareToSendSupportSettingsFinished, Dispatcher);
@@ -1287,7 +1287,7 @@ namespace SELLELIN.valreNo.valreNoManager {
             string filePath = contextObj as string;
             var filename = StringUtility.GetFileNameFromPath(filePath);
 
-            if (resp != null && resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp != null && resp.Status == CommandResponse.CommandStatus.Success) {
                 UploadFileHandler uh = new UploadFileHandler(App.CurAppliance.Comm);
                 uh.FileUploadProgress += new EventHandler<UpdateProgressEventArgs>(UpdateProgress);
 
@@ -1312,7 +1312,7 @@ namespace SELLELIN.valreNo.valreNoManager {
                 var respList = resp as CompositeCommandResponse;
                 if (respList != null) {
                     // see if it was busy
-                    if (respList.Responses[0].Status == CommandResponse.CommandStatus.IS_LOCKED) {
+                    if (respList.Responses[0].Status == CommandResponse.CommandStatus.LockFailed) {
                         App.ShowMessageBox("Appliance update is locked by another user.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     } else {
                         App.ShowMessageBox("Appliance update failed in preparation." + " Failure response = " + respList.Responses[respList.Responses.Count - 1].Status.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -1335,7 +1335,7 @@ namespace SELLELIN.valreNo.valreNoManager {
             string filePath = contextObj as string;
 
             var comp = new CompositeCommand();
-            var changeModeCmd = new SetModeCommand(Config.Mode.EDIT);
+            var changeModeCmd = new SetModeCommand(Config.Mode.Halted);
             comp.AddCommand(changeModeCmd);
 
             // Queues are cleared by this command only on appliances at version 1.0.27 or later,
@@ -1349,7 +1349,7 @@ namespace SELLELIN.valreNo.valreNoManager {
             var executeCmdBundleCmd = new ExecuteSupportBundleCommand(StringUtility.GetFileNameFromPath(filePath));
             comp.AddCommand(executeCmdBundleCmd);
 
-            var updateLogCmd = new LogMessageCommand(LogType.INFO, "Updated appliance using file: " + filePath);
+            var updateLogCmd = new LogMessageCommand(LogType.SYSTEM, "Updated appliance using file: " + filePath);
             comp.AddCommand(updateLogCmd);
 
             // The bundle's own time estimate is used when present. Otherwise the command default
@@ -1369,7 +1369,7 @@ namespace SELLELIN.valreNo.valreNoManager {
             string filePath = contextObj as string;
 
             SendDeleteFileCommand(filePath);
-            if (resp.Status == CommandResponse.CommandStatus.SUCCESS) {
+            if (resp.Status == CommandResponse.CommandStatus.Success) {
                 App.ShowMessageBox("Appliance update was successful.", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
                 App.CurAppliance.Disconnect();
             } else {
@@ -1380,16 +1380,16 @@ namespace SELLELIN.valreNo.valreNoManager {
                 if (respList != null) {
                     // Responses[0] is the EDIT-mode change. The specific error messages come from
                     // the last response, the log entry.
-                    if (respList.Responses[0].Status != CommandResponse.CommandStatus.SUCCESS) {
+                    if (respList.Responses[0].Status != CommandResponse.CommandStatus.Success) {
                         // failed to stop the appliance
                         App.ShowMessageBox("Failed to stop appliance. Failure response = " + respList.Responses[0].Status.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                    } else if (respList.Responses[respList.Responses.Count - 1].Status == CommandResponse.CommandStatus.INVALID_VERSION) {
+                    } else if (respList.Responses[respList.Responses.Count - 1].Status == CommandResponse.CommandStatus.VersionMismatch) {
                         App.ShowMessageBox("This update is not compatible with the current version of the appliance.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                    } else if (respList.Responses[respList.Responses.Count - 1].Status == CommandResponse.CommandStatus.BUSY) {
+                    } else if (respList.Responses[respList.Responses.Count - 1].Status == CommandResponse.CommandStatus.SFQNotEmpty) {
                         App.ShowMessageBox("The appliance update failed because messages are in process for one or more endpoints.\nClear messages on all endpoints and try the update again.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                    } else if (respList.Responses[respList.Responses.Count - 1].Status == CommandResponse.CommandStatus.E_BUNDLE_EXTRACT_FAILED) {
+                    } else if (respList.Responses[respList.Responses.Count - 1].Status == CommandResponse.CommandStatus.FileExtractionFailed) {
                         App.ShowMessageBox("The content of the update file could not be extracted.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                    } else if (respList.Responses[respList.Responses.Count - 1].Status == CommandResponse.CommandStatus.E_WRONG_TYPE) {
+                    } else if (respList.Responses[respList.Responses.Count - 1].Status == CommandResponse.CommandStatus.IncompatibleUpdateBundle) {
                         App.ShowMessageBox("Appliance discovered that the content of the update file is not compatible with the appliance type.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     } else {
                         App.ShowMessageBox("Appliance update settings failed." + " Failure response = " + respList.Responses[respList.Responses.Count - 1].Status.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -1457,7 +1457,7 @@ namespace SELLELIN.valreNo.valreNoManager {
 
             // Each help request is written to the appliance log together with the page it came
             // from.
-            var cmd = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.INFO, msg);
+            var cmd = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.SYSTEM, msg);
             App.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
 

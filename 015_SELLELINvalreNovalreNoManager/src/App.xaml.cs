@@ -7,11 +7,10 @@ using System.Windows;
 using System.Windows.Threading;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Comm.Events;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.ManagerObjects;
 using SELLELIN.valreNo.InterfaceControls;
-using SELLELIN.valreNo.InterfaceControls.Dlgs;
+using Util = SELLELIN.valreNo.InterfaceControls.Util;
 using SELLELIN.valreNo.valreNoManager.ManagerCommands;
 using SELLELIN.valreNo.valreNoManager.ManagerObjects;
 using System.Diagnostics;
@@ -188,7 +187,7 @@ namespace SELLELIN.valreNo.valreNoManager
                 Process.Start("http://support.example/ecustomer_enu/start.swe?SWECmd=Login&SWECM=S&SWEHo=support.example");
             }
 
-            LogMessageCommand logMsgCommand = new LogMessageCommand(LogType.ERROR, "UI exception: " + ex.ToString());
+            LogMessageCommand logMsgCommand = new LogMessageCommand(LogType.SYSTEM, "UI exception: " + ex.ToString());
             // The appliance is told only while connected; otherwise the local log is the only
             // record.
             if (CurAppliance != null && CurAppliance.IsConnected)
@@ -292,6 +291,11 @@ namespace SELLELIN.valreNo.valreNoManager
         public static MessageBoxResult ShowMessageBox(string text, string caption, MessageBoxButton buttons, MessageBoxImage icon, MessageBoxResult defaultResult, MessageBoxOptions options)
         {
             return MessageBox.Show(MainWindow, text, caption, buttons, icon, defaultResult, options);
+        }
+
+        public static MessageBoxResult ShowMessageBox(string message, string caption, MessageBoxButton button, MessageBoxImage icon)
+        {
+            return MessageBox.Show(MainWindow, message, caption, button, icon);
         }
 
         public static MessageBoxResult ShowMessageBox(string message, string caption, MessageBoxButton button, MessageBoxImage icon, MessageBoxResult def)

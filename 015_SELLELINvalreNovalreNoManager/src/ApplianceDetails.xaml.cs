@@ -162,10 +162,10 @@ namespace SELLELIN.valreNo.valreNoManager
         Appliance m_appliance;
 
         /// <summary> Details for the appliance status. </summary>
-        Dashboard StatusDetails;
+        internal Dashboard StatusDetails;
 
         /// <summary> Details for the appliance administration. </summary>
-        AdminDetails AdminDetails;
+        internal AdminDetails AdminDetails;
 
         /// <summary> Show the appliance project lists. </summary>
         ProjectDetails ProjectDetails;
@@ -180,7 +180,7 @@ namespace SELLELIN.valreNo.valreNoManager
                 Help.ShowContextHelp(App.MainWindow, 26);
                 String msg = "Help Page: Appliance Status, accessed from Status page";
                 // Each help access is logged to the appliance at debug level.
-                App.CurAppliance.EditHandler.ExecuteCommand(new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.DEBUG, msg), null, Dispatcher);
+                App.CurAppliance.EditHandler.ExecuteCommand(new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.SYSTEM, msg), null, Dispatcher);
             }
         }
 
@@ -198,7 +198,7 @@ namespace SELLELIN.valreNo.valreNoManager
             {
                 Help.ShowContextHelp(App.MainWindow, 44);
                 String msg = "Help Page: Projects, accessed from Projects page";
-                App.CurAppliance.EditHandler.ExecuteCommand(new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.DEBUG, msg), null, Dispatcher);
+                App.CurAppliance.EditHandler.ExecuteCommand(new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.SYSTEM, msg), null, Dispatcher);
             }
         }
     }

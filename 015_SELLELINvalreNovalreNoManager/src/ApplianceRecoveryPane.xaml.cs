@@ -10,6 +10,7 @@ using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.Controls.ViewPaneLibrary;
 
 using SELLELIN.valreNo.InterfaceControls;
+using Util = SELLELIN.valreNo.InterfaceControls.Util;
 using SELLELIN.HelpInterface;
 using SELLELIN.Tools;
 using log4net;
@@ -74,7 +75,7 @@ namespace SELLELIN.valreNo.valreNoManager
 					CompositeCommand comComm = new CompositeCommand();
 					// Modify mode is queued first so the reconfigure that follows runs in that
 					// mode.
-					comComm.AddCommand(new SetModeCommand(EditModel.Config.Mode.Modify));
+					comComm.AddCommand(new SetModeCommand(EditModel.Config.Mode.Halted));
 					comComm.AddCommand(new ReconfigureCommand("EmptyConfig.xml"));
 					this.Client.SendCommandAsync(comComm, null, this.EmergencyClearConfigFinished, this.Dispatcher);
 				}
@@ -118,7 +119,7 @@ namespace SELLELIN.valreNo.valreNoManager
 		/// </summary>
 		private void CreateSupportInfoFinished(CommandResponse resp, object contextObj)
 		{
-			if (resp != null && resp.Status == CommandResponse.CommandStatus.OK)
+			if (resp != null && resp.Status == CommandResponse.CommandStatus.Success)
 			{
 				DownloadFileHandler downloadHandler = new DownloadFileHandler(Client);
 				// Size 0 and the current time are placeholders; only the file name is used to
@@ -290,7 +291,7 @@ namespace SELLELIN.valreNo.valreNoManager
 					MessageBoxResult.No) == MessageBoxResult.Yes)
 			{
 				CompositeCommand comCommand = new CompositeCommand();
-				SetModeCommand modeCommand = new SetModeCommand(EditModel.Config.Mode.Modify);
+				SetModeCommand modeCommand = new SetModeCommand(EditModel.Config.Mode.Halted);
 				comCommand.AddCommand(modeCommand);
 				ShutdownCommand shutdownCommand = new ShutdownCommand(true);
 				comCommand.AddCommand(shutdownCommand);
@@ -306,7 +307,7 @@ namespace SELLELIN.valreNo.valreNoManager
 		private void RestartComplete(CommandResponse resp, object contextObj)
 		{
 			// resp is dereferenced without a null check here, unlike CreateSupportInfoFinished.
-			if (resp.Status == CommandResponse.CommandStatus.OK)
+			if (resp.Status == CommandResponse.CommandStatus.Success)
 			{
 				App.CurAppliance.Disconnect();
 			}
@@ -318,7 +319,7 @@ namespace SELLELIN.valreNo.valreNoManager
 				{
 					// Responses[0] is the SetMode step. If it failed, the mode could not be
 					// changed; otherwise the last response, the shutdown, holds the failure.
-					if (comResp.Responses[0].Status != CommandResponse.CommandStatus.OK)
+					if (comResp.Responses[0].Status != CommandResponse.CommandStatus.Success)
 					{
 						App.ShowMessageBox("Failed to stop appliance. Failure response = " + comResp.Responses[0].Status.ToString(),
 							"Error",
@@ -393,10 +394,10 @@ namespace SELLELIN.valreNo.valreNoManager
 			// Appliances older than 1.0.15 get no LogMessageCommand.
 			if (!App.CurAppliance.VersionLessThan(1, 0, 15))
 			{
-				comCommand.AddCommand(new LogMessageCommand(LogType.Activity,
+				comCommand.AddCommand(new LogMessageCommand(LogType.AUDIT,
 				         "Sending support file to the appliance."));
 			}
-			comCommand.AddCommand(new SetModeCommand(EditModel.Config.Mode.Modify));
+			comCommand.AddCommand(new SetModeCommand(EditModel.Config.Mode.Halted));
 			App.CurAppliance.Comm.SendCommandAsync(comCommand, supportSettingsPath, PrepareToSendSupportSettingsFinished, Dispatcher);
 		}
 
@@ -405,7 +406,7 @@ namespace SELLELIN.valreNo.valreNoManager
 			string supportSettingsPath = contextObj as string;
 			string supportSettingsFileName = Tools.StringUtility.GetFileNameFromPath(supportSettingsPath);
 
-			if (resp != null && resp.Status == CommandResponse.CommandStatus.OK)
+			if (resp != null && resp.Status == CommandResponse.CommandStatus.Success)
 			{
 				UploadFileHandler uploadHandler = new UploadFileHandler(App.CurAppliance.Comm);
 				uploadHandler.FileUploadProgress += new EventHandler<UpdateProgressEventArgs>(UpdateProgress);
@@ -432,7 +433,7 @@ namespace SELLELIN.valreNo.valreNoManager
 				{
 					// A FileLocked status on the first command means another user holds the lock,
 					// so it is not released here. Every other failure unlocks.
-					if (comResp.Responses[0].Status == CommandResponse.CommandStatus.FileLocked)
+					if (comResp.Responses[0].Status == CommandResponse.CommandStatus.LockFailed)
 					{
 						App.ShowMessageBox("Appliance update is locked by another user.",
 							"Error", MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
@@ -462,7 +463,7 @@ namespace SELLELIN.valreNo.valreNoManager
 			busyControl.UpdateBlockingMessage("Executing support file on the appliance...this may take several minutes...");
 			string supportSettingsFileName = contextObj as string;
 			CompositeCommand comCommand = new CompositeCommand();
-			SetModeCommand modeCommand = new SetModeCommand(EditModel.Config.Mode.Modify);
+			SetModeCommand modeCommand = new SetModeCommand(EditModel.Config.Mode.Halted);
 			comCommand.AddCommand(modeCommand);
 			ExecuteSupportBundleCommand execCommand = new ExecuteSupportBundleCommand(supportSettingsFileName);
 			comCommand.AddCommand(execCommand);
@@ -490,7 +491,7 @@ namespace SELLELIN.valreNo.valreNoManager
 			AdminDetails.SendDeleteFileCommand(contextObj as string);
 			AdminDetails.SendUnlockFileCommand("support.sellelin");
 
-			if (resp.Status == CommandResponse.CommandStatus.OK)
+			if (resp.Status == CommandResponse.CommandStatus.Success)
 			{
 				App.ShowMessageBox("Appliance support file was successfully executed.",
 							"Information", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK);
@@ -504,17 +505,17 @@ namespace SELLELIN.valreNo.valreNoManager
 				{
 					// The first response is the SetMode step; specific statuses from the last,
 					// execute step get tailored messages.
-					if (comResp.Responses[0].Status != CommandResponse.CommandStatus.OK)
+					if (comResp.Responses[0].Status != CommandResponse.CommandStatus.Success)
 					{
 						App.ShowMessageBox("Failed to stop appliance. Failure response = " + comResp.Responses[0].Status.ToString(),
 							"Error", MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
 					}
-					else if (comResp.Responses[comResp.Responses.Count - 1].Status == CommandResponse.CommandStatus.InvalidVersion)
+					else if (comResp.Responses[comResp.Responses.Count - 1].Status == CommandResponse.CommandStatus.VersionMismatch)
 					{
 						App.ShowMessageBox("The support file is not compatible with the current version of the appliance.",
 						"Error", MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
 					}
-					else if (comResp.Responses[comResp.Responses.Count - 1].Status == CommandResponse.CommandStatus.MessagesInProcess)
+					else if (comResp.Responses[comResp.Responses.Count - 1].Status == CommandResponse.CommandStatus.SFQNotEmpty)
 					{
 						App.ShowMessageBox("Sending the support file failed because messages are in process for one or more endpoints.\n" +
 						"Clear messages on all endpoints and try to send the support file again.",

@@ -168,7 +168,7 @@ namespace SELLELIN.valreNo.valreNoManager
 			// The help access is recorded as an activity log edit against the current config
 			// version.
 			LogMessageEditCommand editCmd = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion,
-								          SELLELIN.valreNo.EditModel.LogType.Activity, helpMsg);
+								          SELLELIN.valreNo.EditModel.LogType.AUDIT, helpMsg);
 				          
 			App.CurAppliance.EditHandler.ExecuteCommand(editCmd, null, this.Dispatcher, null);
 		}

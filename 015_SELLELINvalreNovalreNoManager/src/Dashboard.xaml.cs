@@ -19,6 +19,7 @@ using SELLELIN.valreNo.valreNoManager.Configuration_Overview;
 using SELLELIN.valreNo.valreNoManager.ManagerCommands;
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.valreNo.EditModel.Adapters;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 
 namespace SELLELIN.valreNo.valreNoManager
@@ -231,7 +232,7 @@ namespace SELLELIN.valreNo.valreNoManager
 						this.commandParameter = r.Info.ControlData[2];
 						this.ownerSerialNumber = r.Info.OwnerSerialNumber;
 						this.ownerVendorID = r.Info.OwnerVendorId;
-						if ( r.Info.CurrentConnection == ControlStatus.ControlMethod.Disabled )
+						if ( r.Info.CurrentConnection == ControlStatus.ControlMethod.NONE )
 							this.bSupervisorConnected = false;
 						else
 							this.bSupervisorConnected = true;
@@ -264,14 +265,14 @@ namespace SELLELIN.valreNo.valreNoManager
 
 				bSkipValues = true;
 			}
-			else if ( App.CurAppliance.Config.ControlStatus.Method == ControlStatus.ControlMethod.Disabled )
+			else if ( App.CurAppliance.Config.ControlStatus.Method == ControlStatus.ControlMethod.NONE )
 			{
 				SupervisoryDevice.Text = "None";
 				SupervisoryDevice.Foreground = new SolidColorBrush(Colors.Gray);
 				
 				bSkipValues = true;
 			}
-			else if ( App.CurAppliance.Config.ControlStatus.Method == ControlStatus.ControlMethod.Tags )
+			else if ( App.CurAppliance.Config.ControlStatus.Method == ControlStatus.ControlMethod.TAG )
 			{
 				SupervisoryTagInfo.Visibility = Visibility.Visible;
 				SupervisoryDevice.Text = "Controller tags";
@@ -419,7 +420,7 @@ namespace SELLELIN.valreNo.valreNoManager
 			if (RequiresAttention.IsMouseCaptured)
 			{
 				RequiresAttention.ReleaseMouseCapture();
-				App.MainWindow.OpenLogPane(LogType.System, "System Log", null);
+				App.MainWindow.OpenLogPane(LogType.SYSTEM, "System Log", null);
 				ClearEventCommand cmd = new ClearEventCommand(true,null);
 				// Clears all events on the appliance; the local list is emptied only after the
 				// appliance reports success.
@@ -462,7 +463,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
 		private void OnOpenSystemLog(object sender, RoutedEventArgs e)
 		{
-			App.MainWindow.OpenLogPane(LogType.System, "System Log", null);
+			App.MainWindow.OpenLogPane(LogType.SYSTEM, "System Log", null);
 		}
 
 		private void ViewTriggerEndpointStatus_MouseDown(object sender, MouseButtonEventArgs e)
@@ -504,7 +505,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
 		private void OnOpenAuditLog(object sender, RoutedEventArgs e)
 		{
-			App.MainWindow.OpenLogPane(LogType.Audit, "Audit Log", null);
+			App.MainWindow.OpenLogPane(LogType.AUDIT, "Audit Log", null);
 		}
 
 		private void OpenLogCmd_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -521,12 +522,12 @@ namespace SELLELIN.valreNo.valreNoManager
 			// context opens nothing.
 			Endpoint e1 = mi.DataContext as Endpoint;
 			if ( e1 != null )
-				App.MainWindow.OpenLogPane(LogType.Endpoint, e1.Path + " Log", e1.Path);
+				App.MainWindow.OpenLogPane(LogType.TX_ENDPOINT, e1.Path + " Log", e1.Path);
 			else
 			{
 				Trigger t1 = mi.DataContext as Trigger;
 				if ( t1 != null )
-					App.MainWindow.OpenLogPane(LogType.Trigger, t1.Path + " Log", t1.Path);
+					App.MainWindow.OpenLogPane(LogType.TX_TRIGGER, t1.Path + " Log", t1.Path);
 			}
 		}
 
@@ -543,12 +544,12 @@ namespace SELLELIN.valreNo.valreNoManager
 
 		private void ChangeMode_GotoStopClicked(object sender, RoutedEventArgs e)
 		{
-			ManagerSetModeCommand cmd = new ManagerSetModeCommand(Config.Mode.Efficiency);
+			ManagerSetModeCommand cmd = new ManagerSetModeCommand(Config.Mode.Halted);
 			m_appliance.Comm.SendCommandAsync(cmd, cmd, SetModeFinished, this.Dispatcher);
 		}
 		private void ChangeMode_GotoRunClicked(object sender, RoutedEventArgs e)
 		{
-			ManagerSetModeCommand cmd = new ManagerSetModeCommand(Config.Mode.Redundancy);
+			ManagerSetModeCommand cmd = new ManagerSetModeCommand(Config.Mode.Running);
 			m_appliance.Comm.SendCommandAsync(cmd, cmd, SetModeFinished, this.Dispatcher);
 		}
 

@@ -401,14 +401,14 @@ namespace SELLELIN.valreNo.valreNoManager
         {
             Endpoint endpoint = DataContext as Endpoint;
 
-            App.CurAppliance.OnlineHandler.SetEndpointState(App.CurAppliance.Mode, endpoint, EndpointState.EnabledRunning, this.Dispatcher);
+            App.CurAppliance.OnlineHandler.SetEndpointState(App.CurAppliance.Mode, endpoint, EndpointState.Running, this.Dispatcher);
         }
 
         private void StopItem_Click(Object sender, RoutedEventArgs e)
         {
             Endpoint endpoint = DataContext as Endpoint;
 
-            App.CurAppliance.OnlineHandler.SetEndpointState(App.CurAppliance.Mode, endpoint, EndpointState.DisabledStopped, this.Dispatcher);
+            App.CurAppliance.OnlineHandler.SetEndpointState(App.CurAppliance.Mode, endpoint, EndpointState.Stopped, this.Dispatcher);
         }
 
         private void FlushItem_Click(Object sender, RoutedEventArgs e)

@@ -2,10 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 
-using SELLELIN.valreNo.valreNoManager.ManagerMessages;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.EditModel.Project;
-using SELLELIN.valreNo.EditModel.Manager;
 using SELLELIN.valreNo.EditModel.Security;
 using SELLELIN.Controls.ViewPaneLibrary;
 

@@ -18,6 +18,7 @@ using SELLELIN.valreNo.valreNoManager;
 using SELLELIN.valreNo.valreNoManager.ManagerCommands;
 using SELLELIN.valreNo.valreNoManager.ManagerObjects;
 using SELLELIN.valreNo.InterfaceControls;
+using SELLELIN.valreNo.ConfigTool.Dialogs;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Visitors;
@@ -258,9 +259,7 @@ namespace SELLELIN.valreNo.valreNoManager
 				{
 					if (ApplianceGrid.RowDefinitions.Count > 0)
 					{
-						// This reads "NetControlHeights", while Window_Closing writes "Heights".
-						// Saved heights are therefore not read back by this lookup.
-						string heights = netel.GetAttribute("NetControlHeights");
+						string heights = netel.GetAttribute("Heights");
 						if (!string.IsNullOrEmpty(heights))
 						{
 							var heightsStr = heights.Split(new char[] { ',' });
@@ -337,9 +336,7 @@ namespace SELLELIN.valreNo.valreNoManager
 			}
 			else
 			{
-				// Result is a flag set, so success is tested by masking ConnectionEstablished
-				// rather than by equality.
-				if ((args.Result & ConnectionResults.ConnectionEstablished) == ConnectionResults.ConnectionEstablished)
+				if (args.Result == ConnectionResults.CONNECT_SUCCESS)
 				{
 					GotoConnected(args.Address, args.Port);
 				}
@@ -347,7 +344,7 @@ namespace SELLELIN.valreNo.valreNoManager
                 {
                     //   This is just the first failure before our perpetual reconnect loop 
                 }
-				else if (args.Result == ConnectionResults.ConnectionFailedIvalidPassword)
+				else if (args.Result == ConnectionResults.LOGIN_FAILED)
 				{
 					if (App.ShowMessageBox("User login failed. Would you like to attempt to login as a different user?",
 										"Login Failed",
@@ -356,11 +353,19 @@ namespace SELLELIN.valreNo.valreNoManager
 						LoginConnect(args.Address);
 					}
 				}
-				else if (args.Result == ConnectionResults.ConnectionFailedElevateSoftware)
+				else if (args.Result == ConnectionResults.VERSION_MISMATCH)
 				{
 					App.ShowMessageBox(args.Message + "\nShutdown all instances of the tManager Project Editor and the valreNo Manager.\nRestart the appliance.",
 										"Failed to Connect",
 										MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
+				}
+				else if (args.Result == ConnectionResults.DEV_LOAD_FAILED)
+				{
+					// The appliance answered but its configuration did not load: the link stays up
+					// for the recovery actions.
+					var recovery = new ApplianceRecoveryPane();
+					recovery.Client = App.CurAppliance.Comm;
+					OpenDialog("Appliance Recovery", recovery, false);
 				}
 				else
 				{
@@ -800,7 +805,7 @@ namespace SELLELIN.valreNo.valreNoManager
 		{
 			// Locks are offered only when the response both reports ObjectsLocked and carries a
 			// lock list with at least one entry.
-			if (resp.Status == Comm.CommandResponse.CommandStatus.ObjectsLocked &&
+			if (resp.Status == Comm.CommandResponse.CommandStatus.LockFailed &&
                  (resp is ListLocksResponse))
 			{
 				var listResp = resp as ListLocksResponse;
@@ -894,11 +899,11 @@ namespace SELLELIN.valreNo.valreNoManager
 
 			switch (App.CurAppliance.ConfigurationType)
             {
-                case ConfigType.File:
+                case ConfigType.Offline:
                     Title = string.Format("{0}: {1}", title, App.CurAppliance.FileName);
                     break;
 
-                case ConfigType.Appliance:
+                case ConfigType.Online:
                     Title = string.Format("{0}: {1}", title, App.CurAppliance.ComputerName);
 					Title = Title + " (" + App.CurAppliance.Host + ")";
                     break;
@@ -1162,7 +1167,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
 		void OnProject(object sender, MouseButtonEventArgs e)
 		{
-			if (App.CurAppliance.ConfigurationType != ConfigType.Nothing)
+			if (App.CurAppliance.ConfigurationType != ConfigType.Inactive)
 			{
 				SelectProject();
 			}
@@ -1312,7 +1317,7 @@ namespace SELLELIN.valreNo.valreNoManager
 		{
 			if (m_buttonDown == mode)
 			{
-				ManagerSetModeCommand cmd = new ManagerSetModeCommand(App.CurAppliance.Mode == Config.Mode.Run ? Config.Mode.Stop : Config.Mode.Run);
+				ManagerSetModeCommand cmd = new ManagerSetModeCommand(App.CurAppliance.Mode == Config.Mode.Running ? Config.Mode.Halted : Config.Mode.Running);
 				App.CurAppliance.Comm.SendCommandAsync(cmd, cmd, new CommCallback(SetModeFinished), Dispatcher);
 				m_buttonDown = null;
 			}
@@ -1324,7 +1329,7 @@ namespace SELLELIN.valreNo.valreNoManager
 									"Confirm Halt", 
 									MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
 			{
-				ManagerSetModeCommand cmd = new ManagerSetModeCommand(Config.Mode.Stop);
+				ManagerSetModeCommand cmd = new ManagerSetModeCommand(Config.Mode.Halted);
 				App.CurAppliance.Comm.SendCommandAsync(cmd, cmd, new CommCallback(SetModeFinished), Dispatcher);
 			}
 		}
@@ -1335,7 +1340,7 @@ namespace SELLELIN.valreNo.valreNoManager
 									"Confirm Run", 
 									MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes) == MessageBoxResult.Yes)
 			{
-				ManagerSetModeCommand cmd = new ManagerSetModeCommand(Config.Mode.Run);
+				ManagerSetModeCommand cmd = new ManagerSetModeCommand(Config.Mode.Running);
 				App.CurAppliance.Comm.SendCommandAsync(cmd, cmd, new CommCallback(SetModeFinished), Dispatcher);
 			}
 		}
@@ -1631,7 +1636,7 @@ namespace SELLELIN.valreNo.valreNoManager
 			if (e.Key == Key.Return)
 			{
 				// An existing appliance session is closed before connecting to the typed host.
-				if (App.CurAppliance.ConfigurationType == ConfigType.Appliance)
+				if (App.CurAppliance.ConfigurationType == ConfigType.Online)
 				{
 					App.CurAppliance.Disconnect();
 				}
@@ -1855,7 +1860,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
 				Project project = new MgrConfigObjectFactory().CreateProject(projectNode as System.Xml.XmlElement);
 				// Imported projects are always set to UI-enabled at startup.
-				project.StartupStateBits = ProjectStatus.SetStateBit(project.StartupStateBits, Project.UI_ENABLE_BIT, SELLELIN.valreNo.EditModel.ProjectState.Enabled);
+				project.StartupStateBits = ProjectStatus.SetStateBit(project.StartupStateBits, Project.UI_ENABLE_BIT, SELLELIN.valreNo.EditModel.ProjectState.Started);
 				project.Name = newProjectName;
 
 				//Check for Id conflict...project Id must be unique
@@ -1897,7 +1902,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
 					break;
 				}
-				case Comm.CommandResponse.CommandStatus.DuplicateProject:
+				case Comm.CommandResponse.CommandStatus.ObjectAlreadyExists:
 				{
 					App.ShowMessageBox("Project already exists!.",
 										"Error",
@@ -1930,7 +1935,7 @@ namespace SELLELIN.valreNo.valreNoManager
             if (App.CurAppliance.IsConnected)
             {
                 string strMessage = "Help Page: eATM tManager Overview, accessed from ATM Overview";
-                var logMessageEditCommand = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.UserLog, strMessage);
+                var logMessageEditCommand = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.AUDIT, strMessage);
                 App.CurAppliance.EditHandler.ExecuteCommand(logMessageEditCommand, null, Dispatcher, null);
             }
         }
@@ -1942,7 +1947,7 @@ namespace SELLELIN.valreNo.valreNoManager
             if (App.CurAppliance.IsConnected)
             {
                 string strMessage = "Help Page: Network Browser, accessed from Network Browser page";
-                var logMessageEditCommand = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.UserLog, strMessage);
+                var logMessageEditCommand = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.AUDIT, strMessage);
                 App.CurAppliance.EditHandler.ExecuteCommand(logMessageEditCommand, null, Dispatcher, null);
             }
         }
@@ -1954,7 +1959,7 @@ namespace SELLELIN.valreNo.valreNoManager
             if (App.CurAppliance.IsConnected)
             {
                 string strMessage = "Help Page: Appliance Status, accessed from Appliance Status page";
-                var logMessageEditCommand = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.UserLog, strMessage);
+                var logMessageEditCommand = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.AUDIT, strMessage);
                 App.CurAppliance.EditHandler.ExecuteCommand(logMessageEditCommand, null, Dispatcher, null);
             }
         }

@@ -17,7 +17,7 @@ namespace SELLELIN.valreNo.valreNoManager
             object parameter, System.Globalization.CultureInfo culture )
         {
             // The cast assumes the bound value is a boxed Mode; any other type throws here.
-            if( (Mode)value == Mode.Run )
+            if( (Mode)value == Mode.Running )
             {
                 return Brushes.Lime;
             }
@@ -45,11 +45,11 @@ namespace SELLELIN.valreNo.valreNoManager
         {
             switch( (Mode)value )
             {
-            case Mode.Run:
+            case Mode.Running:
                 return "Running";
             case Mode.Suspended:
                 return "Suspended";
-            case Mode.Halt:
+            case Mode.Halted:
                 return "Halted";
             // Unknown modes yield null, so the bound text shows empty rather than a stale value.
             default:
@@ -68,11 +68,11 @@ namespace SELLELIN.valreNo.valreNoManager
                 switch( status )
                 {
                 case "Running":
-                    return Mode.Run;
+                    return Mode.Running;
                 case "Suspended":
                     return Mode.Suspended;
                 case "Halted":
-                    return Mode.Halt;
+                    return Mode.Halted;
                 }
             }
 
@@ -89,7 +89,7 @@ namespace SELLELIN.valreNo.valreNoManager
         public object Convert( object value, System.Type targetType,
             object parameter, System.Globalization.CultureInfo culture )
         {
-            if( (Mode)value == Mode.Halt )
+            if( (Mode)value == Mode.Halted )
             {
                 // Resources come from the main window, so this converter needs App.MainWindow to
                 // exist and define both image keys.
@@ -115,7 +115,7 @@ namespace SELLELIN.valreNo.valreNoManager
         {
             // The tooltip names the action the button will take, the opposite of the current mode;
             // Suspended counts as not halted.
-            if( (Mode)value != Mode.Halt )
+            if( (Mode)value != Mode.Halted )
             {
                 return "Halt the appliance";
             }

@@ -64,7 +64,7 @@ namespace SELLELIN.valreNo.valreNoManager
         void OnClearEventComplete( CommandResponse resp, object contextObj )
         {
             // A null response counts as a failure and falls through to the error message.
-            if( resp != null && resp.Status == CommandResponse.CommandStatus.Ok)
+            if( resp != null && resp.Status == CommandResponse.CommandStatus.Success)
             {
                 // The context is the id list sent with a selected clear, or null for a clear-all.
                 List<int> selectedItemIds = contextObj as List<int>;
@@ -98,7 +98,7 @@ namespace SELLELIN.valreNo.valreNoManager
             {                
                 // A privilege refusal gets its own message; every other failure, including a null
                 // response, gets the generic one.
-                if (resp != null && resp.Status == CommandResponse.CommandStatus.NotPrivileged)
+                if (resp != null && resp.Status == CommandResponse.CommandStatus.AccessDenied)
                     App.ShowMessageBox("Clear events failed. You do not have privilege to clear events." ,
                     "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
                 else
@@ -173,7 +173,7 @@ namespace SELLELIN.valreNo.valreNoManager
             string logMessage = "Help Page: Events Requiring Attention, accessed from Needs Attention Dialog";
             LogMessageEditCommand logCmd = new LogMessageEditCommand( 
                 App.CurAppliance.Config.ConfigVersion, 
-                LogType.EventLog, logMessage );
+                LogType.SYSTEM, logMessage );
             App.CurAppliance.EditHandler.ExecuteCommand( logCmd,
                 null, this.Dispatcher, null ); 
         }

@@ -74,7 +74,7 @@ namespace SELLELIN.valreNo.valreNoManager
             {
                 App.MainWindow.StartBlocking("Getting network settings from appliance...");
                 GetNetworkSettingsCommand cmd = new GetNetworkSettingsCommand();
-                App.CurAppliance.Comm.SendCommandAsync(cmd, callback: GetNetworkSettingsComplete, cbDispatcher: Dispatcher);
+                App.CurAppliance.Comm.SendCommandAsync(cmd, null, GetNetworkSettingsComplete, Dispatcher);
             }
         }
 
@@ -83,7 +83,7 @@ namespace SELLELIN.valreNo.valreNoManager
             App.MainWindow.StopBlocking();
             // A reply is accepted only when the status is NETWORK_SETTINGS and it is a
             // GetNetworkSettingsResponse. Anything else falls through to the error box.
-            if (resp.Status == CommandResponse.CommandStatus.NETWORK_SETTINGS)
+            if (resp.Status == CommandResponse.CommandStatus.GotNetworkSettings)
             {
                 GetNetworkSettingsResponse gnsr = resp as GetNetworkSettingsResponse;
                 if (gnsr != null)
@@ -141,7 +141,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
                 // Link button was successfully clicked, create a control and display the form
                 NetworkDiagnosticsCtrl ndi = new NetworkDiagnosticsCtrl();
-                FrameworkElement ui = (FrameworkElement)App.MainWindow.OpenDialog("Network Diagnostics", ndi, canClose: true);
+                FrameworkElement ui = (FrameworkElement)App.MainWindow.OpenDialog("Network Diagnostics", ndi, true);
                 ui.Width = 600;
                 ui.Height = 500;
             }

@@ -83,7 +83,7 @@ namespace SELLELIN.valreNo.valreNoManager
             };
 
             // Add the CWB ping if we are iDB2 licensed
-            if (App.LicenseActivation.IsiDB2Licensed(disconnectIfInvalid: false))
+            if (App.LicenseActivation.IsiDB2Licensed(false))
                 vmlist.Add(new CWBPingViewModel());
 
             tab.ItemsSource = vmlist;
@@ -123,7 +123,7 @@ namespace SELLELIN.valreNo.valreNoManager
                 busy.StartBlocking("Starting requested diagnostics...");
                 // The callback runs on this control's Dispatcher, so OnSendComplete can touch the
                 // UI directly.
-                App.CurAppliance.Comm.SendCommandAsync(cmd, callback: OnSendComplete, cbDispatcher: Dispatcher);
+                App.CurAppliance.Comm.SendCommandAsync(cmd, null, OnSendComplete, Dispatcher);
             }
         }
 
@@ -135,7 +135,7 @@ namespace SELLELIN.valreNo.valreNoManager
         private void OnSendComplete(CommandResponse resp, object contextObj)
         {
             busy.StopBlocking();
-            if (resp.Status == CommandResponse.CommandStatus.OK)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 IntListResponse ilResp = resp as IntListResponse;
                 if (ilResp != null && ilResp.values.Any())
@@ -150,7 +150,7 @@ namespace SELLELIN.valreNo.valreNoManager
         {
             AbortCommand cmd = new AbortCommand(CmdID);
             busy.StartBlocking("Aborting diagnostics...");
-            App.CurAppliance.Comm.SendCommandAsync(cmd, callback: OnAbortComplete, cbDispatcher: Dispatcher);
+            App.CurAppliance.Comm.SendCommandAsync(cmd, null, OnAbortComplete, Dispatcher);
         }
 
         private void OnAbortComplete(CommandResponse resp, object contextObj)
@@ -169,7 +169,7 @@ namespace SELLELIN.valreNo.valreNoManager
             {
                 ManagerBFDiagnosticEvent.UnsubscribeListener(CmdID);
                 AbortCommand cmd = new AbortCommand(CmdID);
-                App.CurAppliance.Comm.SendCommandAsync(cmd, callback: OnAbortComplete, cbDispatcher: Dispatcher);
+                App.CurAppliance.Comm.SendCommandAsync(cmd, null, OnAbortComplete, Dispatcher);
             }
         }
 
@@ -239,9 +239,9 @@ namespace SELLELIN.valreNo.valreNoManager
 
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            HelpInterface.Help.ShowContextHelp(App.MainWindow, (int)HelpInterface.HelpLookup.headnetworkdiaginfo);
+            HelpInterface.Help.ShowContextHelp(App.MainWindow, HelpInterface.ContextIDs.Network_Diagnostics);
             String auditMessage = "Help Page: Network Diagnostics, accessed from Network Diagnostics page";
-            LogMessageEditCommand logCommand = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.INFO, auditMessage);
+            LogMessageEditCommand logCommand = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.SYSTEM, auditMessage);
             App.CurAppliance.EditHandler.ExecuteCommand(logCommand, null, Dispatcher, null);
         }
 

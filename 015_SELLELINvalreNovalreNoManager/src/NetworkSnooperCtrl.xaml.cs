@@ -10,6 +10,7 @@ using SELLELIN.valreNo.EditModel.Comm.Snoop;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using System.IO;
 using SELLELIN.valreNo.InterfaceControls;
+using Util = SELLELIN.valreNo.InterfaceControls.Util;
 using SELLELIN.HelpInterface;
 using SELLELIN.Controls.ViewPaneLibrary;
 
@@ -80,7 +81,7 @@ namespace SELLELIN.valreNo.valreNoManager
         /// </summary>
         private void RetriveSnoopers(CommandResponse resp, object contextObj)
         {
-            if (resp is SnoopListServersResponse && resp.Status == CommandResponse.CommandStatus.NO_ERROR)
+            if (resp is SnoopListServersResponse && resp.Status == CommandResponse.CommandStatus.Success)
             {
                 SnoopListServersResponse slsResp = (SnoopListServersResponse)resp;
                 App.CurAppliance.NetworkSnoopers = slsResp.servers;
@@ -106,7 +107,7 @@ namespace SELLELIN.valreNo.valreNoManager
 			// audit trail
 			string src = "Help Page: Network Snoopers, accessed from Network Snooper Ctrl page";
 			
-			LogMessageEditCommand editCmd = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.INFORMATION, src);
+			LogMessageEditCommand editCmd = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.SYSTEM, src);
 			App.CurAppliance.EditHandler.ExecuteCommand(editCmd, null, Dispatcher, null);
 		}
 
@@ -144,7 +145,7 @@ namespace SELLELIN.valreNo.valreNoManager
         private void CreateSnooperCompleted(CommandResponse resp, object contextObj)
         {
             busy.StopBlocking();
-            if (resp is IntListResponse && resp.Status == CommandResponse.CommandStatus.NO_ERROR)
+            if (resp is IntListResponse && resp.Status == CommandResponse.CommandStatus.Success)
             {
                 SnoopServerInfo info = contextObj as SnoopServerInfo;
                 IntListResponse ilResp = (IntListResponse)resp;
@@ -189,7 +190,7 @@ namespace SELLELIN.valreNo.valreNoManager
         private void SnooperDeleted(CommandResponse resp, object contextObj)
         {
             busy.StopBlocking();
-            if (resp.Status == CommandResponse.CommandStatus.NO_ERROR)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 SnoopServerInfo info = contextObj as SnoopServerInfo;
 
@@ -281,7 +282,7 @@ namespace SELLELIN.valreNo.valreNoManager
         private void SnoopDataRetrieved(CommandResponse resp, object contextObj)
         {
             busy.StopBlocking();
-            if (resp is SnoopGetDataResponse && resp.Status == CommandResponse.CommandStatus.NO_ERROR)
+            if (resp is SnoopGetDataResponse && resp.Status == CommandResponse.CommandStatus.Success)
             {
                 SnoopServerInfo info = contextObj as SnoopServerInfo;
                 SnoopGetDataResponse sdResp = (SnoopGetDataResponse)resp;

@@ -3,7 +3,6 @@ using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.ManagerObjects;
-using SELLELIN.valreNo.EditModel.Online;
 using SELLELIN.valreNo.EditModel.Security;
 using System;
 using System.Collections.Generic;
@@ -372,7 +371,7 @@ namespace SELLELIN.valreNo.valreNoManager
             if (App.ShowMessageBox("Stopping this project will cause related triggers to stop running. Are you sure you want to continue?", "Confirm Stop", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
             {
                 // Stop moves the project to Dormant rather than Stopped.
-                App.CurAppliance.OnlineHandler.SetProjectState(App.CurAppliance.Mode, project, ProjectState.Dormant, false, Dispatcher);
+                App.CurAppliance.OnlineHandler.SetProjectState(App.CurAppliance.Mode, project, ProjectState.Stopped, false, Dispatcher);
             }
         }
     }

@@ -286,7 +286,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
             // An in-flight update gets its own message because the delete may succeed once
             // dependent endpoints finish processing messages.
-            if (resp.Status == CommandResponse.CommandStatus.INFLIGHT_OBJECT_UPDATE)
+            if (resp.Status == CommandResponse.CommandStatus.SFQNotEmpty)
             {
                 App.ShowMessageBox("Delete could not be completed because messages are in process for one or more dependent endpoints.",
                                    "Messages in process",
@@ -294,7 +294,7 @@ namespace SELLELIN.valreNo.valreNoManager
                                    MessageBoxImage.Asterisk,
                                    MessageBoxResult.OK);
             }
-            else if (resp.Status != CommandResponse.CommandStatus.SUCCESS)
+            else if (resp.Status != CommandResponse.CommandStatus.Success)
             {
                 App.ShowMessageBox("Failed to delete project(s)!",
                                     "Delete Failed",
@@ -393,7 +393,7 @@ namespace SELLELIN.valreNo.valreNoManager
                 Project newProject = GetProjectFromClipboard(out string newProjectName);
 
                 string errMsg = SystemLimits.ProjectExceedsMaxLimits(App.CurAppliance.Config, newProject, "paste");
-                if (!errMsg.IsEmpty())
+                if (!StringUtility.IsEmpty(errMsg))
                 {
                     App.MainWindow.StopBlocking();
                     App.ShowMessageBox(errMsg,
@@ -447,9 +447,9 @@ namespace SELLELIN.valreNo.valreNoManager
 
             switch (response.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     break;
-                case CommandResponse.CommandStatus.OBJECT_ALREADY_EXISTS:
+                case CommandResponse.CommandStatus.ObjectAlreadyExists:
                     // A name or ID collision may come from a concurrent change, so the message
                     // suggests pasting again.
                     App.ShowMessageBox("Project already exists! Try paste again.",
@@ -594,11 +594,11 @@ namespace SELLELIN.valreNo.valreNoManager
 
             switch (resp.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     update = true;
                     defaultName = renameData.newName;
                     break;
-                case CommandResponse.CommandStatus.INFLIGHT_OBJECT_UPDATE:
+                case CommandResponse.CommandStatus.SFQNotEmpty:
                     update = true;
                     App.ShowMessageBox("Project rename could not be completed because messages are in process for one or more dependent endpoints.",
                                        "Messages in process",
@@ -608,7 +608,7 @@ namespace SELLELIN.valreNo.valreNoManager
                     defaultName = renameData.oldName;
                     break;
                 // A corrupted configuration version skips stopping any project.
-                case CommandResponse.CommandStatus.CORRUPTED_CONFIG_VERSION:
+                case CommandResponse.CommandStatus.VersionMismatch:
                     break;
                 default:
                     // On other failures the project still exists under its old name, so that one
@@ -627,7 +627,7 @@ namespace SELLELIN.valreNo.valreNoManager
             // the confirmation warned; if no project has that name nothing is stopped.
             if (update && App.CurAppliance.Config.Projects.TryGetValue(defaultName, out Project defaultCP))
             {
-                App.CurAppliance.OnlineHandler.SetProjectState(App.CurAppliance.Mode, defaultCP, ProjectState.CTR_STATE_OFF, false, Dispatcher);
+                App.CurAppliance.OnlineHandler.SetProjectState(App.CurAppliance.Mode, defaultCP, ProjectState.Stopped, false, Dispatcher);
             }
 
         }
@@ -677,7 +677,7 @@ namespace SELLELIN.valreNo.valreNoManager
                     {
                         // Only IOException is caught; other failures while writing escape the
                         // handler.
-                        EditModel.Util.WriteXmlDocumentToFile(filename, doc, SELLELIN.valreNo.EditModel.PowerMode.EDIT);
+                        EditModel.Util.WriteXmlDocumentToFile(filename, doc, SELLELIN.valreNo.EditModel.PowerMode.NoBackup);
 
                         App.ShowMessageBox("Project successfully exported.",
                                             "Information",
@@ -711,7 +711,7 @@ namespace SELLELIN.valreNo.valreNoManager
             // Opening help is recorded through the edit handler as an external-document log entry;
             // no completion callback is needed.
             LogMessageEditCommand cmd = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion,
-                                                                  LogType.SELLELIN_VALRENO_EXTERNAL_DOCUMENT,
+                                                                  LogType.AUDIT,
                                                                   logmsg);
             App.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }
@@ -737,7 +737,7 @@ namespace SELLELIN.valreNo.valreNoManager
                 foreach (Project proj in projects.SelectedItems)
                 {
                     // This call passes no dispatcher, unlike the other SetProjectState calls here.
-                    m_appliance.OnlineHandler.SetProjectState(App.CurAppliance.Mode, proj, ProjectState.CTR_STATE_OFF, false);
+                    m_appliance.OnlineHandler.SetProjectState(App.CurAppliance.Mode, proj, ProjectState.Stopped, false, null);
                 }
             }
         }
@@ -812,7 +812,7 @@ namespace SELLELIN.valreNo.valreNoManager
                 // Any project that is not allowed to run
                 foreach (Project proj in projects.Where(proj => !ProjectStatus.GetAllowedToRun(GetStateBits(proj))))
                 {
-                    App.CurAppliance.OnlineHandler.SetProjectState(Mode.RUN, proj, ProjectState.CTR_STATE_ON, override_ctrl_state, dispatcher);
+                    App.CurAppliance.OnlineHandler.SetProjectState(Mode.Running, proj, ProjectState.Started, override_ctrl_state, dispatcher);
                 }
             }
         }

@@ -24,11 +24,11 @@ namespace SELLELIN.valreNo.valreNoManager
             {
                 if (ProjectStatus.GetUIEnabled((uint)value))
                 {
-                    return ConfigObjMode.Online;
+                    return ConfigObjMode.Running;
                 }
-                return ConfigObjMode.Offline;
+                return ConfigObjMode.Stopped;
             }
-            return ConfigObjMode.Unknown;
+            return ConfigObjMode.None;
         }
 
         public object ConvertBack(object value, Type targetTypes, object parameter, CultureInfo culture)
@@ -75,9 +75,9 @@ namespace SELLELIN.valreNo.valreNoManager
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Only a value of Mode.Unknown gives false; any other value gives true, including null
+            // Only the unset mode (0, no member) gives false; any other value gives true, including null
             // and values of other types.
-            if (value is Config.Mode && (Config.Mode)value == Config.Mode.Unknown)
+            if (value is Config.Mode && (Config.Mode)value == default(Config.Mode))
             {
                 return false;
             }

@@ -2,7 +2,6 @@ using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.ManagerObjects;
-using SELLELIN.valreNo.EditModel.Online;
 using System;
 using System.Windows;
 using System.Windows.Controls;

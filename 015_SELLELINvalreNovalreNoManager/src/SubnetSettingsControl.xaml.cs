@@ -307,13 +307,13 @@ namespace SELLELIN.valreNo.valreNoManager {
 		}
 
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e) {
-			SELLELIN.HelpInterface.Help.ShowContextHelp(App.MainWindow, (int)SELLELIN.HelpInterface.HelpFile.SubnetSettings);
+			SELLELIN.HelpInterface.Help.ShowContextHelp(App.MainWindow, SELLELIN.HelpInterface.ContextIDs.Subnet_Settings);
 			// The help view is logged on the appliance only while a connection exists. The help
 			// window itself opens even when offline.
 			if (App.CurAppliance.IsConnected) {
 			string auditHdr = "Help Page: Subnet Settings, accessed from Subnet Settings page";
 			// Create command and log message, using header that has been built above
-					SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logcmd = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((SELLELIN.valreNo.EditModel.Config)App.CurAppliance.Config).ConfigVersion, SELLELIN.valreNo.EditModel.LogType.Debug, auditHdr);
+					SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logcmd = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((SELLELIN.valreNo.EditModel.Config)App.CurAppliance.Config).ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, auditHdr);
 					// Execute the comand
 					App.CurAppliance.EditHandler.ExecuteCommand(logcmd, null, this.Dispatcher, null);
 		}

@@ -56,11 +56,11 @@ namespace SELLELIN.valreNo.valreNoManager {
 		}
 
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e) {
-			SELLELIN.HelpInterface.Help.ShowContextHelp(App.MainWindow, (int)SELLELIN.HelpInterface.HelpFile.SystemLimits);
+			SELLELIN.HelpInterface.Help.ShowContextHelp(App.MainWindow, SELLELIN.HelpInterface.ContextIDs.System_Limits);
 			// Unlike the subnet pane, this logs without checking that the appliance is connected.
 			string auditHdr = "Help Page: System Limits, accessed from System Limits Pane";
 			// Create command and log message, using header that has been built above
-					SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logcmd = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((SELLELIN.valreNo.EditModel.Config)App.CurAppliance.Config).ConfigVersion, SELLELIN.valreNo.EditModel.LogType.Debug, auditHdr);
+					SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logcmd = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((SELLELIN.valreNo.EditModel.Config)App.CurAppliance.Config).ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, auditHdr);
 					// Execute the comand
 					App.CurAppliance.EditHandler.ExecuteCommand(logcmd, null, this.Dispatcher, null);
 		}

@@ -204,14 +204,14 @@ namespace SELLELIN.valreNo.valreNoManager
         {
             // Each help access writes a UserHelp log entry against the current config version,
             // sent through the edit handler.
-            Help.ShowContextHelp(App.MainWindow, HelpTopic.Triggers_Endpoints_Status);
+            Help.ShowContextHelp(App.MainWindow, ContextIDs.Appliance_Trigger_and_Endpoint_Status);
 
             // Logging
             string LogEntry = "Help Page: Appliance Trigger and Endpoint Status, accessed from Trigger and Endpoint Status page";
 
             // Instantiate parameter for adding Help log
             LogMessageEditCommand LogMessageParams = new LogMessageEditCommand(((Config)App.CurAppliance.Config).ConfigVersion,
-                                                                               LogType.UserHelp,
+                                                                               LogType.AUDIT,
                                                                                LogEntry);
 
             // Save log to current document
@@ -341,7 +341,7 @@ namespace SELLELIN.valreNo.valreNoManager
                 // Starting a trigger sets its mode to ADD_FAST; stopping sets DISABLED. All
                 // selected triggers go to the appliance as one composite command, with one
                 // callback.
-                SetTriggerModeCommand cmd = new SetTriggerModeCommand(TriggerState.ADD_FAST, trigg.Path);
+                SetTriggerModeCommand cmd = new SetTriggerModeCommand(TriggerState.Running, trigg.Path);
                 comp_cmd.AddCommand(cmd);
             }
 
@@ -354,7 +354,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
             foreach (Trigger trigg in triggerStatusGrid.SelectedItems)
             {
-                SetTriggerModeCommand cmd = new SetTriggerModeCommand(TriggerState.DISABLED, trigg.Path);
+                SetTriggerModeCommand cmd = new SetTriggerModeCommand(TriggerState.Stopped, trigg.Path);
                 comp_cmd.AddCommand(cmd);
             }
 
@@ -386,7 +386,7 @@ namespace SELLELIN.valreNo.valreNoManager
         /// </summary>
         private void ModeCallback(CommandResponse resp, object context)
         {
-            if (resp.Status != CommandResponse.CommandStatus.SUCCESS)
+            if (resp.Status != CommandResponse.CommandStatus.Success)
             {
                 App.ShowMessageBox("Failed to update mode.",
                     "Mode Failed",
@@ -418,7 +418,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
         private void ClearSFCallback(CommandResponse resp, object context)
         {
-            if (resp.Status != CommandResponse.CommandStatus.SUCCESS)
+            if (resp.Status != CommandResponse.CommandStatus.Success)
             {
                 App.ShowMessageBox("Failed to flush messages.",
                     "Failed to Flush",
@@ -447,7 +447,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
         private void ResetCallback(CommandResponse resp, object context)
         {
-            if (resp.Status != CommandResponse.CommandStatus.SUCCESS)
+            if (resp.Status != CommandResponse.CommandStatus.Success)
             {
                 App.ShowMessageBox("Failed to reset endpoint failover.",
                     "Failed to Reset",
@@ -467,7 +467,7 @@ namespace SELLELIN.valreNo.valreNoManager
                 Endpoint endpoint = endpointStatusGrid.SelectedItem as Endpoint;
                 if (endpoint != null)
                 {
-                    App.MainWindow.OpenLogPane(LogType.EndpointLog,
+                    App.MainWindow.OpenLogPane(LogType.TX_ENDPOINT,
                         endpoint.Path + " Transaction Log", endpoint.Path);
                 }
             }
@@ -488,7 +488,7 @@ namespace SELLELIN.valreNo.valreNoManager
                 Trigger trigger = triggerStatusGrid.SelectedItem as Trigger;
                 if (trigger != null)
                 {
-                    App.MainWindow.OpenLogPane(LogType.TriggerLog,
+                    App.MainWindow.OpenLogPane(LogType.TX_TRIGGER,
                         trigger.Path + " Transaction Log", trigger.Path);
                 }
             }

@@ -174,7 +174,7 @@ namespace SELLELIN.valreNo.valreNoManager
                     }
                     break;
 
-                case CommandResponse.CommandStatus.CommFailure:
+                case CommandResponse.CommandStatus.Failure:
                     App.ShowMessageBox("Failed to acquire locks!", "Comm Status", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation, System.Windows.MessageBoxResult.OK);
                     break;
 
@@ -200,7 +200,7 @@ namespace SELLELIN.valreNo.valreNoManager
                     // Only the last response of a composite is checked. For a new user that is the
                     // create command or the last role add, so a duplicate name is reported only
                     // when that response carries UserAlreadyExists.
-                    if (cmr.Responses[cmr.Responses.Count - 1].Status == CommandResponse.CommandStatus.UserAlreadyExists) {
+                    if (cmr.Responses[cmr.Responses.Count - 1].Status == CommandResponse.CommandStatus.ObjectAlreadyExists) {
                         App.ShowMessageBox("Username already exists.", "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation, System.Windows.MessageBoxResult.OK);
                     } else {
                         App.ShowMessageBox("Edit failed!", "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation, System.Windows.MessageBoxResult.OK);
@@ -218,7 +218,7 @@ namespace SELLELIN.valreNo.valreNoManager
         /// </summary>
         private void GetLocks() {
             m_locks = new List<EditModel.EditCommands.Lock>();
-            m_locks.Add(new EditModel.EditCommands.Lock(EditModel.EditCommands.LockType.SecurityDatabase, "SecurityDB"));
+            m_locks.Add(new EditModel.EditCommands.Lock(EditModel.EditCommands.LockType.Permission, "SecurityDB"));
             foreach (SELLELIN.valreNo.EditModel.Project p in App.CurAppliance.Config.Projects) {
                 m_locks.Add(new EditModel.EditCommands.Lock(EditModel.EditCommands.LockType.Project, p.Name));
             }

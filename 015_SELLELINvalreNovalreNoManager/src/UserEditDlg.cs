@@ -281,7 +281,7 @@ namespace SELLELIN.valreNo.valreNoManager
             
             string HelpString = "Help Page: User Dialog, accessed from Edit User Dialog";
 
-            LogMessageEditCommand logCmd = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.Config, HelpString);
+            LogMessageEditCommand logCmd = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.AUDIT, HelpString);
             App.CurAppliance.EditHandler.ExecuteCommand(logCmd, null, Dispatcher);
         }
     }

@@ -20,6 +20,7 @@ using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using Schemas = SELLELIN.valreNo.EditModel.Schemas;
 using UISchemas = SELLELIN.valreNo.EditModel.UISchemas;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {

@@ -22,6 +22,7 @@ using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.Tools.Services;
 using SELLELIN.Tools;
 using SELLELIN.Controls.ViewPaneLibrary;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {

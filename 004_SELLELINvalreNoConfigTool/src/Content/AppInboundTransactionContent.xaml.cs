@@ -19,6 +19,7 @@ using SELLELIN.valreNo.ConfigTool.Mapper.View;
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
 
 using SELLELIN.Controls.ViewPaneLibrary;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 
 namespace SELLELIN.valreNo.ConfigTool.Content
@@ -590,7 +591,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
     public int GetContextHelpID()
     {
-      return ((int)HelpTopicId.IDH_AppInboundTransactionForm);
+      return ((int)SELLELIN.HelpInterface.ContextIDs.Inbound_Transaction);
     }
 
     public XmlElement ExportEditableObject(XmlDocument xmlDoc)

@@ -592,7 +592,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 List<string> usedBy = new List<string>();
                 if (module.DeviceInUse(AppContainer.Config, usedBy))
                 {
-                    string details = "The module is used by the following...\n" + Util.CreateUsedByText(usedBy);
+                    string details = "The module is used by the following...\n" + InterfaceControls.Util.CreateUsedByText(usedBy);
                     AppContainer.ShowMessageBox("The module is currently in use.\nYou must delete all references to the module before you can delete it.\n" + details,
                         "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None);
                 }

@@ -13,6 +13,7 @@ using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Visitors;
 using SELLELIN.valreNo.EditModel.Security;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {

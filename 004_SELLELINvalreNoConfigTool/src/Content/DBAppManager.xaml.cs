@@ -345,7 +345,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					return null;
 				}
 
-				if (!Util.VerifyXMLDoc(xDoc, out error))
+				if (!EditModel.Util.VerifyXMLDoc(xDoc, out error))
 				{
 					return null;
 				}

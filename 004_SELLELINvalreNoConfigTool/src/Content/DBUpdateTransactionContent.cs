@@ -522,7 +522,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public List<Lock> AcquireLocks()
         {
             m_locks = new List<Lock>();
-            m_locks.Add(new Lock(LockType.SELLELINApplianceTransaction, m_pathPath));
+            m_locks.Add(new Lock(LockType.MessagePath, m_pathPath));
             return m_locks;
         }
 
@@ -1005,7 +1005,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     }
                     AppContainer.configWindow.OpenTextDialog("View SQL",
                                                              "The following SQL will be sent to the database:",
-                                                             sql, null, null, null, true, 450);
+                                                             sql, null, null, null, true, 450, 0);
                 }
 
             }

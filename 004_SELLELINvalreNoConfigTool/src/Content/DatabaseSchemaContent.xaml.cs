@@ -348,7 +348,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 				// First the schema edits
 				EditUISchemaCommand uiCmd = new EditUISchemaCommand(AppContainer.Config, m_schema.Project.Name, 
-																	SchemaGroup.UNION, m_schema /*note: this can be UITableSchema or UIRootXMLSchema*/, m_newSchema);
+																	SchemaGroup.Schema, m_schema /*note: this can be UITableSchema or UIRootXMLSchema*/, m_newSchema);
 				compCmd.AddCommand(uiCmd);
 
 				// Second an setting message to the library
@@ -616,7 +616,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, (int)HelpContext.DATABASE);
+			HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, (int)SELLELIN.HelpInterface.ContextIDs.Database_Schema);
             String logMessage = "Help Page: Tables/View Details, accessed from Database Schema Content page";
             LogMessageEditCommand logMsg = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.AUDIT, logMessage);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logMsg, null, this.Dispatcher);

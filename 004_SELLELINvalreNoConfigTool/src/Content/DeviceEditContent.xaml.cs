@@ -20,6 +20,7 @@ using SELLELIN.valreNo.EditModel.Visitors;
 
 using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.valreNo.ConfigTool.UICommands;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 /// <summary>
 /// Interaction logic for DeviceEditContent.xaml

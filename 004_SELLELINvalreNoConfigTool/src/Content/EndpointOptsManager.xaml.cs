@@ -627,11 +627,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // Auto uses the Automation help topic. Every other filter shares the Itomation topic.
             if (m_filterType == TransactionManager.TFilter.Auto)
             {
-                Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.HelpTopics.Automation.EndpointManager); return;
+                Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Select_Automation_Endpoint); return;
             }
             else
             {
-                Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.HelpTopics.Itomation.EndpointManager); return;
+                Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Adapter_Endpoints); return;
             }
         }
 

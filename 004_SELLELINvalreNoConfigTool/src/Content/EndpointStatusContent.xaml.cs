@@ -272,7 +272,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.Help.Contents.ENDPOINT_STATUS);
+            HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Endpoint_Status);
             string strText = "Help Page: " + "Endpoint Status" + ", accessed from " + "Endpoint Status Content" + " page";
             LogMessageEditCommand clientCommand = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, strText);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(clientCommand, null, this.Dispatcher, null);

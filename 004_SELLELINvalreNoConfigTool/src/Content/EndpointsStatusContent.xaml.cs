@@ -168,7 +168,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 Endpoint selectedItem = endpointStatusGrid.SelectedItem as Endpoint;
                 // Make sure the user has permissions
                 if ((AppContainer.CurAppliance.UserPermissions == null || 
-                    AppContainer.CurAppliance.UserPermissions.CheckPermission(Permission.BuildName(selectedItem.Adapter.Project, Permission.RUN)) == false))
+                    AppContainer.CurAppliance.UserPermissions.CheckPermission(AppContainer.CurAppliance.Username, Permission.BuildName(selectedItem.Adapter.Project, Permission.RUN)) == false))
                     return false;
                 else
                     return true;
@@ -318,7 +318,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.Help.Contents.ENDPOINT_STATUS);
+            HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Endpoint_Status);
             string strText = "Help Page: " + "Endpoint Status" + ", accessed from " + "Endpoints Status Content" + " page";
             LogMessageEditCommand clientCommand = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, strText);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(clientCommand, null, this.Dispatcher, null);

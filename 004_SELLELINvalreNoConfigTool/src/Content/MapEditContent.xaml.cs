@@ -12,6 +12,7 @@ using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.Tools;
 using SELLELIN.Tools.Services;
 using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {

@@ -142,7 +142,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             this.DataContext = m_editPath;
             // The resolved path is used directly, so the path given must exist.
             SetupMessagePathType(m_editPath.Type);
-            if (m_editPath.Type == MessagePathType.File)
+            if (m_editPath.Type == MessagePathType.UniDirectional)
             {
                 checkboxCompressMsg.IsChecked = m_editPath.ZipDocument;
             }
@@ -390,7 +390,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
                 // The SQL preview makes sense only for relational destinations, so it is hidden
                 // for NoSQL endpoints on the database path types.
-                if (m_mpType == MessagePathType.None ||
+                if (m_mpType == MessagePathType.SQLDatabase ||
                     m_mpType == MessagePathType.SQLInsert ||
                     m_mpType == MessagePathType.SQLSelect ||
                     m_mpType == MessagePathType.SQLUpdate)
@@ -746,7 +746,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     }
                     AppContainer.LicenseActivation.ValidateDatabaseToEndpointTransactionLicense(m_editPath.ReturnEndpoint);
                     break;
-                case MessagePathType.File:
+                case MessagePathType.UniDirectional:
                     var fileMapDestSchema = AppContainer.Config.ResolveUISchema(m_editPath.Map.DestSchemaPath, m_editPath.Map.DestSchemaType);
                     if (!m_editPath.DestEndpoint.IsSchemaTypeCompatible(fileMapDestSchema.SchemaType))
                     {
@@ -923,7 +923,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         throw new ValidationException("The destination schema for the inbound map must be an automation or XML schema for SQL Select message paths.");
                     }
                     break;
-                case MessagePathType.File:
+                case MessagePathType.UniDirectional:
                     var mapFileSrcSchema = AppContainer.Config.ResolveUISchema(m_editPath.Map.SrcSchemaPath, m_editPath.Map.SrcSchemaType);
                     if (mapFileSrcSchema == null)
                     {
@@ -1233,7 +1233,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         throw new ValidationException("A SELECT message path with a NoSQL DB destination endpoint must have a WHERE clause");
                     }
                     break;
-                case MessagePathType.File:
+                case MessagePathType.UniDirectional:
                     // ZipDocument is cleared first, so it ends up true only when the box is
                     // checked and the destination is a JMS endpoint. When it is not JMS, the box
                     // is unchecked before the exception so the screen matches the model.
@@ -1259,7 +1259,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             //create output and transformed structs and tag insts
             m_editPath.CreateOutputSchema(maxRows, AppContainer.Config, true);
             //create operation
-            if (m_editPath.Type == MessagePathType.File)
+            if (m_editPath.Type == MessagePathType.UniDirectional)
             {
                 m_editPath.DestSchema.ZipDocument = (bool)checkboxCompressMsg.IsChecked;
             }
@@ -1550,21 +1550,21 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             switch (m_editPath.Type)
             {
                 case MessagePathType.SQLInsert:
-                    return (int)HelpFiles.NewInsertMessagePath;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.SQL_Insert_Message_Path;
                 case MessagePathType.SQLUpdate:
-                    return (int)HelpFiles.NewUpdateMessagePath;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.SQL_Update_Message_Path;
                 case MessagePathType.SQLSelect:
-                    return (int)HelpFiles.NewSelectMessagePath;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.SQL_Select_Message_Path;
                 case MessagePathType.FunctionCall:
-                    return (int)HelpFiles.NewProcedureFunctionMessagePath;
-                case MessagePathType.File:
-                    return (int)HelpFiles.NewFileMessagePath;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.Function_Call_Message_Path;
+                case MessagePathType.UniDirectional:
+                    return (int)SELLELIN.HelpInterface.ContextIDs.Unidirectional_Message_Path;
                 case MessagePathType.BiDirectional:
-                    return (int)HelpFiles.NewBiDirectionalMessagePath;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.Bidirectional_Message_Path;
                 case MessagePathType.GetData:
-                    return (int)HelpFiles.NewGetDataMessagePath;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.Get_Data_Message_Path;
             }
-            return (int)HelpFiles.ConfigurationToolWindows;
+            return (int)SELLELIN.HelpInterface.ContextIDs.Message_Paths;
         }
 
         public System.Xml.XmlElement ExportEditableObject(System.Xml.XmlDocument xmlDoc)
@@ -1638,7 +1638,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 case MessagePathType.FunctionCall:
                     SetTwoWayMap(true);
                     break;
-                case MessagePathType.File:
+                case MessagePathType.UniDirectional:
                     checkboxCompressMsg.Visibility = Visibility.Visible;
                     SetMap(true);
                     break;
@@ -1885,7 +1885,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             {
                 case MessagePathType.SQLInsert:
                 case MessagePathType.SQLUpdate:
-                case MessagePathType.File:
+                case MessagePathType.UniDirectional:
                     newMapPane = AppContainer.layout.OpenMapperNewPane(MapType.UNIDIRECTIONAL);
                     break;
                 case MessagePathType.FunctionCall:

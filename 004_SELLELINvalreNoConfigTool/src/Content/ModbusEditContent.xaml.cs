@@ -13,6 +13,7 @@ using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using SELLELIN.valreNo.EditModel.Visitors;
 using SELLELIN.valreNo.ConfigTool.UICommands;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {

@@ -730,7 +730,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 		public void ContextHelp_Executed(object sender, Input.ExecutedRoutedEventArgs e)
 		{
-            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.Help.HelpPage.MODBUS_TAG);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Modbus_Tag);
             String logStr = "Help Page: Modbus Tag, accessed from Modbus Tag Edit page";
             LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, logStr);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);

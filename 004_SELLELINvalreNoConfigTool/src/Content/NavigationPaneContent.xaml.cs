@@ -3455,24 +3455,24 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // forward first.
             switch (messagePath.Type)
             {
-               case MessagePathType.INPUT:
-               case MessagePathType.INTERNAL:
-               case MessagePathType.OUTPUT:
+               case MessagePathType.UniDirectional:
+               case MessagePathType.SQLInsert:
+               case MessagePathType.SQLUpdate:
                {
                   var mapElem = messagePath.Map?.Export(doc);
                   root.AppendChild(mapElem);
                   break;
                }
 
-               case MessagePathType.REQUEST:
-               case MessagePathType.RESPONSE:
+               case MessagePathType.GetData:
+               case MessagePathType.SQLSelect:
                {
                   var mapElem = messagePath.ReturnMap?.Export(doc);
                   root.AppendChild(mapElem);
                   break;
                }
 
-               case MessagePathType.ROUNDTRIP:
+               case MessagePathType.BiDirectional:
                {
                   var mapElem = messagePath.Map?.Export(doc);
                   root.AppendChild(mapElem);
@@ -3482,7 +3482,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                   break;
                }
 
-               case MessagePathType.SYNC:
+               case MessagePathType.FunctionCall:
                {
                   // For SYNC, only the project map whose name equals the path name is exported,
                   // and only when both Map and ReturnMap are set. Otherwise the file holds no map.

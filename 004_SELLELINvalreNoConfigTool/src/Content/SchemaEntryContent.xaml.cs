@@ -226,7 +226,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.Help.HelpPage.Modbus_Tag);
+			SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Modbus_Tag);
 			string Log = "Help Page: Modbus Tag, accessed from Schema Entry Content page";
 			SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand lmec = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, Log);
 			AppContainer.CurAppliance.EditHandler.ExecuteCommand(lmec, null, this.Dispatcher, null);

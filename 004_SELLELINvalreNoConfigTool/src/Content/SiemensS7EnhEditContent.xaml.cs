@@ -1,3 +1,4 @@
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 namespace SELLELIN.valreNo.ConfigTool.Content
 {
     using System;

@@ -607,7 +607,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         dt = new BinaryDataType(BinaryDataType.BinaryBaseType.STRING, nLength + 2);
                         // STRING is stored with BaseType BT_Enum rather than a string base type,
                         // so anything that compares BaseType must allow for this.
-                        dt.BaseType = BaseType.BT_Enum;
+                        dt.BaseType = BaseType.INT32;
 
                         break;
                     }
@@ -639,7 +639,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         // error.
                         if (m_device.StructDefs.TryGetValue(DataType.Text, out structDef))
                         {
-                            dt = new BinaryDataType(BinaryDataType.BinaryBaseType.BBT_NONE, DataType.Text, structDef.DataSize);
+                            dt = new BinaryDataType(BinaryDataType.BinaryBaseType.ANY_NUM, DataType.Text, structDef.DataSize);
                         }
                         else
                         {

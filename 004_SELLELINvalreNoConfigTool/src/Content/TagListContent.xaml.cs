@@ -670,7 +670,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 case BaseType.INT8: PCValue = Int16.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
                     break;
                 // Internationalised strings are stored as the raw text.
-                case BaseType.WCHAR: PCValue = value;
+                PCValue = value;
                     break;
                 case BaseType.UINT16: PCValue = UInt16.Parse(value, System.Globalization.CultureInfo.CurrentUICulture);
                     break;
@@ -739,7 +739,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     docOut = tagSchema.Data.Type.CreateXSD(tagSchema.Name);
                 }
 
-                SELLELIN.valreNo.EditModel.Util.WriteXmlDocumentToFile(fileName, docOut, PowerMode.MAX);
+                SELLELIN.valreNo.EditModel.Util.WriteXmlDocumentToFile(fileName, docOut, PowerMode.NoBackup);
 
                 // The saved file is imported back, so the new schema becomes available in the
                 // configuration.
@@ -1156,7 +1156,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 busy.StartBlocking("Acquiring locks for edit...");
                 LockCommand lockCmd = new LockCommand();
                 List<Lock> locks = new List<Lock>();
-                locks.Add(new Lock(LockType.WRITE, tag.TagInst.Path));
+                locks.Add(new Lock(LockType.Tag, tag.TagInst.Path));
                 lockCmd.Locks = locks;
                 // The lock list is stored before sending because the callback only receives the
                 // tag as context.

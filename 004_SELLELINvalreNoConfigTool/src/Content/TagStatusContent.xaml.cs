@@ -659,7 +659,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 {
                     try
                     {
-                        leaf.Value = Util.DataFromBytes(((YFTag)leaf.TagInst).Type, data, curOffset);
+                        leaf.Value = EditModel.Util.DataFromBytes(((YFTag)leaf.TagInst).Type, data, curOffset);
                         curOffset += ((YFTag)leaf.TagInst).Type.DataSize;
                     }
                     catch (Exception)
@@ -782,11 +782,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             try
             {
-                this.newValue = Util.ConvertScalar(
+                this.newValue = EditModel.Util.ConvertScalar(
                    retVal.Data,
                    new DataType(EditModel.Config.BaseType.STRING),
                    new DataType(((YFTag)writeTag.TagInst).Type.BaseType));
-                Util.DataToBytes(
+                EditModel.Util.DataToBytes(
                      newValue,
                      ((YFTag)writeTag.TagInst).Type,
                      data,

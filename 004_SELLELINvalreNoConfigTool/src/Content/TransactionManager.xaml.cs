@@ -150,7 +150,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				bool UIcompatible = false;	// Unless proven otherwise.
 				switch (path.Type)
 				{
-				case MessagePathType.BOTH_UI:
+				case MessagePathType.BiDirectional:
 					// Example: Path "X" needs MapPath "X" and ReturnMapPath "XReturn", with no
 					// separator.
 					if (path.Path == path.MapPath && path.Path + "Return" == path.ReturnMapPath)
@@ -392,7 +392,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 			// One stored type serves both directions; an OUTPUT source schema means outbound, any
 			// other means inbound.
-			case MessagePathType.UX_APP:
+			case MessagePathType.UniDirectional:
 				if (transaction.m_Transaction.Map.SrcSchemaType == SchemaType.Generic)
 				{
 					AppContainer.layout.OpenAppOutboundTransactionPane(transaction.m_Transaction.Path, true);
@@ -403,7 +403,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				}
 				break;
 
-			case MessagePathType.BOTH_UI:
+			case MessagePathType.BiDirectional:
 				AppContainer.layout.OpenAppBiDirTransactionPane(transaction.m_Transaction.Path, true);
 				break;
 

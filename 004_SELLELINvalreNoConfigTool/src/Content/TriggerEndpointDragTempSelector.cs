@@ -2,6 +2,7 @@ using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
 using System.Windows;
 using System.Windows.Controls;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {

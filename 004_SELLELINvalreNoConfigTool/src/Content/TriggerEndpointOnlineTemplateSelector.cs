@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Endpoint = SELLELIN.valreNo.EditModel.Adapters.Endpoint;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {

@@ -14,6 +14,7 @@ using SELLELIN.valreNo.ConfigTool.MenuBar;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.InterfaceControls;
 using SELLELIN.Controls.ViewPaneLibrary;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {
@@ -301,70 +302,70 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         }
                         break;
                     case "JmsAdapter":
-                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsJMSLicensed())
+                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsJMSLicensed(false))
                         {
                             typeSelected = new MenuItem();
                             typeSelected.Header = "JMS:  " + adapter.Path;
                         }
                         break;
                     case "JmsOWLAdapter":
-                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsJMSOWLLicensed())
+                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsJMSOWLLicensed(false))
                         {
                             typeSelected = new MenuItem();
                             typeSelected.Header = "JMS OWL:  " + adapter.Path;
                         }
                         break;
                     case "JmsAMQAdapter":
-                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsJMSAMQLicensed())
+                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsJMSAMQLicensed(false))
                         {
                             typeSelected = new MenuItem();
                             typeSelected.Header = "JMS AMQ:  " + adapter.Path;
                         }
                         break;
                     case "JmsXMSAdapter":
-                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsJMSXMSLicensed())
+                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsJMSXMSLicensed(false))
                         {
                             typeSelected = new MenuItem();
                             typeSelected.Header = "JMS XMS:  " + adapter.Path;
                         }
                         break;
                     case "WmqAdapter":
-                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsWMQLicensed())
+                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsWMQLicensed(false))
                         {
                             typeSelected = new MenuItem();
                             typeSelected.Header = "WMQ:  " + adapter.Path;
                         }
                         break;
                    case "MqttAdapter":
-                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsMqttLicensed())
+                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsMqttLicensed(false))
                         {
                             typeSelected = new MenuItem();
                             typeSelected.Header = "MQTT:  " + adapter.Path;
                         }
                         break;
                    case "MsMqAdapter":
-                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsMSMQLicensed())
+                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsMSMQLicensed(false))
                         {
                             typeSelected = new MenuItem();
                             typeSelected.Header = "MSMQ:  " + adapter.Path;
                         }
                         break;
                     case "TCPAdapter":
-                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsTCPLicensed())
+                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsTCPLicensed(false))
                         {
                             typeSelected = new MenuItem();
                             typeSelected.Header = "TCP/IP:  " + adapter.Path;
                         }
                         break;
                     case "WSAdapter":
-                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsWSLicensed())
+                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsWSLicensed(false))
                         {
                             typeSelected = new MenuItem();
                             typeSelected.Header = "WS:  " + adapter.Path;
                         }
                         break;
                     case "RESTWSAdapter":
-                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsRESTWSLicensed())
+                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsRESTWSLicensed(false))
                         {
                             typeSelected = new MenuItem();
                             typeSelected.Header = "REST WS:  " + adapter.Path;
@@ -380,7 +381,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         }
                         break;
                     case "FtpAdapter":
-                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsFtpLicensed())
+                        if (m_filterType == TransactionManager.TFilter.IT && AppContainer.LicenseActivation.IsFtpLicensed(false))
                         {
                             typeSelected = new MenuItem();
                             typeSelected.Header = "FTP:  " + adapter.Path;
@@ -463,7 +464,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             newEtriggerAdapterMenu.Items.Add(new Separator());
 
-            if (AppContainer.LicenseActivation.IsJMSLicensed())
+            if (AppContainer.LicenseActivation.IsJMSLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New JMS Adapter";
@@ -473,7 +474,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
                 newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             }
-            if (AppContainer.LicenseActivation.IsJMSOWLLicensed())
+            if (AppContainer.LicenseActivation.IsJMSOWLLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New JMS OWL Adapter";
@@ -481,7 +482,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
                 newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             }
-            if (AppContainer.LicenseActivation.IsJMSAMQLicensed())
+            if (AppContainer.LicenseActivation.IsJMSAMQLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New JMS AMQ Adapter";
@@ -489,7 +490,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
                 newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             }
-            if (AppContainer.LicenseActivation.IsJMSXMSLicensed())
+            if (AppContainer.LicenseActivation.IsJMSXMSLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New JMS XMS Adapter";
@@ -497,7 +498,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
                 newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             }
-            if (AppContainer.LicenseActivation.IsWMQLicensed())
+            if (AppContainer.LicenseActivation.IsWMQLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New WMQ Adapter";
@@ -505,7 +506,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
                 newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             }
-            if (AppContainer.LicenseActivation.IsMqttLicensed())
+            if (AppContainer.LicenseActivation.IsMqttLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New MQTT Adapter";
@@ -513,7 +514,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
                 newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             }
-            if (AppContainer.LicenseActivation.IsMSMQLicensed())
+            if (AppContainer.LicenseActivation.IsMSMQLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New MSMQ Adapter";
@@ -521,7 +522,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
                 newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             }
-            if (AppContainer.LicenseActivation.IsTCPLicensed())
+            if (AppContainer.LicenseActivation.IsTCPLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New TCP/IP Adapter";
@@ -529,7 +530,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
                 newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             }
-            if (AppContainer.LicenseActivation.IsWSLicensed())
+            if (AppContainer.LicenseActivation.IsWSLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New Web Service Adapter";
@@ -537,7 +538,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
                 newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             }
-            if (AppContainer.LicenseActivation.IsWSClientLicensed())
+            if (AppContainer.LicenseActivation.IsWSClientLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New Web Service Client Adapter";
@@ -545,7 +546,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
                 newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             }
-            if (AppContainer.LicenseActivation.IsRESTWSLicensed())
+            if (AppContainer.LicenseActivation.IsRESTWSLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New REST Web Service Adapter";
@@ -553,7 +554,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
                 newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             }
-            if (AppContainer.LicenseActivation.IsRESTWSClientLicensed())
+            if (AppContainer.LicenseActivation.IsRESTWSClientLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New REST Web Service Client Adapter";
@@ -561,7 +562,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
                 newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
             }
-            if (AppContainer.LicenseActivation.IsRESTClientLicensed())
+            if (AppContainer.LicenseActivation.IsRESTClientLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New REST Client Adapter";
@@ -576,7 +577,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             newEtriggerAdapterMenuItem.Tag = "Email";
             newEtriggerAdapterMenuItem.Click += this.etriggerAdapterSelectComplete;
             newEtriggerAdapterMenu.Items.Add(newEtriggerAdapterMenuItem);
-            if (AppContainer.LicenseActivation.IsFtpLicensed())
+            if (AppContainer.LicenseActivation.IsFtpLicensed(false))
             {
                 newEtriggerAdapterMenuItem = new MenuItem();
                 newEtriggerAdapterMenuItem.Header = "New Ftp Adapter";
@@ -646,9 +647,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 case "Email":
                     // The Email entry is offered whether or not SMTP is licensed. The licence only
                     // decides which overload opens the pane.
-                    if (AppContainer.LicenseActivation.IsSmtpLicensed())
+                    if (AppContainer.LicenseActivation.IsSmtpLicensed(false))
                     {
-                        AppContainer.layout.OpenNewSmtpAdapterPane();
+                        AppContainer.layout.OpenNewSmtpAdapterPane(false);
                     }
                     else 
                     {
@@ -778,70 +779,70 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     switch (type)
                     {
                         case "JmsAdapter":
-                            if (AppContainer.LicenseActivation.IsJMSLicensed())
+                            if (AppContainer.LicenseActivation.IsJMSLicensed(false))
                             {
                                 typeSelected = new MenuItem();
                                 typeSelected.Header = "JMS:  " + adapter.Path;
                             }
                             break;
                         case "JmsOWLAdapter":
-                            if (AppContainer.LicenseActivation.IsJMSOWLLicensed())
+                            if (AppContainer.LicenseActivation.IsJMSOWLLicensed(false))
                             {
                                 typeSelected = new MenuItem();
                                 typeSelected.Header = "JMS OWL:  " + adapter.Path;
                             }
                             break;
                         case "JmsAMQAdapter":
-                            if (AppContainer.LicenseActivation.IsJMSAMQLicensed())
+                            if (AppContainer.LicenseActivation.IsJMSAMQLicensed(false))
                             {
                                 typeSelected = new MenuItem();
                                 typeSelected.Header = "JMS AMQ:  " + adapter.Path;
                             }
                             break;
                         case "JmsXMSAdapter":
-                            if (AppContainer.LicenseActivation.IsJMSXMSLicensed())
+                            if (AppContainer.LicenseActivation.IsJMSXMSLicensed(false))
                             {
                                 typeSelected = new MenuItem();
                                 typeSelected.Header = "JMS XMS:  " + adapter.Path;
                             }
                             break;
                         case "WmqAdapter":
-                            if (AppContainer.LicenseActivation.IsWMQLicensed())
+                            if (AppContainer.LicenseActivation.IsWMQLicensed(false))
                             {
                                 typeSelected = new MenuItem();
                                 typeSelected.Header = "WMQ:  " + adapter.Path;
                             }
                             break;
                         case "MqttAdapter":
-                            if (AppContainer.LicenseActivation.IsMqttLicensed())
+                            if (AppContainer.LicenseActivation.IsMqttLicensed(false))
                             {
                                 typeSelected = new MenuItem();
                                 typeSelected.Header = "MQTT:  " + adapter.Path;
                             }
                             break;
                         case "MsMqAdapter":
-                            if (AppContainer.LicenseActivation.IsMSMQLicensed())
+                            if (AppContainer.LicenseActivation.IsMSMQLicensed(false))
                             {
                                 typeSelected = new MenuItem();
                                 typeSelected.Header = "MSMQ:  " + adapter.Path;
                             }
                             break;
                         case "TCPAdapter":
-                            if (AppContainer.LicenseActivation.IsTCPLicensed())
+                            if (AppContainer.LicenseActivation.IsTCPLicensed(false))
                             {
                                 typeSelected = new MenuItem();
                                 typeSelected.Header = "TCP/IP:  " + adapter.Path;
                             }
                             break;
                         case "WSAdapter":
-                            if (AppContainer.LicenseActivation.IsWSLicensed())
+                            if (AppContainer.LicenseActivation.IsWSLicensed(false))
                             {
                                 typeSelected = new MenuItem();
                                 typeSelected.Header = "WS:  " + adapter.Path;
                             }
                             break;
                         case "RESTWSAdapter":
-                            if (AppContainer.LicenseActivation.IsRESTWSLicensed())
+                            if (AppContainer.LicenseActivation.IsRESTWSLicensed(false))
                             {
                                 typeSelected = new MenuItem();
                                 typeSelected.Header = "REST WS:  " + adapter.Path;
@@ -853,7 +854,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                             typeSelected.Header = "Email:  " + adapter.Path;
                             break;
                         case "FtpAdapter":
-                            if (AppContainer.LicenseActivation.IsFtpLicensed())
+                            if (AppContainer.LicenseActivation.IsFtpLicensed(false))
                             {
                                 typeSelected = new MenuItem();
                                 typeSelected.Header = "FTP:  " + adapter.Path;

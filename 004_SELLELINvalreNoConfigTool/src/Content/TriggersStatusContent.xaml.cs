@@ -12,6 +12,7 @@ using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.Comm;
 using Trigger = SELLELIN.valreNo.EditModel.Trigger;
+using Security = SELLELIN.valreNo.EditModel.Security;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {

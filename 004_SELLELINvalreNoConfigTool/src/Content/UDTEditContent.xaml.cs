@@ -19,6 +19,7 @@ using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
 using SELLELIN.valreNo.ConfigTool;
 using SELLELIN.HelpInterface;
+using Security = SELLELIN.valreNo.EditModel.Security;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {
@@ -214,7 +215,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			Help.ShowContextHelp(AppContainer.configWindow, (int)Controls.HelpPages.valreNoTags_Edit);
+			Help.ShowContextHelp(AppContainer.configWindow, (int)SELLELIN.HelpInterface.ContextIDs.Tag_List);
 			string helpPageMessage = "Help Page: Tag List, accessed from UDT Edit page";
 			LogMessageEditCommand helpPageType = new LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion, LogType.AUDIT, helpPageMessage);
 			AppContainer.CurAppliance.EditHandler.ExecuteCommand(helpPageType, null, this.Dispatcher, null);

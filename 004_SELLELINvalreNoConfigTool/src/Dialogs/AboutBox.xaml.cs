@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SELLELIN.valreNo.ConfigTool.Exceptions;
+using FluentFTP;
 
 namespace SELLELIN.valreNo.ConfigTool.Dialogs
 {

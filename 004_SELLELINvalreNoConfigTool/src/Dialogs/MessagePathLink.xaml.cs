@@ -324,8 +324,8 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
                     switch (mp.Type)
                     {
                         // database to database, database to endpoint
-                        case MessagePathType.Database_Database:
-                        case MessagePathType.Database_Endpoint:
+                        case MessagePathType.SQLSelect:
+                        case MessagePathType.SQLDatabase:
                             {
                                 // With no resolved source schema, both the licence and
                                 // compatibility checks are skipped.
@@ -345,7 +345,7 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
 
                                     // Database to endpoint paths also need the trigger to be a
                                     // PLCTrigger.
-                                    if (mp.Type == MessagePathType.Database_Endpoint && (trigger as PLCTrigger) == null)
+                                    if (mp.Type == MessagePathType.SQLDatabase && (trigger as PLCTrigger) == null)
                                     {
                                         throw new ValidationException("Trigger '" + trigger.ShortPath +
                                             "' is not compatible with message path '" + mp.Name + "'.");
@@ -355,7 +355,7 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
                             break;
 
                         // composite to database
-                        case MessagePathType.Composite_Database:
+                        case MessagePathType.SQLInsert:
                             {
                                 AppContainer.LicenseActivation.ValidateTriggerToDatabaseTransactionLicense(trigger);
                                 // Only the licence is checked; composite maps skip schema checks.
@@ -363,8 +363,8 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
                             }
 
                         // database to composite, database to composite use endpoint
-                        case MessagePathType.Database_Composite:
-                        case MessagePathType.Database_Composite_UseEndpoint:
+                        case MessagePathType.SQLUpdate:
+                        case MessagePathType.GetData:
                             {
                                 UISchema mpSchema = AppContainer.Config.ResolveUISchema(mp.Map.SrcSchemaPath, mp.Map.SrcSchemaType);
 
@@ -386,7 +386,7 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
                             break;
 
                         // generic database to composite
-                        case MessagePathType.Generic_Composite:
+                        case MessagePathType.UniDirectional:
                             {
                                 UISchema mpSchema = AppContainer.Config.ResolveUISchema(mp.Map.SrcSchemaPath, mp.Map.SrcSchemaType);
 

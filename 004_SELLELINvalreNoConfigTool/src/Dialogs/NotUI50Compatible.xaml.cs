@@ -29,20 +29,20 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
             // listed leave both names empty, so step 2 asks for a new map instead.
             switch (transaction.Type)
             {
-                case MessagePathType.XfrToPlc:
-                case MessagePathType.PollFmPlc:
-                case MessagePathType.MsgFmPlc:
+                case MessagePathType.UniDirectional:
+                case MessagePathType.SQLInsert:
+                case MessagePathType.SQLUpdate:
                     if (transaction.Map != null)
                         mapName = transaction.Map.Name;
                     break;
-                case MessagePathType.PvToPlc:
-                case MessagePathType.TextToPlc:
+                case MessagePathType.GetData:
+                case MessagePathType.SQLSelect:
                     // For these types the name offered for renaming comes from the return map, not
                     // the map.
                     if (transaction.ReturnMap != null)
                         mapName = transaction.ReturnMap.Name;
                     break;
-                case MessagePathType.Spooler:
+                case MessagePathType.SQLDatabase:
                     if (transaction.Map != null)
                     {
                         // Spooler uses the folder name just before "\OutgoingMap" in MapPath, not
@@ -58,7 +58,7 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
                         }
                     }
                     break;
-                case MessagePathType.SmartMsg:
+                case MessagePathType.BiDirectional:
                     if (transaction.Map != null)
                         mapName = transaction.Map.Name;
                     if (transaction.ReturnMap != null)
@@ -76,7 +76,7 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
                 line4Text.Text = "\t2) Create a map named: '" + transaction.Name + "' and use it as the map for the message path.";
             // Only SmartMsg has a third step, for the return map, which must be named after the
             // message path plus "Return".
-            if (transaction.Type == MessagePathType.SmartMsg)
+            if (transaction.Type == MessagePathType.BiDirectional)
             {
                 if (!string.IsNullOrEmpty(returnMapName))
                     line5Text.Text = "\t3) Rename the message path's return map '" + returnMapName + "' to '" + transaction.Name + "Return'.";

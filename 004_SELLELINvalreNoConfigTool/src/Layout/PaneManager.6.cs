@@ -36,7 +36,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             // use the parameterless constructor and set OpenInEditMode from the caller.
             EditDialog dialog = new EditDialog(true);
             dialog.EditableContent = baseAdapterCtrl;
-            ViewPane viewPane = CreateContentPane("New TCP/IP Adapter", "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+            ViewPane viewPane = CreateContentPane("New TCP/IP Adapter", "Images\\device.png", new Size(16, 16), dialog, canResize: true);
             // A pane for an adapter that has not been saved is marked not to be serialized. This
             // keeps it out of any stored layout, which would have no path to reopen it from.
             viewPane.Serialize = false;
@@ -69,7 +69,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 dialog.OpenInEditMode = openInEditMode;
                 dialog.EditableContent = baseAdapterCtrl;
                 viewPane = CreateContentPane($"TCP/IP Adapter: {path}",
-                    "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+                    "Images\\device.png", new Size(16, 16), dialog, canResize: true);
                 dialog.Host = viewPane;
                 ActivePage.OpenPaneFromRight(viewPane);
             }
@@ -101,7 +101,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             baseAdapterCtrl.TransTimoutField.Visibility = System.Windows.Visibility.Collapsed; //no ws transaction timeout
             EditDialog dialog = new EditDialog(true);
             dialog.EditableContent = baseAdapterCtrl;
-            ViewPane viewPane = CreateContentPane("New Web Service Adapter", "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+            ViewPane viewPane = CreateContentPane("New Web Service Adapter", "Images\\device.png", new Size(16, 16), dialog, canResize: true);
             viewPane.Serialize = false;
             dialog.Host = viewPane;
             ActivePage.OpenPaneFromRight(viewPane);
@@ -129,7 +129,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 dialog.OpenInEditMode = openInEditMode;
                 dialog.EditableContent = baseAdapterCtrl;
                 viewPane = CreateContentPane($"Web Service Adapter: {path}",
-                    "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+                    "Images\\device.png", new Size(16, 16), dialog, canResize: true);
                 dialog.Host = viewPane;
                 ActivePage.OpenPaneFromRight(viewPane);
             }
@@ -154,7 +154,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             baseAdapterCtrl.InitializeNewContent();
             EditDialog dialog = new EditDialog(true);
             dialog.EditableContent = baseAdapterCtrl;
-            ViewPane viewPane = CreateContentPane("New Web Service Client Adapter", "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+            ViewPane viewPane = CreateContentPane("New Web Service Client Adapter", "Images\\device.png", new Size(16, 16), dialog, canResize: true);
             viewPane.Serialize = false;
             dialog.Host = viewPane;
             ActivePage.OpenPaneFromRight(viewPane);
@@ -178,7 +178,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 dialog.OpenInEditMode = openInEditMode;
                 dialog.EditableContent = baseAdapterCtrl;
                 viewPane = CreateContentPane($"Web Service Client Adapter: {path}",
-                    "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+                    "Images\\device.png", new Size(16, 16), dialog, canResize: true);
                 dialog.Host = viewPane;
                 ActivePage.OpenPaneFromRight(viewPane);
             }
@@ -207,7 +207,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             baseAdapterCtrl.TransTimoutField.Visibility = System.Windows.Visibility.Collapsed; //no ws transaction timeout
             EditDialog dialog = new EditDialog(true);
             dialog.EditableContent = baseAdapterCtrl;
-            ViewPane viewPane = CreateContentPane("New REST Web Service Adapter", "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+            ViewPane viewPane = CreateContentPane("New REST Web Service Adapter", "Images\\device.png", new Size(16, 16), dialog, canResize: true);
             viewPane.Serialize = false;
             dialog.Host = viewPane;
             ActivePage.OpenPaneFromRight(viewPane);
@@ -233,7 +233,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 dialog.OpenInEditMode = openInEditMode;
                 dialog.EditableContent = baseAdapterCtrl;
                 viewPane = CreateContentPane($"REST Web Service Adapter: {path}",
-                    "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+                    "Images\\device.png", new Size(16, 16), dialog, canResize: true);
                 dialog.Host = viewPane;
                 ActivePage.OpenPaneFromRight(viewPane);
             }
@@ -258,7 +258,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             baseAdapterCtrl.InitializeNewContent();
             EditDialog dialog = new EditDialog(true);
             dialog.EditableContent = baseAdapterCtrl;
-            ViewPane viewPane = CreateContentPane("New REST Web Service Client Adapter", "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+            ViewPane viewPane = CreateContentPane("New REST Web Service Client Adapter", "Images\\device.png", new Size(16, 16), dialog, canResize: true);
             viewPane.Serialize = false;
             dialog.Host = viewPane;
             ActivePage.OpenPaneFromRight(viewPane);
@@ -282,7 +282,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 dialog.OpenInEditMode = openInEditMode;
                 dialog.EditableContent = baseAdapterCtrl;
                 viewPane = CreateContentPane($"REST Web Service Client Adapter: {path}",
-                    "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+                    "Images\\device.png", new Size(16, 16), dialog, canResize: true);
                 dialog.Host = viewPane;
                 ActivePage.OpenPaneFromRight(viewPane);
             }
@@ -307,7 +307,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             baseAdapterCtrl.InitializeNewContent();
             EditDialog dialog = new EditDialog(true);
             dialog.EditableContent = baseAdapterCtrl;
-            ViewPane viewPane = CreateContentPane("New REST Client Adapter", "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+            ViewPane viewPane = CreateContentPane("New REST Client Adapter", "Images\\device.png", new Size(16, 16), dialog, canResize: true);
             viewPane.Serialize = false;
             dialog.Host = viewPane;
             ActivePage.OpenPaneFromRight(viewPane);
@@ -331,7 +331,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 dialog.OpenInEditMode = openInEditMode;
                 dialog.EditableContent = baseAdapterCtrl;
                 viewPane = CreateContentPane($"REST Client Adapter: {path}",
-                    "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+                    "Images\\device.png", new Size(16, 16), dialog, canResize: true);
                 dialog.Host = viewPane;
                 ActivePage.OpenPaneFromRight(viewPane);
             }
@@ -367,7 +367,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             {
                 name = "New Email Adapter";
             }
-            ViewPane viewPane = CreateContentPane(name, "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+            ViewPane viewPane = CreateContentPane(name, "Images\\device.png", new Size(16, 16), dialog, canResize: true);
             viewPane.Serialize = false;
             dialog.Host = viewPane;
             ActivePage.OpenPaneFromRight(viewPane);
@@ -394,7 +394,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 dialog.OpenInEditMode = openInEditMode;
                 dialog.EditableContent = baseAdapterCtrl;
                 viewPane = CreateContentPane($"Email Adapter: {path}",
-                    "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+                    "Images\\device.png", new Size(16, 16), dialog, canResize: true);
                 dialog.Host = viewPane;
                 ActivePage.OpenPaneFromRight(viewPane);
             }
@@ -421,7 +421,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             connAdapterCtrl.InitializeNewContent();
             EditDialog dialog = new EditDialog(true);
             dialog.EditableContent = connAdapterCtrl;
-            ViewPane viewPane = CreateContentPane("New Ftp Adapter", "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+            ViewPane viewPane = CreateContentPane("New Ftp Adapter", "Images\\device.png", new Size(16, 16), dialog, canResize: true);
             viewPane.Serialize = false;
             dialog.Host = viewPane;
             ActivePage.OpenPaneFromRight(viewPane);
@@ -447,7 +447,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 dialog.OpenInEditMode = openInEditMode;
                 dialog.EditableContent = connAdapterCtrl;
                 viewPane = CreateContentPane($"Ftp Adapter: {path}",
-                    "Images\\device.png", new Size(16, 16), dialog, isSticky: true);
+                    "Images\\device.png", new Size(16, 16), dialog, canResize: true);
                 dialog.Host = viewPane;
                 ActivePage.OpenPaneFromRight(viewPane);
             }
@@ -480,7 +480,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 dialog.EditableContent = mqAdapterContent;
                 // The pane is created with the MQ content itself rather than the dialog, and it is
                 // not sticky. The dialog only receives the pane as its Host.
-                viewPane = CreateContentPane(paneTitle, "Images\\device.png", new Size(16, 16), mqAdapterContent, isSticky: false);
+                viewPane = CreateContentPane(paneTitle, "Images\\device.png", new Size(16, 16), mqAdapterContent, canResize: false);
                 (dialog).Host = viewPane;
                 ActivePage.OpenPaneFromRight(viewPane);
             }
@@ -503,7 +503,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             // The adapter is passed whole together with its output and input adapters. A null
             // adapter fails on this line before any pane is made.
             CreateTriggerEndpointContent content = new CreateTriggerEndpointContent(adapter, adapter.OutputAdapter, adapter.InputAdapter);
-            ViewPane viewpane = CreateContentPane(adapter.Name + " Usability Requirements", "Images\\device.png", new Size(16, 16), content, isSticky: false);
+            ViewPane viewpane = CreateContentPane(adapter.Name + " Usability Requirements", "Images\\device.png", new Size(16, 16), content, canResize: false);
             content.Host = viewpane;
             // This opens as a dialog through the config window rather than being docked on the
             // active page. There is no reuse check, so each call opens a new one.
@@ -545,7 +545,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                     CrossReferenceContent content = new CrossReferenceContent();
                     // The size 600 by 884 applies only when the pane is first created. An existing
                     // pane keeps its current size.
-                    viewPane = CreateContentPane(paneTitle, content, isSticky: true, 600, 884);
+                    viewPane = CreateContentPane(paneTitle, content, canResize: true, 600, 884);
                     // The pane is kept out of the serialized layout. The overload taking info and
                     // position is then the way its state gets restored.
                     viewPane.Serialize = false;
@@ -583,7 +583,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 {
                     string paneTitle = "Adapter: Automation";
                     AutomationConfigContent content = new AutomationConfigContent();
-                    viewPane = CreateContentPane(paneTitle, "Images\\rack.gif", new Size(16, 16), content, isSticky: true);
+                    viewPane = CreateContentPane(paneTitle, "Images\\rack.gif", new Size(16, 16), content, canResize: true);
                     // Layer and offsets are set before OpenPane so the pane opens in place on the
                     // first try. These values are not reapplied when an existing pane is
                     // activated.

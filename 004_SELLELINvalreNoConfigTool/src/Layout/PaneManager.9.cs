@@ -247,8 +247,6 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                     break;
                 case SchemaType.XML:
                 case SchemaType.Generic:
-                case SchemaType.XML:
-                case SchemaType.Generic:
                     if (!String.IsNullOrEmpty(path))
                     {
                         return AppContainer.layout.OpenStandardSchemaPane(path);
@@ -664,7 +662,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
         /// <param name="horizontalAlignment">The xOffset horizontal alignment</param>
         /// <param name="verticalAlignment">The yOffset horizontal alignment</param>
         /// <returns>The ViewPane that was created</returns>
-        public ViewPane OpenSFQDependenciesPane(double xOffset, double yOffset, HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment)
+        public ViewPane OpenSFQDependenciesPane(double xOffset = 0, double yOffset = 0, HorizontalAlignment horizontalAlignment = HorizontalAlignment.Left, VerticalAlignment verticalAlignment = VerticalAlignment.Top)
         {
             ViewPane pane;
             // As with the restart pane, only one dependencies pane exists at a time. A second call

@@ -444,7 +444,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
         /// <param name="position">A value indicating whether the pane should be automatically repositioned to the next available space on the <see cref="PanePage"/>.</param>
         /// <returns><see langword="true"/> if the pane was opened successfully; <see langword="false"/> if the contents pane does not
         /// have the apropporiate display state for the project type.</returns>
-        public bool OpenPane(ViewPane pane, bool position)
+        public bool OpenPane(ViewPane pane, bool position = true)
         {
             // Without a parent manager or current project the pane is not opened and false is
             // returned.
@@ -936,7 +936,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
         /// <param name="contentType">The type of the content.</param>
         /// <param name="keyContent">The key content that identifies the content.</param>
         /// <returns>The <see cref="ViewPane"/> instance matching the requirements; otherwise, <see langword="null"/>.</returns>
-        public ViewPane FindPaneFromKeys(Type contentType, string[] keyContent)
+        public ViewPane FindPaneFromKeys(Type contentType, string[] keyContent = null)
         {
             List<ViewPane> tabanePanes;
             if (m_openPanes.TryGetValue(contentType, out tabanePanes))

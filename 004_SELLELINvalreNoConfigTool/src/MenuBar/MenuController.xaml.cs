@@ -215,10 +215,10 @@ namespace SELLELIN.valreNo.ConfigTool.MenuBar
             AppContainer.Config.accept(visitor);
             String result = visitor.ToString();
 
-            string fileName = Util.ShowSaveFileDialog(new FileDlgProperties
+            string fileName = InterfaceControls.Util.ShowSaveFileDialog(new FileDlgProperties
             {
                 CheckFileExists = false,
-                InitialDirectory = Util.GetBaseUserFolder() + "Files\\",
+                InitialDirectory = InterfaceControls.Util.GetBaseUserFolder() + "Files\\",
                 Filter = "Comma Seperated Value Files(*.csv)|*.CSV|All files (*.*)|*.*",
                 DefaultExt = "*.csv",
                 Title = "Save Cross References"

@@ -375,7 +375,6 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
 						}
 						break;
 					// Only positive simple numbers allowed
-					case BaseType.UINT8:
 						if( StringUtility.checkNumbers( m_editItem ) )
 						{
 							Byte.Parse( m_editItem, culture );

@@ -11,7 +11,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
         Config m_config;
 
         public ColumnOrderByReferenceVM(Config config, string col, DataType colType, bool colValid, string mp, ConfigObject mpObj, string sortOrder)
-            : base(col, colType, colValid, colValid ? null : "Column does not exist", mp, mpObj, ReferenceType.Ordref, "ORDERBY CLAUSE", ReferenceUsage.ORDERBYClause)
+            : base(col, colType, colValid, colValid ? null : "Column does not exist", mp, mpObj, ReferenceType.MessagePath, "ORDERBY CLAUSE", ReferenceUsage.ORDERBYClause)
         {
             m_config = config;
             // Only the exact text "Ascending" maps to ASC. Any other value, null included, becomes

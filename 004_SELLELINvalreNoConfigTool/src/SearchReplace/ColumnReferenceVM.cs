@@ -19,7 +19,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
         object m_index;
 
         public ColumnReferenceVM(Config config, string itemPath, MapElement itemElem, string map, ConfigObject mapObj, string usageStr, ReferenceUsage usage)
-            : base(itemPath, itemElem.Type, itemElem.IsValid, itemElem.ReasonInvalid, map, mapObj, ReferenceType.Colref, usageStr, usage)
+            : base(itemPath, itemElem.Type, itemElem.IsValid, itemElem.ReasonInvalid, map, mapObj, ReferenceType.MessagePath, usageStr, usage)
         {
             m_config = config;
             m_index = itemElem.Index;

@@ -301,8 +301,6 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                                 result.Add(col);
                             }
                             break;
-                        case ReferenceUsage.WHEREClause:
-                        case ReferenceUsage.WHEREClause:
                             {
                                 MapElement me = usage2.UsedObject as MapElement;
 
@@ -390,7 +388,6 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
                     switch (usage2.UsageType)
                     {
-                        case ReferenceUsage.WHEREClause:
                         case ReferenceUsage.WHEREClause:
                             {
                                 MapElement me = usage2.UsedObject as MapElement;

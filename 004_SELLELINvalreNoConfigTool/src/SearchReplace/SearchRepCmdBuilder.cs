@@ -469,12 +469,10 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                 case ReferenceUsage.MessagePathMap:
                     modifiedMap.RenameMapElement(oldName, newName, edit.NewType, index, false);
                     break;
-                case ReferenceUsage.MapSourceSchema:
                     modifiedMap.SrcSchemaName = newName;
                     modifiedMap.SrcSchemaPath = $"{edit.NewParentPath}\\{newName}";
                     break;
 
-                case ReferenceUsage.MapDestSchema:
                     modifiedMap.DestSchemaName = newName;
                     modifiedMap.DestSchemaPath = $"{edit.NewParentPath}\\{newName}";
                     break;
@@ -585,7 +583,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                         modifiedMessagePath.ReturnMapPath = map_path;
                     }
                     break;
-                case MessagePathType.LINK:
+                case MessagePathType.BiDirectional:
                     // A LINK path only changes when the new map is a CompoundMap. It then points
                     // at the compound's two submaps, at paths "<map>\\ReturnMap" and
                     // "<map>\\OutgoingMap".
@@ -597,14 +595,14 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
                         modifiedMessagePath.MapPath = $"{map_path}\\OutgoingMap";
                     }
                     break;
-                case MessagePathType.ARRIVAL:
-                case MessagePathType.MODIFIED_ATOT:
-                case MessagePathType.PROPOSE:
+                case MessagePathType.UniDirectional:
+                case MessagePathType.SQLInsert:
+                case MessagePathType.SQLUpdate:
                     modifiedMessagePath.Map = map;
                     modifiedMessagePath.MapPath = map_path;
                     break;
 
-                case MessagePathType.ADVANCE:
+                case MessagePathType.GetData:
                     modifiedMessagePath.ReturnMap = map;
                     modifiedMessagePath.ReturnMapPath = map_path;
                     break;

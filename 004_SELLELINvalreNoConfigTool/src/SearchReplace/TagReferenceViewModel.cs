@@ -89,12 +89,12 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
     /// </summary>
     public class TagHandshakingReferenceVM : TagReferenceViewModel {
         public TagHandshakingReferenceVM(UIConfig config, string path, string referencePath, ConfigObject refObj, string mpPath)
-            : base(config, path, referencePath, refObj, ReferenceType.TagRef, "Handshake status tag", ReferenceUsage.HandshakeStatusTag) {
+            : base(config, path, referencePath, refObj, ReferenceType.Trigger, "Handshake status tag", ReferenceUsage.HandshakeStatusTag) {
             this.PathName = mpPath;
         }
 
         public TagHandshakingReferenceVM(UIConfig config, TagInst tag, string referencePath, ConfigObject refObj, string mpPath)
-            : base(config, tag, referencePath, refObj, ReferenceType.TagRef, "Handshake status tag", ReferenceUsage.HandshakeStatusTag) {
+            : base(config, tag, referencePath, refObj, ReferenceType.Trigger, "Handshake status tag", ReferenceUsage.HandshakeStatusTag) {
             this.PathName = mpPath;
         }
 

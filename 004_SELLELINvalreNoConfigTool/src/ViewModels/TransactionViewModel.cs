@@ -13,6 +13,7 @@ using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.valreNo.ConfigTool.Content;
 using SELLELIN.valreNo.ConfigTool.UICommands;
 using SELLELIN.Tools;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.ViewModels
 {
@@ -147,7 +148,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                     break;
                 // A UI path whose destination is a PLC endpoint counts as inbound; any other
                 // destination counts as outbound. GetMessagePathTypeText uses the same rule.
-                case MessagePathType.UI:
+                case MessagePathType.UniDirectional:
                     this.ImageSource = path.DestEndpoint is PLCEndpoint ? "/Images/InArrow.png" : "/Images/OutArrow.png";
                     break;
             }
@@ -226,7 +227,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                     {
                         case MessagePathType.SQLInsert:
                         case MessagePathType.SQLUpdate:
-                        case MessagePathType.UI:
+                        case MessagePathType.UniDirectional:
                             map = (Map)path.Map.Clone();
                             uniqueName = StringUtility.GetUniqueName(map.Name, new StringUtility.CheckForNameUsed(AppContainer.Project.CheckForMapNameUsed));
                             map.Name = uniqueName;
@@ -535,7 +536,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                         {
                             case MessagePathType.SQLInsert:
                             case MessagePathType.SQLUpdate:
-                            case MessagePathType.UI:
+                            case MessagePathType.UniDirectional:
                                 if (path.Map != null)
                                 {
                                     map = (Map)path.Map.Clone();
@@ -693,7 +694,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                     return "DB Update";
                 case MessagePathType.SQLSelect:
                     return "DB Select";
-                case MessagePathType.UI:
+                case MessagePathType.UniDirectional:
                     return m_Transaction.DestEndpoint is PLCEndpoint ? "Inbound" : "Outbound";
                 case MessagePathType.BiDirectional:
                     return "Bi-Direction";

@@ -34,6 +34,18 @@ namespace MvvmPearls.ViewModels
 		private readonly List<IUpdate> m_wrappedCollections = new List<IUpdate>();
 		private readonly Dictionary<string, Action> m_wrappedProperties = new Dictionary<string, Action>();
 
+		public ViewModel()
+		{
+		}
+
+		/// <summary>
+		/// A view model loaded with the given model (null: none yet).
+		/// </summary>
+		public ViewModel(TModel model)
+		{
+			Model = model;
+		}
+
 		#region Model
 
 		/// <summary>

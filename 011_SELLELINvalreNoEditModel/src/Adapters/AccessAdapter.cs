@@ -21,6 +21,11 @@ namespace SELLELIN.valreNo.EditModel.Adapters {
 
         public enum ProxyMessageType { Insert, Update, Select, ValidateConnection, ListTables, EnumerateTable }
 
+        /// <summary>
+        /// The reply code of a proxy select; it shares the reply word with EndpointResult.
+        /// </summary>
+        public enum ResponseType { SelectData = EndpointResult.Success, Fatal = EndpointResult.FatalError }
+
         private bool useProxy;
         private string proxyHost;
         private int proxyPort;

@@ -43,6 +43,8 @@ namespace SELLELIN.valreNo.EditModel.Adapters
     {
         Success = 0,
         Error,
-        ConnectionTimeout
+        ConnectionTimeout,
+        FatalError,
+        NonFatalError
     }
 }

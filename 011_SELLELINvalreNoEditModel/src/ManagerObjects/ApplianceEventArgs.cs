@@ -77,6 +77,14 @@ namespace SELLELIN.valreNo.EditModel.ManagerObjects
         }
 
         /// <summary>
+        /// True when the logged-in user holds the permission.
+        /// </summary>
+        public bool CheckPermission(string permission)
+        {
+            return CheckPermission(Username, permission);
+        }
+
+        /// <summary>
         /// True when the logged-in user holds the permission; other users hold none here.
         /// </summary>
         public bool CheckPermission(string username, string permission)

@@ -23,8 +23,8 @@ namespace SELLELIN.valreNo.EditModel.Services
     {
         ICommClient Comm { get; }
         Config.Mode Mode { get; set; }
-        string ComputerName { get; }
-        string WorkgroupName { get; }
+        string ComputerName { get; set; }
+        string WorkgroupName { get; set; }
         string Host { get; }
         IPAddress[] IPAddresses { get; }
         event EventHandler<DebugMapEventArgs> DebugMapEvent;

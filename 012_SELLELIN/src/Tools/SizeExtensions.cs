@@ -22,6 +22,14 @@ namespace SELLELIN.Tools
         {
             return new Size(System.Math.Min(sz.Width, limits.Width), System.Math.Min(sz.Height, limits.Height));
         }
+
+        /// <summary>
+        /// The size with each dimension raised to at least the minimum's.
+        /// </summary>
+        public static Size ConstrainAbove(this Size sz, Size min)
+        {
+            return new Size(System.Math.Max(sz.Width, min.Width), System.Math.Max(sz.Height, min.Height));
+        }
     }
 
 }

@@ -37,37 +37,4 @@ namespace SELLELIN.Tools
             return PathToParent(b, null, getParent).FirstOrDefault(node => ancestorsOfA.Contains(node));
         }
     }
-
-    /// <summary>
-    /// Tests on flag enums given as ints.
-    /// </summary>
-    public static class BitwiseEnumUtility
-    {
-        /// <summary>
-        /// True when every flag of subset is also set in set.
-        /// </summary>
-        public static bool IsSubset(int subset, int set)
-        {
-            return (subset & set) == subset;
-        }
-
-        /// <summary>
-        /// True when all of flag's bits are set in value.
-        /// </summary>
-        public static bool IsFlagSet(int flag, int value)
-        {
-            return (value & flag) == flag;
-        }
-    }
-
-    public static class DictionaryUtility
-    {
-        /// <summary>
-        /// Stores value under key, replacing what the key held.
-        /// </summary>
-        public static void Replace<K, V>(IDictionary<K, V> dictionary, K key, V value)
-        {
-            dictionary[key] = value;
-        }
-    }
 }

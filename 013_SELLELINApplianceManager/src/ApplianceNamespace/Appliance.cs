@@ -1570,9 +1570,9 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 string appManagerDocPath = Path.Combine(appMgrUITempDir, APPMGR_FILE);
                 FileStream appManagerDoc = new FileStream(appManagerDocPath, FileMode.Create);
                 handler.DownloadFile(appMgrFile, appManagerDoc, cancellation, new FileProgressCompounder(
-                    sequentialProgress: progress,
-                    prefixLength: prefixLength,
-                    totalLength: totalLength));
+                    progress,
+                    prefixLength,
+                    totalLength));
                 appManagerDoc.Close();
 
                 prefixLength += appMgrFile.FileSize;

@@ -33,6 +33,19 @@ namespace SELLELIN.ApplianceManager.Serialization
         }
 
         /// <summary>
+        /// Writes the items as children of an element named Name, in the form Import reads.
+        /// </summary>
+        public IXmlElement Export(IXmlDocument doc)
+        {
+            IXmlElement elem = doc.CreateElement(Name);
+            foreach (T item in m_items)
+            {
+                elem.AppendChild(item.Export(doc));
+            }
+            return elem;
+        }
+
+        /// <summary>
         /// Gets or sets the name.
         /// </summary>
         public string Name { get; set; }

@@ -15,6 +15,7 @@ using SELLELIN.Tools;
 using SELLELIN.Tools.DataStructures;
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.AppliancePluginLibrary;
+using static SELLELIN.AppliancePluginLibrary.ServicesContainer;
 using SELLELIN.AppliancePluginLibrary.AdminComponents.Commands;
 
 namespace SELLELIN.ApplianceManager.ServiceImplementations
@@ -375,7 +376,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                 m_pendingRequests.Add(tcs);
                 // The send is issued inside the lock. This lets OnCommandComplete, which takes the
                 // same lock, remove the request only after it has been added.
-                m_client.SendCommandAsync(cmd, tcs, OnCommandComplete);
+                m_client.SendCommandAsync(cmd, tcs, OnCommandComplete, null);
             }
             return tcs.Task;
         }
@@ -395,7 +396,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                 // does nothing on a finished task.
                 cancellation.Register(CancelSend, tcs);
                 m_pendingRequests.Add(tcs);
-                m_client.SendCommandAsync(cmd, tcs, OnCommandComplete);
+                m_client.SendCommandAsync(cmd, tcs, OnCommandComplete, null);
             }
             return tcs.Task;
         }
@@ -1059,7 +1060,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
             {
                 tcs = new TaskCompletionSource<CommandResponse>();
                 m_pendingRequests.Add(tcs);
-                m_client.SendCommandAsync(cmd, tcs, OnCommandComplete);
+                m_client.SendCommandAsync(cmd, tcs, OnCommandComplete, null);
             }
             try
             {
@@ -1083,7 +1084,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
             {
                 tcs = new TaskCompletionSource<CommandResponse>();
                 m_pendingRequests.Add(tcs);
-                m_client.SendCommandAsync(cmd, tcs, OnCommandComplete);
+                m_client.SendCommandAsync(cmd, tcs, OnCommandComplete, null);
             }
             try
             {

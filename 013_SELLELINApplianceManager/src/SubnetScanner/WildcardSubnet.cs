@@ -8,6 +8,7 @@ using MvvmPearls.ViewModels.Behaviors;
 
 using SELLELIN.Tools;
 using SELLELIN.Tools.Strings;
+using SELLELIN.valreNo.CommBase;
 
 namespace SELLELIN.ApplianceManager.SubnetScanner
 {

@@ -20,7 +20,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
         public override CommandResponse Execute(string username, Config config)
         {
             Context.RequestReboot("Changing appliance name...", ChangeApplianceNameCommand.ExecuteTime, ChangeApplianceNameCommand.ReconnectTime);
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
                         baCmd.Context = Context;
                         // Only BadWithData counts as a failure, and children are given a null
                         // config because they work on the image.
-                        if (c.Execute(username, null).Status == CommandResponse.CommandStatus.BadWithData)
+                        if (c.Execute(username, null).Status == CommandResponse.CommandStatus.Failure)
                         {
                             good = false;
                         }
@@ -47,17 +47,17 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
                 }
                 if (good)
                 {
-                    return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+                    return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
                 }
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.BadWithData);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
         }
 
         /// <summary>
         /// Marks each project named by a Project stop entry as Disabled in the image. Names with no
         /// status entry are ignored.
         /// </summary>
-        private void executeStops(EvriRoUtils.Set<StopEntry> stopList)
+        private void executeStops(EditModel.EvriRoUtils.Set<StopEntry> stopList)
         {
             // need to filter out any non-Project stops, because the Cmd will do that
             // and only affect Projects from the ApplianceImage
@@ -74,7 +74,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
                 ProjectStatus status;
                 if (Context.StatusData.TryGetValue(proj, out status))
                 {
-                    status.State = ProjectState.Disabled;
+                    status.State = ProjectState.Stopped;
                 }
             }
         }

@@ -18,7 +18,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 
         public override CommandResponse Execute(string username, Config config)
         {
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

@@ -33,9 +33,9 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
                 // Add receives a status object; whether a duplicate name throws depends on
                 // StatusData.
                 Context.StatusData.Add(status);
-                return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+                return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.BadWithData);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
         }
     }
 }

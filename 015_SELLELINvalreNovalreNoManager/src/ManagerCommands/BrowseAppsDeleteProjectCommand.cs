@@ -24,9 +24,9 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
             if (Context != null)
             {
                 Context.StatusData.Remove(ProjectName);
-                return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+                return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.BadWithData);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
         }
     }
 }

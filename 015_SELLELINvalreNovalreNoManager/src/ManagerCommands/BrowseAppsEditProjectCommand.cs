@@ -28,9 +28,9 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
                 Context.StatusData.Remove(OldSettings.Name);
                 status.ProjectName = NewSettings.Name;
                 Context.StatusData.Add(status);
-                return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+                return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.BadWithData);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
         }
     }
 }

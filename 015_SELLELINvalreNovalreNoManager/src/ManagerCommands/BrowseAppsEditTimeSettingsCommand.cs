@@ -22,7 +22,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
             {
                 Context.RequestReboot("Changing appliance timezone...", EditTimeSettingsCommand.ExecuteTime, EditTimeSettingsCommand.ReconnectTime);
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

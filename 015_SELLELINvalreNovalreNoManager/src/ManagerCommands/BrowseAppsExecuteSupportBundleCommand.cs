@@ -27,7 +27,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
             {
                 Context.RequestReboot("Updating appliance...", ExecuteSupportBundleCommand.DefaultExecuteTime, ExecuteSupportBundleCommand.ReconnectTime);
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
             {
                 Context.RequestReboot("Installing license...", InstallLicenseCommand.ExecuteTime, InstallLicenseCommand.ReconnectTime);
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

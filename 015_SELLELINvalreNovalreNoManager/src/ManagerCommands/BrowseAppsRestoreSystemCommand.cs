@@ -20,7 +20,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
         public override CommandResponse Execute(string username, Config config)
         {
             Context.RequestReboot("Resetting to factory defaults...", RestoreSystemCommand.ExecuteTime, RestoreSystemCommand.ReconnectTime);
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

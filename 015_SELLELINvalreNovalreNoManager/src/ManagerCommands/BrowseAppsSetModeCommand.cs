@@ -28,19 +28,19 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
                 Context.Mode = Mode;
                 foreach (ProjectStatus s in Context.StatusData)
                 {
-                    s.SetStateBit(Project.APPLIANCE_ENABLE_BIT, Mode == Config.Mode.Operate);
+                    s.SetStateBit(Project.APPLIANCE_ENABLE_BIT, Mode == Config.Mode.Running);
                     if (s.AllowedToRun)
                     {
                         s.State = ProjectState.Stopped;
                     }
                     else
                     {
-                        s.State = ProjectState.Disabled;
+                        s.State = ProjectState.Stopped;
                     }
                 }
-                return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+                return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.BadWithData);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
         }
     }
 }

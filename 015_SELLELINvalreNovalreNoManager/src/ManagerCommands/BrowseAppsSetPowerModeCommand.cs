@@ -19,7 +19,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
         public override CommandResponse Execute(string username, Config config)
         {
             Context.RequestReboot("Changing power mode...", SetPowerModeCommand.ExecuteTime, SetPowerModeCommand.ReconnectTime);
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

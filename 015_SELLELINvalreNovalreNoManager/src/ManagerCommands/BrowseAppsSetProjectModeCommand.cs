@@ -33,11 +33,11 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
                 }
                 else
                 {
-                    status.State = ProjectState.Disabled;
+                    status.State = ProjectState.Stopped;
                 }
-                return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+                return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.BadWithData);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
             {
                 Context.RequestReboot("Appliance restarting...", ShutdownCommand.ExecuteTime, ShutdownCommand.ReconnectTime);
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
             {
                 Context.NeedsAttention = true;
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

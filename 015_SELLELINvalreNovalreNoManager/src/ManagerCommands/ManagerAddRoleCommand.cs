@@ -20,7 +20,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
         public override CommandResponse Execute(string username, Config config)
         {
             App.CurAppliance.AddRole(Username, Rolename);
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

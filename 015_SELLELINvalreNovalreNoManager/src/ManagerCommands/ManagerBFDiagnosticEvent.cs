@@ -24,7 +24,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
             {
                 listener(Type, Message);
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
 
         /// <summary>

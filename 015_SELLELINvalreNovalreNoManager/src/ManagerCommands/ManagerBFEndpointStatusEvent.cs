@@ -1,5 +1,6 @@
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
+using SELLELIN.valreNo.EditModel.Adapters;
 using System;
 using System.Xml;
 
@@ -28,7 +29,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
             {
                 App.CurAppliance.FireEndpointEvent(this);
             }
-            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Good);
+            return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 				bMessageActive = false;
 			}
 
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

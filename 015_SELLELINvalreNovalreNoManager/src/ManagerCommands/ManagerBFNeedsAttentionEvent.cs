@@ -31,7 +31,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 				App.MainWindow.OpenDialog("Fatal Error", fatalDlg);
 			}
 
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 		/// </summary>
 		public override CommandResponse Execute(string username, EditModel.Config config)
 		{
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 				App.CurAppliance.FireEndpointEvent(new BFEndpointStatusEvent(path, EndpointEventType.CLEAR));
 			}
 
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

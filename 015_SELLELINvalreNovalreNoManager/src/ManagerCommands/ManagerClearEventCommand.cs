@@ -24,7 +24,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 					App.CurAppliance.Events.Remove(id);
 				}
 			}
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

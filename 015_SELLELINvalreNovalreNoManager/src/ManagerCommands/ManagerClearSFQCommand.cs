@@ -18,7 +18,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 			// Raised as a CLEARSFQ endpoint event with a zero value, so the display is updated the
 			// same way as for any other status event.
 			App.CurAppliance.FireEndpointEvent(new BFEndpointStatusEvent(this.EndpointPath, EndpointEventType.CLEARSFQ, 0));
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 			// command always answers NOERR.
 			App.MainWindow.UpdateNetworkSettings(Settings);
 
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

@@ -25,7 +25,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 			status.StateBits = this.Project.StartupStateBits;
 			if (status.AllowedToRun)
 			{
-				status.State = EditModel.ProjectState.NORMAL;
+				status.State = EditModel.ProjectState.Running;
 			}
 			this.Project.ExtendedData = status;
 

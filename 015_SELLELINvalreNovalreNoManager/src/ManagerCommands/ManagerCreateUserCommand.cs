@@ -24,7 +24,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 			// is not stored here.
 			App.CurAppliance.CreateUser(new User(this.Username));
 
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

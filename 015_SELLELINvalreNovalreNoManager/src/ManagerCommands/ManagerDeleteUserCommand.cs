@@ -23,7 +23,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 			// the target.
 			App.CurAppliance.DeleteUser(Username);
 
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

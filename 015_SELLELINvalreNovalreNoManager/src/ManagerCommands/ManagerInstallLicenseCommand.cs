@@ -27,7 +27,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 				App.LicenseActivation.GetLicenseInfoImmediate(App.CurAppliance.DeviceDetails.ProductCode);
 			}
 
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

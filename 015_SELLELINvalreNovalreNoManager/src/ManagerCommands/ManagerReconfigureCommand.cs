@@ -28,7 +28,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 									MessageBoxImage.Asterisk,
 									MessageBoxResult.OK);
 
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 			// not used to pick the target.
 			App.CurAppliance.RemoveRole(Username, Rolename);
 
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

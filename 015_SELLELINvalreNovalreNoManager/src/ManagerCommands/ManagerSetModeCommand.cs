@@ -24,14 +24,14 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 			{
 				ProjectStatus status = project.ExtendedData as ProjectStatus ?? new ProjectStatus(project.Name);
 				// The appliance enable bit is set in ONLINE mode and cleared in every other mode.
-				status.SetStateBit(Project.APPLIANCE_ENABLE_BIT, this.Mode == Config.Mode.ONLINE);
+				status.SetStateBit(Project.APPLIANCE_ENABLE_BIT, this.Mode == Config.Mode.Running);
 			}
 
 			// The visitor applies the new mode across the appliance's current configuration tree.
 			StateVisitor visitor = new StateVisitor(this.Mode);
 			App.CurAppliance.Config.accept(visitor);
 
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.NOERR);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.Success);
 		}
 	}
 }

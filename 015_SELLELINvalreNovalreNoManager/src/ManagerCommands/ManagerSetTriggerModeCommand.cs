@@ -20,7 +20,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 				OnlineCommandHandler.UpdateTriggerState(trigger, this.State);
                 return base.Execute(username, config);
 			}
-			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.ENDPOINT_NOT_FOUND);
+			return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.ObjectNotFound);
 		}
 	}
 }

@@ -18,11 +18,11 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
 			// returns ENDPOINT_NOT_FOUND without calling the base.
 			if (endpoint != null)
 			{
-				OnlineCommandHandler.UpdateEndpointState(App.CurAppliance.Mode, endpoint, EndpointState.STARTED);
+				OnlineCommandHandler.UpdateEndpointState(App.CurAppliance.Mode, endpoint, EndpointState.Running);
 				
 				return base.Execute(username, config);
 			}
-            return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.ENDPOINT_NOT_FOUND);
+            return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.ObjectNotFound);
 		}
 	}
 }

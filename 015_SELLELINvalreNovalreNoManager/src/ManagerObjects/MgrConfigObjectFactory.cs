@@ -14,7 +14,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerObjects
         {
             MgrProject proj = new MgrProject(elem, this);
             proj.StartupStateBits = ProjectStatus.SetStateBit(proj.StartupStateBits, Project.APPLIANCE_ENABLE_BIT,
-                App.CurAppliance.Mode == Config.Mode.Operate);
+                App.CurAppliance.Mode == Config.Mode.Running);
             // Each project gets its own status object as extended data.
             proj.ExtendedData = new ProjectStatus();
             return proj;

@@ -40,7 +40,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerObjects
         /// </summary>
         private void Init()
         {
-            foreach (Adapters.Adapter a in Adapters)
+            foreach (EditModel.Adapters.Adapter a in Adapters)
             {
                 a.Triggers.CollectionChanged += Triggers_CollectionChanged;
                 a.Endpoints.CollectionChanged += Endpoints_CollectionChanged;
@@ -59,7 +59,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerObjects
             // before looping.
             if (e.OldItems != null)
             {
-                foreach (Adapters.Adapter a in e.OldItems)
+                foreach (EditModel.Adapters.Adapter a in e.OldItems)
                 {
                     a.Triggers.CollectionChanged -= Triggers_CollectionChanged;
                     a.Endpoints.CollectionChanged -= Endpoints_CollectionChanged;
@@ -67,7 +67,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerObjects
             }
             if (e.NewItems != null)
             {
-                foreach (Adapters.Adapter a in e.NewItems)
+                foreach (EditModel.Adapters.Adapter a in e.NewItems)
                 {
                     a.Triggers.CollectionChanged += Triggers_CollectionChanged;
                     a.Endpoints.CollectionChanged += Endpoints_CollectionChanged;
@@ -102,7 +102,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerObjects
             get
             {
                 int count = 0;
-                foreach (Adapters.Adapter a in Adapters)
+                foreach (EditModel.Adapters.Adapter a in Adapters)
                 {
                     count += a.Triggers.Count;
                 }
@@ -118,7 +118,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerObjects
             get
             {
                 int count = 0;
-                foreach (Adapters.Adapter a in Adapters)
+                foreach (EditModel.Adapters.Adapter a in Adapters)
                 {
                     count += a.Endpoints.Count;
                 }

@@ -27,7 +27,7 @@ namespace SELLELIN.valreNo.valreNoManager.Network_Diagnostics
             get { return "CWBPing"; }
         }
 
-        public override DiagnosticCommandInfo.DiagnosticCommandInfo Info
+        public override DiagnosticCommandInfo Info
         {
             get { return m_info; }
         }

@@ -55,7 +55,7 @@ namespace SELLELIN.valreNo.valreNoManager.Network_Diagnostics
             get;
         }
 
-        public abstract DiagnosticCommandInfo.DiagnosticCommandInfo Info { get; }
+        public abstract DiagnosticCommandInfo Info { get; }
 
         public String Host
         {

@@ -26,7 +26,7 @@ namespace SELLELIN.valreNo.valreNoManager.Network_Diagnostics
             get { return "IPConfig"; }
         }
 
-        public override DiagnosticCommandInfo.DiagnosticCommandInfo Info
+        public override DiagnosticCommandInfo Info
         {
             get { return m_info; }
         }

@@ -25,7 +25,7 @@ namespace SELLELIN.valreNo.valreNoManager.Network_Diagnostics
             get { return "Path Ping"; }
         }
 
-        public override DiagnosticCommandInfo.DiagnosticCommandInfo Info
+        public override DiagnosticCommandInfo Info
         {
             get { return m_info; }
         }

@@ -30,7 +30,7 @@ namespace SELLELIN.valreNo.valreNoManager.Network_Diagnostics
             get { return "Ping"; }
         }
 
-        public override DiagnosticCommandInfo.DiagnosticCommandInfo Info
+        public override DiagnosticCommandInfo Info
         {
             get { return _info; }
         }

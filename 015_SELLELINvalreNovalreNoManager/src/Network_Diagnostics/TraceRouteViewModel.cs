@@ -22,7 +22,7 @@ namespace SELLELIN.valreNo.valreNoManager.Network_Diagnostics
             get { return "Trace Route"; }
         }
 
-        public override DiagnosticCommandInfo.DiagnosticCommandInfo Info
+        public override DiagnosticCommandInfo Info
         {
             get { return m_info; }
         }

@@ -12,7 +12,7 @@ using SELLELIN.Tools.ViewModels;
 
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.ManagerObjects;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 using SELLELIN.valreNo.EditModel.Services;
 
 using SELLELIN.valreNo.InterfaceControls;
@@ -475,7 +475,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
         {
             get
             {
-                if (Image.Mode == Mode.Operational)
+                if (Image.Mode == Mode.Running)
                     return System.Windows.Media.Brushes.Green;
 
                 // Including standby.
@@ -492,14 +492,14 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
             {
                 switch (Image.Mode)
                 {
-                    case Mode.Standby:
-                        return ConfigObjMode.Standby;
-                    case Mode.Operational:
-                        return ConfigObjMode.Operational;
+                    case Mode.Suspended:
+                        return ConfigObjMode.Stopped;
+                    case Mode.Running:
+                        return ConfigObjMode.Running;
 
                     // all other modes
                     default:
-                        return ConfigObjMode.Offline;
+                        return ConfigObjMode.Stopped;
                 }
             }
         }

@@ -10,7 +10,7 @@ using SELLELIN.Tools.Services;
 
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.Services;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 
 using SELLELIN.valreNo.InterfaceControls;
 using SELLELIN.valreNo.valreNoManager.Services;
@@ -127,7 +127,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 
             // A Standby command is queued before the rename only when the appliance is not already
             // in Standby, so both are sent as one composite.
-            if (m_appliance.Mode != EditModel.Config.Mode.Standby)
+            if (m_appliance.Mode != EditModel.Config.Mode.Suspended)
             {
                 if (App.ShowMessageBox("The appliance must be stopped to make changes to the appliance name. Do you want to stop the appliance?",
                    "Confirm Appliance Stop", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
@@ -138,7 +138,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
                     // and exit the function.
                     return;
                 }
-                compCmd.AddCommand(new SetModeCommand(EditModel.Config.Mode.Standby));
+                compCmd.AddCommand(new SetModeCommand(EditModel.Config.Mode.Suspended));
             }
 
             compCmd.AddCommand(new ChangeApplianceNameCommand(ComputerName, WorkgroupName));
@@ -155,7 +155,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 
         private void ReconnectCallback(object sender, EventArgs e)
         {
-            new SELLELIN.valreNo.valreNoManager.ManagerCommands.ManagerSetModeCommand(EditModel.Config.Mode.Standby);
+            new SELLELIN.valreNo.valreNoManager.ManagerCommands.ManagerSetModeCommand(EditModel.Config.Mode.Suspended);
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 
             // The callback always reports the edit as failed, even on success. SHELL_ERROR is the
             // only status given a custom message.
-            if (resp.Status == CommandResponse.CommandStatus.SHELL_ERROR)
+            if (resp.Status == CommandResponse.CommandStatus.BadMode)
                 commandError = "Appliance must be halted before network settings can be changed";
             else
                 commandError = resp.Status.ToString();

@@ -9,7 +9,7 @@ using System.Windows.Threading;
 using SELLELIN.valreNo.EditModel.ManagerObjects;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.Services;
-using SELLELIN.valreNo.EditModel.Config;
+using static SELLELIN.valreNo.EditModel.Config;
 
 using SELLELIN.Tools;
 using SELLELIN.Tools.ViewModels;
@@ -99,7 +99,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
             // placeholders to view information.
             String notifyMessage;
 
-            if (response.Status == CommandResponse.CommandStatus.SUCCEEDED)
+            if (response.Status == CommandResponse.CommandStatus.Success)
             {
                 notifyMessage = "Log file settings were successfully saved.";
 

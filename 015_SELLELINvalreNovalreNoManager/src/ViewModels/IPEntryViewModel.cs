@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using SELLELIN.Tools;
+using ValidationRules = SELLELIN.Tools.ValidationRules;
 using SELLELIN.Tools.ViewModels;
 using SELLELIN.valreNo.EditModel;
 

@@ -270,7 +270,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
                 Finished();
             }
 
-            if (resp.Status == CommandResponse.CommandStatus.SUCCESS_WITH_DATA)
+            if (resp.Status == CommandResponse.CommandStatus.Success)
             {
                 var netSettings = resp as GetNetworkSettingsResponse;
                 if (netSettings != null)
@@ -1193,14 +1193,14 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
             CompositeCommand cmd = new CompositeCommand();
             // The mode change is only needed when the appliance is not already in INITIALIZE. When
             // it is, the composite holds just the configure command.
-            if (m_info.Mode != valreNo.EditModel.Config.Mode.INITIALIZE)
+            if (m_info.Mode != valreNo.EditModel.Config.Mode.Halted)
             {
                 if (!((ICanQuery)QueryBehavior).QueryService.Query(QueryType.YesNo, "Confirm Appliance Stop", "The appliance must be stopped to make changes to a network adapter. Do you want to stop the appliance?"))
                 {
                     EditBehavior.IsInProgress = false;
                     return;                
                 }
-                var setMode = new ManagerSetModeCommand(valreNo.EditModel.Config.Mode.INITIALIZE);
+                var setMode = new ManagerSetModeCommand(valreNo.EditModel.Config.Mode.Halted);
                 cmd.AddCommand(setMode);
                 // The set-mode command is executed locally here, before the configure command is
                 // added. So this call covers only the mode change, and the async send below
@@ -1360,13 +1360,13 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 
             switch (resp.Status)
             {
-                case CommandResponse.CommandStatus.SUCCESS:
+                case CommandResponse.CommandStatus.Success:
                     // A successful configure leaves the appliance stopped, so the local mode is
                     // updated to match without asking the appliance again.
-                    m_info.Mode = valreNo.EditModel.Config.Mode.INITIALIZE;
+                    m_info.Mode = valreNo.EditModel.Config.Mode.Halted;
                     CompleteEdit();                    
                     break;
-                case CommandResponse.CommandStatus.INVALID_MODE:                    
+                case CommandResponse.CommandStatus.BadMode:                    
                     NotifyBehavior.OnNotify(false, "Applying Settings", "Appliance must be halted before network settings can be changed");
                     EditBehavior.IsInProgress = false;
                     break;
@@ -1514,15 +1514,15 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 
             if (IsNetBIOSViaDHCP)
             {
-                settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.DHCP;
+                settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.EnableViaDHCP;
             }
             else if (IsNetBIOSEnabled)
             {
-                settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.ENABLED;
+                settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.Enable;
             }
             else
             {
-                settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.DISABLED;
+                settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.Disable;
             }
         }
 
@@ -1584,10 +1584,10 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
             // exactly one of the three ends up true.
             switch (m_curSettings.NetBT)
             {
-                case NetworkAdapterSettings.NetBIOSTCPSetting.DHCP:
+                case NetworkAdapterSettings.NetBIOSTCPSetting.EnableViaDHCP:
                     IsNetBIOSViaDHCP = true;
                     break;
-                case NetworkAdapterSettings.NetBIOSTCPSetting.ENABLED:
+                case NetworkAdapterSettings.NetBIOSTCPSetting.Enable:
                     IsNetBIOSEnabled = true;
                     break;
                 default:

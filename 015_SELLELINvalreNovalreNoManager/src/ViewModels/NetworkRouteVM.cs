@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
 using SELLELIN.Tools;
+using ValidationRules = SELLELIN.Tools.ValidationRules;
 using SELLELIN.Tools.ViewModels;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
@@ -20,7 +21,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 		private System.Windows.Threading.Dispatcher m_dispatcher;
 		private RelayCommand m_closeCmd;
 
-		private EditRouteCommand.EditTypeEnum m_editType = EditRouteCommand.EditTypeEnum.New;
+		private EditRouteCommand.EditTypeEnum m_editType = EditRouteCommand.EditTypeEnum.Add;
 
 		private string m_dest;
 		private string m_mask;
@@ -91,10 +92,10 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 			{
 				switch (EditType)
 				{
-					case EditRouteCommand.EditTypeEnum.New:
+					case EditRouteCommand.EditTypeEnum.Add:
 						NotifyBehavior.OnNotify(false, "Failed to Create Route", string.Format( "Failed to create route. {0}", resp.FailureReason ));
 						break;
-					case EditRouteCommand.EditTypeEnum.Edit:
+					case EditRouteCommand.EditTypeEnum.Change:
 						NotifyBehavior.OnNotify(false, "Failed to Edit Route", string.Format( "Failed to change route. {0}", resp.FailureReason ));
 						break;
 					case EditRouteCommand.EditTypeEnum.Delete:
@@ -174,12 +175,12 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 				m_editType = value;
 				switch (m_editType)
 				{
-					case EditRouteCommand.EditTypeEnum.New:
+					case EditRouteCommand.EditTypeEnum.Add:
 						OnPropertyChanged("EditRoute");
 						OnPropertyChanged("DeleteRoute");
 						OnPropertyChanged("NewRoute");
 						break;
-					case EditRouteCommand.EditTypeEnum.Edit:
+					case EditRouteCommand.EditTypeEnum.Change:
 						OnPropertyChanged("NewRoute");
 						OnPropertyChanged("DeleteRoute");
 						OnPropertyChanged("EditRoute");
@@ -202,11 +203,11 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 		{
 			get
 			{
-				return EditType == EditRouteCommand.EditTypeEnum.New;
+				return EditType == EditRouteCommand.EditTypeEnum.Add;
 			}
 			set
 			{
-				EditType = EditRouteCommand.EditTypeEnum.New;
+				EditType = EditRouteCommand.EditTypeEnum.Add;
 			}
 		}
 
@@ -214,11 +215,11 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 		{
 			get
 			{
-				return EditType == EditRouteCommand.EditTypeEnum.Edit;
+				return EditType == EditRouteCommand.EditTypeEnum.Change;
 			}
 			set
 			{
-				EditType = EditRouteCommand.EditTypeEnum.Edit;
+				EditType = EditRouteCommand.EditTypeEnum.Change;
 			}
 		}
 
@@ -409,7 +410,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 		private void RestoreSettings()
 		{
 			EditRouteCommand.EditTypeEnum val = m_editType;
-			m_editType = EditRouteCommand.EditTypeEnum.New;
+			m_editType = EditRouteCommand.EditTypeEnum.Add;
 
 			Dest = Route.Dest;
 			Mask = Route.Mask;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using SELLELIN.Tools;
+using ValidationRules = SELLELIN.Tools.ValidationRules;
 using SELLELIN.Tools.Services;
 using SELLELIN.Tools.ViewModels;
 using SELLELIN.valreNo.EditModel;

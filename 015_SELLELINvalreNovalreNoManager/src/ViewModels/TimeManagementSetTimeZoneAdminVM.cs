@@ -169,7 +169,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
             // The mode command goes first and the time settings second. The failure callback
             // relies on this order when it reads Responses[0] and the last response.
             CompositeCommand compCmd = new CompositeCommand();
-            SetModeCommand CmdSetMode = new SetModeCommand(Config.Mode.Online);
+            SetModeCommand CmdSetMode = new SetModeCommand(Config.Mode.Running);
             compCmd.AddCommand(CmdSetMode);
             compCmd.AddCommand(cmdEditTimeSettings);
 
@@ -250,7 +250,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 
             // Only a ListTimeZonesSuccess status counts as success. Any other status, or another
             // response type, shows an error box and leaves the lists unchanged.
-            if (ltzResp != null && ltzResp.Status == CommandResponse.CommandStatus.ListTimeZonesSuccess)
+            if (ltzResp != null && ltzResp.Status == CommandResponse.CommandStatus.ListedTimeZones)
             {
                 TzDisplayNames = new List<string>(ltzResp.TimeZones);
                 TzIds = new List<string>(ltzResp.TimeZoneIds);

@@ -6,7 +6,6 @@ using log4net;
 using SELLELIN.Tools.ViewModels;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
-using SELLELIN.valreNo.valreNoManager.Images;
 using SELLELIN.valreNo.valreNoManager.ViewModels;
 
 namespace SELLELIN.valreNo.valreNoManager.Views
@@ -70,15 +69,15 @@ namespace SELLELIN.valreNo.valreNoManager.Views
                 // overlay as it is, while the end of a commit always clears it.
                 switch (vm.EditType)
                 {
-                    case EditRouteCommand.EditTypeEnum.StaticRouteAdd:
+                    case EditRouteCommand.EditTypeEnum.Add:
                         busy.StartBlocking("Adding route...");
                         break;
 
-                    case EditRouteCommand.EditTypeEnum.StaticRouteChange:
+                    case EditRouteCommand.EditTypeEnum.Change:
                         busy.StartBlocking("Changing route...");
                         break;
 
-                    case EditRouteCommand.EditTypeEnum.StaticRouteDelete:
+                    case EditRouteCommand.EditTypeEnum.Delete:
                         busy.StartBlocking("Deleting route...");
                         break;
                 }

@@ -78,7 +78,7 @@ namespace SELLELIN.valreNo.valreNoManager.Views
             string sMessage = "Help Page: Network Routing, accessed from Network Routing page";
             // Record the help access in the appliance log against the current configuration
             // version.
-            LogMessageEditCommand cmd = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.Debug, sMessage);
+            LogMessageEditCommand cmd = new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.SYSTEM, sMessage);
             // No completion callback is passed, so the result of the log command is not checked.
             App.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);
         }

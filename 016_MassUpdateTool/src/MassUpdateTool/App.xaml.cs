@@ -1,4 +1,5 @@
 using SELLELIN.valreNo.EditModel;
+using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.ManagerObjects;
 using System;
 using System.Text;
@@ -133,7 +134,7 @@ namespace MassUpdateTool
             //in the eATM. This is good for debugging and problem analysis purposes.
 
             //crate the command
-            LogMessageCommand cmd = new LogMessageCommand(LogType.UI, "UI exception: " + ex.ToString());
+            LogMessageCommand cmd = new LogMessageCommand(LogType.SYSTEM, "UI exception: " + ex.ToString());
 
             //get the currect active appliance.
             

@@ -550,11 +550,11 @@ namespace MassUpdateTool
                 WriteLoggerViewerEntry(eLogType.Info, "Connected to IP address " + m_currIPAddress + "...");
                 try
                 {
-                    // The login succeeds only when the device answers WrongAppsp. Any other
-                    // status, including Success, throws and is recorded through the catch below.
-                    CommandResponse res = SendCommand(m_client, new LoginCommand("admin", "admin"), CommandResponse.CommandStatus.WrongAppsp);
+                    // The login succeeds only when the device answers LoginSuccessful. Any other
+                    // status throws and is recorded through the catch below.
+                    CommandResponse res = SendCommand(m_client, new LoginCommand("admin", "admin"), CommandResponse.CommandStatus.LoginSuccessful);
                     WriteLoggerViewerEntry(eLogType.Info, "Logged to IP address " + m_currIPAddress + " as admin...");
-                    res = SendCommand(m_client, new GetSystemLimitsCommand(), CommandResponse.CommandStatus.SystemLimitsRetrieved);
+                    res = SendCommand(m_client, new GetSystemLimitsCommand(), CommandResponse.CommandStatus.GotSystemLimits);
                     WriteLoggerViewerEntry(eLogType.Info, "Retrieved system limits from IP address " + m_currIPAddress + "...");
                     // If the limits response is of another type, the defaults from new
                     // SystemLimits() are used. Otherwise the device's limits replace the
@@ -564,7 +564,7 @@ namespace MassUpdateTool
                     if (gslResp != null)
                     {
                         SystemLimits sl = gslResp.SystemLimits;
-                        if (res.Status == CommandResponse.CommandStatus.SystemLimitsRetrieved)
+                        if (res.Status == CommandResponse.CommandStatus.GotSystemLimits)
                         {
                             SystemLimits.Instance = sl;
                         }
@@ -583,9 +583,9 @@ namespace MassUpdateTool
                             AddDictEntry();
                             break;
                         case (int)Util.eMassUpdate.Configuration:
-                            // The device must be in Edit mode before the delete, upload and
+                            // The device must be stopped (Halted) before the delete, upload and
                             // reconfigure chain starts.
-                            res = SendCommand(m_client, new SetModeCommand(Mode.Edit), CommandResponse.CommandStatus.Success);
+                            res = SendCommand(m_client, new SetModeCommand(Mode.Halted), CommandResponse.CommandStatus.Success);
                             // m_bUpdateComplete must be reset before PerformUpdate starts the
                             // async chain. Every terminal branch of that chain sets it to true. A
                             // branch that never sets it would leave this loop spinning forever.
@@ -690,7 +690,7 @@ namespace MassUpdateTool
                     WriteLoggerViewerEntry(eLogType.Info, "Sending " + strippedName + " to the module...");
                     // The context passed on here is the stripped file name, not the full path.
                     // UploadConfigBackupFinished forwards that name to the final step.
-                    uploadFileHandler.UploadFileAsync(filename, UploadConfigBackupFinished, strippedName);
+                    uploadFileHandler.UploadFileAsync(filename, UploadConfigBackupFinished, null, strippedName);
                 }
                 catch (Exception e)
                 {
@@ -704,9 +704,9 @@ namespace MassUpdateTool
             }
             else if (resp is CompositeCommandResponse ccResp)
             {
-                // A composite response whose first entry reports LockFailure is treated as the
+                // A composite response whose first entry reports LockFailed is treated as the
                 // device being locked. Otherwise the last entry's status is logged.
-                if (ccResp.Responses[0].Status == CommandResponse.CommandStatus.LockFailure)
+                if (ccResp.Responses[0].Status == CommandResponse.CommandStatus.LockFailed)
                 {
                     m_currUpdateDesc.FailureReason = "Restore config is locked by another user";
                     WriteLoggerViewerEntry(eLogType.Error, $"{m_currUpdateDesc.FailureReason}.", StringStyleEnum.error);
@@ -735,11 +735,11 @@ namespace MassUpdateTool
         {
 
             string strippedName = contextObj as string;
-            // Edit mode is set again inside the same composite, ahead of the reconfigure, so both
-            // run as one request.
+            // The stop (Halted) is set again inside the same composite, ahead of the reconfigure,
+            // so both run as one request.
             CompositeCommand cmd = new CompositeCommand();
 
-            SetModeCommand smc = new SetModeCommand(Mode.Edit);
+            SetModeCommand smc = new SetModeCommand(Mode.Halted);
             cmd.AddCommand(smc);
 
             // The visitor is built over the composite command before ReconfigureCommand is added.

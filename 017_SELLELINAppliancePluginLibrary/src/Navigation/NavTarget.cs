@@ -14,7 +14,7 @@ namespace SELLELIN.AppliancePluginLibrary.Navigation {
     /// <summary>
     /// Simple navigation target that also handles a view model and a data model
     /// </summary>
-    public abstract class NavTarget<ViewModelType, DataModelType> : INavigationTarget, IModelWrapper<DataModelType> where ViewModelType : ViewModel<DataModelType>, new() {
+    public abstract class NavTarget<ViewModelType, DataModelType> : INavigationTarget, INavTree, IModelWrapper<DataModelType> where ViewModelType : ViewModel<DataModelType>, new() {
         /// <summary>
         /// Set by WrapCollection and unloaded on Dispose; only the most recently wrapped collection
         /// is tracked.

@@ -87,7 +87,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 			{
 				exeOverrunTimer.SelectAll();
 				exeOverrunTimer.Focus();
-				Util.ShowMessageBox("Transaction overrun timer field contains an invalid value\n" + 
+				InterfaceControls.Util.ShowMessageBox("Transaction overrun timer field contains an invalid value\n" + 
 					timeoutBinding.ValidationError.ErrorContent.ToString());
 			}
 			else

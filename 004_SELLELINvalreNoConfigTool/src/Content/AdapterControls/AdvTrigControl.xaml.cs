@@ -82,7 +82,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 			{
 				exeOverrunTimer.SelectAll();
 				exeOverrunTimer.Focus();
-				Util.ShowMessageBox("Execution overrun timer field contains an invalid value\n" + 
+				InterfaceControls.Util.ShowMessageBox("Execution overrun timer field contains an invalid value\n" + 
 					timeoutBinding.ValidationError.ErrorContent.ToString());
 			}
 			else

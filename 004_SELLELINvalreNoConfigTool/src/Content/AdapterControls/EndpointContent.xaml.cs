@@ -766,49 +766,49 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             switch (m_endpointType)
             {
                 case "MsSqlEndpoint":
-                    return (int)AppHelpID.ID_MSSQLEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.MSSQL_Endpoint;
                 case "MySqlEndpoint":
-                    return (int)AppHelpID.ID_MySQLEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.MySQL_Endpoint;
                 case "PostgreSqlEndpoint":
-                    return (int)AppHelpID.ID_PostgreSQLEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.PostgreSql_Endpoint;
                 case "iDB2Endpoint": // fallthrough
                 case "zDB2Endpoint": // fallthrough
                 case "DB2Endpoint":
-                    return (int)AppHelpID.ID_DB2EndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.DB2_Endpoint;
                 case "AccessEndpoint":
-                    return (int)AppHelpID.ID_AccessEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.Access_Excel_Endpoint;
                 case "OracleEndpoint":
-                    return (int)AppHelpID.ID_OracleEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.Oracle_Endpoint;
                 case "JmsEndpoint":
-                    return (int)AppHelpID.ID_JMSEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.JMS_Endpoint;
                 case "WmqEndpoint":
-                    return (int)AppHelpID.ID_WMQEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.WMQ_Endpoint;
                 case "MqttEndpoint":
-                    return (int)AppHelpID.ID_MQTTEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.MQTT_Endpoint;
                 case "MsMqEndpoint":
-                    return (int)AppHelpID.ID_MSMQEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.MSMQ_Endpoint;
                 case "TCPEndpoint":
-                    return (int)AppHelpID.ID_TCPEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.TCP_IP_Endpoint;
                 case "SmtpNotificationEndpoint":
-                    return (int)AppHelpID.ID_SMTPNotificationEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.Email_Notification_Endpoint;
                 case "SmtpEndpoint":
-                    return (int)AppHelpID.ID_SMTPEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.Email_Endpoint;
                 case "FtpEndpoint":
-                    return (int)AppHelpID.ID_FileEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.FTP_Endpoint;
                 case "PLCEndpoint":
-                    return (int)AppHelpID.ID_AutomationEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.Automation_Endpoint;
                 case "WSClientEndpoint":
-                    return (int)AppHelpID.ID_WSClientEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.Web_Service_Client_Endpoint;
                 case "RESTClientEndpoint":
-                    return (int)AppHelpID.ID_RESTClientEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.REST_Client_Endpoint;
                 case "RESTWSClientEndpoint":
-                    return (int)AppHelpID.ID_RESTWSClientEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.REST_Web_Service_Client_Endpoint;
                 case "CouchDBEndpoint":
-                    return (int)AppHelpID.ID_CouchDBEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.CouchDB_Endpoint;
                 case "MongoDBEndpoint":
-                    return (int)AppHelpID.ID_MongoDBEndpointProperties;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.Adapter_Endpoints;
                 default:
-                    return (int)AppHelpID.ID_Default;
+                    return (int)SELLELIN.HelpInterface.ContextIDs.Adapter_Endpoints;
             }
         }
 

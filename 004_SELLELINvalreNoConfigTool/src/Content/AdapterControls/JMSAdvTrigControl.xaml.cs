@@ -112,14 +112,14 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             // validate the polling rate field
             if (!int.TryParse(this.PollRateControl.Text, out value))
             {
-                Util.ShowMessageBox("Polling rate must be an integer value.");
+                InterfaceControls.Util.ShowMessageBox("Polling rate must be an integer value.");
                 this.PollRateControl.Focus();
 
                 return;
             }
             else if (value < 0)
             {
-                Util.ShowMessageBox("Polling rate must be greater than or equal to 0.");
+                InterfaceControls.Util.ShowMessageBox("Polling rate must be greater than or equal to 0.");
                 this.PollRateControl.Focus();
 
                 return;
@@ -133,7 +133,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 				this.exeOverrunTimer.SelectAll();
 				this.exeOverrunTimer.Focus();
 
-				Util.ShowMessageBox("Execution overrun timer field contains an invalid value\n"
+				InterfaceControls.Util.ShowMessageBox("Execution overrun timer field contains an invalid value\n"
 					+ be.ValidationError.ErrorContent.ToString());
 				return;
 			}

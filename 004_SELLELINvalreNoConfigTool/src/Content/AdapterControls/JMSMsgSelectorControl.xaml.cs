@@ -138,13 +138,13 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             // values and does not parse text at all.
             if (!Int32.TryParse(TimeToLiveControl.Text, out ttl))
             {
-                Util.ShowMessageBox("Time to live must be an integer value.");
+                InterfaceControls.Util.ShowMessageBox("Time to live must be an integer value.");
                 TimeToLiveControl.Focus();
                 return;
             }
             else if (ttl < 0)
             {
-                Util.ShowMessageBox("Time to live must be greater than or equal to 0.");
+                InterfaceControls.Util.ShowMessageBox("Time to live must be greater than or equal to 0.");
                 TimeToLiveControl.Focus();
                 return;
             }
@@ -257,7 +257,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             // again; that second pass adds PERSISTENT and does not prompt.
             if (okayToTestDeliveryModeControl &&
                 string.Compare(((e.AddedItems[0] as ComboBoxItem).Content).ToString(), "NON_PERSISTENT", StringComparison.InvariantCulture) == 0 &&
-                Util.ShowMessageBox("If the connection to the application server fails, the NON_PERSISTENT setting may cause loss of messages.\nAre you sure you want to set the Delivery mode to NON_PERSISTENT?", "Warning", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
+                InterfaceControls.Util.ShowMessageBox("If the connection to the application server fails, the NON_PERSISTENT setting may cause loss of messages.\nAre you sure you want to set the Delivery mode to NON_PERSISTENT?", "Warning", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
             {
                 DeliveryModeControl.SelectedIndex = 0;    // Persistent
             }

@@ -81,13 +81,13 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             bool isNumeric = int.TryParse(PollRateControl.Text, out n);
             if (!isNumeric)
             {
-                Util.ShowMessageBox("Polling rate must be an integer value.");
+                InterfaceControls.Util.ShowMessageBox("Polling rate must be an integer value.");
                 PollRateControl.Focus();
                 return true;
             }
             else if (n < 0)
             {
-                Util.ShowMessageBox("Polling rate must be greater than or equal to 0.");
+                InterfaceControls.Util.ShowMessageBox("Polling rate must be greater than or equal to 0.");
                 PollRateControl.Focus();
                 return true;
             }
@@ -98,7 +98,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             {
                 exeOverrunTimer.SelectAll();
                 exeOverrunTimer.Focus();
-                Util.ShowMessageBox("Execution overrun timer field contains an invalid value\n" + bindingExpression.ValidationError.ErrorContent.ToString());
+                InterfaceControls.Util.ShowMessageBox("Execution overrun timer field contains an invalid value\n" + bindingExpression.ValidationError.ErrorContent.ToString());
                 return true;
             }
             return false;

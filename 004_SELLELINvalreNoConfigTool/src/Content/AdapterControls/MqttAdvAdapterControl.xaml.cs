@@ -256,7 +256,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             {
                 if (Protocol == MqttAdapter.eProtocol.None)
                 {
-                    Util.ShowMessageBox(
+                    InterfaceControls.Util.ShowMessageBox(
                        "When SSL/TLS is enabled, the Protocol must not be set to None.",
                        "SSL/TLS Configuration Error", MessageBoxButton.OK, MessageBoxImage.Error);
 

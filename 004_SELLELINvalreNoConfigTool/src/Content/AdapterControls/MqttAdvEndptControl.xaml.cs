@@ -186,7 +186,7 @@ public partial class MqttAdvEndptControl : UserControl, IPaneContent
       // way back to KeepAliveInterval.
       if (BindingOperations.GetBindingExpression(KeepAliveIntervalControl, TextBox.TextProperty).HasError)
       {
-         Util.ShowMessageBox("Keep Alive Interval must be between zero and 65535 seconds.",
+         InterfaceControls.Util.ShowMessageBox("Keep Alive Interval must be between zero and 65535 seconds.",
                             "Keep Alive Interval Error",
                             MessageBoxButton.OK,
                             MessageBoxImage.Hand);
@@ -195,7 +195,7 @@ public partial class MqttAdvEndptControl : UserControl, IPaneContent
 
       if (BindingOperations.GetBindingExpression(MaxInflightControl, TextBox.TextProperty).HasError)
       {
-         Util.ShowMessageBox("Max Inflight must be greater than or equal to zero.",
+         InterfaceControls.Util.ShowMessageBox("Max Inflight must be greater than or equal to zero.",
                             "Max Inflight Error",
                             MessageBoxButton.OK,
                             MessageBoxImage.Hand);
@@ -210,7 +210,7 @@ public partial class MqttAdvEndptControl : UserControl, IPaneContent
          exeOverrunTimer.SelectAll();
          exeOverrunTimer.Focus();
 
-         Util.ShowMessageBox("Transaction overrun timer field contains an invalid value\n" + b.ValidationError.ErrorContent.ToString());
+         InterfaceControls.Util.ShowMessageBox("Transaction overrun timer field contains an invalid value\n" + b.ValidationError.ErrorContent.ToString());
          return;
       }
 
@@ -221,7 +221,7 @@ public partial class MqttAdvEndptControl : UserControl, IPaneContent
          // one blocks OK while LWT is enabled.
          if (string.IsNullOrEmpty(Will) || string.IsNullOrEmpty(Testament))
          {
-            Util.ShowMessageBox("Will (topic) and Testament (message) must be configured.",
+            InterfaceControls.Util.ShowMessageBox("Will (topic) and Testament (message) must be configured.",
                                "Last Will and Testament Error",
                                MessageBoxButton.OK,
                                MessageBoxImage.Hand);

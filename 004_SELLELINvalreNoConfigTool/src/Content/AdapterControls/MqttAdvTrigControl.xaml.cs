@@ -229,7 +229,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 			// KeepAliveInterval fails.
 			if (BindingOperations.GetBindingExpression(KeepAliveIntervalControl, TextBox.TextProperty).HasError)
 			{
-				Util.ShowMessageBox("Keep Alive Interval must be between zero and 65535 seconds.",
+				InterfaceControls.Util.ShowMessageBox("Keep Alive Interval must be between zero and 65535 seconds.",
 								   "Keep Alive Interval Error",
 								   MessageBoxButton.OK,
 								   MessageBoxImage.Hand);
@@ -238,7 +238,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
 			if (BindingOperations.GetBindingExpression(MaxInflightControl, TextBox.TextProperty).HasError)
 			{
-				Util.ShowMessageBox("Max Inflight must be greater than or equal to zero.",
+				InterfaceControls.Util.ShowMessageBox("Max Inflight must be greater than or equal to zero.",
 								   "Max Inflight Error",
 								   MessageBoxButton.OK,
 								   MessageBoxImage.Hand);
@@ -253,7 +253,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 				exeOverrunTimer.SelectAll();
 				exeOverrunTimer.Focus();
 
-				Util.ShowMessageBox("Execution overrun timer field contains an invalid value\n" + b.ValidationError.ErrorContent.ToString());
+				InterfaceControls.Util.ShowMessageBox("Execution overrun timer field contains an invalid value\n" + b.ValidationError.ErrorContent.ToString());
 				return;
 			}
 
@@ -264,7 +264,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 				// empty.
 				if (string.IsNullOrEmpty(Will) || string.IsNullOrEmpty(Testament))
 				{
-					Util.ShowMessageBox("Will (topic) and Testament (message) must be configured.",
+					InterfaceControls.Util.ShowMessageBox("Will (topic) and Testament (message) must be configured.",
 									"Last Will and Testament Error",
 									MessageBoxButton.OK,
 									MessageBoxImage.Hand);

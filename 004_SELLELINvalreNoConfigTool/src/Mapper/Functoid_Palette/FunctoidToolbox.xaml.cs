@@ -303,7 +303,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.Functoid_Palette
                     doc.LoadXml(xml);
 
                     string msg;
-                    if (!Util.VerifyXMLDoc(doc, out msg))
+                    if (!EditModel.Util.VerifyXMLDoc(doc, out msg))
                     {
                         AppContainer.ShowMessageBox(msg, "Import Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                         return;
@@ -448,7 +448,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.Functoid_Palette
                 doc.AppendChild(elem);
 
                 // Add signature information
-                Util.SignXMLDoc(doc);
+                EditModel.Util.SignXMLDoc(doc);
 
                 // Export to file
                 NavigationPaneContent.ShowExportDialog(elem.OuterXml, "User Functoid");
@@ -492,7 +492,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.Functoid_Palette
                     doc.LoadXml(xml);
 
                     string msg;
-                    if (!Util.VerifyXMLDoc(doc, out msg))
+                    if (!EditModel.Util.VerifyXMLDoc(doc, out msg))
                     {
                         AppContainer.ShowMessageBox(msg, "Update Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                         return;

@@ -206,7 +206,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
 		{
             MbrTag mbrTag = entry as MbrTag;
 
-            if (mbrTag != null && mbrTag.Type.BaseType == Config.BaseType.Tag && mbrTag.TagInst != null && mbrTag.TagInst.Type.ElementSize == 0)
+            if (mbrTag != null && mbrTag.Type.BaseType == Config.BaseType.STRUCT && mbrTag.TagInst != null && mbrTag.TagInst.Type.ElementSize == 0)
             {
                 return string.Format("The tag: '{0}' of defined data type cannot be mapped as a whole entity. Individual members can be mapped.",
                     entry.Name);

@@ -295,16 +295,11 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 					case BaseType.HEX:
 					case BaseType.BLOB:
 						return "abc";
-					case BaseType.SPEED4:
 						return "0:0";
-					case BaseType.LEVEL:
-					case BaseType.ALTITUDE:
 					case BaseType.FLOAT64:
 						return "0.12";
-					case BaseType.ENTITY:
 					case BaseType.STRUCT:
 						return "</>";
-					case BaseType.MACH:
 						return "0/1";
 					default:
 						return "";

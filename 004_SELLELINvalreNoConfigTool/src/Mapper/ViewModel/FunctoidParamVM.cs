@@ -132,7 +132,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
             var binary = Type as BinaryDataType;
             // Only ID2 binary types show their element size, e.g. a type printing as "X" with
             // ElementSize 4 gives "X[4]".
-            if (binary != null && Type.BaseType == BaseType.ID2)
+            if (binary != null && Type.BaseType == BaseType.STRING)
             {
                return $"{Type}[{binary.ElementSize}]";
             }
@@ -165,26 +165,16 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                case BaseType.UINT32:
                case BaseType.INT8:
                case BaseType.INT16:
-               case BaseType.INT32:
-               case BaseType.UINT32:
-               case BaseType.Enum:
                   return "123";
                case BaseType.DATETIME:
                   return "0..1";
                case BaseType.BOOL:
                   return "T/F";
                case BaseType.STRING:
-               case BaseType.ID1:
-               case BaseType.ID2:
-               case BaseType.ID3:
                   return "abc";
-               case BaseType.DATETIME:
                   return "0:0";
-               case BaseType.DATETIME:
                case BaseType.FLOAT32:
-               case BaseType.DATETIME:
                   return "0.12";
-               case BaseType.BLOB:
                case BaseType.BLOB:
                   return "</>";
                case BaseType.STRUCT:

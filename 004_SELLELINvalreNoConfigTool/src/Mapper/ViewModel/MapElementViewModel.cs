@@ -457,7 +457,6 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                     case Config.BaseType.UINT16:
                     case Config.BaseType.UINT32:
                     case Config.BaseType.UINT64:
-                    case Config.BaseType.ENUM:
                         return "123";
                     case Config.BaseType.FLOAT32:
                     case Config.BaseType.FLOAT64:
@@ -465,10 +464,8 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                         return "0.12";
                     case Config.BaseType.DATETIME:
                         return "0:0";
-                    case Config.BaseType.DATETIME:
                     case Config.BaseType.STRUCT:
                         return "</>";
-                    case Config.BaseType.UINT8:
                         return "0..1";
                     default:
                         return "";

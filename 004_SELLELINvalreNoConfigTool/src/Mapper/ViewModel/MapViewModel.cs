@@ -21,6 +21,7 @@ using SELLELIN.valreNo.EditModel.Schemas;
 using SELLELIN.valreNo.EditModel.Exceptions;
 using SELLELIN.valreNo.EditModel.Services;
 using SELLELIN.valreNo.EditModel.EditCommands;
+using SchemaType = SELLELIN.valreNo.EditModel.UISchemas.SchemaType;
 
 namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
 {
@@ -1361,7 +1362,6 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                 // A quoted constant must be input-only and not two-way, and it must sit in a
                 // column that allows constants. checkConst may normalize the text, and the
                 // normalized value is written back to the element name.
-                case ItemValueType.Constant:
                     // Validate that this can be on the left of the map
                     if (!elem.Input || elem.TwoWay || !IsConstantAllowed(elem.Column))
                     {
@@ -1798,7 +1798,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                 // dropped before the count.
                 return GetElementColumns()
                         .Select(elemCol => new { col = elemCol, schema = GetSchema(elemCol) })
-                        .Where(a => a.schema != null && a.schema.SchemaType == SchemaType.E_TABLE)
+                        .Where(a => a.schema != null && a.schema.SchemaType == SchemaType.Database)
                         .Select(a => new { Column = a.col, Schema = a.schema })
                         .SelectMany(col => GetElementCollection(col.Column), (col, element) => new { col, element })
                         .Where(a => a.element.ValueType == ItemValueType.SchemaEntry)

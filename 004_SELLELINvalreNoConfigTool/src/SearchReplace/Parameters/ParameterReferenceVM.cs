@@ -21,7 +21,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace.Parameters
         /// </summary>
         public ParameterReferenceVM(Config config, string itemPath, MapElement itemElem, string map, ConfigObject mapObj,
               string usageStr, ReferenceUsage usage)
-            : base(itemPath, itemElem.Type, itemElem.IsValid, itemElem.ReasonInvalid, map, mapObj, ReferenceType.SCHEMA, usageStr, usage)
+            : base(itemPath, itemElem.Type, itemElem.IsValid, itemElem.ReasonInvalid, map, mapObj, ReferenceType.Map, usageStr, usage)
         {
             m_config = config;
             m_index = itemElem.Index;

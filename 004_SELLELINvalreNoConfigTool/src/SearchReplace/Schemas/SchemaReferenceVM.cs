@@ -15,7 +15,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace.Schemas
         /// gets null, true and null here.
         /// </summary>
         public SchemaReferenceVM(Config config, string path, SchemaType type, string mapPath, ConfigObject map, string usage, ReferenceUsage usageType)
-            : base(path, null, true, null, mapPath, map, ReferenceType.SCHEMA, usage, usageType)
+            : base(path, null, true, null, mapPath, map, ReferenceType.Map, usage, usageType)
         {
             m_config = config;
             Type = type;

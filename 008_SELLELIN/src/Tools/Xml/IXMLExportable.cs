@@ -10,9 +10,10 @@ namespace SELLELIN.Tools
     }
 
     /// <summary>
-    /// An object that reads itself from an element (IXml* form).
+    /// An object that is written with Export and read back with Import (IXml* form; 013's
+    /// Serializer exports its records through this interface).
     /// </summary>
-    public interface IXMLConvertable
+    public interface IXMLConvertable : IXMLExportable
     {
         void Import(IXmlElement elem);
     }

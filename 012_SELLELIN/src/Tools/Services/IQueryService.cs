@@ -55,6 +55,12 @@ namespace SELLELIN.Tools.Services
     /// </summary>
     public interface IDisplayContentService
     {
+        object DisplayContent(ViewModelBase content);
+
+        object DisplayContent(ViewModelBase content, DisplayArgs args);
+
+        object DisplayContent(ViewModelBase content, Action<ViewModelBase, object> closedCallback);
+
         object DisplayContent(ViewModelBase content, Action<ViewModelBase, object> closedCallback, DisplayArgs args);
     }
 }
