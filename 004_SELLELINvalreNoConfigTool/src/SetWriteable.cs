@@ -104,7 +104,7 @@ namespace SELLELIN.valreNo.ConfigTool
                             // Collects the struct definitions and tag instances that have to be
                             // created along this path; the composite edit is only built and
                             // nothing is executed yet.
-                            AppContainer.Config.CreateDeviceTagInst(newStructDefsDict, tagInstDict, mbrTag.TagPath, false, false, ref tagCreated); 
+                            AppContainer.Config.CreateDeviceTagInst(newStructDefsDict, tagInstDict, mbrTag.TagPath, false, false, out tagCreated); 
                         }
                         catch (System.Exception ex)
                         {

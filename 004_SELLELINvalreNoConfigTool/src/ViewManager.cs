@@ -1488,7 +1488,7 @@ namespace SELLELIN.valreNo.ConfigTool
         /// </summary>
         public static void ExportAsciiSchema(UIRootAsciiSchema asciiSchema)
         {
-            if (asciiSchema.FormatType == AsciiSchemaType.Formatted)
+            if (asciiSchema.FormatType == AsciiSchemaType.Template)
                 ExportFormattedAsciiSchema(asciiSchema);
             else
                 ExportXLSAsciiSchema(asciiSchema);

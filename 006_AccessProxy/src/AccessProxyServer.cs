@@ -178,8 +178,10 @@ namespace AccessProxy
                     return EndpointResult.Success;
                 }
 
-                using (OleDbConnection conn = new OleDbConnection(connStr))
+                using (OleDbConnection conn = NewOleDbConnection(connStr, out errMsg))
                 {
+                    if (conn == null)
+                        return EndpointResult.NonFatalError;
                     try { conn.Open(); }
                     catch(OleDbException ex)
                     {
@@ -214,7 +216,25 @@ namespace AccessProxy
             }
         }
 
-    
+
+        /// <summary>
+        /// Mono has no OLE DB: its OleDbConnection constructor throws NotImplementedException, which
+        /// is answered like a connection that fails to open (null and the message).
+        /// </summary>
+        private static OleDbConnection NewOleDbConnection(string connStr, out string errMsg)
+        {
+            try
+            {
+                errMsg = null;
+                return new OleDbConnection(connStr);
+            }
+            catch (Exception ex)
+            {
+                errMsg = "Access connection failed: " + ex.Message;
+                return null;
+            }
+        }
+
         private EndpointResult ExecuteCommand(Socket socket, OleDbConnection conn, DBData dbData, out string errMsg)
         {
             EndpointResult result = AccessAdapter.ExecuteCommand(conn, dbData, AccessProxyServer.DbTimeoutMs, out errMsg);

@@ -1860,7 +1860,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
 				Project project = new MgrConfigObjectFactory().CreateProject(projectNode as System.Xml.XmlElement);
 				// Imported projects are always set to UI-enabled at startup.
-				project.StartupStateBits = ProjectStatus.SetStateBit(project.StartupStateBits, Project.UI_ENABLE_BIT, SELLELIN.valreNo.EditModel.ProjectState.Started);
+				project.StartupStateBits = ProjectStatus.SetStateBit(project.StartupStateBits, Project.UI_ENABLE_BIT, SELLELIN.valreNo.EditModel.ProjectState.Running);
 				project.Name = newProjectName;
 
 				//Check for Id conflict...project Id must be unique

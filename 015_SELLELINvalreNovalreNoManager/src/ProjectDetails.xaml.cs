@@ -812,7 +812,7 @@ namespace SELLELIN.valreNo.valreNoManager
                 // Any project that is not allowed to run
                 foreach (Project proj in projects.Where(proj => !ProjectStatus.GetAllowedToRun(GetStateBits(proj))))
                 {
-                    App.CurAppliance.OnlineHandler.SetProjectState(Mode.Running, proj, ProjectState.Started, override_ctrl_state, dispatcher);
+                    App.CurAppliance.OnlineHandler.SetProjectState(Mode.Running, proj, ProjectState.Running, override_ctrl_state, dispatcher);
                 }
             }
         }

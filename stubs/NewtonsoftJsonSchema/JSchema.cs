@@ -43,6 +43,14 @@ namespace Newtonsoft.Json.Schema
             return FromJsonSchema(schema);
         }
 
+        /// <summary>
+        /// Writes the schema (as ToString gives it) to a Json.NET writer.
+        /// </summary>
+        public void WriteTo(Newtonsoft.Json.JsonWriter writer)
+        {
+            Newtonsoft.Json.Linq.JToken.Parse(ToString()).WriteTo(writer);
+        }
+
         public override string ToString()
         {
             NJJsonSchema schema = new NJJsonSchema();

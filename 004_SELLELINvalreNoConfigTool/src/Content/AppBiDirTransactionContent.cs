@@ -24,7 +24,7 @@ using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {
-    public partial class AppBiDirTransactionContent : ConfigToolContent, ITransaction, 
+    public partial class AppBiDirTransactionContent : ConfigToolContent, IEditableContent, ITransaction, 
         INotifyPropertyChanged
     {
         public const string Unselected = "Unselected";

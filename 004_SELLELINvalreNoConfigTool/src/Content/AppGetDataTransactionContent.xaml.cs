@@ -30,7 +30,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     /// Content for an application get-data transaction: a message path with a destination endpoint,
     /// a return endpoint, triggers and the return map between schemas.
     /// </summary>
-    public partial class AppGetDataTransactionContent : ConfigToolContent, ITransaction, INotifyPropertyChanged
+    public partial class AppGetDataTransactionContent : ConfigToolContent, IEditableContent, ITransaction, INotifyPropertyChanged
     {
         /// <summary>
         /// Display string indicating nothing selected.

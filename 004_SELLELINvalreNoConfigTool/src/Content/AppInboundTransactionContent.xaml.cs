@@ -20,6 +20,7 @@ using SELLELIN.valreNo.ConfigTool.Mapper.ViewModel;
 
 using SELLELIN.Controls.ViewPaneLibrary;
 using Trigger = SELLELIN.valreNo.EditModel.Trigger;
+using MacroCol = SELLELIN.valreNo.EditModel.ObsConfigObjCollection<SELLELIN.valreNo.EditModel.Schemas.MacroEntry>;
 
 
 namespace SELLELIN.valreNo.ConfigTool.Content
@@ -27,7 +28,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
   /// <summary>
   /// Interaction logic for AppInboundTransactionContent.xaml
   /// </summary>
-  public partial class AppInboundTransactionContent : ConfigToolContent, ITransaction, INotifyPropertyChanged
+  public partial class AppInboundTransactionContent : ConfigToolContent, IEditableContent, ITransaction, INotifyPropertyChanged
   {
     public const string Unselected = "Unselected";
     public const string Multiple = "Multiple";

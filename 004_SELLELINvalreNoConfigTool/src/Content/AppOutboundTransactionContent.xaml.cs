@@ -26,7 +26,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     /// <summary>
     /// Interaction logic for AppOutboundTransactionContent.xaml
     /// </summary>
-    public partial class AppOutboundTransactionContent : ConfigToolContent, ITransaction, INotifyPropertyChanged
+    public partial class AppOutboundTransactionContent : ConfigToolContent, IEditableContent, ITransaction, INotifyPropertyChanged
     {
         public const string Unselected = "Unselected";
         public const string Multiple = "Multiple";

@@ -467,7 +467,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void automationTree_SELLELINMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             DevInst module = automationTree.SelectedItem as DevInst;
-            if ((module != null) && (module.DisplayStatus != DevInst.DisplayType.UNAVAIL))
+            if ((module != null) && (module.DisplayStatus != DevInst.DisplayType.nonConfigurable))
             {
                 ConfigureModule(module);
             }

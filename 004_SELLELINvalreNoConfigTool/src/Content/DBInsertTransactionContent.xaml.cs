@@ -27,7 +27,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     /// <summary>
     /// Interaction logic for DBInsertTransactionContent.xaml
     /// </summary>
-    public partial class DBInsertTransactionContent : ConfigToolContent, ITransaction, INotifyPropertyChanged
+    public partial class DBInsertTransactionContent : ConfigToolContent, IEditableContent, ITransaction, INotifyPropertyChanged
     {
         #region Constants
 

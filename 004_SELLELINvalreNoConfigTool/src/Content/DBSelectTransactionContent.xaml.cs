@@ -33,7 +33,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     /// This control handles Edits for a DB Select message path.  It implements the IEditableContent interface
     /// to assist with communicating for trasaction editing (to the ConfigWindow).
     /// </summary>
-    public partial class DBSelectTransactionContent : ConfigToolContent, ITransaction, INotifyPropertyChanged
+    public partial class DBSelectTransactionContent : ConfigToolContent, IEditableContent, ITransaction, INotifyPropertyChanged
     {
         /// <summary>
         /// Placeholder shown when nothing is chosen. The state TextBlocks turn red for this value

@@ -28,7 +28,7 @@ using SELLELIN.valreNo.ConfigTool.ViewModels;
 
 namespace SELLELIN.valreNo.ConfigTool.Content
 {
-    public partial class DBUpdateTransactionContent : ConfigToolContent, ITransaction, INotifyPropertyChanged
+    public partial class DBUpdateTransactionContent : ConfigToolContent, IEditableContent, ITransaction, INotifyPropertyChanged
     {
         /// <summary>
         /// Display value shown in the trigger and database fields when nothing is chosen; the

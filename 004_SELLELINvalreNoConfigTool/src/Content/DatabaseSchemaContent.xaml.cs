@@ -391,7 +391,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 			foreach (UISchema schema in AppContainer.Project.UISchemas)
 			{
-				if (schema.SchemaType == UISchema.SchemaSource.XML)
+				if (schema.SchemaType == SchemaType.XML)
 				{
 					MenuItem mi = new MenuItem();
 					mi.Header = schema;
@@ -489,7 +489,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             	ContextMenu contextMenu = new ContextMenu();
             	foreach (UISchema schema in AppContainer.Project.UISchemas)
             	{
-            		if (schema.SchemaType == UISchema.SchemaSource.XML)
+            		if (schema.SchemaType == SchemaType.XML)
             		{
             			MenuItem mi = new MenuItem();
             			mi.Header = schema;
@@ -520,6 +520,73 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		#endregion
 		#endregion
 
+		/// <summary>
+		/// Sends the edit that points the column at the XML schema. As with the required flag, a
+		/// clone of the whole schema is edited and the local column changes only when the edit
+		/// system reports success (MakeEditsToLocalSchema).
+		/// </summary>
+		private void EditXmlSchemaPath(UIColumnSchema column, UIRootXMLSchema schema)
+		{
+			if (column == null || schema == null)
+				return;
+
+			UITableSchema tableSchema = column.Parent as UITableSchema;
+			if (tableSchema == null)
+				return;
+
+			if (m_newSchema == null)
+				m_newSchema = m_schema.Clone() as UISchema;
+
+			UISchema newTable = m_newSchema.FindChild(tableSchema.Name);
+			UISchema oldTable = m_schema.FindChild(tableSchema.Name);
+			if (newTable == null || oldTable == null)
+				return;
+
+			UIColumnSchema newColumn = newTable.FindChild(column.Name) as UIColumnSchema;
+			UIColumnSchema oldColumn = oldTable.FindChild(column.Name) as UIColumnSchema;
+			if (newColumn == null || oldColumn == null)
+				return;
+
+			newColumn.Data.Type.XmlSchemaPath = schema.Path;
+			m_xmlSchema = schema;
+			m_xmlSchemaEdit = oldColumn;	// The original column is updated at call-back
+			m_requiredEdits = null;
+
+			busy.StartBlocking("Saving schema changes...");
+
+			CompositeEditCommand compCmd = new CompositeEditCommand(AppContainer.Config.ConfigVersion);
+			EditUISchemaCommand uiCmd = new EditUISchemaCommand(AppContainer.Config, m_schema.Project.Name,
+																SchemaGroup.Schema, m_schema, m_newSchema);
+			compCmd.AddCommand(uiCmd);
+			LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.AUDIT,
+																	 "XML schema set to '" + schema.Path + "' for table " + tableSchema.Name + ", column: " + column.Name);
+			compCmd.AddCommand(logCmd);
+
+			AppContainer.editCommandHandler.ExecuteCommandWithResolveReferences(compCmd, EditUISchemaCompleteCallback, this.Dispatcher);
+		}
+
+		/// <summary>
+		/// Applies the accepted edit to the columns shown here: the required value or the XML
+		/// schema path.
+		/// </summary>
+		private void MakeEditsToLocalSchema()
+		{
+			if (m_requiredEdits != null)
+			{
+				foreach (UIColumnSchema column in m_requiredEdits)
+					column.Required = m_requiredValue;
+				m_requiredEdits = null;
+			}
+
+			if (m_xmlSchemaEdit != null && m_xmlSchema != null)
+			{
+				m_xmlSchemaEdit.Data.Type.XmlSchemaPath = m_xmlSchema.Path;
+				m_xmlSchemaEdit.XmlSchemaPath = m_xmlSchema.Path;
+				m_xmlSchemaEdit = null;
+				m_xmlSchema = null;
+			}
+		}
+
 		private void EditUISchemaCompleteCallback(CommandResponse response, Command cmd, object contextObj)
 		{
 			// Clears the busy overlay first so that every branch below leaves the panel usable.
@@ -543,7 +610,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					}
 				case CommandResponse.CommandStatus.SFQNotEmpty:
 					{
-						// A SFQ_EMPTY status only opens the dependency pane when the response is
+						// A SFQNotEmpty status only opens the dependency pane when the response is
 						// an SFQNotEmptyResponse; otherwise nothing is shown.
 						SFQNotEmptyResponse resp = response as SFQNotEmptyResponse;
 						if (resp != null)

@@ -152,8 +152,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             // Bridges, Modbus devices, and independent or redundant CLX modules have no status tag
             // field.
-            if (device.IsBridge || device is ModbusDevInst || (device is CLXBPDevInst clx && (clx.ModuleFamily == CLXBPDevInst.EModuleFamily.Independent ||
-                                                                                              clx.ModuleFamily == CLXBPDevInst.EModuleFamily.Redundant)))
+            if (device.IsBridge || device is ModbusDevInst || (device is CLXBPDevInst clx && (clx.ModuleFamily == CLXBPDevInst.EModuleFamily.LogixCPU ||
+                                                                                              clx.ModuleFamily == CLXBPDevInst.EModuleFamily.CompactLogixCPU)))
                 StatusTagInfo.Visibility = Visibility.Collapsed;
         }
         void UserControl_Loaded(object sender, RoutedEventArgs e)

@@ -55,7 +55,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             m_path = string.Empty;
 
             m_device.ConfiguredName = StringUtility.GetUniqueNameAddNumeric(device.GetDefaultNamePrefix(), new StringUtility.CheckForNameUsed(AppContainer.Config.CheckForDevNameUsed));
-            m_device.PlcType = GETcpPlcType.PLC_SERIES_80;
+            m_device.PlcType = GETcpPlcType.GE_9070;
             m_device.ConnTo = 10000;
             m_device.RspToMs = "10000";
             m_device.Retries = 5;

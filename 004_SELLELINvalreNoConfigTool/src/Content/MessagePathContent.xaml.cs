@@ -230,7 +230,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 if (!bTriggerFound)
                 {
                     TriggerList.Items.Add(triggerPath);
-                    var handshakeMode = EHandshakeMode.REQUEST_RESPONSE;
+                    var handshakeMode = EHandshakeMode.ReceivedFromSrc;
                     var messagePathLink = new CMessagePathLink(m_editPath.Path, handshakeMode, "");
                     // Links are keyed by the trigger's full path, the same key GetMessagePathLinks
                     // uses, so they can be looked up again from a full path. Dictionary.Add throws
@@ -1433,7 +1433,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         trigger.CopySettings(triggerSrc);
                         // New links always start as REQUEST_RESPONSE with no status tag, matching
                         // the link made on drop in InsertTrigger.
-                        var handshakeMode = EHandshakeMode.REQUEST_RESPONSE;
+                        var handshakeMode = EHandshakeMode.ReceivedFromSrc;
                         var messagePathLink = new CMessagePathLink(m_editPath.Path, handshakeMode, "");
                         messagePathLink.MessagePath = m_editPath;
                         trigger.MessagePathLinks.Add(messagePathLink);

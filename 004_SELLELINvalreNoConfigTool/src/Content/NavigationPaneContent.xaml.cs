@@ -2415,7 +2415,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             return true;
          }
 
-         if (plcTrigger.Type != TriggerType.PLC)
+         if (plcTrigger.Type != TriggerType.Event)
          {
             return true;
          }

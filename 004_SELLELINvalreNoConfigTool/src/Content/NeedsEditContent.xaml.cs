@@ -3,6 +3,7 @@ using SELLELIN.Tools;
 using SELLELIN.valreNo.ConfigTool.Layout;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
+using Adapters = SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.UISchemas;
 using System;

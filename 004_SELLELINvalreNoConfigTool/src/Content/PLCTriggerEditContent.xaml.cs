@@ -24,6 +24,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
     using SELLELIN.valreNo.EditModel.UISchemas;
     using SELLELIN.valreNo.InterfaceControls;
     using SELLELIN.Controls.ViewPaneLibrary;
+    using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
     /// <summary>
     ///  The trigger content.
@@ -249,7 +250,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
             if (m_editTrigger != null)
                 m_editTrigger.MessagePathLinks.Writeable = !m_readonly;
 
-            logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TRIGGER_LOG);
+            logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TX_TRIGGER);
         }
 
         /// <summary>
@@ -369,7 +370,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
 
                 // A dropped path becomes a link with no handshake and an empty status tag. The
                 // path has already been checked for existence and for duplicates.
-                CMessagePathLink mplEdit = new CMessagePathLink(mp.Path, EHandshakeMode.NONE, "");
+                CMessagePathLink mplEdit = new CMessagePathLink(mp.Path, EHandshakeMode.disabled, "");
                 mplEdit.MessagePath = mp;
                 m_editTrigger.MessagePathLinks.Add(mplEdit);
                 messagePathLinks.Focus();
@@ -425,12 +426,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
                         // PERIODIC.
                         m_editTrigger = AppContainer.Config.UIObjectFactory.CreateTrigger(m_adapter, "PLCTrigger") as PLCTrigger;
                         m_editTrigger.Name = StringUtility.GetUniqueName("Trigger", m_editTrigger.Adapter.CheckForTriggerNameUsed);
-                        m_editTrigger.Type = TriggerType.PERIODIC;
+                        m_editTrigger.Type = TriggerType.Periodic;
                     }
 
                     DataContext = m_editTrigger;
 
-                    logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TRIGGER_LOG);
+                    logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TX_TRIGGER);
                     logSettings.AssignOpenPaneOperation(AppContainer.layout.AddPaneWithoutPositioning);
                     logSettings.DisplayService = AppContainer.layout;
                     logSettings.SetConfig(AppContainer.Config);
@@ -472,7 +473,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
         public List<Lock> AcquireLocks() {
             // Each call replaces the lock list. Only the trigger's own path is locked.
             m_locks = new List<Lock>();
-            m_locks.Add(new Lock(LockType.TRIGGER, m_triggerPath));
+            m_locks.Add(new Lock(LockType.Trigger, m_triggerPath));
             return m_locks;
         }
 
@@ -512,18 +513,18 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
 
             double temp;
             switch (m_editTrigger.Condition) {
-                case TriggerCondition.NE:
+                case TriggerCondition.NEQ:
                 case TriggerCondition.EQ:
                 case TriggerCondition.GT:
-                case TriggerCondition.GE:
+                case TriggerCondition.GTE:
                 case TriggerCondition.LT:
-                case TriggerCondition.LE:
-                case TriggerCondition.ENE:
+                case TriggerCondition.LTE:
+                case TriggerCondition.ENEQ:
                 case TriggerCondition.EEQ:
                 case TriggerCondition.EGT:
-                case TriggerCondition.EGE:
+                case TriggerCondition.EGTE:
                 case TriggerCondition.ELT:
-                case TriggerCondition.ELE: {
+                case TriggerCondition.ELTE: {
                     if (string.IsNullOrEmpty(m_editTrigger.Variable)) {
                         throw new ValidationException("For the selected condition type, Variable must contain a value. Please correct this field before proceeding.");
                     }
@@ -666,7 +667,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
         /// <param name="tagPath">The tag path.</param>
         /// <returns>Whether the Variable has a data type of INT or UINT.</returns>
         private bool IsTagOkForBAND(string tagPath) {
-            UITagSchema uiSch = AppContainer.Config.ResolveUISchema(tagPath, SchemaType.TAG) as UITagSchema;
+            UITagSchema uiSch = AppContainer.Config.ResolveUISchema(tagPath, SchemaType.Automation) as UITagSchema;
             if (uiSch != null && uiSch.TagInst != null) {
                 Config.BaseType baseType = uiSch.TagInst.Type.BaseType;
                 // The BAND and EBAND conditions accept only signed or unsigned integer types, 8 to
@@ -698,7 +699,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
             // The message instance ID is checked for uniqueness across the whole configuration
             // only for MESSAGE triggers. The trigger being edited is passed in so it does not
             // count against itself.
-            if (m_editTrigger.Type == TriggerType.MESSAGE) {
+            if (m_editTrigger.Type == TriggerType.Event) {
                 ValidateEventMsgInstIdVisitor msgInstVisitor = new ValidateEventMsgInstIdVisitor(refTrigger, m_editTrigger.MsgInstID);
                 AppContainer.Config.accept(msgInstVisitor);
                 if (!msgInstVisitor.IdIsUnique) {
@@ -764,13 +765,13 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
             m_editTrigger = (PLCTrigger)m_adapter.Triggers[m_triggerName];
             DataContext = m_editTrigger;
 
-            logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TRIGGER_LOG);
+            logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TX_TRIGGER);
 
             // Need to check for and close log content in case log off -> log on changed
             if (m_editTrigger.LogSettings == null) {
                 List<ViewPane> paneList
                     = AppContainer.layout.FindPanes(typeof(LogContent),
-                        LogContent.CreateKeyContent(LogType.TRIGGER_LOG, m_editTrigger.Path))
+                        LogContent.CreateKeyContent(LogType.TX_TRIGGER, m_editTrigger.Path))
                         as List<ViewPane>;
 
                 if (paneList != null)
@@ -794,7 +795,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
             m_editTrigger = (PLCTrigger)m_adapter.Triggers[m_triggerName];
             DataContext = m_editTrigger;
 
-            logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TRIGGER_LOG);
+            logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TX_TRIGGER);
 
             return m_locks;
         }
@@ -842,7 +843,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
             // Only the fields of the current trigger type are checked. For example, a bad scan
             // period does not block a scheduled trigger.
             switch(m_editTrigger.Type) {
-            case TriggerType.PERIODIC:
+            case TriggerType.Periodic:
                 BindingExpression streamTimer_be = scanPeriod.GetBindingExpression(TextBox.TextProperty);
                 if (streamTimer_be.HasError) {
                     scanPeriod.SelectAll();
@@ -852,7 +853,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
                     return true;
                 }
                 break;
-            case TriggerType.SCHEDULED:
+            case TriggerType.Scheduled:
                 foreach (object item in ScheduleContainer.Items) {
                     ScheduledPeriodControl scheduledPeriod = item as ScheduledPeriodControl;
                     if ((scheduledPeriod != null) && !scheduledPeriod.IsValid(out msg)) {
@@ -860,7 +861,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
                     }
                 }
                 break;
-            case TriggerType.MESSAGE:
+            case TriggerType.Event:
                 // An event trigger needs a controller chosen as its source.
                 if (string.IsNullOrEmpty(ctrlName.Text)) { 
                     msg = "You must configure and select a controller as the source of this event.";
@@ -997,7 +998,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
             // This flag decides how CompleteMessagePathLinkEdit and ValidateMessagePathName treat
             // the link being edited.
             m_bNewMessagePathLink = true;
-            m_editMessagePathLink = new CMessagePathLink("", EHandshakeMode.NONE, "");
+            m_editMessagePathLink = new CMessagePathLink("", EHandshakeMode.disabled, "");
 
             // Get all Message Paths in this project
             ArrayList messagePathList = new ArrayList();
@@ -1260,22 +1261,21 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
             string content = (e.AddedItems[0] as ComboBoxItem).Content as string;
             TriggerCondition condition = (TriggerCondition)Enum.Parse(typeof(TriggerCondition), content, true);
             switch (condition) {
-            case TriggerCondition.NE:
+            case TriggerCondition.NEQ:
             case TriggerCondition.EQ:
             case TriggerCondition.GT:
-            case TriggerCondition.GE:
+            case TriggerCondition.GTE:
             case TriggerCondition.LT:
-            case TriggerCondition.LE:
-            case TriggerCondition.ENE:
+            case TriggerCondition.LTE:
+            case TriggerCondition.ENEQ:
             case TriggerCondition.EEQ:
             case TriggerCondition.EGT:
-            case TriggerCondition.EGE:
+            case TriggerCondition.EGTE:
             case TriggerCondition.ELT:
-            case TriggerCondition.ELE:
+            case TriggerCondition.ELTE:
                 ToleranceInfo.Visibility = Visibility.Visible;
                 break;
-            case TriggerCondition.EVENT:
-            case TriggerCondition.ALWAYS:
+            case TriggerCondition.NEVER:
             case TriggerCondition.BAND:
             case TriggerCondition.EBAND:
                 ToleranceInfo.Visibility = Visibility.Collapsed;
@@ -1293,7 +1293,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
             // BOOL or an integer type.
             ToleranceInfo.Visibility = Visibility.Collapsed;
             if (!String.IsNullOrEmpty(variable)) {
-                UITagSchema uiSch = AppContainer.Config.ResolveUISchema(variable, SchemaType.TAG) as UITagSchema;
+                UITagSchema uiSch = AppContainer.Config.ResolveUISchema(variable, SchemaType.Automation) as UITagSchema;
                 if (uiSch != null && uiSch.TagInst != null &&
                     (uiSch.TagInst.Type.ArrayDims == null || uiSch.TagInst.Type.ArrayDims.Length == 0)) {
                     Config.BaseType baseType = uiSch.TagInst.Type.BaseType;
@@ -1329,13 +1329,13 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
                 // the XAML changes this behaviour.
                 string selectedType = (cb.SelectedValue as ComboBoxItem).Content.ToString();
                 if (selectedType == "Event") {
-                    m_editTrigger.Condition = TriggerCondition.EVENT;
+                    m_editTrigger.Condition = TriggerCondition.CHANGE;
                 } else if (selectedType == "Scheduled") {
                     // Only the edge conditions are mapped to their level forms. Level, EVENT,
                     // ALWAYS and CHANGE conditions are left as they are.
                     switch (m_editTrigger.Condition) {
-                    case TriggerCondition.ENE:
-                        m_editTrigger.Condition = TriggerCondition.NE;
+                    case TriggerCondition.ENEQ:
+                        m_editTrigger.Condition = TriggerCondition.NEQ;
                         break;
                     case TriggerCondition.EEQ:
                         m_editTrigger.Condition = TriggerCondition.EQ;
@@ -1343,14 +1343,14 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
                     case TriggerCondition.EGT:
                         m_editTrigger.Condition = TriggerCondition.GT;
                         break;
-                    case TriggerCondition.EGE:
-                        m_editTrigger.Condition = TriggerCondition.GE;
+                    case TriggerCondition.EGTE:
+                        m_editTrigger.Condition = TriggerCondition.GTE;
                         break;
                     case TriggerCondition.ELT:
                         m_editTrigger.Condition = TriggerCondition.LT;
                         break;
-                    case TriggerCondition.ELE:
-                        m_editTrigger.Condition = TriggerCondition.LE;
+                    case TriggerCondition.ELTE:
+                        m_editTrigger.Condition = TriggerCondition.LTE;
                         break;
                     case TriggerCondition.EBAND:
                         m_editTrigger.Condition = TriggerCondition.BAND;
@@ -1407,7 +1407,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
 
         private void AdvancedDialog_Closed(object sender, RoutedEventArgs e) {
             if (m_advControl.ChangesAccepted == true) {
-                if (m_editTrigger.Type == TriggerType.PERIODIC) {
+                if (m_editTrigger.Type == TriggerType.Periodic) {
                     // The UI scan timer is not editable in scheduled triggers, so it's not loaded
                     // there and should not be updated. Everywhere within the schedule, the run timer
                     // (ExeTimer) is used instead, which we do update here.

@@ -30,7 +30,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     /// <summary>
     /// Interaction logic for ProcTransactionContent.xaml
     /// </summary>
-    public partial class ProcTransactionContent : ConfigToolContent, ITransaction, INotifyPropertyChanged
+    public partial class ProcTransactionContent : ConfigToolContent, IEditableContent, ITransaction, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -1028,7 +1028,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             if (m_triggerManager == null)
             {
                 m_triggerManager = AppContainer.layout.OpenPositionedTriggerManager(
-                               (UIElement)triggerButton, this, TransactionManager.TFilter.Auto, m_triggerEditHelper);
+                               triggerButton, this, TransactionManager.TFilter.Auto, m_triggerEditHelper);
                 m_triggerManager.RegisterNotifyClosed(NotifyTriggerManagerClosed);
             }
             else
@@ -1052,7 +1052,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             if (m_dbAppSelectManager == null)
             {
                 m_dbAppSelectManager = AppContainer.layout.OpenPositionedDBAppSelectManager(
-                                (UIElement)dbButton, this, TransactionManager.TFilter.SQLOnlyDB, m_editPath.DestEndpointPath, isSettingOutput);
+                                dbButton, this, TransactionManager.TFilter.SQLOnlyDB, m_editPath.DestEndpointPath, isSettingOutput);
                 m_dbAppSelectManager.RegisterNotifyClosed(NotifyDBAppSelectManagerClosed);
             }
             else
@@ -1067,7 +1067,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             if (m_endpointManager == null)
             {
                 m_endpointManager = AppContainer.layout.OpenPositionedEndpointManager(
-                                (UIElement)returnEndpointButton, this, TransactionManager.TFilter.Auto, m_editPath.ReturnEndpointPath, null);
+                                returnEndpointButton, this, TransactionManager.TFilter.Auto, m_editPath.ReturnEndpointPath, null);
                 m_endpointManager.RegisterNotifyClosed(NotifyEndpointManagerClosed);
             }
             else
@@ -1098,7 +1098,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 if (AppContainer.Config.ResolveAdapter("\\" + AppContainer.Project.Name + "\\" + tempArray[0]) is DbAdapter dbAdapter)
                 {
                     m_procManager = AppContainer.layout.OpenPositionedProcManager(
-                                    (UIElement)procButton, this, dbAdapter);
+                                    procButton, this, dbAdapter);
                     m_procManager.RegisterNotifyClosed(NotifyProcManagerClosed);
                         return;
                 }

@@ -12,6 +12,7 @@ using System.Windows.Threading;
 using System.Xml;
 
 using SELLELIN.valreNo.EditModel;
+using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.EditCommands;
 using SELLELIN.valreNo.EditModel.UISchemas;
@@ -1471,7 +1472,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             var dragDropCommandFactory = new UICommandFactory(new UIConfigObjectFactory());
             // May add more commands that update schemas depending on this prototype; on failure
             // err is already set and nothing is sent.
-            if (!m_newPrototypeGroup.GetSchemaUpdateCommands(AppContainer.Config, dragDropCommandFactory, comEditCommand, ref err))
+            if (!m_newPrototypeGroup.GetSchemaUpdateCommands(AppContainer.Config, dragDropCommandFactory, comEditCommand, out err))
             {
                 return false;
             }

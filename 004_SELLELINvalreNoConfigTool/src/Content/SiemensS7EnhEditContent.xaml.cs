@@ -1,4 +1,3 @@
-using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 namespace SELLELIN.valreNo.ConfigTool.Content
 {
     using System;
@@ -17,6 +16,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     using SELLELIN.valreNo.EditModel.Visitors;
     using SELLELIN.valreNo.ConfigTool.Layout;
     using SELLELIN.valreNo.ConfigTool.UICommands;
+    using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
     /// <summary>
     /// Interaction logic for SiemensS7EnhEditContent.xaml

@@ -16,9 +16,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             {
                 switch((ControlStatus.ControlMethod)value)
                 {
-                    case ControlStatus.ControlMethod.XPOINT:
+                    case ControlStatus.ControlMethod.CLXBP:
                         return "Backplane";
-                    case ControlStatus.ControlMethod.YFI:
+                    case ControlStatus.ControlMethod.CLXEIP:
                         return "EtherNet/IP";
                     case ControlStatus.ControlMethod.TAG:
                         return "Controller Tags";
@@ -40,9 +40,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 switch (str)
                 {
                     case "Backplane":
-                        return ControlStatus.ControlMethod.XPOINT;
+                        return ControlStatus.ControlMethod.CLXBP;
                     case "EtherNet/IP":
-                        return ControlStatus.ControlMethod.YFI;
+                        return ControlStatus.ControlMethod.CLXEIP;
                     case "Controller Tags":
                         return ControlStatus.ControlMethod.TAG;
                     case "None":

@@ -286,7 +286,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 {
                     // ResolveTagReference returns null when the tag is missing, so that case gets
                     // its own message before validateTag runs.
-                    UITagSchema uiSchema = AppContainer.Config.ResolveTagReference(m_editControlStatus.ControlTagPath, false, false);
+                    TagInst uiSchema = AppContainer.Config.ResolveTagReference(m_editControlStatus.ControlTagPath, false, false);
                     // Handle if the Control tag does not exist
                     if (uiSchema == null)
                     {
@@ -301,7 +301,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 }
                 if (!string.IsNullOrEmpty(m_editControlStatus.StatusTagPath))
                 {
-                    UITagSchema uiSchema = AppContainer.Config.ResolveTagReference(m_editControlStatus.StatusTagPath, false, false);
+                    TagInst uiSchema = AppContainer.Config.ResolveTagReference(m_editControlStatus.StatusTagPath, false, false);
                     // Handle if the Status tag does not exist
                     if (uiSchema == null)
                     {

@@ -335,7 +335,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         childSch.TagInst.ShortPath,
                         false,
                         false,
-                        ref wasCreated);
+                        out wasCreated);
 
                 if (childSch.Children != null && childSch.Children.Count() > 0)
                 {
@@ -449,7 +449,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                                 tagSchema.TagInst.ShortPath,
                                 false,
                                 false,
-                                ref newTagCreated);
+                                out newTagCreated);
 
                             // if this is a tag of a container type, call the recursive method to create all its child tags.
                             if (tagSchema.Children != null && tagSchema.Children.Count() > 0)

@@ -370,7 +370,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                         m_dev.accept(usedVisitor);
                         if (usedVisitor.bIsUsed == true)
                         {
-                            String UsedByText = Util.CreateUsedByText(usedVisitor.usedByList);
+                            String UsedByText = InterfaceControls.Util.CreateUsedByText(usedVisitor.usedByList);
                             AppContainer.ShowMessageBox("The user defined type '" + structDef.Name + "' is currently in use.\nYou must delete all references to a user defined type before you can delete it.\nObjects using user defined type '" + structDef.Name + "':\n" + UsedByText, "Error", MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None);
                             return;
                         }

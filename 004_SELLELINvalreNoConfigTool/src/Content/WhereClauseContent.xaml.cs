@@ -207,7 +207,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                                 AppContainer.ShowMessageBox("Column type has been lost. Please drop column into Where clause again.\n", "Error");
                                 return false;
                             }
-                            if (Util.CanConvert(entry.ColumnType, entry.ExpressionType, ref err) == ConversionType.BF_NO_CONVERSION)
+                            if (Util.CanConvert(entry.ColumnType, entry.ExpressionType, out err) == ConversionType.Illegal)
                             {
                                 AppContainer.ShowMessageBox("Invalid comparison. Data types of column and expression are not compatible.\n" + err, "Error");
                                 entryGrid.SelectedIndex = i;

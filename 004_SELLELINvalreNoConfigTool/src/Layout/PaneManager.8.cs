@@ -24,7 +24,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
         {
             // Returns null, and opens nothing, when there is no module or when the module is
             // marked NotDisplayed.
-            if (module != null && module.DisplayStatus != DevInst.DisplayType.NotDisplayed)
+            if (module != null && module.DisplayStatus != DevInst.DisplayType.nonConfigurable)
             {
                 string title = "New " + module.ModName;
                 EditDialog editDialog = new EditDialog(true);

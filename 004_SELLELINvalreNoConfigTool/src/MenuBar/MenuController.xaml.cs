@@ -300,6 +300,11 @@ namespace SELLELIN.valreNo.ConfigTool.MenuBar
             AppContainer.layout.OpenEndpointsStatusPane();
         }
 
+        private void OnOpenActiveErrors(object sender, RoutedEventArgs e)
+        {
+            AppContainer.layout.OpenActiveErrorsPane();
+        }
+
         private void OnOpenTagsStatus(object sender, RoutedEventArgs e)
         {
             AppContainer.layout.OpenTagStatusPane();
@@ -370,6 +375,11 @@ namespace SELLELIN.valreNo.ConfigTool.MenuBar
                 PaneManager.ClosePane(automationPane);
             else
                 AppContainer.layout.OpenPLCAdapterPane();
+        }
+
+        private void viewTaskWizards_Click(object sender, RoutedEventArgs e)
+        {
+            AppContainer.layout.OpenTaskWizard();
         }
 
         /// <summary>

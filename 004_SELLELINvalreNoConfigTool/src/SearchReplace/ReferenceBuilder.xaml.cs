@@ -497,18 +497,18 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
         public IEnumerable<ReferenceViewModel> BuildSchemaReferences()
         {
-            // Keeps schemas whose type does not have the DATABASE flag set.
-            return _BuildSchemaReferences((schema) => !BitwiseEnumUtility.IsFlagSet((int)UISchemaType.DATABASE, (int)schema.SchemaType));
+            // Keeps schemas that are neither database tables nor procedures.
+            return _BuildSchemaReferences((schema) => schema.SchemaType != SELLELIN.valreNo.EditModel.UISchemas.SchemaType.Database && schema.SchemaType != SELLELIN.valreNo.EditModel.UISchemas.SchemaType.Prototype);
         }
         public IEnumerable<ReferenceViewModel> BuildTableReferences()
         {
-            // Tests the combined DATABASE | TABLE flag against the schema type.
-            return _BuildSchemaReferences((schema) => BitwiseEnumUtility.IsFlagSet((int)(UISchemaType.DATABASE | UISchemaType.TABLE), (int)schema.SchemaType));
+            // Database tables and views.
+            return _BuildSchemaReferences((schema) => schema.SchemaType == SELLELIN.valreNo.EditModel.UISchemas.SchemaType.Database);
         }
         public IEnumerable<ReferenceViewModel> BuildProcedureReferences()
         {
-            // Tests the combined DATABASE | PROCEDURE flag against the schema type.
-            return _BuildSchemaReferences((schema) => BitwiseEnumUtility.IsFlagSet((int)(UISchemaType.DATABASE | UISchemaType.PROCEDURE), (int)schema.SchemaType));
+            // Database procedures (prototypes).
+            return _BuildSchemaReferences((schema) => schema.SchemaType == SELLELIN.valreNo.EditModel.UISchemas.SchemaType.Prototype);
         }
 
         private IEnumerable<ReferenceViewModel> _BuildSchemaReferences(Func<UISchema, bool> condition)

@@ -191,7 +191,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             case ReferenceType.Endpoint:
                 op.RefImg.Content = op.FindResource("endpointImg");
                 break;
-            case ReferenceType.LocalMap:
+            case ReferenceType.Map:
                 op.RefImg.Content = op.FindResource("mapImg");
                 break;
             case ReferenceType.MessagePath:

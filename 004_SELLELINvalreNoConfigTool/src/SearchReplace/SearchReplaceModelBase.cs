@@ -316,7 +316,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
                     AppContainer.ShowMessageBox($"Failed to acquire dependent locks!{lockResp.GetDetails()}", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                     return;
                 }
-                if (resp.Status  == CommandResponse.CommandStatus.LockFailed) {
+                if (resp.Status  == CommandResponse.CommandStatus.BadMode) {
                     AppContainer.ShowMessageBox($"A change to the tManager is already in process!\nTry applying the change again.", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                     return;
                 }

@@ -27,7 +27,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
             {
                 // Only local certificates are removed from the view; CertName identifies the
                 // entry.
-                Content.CertManagerVM.GetInstance().RemoveCert(Cert.CertType.local, CertName);
+                Content.CertManagerVM.GetInstance().RemoveCert(Cert.CertType.User, CertName);
             }
 
             return retVal;

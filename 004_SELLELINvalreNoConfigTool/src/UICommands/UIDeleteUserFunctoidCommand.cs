@@ -41,7 +41,7 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
             UIConfig uiConfig = config as UIConfig;
             CommandResponse retVal = base.Undo(username, config);
             if (uiConfig != null && retVal.WasSuccessful())
-                uiConfig.FireUserFunctoidEvent(UserFunctoidEventType.Added, this.Name);
+                uiConfig.FireUserFunctoidEvent(UserFunctoidEventType.Deleted, this.Name);
 
             return retVal;
         }

@@ -47,7 +47,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels {
             List<string> usedBy = new List<string>();
             bool inUse = Dev.DeviceInUse( AppContainer.Config, usedBy );
             if (inUse) {
-                string text = "The controller is used by the following...\n" + Util.CreateUsedByText( usedBy );
+                string text = "The controller is used by the following...\n" + InterfaceControls.Util.CreateUsedByText( usedBy );
 
                 AppContainer.ShowMessageBox("The controller is currently in use.\nYou must delete all references to the controller before you can delete it.\n" + text,
                                             "Error",

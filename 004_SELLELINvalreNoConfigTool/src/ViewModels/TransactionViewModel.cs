@@ -753,7 +753,6 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                         EditTriggerAlert();
                         break;
                     }
-                case MessagePath.TransactionAlertType.None:
                 case MessagePath.TransactionAlertType.Map:
                 case MessagePath.TransactionAlertType.Transaction:
                 case MessagePath.TransactionAlertType.ReturnMap:

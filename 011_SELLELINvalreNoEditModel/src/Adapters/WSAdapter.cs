@@ -103,6 +103,11 @@ namespace SELLELIN.valreNo.EditModel.Adapters
     {
         public string Url { get; set; }
 
+        /// <summary>
+        /// Password for the web service, kept Base64-encoded in the XML like the other passwords.
+        /// </summary>
+        public string Password { get; set; }
+
         public override AdapterType GetAdapterType() { return AdapterType.Application; }
 
         public WSClientEndpoint(Adapter adapter)
@@ -114,6 +119,7 @@ namespace SELLELIN.valreNo.EditModel.Adapters
             : base(adapter, elem)
         {
             Url = elem.GetAttribute("Url");
+            Password = Util.PasswordFromBase64(elem.GetAttribute("Password"));
         }
 
         public override XmlElement Export(XmlDocument doc)
@@ -121,6 +127,7 @@ namespace SELLELIN.valreNo.EditModel.Adapters
             XmlElement n = base.Export(doc);
             n.SetAttribute("Type", "WSClientEndpoint");
             n.SetAttribute("Url", Url ?? "");
+            n.SetAttribute("Password", Util.PasswordToBase64(Password));
             return n;
         }
 

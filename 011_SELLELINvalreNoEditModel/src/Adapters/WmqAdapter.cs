@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using SELLELIN.valreNo.EditModel.UISchemas;
 
@@ -76,6 +77,11 @@ namespace SELLELIN.valreNo.EditModel.Adapters
         public string QueueName { get; set; }
         public string ChannelName { get; set; }
         public Persistence WMQPersistence { get; set; }
+        public int WMQExpiry { get; set; }
+        public int WMQPriority { get; set; }
+        public string WMQCorrelationId { get; set; }
+        public string WMQReplyToQueueMgr { get; set; }
+        public string WMQReplyToQueue { get; set; }
 
         public override AdapterType GetAdapterType() { return AdapterType.Application; }
 
@@ -92,6 +98,15 @@ namespace SELLELIN.valreNo.EditModel.Adapters
             string persistence = elem.GetAttribute("Persistence");
             if (!string.IsNullOrEmpty(persistence))
                 WMQPersistence = (Persistence)Enum.Parse(typeof(Persistence), persistence);
+            string expiry = elem.GetAttribute("Expiry");
+            if (!string.IsNullOrEmpty(expiry))
+                WMQExpiry = int.Parse(expiry, CultureInfo.InvariantCulture);
+            string priority = elem.GetAttribute("Priority");
+            if (!string.IsNullOrEmpty(priority))
+                WMQPriority = int.Parse(priority, CultureInfo.InvariantCulture);
+            WMQCorrelationId = elem.GetAttribute("CorrelationId");
+            WMQReplyToQueueMgr = elem.GetAttribute("ReplyToQueueMgr");
+            WMQReplyToQueue = elem.GetAttribute("ReplyToQueue");
         }
 
         public override XmlElement Export(XmlDocument doc)
@@ -101,6 +116,11 @@ namespace SELLELIN.valreNo.EditModel.Adapters
             n.SetAttribute("QueueName", QueueName ?? "");
             n.SetAttribute("ChannelName", ChannelName ?? "");
             n.SetAttribute("Persistence", WMQPersistence.ToString());
+            n.SetAttribute("Expiry", WMQExpiry.ToString(CultureInfo.InvariantCulture));
+            n.SetAttribute("Priority", WMQPriority.ToString(CultureInfo.InvariantCulture));
+            n.SetAttribute("CorrelationId", WMQCorrelationId ?? "");
+            n.SetAttribute("ReplyToQueueMgr", WMQReplyToQueueMgr ?? "");
+            n.SetAttribute("ReplyToQueue", WMQReplyToQueue ?? "");
             return n;
         }
 

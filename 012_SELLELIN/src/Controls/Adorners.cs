@@ -8,6 +8,7 @@ namespace SELLELIN.Controls
 	/// <summary>
 	/// Shows the dragged object (the first format of the drag data) through a data template, at a
 	/// position given in the adorner layer's coordinates; DragDropUtility moves it with the cursor.
+	/// A template selector chooses the template from the drag data itself (the DataObject).
 	/// </summary>
 	public class DraggedAdorner : Adorner
 	{
@@ -31,8 +32,7 @@ namespace SELLELIN.Controls
 
 			m_presenter = new ContentPresenter();
 			m_presenter.Content = content;
-			m_presenter.ContentTemplate = template;
-			m_presenter.ContentTemplateSelector = templateSelector;
+			m_presenter.ContentTemplate = templateSelector != null ? templateSelector.SelectTemplate(data, source) : template;
 			m_presenter.Opacity = 0.7;
 			IsHitTestVisible = false;
 

@@ -15,19 +15,19 @@ namespace SELLELIN.Controls
 		public static readonly RoutedCommand DecreaseCommand = new RoutedCommand("Decrease", typeof(NumericUpDown));
 
 		public static readonly DependencyProperty ValueProperty =
-			DependencyProperty.Register("Value", typeof(double), typeof(NumericUpDown),
-				new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, null, CoerceValue));
+			DependencyProperty.Register("Value", typeof(decimal), typeof(NumericUpDown),
+				new FrameworkPropertyMetadata(0m, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, null, CoerceValue));
 
 		public static readonly DependencyProperty MinimumProperty =
-			DependencyProperty.Register("Minimum", typeof(double), typeof(NumericUpDown),
-				new FrameworkPropertyMetadata(0.0, OnRangeChanged));
+			DependencyProperty.Register("Minimum", typeof(decimal), typeof(NumericUpDown),
+				new FrameworkPropertyMetadata(0m, OnRangeChanged));
 
 		public static readonly DependencyProperty MaximumProperty =
-			DependencyProperty.Register("Maximum", typeof(double), typeof(NumericUpDown),
-				new FrameworkPropertyMetadata(100.0, OnRangeChanged));
+			DependencyProperty.Register("Maximum", typeof(decimal), typeof(NumericUpDown),
+				new FrameworkPropertyMetadata(100m, OnRangeChanged));
 
 		public static readonly DependencyProperty IncrementProperty =
-			DependencyProperty.Register("Increment", typeof(double), typeof(NumericUpDown), new FrameworkPropertyMetadata(1.0));
+			DependencyProperty.Register("Increment", typeof(decimal), typeof(NumericUpDown), new FrameworkPropertyMetadata(1m));
 
 		static NumericUpDown()
 		{
@@ -38,34 +38,34 @@ namespace SELLELIN.Controls
 				new CommandBinding(DecreaseCommand, (s, e) => ((NumericUpDown)s).Value -= ((NumericUpDown)s).Increment));
 		}
 
-		public double Value
+		public decimal Value
 		{
-			get { return (double)GetValue(ValueProperty); }
+			get { return (decimal)GetValue(ValueProperty); }
 			set { SetValue(ValueProperty, value); }
 		}
 
-		public double Minimum
+		public decimal Minimum
 		{
-			get { return (double)GetValue(MinimumProperty); }
+			get { return (decimal)GetValue(MinimumProperty); }
 			set { SetValue(MinimumProperty, value); }
 		}
 
-		public double Maximum
+		public decimal Maximum
 		{
-			get { return (double)GetValue(MaximumProperty); }
+			get { return (decimal)GetValue(MaximumProperty); }
 			set { SetValue(MaximumProperty, value); }
 		}
 
-		public double Increment
+		public decimal Increment
 		{
-			get { return (double)GetValue(IncrementProperty); }
+			get { return (decimal)GetValue(IncrementProperty); }
 			set { SetValue(IncrementProperty, value); }
 		}
 
 		private static object CoerceValue(DependencyObject d, object baseValue)
 		{
 			var control = (NumericUpDown)d;
-			return Math.Max(control.Minimum, Math.Min(control.Maximum, (double)baseValue));
+			return Math.Max(control.Minimum, Math.Min(control.Maximum, (decimal)baseValue));
 		}
 
 		private static void OnRangeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -357,7 +357,7 @@ namespace SELLELIN.Tools
             yield return item;
         }
 
-        public static IEnumerable<T> RecursiveTraverse<T>(T item, Func<T, T> GetNext)
+        public static IEnumerable<T> RecursiveTraverse<T>(this T item, Func<T, T> GetNext)
         {
             // Stops on null or on a node that returns itself. The check compares only with the
             // immediate successor.

@@ -78,11 +78,14 @@ namespace SELLELIN.Tools
 			}
 		}
 
-		public IEnumerable<Value> Items
+		/// <summary>
+		/// All values, key by key (a new list).
+		/// </summary>
+		public IList<Value> Items
 		{
 			get
 			{
-				return this.Values.SelectMany(list => list, (list, item) => item);
+				return this.Values.SelectMany(list => list, (list, item) => item).ToList();
 			}
 		}
 	}

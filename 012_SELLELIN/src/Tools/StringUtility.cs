@@ -32,7 +32,7 @@ namespace SELLELIN.Tools
 
         private static readonly Regex s_emailRegex = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$", RegexOptions.Compiled);
 
-        public static bool IsEmpty(string str)
+        public static bool IsEmpty(this string str)
         {
             return string.IsNullOrEmpty(str);
         }

@@ -261,7 +261,11 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
         public void ClearRecords<DataType>(string category, string identifier)
         {
             string type = GetTypeName(typeof(DataType));
-            ClearRecords(category, type, identifier);
+            lock (m_lock)
+            {
+                ClearRecords(category, type, identifier);
+                QueueSave();
+            }
         }
 
         #region ISerializer Members

@@ -306,12 +306,12 @@ namespace SELLELIN.valreNo.InterfaceControls.Services
                 if ((Dispatcher != null) && !Dispatcher.HasShutdownFinished)
                 {
                     // Invoke blocks while the lock is held, so the UI thread must not be waiting
-                    // on this lock.
-                    Dispatcher.Invoke((Action)(() =>
+                    // on this lock. (Priority first: the form Mono's WindowsBase also has.)
+                    Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
                     {
                         BeginConnect(this, EventArgs.Empty);
                         ApplianceService.Connect(Address, Port, Dispatcher);
-                    }), DispatcherPriority.Normal);
+                    }));
                     
                 }
                 else

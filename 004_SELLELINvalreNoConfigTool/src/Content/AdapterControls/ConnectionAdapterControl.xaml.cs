@@ -177,7 +177,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             {
                 Adapter originalAdapter = AppContainer.Config.ResolveAdapter(m_adapterPath);
                 m_editAdapter.IsValid = true;
-                EditAdapterCommand command = new EditAdapterCommand(AppContainer.Config, AppContainer.Config.Project.Name, originalAdapter, m_editAdapter);
+                EditAdapterCommand command = new EditAdapterCommand(AppContainer.Config, AppContainer.Project.Name, originalAdapter, m_editAdapter);
                 // m_locks is null when AcquireLocks was never called. When it is set, element 0 is
                 // the adapter lock added there.
                 if (m_locks != null)
@@ -217,7 +217,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             {
                 // new Adapter (can be used by copy)
                 newAdapter = true;
-                EditCommand command = new CreateAdapterCommand(AppContainer.Config.ConfigVersion, AppContainer.Config.Project.Name, m_editAdapter);
+                EditCommand command = new CreateAdapterCommand(AppContainer.Config.ConfigVersion, AppContainer.Project.Name, m_editAdapter);
 
                 // only the legacy web services create an endpoint
                 if (m_editAdapter.Type().Equals("WSAdapter") || m_editAdapter.Type().Equals("RESTWSAdapter"))

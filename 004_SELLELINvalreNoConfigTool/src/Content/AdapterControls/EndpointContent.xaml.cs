@@ -1,6 +1,6 @@
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
-using SELLELIN.Tools.DragDropUtility;
+using static SELLELIN.Tools.DragDropUtility;
 using SELLELIN.Tools.Services;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
@@ -204,7 +204,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                 this.DataContext = endpoint;
 
                 // Setup the log settings
-                logSettings.InitializeContents(m_editEndpoint.LogSettings, LogType.CMD);
+                logSettings.InitializeContents(m_editEndpoint.LogSettings, LogType.TX_ENDPOINT);
                 failoverSettings.InitializeContents(endpoint, m_editEndpoint.FailoverSettings);
                 failoverSettings.MyEndpoint = endpoint;
                 sfqSettings.InitializeContents(m_editEndpoint.SFQSettings);
@@ -543,7 +543,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                     }
 
                     this.DataContext = m_editEndpoint;
-                    logSettings.InitializeContents(m_editEndpoint.LogSettings, LogType.CMD);
+                    logSettings.InitializeContents(m_editEndpoint.LogSettings, LogType.TX_ENDPOINT);
                     logSettings.SetConfig(AppContainer.Config);
                     logSettings.AssignOpenPaneOperation(AppContainer.layout.AddPaneWithoutPositioning);
                     logSettings.DisplayService = AppContainer.layout;
@@ -557,7 +557,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         public List<Lock> AcquireLocks()
         {
             m_locks = new List<Lock>();
-            m_locks.Add(new Lock(LockType.ENDPOINT, m_endpointPath));
+            m_locks.Add(new Lock(LockType.Endpoint, m_endpointPath));
             return m_locks;
         }
 
@@ -710,7 +710,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             m_endpointName = m_editEndpoint.Name;
             m_editEndpoint = AppContainer.Config.ResolveEndpoint(m_endpointPath);
             this.DataContext = m_editEndpoint;
-            logSettings.InitializeContents(m_editEndpoint.LogSettings, LogType.CMD);
+            logSettings.InitializeContents(m_editEndpoint.LogSettings, LogType.TX_ENDPOINT);
             failoverSettings.InitializeContents(m_editEndpoint, m_editEndpoint.FailoverSettings);
             sfqSettings.InitializeContents(m_editEndpoint.SFQSettings);
             UpdateCustomContent();
@@ -718,7 +718,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             // Close any log panes that have been turned off
             if (m_editEndpoint.LogSettings == null)
             {
-                var logPanes = AppContainer.layout.FindPanes(typeof(LogContent), LogContent.CreateKeyContent(LogType.CMD, m_editEndpoint.Path)) as List<ViewPane>;
+                var logPanes = AppContainer.layout.FindPanes(typeof(LogContent), LogContent.CreateKeyContent(LogType.TX_ENDPOINT, m_editEndpoint.Path)) as List<ViewPane>;
                 if (logPanes != null)
                     foreach (ViewPane pane in logPanes)
                         pane.Close(true);
@@ -742,7 +742,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             this.DataContext = m_editEndpoint;
             if (m_editEndpoint != null)
             {
-                logSettings.InitializeContents(m_editEndpoint.LogSettings, LogType.CMD);
+                logSettings.InitializeContents(m_editEndpoint.LogSettings, LogType.TX_ENDPOINT);
                 failoverSettings.InitializeContents(m_editEndpoint, m_editEndpoint.FailoverSettings);
                 sfqSettings.InitializeContents(m_editEndpoint.SFQSettings);
                 UpdateCustomContent();

@@ -418,7 +418,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         {
             // All three certificate lists come from the MqttCA store and differ only by file
             // extension. An empty list produces a message and no menu.
-            List<string> certList = CertManagerVM.GetInstance().GetCertList(CertType.MqttCA, ".cer");
+            List<string> certList = CertManagerVM.GetInstance().GetCertList(CertType.User, ".cer");
             if (certList.Count == 0)
             {
                 AppContainer.ShowMessageBox("No cer certificates defined in appliance.");
@@ -470,7 +470,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         private void UserCertCerBrowseControl_Click(object sender, RoutedEventArgs e)
         {
-            List<string> certList = CertManagerVM.GetInstance().GetCertList(CertType.MqttCA, ".cer");
+            List<string> certList = CertManagerVM.GetInstance().GetCertList(CertType.User, ".cer");
             if (certList.Count == 0)
             {
                 AppContainer.ShowMessageBox("No cer certificates defined in appliance.");
@@ -517,7 +517,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         private void UserCertPfxBrowseControl_Click(object sender, RoutedEventArgs e)
         {
-            List<string> certList = CertManagerVM.GetInstance().GetCertList(CertType.MqttCA, ".pfx");
+            List<string> certList = CertManagerVM.GetInstance().GetCertList(CertType.User, ".pfx");
             if (certList.Count == 0)
             {
                 AppContainer.ShowMessageBox("No pfx certificates defined in appliance.");
@@ -565,7 +565,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         {
             // The import result arrives through ImportComplete, and which box receives it depends
             // on the radio mode active at that moment.
-            CertManagerVM.GetInstance().ImportCert(CertType.MqttCA, null, ImportComplete);
+            CertManagerVM.GetInstance().ImportCert(CertType.User, null, ImportComplete);
         }
         private void ImportComplete(string certName)
         {
@@ -596,7 +596,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         {
             // This opens the shared certificate manager pane on the MqttCA store. Lists opened
             // afterwards reflect its changes.
-            AppContainer.layout.OpenCertManagerPane(CertType.MqttCA);
+            AppContainer.layout.OpenCertManagerPane(CertType.User);
         }
     }
 }

@@ -19,7 +19,8 @@ using SELLELIN.valreNo.ConfigTool.Dialogs;
 
 using SELLELIN.Controls.ViewPaneLibrary;
 using SELLELIN.Tools;
-using SELLELIN.Tools.DragDropUtility;
+using static SELLELIN.Tools.DragDropUtility;
+using Trigger = SELLELIN.valreNo.EditModel.Trigger;
 
 namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 {
@@ -152,7 +153,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                 m_editTrigger.MessagePathLinks.Writeable = !m_readonly;
             }
             // m_editTrigger is non-null here because of the throw above.
-            logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TriggerLogType);
+            logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TX_TRIGGER);
             UpdateCustomContent();
             return true;
         }
@@ -406,7 +407,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                     AppContainer.ShowMessageBox(msg, "Error");
                     return;
                 }
-                CMessagePathLink mpLink = new CMessagePathLink(path.Path, EHandshakeMode.HandshakeNone, "");
+                CMessagePathLink mpLink = new CMessagePathLink(path.Path, EHandshakeMode.disabled, "");
                 mpLink.MessagePath = path;
                 // This adds to the edit clone, so a dropped link takes effect only after
                 // ApplyChanges.
@@ -479,7 +480,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                         m_editTrigger.Name = Tools.StringUtility.GetUniqueName("Trigger", m_editTrigger.Adapter.CheckForTriggerNameUsed);
                     }
                     this.DataContext = m_editTrigger;
-                    logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TriggerLogType);
+                    logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TX_TRIGGER);
                     logSettings.AssignOpenPaneOperation(new InterfaceControls.OpenPane(AppContainer.layout.AddPaneWithoutPositioning));
                     logSettings.DisplayService = AppContainer.layout as Tools.Services.IDisplayContentService;
                     logSettings.SetConfig(AppContainer.Config);
@@ -501,7 +502,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             // The lock list is rebuilt on each apply. ApplyChanges takes its first entry, and the
             // other lifecycle calls return the list.
             m_locks = new List<Lock>();
-            m_locks.Add(new Lock(LockType.TriggerPath, m_triggerPath));
+            m_locks.Add(new Lock(LockType.Trigger, m_triggerPath));
             return m_locks;
         }
         /// <summary>
@@ -631,14 +632,14 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             m_triggerPath = m_editTrigger.Path;
             m_editTrigger = AppContainer.Config.ResolveTrigger(m_triggerPath);
             DataContext = m_editTrigger;
-            logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TriggerLogType);
+            logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TX_TRIGGER);
             UpdateCustomContent();
 
             // When logging has been removed from the trigger, any log pane still keyed to this
             // trigger's path is closed.
             if (m_editTrigger.LogSettings == null)
             {// Close existing Trigger Log Pane if we have Removed the LogSettings.
-                var panes = AppContainer.layout.FindPanes(typeof(LogContent), LogContent.CreateKeyContent(LogType.TriggerLogType, m_editTrigger.Path)) as List<ViewPane>;
+                var panes = AppContainer.layout.FindPanes(typeof(LogContent), LogContent.CreateKeyContent(LogType.TX_TRIGGER, m_editTrigger.Path)) as List<ViewPane>;
                 if (panes != null)
                 {
                     foreach (var pane in panes)
@@ -664,7 +665,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             DataContext = m_editTrigger;
             if (m_editTrigger != null)
             {
-                logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TriggerLogType);
+                logSettings.InitializeContents(m_editTrigger.LogSettings, LogType.TX_TRIGGER);
                 UpdateCustomContent();
             }
             return m_locks;
@@ -868,7 +869,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             m_bNewMessagePathLink = true;
             // The dialog edits a separate link object. CompleteMessagePathLinkEdit adds it to the
             // trigger only when the user accepts.
-            m_editMessagePathLink = new CMessagePathLink("", EHandshakeMode.HandshakeNone, "");
+            m_editMessagePathLink = new CMessagePathLink("", EHandshakeMode.disabled, "");
             ArrayList mpNames = new ArrayList();
             foreach (var mp in m_editTrigger.Adapter.Project.MessagePaths)
             {

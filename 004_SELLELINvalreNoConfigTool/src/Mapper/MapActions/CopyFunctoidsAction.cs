@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -64,7 +65,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions {
                 // original in the same column.
                 dup.Name = Map.GetUniqueFunctoidName(dup.Column, dup);
                 dup.Index += offset;
-                ItemAndContainer container = new ItemAndContainer(dup, Map.GetFunctoidCollection(dup.Column));
+                ItemAndContainer container = new ItemAndContainer(dup, Map.GetFunctoidCollection(dup.Column) as IList);
                 container.Container.Add(container.Item);
                 Map.SetSelected(dup, true);
                 m_duplicates.Add(container);

@@ -143,7 +143,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.Services
         /// <param name="rowOffset"></param>
         /// <param name="reposition"></param>
         /// <returns>A list of repositioned MapElements</returns>
-        public static IList<ItemChange> RepositionItems(IList<MapElementViewModel> items, int rowOffset, params MapElementViewModel[] reposition)
+        public static IList<ItemChange> RepositionItems(this IList<MapElementViewModel> items, int rowOffset, params MapElementViewModel[] reposition)
         {
             return RepositionItems(items, rowOffset, (IEnumerable<MapElementViewModel>)reposition);
         }
@@ -159,7 +159,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.Services
         /// <param name="rowOffset"></param>
         /// <param name="reposition"></param>
         /// <returns>A list of repositioned MapElements</returns>
-        public static IList<ItemChange> RepositionItems(IList<MapElementViewModel> items, int rowOffset, IEnumerable<MapElementViewModel> reposition)
+        public static IList<ItemChange> RepositionItems(this IList<MapElementViewModel> items, int rowOffset, IEnumerable<MapElementViewModel> reposition)
         {
             List<ItemChange> changes = new List<ItemChange>();
             if (rowOffset != 0)

@@ -253,6 +253,14 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
             }
         }
 
+        /// <summary>
+        /// A new, unconnected entry (a connection being drawn).
+        /// </summary>
+        public MapEntryViewModel(MapEntry entry)
+            : this(entry, Enumerable.Empty<MapElementViewModel>(), Enumerable.Empty<MapElementViewModel>(), Enumerable.Empty<FunctoidViewModel>())
+        {
+        }
+
         public MapEntryViewModel(MapEntry entry,
                                     IEnumerable<MapElementViewModel> inputs,
                                     IEnumerable<MapElementViewModel> outputs,
@@ -604,9 +612,9 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                 HasInputDebugValue = !string.IsNullOrEmpty(FullInputDebugValue);
 
                 if (HasInputDebugValue)
-                    EventHandlerUtility.Raise<object>(DebugActivated, this, EventArgs.Empty);
+                    EventHandlerUtility.Raise(DebugActivated, this, EventArgs.Empty);
                 else
-                    EventHandlerUtility.Raise<object>(DebugCleared, this, EventArgs.Empty);
+                    EventHandlerUtility.Raise(DebugCleared, this, EventArgs.Empty);
 
                 // The view is updated directly as well as through property notifications.
                 if (_mView != null)

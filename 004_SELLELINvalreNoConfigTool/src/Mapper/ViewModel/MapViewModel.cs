@@ -1523,7 +1523,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                     }
                 }
 
-                if (Util.CanConvert(from.Type, to.Type, out warning) == ConversionType.UNDEFINED)
+                if (Util.CanConvert(from.Type, to.Type, out warning) == ConversionType.Illegal)
                 {
                     warning = string.Format("Map item types are incompatible:{0}{1}", Environment.NewLine, warning);
                     return false;
