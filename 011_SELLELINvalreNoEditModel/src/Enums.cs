@@ -8,7 +8,8 @@ namespace SELLELIN.valreNo.EditModel
         Stopped = 0,
         Started,
         Running,
-        Edit
+        Edit,
+        Disabled
     }
 
     /// <summary>

@@ -4,6 +4,9 @@
 // this file starts them. CommandChannelCommands.cs gives the commands whose appliance-side Execute is not in the code
 // their answers, computed from what this stand-in holds.
 //   mono Appliance.exe command <address> <port> <heartbeatPort> <dataDir> <user:password>... [version=4.1.0] [heartbeat-replies=N]
+//       [heartbeat-timeout=S] [generation=editmodel]
+// generation=editmodel answers the EditModel (011) generation of the commands (EditModelChannel.cs) instead of 021's;
+// heartbeat-timeout is the heartbeat period in seconds the clients of that generation read from the system limits.
 // <dataDir> receives the TLS certificate (ca.pem, the CA clients may trust; command.pfx, the server's, host name
 // SSLCommandServer), the licence and grace-period files; module.key/sellelin.key are read from it when present (none
 // is shipped: without them every licence is refused).
@@ -19,7 +22,7 @@ using SELLELIN.valreNo.CommBase;
 using SELLELIN.valreNo.CommBase.Commands;
 using SELLELIN.valreNo.CommBase.Security;
 
-namespace Appliance
+namespace ApplianceStandIn
 {
 	static class CommandChannel
 	{
@@ -37,7 +40,7 @@ namespace Appliance
 		{
 			if (args.Length < 5)
 			{
-				Console.Error.WriteLine("usage: Appliance.exe command <address> <port> <heartbeatPort> <dataDir> <user:password>... [version=X.Y.Z] [heartbeat-replies=N]");
+				Console.Error.WriteLine("usage: Appliance.exe command <address> <port> <heartbeatPort> <dataDir> <user:password>... [version=X.Y.Z] [heartbeat-replies=N] [heartbeat-timeout=S] [generation=editmodel]");
 				return 2;
 			}
 			IPAddress address = IPAddress.Parse(args[0]);
@@ -46,6 +49,8 @@ namespace Appliance
 			DataDir = Path.GetFullPath(args[3]);
 			Directory.CreateDirectory(DataDir);
 			int heartbeatReplies = int.MaxValue;
+			int heartbeatTimeout = 15;
+			bool editModel = false;
 
 			SecurityDB db = new SecurityDB();
 			foreach (Permission p in new Permission[] { Permission.ADMIN, Permission.ITADMIN, Permission.RUN, Permission.EDIT, Permission.EDIT_DEVTREE })
@@ -57,6 +62,10 @@ namespace Appliance
 					Version = args[i].Substring(8);
 				else if (args[i].StartsWith("heartbeat-replies="))
 					heartbeatReplies = int.Parse(args[i].Substring(18));
+				else if (args[i].StartsWith("heartbeat-timeout="))
+					heartbeatTimeout = int.Parse(args[i].Substring(18));
+				else if (args[i].StartsWith("generation="))
+					editModel = args[i].Substring(11) == "editmodel";
 				else
 				{
 					string[] userPw = args[i].Split(new char[] { ':' }, 2);
@@ -80,6 +89,11 @@ namespace Appliance
 			CommandFactorySet factories = new CommandFactorySet(new List<ICommandFactory> {
 				new StandInCommandFactory(),
 				new CommBaseRTCommandFactory(new SELLELIN.valreNo.CommBase.DeviceClasses.DeviceConfigObjectFactory()) });
+			if (editModel)
+			{
+				EditModelChannel.Init(config, heartbeatPort, heartbeatTimeout);
+				factories = EditModelChannel.Factories();
+			}
 			string certFile = CommandChannelCertificate.Ensure(DataDir);
 			new SSLCommandServer(port, factories, handler, certFile);
 
@@ -87,7 +101,7 @@ namespace Appliance
 			heartbeat.Start();
 			new Thread(() => AcceptHeartbeats(heartbeat, heartbeatReplies)) { IsBackground = true }.Start();
 
-			Console.WriteLine("command channel listening on port " + port + " (TLS), heartbeat on " + address + ":" + heartbeatPort + ", version " + Version);
+			Console.WriteLine("command channel listening on port " + port + " (TLS" + (editModel ? ", EditModel generation" : "") + "), heartbeat on " + address + ":" + heartbeatPort + ", version " + Version);
 			Thread.Sleep(Timeout.Infinite);
 			return 0;
 		}

@@ -14,7 +14,7 @@ using SELLELIN.valreNo.CommBase.Commands.Licensing;
 using SELLELIN.valreNo.CommBase.Security;
 using SELLELIN.valreNo.Tools;
 
-namespace Appliance
+namespace ApplianceStandIn
 {
 	/// <summary>First factory of the stand-in's set: builds the commands answered here; null hands on to 021's
 	/// CommBaseRTCommandFactory.</summary>
@@ -273,17 +273,19 @@ namespace Appliance
 		}
 	}
 
-	/// <summary>The plug-in the appliance offers (GetPluginInfoCommand.PLUGIN_FILE), if it has one.</summary>
+	/// <summary>The plug-in the appliance offers, if it has one: plugin.dll of the data folder, the folder its download
+	/// (StandInDownloadFileCommand) reads.</summary>
 	class StandInGetPluginInfoCommand : GetPluginInfoCommand
 	{
 		public StandInGetPluginInfoCommand(IXmlElement elem) : base(elem) { }
 
 		public override CommandResponse Execute(string username, ConfigBase cfg)
 		{
-			if (!File.Exists(PLUGIN_FILE))
+			string plugin = Path.Combine(CommandChannel.DataDir, "plugin.dll");
+			if (!File.Exists(plugin))
 				return new CommandResponse(CmdId, CommandResponse.CommandStatus.FileNotFound);
-			FileInfo fi = new FileInfo(PLUGIN_FILE);
-			return new GetPluginInfoResponse(CmdId, "1", new Version(FileVersionInfo.GetVersionInfo(PLUGIN_FILE).FileVersion),
+			FileInfo fi = new FileInfo(plugin);
+			return new GetPluginInfoResponse(CmdId, "1", new Version(FileVersionInfo.GetVersionInfo(plugin).FileVersion),
 				new FileDetails(fi.Name, fi.LastWriteTime, fi.Length), new FileDetails[0]);
 		}
 	}

@@ -4,7 +4,7 @@
 using System;
 using System.Linq;
 
-namespace Appliance
+namespace ApplianceStandIn
 {
 	static class Program
 	{

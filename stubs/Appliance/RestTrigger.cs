@@ -8,7 +8,7 @@ using System.Net;
 using System.Text;
 using System.Xml;
 
-namespace Appliance
+namespace ApplianceStandIn
 {
 	static class RestTrigger
 	{

@@ -5,7 +5,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 
-namespace Appliance
+namespace ApplianceStandIn
 {
 	static class TcpEndpoint
 	{

@@ -6,7 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-namespace Appliance
+namespace ApplianceStandIn
 {
 	static class TcpTrigger
 	{

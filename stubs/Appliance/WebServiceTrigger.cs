@@ -8,7 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
 
-namespace Appliance
+namespace ApplianceStandIn
 {
 	static class WebServiceTrigger
 	{

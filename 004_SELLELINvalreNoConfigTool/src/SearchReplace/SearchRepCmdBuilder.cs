@@ -277,8 +277,8 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
                         switch (edit.Usage)
                         {
-                            case ReferenceUsage.MapSourceSchema:
-                            case ReferenceUsage.MapDestSchema:
+                            case ReferenceUsage.MessagePathMap:
+                            case ReferenceUsage.MessagePathReturnMap:
                                 UpdateMapInMessagePath(edit, modifiedMessagePaths);
                                 break;
                         }
@@ -310,8 +310,8 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
                         switch (edit.Usage)
                         {
-                            case ReferenceUsage.MapSourceSchema:
-                            case ReferenceUsage.MapDestSchema:
+                            case ReferenceUsage.MessagePathMap:
+                            case ReferenceUsage.MessagePathReturnMap:
                                 break;
                             default:
                                 UpdateColumnsInMessagePath(edit, modifiedMessagePaths);
@@ -457,22 +457,24 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
             switch (edit.Usage)
             {
-                case ReferenceUsage.MapDestSchema:
+                case ReferenceUsage.LinkedFrom:
                     modifiedMap.RenameDestSchemaMapEntry(oldName, newName, edit.NewType, index);
                     break;
-                case ReferenceUsage.MapSourceSchema:
+                case ReferenceUsage.LinkedTo:
                     modifiedMap.RenameSrcSchemaMapEntry(oldName, newName, edit.NewType, index);
                     break;
-                case ReferenceUsage.MessagePathReturnMap:
+                case ReferenceUsage.UnlinkedOutputMapElement:
                     modifiedMap.RenameMapElement(oldName, newName, edit.NewType, index, true);
                     break;
-                case ReferenceUsage.MessagePathMap:
+                case ReferenceUsage.UnlinkedInputMapElement:
                     modifiedMap.RenameMapElement(oldName, newName, edit.NewType, index, false);
                     break;
+                case ReferenceUsage.MapSourceSchema:
                     modifiedMap.SrcSchemaName = newName;
                     modifiedMap.SrcSchemaPath = $"{edit.NewParentPath}\\{newName}";
                     break;
 
+                case ReferenceUsage.MapDestSchema:
                     modifiedMap.DestSchemaName = newName;
                     modifiedMap.DestSchemaPath = $"{edit.NewParentPath}\\{newName}";
                     break;
@@ -490,8 +492,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
                     break;
 
-                case ReferenceUsage.LinkedFrom:
-                case ReferenceUsage.LinkedTo:
+                case ReferenceUsage.UnlinkedParam:
                     modifiedMap.RenameParamElement(oldName, newName, edit.NewType, index);
                     break;
 
@@ -572,7 +573,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
             switch (refFromMP.Type)
             {
                 case MessagePathType.FunctionCall:
-                    if (edit.Usage == ReferenceUsage.MapSourceSchema)
+                    if (edit.Usage == ReferenceUsage.MessagePathMap)
                     {
                         modifiedMessagePath.Map = map;
                         modifiedMessagePath.MapPath = map_path;

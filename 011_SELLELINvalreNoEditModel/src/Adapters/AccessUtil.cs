@@ -13,13 +13,13 @@ namespace SELLELIN.valreNo.EditModel.Adapters {
         /// errors.
         /// </summary>
         public static string ValidateConnection(string connStr) {
-            using (OleDbConnection conn = new OleDbConnection(connStr)) {
-                try {
+            try {
+                using (OleDbConnection conn = new OleDbConnection(connStr)) {
                     conn.Open();
                     return "The connection is valid";
-                } catch (Exception e) {
-                    return "Connection error: " + e.Message;
                 }
+            } catch (Exception e) {
+                return "Connection error: " + e.Message;
             }
         }
 

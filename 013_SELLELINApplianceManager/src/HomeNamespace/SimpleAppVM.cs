@@ -172,7 +172,7 @@ namespace SELLELIN.ApplianceManager.HomeNamespace
 		[Command]
 		public void ToggleApplianceState()
 		{
-			// In MONITOR mode the toggle stops the appliance; in any other mode it starts it. This
+			// In Running mode the toggle stops the appliance; in any other mode it starts it. This
 			// matches StartStopText.
 			if (Model.Mode == ConfigBase.Mode.Running)
 			{
@@ -231,7 +231,7 @@ namespace SELLELIN.ApplianceManager.HomeNamespace
 		{
 			get
 			{
-				// Any mode other than MONITOR counts as stopped.
+				// Any mode other than Running counts as stopped.
 				if (Model.Mode != ConfigBase.Mode.Running)
 				{
 					return "Start";

@@ -365,7 +365,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
         public Task<CommandResponse> SendCommand(Command cmd)
         {
             // With no connected client, the caller gets an already completed task carrying
-            // SEND_ERROR, and nothing is added to the pending list.
+            // Failure, and nothing is added to the pending list.
             if (m_client == null)
                 return TaskUtility.GenerateTaskWithValue<CommandResponse>(new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.Failure));
 
@@ -1051,7 +1051,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
 
         /// <summary>
         /// Blocks the calling thread. Any fault, including an abort from a lost connection, is
-        /// returned as a SEND_ERROR reply instead of being thrown.
+        /// returned as a Failure reply instead of being thrown.
         /// </summary>
         public CommandResponse SendCommandAndWait(Command cmd)
         {

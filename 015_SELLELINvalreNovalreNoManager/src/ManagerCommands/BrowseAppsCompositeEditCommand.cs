@@ -74,7 +74,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
                 ProjectStatus status;
                 if (Context.StatusData.TryGetValue(proj, out status))
                 {
-                    status.State = ProjectState.Stopped;
+                    status.State = ProjectState.Disabled;
                 }
             }
         }

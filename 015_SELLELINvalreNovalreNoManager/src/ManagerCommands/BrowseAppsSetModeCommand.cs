@@ -35,7 +35,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
                     }
                     else
                     {
-                        s.State = ProjectState.Stopped;
+                        s.State = ProjectState.Disabled;
                     }
                 }
                 return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);

@@ -33,7 +33,7 @@ namespace SELLELIN.valreNo.valreNoManager.ManagerCommands
                 }
                 else
                 {
-                    status.State = ProjectState.Stopped;
+                    status.State = ProjectState.Disabled;
                 }
                 return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
             }

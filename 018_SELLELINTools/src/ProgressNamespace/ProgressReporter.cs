@@ -7,7 +7,7 @@ namespace SELLELIN.Tools.ProgressNamespace
     /// <para> Implements <see cref="IProgress&lt;T&gt;"/> </para>
     /// </summary>
     /// <typeparam name="ProgressArgType">Argument specified by the event args</typeparam>
-    public class ProgressReporter<ProgressArgType> : IProgressReporter<ProgressArgType>
+    public class ProgressReporter<ProgressArgType> : IProgressReporter<ProgressArgType>, IProgress<ProgressArgType>
     {
         public ProgressReporter()
         {

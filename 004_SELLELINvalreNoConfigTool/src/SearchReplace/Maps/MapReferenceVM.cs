@@ -12,7 +12,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace.Maps
     public class MapReferenceVM : ReferenceViewModel
     {
         public MapReferenceVM(Config config, string mapPath, Map map, string referencePath, ConfigObject refObj, string usageTxt, ReferenceUsage usage)
-            : base(mapPath, null, true, null, referencePath, refObj, ReferenceType.Map, usageTxt, usage)
+            : base(mapPath, null, true, null, referencePath, refObj, ReferenceType.MessagePath, usageTxt, usage)
         {
             m_config = config;
             m_oldMap = map;
