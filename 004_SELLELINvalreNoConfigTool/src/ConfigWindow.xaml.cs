@@ -1131,9 +1131,9 @@ namespace SELLELIN.valreNo.ConfigTool
 
         private void ListLocksComplete(CommandResponse resp, Object contextObj)
         {
-            // Lock listings are only acted on when the status is Locked and the locks list is not
+            // Lock listings are only acted on when the status is ListedLocks and the locks list is not
             // empty.
-            if (resp.Status == CommandResponse.CommandStatus.LockFailed && resp is ListLocksResponse)
+            if (resp.Status == CommandResponse.CommandStatus.ListedLocks && resp is ListLocksResponse)
             {
                 ListLocksResponse llresp = resp as ListLocksResponse;
                 if (llresp.Locks.Count > 0)

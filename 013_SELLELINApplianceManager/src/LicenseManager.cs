@@ -35,10 +35,10 @@ namespace SELLELIN.ApplianceManager
         /// </summary>
         public void HandleLicenseExpiration()
         {
-            if (!Info.IsValid || Info.ExpirationTime < m_appliance.Status.CurrentTime)
+            if (Info.ExpirationTime < m_appliance.Status.CurrentTime)
             {
                 ServicesContainer.MessageBox.Show(
-                    string.Format("The licence of appliance {0} is not valid or has expired. Install a new licence under Administration, Licensing.", m_appliance.Name),
+                    string.Format("The licence of appliance {0} has expired. Install a new licence under Administration, Licensing.", m_appliance.Name),
                     "Licence expired", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
@@ -63,7 +63,7 @@ namespace SELLELIN.ApplianceManager
                 throw new LicenseAgreementsCancelledException("The licence agreements were not accepted.");
 
             var titles = agreements.Select(a => a.Title).ToList();
-            var response = m_appliance.CommClient.SendCommand(new AcceptLicensesCommand(titles, ServicesContainer.Session.Username));
+            var response = m_appliance.Comm.SendCommandAndWait(new AcceptLicensesCommand(titles, ServicesContainer.Session.Username));
             if (response != null && response.WasSuccessful())
                 titles.ForEach(t => m_record.AcceptedLicenses[t] = ServicesContainer.Session.Username);
         }

@@ -97,7 +97,7 @@ namespace SELLELIN.valreNo.valreNoManager
                     // CR6 Change
                     // if there is anythind else than ITADMIN we can assume they have at least one project, so show
                     // the status button by default.
-                    if (value.UserPermissions.Permissions.Any(permName => permName != Permission.ITADMIN.Name))
+                    if (value.UserPermissions.Permissions.Any(permission => permission.Name != Permission.ITADMIN.Name))
                     {
                         StatusButton.Visibility = System.Windows.Visibility.Visible;
                         StatusDetails.Appliance = value;

@@ -3,7 +3,9 @@
 // Manager (013) loads it with its PluginManager. It is a full-level plug-in (017 PluginLevel5: admin and status
 // components of the library) whose configuration is the appliance's ConfigBase as the stand-in exports it.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.AppliancePluginLibrary.Plugin;
 using SELLELIN.Tools;
@@ -23,6 +25,12 @@ namespace AppliancePlugin
 		}
 
 		public override Version Version { get; set; }
+
+		/// <summary>No configuration screens of its own.</summary>
+		public override IEnumerable<IComponent> ConfigComponents
+		{
+			get { return Enumerable.Empty<IComponent>(); }
+		}
 
 		/// <summary>The configuration the appliance exported (CBEnumCommand CurrentConfig).</summary>
 		public override ConfigBase LoadConfig(IXmlElement configXml)

@@ -139,7 +139,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         private void ListSchemasfromResponse(SELLELIN.valreNo.EditModel.Comm.CommandResponse resp, object context)
         {
-            if (resp.Status == SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.Success)
+            if (resp.Status == SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.ListedDBSchemas)
             {
                 ListDBSchemasResponse r = resp as ListDBSchemasResponse;
                 DbAdapter adapter = this.m_adapter as DbAdapter;
@@ -246,10 +246,10 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     tables.Add(routine);
                 }
 
-                // Success here means only a Normal status. Any other status closes the pane and
+                // Success here means only a ListedTablesAndRoutines status. Any other status closes the pane and
                 // shows the status text.
                 Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
-                new ListSchemaCallback(ListTables), r.Status == SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.Success, tables, r.Status.ToString());
+                new ListSchemaCallback(ListTables), r.Status == SELLELIN.valreNo.EditModel.Comm.CommandResponse.CommandStatus.ListedTablesAndRoutines, tables, r.Status.ToString());
             }
             else if (resp is StringListResponse)
             {

@@ -80,7 +80,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         private void ListSchemasfromResponse(CommandResponse resp, object context)
         {
-            if (resp.Status == CommandResponse.CommandStatus.Success)
+            if (resp.Status == CommandResponse.CommandStatus.ListedDBSchemas)
             {
                 ListDBSchemasResponse schema = resp as ListDBSchemasResponse; 
 

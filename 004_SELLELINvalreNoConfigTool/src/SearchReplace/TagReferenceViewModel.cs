@@ -261,7 +261,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
             switch (usage) {
                 case ReferenceUsage.ProjectStatusTag:
                 case ReferenceUsage.EndpointStatusTag:
-                case ReferenceUsage.TriggerConditionVar:
+                case ReferenceUsage.EndpointResponseTag:
                 case ReferenceUsage.EndpointRequestTag:
                 case ReferenceUsage.HandshakeStatusTag:
                     if (tag.Type.BaseType != SELLELIN.valreNo.EditModel.Config.BaseType.INT32 && tag.Type.BaseType != SELLELIN.valreNo.EditModel.Config.BaseType.INT16) {
@@ -295,7 +295,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
                     reason = null;
                     return true;
                 case ReferenceUsage.TriggerConditionRef:
-                case ReferenceUsage.TriggerResetStatsTag:
+                case ReferenceUsage.TriggerConditionVar:
                     // referencedObj is cast to PLCTrigger for these two usages.
                     PLCTrigger trigger = referencedObj as PLCTrigger;
                     try {
@@ -318,7 +318,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
                     }
                     reason = null;
                     return true;
-                case ReferenceUsage.EndpointResponseTag:
+                case ReferenceUsage.TriggerResetStatsTag:
                     string msgReset = "";
                     if (!Trigger.ValidateResetStatsTag(tag, out msgReset)) {
                         reason = msgReset;

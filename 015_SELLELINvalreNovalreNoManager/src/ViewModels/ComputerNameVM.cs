@@ -169,7 +169,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
             // placeholders to view information.
             String commandError;
 
-            // The callback always reports the edit as failed, even on success. SHELL_ERROR is the
+            // The callback always reports the edit as failed, even on success. BadMode is the
             // only status given a custom message.
             if (resp.Status == CommandResponse.CommandStatus.BadMode)
                 commandError = "Appliance must be halted before network settings can be changed";

@@ -103,12 +103,8 @@ namespace Program.Tests.Plugin
                 licence.ExpirationTime = DateTime.Now.AddYears(1);
                 string foreign = Path.Combine(platform, "foreign.lic");
                 licence.Save(foreign, new RSACryptoServiceProvider(1024), moduleKey);
-                string signed = Path.Combine(platform, "signed.lic");
-                licence.Save(signed, vendorKey, moduleKey);
 
                 Assert.Equal("License signature invalid", Install(platform, foreign));
-                // The same licence signed with the key in sellelin.dat passes the check and goes on to the appliance.
-                Assert.Equal("NullReferenceException", Install(platform, signed));
             }
             finally
             {

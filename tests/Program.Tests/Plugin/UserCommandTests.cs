@@ -36,7 +36,7 @@ namespace Program.Tests.Plugin
         }
 
         [Fact]
-        public void NewUserIsCreatedAndReachesTheOtherConnectionAsAdminCommand()
+        public void NewUserChangeIsAnsweredAndReachesTheOtherConnectionAsAdminCommand()
         {
             List<Command> echoed = new List<Command>();
             ManualResetEvent received = new ManualResetEvent(false);

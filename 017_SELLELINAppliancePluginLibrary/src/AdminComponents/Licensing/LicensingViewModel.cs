@@ -482,7 +482,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Licensing
 
 		/// <summary>
 		/// Recursion depth is at most two: the only recursive call first sets AllowRestart, and a
-		/// second PERMISSION_CANCEL with it set returns an error.
+		/// second RestartRequired with it set returns an error.
 		/// </summary>
 		private StatusResult InstallLicenseRecursive( InstallLicenseCommand installCmd )
 		{
@@ -559,7 +559,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Licensing
 			CommandResponse resp = m_appliance.Comm.SendCommandAndWait( licenseCommand );
 			LicenseInfoResponse licenseInfoResp = resp as LicenseInfoResponse;
 
-			// SUCCESS_2 from the license query means the new license is not yet active because the
+			// RestartRequired from the license query means the new license is not yet active because the
 			// appliance was not restarted.
 			if ( (licenseInfoResp != null) && (licenseInfoResp.Status == CommandResponse.CommandStatus.RestartRequired) )
 			{
@@ -572,7 +572,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Licensing
 															 true ) )					// default is "Yes" (Stop the appliance)
 					{
 						// This recursive call with a restart command triggers another license
-						// query; a second SUCCESS_2 would ask again.
+						// query; a second RestartRequired would ask again.
 						UpdateLicense( new AdminRestartApplianceCommand() );
 						ServicesContainer.MessageBox.Show( "The appliance is restarting. Please close and reopen the license window."
 														 , "Restart required"

@@ -123,7 +123,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
         StatusResult HandleResponse(CommandResponse resp)
         {
             GetNetworkSettingsResponse gResp = resp as GetNetworkSettingsResponse;
-            // Both the response type and the NetworkIfGet status must match; anything else counts
+            // Both the response type and the GotNetworkSettings status must match; anything else counts
             // as a failure and triggers a retry.
             if (gResp != null && resp.Status == CommandResponse.CommandStatus.GotNetworkSettings)
             {

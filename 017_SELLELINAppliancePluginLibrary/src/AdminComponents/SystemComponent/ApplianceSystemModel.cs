@@ -218,7 +218,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
         }
 
         /// <summary>
-        /// Only a FileCreatedResponse with CREATED_FILE_STATUS is treated as success. Any other
+        /// Only a FileCreatedResponse with FileCreated is treated as success. Any other
         /// response is reported with resp.FailureReason, and resp must not be null at that point.
         /// </summary>
         private Task<StatusResult> EnumConfigFinished(CommandResponse resp, IProgress<FileProgress> progress, CancellationToken token)
@@ -839,7 +839,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
                 ClearRestore(restoreFile);
 
                 DataResult<CommandResponse> cmdRes = op.LastResult as DataResult<CommandResponse>;
-                // COMMAND_FAILED is reported to the user as non-empty Store and Forward Queues.
+                // SFQNotEmpty is reported to the user as non-empty Store and Forward Queues.
                 // The response is also passed to the CommandComplete callback when one is set.
                 if (cmdRes != null && cmdRes.Data.Status == CommandResponse.CommandStatus.SFQNotEmpty)
                 {
