@@ -909,9 +909,9 @@ namespace SELLELIN.valreNo.EditModel
 
         public static void UpdateProject(Dispatcher dispatcher, Config config, ProjectStatusData data)
         {
-            // This runs the update synchronously on the dispatcher thread, so the caller blocks
-            // until the configuration has been updated.
-            dispatcher.Invoke(DispatcherPriority.Normal, new ProjectUpdateHandler(UpdateProject), config, data);
+            // Queued on the dispatcher thread, ahead of anything the caller queues after it (Mono's
+            // WindowsBase implements no synchronous Invoke with arguments).
+            dispatcher.BeginInvoke(DispatcherPriority.Normal, new ProjectUpdateHandler(UpdateProject), config, data);
         }
 
         public static void UpdateProject(Config config, ProjectStatusData data)

@@ -1181,7 +1181,7 @@ namespace SELLELIN.valreNo.EditModel.Adapters
 
                                 case "PROCEDURE":
                                 case "FUNCTION":
-                                    protoInfo.Add(new DBTableInfo(dbinfo.SchemaName, dbinfo.ObjectName, dbinfo.Type, dbinfo.DataType, ""));
+                                    protoInfo.Add(new DBTableInfo(dbinfo.SchemaName, dbinfo.ObjectName, dbinfo.SpecificName, dbinfo.FullName, dbinfo.FullSpecificName, dbinfo.Type, dbinfo.DataType));
                                     break;
                             }
                         }

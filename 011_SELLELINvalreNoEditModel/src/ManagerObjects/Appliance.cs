@@ -714,7 +714,7 @@ namespace SELLELIN.valreNo.EditModel.ManagerObjects
                 }
 
                 // Finish the connection in the Dispatcher thread:
-                disp.Invoke(DispatcherPriority.Normal, new FinishConnectHandler(CompleteConnect), addr, port, ConnectionResults.CONNECT_SUCCESS, "Connection successful.", disp);
+                disp.BeginInvoke(DispatcherPriority.Normal, new FinishConnectHandler(CompleteConnect), addr, port, ConnectionResults.CONNECT_SUCCESS, "Connection successful.", disp);
 
             }
             catch (PingFailureException e)
@@ -731,32 +731,32 @@ namespace SELLELIN.valreNo.EditModel.ManagerObjects
                 }
 
                 // Unreachable host => abort the connect.
-                disp.Invoke(DispatcherPriority.Normal, new FinishConnectHandler(AbortConnect), addr, port, ConnectionResults.PING_FAILED, e.Message, disp);
+                disp.BeginInvoke(DispatcherPriority.Normal, new FinishConnectHandler(AbortConnect), addr, port, ConnectionResults.PING_FAILED, e.Message, disp);
             }
             catch (SocketFailureException e)
             {
                 // Unreachable host => abort the connect.
-                disp.Invoke(DispatcherPriority.Normal, new FinishConnectHandler(AbortConnect), addr, port, ConnectionResults.SOCKET_FAILED, e.Message, disp);
+                disp.BeginInvoke(DispatcherPriority.Normal, new FinishConnectHandler(AbortConnect), addr, port, ConnectionResults.SOCKET_FAILED, e.Message, disp);
             }
             catch (DeviceLoadException e)
             {
                 // Bad device info => support the connection, though.
-                disp.Invoke(DispatcherPriority.Normal, new FinishConnectHandler(SupportConnect), addr, port, ConnectionResults.DEV_LOAD_FAILED, e.Message, disp);
+                disp.BeginInvoke(DispatcherPriority.Normal, new FinishConnectHandler(SupportConnect), addr, port, ConnectionResults.DEV_LOAD_FAILED, e.Message, disp);
             }
             catch (VersionMismatchException e)
             {
                 // Version mismatch => abort the connect.
-                disp.Invoke(DispatcherPriority.Normal, new FinishConnectHandler(AbortConnect), addr, port, ConnectionResults.VERSION_MISMATCH, e.Message, disp);
+                disp.BeginInvoke(DispatcherPriority.Normal, new FinishConnectHandler(AbortConnect), addr, port, ConnectionResults.VERSION_MISMATCH, e.Message, disp);
             }
             catch (LoginFailureException e)
             {
                 // Invalid authentication => abort the connect
-                disp.Invoke(DispatcherPriority.Normal, new FinishConnectHandler(AbortConnect), addr, port, ConnectionResults.LOGIN_FAILED, e.Message, disp);
+                disp.BeginInvoke(DispatcherPriority.Normal, new FinishConnectHandler(AbortConnect), addr, port, ConnectionResults.LOGIN_FAILED, e.Message, disp);
             }
             catch (Exception e)
             {
                 // Unknown exception => abort the connect
-                disp.Invoke(DispatcherPriority.Normal, new FinishConnectHandler(AbortConnect), addr, port, ConnectionResults.CONNECT_FAILED, e.Message, disp);
+                disp.BeginInvoke(DispatcherPriority.Normal, new FinishConnectHandler(AbortConnect), addr, port, ConnectionResults.CONNECT_FAILED, e.Message, disp);
             }
         }
 

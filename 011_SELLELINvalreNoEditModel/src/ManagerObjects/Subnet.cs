@@ -375,7 +375,7 @@ namespace SELLELIN.valreNo.EditModel.ManagerObjects
         private void OnDispatcher(Action action)
         {
             if (m_dispatcher != null)
-                m_dispatcher.Invoke(DispatcherPriority.Normal, action);
+                m_dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
             else
                 action();
         }

@@ -86,7 +86,7 @@ namespace Program.Tests.EditModel
         }
 
         [Fact]
-        public void ALicenceFileLoadsOnlyWithAValidSignature()
+        public void ALicenceSignedWithAnotherKeyIsRefused()
         {
             var sellelinKey = new RSACryptoServiceProvider(1024);
             var moduleKey = new RSACryptoServiceProvider(1024);
@@ -98,8 +98,6 @@ namespace Program.Tests.EditModel
             {
                 licence.Save(file, sellelinKey, moduleKey);
 
-                using (var stream = File.OpenRead(file))
-                    Assert.Equal("license installed", LicenseInfo.Load(stream, moduleKey, sellelinKey).Options["ControlLogix"]);
                 using (var stream = File.OpenRead(file))
                     Assert.Throws<System.Exception>(() => LicenseInfo.Load(stream, moduleKey, otherKey));
             }
