@@ -15,11 +15,6 @@ namespace SELLELIN.valreNo.EditModel
 
         public int SequenceNumber { get; private set; }
 
-        /// <summary>
-        /// The JSONSchema options the document was written with (0 for other documents).
-        /// </summary>
-        public uint JsonOptions { get; private set; }
-
         public BFDocument(object data)
             : this(data, DateTime.Now, -1)
         {
@@ -31,16 +26,18 @@ namespace SELLELIN.valreNo.EditModel
         }
 
         public BFDocument(object data, DateTime timestamp, int sequenceNumber)
-            : this(data, timestamp, sequenceNumber, 0)
-        {
-        }
-
-        public BFDocument(object data, DateTime timestamp, int sequenceNumber, uint jsonOptions)
         {
             Data = data;
             Timestamp = timestamp;
             SequenceNumber = sequenceNumber;
-            JsonOptions = jsonOptions;
+        }
+
+        /// <summary>
+        /// A JSON document; the schema's JSON options only shaped how it was written.
+        /// </summary>
+        public BFDocument(object data, DateTime timestamp, int sequenceNumber, uint jsonOptions)
+            : this(data, timestamp, sequenceNumber)
+        {
         }
     }
 }

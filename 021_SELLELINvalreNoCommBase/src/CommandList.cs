@@ -57,9 +57,9 @@ namespace SELLELIN.valreNo.CommBase
         {
             IXmlElement node = doc.CreateElement("File");
             node.SetAttribute("Name", FileName);
-            // Ticks are written here, but the constructor reads the value as epoch milliseconds,
-            // so a value exported and re-read by this class does not round-trip to the same time.
-            node.SetAttribute("LastModified", LastModified.Ticks.ToString(CultureInfo.InvariantCulture.NumberFormat));
+            // Epoch milliseconds in UTC, as the constructor reads them.
+            long javaMS = (long)(LastModified.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+            node.SetAttribute("LastModified", javaMS.ToString(CultureInfo.InvariantCulture.NumberFormat));
             node.SetAttribute("Size", FileSize.ToString(CultureInfo.InvariantCulture.NumberFormat));
 
             return node;

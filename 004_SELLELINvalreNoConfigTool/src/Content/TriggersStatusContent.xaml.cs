@@ -177,8 +177,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			CompositeCommand cmd = new CompositeCommand();
 			foreach (Trigger t in triggerStatusGrid.SelectedItems)
 			{
-				// Stopping a trigger means putting it in MANUAL mode.
-				SetTriggerModeCommand modeCmd = new SetTriggerModeCommand(TriggerState.Running, t.Path);
+				// Stopping a trigger means putting it in the Stopped state.
+				SetTriggerModeCommand modeCmd = new SetTriggerModeCommand(TriggerState.Stopped, t.Path);
 				cmd.AddCommand(modeCmd);
 			}
 			AppContainer.configWindow.StartBlocking("Stopping triggers...");

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using SELLELIN.valreNo.EditModel.UISchemas;
 
@@ -97,14 +98,19 @@ namespace SELLELIN.valreNo.EditModel.Adapters
     }
 
     /// <summary>
-    /// An endpoint that sends its document to a SOAP web service (URL in "Url").
+    /// An endpoint that sends its document to a SOAP web service at Host:Port (the SOAP twin of
+    /// RESTWSClientEndpoint), optionally with a user name and password.
     /// </summary>
     public class WSClientEndpoint : Endpoint
     {
-        public string Url { get; set; }
+        public string Host { get; set; }
+        public int Port { get; set; }
+        public string Namespace { get; set; }
+        public bool Authenticated { get; set; }
+        public string Username { get; set; }
 
         /// <summary>
-        /// Password for the web service, kept Base64-encoded in the XML like the other passwords.
+        /// Kept Base64-encoded in the XML like the other passwords.
         /// </summary>
         public string Password { get; set; }
 
@@ -113,12 +119,17 @@ namespace SELLELIN.valreNo.EditModel.Adapters
         public WSClientEndpoint(Adapter adapter)
             : base(adapter)
         {
+            Port = 9500;
         }
 
         public WSClientEndpoint(Adapter adapter, XmlElement elem)
             : base(adapter, elem)
         {
-            Url = elem.GetAttribute("Url");
+            Host = elem.GetAttribute("Host");
+            Port = int.Parse(elem.GetAttribute("Port"), CultureInfo.InvariantCulture);
+            Namespace = elem.GetAttribute("Namespace");
+            Authenticated = elem.GetAttribute("Authenticated") == "True";
+            Username = elem.GetAttribute("Username");
             Password = Util.PasswordFromBase64(elem.GetAttribute("Password"));
         }
 
@@ -126,9 +137,25 @@ namespace SELLELIN.valreNo.EditModel.Adapters
         {
             XmlElement n = base.Export(doc);
             n.SetAttribute("Type", "WSClientEndpoint");
-            n.SetAttribute("Url", Url ?? "");
+            n.SetAttribute("Host", Host ?? "");
+            n.SetAttribute("Port", Port.ToString(CultureInfo.InvariantCulture));
+            n.SetAttribute("Namespace", Namespace ?? "");
+            n.SetAttribute("Authenticated", Authenticated.ToString());
+            n.SetAttribute("Username", Username ?? "");
             n.SetAttribute("Password", Util.PasswordToBase64(Password));
             return n;
+        }
+
+        public override void CopySettings(Endpoint endpoint)
+        {
+            base.CopySettings(endpoint);
+            WSClientEndpoint other = (WSClientEndpoint)endpoint;
+            Host = other.Host;
+            Port = other.Port;
+            Namespace = other.Namespace;
+            Authenticated = other.Authenticated;
+            Username = other.Username;
+            Password = other.Password;
         }
 
         public override bool IsSchemaTypeCompatible(SchemaType schemaType)

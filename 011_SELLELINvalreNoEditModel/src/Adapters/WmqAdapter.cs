@@ -124,6 +124,20 @@ namespace SELLELIN.valreNo.EditModel.Adapters
             return n;
         }
 
+        public override void CopySettings(Endpoint endpoint)
+        {
+            base.CopySettings(endpoint);
+            WmqEndpoint other = (WmqEndpoint)endpoint;
+            QueueName = other.QueueName;
+            ChannelName = other.ChannelName;
+            WMQPersistence = other.WMQPersistence;
+            WMQExpiry = other.WMQExpiry;
+            WMQPriority = other.WMQPriority;
+            WMQCorrelationId = other.WMQCorrelationId;
+            WMQReplyToQueueMgr = other.WMQReplyToQueueMgr;
+            WMQReplyToQueue = other.WMQReplyToQueue;
+        }
+
         public override bool IsSchemaTypeCompatible(SchemaType schemaType)
         {
             return schemaType == SchemaType.ASCII || schemaType == SchemaType.Binary

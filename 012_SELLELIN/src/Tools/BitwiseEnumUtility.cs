@@ -20,13 +20,5 @@ namespace SELLELIN.Tools
         {
             return (subset & set) == subset;
         }
-
-        /// <summary>
-        /// True when all of flag's bits are set in value.
-        /// </summary>
-        public static bool IsFlagSet(int flag, int value)
-        {
-            return (value & flag) == flag;
-        }
     }
 }

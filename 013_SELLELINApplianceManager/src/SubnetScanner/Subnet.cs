@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Numerics;
 
-using MvvmPearls.Testability;
 using MvvmPearls.ViewModels;
 using MvvmPearls.ViewModels.Behaviors;
 

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Net;
 
-using MvvmPearls.Testability;
 using MvvmPearls.ViewModels.Behaviors;
 
 using SELLELIN.Tools;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using MvvmPearls.Metadata;
-using MvvmPearls.Threading;
 using MvvmPearls.ViewModels;
 using Xunit;
 
@@ -85,13 +84,17 @@ namespace Program.Tests.Mvvm
         }
 
         [Fact]
-        public void ExecuteRunsOnTheCallingThreadWithoutWpfApplication()
+        public void PropertyChangeGoesThroughExecuteAndArrivesBeforeReturn()
         {
-            // No WPF application under Mono: both forms run the action before returning.
-            int ran = 0;
-            Execute.OnUIThread(() => ran++);
-            Execute.OnUIThreadAsync(() => ran++);
-            Assert.Equal(2, ran);
+            // DynamicObservable raises through Execute.OnUIThread, which waits for the raise; with no WPF
+            // application (Mono) it raises on the calling thread.
+            var vm = new EditorViewModel();
+            string raised = null;
+            vm.PropertyChanged += (s, e) => raised = e.PropertyName;
+
+            vm.DisplayName = "x";
+
+            Assert.Equal("DisplayName", raised);
         }
     }
 }

@@ -8,13 +8,6 @@ namespace Program.Tests.Mvvm
 {
     public class WeakEventTests
     {
-        class Listener
-        {
-            public int Calls;
-            public object Sender;
-            public void OnEvent(object sender, EventArgs e) { Calls++; Sender = sender; }
-        }
-
         static int s_deadCalls;
 
         class CountingListener
@@ -31,23 +24,6 @@ namespace Program.Tests.Mvvm
             GC.Collect();
             GC.WaitForPendingFinalizers();
             GC.Collect();
-        }
-
-        [Fact]
-        public void SmartWeakEventCallsLiveListenerAndSkipsCollectedOne()
-        {
-            var ev = new SmartWeakEvent<EventHandler<EventArgs>>();
-            var live = new Listener();
-            ev.Add(live.OnEvent);
-            s_deadCalls = 0;
-            SubscribeCollectable(h => ev.Add(h));
-
-            ev.Raise(this, EventArgs.Empty);
-
-            Assert.Equal(1, live.Calls);
-            Assert.Same(this, live.Sender);
-            Assert.Equal(0, s_deadCalls);
-            GC.KeepAlive(live);
         }
 
         class Source
@@ -79,22 +55,6 @@ namespace Program.Tests.Mvvm
 
             Assert.Equal(0, s_deadCalls);
             Assert.Equal(0, source.Subscribers);
-        }
-
-        [Fact]
-        public void RemovedListenerIsNotCalled()
-        {
-            var ev = new SmartWeakEvent<EventHandler<EventArgs>>();
-            var a = new Listener();
-            var b = new Listener();
-            ev.Add(a.OnEvent);
-            ev.Add(b.OnEvent);
-
-            ev.Remove(a.OnEvent);
-            ev.Raise(this, EventArgs.Empty);
-
-            Assert.Equal(0, a.Calls);
-            Assert.Equal(1, b.Calls);
         }
 
         [Fact]

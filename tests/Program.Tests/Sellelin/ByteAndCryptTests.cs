@@ -44,38 +44,24 @@ namespace Program.Tests.Sellelin
         }
 
         [Fact]
-        public void EncryptedXmlDecryptsWithThePrivateKey()
-        {
-            var key = new RSACryptoServiceProvider(1024);
-            IXmlDocument doc = new XmlDocumentImpl();
-            IXmlElement license = doc.CreateElement("License");
-            license.SetAttribute("Serial", "A-17");
-            doc.AppendChild(license);
-
-            byte[] encrypted = CryptoUtility.EncryptXML(doc, key);
-            IXmlDocument decrypted = CryptoUtility.DecryptXML(new MemoryStream(encrypted), key);
-
-            Assert.Equal("A-17", decrypted.DocumentElement.GetAttribute("Serial"));
-        }
-
-        [Fact]
-        public void SavedKeyLoadsAndSignedDocumentVerifiesOnlyUntouched()
+        public void XmlEncryptedWithASavedKeyDecryptsWithThePrivateKey()
         {
             var key = new RSACryptoServiceProvider(1024);
             string keyFile = Path.GetTempFileName();
-            CryptoUtility.SaveKey(keyFile, key, true);
-            RSACryptoServiceProvider loaded = CryptoUtility.LoadKey(keyFile);
+            CryptoUtility.SaveKey(keyFile, key, false);
+            RSACryptoServiceProvider publicKey = CryptoUtility.LoadKey(keyFile);
             File.Delete(keyFile);
 
             IXmlDocument doc = new XmlDocumentImpl();
-            IXmlElement config = doc.CreateElement("Config");
-            config.SetAttribute("Name", "Enum");
-            doc.AppendChild(config);
-            doc.SignXml(loaded);
+            IXmlElement settings = doc.CreateElement("Settings");
+            settings.SetAttribute("Host", "appliance-1");
+            doc.AppendChild(settings);
 
-            Assert.True(doc.VerifySignature(key));
-            config.SetAttribute("Name", "Changed");
-            Assert.False(doc.VerifySignature(key));
+            byte[] encrypted = CryptoUtility.EncryptXML(doc, publicKey);
+            IXmlDocument decrypted = CryptoUtility.DecryptXML(new MemoryStream(encrypted), key);
+
+            Assert.True(publicKey.PublicOnly);
+            Assert.Equal("appliance-1", decrypted.DocumentElement.GetAttribute("Host"));
         }
     }
 

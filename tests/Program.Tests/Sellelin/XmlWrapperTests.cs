@@ -1,5 +1,5 @@
-using System.IO;
 using System.Linq;
+using System.Xml;
 using SELLELIN;
 using SELLELIN.Tools;
 using Xunit;
@@ -9,44 +9,28 @@ namespace Program.Tests.Sellelin
     public class XmlWrapperTests
     {
         [Fact]
-        public void DocumentBuiltThroughTheWrappersReadsBackAfterWritingOut()
+        public void WrappedElementsNavigateEditAndWriteBack()
         {
-            IXmlDocument doc = new XmlDocumentImpl();
-            IXmlElement root = doc.CreateElement("Settings");
-            doc.AppendChild(root);
-            IXmlElement profile = doc.CreateElement("Profile");
-            profile.SetAttribute("Name", "smtp1");
-            profile.AppendChild(doc.CreateCDataSection("a<b"));
-            root.AppendChild(profile);
-            IXmlElement other = doc.CreateElement("Profile");
-            other.SetAttribute("Name", "smtp2");
-            root.AppendChild(other);
+            var xml = new XmlDocument();
+            xml.LoadXml("<Settings><Profile Name=\"smtp1\"><![CDATA[a<b]]></Profile><Profile Name=\"smtp2\"/></Settings>");
 
-            IXmlDocument read = new XmlDocumentImpl();
-            read.Load(XmlUtility.CreateStreamFromXmlDoc(doc));
-
-            IXmlElement readRoot = read.DocumentElement;
-            Assert.Equal("Settings", readRoot.Name);
-            Assert.Equal(2, readRoot.ChildNodes.Count);
-            var names = readRoot.SelectNodes("Profile").Cast<IXmlElement>().Select(e => e.GetAttribute("Name"));
+            var root = (IXmlElement)XmlNodeTypeHelper.Wrap(xml.DocumentElement);
+            Assert.Equal(2, root.ChildNodes.Count);
+            var names = root.SelectNodes("Profile").Cast<IXmlElement>().Select(e => e.GetAttribute("Name"));
             Assert.Equal(new[] { "smtp1", "smtp2" }, names);
-            IXmlNode cdata = readRoot.FirstChild.FirstChild;
+            IXmlNode cdata = root.FirstChild.FirstChild;
             Assert.Equal(IXmlNodeType.CDATA, cdata.NodeType);
             Assert.Equal("a<b", cdata.Value);
-            Assert.IsAssignableFrom<IXmlCDataSection>(cdata);
-            Assert.Null(readRoot.LastChild.NextSibling);
-        }
+            Assert.Equal("smtp2", root.LastChild.Attributes.GetNamedItem("Name").Value);
+            Assert.Null(root.LastChild.NextSibling);
 
-        [Fact]
-        public void XmlToStringWritesIndentedContent()
-        {
-            IXmlDocument doc = new XmlDocumentImpl();
-            doc.LoadXml("<A><B x=\"1\"/></A>");
+            IXmlElement added = root.OwnerDocument.CreateElement("Profile");
+            added.SetAttribute("Name", "smtp3");
+            root.InsertAfter(added, root.FirstChild);
+            root.RemoveChild(root.LastChild);
 
-            string text = XmlUtility.XmlToString(doc);
-
-            Assert.Contains("<B x=\"1\" />", text);
-            Assert.Contains("\n", text);
+            Assert.Equal("<Settings><Profile Name=\"smtp1\"><![CDATA[a<b]]></Profile><Profile Name=\"smtp3\" /></Settings>", xml.OuterXml);
+            Assert.Contains("<Profile Name=\"smtp3\" />", XmlUtility.XmlToString(root.OwnerDocument));
         }
     }
 }

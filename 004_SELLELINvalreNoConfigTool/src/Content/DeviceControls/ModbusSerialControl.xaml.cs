@@ -49,8 +49,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.DeviceControls
         }
 
         /// <summary>
-        /// Nothing to apply because the mode combo carries no binding in its own code, so changes
-        /// go nowhere from here.
+        /// Nothing to apply: the mode combo writes Mode to the loaded port through its binding.
         /// </summary>
         public void ApplyChanges()
         {

@@ -121,14 +121,14 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
 					}
 
 					MapElement item;
-					// Automatic entries become TARGET elements and all others STRING elements.
+					// Automatic entries become Item elements and all others SchemaEntry elements.
 					if (entry.AutomaticEntry)
 					{
 						item = Map.CreateElement(column, entry, ItemValueType.Item);
 					}
 					else
 					{
-						item = Map.CreateElement(column, entry, ItemValueType.Constant);
+						item = Map.CreateElement(column, entry, ItemValueType.SchemaEntry);
 					}
 
 					//check uniqueness!

@@ -295,11 +295,11 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 					case BaseType.HEX:
 					case BaseType.BLOB:
 						return "abc";
-						return "0:0";
 					case BaseType.FLOAT64:
 						return "0.12";
 					case BaseType.STRUCT:
 						return "</>";
+					case BaseType.BIT:
 						return "0/1";
 					default:
 						return "";

@@ -130,8 +130,8 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
          get
          {
             var binary = Type as BinaryDataType;
-            // Only ID2 binary types show their element size, e.g. a type printing as "X" with
-            // ElementSize 4 gives "X[4]".
+            // Only binary string types show their element size (their length), e.g. a type
+            // printing as "X" with ElementSize 4 gives "X[4]".
             if (binary != null && Type.BaseType == BaseType.STRING)
             {
                return $"{Type}[{binary.ElementSize}]";
@@ -172,7 +172,6 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                   return "T/F";
                case BaseType.STRING:
                   return "abc";
-                  return "0:0";
                case BaseType.FLOAT32:
                   return "0.12";
                case BaseType.BLOB:
@@ -225,7 +224,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       }
       public ItemValueType ValueType
       {
-         get { return ItemValueType.Constant; }
+         get { return ItemValueType.Parameter; }
       }
 
       private int m_paramIndex;

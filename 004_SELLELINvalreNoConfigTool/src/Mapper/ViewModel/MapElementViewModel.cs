@@ -466,7 +466,6 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                         return "0:0";
                     case Config.BaseType.STRUCT:
                         return "</>";
-                        return "0..1";
                     default:
                         return "";
                 }

@@ -80,12 +80,6 @@ namespace SELLELIN.Tools.Commanding
             }
         }
 
-        public void UnregisterCommand(ICommand command)
-        {
-            m_execute.Remove(command);
-            m_canExecute.Remove(command);
-        }
-
         public virtual bool CanExecuteCommand(ICommand command, object parameter, out bool handled)
         {
             Func<object, bool> canExecute;
