@@ -909,9 +909,27 @@ namespace SELLELIN.valreNo.EditModel
 
         public static void UpdateProject(Dispatcher dispatcher, Config config, ProjectStatusData data)
         {
-            // Queued on the dispatcher thread, ahead of anything the caller queues after it (Mono's
-            // WindowsBase implements no synchronous Invoke with arguments).
-            dispatcher.BeginInvoke(DispatcherPriority.Normal, new ProjectUpdateHandler(UpdateProject), config, data);
+            // This runs the update synchronously on the dispatcher thread, so the caller blocks
+            // until the configuration has been updated. The wait is made here: Mono's WindowsBase
+            // has no synchronous Invoke that returns to a caller on another thread.
+            if (dispatcher.CheckAccess())
+            {
+                UpdateProject(config, data);
+                return;
+            }
+            Exception failure = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, new ProjectUpdateHandler((c, d) =>
+                {
+                    try { UpdateProject(c, d); }
+                    catch (Exception ex) { failure = ex; }
+                    finally { done.Set(); }
+                }), config, data);
+                done.WaitOne();
+            }
+            if (failure != null)
+                throw failure;
         }
 
         public static void UpdateProject(Config config, ProjectStatusData data)

@@ -1,8 +1,8 @@
 // Stand-in for the appliance's TLS certificate (not in the code; the appliance loads it from a file): made on the
-// first start with the openssl command line into the stand-in's data folder. ca.pem is a CA that a client may trust (its subject unique per data folder, as
-// Mono's trust store files roots by subject hash);
-// command.pfx holds the server certificate (CN and DNS name SSLCommandServer) and its key, in the PKCS#12 form that
-// Mono reads (3DES), for AbstractSSLServer's X509Certificate.CreateFromCertFile.
+// first start with the openssl command line into the stand-in's data folder. ca.pem is a CA that a client may trust
+// (its subject unique per data folder, as Mono's trust store files roots by subject hash); command.pfx holds the
+// server certificate (CN and DNS name SSLCommandServer) and its key, in the PKCS#12 form that Mono reads (3DES), for
+// AbstractSSLServer's X509Certificate.CreateFromCertFile.
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -26,7 +26,7 @@ namespace SELLELIN.Controls
 			get { return m_fe != null || m_fce != null; }
 		}
 
-		public bool IsLoaded
+		private bool IsLoaded
 		{
 			get { return m_fe != null ? m_fe.IsLoaded : m_fce != null && m_fce.IsLoaded; }
 		}

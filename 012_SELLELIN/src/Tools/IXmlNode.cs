@@ -70,7 +70,6 @@ namespace SELLELIN.Tools
         IXmlElement CreateElement(string name);
         IXmlElement CreateElement(string prefix, string localName, string namespaceURI);
         IXmlCDataSection CreateCDataSection(string data);
-        IXmlText CreateTextNode(string text);
         void Load(string filename);
         void Load(System.IO.Stream inStream);
         void Load(System.IO.TextReader reader);

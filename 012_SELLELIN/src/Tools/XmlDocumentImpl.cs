@@ -47,11 +47,6 @@ namespace SELLELIN.Tools
             return new XmlCDataSectionImpl(m_doc.CreateCDataSection(data));
         }
 
-        public IXmlText CreateTextNode(string text)
-        {
-            return new XmlTextImpl(m_doc.CreateTextNode(text));
-        }
-
         public void Load(string filename)
         {
             m_doc.Load(filename);

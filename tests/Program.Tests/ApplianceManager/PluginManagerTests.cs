@@ -23,7 +23,8 @@ using Xunit;
 namespace Program.Tests.ApplianceManager
 {
     /// <summary>
-    /// 013's PluginManager and its plug-in folder.
+    /// 013's PluginManager downloads the plug-in the appliance stand-in offers (stubs/AppliancePlugin, plugin.dll) over
+    /// 013's own ClientConnection and loads it from its plug-in folder.
     /// </summary>
     public class PluginManagerTests : IDisposable
     {
@@ -42,6 +43,109 @@ namespace Program.Tests.ApplianceManager
         {
             var type = typeof(Serializer).Assembly.GetType("SELLELIN.ApplianceManager.ServiceImplementations.PluginManager");
             return (IPluginManager)Activator.CreateInstance(type, path);
+        }
+
+        /// <summary>The appliance as PluginManager asks it: its type and its command connection.</summary>
+        class ApplianceStandIn : RealProxy
+        {
+            public IComm Comm;
+
+            public ApplianceStandIn() : base(typeof(IAppliance))
+            {
+            }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                object result;
+                if (call.MethodName == "get_ApplianceType")
+                    result = "eATM";
+                else if (call.MethodName == "get_Comm")
+                    result = Comm;
+                else
+                    throw new NotSupportedException(call.MethodName);
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        /// <summary>
+        /// Runs in an AppDomain of its own, where PresentationFramework (WPF, absent under Mono; every plug-in's base
+        /// class has a field of its Control type) resolves to the stand-in in stubs/PresentationFramework.
+        /// </summary>
+        public class Runner : MarshalByRefObject
+        {
+            public Runner(string presentationFramework)
+            {
+                AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+                    args.Name.StartsWith("PresentationFramework,") ? Assembly.LoadFrom(presentationFramework) : null;
+            }
+
+            static int FreePort()
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                return port;
+            }
+
+            /// <summary>Returns the found plug-in's type and version, and the file it was loaded from.</summary>
+            public string[] DownloadAndLoad(string dataDir, string pluginDir)
+            {
+                int port = FreePort();
+                using (var appliance = new ConsoleProgram("Appliance.exe", "command 127.0.0.1 " + port + " " + FreePort() + " \"" + dataDir + "\" admin:secret"))
+                {
+                    if (!appliance.WaitFor("listening"))
+                        throw new InvalidOperationException(appliance.Output);
+
+                    var standIn = new ApplianceStandIn();
+                    var app = (IAppliance)standIn.GetTransparentProxy();
+                    var factories = new CommandFactorySet(new List<ICommandFactory> { new CommBaseCommandFactory(new DeviceConfigObjectFactory()) });
+                    // Built through reflection: the constructor's WPF Dispatcher parameter (null here) is in WindowsBase.
+                    var comm = (ClientConnection)Activator.CreateInstance(typeof(ClientConnection), app, "127.0.0.1", factories, port, null);
+                    standIn.Comm = comm;
+                    if (!comm.Connect() || comm.SendCommandAndWait(new LoginCommand("admin", "secret")).Status != CommandResponse.CommandStatus.LoginSuccessful)
+                        throw new InvalidOperationException("no connection to the appliance stand-in");
+                    var info = (GetPluginInfoResponse)comm.SendCommandAndWait(new GetPluginInfoCommand());
+
+                    IPluginManager plugins = NewPluginManager(pluginDir);
+                    if (plugins.LocatePlugin("eATM", info.PluginVersion) != null)
+                        throw new InvalidOperationException("a plug-in before the download");
+                    if (!plugins.UpdatePlugin(app, info, CancellationToken.None, new Progress<SequentialFileProgress>()))
+                        throw new InvalidOperationException("no download");
+                    IPlugin1 plugin = plugins.LocatePlugin("eATM", info.PluginVersion);
+                    if (plugins.LocatePlugin("cATM", info.PluginVersion) != null)
+                        throw new InvalidOperationException("a plug-in for another appliance type");
+                    return new[] { plugin.GetType().FullName, plugin.Version.ToString(), info.PluginVersion.ToString(),
+                        Path.Combine(plugins.GetPluginFolder(plugin), "plugin.dll") };
+                }
+            }
+        }
+
+        [Fact]
+        public void PluginDownloadedFromTheApplianceIsFoundAndLoaded()
+        {
+            // The stand-in offers the plug-in it finds in its data folder.
+            string standInPlugin = Repo("stubs", "AppliancePlugin", "bin", "Debug", "plugin.dll");
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            Directory.CreateDirectory(dataDir);
+            File.Copy(standInPlugin, Path.Combine(dataDir, "plugin.dll"));
+
+            AppDomain domain = AppDomain.CreateDomain("plugin", null, new AppDomainSetup { ApplicationBase = bin });
+            try
+            {
+                var runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName, false,
+                    BindingFlags.Default, null, new object[] { Repo("stubs", "PresentationFramework", "bin", "Debug", "PresentationFramework.dll") }, null, null);
+                string[] found = runner.DownloadAndLoad(dataDir, pluginDir);
+
+                Assert.Equal("AppliancePlugin.StandInPlugin", found[0]);
+                Assert.Equal(found[2], found[1]);
+                Assert.Equal(File.ReadAllBytes(standInPlugin), File.ReadAllBytes(found[3]));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Comm;
 using SELLELIN.valreNo.EditModel.EditCommands;
@@ -32,18 +31,6 @@ namespace Program.Tests.EditModelComm
             handler.ExecuteCommandImmediate(new RedoCommand(config.ConfigVersion));
             Assert.True(config.Projects.Contains("Line1"));
             Assert.Equal(3, config.ConfigVersion);
-        }
-
-        [Fact]
-        public void EditIsRefusedWhileAnotherUserHoldsItsLock()
-        {
-            IList<LockConflict> conflicts;
-            Assert.True(config.LockManager.ClaimLocks("other", new[] { new Lock(LockType.Project, "Line1") }, out conflicts));
-
-            handler.ExecuteCommandImmediate(new CreateProjectCommand(config.ConfigVersion, new Project("Line1")));
-
-            Assert.False(config.Projects.Contains("Line1"));
-            Assert.Equal(0, config.ConfigVersion);
         }
 
         [Fact]

@@ -61,12 +61,6 @@ namespace SELLELIN.Controls.DateControls
 		public static readonly RoutedEvent DateSelectionChangedEvent = EventManager.RegisterRoutedEvent(
 			"DateSelectionChanged", RoutingStrategy.Bubble, typeof(DateSelectionChangedEventHandler), typeof(MonthCalendar));
 
-		public event DateSelectionChangedEventHandler DateSelectionChanged
-		{
-			add { AddHandler(DateSelectionChangedEvent, value); }
-			remove { RemoveHandler(DateSelectionChangedEvent, value); }
-		}
-
 		protected override void OnSelectedDatesChanged(SelectionChangedEventArgs e)
 		{
 			base.OnSelectedDatesChanged(e);

@@ -5,9 +5,9 @@ using System.Net;
 namespace SELLELIN.Tools.Comparers
 {
     /// <summary>
-    /// Compares and equates items by a key taken from each.
+    /// Equates items by a key taken from each.
     /// </summary>
-    public class ProjectionComparer<TSource, TKey> : IEqualityComparer<TSource>, IComparer<TSource>
+    public class ProjectionComparer<TSource, TKey> : IEqualityComparer<TSource>
     {
         private readonly Func<TSource, TKey> m_projection;
 
@@ -26,23 +26,13 @@ namespace SELLELIN.Tools.Comparers
             TKey key = m_projection(obj);
             return key == null ? 0 : key.GetHashCode();
         }
-
-        public int Compare(TSource x, TSource y)
-        {
-            return Comparer<TKey>.Default.Compare(m_projection(x), m_projection(y));
-        }
     }
 
     /// <summary>
     /// Orders IP addresses byte by byte, most significant first.
     /// </summary>
-    public class IPComparer : IComparer<IPAddress>
+    public static class IPComparer
     {
-        public int Compare(IPAddress x, IPAddress y)
-        {
-            return CompareAddresses(x, y);
-        }
-
         public static int CompareAddresses(IPAddress a, IPAddress b)
         {
             byte[] ab = a.GetAddressBytes();
