@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using MvvmPearls.Threading;
 using SELLELIN.AppliancePluginLibrary;
+using SELLELIN.AppliancePluginLibrary.AdminComponents.Licensing;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.AppliancePluginLibrary.Exceptions;
 using SELLELIN.AppliancePluginLibrary.Licensing;
@@ -38,8 +39,10 @@ namespace SELLELIN.ApplianceManager
             if (Info.ExpirationTime < m_appliance.Status.CurrentTime)
             {
                 ServicesContainer.MessageBox.Show(
-                    string.Format("The licence of appliance {0} has expired. Install a new licence under Administration, Licensing.", m_appliance.Name),
+                    string.Format("The licence of appliance {0} has expired. Install a new licence.", m_appliance.Name),
                     "Licence expired", MessageBoxButton.OK, MessageBoxImage.Warning);
+                Execute.OnUIThread(() => ServicesContainer.ScreenOverlays.FindOrOpen<LicenseScreen>(
+                    new OverlayDetails(new LicensingComponent(m_appliance).View)));
             }
         }
 

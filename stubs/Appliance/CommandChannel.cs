@@ -8,8 +8,8 @@
 // generation=editmodel answers the EditModel (011) generation of the commands (EditModelChannel.cs) instead of 021's;
 // heartbeat-timeout is the heartbeat period in seconds the clients of that generation read from the system limits.
 // <dataDir> receives the TLS certificate (ca.pem, the CA clients may trust; command.pfx, the server's, host name
-// SSLCommandServer), the licence and grace-period files; module.key/sellelin.key are read from it when present (none
-// is shipped: without them every licence is refused).
+// SSLCommandServer), the licence and grace-period files; module.key/sellelin.key are read from it when present, to
+// check a licence's signature; every licence is refused.
 using System;
 using System.Collections.Generic;
 using System.IO;

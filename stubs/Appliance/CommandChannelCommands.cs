@@ -178,18 +178,16 @@ namespace ApplianceStandIn
 		}
 	}
 
-	/// <summary>Installs a licence through 021's LicenseMgr: decrypted with the module key, its signature verified
-	/// with the vendor key, then expiry, hardware id and version checked.</summary>
+	/// <summary>Reads a licence through 021's LicenseMgr (decrypted with the module key, its signature verified with
+	/// the vendor key) and refuses it: the stand-in installs no licence and starts no grace period.</summary>
 	class StandInInstallLicenseCommand : InstallLicenseCommand
 	{
 		public StandInInstallLicenseCommand(IXmlElement elem) : base(elem) { }
 
 		public override CommandResponse Execute(string username, ConfigBase cfg)
 		{
-			CommandResponse.CommandStatus status = LicenseMgr.Instance.InstallLicense(LicenseData, CommandChannel.HardwareId, StartGracePeriod);
-			if (status == CommandResponse.CommandStatus.Success)
-				AuditLog(GetAuditMessage(username));
-			return new CommandResponse(CmdId, status);
+			LicenseMgr.Instance.LoadLicense(LicenseData);
+			return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
 		}
 	}
 

@@ -122,7 +122,7 @@ namespace Program.Tests.AccessProxy
             Start("127.0.0.1");
             using (Socket socket = Connect("3.9.0"))
                 Assert.True(IsClosed(socket));
-            Assert.Contains("Version mismatch: Proxy version=" + Version + ", Appliance version=3.9.0", Output);
+            Assert.True(WaitFor("Version mismatch: Proxy version=" + Version + ", Appliance version=3.9.0"), Output);
         }
 
         [Fact]
@@ -131,7 +131,7 @@ namespace Program.Tests.AccessProxy
             Start("127.0.0.2");
             using (Socket socket = Connect(Version))
                 Assert.True(IsClosed(socket));
-            Assert.Contains("Client not allowed - closing connection", Output);
+            Assert.True(WaitFor("Client not allowed - closing connection"), Output);
         }
 
         public void Dispose()

@@ -268,7 +268,7 @@ namespace Program.Tests.EditModelAppliance
 
 				Assert.True(StandIn.Eventually(() => dropped != null));
 				Assert.True(dropped.LostConnection);
-				Assert.False(app.IsConnected);
+				Assert.True(StandIn.Eventually(() => !app.IsConnected));
 			}
 		}
 	}

@@ -36,7 +36,7 @@ namespace Program.Tests.EditModelAppliance
 		[Fact]
 		public void MySqlTablesAndProceduresAreImportedFromMariaDB()
 		{
-			UIMySqlAdapter adapter = new UIMySqlAdapter(new Project("P"), "Db") { Host = "127.0.0.1", Port = 3306, Username = "valreno", Password = "valreno", ConnectionTimeout = 10 };
+			UIMySqlAdapter adapter = new UIMySqlAdapter(new Project("P"), "Db") { Host = "127.0.0.1", Port = 3306, Username = "valreno", Password = "valreno", ConnectionTimeout = 30 };
 			Assert.Contains("valreno_test", adapter.GetDBSchemas(null));
 
 			IList<UISchema> imported = Import(adapter, "valreno_test");
@@ -52,7 +52,7 @@ namespace Program.Tests.EditModelAppliance
 		{
 			if (SystemLimits.Instance == null)
 				SystemLimits.Instance = new SystemLimits();
-			UIPostgreSqlAdapter adapter = new UIPostgreSqlAdapter(new Project("P"), "Db") { Host = "127.0.0.1", Port = 5432, DBName = "valreno_test", Username = "valreno", Password = "valreno", ConnectionTimeout = 10 };
+			UIPostgreSqlAdapter adapter = new UIPostgreSqlAdapter(new Project("P"), "Db") { Host = "127.0.0.1", Port = 5432, DBName = "valreno_test", Username = "valreno", Password = "valreno", ConnectionTimeout = 30 };
 
 			IList<UISchema> imported = Import(adapter, "public");
 
