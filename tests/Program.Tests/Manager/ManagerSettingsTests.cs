@@ -8,14 +8,13 @@ using Xunit;
 namespace Program.Tests.Manager
 {
     /// <summary>
-    /// Manager.xml: MainWindow.Window_Closing writes Settings/NetControl/@Heights and NetControl.Export's
-    /// Settings/Network/Subnet elements; Window_Loaded reads @Heights back and NetControl.Import rebuilds
-    /// each subnet from its element.
+    /// Manager.xml: MainWindow.Window_Closing writes NetControl.Export's Settings/Network/Subnet elements;
+    /// NetControl.Import rebuilds each subnet from its element.
     /// </summary>
     public class ManagerSettingsTests
     {
         [Fact]
-        public void SubnetsAndHeightsSurviveSaveAndLoad()
+        public void SubnetsSurviveSaveAndLoad()
         {
             ConfigObjectFactory factory = new ConfigObjectFactory();
             CommandFactory cmdFactory = new CommandFactory(factory);
@@ -28,9 +27,6 @@ namespace Program.Tests.Manager
             doc.AppendChild(doc.CreateXmlDeclaration("1.0", null, "yes"));
             XmlElement root = doc.CreateElement("Settings");
             doc.AppendChild(root);
-            XmlElement netControl = doc.CreateElement("NetControl");
-            netControl.SetAttribute("Heights", "3,1");
-            root.AppendChild(netControl);
             XmlElement network = doc.CreateElement("Network");
             network.AppendChild(range.Export(doc));
             network.AppendChild(mask.Export(doc));
@@ -43,7 +39,6 @@ namespace Program.Tests.Manager
                 XmlDocument loaded = new XmlDocument();
                 loaded.Load(file);
 
-                Assert.Equal("3,1", ((XmlElement)loaded.SelectSingleNode("Settings/NetControl")).GetAttribute("Heights"));
                 XmlNodeList subnets = loaded.SelectNodes("Settings/Network/Subnet");
                 Assert.Equal(2, subnets.Count);
 
