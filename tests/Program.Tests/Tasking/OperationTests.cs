@@ -186,14 +186,13 @@ namespace Program.Tests.Tasking
         {
             // Progress<T> posts to the context of the starting thread: the pool here, not xunit's few threads.
             SynchronizationContext.SetSynchronizationContext(null);
-            var detailSeen = new ManualResetEventSlim();
-            var status = new OperationWithStatus(new OperationWithProgress<StatusResult, IProgressPercentage>((progress, token) =>
+            OperationWithStatus status = null;
+            status = new OperationWithStatus(new OperationWithProgress<StatusResult, IProgressPercentage>((progress, token) =>
             {
                 progress.Report(new ProgressDetailArgs("Downloading", 10));
-                Assert.True(detailSeen.Wait(Timeout));
+                Assert.True(SpinWait.SpinUntil(() => status.Message == "Downloading", Timeout));
                 return new StatusResult(StatusResult.Type.Error, "no link");
             })) { UpdateMessage = true, Description = "Loading" };
-            status.ProgressReported += (s, e) => { if (status.Message == "Downloading") detailSeen.Set(); };
             var finished = new ManualResetEventSlim();
             status.Finished += (s, e) => finished.Set();
 
