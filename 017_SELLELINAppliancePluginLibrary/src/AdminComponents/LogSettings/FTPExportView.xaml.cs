@@ -42,6 +42,16 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.LogSettings
                 };
         }
 
+        private void ftpSelector_Create(object sender, RoutedEventArgs e)
+        {
+            ViewModel.CreateFTP();
+        }
+
+        private void ftpSelector_EditObject(object sender, MvvmPearls.Controls.EditObjectEventArgs e)
+        {
+            ViewModel.EditCurrentFTP();
+        }
+
         public FTPExportViewModel ViewModel { get { return DataContext as FTPExportViewModel; } }
     }
 }

@@ -54,6 +54,16 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.LogSettings
                 };
         }
 
+        private void smtpSelector_Create(object sender, RoutedEventArgs e)
+        {
+            ViewModel.CreateSMTPExportProfile();
+        }
+
+        private void smtpSelector_EditObject(object sender, MvvmPearls.Controls.EditObjectEventArgs e)
+        {
+            ViewModel.EditCurrentSMTPExport();
+        }
+
         /// <summary>
         /// Gets the view model.
         /// </summary>
