@@ -512,10 +512,10 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
         {
             if (!String.IsNullOrEmpty(iconPath))
             {
-                // The icon path is turned into a URI from the application's StartupUri scheme and
-                // host. For example, "Images\SchemaIcon.png" becomes "/Images/SchemaIcon.png"
-                // after a leading slash is added and backslashes are swapped.
-                var appUri = Application.Current.StartupUri;
+                // The icon path is turned into a URI from the scheme and host of the application's
+                // StartupUri, resolved against the pack base. For example, "Images\SchemaIcon.png"
+                // becomes "/Images/SchemaIcon.png" after a leading slash is added and backslashes are swapped.
+                var appUri = new Uri(new Uri("pack://application:,,,/"), Application.Current.StartupUri);
                 // Index 0 is read, so this relies on the empty check above.
                 if (iconPath[0] != '\\')
                     iconPath = iconPath.Insert(0, @"\");
