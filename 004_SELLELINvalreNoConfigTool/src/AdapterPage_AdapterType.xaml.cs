@@ -62,6 +62,7 @@ namespace SELLELIN.valreNo.ConfigTool
         // The entry's content text is stored as-is and compared by exact string below, so list
         // entry text and this check must match.
         m_parent.AdapterType = ( AdapterTypes.SelectedValue as ListBoxItem ).Content as string;
+        m_parent.AdapterTypeName = ( AdapterTypes.SelectedValue as ListBoxItem ).Tag as string;
         // "Automation Devices" goes to the controller page; every other type lists the defined
         // sources or destinations.
         if ( m_parent.AdapterType != "Automation Devices" )  

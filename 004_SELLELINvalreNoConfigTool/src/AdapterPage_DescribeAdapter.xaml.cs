@@ -36,7 +36,12 @@ namespace SELLELIN.valreNo.ConfigTool
         /// </summary>
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            ViewPane editor = AppContainer.layout.OpenAdapterByTypePath(m_parent.AdapterType, "", true);
+            ViewPane editor = OpenNewAdapterPane();
+            if (editor == null)
+            {
+                m_parent.Next(new AdapterPage_CancelChanges());
+                return;
+            }
 
             ViewPane pane = m_parent.DisplayPane;
             editor.HorizontalAlignment = HorizontalAlignment.Right;
@@ -50,6 +55,35 @@ namespace SELLELIN.valreNo.ConfigTool
             m_dlg.ReadOnly = false;
             m_dlg.ChangesApplied += new EventHandler(m_dlg_ChangesApplied);
             m_dlg.ChangesCanceled += new EventHandler(m_dlg_ChangesCanceled);
+        }
+
+        /// <summary>
+        /// Opens the editor of a new adapter of the chosen type after the licence check, as the
+        /// New menu does; null when the type is not licensed.
+        /// </summary>
+        private ViewPane OpenNewAdapterPane()
+        {
+            switch (m_parent.AdapterTypeName)
+            {
+                case "OracleAdapter":
+                    return AppContainer.LicenseActivation.IsOracleLicensed(true) ? AppContainer.layout.OpenNewOracleAdapterPane() : null;
+                case "MsSqlAdapter":
+                    return AppContainer.LicenseActivation.IsMSSQLLicensed(true) ? AppContainer.layout.OpenNewMSSQLAdapterPane() : null;
+                case "MySqlAdapter":
+                    return AppContainer.LicenseActivation.IsMySQLLicensed(true) ? AppContainer.layout.OpenNewMySQLAdapterPane() : null;
+                case "PostgreSqlAdapter":
+                    return AppContainer.LicenseActivation.IsPostgreSqlLicensed(true) ? AppContainer.layout.OpenNewPostgreSqlAdapterPane() : null;
+                case "iDB2Adapter":
+                    return AppContainer.LicenseActivation.IsiDB2Licensed(true) ? AppContainer.layout.OpenNewiDB2AdapterPane() : null;
+                case "zDB2Adapter":
+                    return AppContainer.LicenseActivation.IszDB2Licensed(true) ? AppContainer.layout.OpenNewzDB2AdapterPane() : null;
+                case "DB2Adapter":
+                    return AppContainer.LicenseActivation.IsDB2Licensed(true) ? AppContainer.layout.OpenNewDB2AdapterPane() : null;
+                case "AccessAdapter":
+                    return AppContainer.LicenseActivation.IsAccessLicensed(true) ? AppContainer.layout.OpenNewAccessAdapterPane() : null;
+                default:
+                    return null;
+            }
         }
 
         void m_dlg_ChangesApplied(object sender, EventArgs e)

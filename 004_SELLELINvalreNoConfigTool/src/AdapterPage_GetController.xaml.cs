@@ -25,6 +25,10 @@ namespace SELLELIN.valreNo.ConfigTool
       // Only an AdapterWizard can host this page, because the chosen name is stored on that wizard
       // type.
       if ( m_parent == null ) throw new System.NullReferenceException( "Parent wizard is not an adapter wizard!" );
+
+      // The automation device tag lists, by the name the tag list pane opens.
+      foreach ( var tagList in AppContainer.Config.TagLists )
+        Adapter.Items.Add( new ListBoxItem { Content = tagList.Name } );
     }
 
     public string GetTitle()

@@ -33,6 +33,10 @@ namespace SELLELIN.valreNo.ConfigTool
       // The markup text describes sources, so it is replaced only when the wizard is gathering a
       // destination.
       if ( !m_parent.Source ) DefinedAdapters.Text = ADAPTERS_LABEL;
+
+      // The adapters of the chosen type in the open project, by name.
+      foreach ( var adapter in AppContainer.Project.Adapters )
+        if ( adapter.Type() == m_parent.AdapterTypeName ) Adapter.Items.Add( new ListBoxItem { Content = adapter.Name } );
     }
 
     public string GetTitle()
@@ -55,6 +59,7 @@ namespace SELLELIN.valreNo.ConfigTool
     /// </summary>
     private void Create_Click( object sender, RoutedEventArgs e )
     {
+      if ( AppContainer.MaxAdapterLimitReached( null, "create" ) ) return;
       m_parent.Next( new AdapterPage_DescribeAdapter() );
     }
 

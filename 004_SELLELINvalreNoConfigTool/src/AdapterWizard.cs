@@ -40,6 +40,11 @@ namespace SELLELIN.valreNo.ConfigTool
     }
 
     /// <summary>
+    /// Gets / sets the adapter class name of the chosen type (Adapter.Type(), as the New menu names it)
+    /// </summary>
+    public string AdapterTypeName { get; set; }
+
+    /// <summary>
     /// Gets / sets whether this if for a source or desination adapter tasks
     /// </summary>
     public bool Source {

@@ -46,6 +46,7 @@ namespace SELLELIN.valreNo.ConfigTool
 
     private void Auto_Click( object sender, RoutedEventArgs e )
     {
+      if ( AppContainer.MaxPathLimitReached() ) return;
       m_parent.Next( new CreateFlow_NewPath() );
     }
   }

@@ -34,6 +34,12 @@ namespace SELLELIN.valreNo.ConfigTool
 
             if (m_parent == null)
                 throw new NullReferenceException("Parent wizard is not a data format wizard!");
+
+            // The maps of the open project, by the name the message path editor takes. This page
+            // is shown again on each View, so the list is rebuilt.
+            Maps.Items.Clear();
+            foreach (Map map in AppContainer.Project.Maps)
+                Maps.Items.Add(new ListBoxItem { Content = map.Name });
         }
 
         public string GetTitle()

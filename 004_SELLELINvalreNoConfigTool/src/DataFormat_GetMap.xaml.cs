@@ -48,6 +48,9 @@ namespace SELLELIN.valreNo.ConfigTool
         /// </summary>
         private void Create_Click(object sender, RoutedEventArgs e)
         {
+            if (AppContainer.MaxMapLimitReached())
+                return;
+
             if (!m_parent.SourceWizard.Complete || 
                 !m_parent.DestinationWizard.Complete)
             {

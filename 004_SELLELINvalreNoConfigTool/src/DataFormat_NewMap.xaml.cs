@@ -61,9 +61,7 @@ namespace SELLELIN.valreNo.ConfigTool
             m_mapPane.UpdateLayout();
             double mapPaneHeight = (m_mapPane.Content as FrameworkElement).ActualHeight;
 
-            // Unlike the source pane, the destination path is built as the project name followed
-            // by the adapter name, each after a backslash.
-            m_destinationPane = AppContainer.layout.OpenGenericSchemaPane(m_parent.DestinationWizard.AdapterType, "\\" + AppContainer.Project.Name + "\\" + m_parent.DestinationWizard.AdapterName);
+            m_destinationPane = AppContainer.layout.OpenGenericSchemaPane(m_parent.DestinationWizard.AdapterType, m_parent.DestinationWizard.AdapterName);
             m_destinationPane.HorizontalAlignment = HorizontalAlignment.Right;
             // A negative offset of one wizard-pane width places the destination pane just left of
             // the right-aligned wizard pane.

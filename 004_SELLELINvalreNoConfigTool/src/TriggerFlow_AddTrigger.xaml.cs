@@ -46,11 +46,8 @@ namespace SELLELIN.valreNo.ConfigTool
             // after this throws.
             Content.MessagePathContent pathDialog = (m_pathPane.Content as Content.EditDialog).EditableContent as Content.MessagePathContent;
 
-            pathDialog.PathName.Text = m_parent.Path;
-            pathDialog.map.Text = "MyMap";
-            pathDialog.output.Text = "MyAdapter";
-            // The trigger is listed as the path followed by a backslash and the trigger name.
-            pathDialog.TriggerList.Items.Add(m_parent.Path + "\\" + m_parent.Trigger);
+            // The trigger is listed by its full path, which the path editor links on Apply.
+            pathDialog.TriggerList.Items.Add("\\" + m_parent.Project + "\\" + m_parent.Trigger);
         }
 
         public void SetWizard(TaskWizard parent)

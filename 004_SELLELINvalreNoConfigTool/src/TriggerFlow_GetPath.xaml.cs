@@ -32,6 +32,10 @@ namespace SELLELIN.valreNo.ConfigTool
         {
             m_parent = parent as TriggerFlowWizard;
             if (m_parent == null) throw new NullReferenceException("TriggerFlow_GetPath: Parent wizard parameter was NULL!");
+
+            // The message paths of the open project, by the path the message path pane opens.
+            foreach (var path in AppContainer.Project.MessagePaths)
+                Paths.Items.Add(new ListBoxItem { Content = path.Path });
         }
 
         public string GetTitle()

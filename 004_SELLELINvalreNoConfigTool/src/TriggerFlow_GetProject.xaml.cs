@@ -28,6 +28,10 @@ namespace SELLELIN.valreNo.ConfigTool
             m_parent = parent as TriggerFlowWizard;
             // Every handler uses m_parent, so the wizard must be set before the page is shown.
             if (m_parent == null) throw new NullReferenceException("Parent wizard is not a trigger flow wizard!");
+
+            // The projects of the configuration, by name.
+            foreach (var project in AppContainer.Config.Projects)
+                Project.Items.Add(new ListBoxItem { Content = project.Name });
         }
 
         public string GetTitle()

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using SELLELIN.valreNo.EditModel.Visitors;
 
 namespace SELLELIN.valreNo.ConfigTool
 {
@@ -27,6 +28,12 @@ namespace SELLELIN.valreNo.ConfigTool
         {
             m_parent = parent as TriggerFlowWizard;
             if (m_parent == null) throw new NullReferenceException("Parent wizard is not a trigger flow wizard!");
+
+            // The triggers of the chosen project as "adapter\trigger", so that "\project\" in front
+            // gives the trigger path.
+            foreach (var adapter in AppContainer.Config.ResolveProject("\\" + m_parent.Project).Adapters)
+                foreach (var trigger in adapter.Triggers)
+                    Trigger.Items.Add(new ListBoxItem { Content = adapter.Name + "\\" + trigger.Name });
         }
 
         public string GetTitle()
@@ -50,6 +57,15 @@ namespace SELLELIN.valreNo.ConfigTool
         /// </summary>
         private void Create_Click(object sender, RoutedEventArgs e)
         {
+            // The trigger limit of the licence, checked as the navigation pane's New Trigger does.
+            ConfigObjectCountVisitor counter = new ConfigObjectCountVisitor();
+            AppContainer.Config.accept(counter);
+            if (counter.TriggerCount >= AppContainer.LicenseActivation.MaxTriggers)
+            {
+                AppContainer.ShowMessageBox("Maximum number of triggers has been reached for this appliance.\nYou cannot create a new trigger.", "Error");
+                return;
+            }
+
             m_parent.Next(new TriggerFlow_NewTrigger());
         }
 

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using SELLELIN.valreNo.ConfigTool.Content;
 using SELLELIN.valreNo.ConfigTool.Layout;
+using SELLELIN.valreNo.EditModel.Adapters;
 
 namespace SELLELIN.valreNo.ConfigTool
 {
@@ -28,12 +29,12 @@ namespace SELLELIN.valreNo.ConfigTool
         }
 
         /// <summary>
-        /// Runs on Loaded, so SetWizard must already have been called; the pane path is built from
-        /// the project and the current trigger, e.g. "\Proj\T1".
+        /// Runs on Loaded, so SetWizard must already have been called; the new trigger goes on the
+        /// automation adapter of the chosen project, e.g. "\Proj\Automation".
         /// </summary>
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            var pane = AppContainer.layout.OpenPLCTriggerEditPane(@"\" + m_parent.Project + @"\" + m_parent.Trigger, true);
+            var pane = AppContainer.layout.OpenPLCTriggerNewPane(AppContainer.Config.ResolveAdapter(@"\" + m_parent.Project + @"\" + AutomationAdapter.PLCAdapterName));
 
             var display = m_parent.DisplayPane;
 
@@ -57,7 +58,7 @@ namespace SELLELIN.valreNo.ConfigTool
             // The name is read from the edit content before the pane closes, and only then does
             // the wizard move on.
             var content = m_dlg.EditableContent as PLCTriggerEditContent;
-            m_parent.Trigger = content.name.Text;
+            m_parent.Trigger = AutomationAdapter.PLCAdapterName + @"\" + content.name.Text;
             PaneManager.ClosePane(content.Host);
             m_parent.Next(new TriggerFlow_AddTrigger());
         }

@@ -348,7 +348,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 case "zDB2 Database":
                 case "DB2 Database":
                 case "Access/Excel Database":
-                    return OpenDatabaseSchemaPane(name, "");
+                    return OpenDatabaseSchemaPane(AppContainer.GetFullPath(name), "");
                 case "Automation Devices":
                     return OpenTagListPane(name);
                 default:
