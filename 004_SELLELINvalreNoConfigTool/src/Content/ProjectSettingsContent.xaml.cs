@@ -69,7 +69,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     AppContainer.ShowMessageBox(errorMsg, "Invalid Status Tag");
                     return;
                 }
-                // Setting Text updates the bound StatusTag through the binding, so the dropped tag
+                // Setting Text updates the bound StatusTagPath through the binding, so the dropped tag
                 // goes into the current DataContext object.
                 sourceElem.Text = newTag;
                 // Focus the ident box.

@@ -727,7 +727,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 // or FindName returns null.
                 TextBlock triggerPathTextBlock = (TextBlock)triggerContent.ContentTemplate.FindName("triggerPathControl", triggerContent);
 
-                // Compares the displayed text, which is bound to ShortPath. strTrigger must
+                // Compares the displayed text, bound to Name (the short path). strTrigger must
                 // therefore be a short path, and the first match wins.
                 if (triggerPathTextBlock.Text == strTrigger)
                 {

@@ -25,7 +25,8 @@ namespace SELLELIN.valreNo.EditModel.Adapters
     /// </summary>
     public enum DeliveryMode
     {
-        PERSISTENT = 0
+        PERSISTENT = 0,
+        NON_PERSISTENT
     }
 
     /// <summary>
@@ -33,7 +34,14 @@ namespace SELLELIN.valreNo.EditModel.Adapters
     /// </summary>
     public enum JMSPropType
     {
-        STRING = 0
+        STRING = 0,
+        BOOL,
+        BYTE,
+        DOUBLE,
+        FLOAT,
+        INT,
+        LONG,
+        SHORT
     }
 
     /// <summary>
