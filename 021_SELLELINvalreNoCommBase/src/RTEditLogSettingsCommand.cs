@@ -7,7 +7,7 @@ namespace SELLELIN.valreNo.CommBase
     /// <summary>
     /// This command is used to edit the runtime verbosity settings for log4net
     /// </summary>
-    public class RTEditLogSettingsCommand : Command
+    public class RTEditLogSettingsCommand : EditCommand
     {
         /// <summary>
         /// The Type of these settings picks the target log: "SYSTEM" or "AUDIT", compared
@@ -45,6 +45,7 @@ namespace SELLELIN.valreNo.CommBase
         /// <param name="configVersion">Version of config files that might be impacted by the command execution</param>
         /// <param name="settings">New settings to use for the sub-system</param>
         public RTEditLogSettingsCommand(int configVersion, LogSettingsBase settings)
+            : base(configVersion)
         {
             this.LogSettings = settings;
         }
@@ -104,7 +105,7 @@ namespace SELLELIN.valreNo.CommBase
         }
 
 
-        protected CommandResponse DoIt(string username, ConfigBase cfg, bool redo)
+        protected override CommandResponse DoIt(string username, ConfigBase cfg, bool redo)
         {
 
             if (LogSettings.Type.Equals("SYSTEM"))
@@ -142,7 +143,7 @@ namespace SELLELIN.valreNo.CommBase
             return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
         }
 
-        protected CommandResponse UndoIt(string username, ConfigBase cfg)
+        protected override CommandResponse UndoIt(string username, ConfigBase cfg)
         {
             if (LogSettings.Type.Equals("SYSTEM"))
             {

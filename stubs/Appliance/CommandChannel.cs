@@ -136,12 +136,15 @@ namespace ApplianceStandIn
 		}
 	}
 
-	/// <summary>The appliance's configuration as the stand-in holds it: mode, locks, profiles (ConfigBase's own).</summary>
+	/// <summary>The appliance's configuration as the stand-in holds it: mode, locks, profiles, log settings (ConfigBase's
+	/// own; the logs start at LogSettingsBase's defaults).</summary>
 	class StandInConfig : ConfigBase
 	{
 		public StandInConfig()
 		{
 			Name = Environment.MachineName;
+			SystemLogSettings = new LogSettingsBase(LogSettingsBase.SYSTEM_LOG_TYPE);
+			AuditLogSettings = new LogSettingsBase(LogSettingsBase.AUDIT_LOG_TYPE);
 		}
 
 		public override IXmlElement Export(IXmlDocument doc)

@@ -50,6 +50,9 @@ namespace AppliancePlugin
 		public StandInPluginConfig(IXmlElement elem)
 			: base(elem, new DeviceConfigObjectFactory())
 		{
+			// ConfigBase reads no log settings; the appliance stand-in starts its logs at the defaults.
+			SystemLogSettings = new LogSettingsBase(LogSettingsBase.SYSTEM_LOG_TYPE);
+			AuditLogSettings = new LogSettingsBase(LogSettingsBase.AUDIT_LOG_TYPE);
 		}
 
 		public IAppliance Appliance { get; set; }
