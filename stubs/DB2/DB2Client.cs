@@ -4,8 +4,6 @@
 // this database kind fails with a clear message instead of canned data.
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Text.RegularExpressions;
 
 namespace IBM.Data.DB2
 {
@@ -14,16 +12,12 @@ namespace IBM.Data.DB2
         BigInt, Binary, Blob, Char, Clob, Datalink, Date, DbClob, Decimal, DecimalFloat, Double, Float, Graphic, Integer, LongVarBinary, LongVarChar, LongVarGraphic, Numeric, Real, Real370, RowId, SmallInt, Time, Timestamp, VarBinary, VarChar, VarGraphic, Xml
     }
 
-    public class DB2Connection : IDisposable
+    public class DB2Connection : DbStandIn.StandInDbConnection
     {
         public DB2Connection(string connectionString)
+            : base(connectionString)
         {
-            ConnectionString = connectionString;
         }
-
-        public string ConnectionString { get; private set; }
-
-        public ConnectionState State { get; private set; }
 
         public string Database
         {
@@ -34,11 +28,10 @@ namespace IBM.Data.DB2
 
         public string ServerVersion { get { return null; } }
 
-        public void Open()
+        protected override string Server(Dictionary<string, string> parts, out string host, out int port)
         {
-            var parts = DbStandIn.StandInConnection.Parse(ConnectionString);
-            string host, portStr, server;
-            int port = 50000;
+            string portStr, server;
+            port = 50000;
             if (parts.TryGetValue("Server", out server))
             {
                 int colon = server.IndexOf(':');
@@ -52,102 +45,28 @@ namespace IBM.Data.DB2
                 if (parts.TryGetValue("Port", out portStr))
                     port = int.Parse(portStr);
             }
-            DbStandIn.StandInConnection.Open("IBM Data Server Provider for .NET", host, port);
-            State = ConnectionState.Open;
-        }
-
-        public void Close()
-        {
-            State = ConnectionState.Closed;
-        }
-
-        public void Dispose()
-        {
-            Close();
+            return "IBM Data Server Provider for .NET";
         }
     }
 
-    public class DB2Parameter
+    public class DB2Parameter : DbStandIn.StandInParameter
     {
         public DB2Parameter(string parameterName, object value)
+            : base(parameterName, value)
         {
-            ParameterName = parameterName;
-            Value = value;
         }
-
-        public string ParameterName { get; set; }
-        public object Value { get; set; }
     }
 
-    public class DB2ParameterCollection : List<DB2Parameter>
-    {
-    }
-
-    public class DB2Command : IDisposable
+    public class DB2Command : DbStandIn.StandInCommand<DB2Connection, DB2Parameter, DB2DataReader>
     {
         public DB2Command(string commandText, DB2Connection connection)
-        {
-            CommandText = commandText;
-            Connection = connection;
-            Parameters = new DB2ParameterCollection();
-        }
-
-        public string CommandText { get; set; }
-        public DB2Connection Connection { get; set; }
-        public DB2ParameterCollection Parameters { get; private set; }
-
-        /// <summary>
-        /// Needs an open connection, which the stand-in never gives.
-        /// </summary>
-        public DB2DataReader ExecuteReader()
-        {
-            if (Connection == null || Connection.State != ConnectionState.Open)
-                throw new InvalidOperationException("Connection is not open");
-            return new DB2DataReader();
-        }
-
-        public void Dispose()
+            : base(commandText, connection)
         {
         }
     }
 
-    /// <summary>
-    /// The rows of a query. The stand-in's connection never opens, so a reader holds no rows.
-    /// </summary>
-    public class DB2DataReader : IDisposable
+    public class DB2DataReader : DbStandIn.StandInReader
     {
-        public bool Read()
-        {
-            return false;
-        }
-
-        public object this[int ordinal]
-        {
-            get { throw new InvalidOperationException("No current row"); }
-        }
-
-        public object this[string name]
-        {
-            get { throw new InvalidOperationException("No current row"); }
-        }
-
-        public bool IsDBNull(int ordinal)
-        {
-            throw new InvalidOperationException("No current row");
-        }
-
-        public int GetInt32(int ordinal)
-        {
-            throw new InvalidOperationException("No current row");
-        }
-
-        public void Close()
-        {
-        }
-
-        public void Dispose()
-        {
-        }
     }
 
     public class DB2Exception : Exception
