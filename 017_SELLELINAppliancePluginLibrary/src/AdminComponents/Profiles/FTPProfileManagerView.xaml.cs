@@ -23,6 +23,13 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles
         {
             ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(),Help.ContextIDs.FTP_Profiles);
         }
+
+        // A PasswordBox has no bindable password: the typed one goes to the selected profile.
+        private void Password_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var box = (PasswordBox)sender;
+            ((FTPProfileViewModel)box.DataContext).Model.Password = box.Password;
+        }
     }
 
 }

@@ -19,5 +19,12 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles
         {
             ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), Help.ContextIDs.FTP_Settings);
         }
+
+        // A PasswordBox has no bindable password: the typed one goes to the profile.
+        private void Password_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var box = (PasswordBox)sender;
+            ((FTPProfileViewModel)box.DataContext).Model.Password = box.Password;
+        }
     }
 }

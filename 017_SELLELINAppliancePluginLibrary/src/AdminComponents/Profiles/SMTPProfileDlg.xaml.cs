@@ -22,5 +22,12 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles
             const int c_HelpID = 13;
             ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), c_HelpID);
         }
+
+        // A PasswordBox has no bindable password: the typed one goes to the profile.
+        private void Password_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var box = (PasswordBox)sender;
+            ((SMTPProfileViewModel)box.DataContext).Model.SMTPPassword = box.Password;
+        }
     }
 }

@@ -24,5 +24,11 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles {
       // the application shell.
       ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), 14);
     }
+
+    // A PasswordBox has no bindable password: the typed one goes to the selected profile.
+    private void Password_PasswordChanged(object sender, System.Windows.RoutedEventArgs e) {
+      var box = (PasswordBox)sender;
+      ((SMTPProfileViewModel)box.DataContext).Model.SMTPPassword = box.Password;
+    }
   }
 }
