@@ -59,6 +59,11 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
 
         public IAppliance Appliance { get; private set; }
 
+        private void Mode_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            OnModeCtrlClicked();
+        }
+
         /// <summary>
         /// Toggles the appliance between run and stop; users lacking RUN permission get a message
         /// and nothing is sent.
