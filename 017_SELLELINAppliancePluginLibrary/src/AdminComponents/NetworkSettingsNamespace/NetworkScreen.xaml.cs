@@ -85,6 +85,8 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
             // Init must run before the screen is used; LoadNetworkSettings and the diagnostics
             // button both depend on m_appliance.
             m_appliance = appliance;            
+            ComputerNameViewModel = new ComputerNameViewModel(appliance);
+            computerName.DataContext = ComputerNameViewModel;
 
             //Setup the load operation
             LoadNetworkSettings = new CommandOperation(this,
