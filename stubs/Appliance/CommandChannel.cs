@@ -136,13 +136,15 @@ namespace ApplianceStandIn
 		}
 	}
 
-	/// <summary>The appliance's configuration as the stand-in holds it: mode, locks, profiles, log settings (ConfigBase's
-	/// own; the logs start at LogSettingsBase's defaults).</summary>
+	/// <summary>The appliance's configuration as the stand-in holds it: mode, locks, profiles, general information, log
+	/// settings (ConfigBase's own; the general information starts with the machine's name, the logs at LogSettingsBase's
+	/// defaults).</summary>
 	class StandInConfig : ConfigBase
 	{
 		public StandInConfig()
 		{
 			Name = Environment.MachineName;
+			GeneralInfo = new GeneralInfo(Name, "", "", "");
 			SystemLogSettings = new LogSettingsBase(LogSettingsBase.SYSTEM_LOG_TYPE);
 			AuditLogSettings = new LogSettingsBase(LogSettingsBase.AUDIT_LOG_TYPE);
 		}
