@@ -36,8 +36,10 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations {
             return m_overlays.Where(o => o.Item1 == identifier).Select(o => o.Item2).FirstOrDefault();
         }
 
+        // T is the view's type or the view model's (the profile managers pass their view model)
         public IOverlay Find<T>(string identifier = "") {
-            return m_overlays.Where(o => o.Item1 == identifier && o.Item2.Content is T).Select(o => o.Item2).FirstOrDefault();
+            return m_overlays.Where(o => o.Item1 == identifier && (o.Item2.Content is T || ((OverlayControl)o.Item2).DataContext is T))
+                .Select(o => o.Item2).FirstOrDefault();
         }
 
         public IOverlay FindOrOpen(OverlayDetails details) {
