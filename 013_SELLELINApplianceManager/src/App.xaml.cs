@@ -14,13 +14,19 @@ namespace ApplianceMgr
 {
     /// <summary>
     /// Start of the Appliance Manager: creates the services, hands them to the ServicesContainer
-    /// and shows the home page. The data folder is the one SelraTec (010) updates.
+    /// and shows the home page. The data folder is the one SelraTec (010) updates. ApplianceMgr.exe
+    /// (launcher/) creates it from ApplianceManager.dll and runs it.
     /// </summary>
     public partial class App : Application
     {
         private FileLogger m_logger;
         private Serializer m_serializer;
         private Home m_home;
+
+        public App()
+        {
+            InitializeComponent();
+        }
 
         protected override void OnStartup(StartupEventArgs e)
         {

@@ -12,7 +12,7 @@ namespace SELLELIN.ApplianceManager.Assets
     {
 
         private static ResourceDictionary _dict =
-            new ResourceDictionary() { Source = new Uri("pack://application:,,,/ApplianceMgr;component/Assets/Icons.xaml") };
+            new ResourceDictionary() { Source = new Uri("pack://application:,,,/ApplianceManager;component/Assets/Icons.xaml") };
 
         public static object HomeIcon
         {
