@@ -4,9 +4,10 @@
 // this file starts them. CommandChannelCommands.cs gives the commands whose appliance-side Execute is not in the code
 // their answers, computed from what this stand-in holds.
 //   mono Appliance.exe command <address> <port> <heartbeatPort> <dataDir> <user:password>... [version=4.1.0] [heartbeat-replies=N]
-//       [heartbeat-timeout=S] [generation=editmodel]
+//       [heartbeat-timeout=S] [mass-update=M] [generation=editmodel]
 // generation=editmodel answers the EditModel (011) generation of the commands (EditModelChannel.cs) instead of 021's;
-// heartbeat-timeout is the heartbeat period in seconds the clients of that generation read from the system limits.
+// heartbeat-timeout is the heartbeat period in seconds the clients of that generation read from the system limits,
+// mass-update their MassUpdateable (011's Util.eMassUpdate by name or number: NO (default), Configuration, License, tManage).
 // <dataDir> receives the TLS certificate (ca.pem, the CA clients may trust; command.pfx, the server's, host name
 // SSLCommandServer), the licence and grace-period files; module.key/sellelin.key are read from it when present, to
 // check a licence's signature; every licence is refused.
@@ -40,7 +41,7 @@ namespace ApplianceStandIn
 		{
 			if (args.Length < 5)
 			{
-				Console.Error.WriteLine("usage: Appliance.exe command <address> <port> <heartbeatPort> <dataDir> <user:password>... [version=X.Y.Z] [heartbeat-replies=N] [heartbeat-timeout=S] [generation=editmodel]");
+				Console.Error.WriteLine("usage: Appliance.exe command <address> <port> <heartbeatPort> <dataDir> <user:password>... [version=X.Y.Z] [heartbeat-replies=N] [heartbeat-timeout=S] [mass-update=M] [generation=editmodel]");
 				return 2;
 			}
 			IPAddress address = IPAddress.Parse(args[0]);
@@ -50,6 +51,7 @@ namespace ApplianceStandIn
 			Directory.CreateDirectory(DataDir);
 			int heartbeatReplies = int.MaxValue;
 			int heartbeatTimeout = 15;
+			int massUpdateable = 0;
 			bool editModel = false;
 
 			SecurityDB db = new SecurityDB();
@@ -64,6 +66,8 @@ namespace ApplianceStandIn
 					heartbeatReplies = int.Parse(args[i].Substring(18));
 				else if (args[i].StartsWith("heartbeat-timeout="))
 					heartbeatTimeout = int.Parse(args[i].Substring(18));
+				else if (args[i].StartsWith("mass-update="))
+					massUpdateable = (int)Enum.Parse(typeof(SELLELIN.valreNo.EditModel.Util.eMassUpdate), args[i].Substring(12));
 				else if (args[i].StartsWith("generation="))
 					editModel = args[i].Substring(11) == "editmodel";
 				else
@@ -91,7 +95,7 @@ namespace ApplianceStandIn
 				new CommBaseRTCommandFactory(new SELLELIN.valreNo.CommBase.DeviceClasses.DeviceConfigObjectFactory()) });
 			if (editModel)
 			{
-				EditModelChannel.Init(config, heartbeatPort, heartbeatTimeout);
+				EditModelChannel.Init(config, heartbeatPort, heartbeatTimeout, massUpdateable);
 				factories = EditModelChannel.Factories();
 			}
 			string certFile = CommandChannelCertificate.Ensure(DataDir);

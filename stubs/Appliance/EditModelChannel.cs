@@ -2,7 +2,7 @@
 // MassUpdateTool (016) talk to: `command ... generation=editmodel`. The TLS server, its connections, the login, the
 // command queue and the unsolicited copies to the other connections stay 021's (CommandChannel.cs); the commands are
 // 011's own classes, run against the 011 configuration this stand-in holds (<dataDir>/config.xml when present, else
-// an empty one): 011's Config.ExecuteCommand applies the edits with its undo list, config version and locks, 011's own
+// an empty one; a ReconfigureCommand replaces it with an uploaded file): 011's Config.ExecuteCommand applies the edits with its undo list, config version and locks, 011's own
 // Execute answers Lock/Unlock/DownloadFile/GetSystemLimits/GetLicenseRecord. The appliance half that 011 does not
 // hold is answered below from what this stand-in holds; the licence, security and module status are the 021 stand-in's.
 using System;
@@ -24,20 +24,19 @@ namespace ApplianceStandIn
 		public static readonly StandInEditModelCommandFactory Factory = new StandInEditModelCommandFactory();
 		public static readonly CommBaseSecurity Security = new CommBaseSecurity();
 
-		/// <summary>Loads the configuration and the limits the clients read (the heartbeat's port and period).</summary>
-		public static void Init(CB.ConfigBase commBaseConfig, int heartbeatPort, int heartbeatTimeout)
+		public static PowerMode PowerMode = PowerMode.NoBackup;
+
+		/// <summary>Loads the configuration and the limits the clients read (the heartbeat's port and period, whether
+		/// the stand-in can be mass-updated).</summary>
+		public static void Init(CB.ConfigBase commBaseConfig, int heartbeatPort, int heartbeatTimeout, int massUpdateable)
 		{
 			CommBaseConfig = commBaseConfig;
 			string file = Path.Combine(CommandChannel.DataDir, "config.xml");
-			XmlDocument config = new XmlDocument();
-			if (File.Exists(file))
-				config.Load(file);
-			else
-				config.LoadXml("<TSConfig StartupState=\"Halted\" _ScnrVer=\"1\" _ConfigVersion=\"0\" />");
-			Config = new Config(config.DocumentElement, new ConfigObjectFactory());
+			Config = Read(File.Exists(file) ? file : null);
 			SystemLimits.Instance = new SystemLimits();
 			SystemLimits.Instance.UIHeartbeatPort = heartbeatPort;
 			SystemLimits.Instance.UIHeartbeatTimeout = heartbeatTimeout;
+			SystemLimits.Instance.MassUpdateable = massUpdateable;
 			string record = Path.Combine(CommandChannel.DataDir, "licrecord.xml");
 			if (File.Exists(record))
 			{
@@ -47,6 +46,17 @@ namespace ApplianceStandIn
 			}
 			else
 				LicenseRecord.Instance = new LicenseRecord();
+		}
+
+		/// <summary>The configuration a file holds, read by 011's own reader (an empty one for no file).</summary>
+		public static Config Read(string file)
+		{
+			XmlDocument config = new XmlDocument();
+			if (file != null)
+				config.Load(file);
+			else
+				config.LoadXml("<TSConfig StartupState=\"Halted\" _ScnrVer=\"1\" _ConfigVersion=\"0\" />");
+			return new Config(config.DocumentElement, new ConfigObjectFactory());
 		}
 
 		public static CB.CommandFactorySet Factories()
@@ -152,6 +162,8 @@ namespace ApplianceStandIn
 				case "GetProjectStatusCommand": return new EMGetProjectStatusCommand(elem);
 				case "ListEventsCommand": return new EMListEventsCommand(elem);
 				case "GetPowerModeCommand": return new EMGetPowerModeCommand(elem);
+				case "SetPowerModeCommand": return new EMSetPowerModeCommand(elem);
+				case "ReconfigureCommand": return new EMReconfigureCommand(elem);
 				case "GetTriggerStatusCommand": return new EMGetTriggerStatusCommand(elem);
 				case "GetEndpointStatusCommand": return new EMGetEndpointStatusCommand(elem);
 				case "GetModuleStatusCommand":
@@ -284,14 +296,40 @@ namespace ApplianceStandIn
 		}
 	}
 
-	/// <summary>The stand-in runs on mains power without a backup.</summary>
+	/// <summary>The power mode the stand-in holds: the last one set, at first mains power without a backup.</summary>
 	class EMGetPowerModeCommand : EM.GetPowerModeCommand
 	{
 		public EMGetPowerModeCommand(XmlElement elem) : base(elem) { }
 
 		public override EM.CommandResponse Execute(string username, Config config)
 		{
-			return new EM.GetPowerModeResponse(CmdId, PowerMode.NoBackup);
+			return new EM.GetPowerModeResponse(CmdId, EditModelChannel.PowerMode);
+		}
+	}
+
+	/// <summary>Held for GetPowerModeCommand; the stand-in has no power supply to switch and does not restart.</summary>
+	class EMSetPowerModeCommand : EM.SetPowerModeCommand
+	{
+		public EMSetPowerModeCommand(XmlElement elem) : base(elem) { }
+
+		public override EM.CommandResponse Execute(string username, Config config)
+		{
+			EditModelChannel.PowerMode = Mode;
+			return new EM.CommandResponse(CmdId, EM.CommandResponse.CommandStatus.Success);
+		}
+	}
+
+	/// <summary>The uploaded file becomes the configuration the stand-in holds. 011's UploadFileCommand wrote it where
+	/// 011's file commands keep the appliance's files (Util.MakePath: next to Appliance.exe). A file that cannot be read
+	/// throws: the command queue answers Failure with the reason.</summary>
+	class EMReconfigureCommand : EM.ReconfigureCommand
+	{
+		public EMReconfigureCommand(XmlElement elem) : base(elem) { }
+
+		public override EM.CommandResponse Execute(string username, Config config)
+		{
+			EditModelChannel.Config = EditModelChannel.Read(Util.MakePath(Filename));
+			return new EM.CommandResponse(CmdId, EM.CommandResponse.CommandStatus.Success);
 		}
 	}
 

@@ -225,13 +225,13 @@ namespace MassUpdateTool
         private void GetConfigFileButton_Click(object sender, RoutedEventArgs ev)
         {
             string tcfgFileCap = "mass update configuration file", tcfgFile = tcfgFileCap.ToLower(), tErr; 
-            m_cfgFile = GetCfgFile(out tErr);
+            string cfgFile = GetCfgFile(out tErr);
             string msg = "You must specify an existing verifiable " + tcfgFile + " in order to perform a mass update.";
-            if (string.IsNullOrEmpty(m_cfgFile))
+            if (string.IsNullOrEmpty(cfgFile))
             {
                 // A null means the dialog threw. An empty string is treated as the user
                 // cancelling.
-                if (m_cfgFile == null)
+                if (cfgFile == null)
                 {	// Error message, then update message box
                     string tMsg = "There was a problem accessing the " + tcfgFile + ".";
                     if (string.IsNullOrEmpty(tErr))
@@ -245,26 +245,27 @@ namespace MassUpdateTool
             }
             else
             {
-                if (!File.Exists(m_cfgFile))
+                if (!File.Exists(cfgFile))
                 {
-                    MassUpdateLog.Error($"The selected {tcfgFile}, {m_cfgFile}, does not exist.");
+                    MassUpdateLog.Error($"The selected {tcfgFile}, {cfgFile}, does not exist.");
                     MassUpdateUtils.ShowMessageBox(msg, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
                 else
                 {
-                    WriteLoggerViewerEntry(eLogType.Info, $"User selected {m_cfgFile} as the {tcfgFile}.", StringStyleEnum.nl);
+                    WriteLoggerViewerEntry(eLogType.Info, $"User selected {cfgFile} as the {tcfgFile}.", StringStyleEnum.nl);
                     // A failed verification returns before the address button is enabled, so an
                     // unverified file never unlocks the next step.
-                    if (MassUpdateUtils.VerifyXMLFile(m_cfgFile, out tErr) == false)
+                    if (MassUpdateUtils.VerifyXMLFile(cfgFile, out tErr) == false)
                     {
-                        MassUpdateLog.Error(m_cfgFile + " verification failed. IMPORTANT: The " + tcfgFile + " MUST NOT be modified manually!");
+                        MassUpdateLog.Error(cfgFile + " verification failed. IMPORTANT: The " + tcfgFile + " MUST NOT be modified manually!");
                         MassUpdateUtils.ShowMessageBox(tErr, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                         return;
                     }
-                    WriteLoggerViewerEntry(eLogType.Info, m_cfgFile + " verification successful.", StringStyleEnum.modname);
+                    WriteLoggerViewerEntry(eLogType.Info, cfgFile + " verification successful.", StringStyleEnum.modname);
                 }
                 // Reached only after the file exists and verification passes.
+                m_cfgFile = cfgFile;
                 getIPAddressesFileButton.IsEnabled = true;
             }
         }
