@@ -55,7 +55,14 @@ namespace SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer
         public ILogColumnProvider ColumnProvider
         {
             get { return m_colProvider; }
-            set { m_colProvider = value; }
+            set
+            {
+                m_colProvider = value;
+                m_columnInfo = value.LogColumns.ToArray();
+                m_columnInfo.ForEach( ( col ) => logGrid.Columns.Add( col.Column ) );
+                // Each active filter shows the editor its provider pairs with the filter's type.
+                value.FilterTemplates.ForEach( ( t ) => Resources.Add( new DataTemplateKey( t.Item1 ), t.Item2 ) );
+            }
         }
 
         #endregion ColumnProvider Property
@@ -80,6 +87,11 @@ namespace SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer
             ContextMenu filterOptions = FindResource( "AvailableFiltersMenu" ) as ContextMenu;
             filterOptions.PlacementTarget = addFilterButton;
             filterOptions.IsOpen = true;
+        }
+
+        void OnClearClicked( object sender, RoutedEventArgs e )
+        {
+            ViewModel.ActiveFilters.ToList().ForEach( ViewModel.RemoveFilter );
         }
 
         void OnClickGotoTop( object sender, RoutedEventArgs e )
