@@ -60,8 +60,7 @@ namespace SELLELIN.AppliancePluginLibrary.Plugin
 
 			LoadConfigToolCategory();
 
-			// Without EDIT permission the SMTP and FTP tools stay null, and LoadTools still adds
-			// those null fields to the configuration category.
+			// Without EDIT permission the SMTP and FTP tools stay null, and LoadTools leaves them out.
 			if (Appliance.Security.Allowed(Permission.EDIT))
 			{
 				LoadSMTPManagerTool();
@@ -134,14 +133,16 @@ namespace SELLELIN.AppliancePluginLibrary.Plugin
 		}
 
 		/// <summary>
-		/// Adds every tool field as it stands, including nulls. Whether a category is listed
-		/// depends on what its Tools sequence returns; a category reporting no tools is left out
-		/// entirely.
+		/// Adds the tools the user may have. Whether a category is listed depends on what its
+		/// Tools sequence returns; a category reporting no tools is left out entirely.
 		/// </summary>
 		protected void LoadTools()
 		{
-			m_configTools.ToolCollection.Add(m_smtpMgrTool);
-			m_configTools.ToolCollection.Add(m_ftpMgrTool);
+			if (Appliance.Security.Allowed(Permission.EDIT))
+			{
+				m_configTools.ToolCollection.Add(m_smtpMgrTool);
+				m_configTools.ToolCollection.Add(m_ftpMgrTool);
+			}
 
 			m_diagnosticTools.ToolCollection.Add(m_systemLogTool);
 			m_diagnosticTools.ToolCollection.Add(m_auditLogTool);

@@ -115,16 +115,22 @@ namespace Program.Tests.Plugin
             }
         }
 
+        /// <summary>A runner of type <typeparamref name="TRunner"/> in the screens' AppDomain, not connected.</summary>
+        public static TRunner Create<TRunner>(ScreenDomain screens) where TRunner : Runner
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            return (TRunner)screens.Domain.CreateInstanceAndUnwrap(typeof(TRunner).Assembly.FullName, typeof(TRunner).FullName, false, BindingFlags.Default,
+                null, new object[] { Path.GetFullPath(Path.Combine(bin, "../../../../stubs/PresentationFramework/bin/Debug/PresentationFramework.dll")) }, null, null);
+        }
+
         /// <summary>Runs <paramref name="job"/> on a connected runner of type <typeparamref name="TRunner"/> in the screens'
         /// AppDomain, then disconnects it.</summary>
         public static TResult Run<TRunner, TResult>(ScreenDomain screens, ApplianceFixture appliance, Func<TRunner, TResult> job) where TRunner : Runner
         {
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
             string logFile = Path.GetTempFileName();
             try
             {
-                var runner = (TRunner)screens.Domain.CreateInstanceAndUnwrap(typeof(TRunner).Assembly.FullName, typeof(TRunner).FullName, false, BindingFlags.Default,
-                    null, new object[] { Path.GetFullPath(Path.Combine(bin, "../../../../stubs/PresentationFramework/bin/Debug/PresentationFramework.dll")) }, null, null);
+                var runner = Create<TRunner>(screens);
                 try
                 {
                     runner.Connect(appliance.Port, logFile);
