@@ -29,6 +29,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
             m_autoMetric = entry.Metric == 0;
             m_metricStr = entry.Metric != 0 ? entry.Metric.ToString() : "";
             m_removeCmd = new DelegateCommand(Remove, false);
+            SelectableBehavior = new SelectableBehavior(this);
 
             ValidationBehavior = new ValidationBehavior(this);
             ValidationBehavior.RegisterValidation("Gateway", ValidateGateway);

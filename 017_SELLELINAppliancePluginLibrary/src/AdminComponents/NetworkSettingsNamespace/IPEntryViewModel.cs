@@ -21,6 +21,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
             m_parent = parent;
             Entry = entry;
             m_removeCmd = new DelegateCommand(Remove, false);
+            SelectableBehavior = new SelectableBehavior(this);
 
             ValidationBehavior = new ValidationBehavior(this);
             ValidationBehavior.RegisterValidation("IP", ValidateIP);
