@@ -17,12 +17,16 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
 
         /// <summary>
         /// Called by the derived constructor once Info exists, since Info is abstract and supplied
-        /// by the subclass.
+        /// by the subclass. Host and timeout are used and validated unless the subclass says not.
         /// </summary>
         protected void InitBase()
         {
             m_host = Info.Host;
             m_timeout = Info.Timeout.ToString();   
+            HostTimeoutUsed = true;
+            ValidationBehavior = new ValidationBehavior(this);
+            ValidationBehavior.RegisterValidation("Host", ValidateHost);
+            ValidationBehavior.RegisterValidation("Timeout", ValidateTimeout);
         }
 
         #region Properties

@@ -25,6 +25,17 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
         private string m_numQueries;
         private string m_period;
 
+        public PathPingViewModel()
+        {
+            InitBase();
+            m_maxHops = m_info.MaxHops.ToString();
+            m_numQueries = m_info.NumQueries.ToString();
+            m_period = m_info.Period.ToString();
+            ValidationBehavior.RegisterValidation("MaxHops", ValidateMaxHops);
+            ValidationBehavior.RegisterValidation("NumQueries", ValidateNumQueries);
+            ValidationBehavior.RegisterValidation("Period", ValidatePeriod);
+        }
+
         public override string Name
         {
             get { return "Path Ping"; }

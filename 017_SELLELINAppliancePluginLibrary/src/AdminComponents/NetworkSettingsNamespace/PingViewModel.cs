@@ -15,6 +15,15 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
     }
 
     private PingCommandInfo m_info;
+
+    public PingViewModel()
+    {
+      m_info = new PingCommandInfo();
+      InitBase();
+      m_numMsgs = m_info.NumMessages.ToString();
+      ValidationBehavior.RegisterValidation("NumMessages", ValidateNumMessages);
+    }
+
     public override DiagCommandInfo Info
     {
       get

@@ -20,6 +20,13 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
     // Binding of max hops to view
     private string m_maxHops;
 
+    public TraceRouteViewModel() {
+      m_info = new TracertCommandInfo();
+      InitBase();
+      m_maxHops = m_info.MaxHops.ToString();
+      ValidationBehavior.RegisterValidation("MaxHops", ValidateMaxHops);
+    }
+
     public override string Name {
       get { return "Trace Route"; }
     }
