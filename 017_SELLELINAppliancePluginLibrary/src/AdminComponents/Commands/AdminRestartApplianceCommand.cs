@@ -1,12 +1,14 @@
+using SELLELIN.valreNo.CommBase;
+
 namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Commands
 {
     /// <summary>
-    /// The licence install that may restart the appliance (no new licence data): what the
-    /// licensing screen hands to UpdateLicense once the user agrees to a restart.
+    /// The restart the licensing screen sends once the user agrees to restart the appliance after
+    /// a licence install (the restart command of ApplianceSystemModel).
     /// </summary>
-    public class AdminRestartApplianceCommand : AdminInstallLicenseCommand
+    public class AdminRestartApplianceCommand : ShutdownCommand
     {
         public AdminRestartApplianceCommand()
-            : base(null, false, true) { }
+            : base(true) { }
     }
 }

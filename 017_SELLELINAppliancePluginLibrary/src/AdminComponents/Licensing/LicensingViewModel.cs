@@ -571,9 +571,12 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Licensing
 															 "Restart",
 															 true ) )					// default is "Yes" (Stop the appliance)
 					{
-						// This recursive call with a restart command triggers another license
-						// query; a second RestartRequired would ask again.
-						UpdateLicense( new AdminRestartApplianceCommand() );
+						// Sent as the system screen's restart, without asking a second time.
+						new CommandOperation( this, m_appliance.Comm, () => new AdminRestartApplianceCommand() )
+						{
+							Description = "Restarting the appliance...",
+							OperationDescription = new CommandOperationDescription() { DisplayRestart = false, RestartReason = "Restarting appliance..." }
+						}.Start();
 						ServicesContainer.MessageBox.Show( "The appliance is restarting. Please close and reopen the license window."
 														 , "Restart required"
 														 , System.Windows.MessageBoxButton.OK
