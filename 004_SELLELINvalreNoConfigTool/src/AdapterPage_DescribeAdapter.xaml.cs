@@ -88,9 +88,10 @@ namespace SELLELIN.valreNo.ConfigTool
 
         void m_dlg_ChangesApplied(object sender, EventArgs e)
         {
-            // The adapter name is read before the pane is closed; this assumes the editor content
-            // is a ConnectionAdapterControl.
-            m_parent.AdapterName = (m_dlg.EditableContent as ConnectionAdapterControl).name.Text;
+            // The adapter name is read before the pane is closed, from either editor type (the
+            // Access/Excel editor is a BaseAdapterControl, the databases' a ConnectionAdapterControl).
+            m_parent.AdapterName = m_dlg.EditableContent is BaseAdapterControl baseEditor
+                ? baseEditor.name.Text : (m_dlg.EditableContent as ConnectionAdapterControl).name.Text;
             PaneManager.ClosePane(m_dlg.EditableContent.Host);
             m_parent.Next(new AdapterPage_ApplyChanges());
         }

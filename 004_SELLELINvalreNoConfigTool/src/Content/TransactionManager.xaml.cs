@@ -390,10 +390,10 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				AppContainer.layout.OpenProcTransactionPane(transaction.m_Transaction.Path, true);
 				break;
 
-			// One stored type serves both directions; an OUTPUT source schema means outbound, any
-			// other means inbound.
+			// One stored type serves both directions; an automation source schema means outbound,
+			// any other means inbound.
 			case MessagePathType.UniDirectional:
-				if (transaction.m_Transaction.Map.SrcSchemaType == SchemaType.Generic)
+				if (transaction.m_Transaction.Map.SrcSchemaType == SchemaType.Automation)
 				{
 					AppContainer.layout.OpenAppOutboundTransactionPane(transaction.m_Transaction.Path, true);
 				}

@@ -300,11 +300,6 @@ namespace SELLELIN.valreNo.ConfigTool.MenuBar
             AppContainer.layout.OpenEndpointsStatusPane();
         }
 
-        private void OnOpenActiveErrors(object sender, RoutedEventArgs e)
-        {
-            AppContainer.layout.OpenActiveErrorsPane();
-        }
-
         private void OnOpenTagsStatus(object sender, RoutedEventArgs e)
         {
             AppContainer.layout.OpenTagStatusPane();
