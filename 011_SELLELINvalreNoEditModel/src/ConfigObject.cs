@@ -246,6 +246,12 @@ namespace SELLELIN.valreNo.EditModel {
                     return new Adapters.PostgreSqlAdapter(project, this, elem);
                 case "OracleAdapter":
                     return new Adapters.OracleAdapter(project, this, elem);
+                case "DB2Adapter":
+                    return new Adapters.DB2Adapter(project, this, elem);
+                case "iDB2Adapter":
+                    return new Adapters.iDB2Adapter(project, this, elem);
+                case "zDB2Adapter":
+                    return new Adapters.zDB2Adapter(project, this, elem);
                 case "TCPAdapter":
                     return new Adapters.TCPAdapter(project, this, elem);
                 case "SmtpAdapter":
@@ -300,6 +306,12 @@ namespace SELLELIN.valreNo.EditModel {
                     return new Adapters.PostgreSqlEndpoint(adapter, elem);
                 case "OracleEndpoint":
                     return new Adapters.OracleEndpoint(adapter, elem);
+                case "DB2Endpoint":
+                    return new Adapters.DB2Endpoint(adapter, elem);
+                case "iDB2Endpoint":
+                    return new Adapters.iDB2Endpoint(adapter, elem);
+                case "zDB2Endpoint":
+                    return new Adapters.zDB2Endpoint(adapter, elem);
                 case "PLCEndpoint":
                     return new Adapters.PLCEndpoint(adapter, elem);
                 case "SmtpEndpoint":

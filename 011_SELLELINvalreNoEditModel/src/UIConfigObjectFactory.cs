@@ -72,6 +72,12 @@ namespace SELLELIN.valreNo.EditModel
                     return new UIPostgreSqlAdapter(project, this, elem);
                 case "OracleAdapter":
                     return new UIOracleAdapter(project, this, elem);
+                case "DB2Adapter":
+                    return new UIDB2Adapter(project, this, elem);
+                case "iDB2Adapter":
+                    return new iDB2Adapter(project, this, elem);
+                case "zDB2Adapter":
+                    return new zDB2Adapter(project, this, elem);
                 case "MqttAdapter":
                     return new MqttAdapter(project, this, elem);
                 case "TCPAdapter":
@@ -143,6 +149,15 @@ namespace SELLELIN.valreNo.EditModel
                     break;
                 case "OracleEndpoint":
                     ep = new OracleEndpoint(parent, elem);
+                    break;
+                case "DB2Endpoint":
+                    ep = new DB2Endpoint(parent, elem);
+                    break;
+                case "iDB2Endpoint":
+                    ep = new iDB2Endpoint(parent, elem);
+                    break;
+                case "zDB2Endpoint":
+                    ep = new zDB2Endpoint(parent, elem);
                     break;
                 case "PLCEndpoint":
                     ep = new PLCEndpoint(parent, elem);
@@ -317,6 +332,15 @@ namespace SELLELIN.valreNo.EditModel
                     break;
                 case "OracleAdapter":
                     ep = new OracleEndpoint(parent);
+                    break;
+                case "DB2Adapter":
+                    ep = new DB2Endpoint(parent);
+                    break;
+                case "iDB2Adapter":
+                    ep = new iDB2Endpoint(parent);
+                    break;
+                case "zDB2Adapter":
+                    ep = new zDB2Endpoint(parent);
                     break;
                 case "PLCAdapter":
                     // A PLC adapter maps to PLCEndpoint by the "PLCAdapter" type string, whatever

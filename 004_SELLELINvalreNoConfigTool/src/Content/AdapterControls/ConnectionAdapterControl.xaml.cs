@@ -415,6 +415,47 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             }
         }
 
+        /// <summary>
+        /// For a panel whose adapter this control holds (the DB2 panels): takes the adapter and shows
+        /// its database name in the custom field, as the Oracle panel does; nameChanged takes edits.
+        /// </summary>
+        public void HoldAdapter(Adapter a, string dbName, InterfaceControls.ConnectionDetailsControl.CustomPropertyChangedEventHandler nameChanged)
+        {
+            m_editAdapter = a;
+            connect.showCustomField = true;
+            connect.CustomLabel = "Database Name:";
+            connect.CustomChanged += nameChanged;
+            if (a != null)
+            {
+                connect.CustomText = dbName;
+            }
+        }
+
+        /// <summary>
+        /// Enumerate Database of a panel whose adapter this control holds (the DB2 panels), as the
+        /// Oracle panel's: unsaved edits are applied first and changesApplied enumerates after them.
+        /// </summary>
+        public void EnumerateDatabase(EventHandler changesApplied)
+        {
+            if (m_editAdapter != null)
+            {
+                Save(m_editAdapter);
+                if ((!ReadOnly) && (EditDlg.AnyChangesMade()))
+                {
+                    if (AppContainer.ShowMessageBox("You must save your changes before enumerating.\nSelect \"OK\" if you want to save and continue.",
+                        "Enumeration", MessageBoxButton.OKCancel, MessageBoxImage.Question, MessageBoxResult.Cancel) == MessageBoxResult.OK)
+                    {
+                        EditDlg.ChangesApplied += changesApplied;
+                        EditDlg.ApplyChanges();
+                    }
+                }
+                else
+                {
+                    DatabaseEnumeration.ExecuteEnum(m_editAdapter as DbAdapter, this.Dispatcher);
+                }
+            }
+        }
+
         public void Save(Adapter adapter)
         {
             adapter.Host = connect.Host;

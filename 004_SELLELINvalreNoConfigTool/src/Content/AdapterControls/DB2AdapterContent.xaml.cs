@@ -29,7 +29,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public void InitializeSpecificContent(Adapter a, ConnectionAdapterControl parent)
         {
-
+            ParentControl = parent;
+            ParentControl.HoldAdapter(a, (a as DB2Adapter)?.DBName, ChangeDatabaseName);
         }
 
 		public bool ReadOnly
@@ -42,6 +43,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 			set
 			{
 				this.m_readonly = value;
+				// An editable panel works on a copy of the adapter, or on a new one.
+				if (!value)
+				{
+					ParentControl.m_editAdapter = ParentControl.m_editAdapter?.Clone() as DB2Adapter ?? new UIDB2Adapter(AppContainer.Project);
+				}
 			}
 		}
 
@@ -62,14 +68,20 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
 		public void ChangeDatabaseName(string newName)
 		{
+			(ParentControl.m_editAdapter as DB2Adapter).DBName = newName;
 		}
 
 
         public void EnumerateDatabase_Click(object sender, RoutedEventArgs reArgs)
-        {}
+        {
+            ParentControl.EnumerateDatabase(adapterChangesApplied);
+        }
 
         public void adapterChangesApplied(object sender, EventArgs e)
-        {}
+        {
+            DatabaseEnumeration.ExecuteEnum(ParentControl.m_editAdapter as DbAdapter, this.Dispatcher);
+            ParentControl.EditDlg.ChangesApplied -= new EventHandler(adapterChangesApplied);
+        }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {

@@ -16,10 +16,6 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
     {
         private bool m_readonly = false;
         
-        /// <summary>
-        /// Set only by the host screen through the interface; this stub never assigns it, so it
-        /// stays null here.
-        /// </summary>
         private ConnectionAdapterControl ParentControl { get; set; }
 
         public iDB2AdapterContent()
@@ -32,14 +28,16 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         public bool CheckForAdapterChangeInPathsAndEndpoints { get; set; }
 
         /// <summary>
-        /// Left empty: this screen binds no adapter and keeps no reference to the parent control.
+        /// The adapter is held by the parent control, which binds it.
         /// </summary>
         public void InitializeSpecificContent(Adapter a, ConnectionAdapterControl parent)
         {
+            ParentControl = parent;
+            ParentControl.HoldAdapter(a, (a as iDB2Adapter)?.DBName, ChangeDatabaseName);
         }
 
         /// <summary>
-        /// Only records the flag; no control on this screen reacts to it.
+        /// An editable panel works on a copy of the adapter, or on a new one.
         /// </summary>
         public bool ReadOnly
         {
@@ -47,6 +45,10 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             set
             {
                 m_readonly = value;
+                if (!value)
+                {
+                    ParentControl.m_editAdapter = ParentControl.m_editAdapter?.Clone() as iDB2Adapter ?? new iDB2Adapter(AppContainer.Project);
+                }
             }
         }
 
@@ -75,16 +77,20 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public void ChangeDatabaseName(string newName)
         {
+            (ParentControl.m_editAdapter as iDB2Adapter).DBName = newName;
         }
 
         public void EnumerateDatabase_Click(object sender, RoutedEventArgs reArgs)
         {
+            ParentControl.EnumerateDatabase(adapterChangesApplied);
         }
 
         #region Events
 
         public void adapterChangesApplied(object sender, EventArgs e)
         {
+            DatabaseEnumeration.ExecuteEnum(ParentControl.m_editAdapter as DbAdapter, this.Dispatcher);
+            ParentControl.EditDlg.ChangesApplied -= new EventHandler(adapterChangesApplied);
         }
 
         /// <summary>

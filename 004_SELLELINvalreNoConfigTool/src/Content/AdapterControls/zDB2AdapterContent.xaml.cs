@@ -37,12 +37,14 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         }
 
         /// <summary>
-        /// Initializes the control with the specified adapter.  This adapter type displays no specific content.
+        /// Initializes the control with the specified adapter, which the parent control holds and binds.
         /// </summary>
         /// <param name="a">The adapter to edit.</param>
         /// <param name="parent">The parent control.</param>
         public void InitializeSpecificContent(Adapter a, ConnectionAdapterControl parent)
         {
+            this.ParentControl = parent;
+            this.ParentControl.HoldAdapter(a, (a as zDB2Adapter)?.DBName, this.ChangeDatabaseName);
         }
 
         /// <summary>
@@ -57,9 +59,14 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             }
             set
             {
-                // Only stored; the Enumerate Database button's enabled state depends on
-                // permissions in UserControl_Loaded, not on this value.
+                // The Enumerate Database button's enabled state depends on permissions in
+                // UserControl_Loaded, not on this value. An editable panel works on a copy of the
+                // adapter, or on a new one.
                 this.m_readonly = value;
+                if (!value)
+                {
+                    this.ParentControl.m_editAdapter = this.ParentControl.m_editAdapter?.Clone() as zDB2Adapter ?? new zDB2Adapter(AppContainer.Project);
+                }
             }
         }
         private bool m_readonly;
@@ -94,29 +101,34 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         }
 
         /// <summary>
-        /// Handles a change of the database name.  This adapter type takes no action.
+        /// Handles a change of the database name in the connection panel's custom field.
         /// </summary>
         /// <param name="newName">The database name.</param>
         public void ChangeDatabaseName(string newName)
         {
+            (this.ParentControl.m_editAdapter as zDB2Adapter).DBName = newName;
         }
 
         /// <summary>
-        /// Handles the Click event of the Enumerate Database button.  This adapter type takes no action.
+        /// Handles the Click event of the Enumerate Database button: enumerates the adapter, after
+        /// applying unsaved changes.
         /// </summary>
         /// <param name="sender">The event source.</param>
         /// <param name="reArgs">The event arguments.</param>
         public void EnumerateDatabase_Click(object sender, RoutedEventArgs reArgs)
         {
+            this.ParentControl.EnumerateDatabase(this.adapterChangesApplied);
         }
 
         /// <summary>
-        /// Performs additional processing after changes are applied to an adapter.
+        /// Enumerates the applied adapter once the changes asked for by EnumerateDatabase_Click are applied.
         /// </summary>
         /// <param name="sender">The event source.</param>
         /// <param name="e">The event arguments.</param>
         public void adapterChangesApplied(object sender, EventArgs e)
         {
+            DatabaseEnumeration.ExecuteEnum(this.ParentControl.m_editAdapter as DbAdapter, this.Dispatcher);
+            this.ParentControl.EditDlg.ChangesApplied -= new EventHandler(this.adapterChangesApplied);
         }
 
         /// <summary>
