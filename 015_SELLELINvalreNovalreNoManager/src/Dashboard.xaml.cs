@@ -130,7 +130,7 @@ namespace SELLELIN.valreNo.valreNoManager
 			{
 				GetModuleStatusCommand cmd = new GetModuleStatusCommand();
 				CommandResponse resp = App.CurAppliance.Comm.SendCommand(cmd);
-				if ( (resp != null) && (resp.Status == CommandResponse.CommandStatus.Success) )
+				if ( (resp != null) && (resp.Status == CommandResponse.CommandStatus.GotModuleStatus) )
 				{
 					if ( resp is GetModuleStatusResponse )
 					{
@@ -213,7 +213,7 @@ namespace SELLELIN.valreNo.valreNoManager
 			{
 				GetScheduledConnectionInfoCommand cmd = new GetScheduledConnectionInfoCommand();
 				CommandResponse resp = App.CurAppliance.Comm.SendCommand(cmd);
-				if ( (resp != null) && (resp.Status == CommandResponse.CommandStatus.Success) )
+				if ( (resp != null) && (resp.Status == CommandResponse.CommandStatus.GotScheduledConnectionInfo) )
 				{
 					if ( resp is GetScheduledConnectionInfoResponse )
 					{

@@ -316,6 +316,12 @@ namespace SELLELIN.valreNo.valreNoManager
 			{
 				ConnectedHost = App.CurAppliance.Host;
 			}
+			else if (e.PropertyName == "Mode")
+			{
+				// Raised at connect and on every mode change: the control shows Run (click halts)
+				// while the appliance runs, Stop (click runs) otherwise.
+				mode.ShowingRun = App.CurAppliance.Mode == Config.Mode.Running;
+			}
 		}
 
 		void CurAppliance_Connected(object sender, ConnectedEventArgs args)
@@ -803,9 +809,9 @@ namespace SELLELIN.valreNo.valreNoManager
 
 		private void ListLocksComplete(CommandResponse resp, object contextObj)
 		{
-			// Locks are offered only when the response both reports ObjectsLocked and carries a
+			// Locks are offered only when the response both reports ListedLocks and carries a
 			// lock list with at least one entry.
-			if (resp.Status == Comm.CommandResponse.CommandStatus.LockFailed &&
+			if (resp.Status == Comm.CommandResponse.CommandStatus.ListedLocks &&
                  (resp is ListLocksResponse))
 			{
 				var listResp = resp as ListLocksResponse;

@@ -119,11 +119,14 @@ namespace SELLELIN.valreNo.valreNoManager
                     break;
                 }
             }
+            // Polling stops even when the trigger was not listed.
+            App.CurAppliance.OnlineHandler.StopUpdate(trigger);
         }
 
 
         private void SubscribeToTriggerStatus(Trigger trigger)
         {
+            App.CurAppliance.OnlineHandler.StartTriggerUpdate(trigger, App.POLL_PERIOD, this.Dispatcher);
         }
 
         /// <summary>
@@ -189,10 +192,12 @@ namespace SELLELIN.valreNo.valreNoManager
                     break;
                 }
             }
+            App.CurAppliance.OnlineHandler.StopUpdate(endpoint);
         }
 
         private void SubscribeToEndpointStatus(Endpoint endpoint)
         {
+            App.CurAppliance.OnlineHandler.StartEndpointUpdate(endpoint, App.POLL_PERIOD, this.Dispatcher);
         }
 
         /// <summary>

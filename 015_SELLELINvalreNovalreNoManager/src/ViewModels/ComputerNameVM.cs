@@ -153,9 +153,15 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
         }
 
 
+        /// <summary>
+        /// The rename restarts the appliance: the main window waits for it and reconnects to the
+        /// same host, and this session is closed.
+        /// </summary>
         private void ReconnectCallback(object sender, EventArgs e)
         {
-            new SELLELIN.valreNo.valreNoManager.ManagerCommands.ManagerSetModeCommand(EditModel.Config.Mode.Suspended);
+            m_reconnect.Reconnect(m_appliance.Host, App.CurAppliance.Port, "Changing appliance name...",
+                ChangeApplianceNameCommand.ExecuteTime, ChangeApplianceNameCommand.ReconnectTime);
+            App.CurAppliance.Disconnect();
         }
 
         /// <summary>
@@ -169,8 +175,15 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
             // placeholders to view information.
             String commandError;
 
-            // The callback always reports the edit as failed, even on success. BadMode is the
-            // only status given a custom message.
+            EditBehavior.IsInProgress = false;
+            if (resp.Status == CommandResponse.CommandStatus.Success)
+            {
+                (EditBehavior as System.ComponentModel.IEditableObject).EndEdit();
+                ReconnectCallback(this, EventArgs.Empty);
+                return;
+            }
+
+            // BadMode is the only failure given a custom message.
             if (resp.Status == CommandResponse.CommandStatus.BadMode)
                 commandError = "Appliance must be halted before network settings can be changed";
             else

@@ -270,7 +270,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
                 Finished();
             }
 
-            if (resp.Status == CommandResponse.CommandStatus.Success)
+            if (resp.Status == CommandResponse.CommandStatus.GotNetworkSettings)
             {
                 var netSettings = resp as GetNetworkSettingsResponse;
                 if (netSettings != null)

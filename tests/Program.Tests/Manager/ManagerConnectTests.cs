@@ -1,3 +1,4 @@
+using System;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
 using SELLELIN.valreNo.EditModel.Comm;
@@ -11,7 +12,9 @@ namespace Program.Tests.Manager
     /// <summary>
     /// The Manager's New Project (MainWindow.NewProjectNameSelected: project, automation adapter and endpoint in one
     /// CompositeEditCommand on the config version, through EditHandler.ExecuteCommandWithResolveReferences) after its
-    /// connect, against the appliance stand-in's EditModel generation on 127.0.0.1.
+    /// connect, and the trigger/endpoint status list's poll (TriggersEndpointsStatusContent subscribes each listed
+    /// endpoint through the online handler's StartEndpointUpdate and stops it on removal), against the appliance
+    /// stand-in's EditModel generation on 127.0.0.1.
     /// </summary>
     public class ManagerConnectTests : IClassFixture<MainStandIn>
     {
@@ -22,26 +25,54 @@ namespace Program.Tests.Manager
             this.standIn = standIn;
         }
 
+        private CommandResponse NewProject(EMAppliance appliance, string name)
+        {
+            Config config = appliance.Config;
+            Project project = new Project(name);
+            project.Id = config.FindUnusedProjectID();
+            CompositeEditCommand composite = new CompositeEditCommand(config.ConfigVersion);
+            composite.AddCommand(new CreateProjectCommand(config.ConfigVersion, project));
+            AutomationAdapter adapter = new AutomationAdapter(project);
+            composite.AddCommand(new CreateAdapterCommand(config.ConfigVersion, project.Name, adapter));
+            composite.AddCommand(new CreateEndpointCommand(config.ConfigVersion, adapter.Path, new PLCEndpoint(adapter, "Endpoint")));
+            return standIn.Edit(appliance, composite);
+        }
+
         [Fact]
         public void NewProjectIsCreatedOnTheAppliance()
         {
             EMAppliance appliance = standIn.Connect("admin", "secret");
             try
             {
-                Config config = appliance.Config;
-                Project project = new Project("Mixer");
-                project.Id = config.FindUnusedProjectID();
-                CompositeEditCommand composite = new CompositeEditCommand(config.ConfigVersion);
-                composite.AddCommand(new CreateProjectCommand(config.ConfigVersion, project));
-                AutomationAdapter adapter = new AutomationAdapter(project);
-                composite.AddCommand(new CreateAdapterCommand(config.ConfigVersion, project.Name, adapter));
-                composite.AddCommand(new CreateEndpointCommand(config.ConfigVersion, adapter.Path, new PLCEndpoint(adapter, "Endpoint")));
-
-                CommandResponse response = standIn.Edit(appliance, composite);
+                CommandResponse response = NewProject(appliance, "Mixer");
 
                 Assert.Equal(CommandResponse.CommandStatus.Success, response.Status);
-                Assert.True(config.Projects.Contains("Mixer"));
-                Assert.Single(config.Projects["Mixer"].Adapters);
+                Assert.True(appliance.Config.Projects.Contains("Mixer"));
+                Assert.Single(appliance.Config.Projects["Mixer"].Adapters);
+            }
+            finally
+            {
+                appliance.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void AListedEndpointGetsItsStatusFromThePoll()
+        {
+            EMAppliance appliance = standIn.Connect("admin", "secret");
+            try
+            {
+                Assert.Equal(CommandResponse.CommandStatus.Success, NewProject(appliance, "Press").Status);
+                Endpoint endpoint = appliance.Config.ResolveEndpoint("\\Press\\Automation\\Endpoint");
+                Assert.NotNull(endpoint);
+
+                appliance.OnlineHandler.StartEndpointUpdate(endpoint, TimeSpan.FromMilliseconds(200), standIn.Dispatcher);
+
+                // Until the first poll answers, ExtendedData holds the empty status the model made with the endpoint.
+                Func<EndpointStatus> status = () => ((EndpointSFQStatus)endpoint.ExtendedData).EndpointStatus;
+                Assert.True(StandIn.Eventually(() => status().EndpointPath == endpoint.Path));
+                Assert.Equal(EndpointState.Stopped, status().State);
+                appliance.OnlineHandler.StopUpdate(endpoint);
             }
             finally
             {
