@@ -66,11 +66,9 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
                 {
                     m_timeout = value;
 
-                    // This checks the Host error, not the Timeout error, so int.Parse throws on
-                    // non-numeric text when the host is valid.
-                    string hostErr = ValidationBehavior["Host"];
+                    string hostErr = ValidationBehavior["Timeout"];
 
-                    // Only go in this section if there is not an error with the Host text
+                    // Only go in this section if there is not an error with the Timeout text
                     if (string.IsNullOrEmpty(hostErr))
                     {
                         Info.Timeout = int.Parse(value);
