@@ -3,15 +3,14 @@ using System.Runtime.InteropServices;
 namespace Win32Utils
 {
     /// <summary>
-    /// kernel32 calls used by HiPerfTimer.
+    /// The performance counter HiPerfTimer reads, through Stopwatch (kernel32's
+    /// QueryPerformanceCounter/Frequency on Windows; Mono has no kernel32, and every trigger's status holds a timer).
     /// </summary>
     public static class NativeMethods
     {
-        [DllImport("kernel32.dll")]
-        public static extern bool QueryPerformanceCounter(out long lpPerformanceCount);
+        public static bool QueryPerformanceCounter(out long lpPerformanceCount) { lpPerformanceCount = System.Diagnostics.Stopwatch.GetTimestamp(); return true; }
 
-        [DllImport("kernel32.dll")]
-        public static extern bool QueryPerformanceFrequency(out long lpFrequency);
+        public static bool QueryPerformanceFrequency(out long lpFrequency) { lpFrequency = System.Diagnostics.Stopwatch.Frequency; return true; }
     }
 
     /// <summary>

@@ -13,7 +13,8 @@ namespace Program.Tests.Manager
     /// The Manager's New Project (MainWindow.NewProjectNameSelected: project, automation adapter and endpoint in one
     /// CompositeEditCommand on the config version, through EditHandler.ExecuteCommandWithResolveReferences) after its
     /// connect, and the trigger/endpoint status list's poll (TriggersEndpointsStatusContent subscribes each listed
-    /// endpoint through the online handler's StartEndpointUpdate and stops it on removal), against the appliance
+    /// endpoint and trigger through the online handler's StartEndpointUpdate/StartTriggerUpdate and stops it on removal;
+    /// a trigger created as 004/015 create one), against the appliance
     /// stand-in's EditModel generation on 127.0.0.1.
     /// </summary>
     public class ManagerConnectTests : IClassFixture<MainStandIn>
@@ -73,6 +74,30 @@ namespace Program.Tests.Manager
                 Assert.True(StandIn.Eventually(() => status().EndpointPath == endpoint.Path));
                 Assert.Equal(EndpointState.Stopped, status().State);
                 appliance.OnlineHandler.StopUpdate(endpoint);
+            }
+            finally
+            {
+                appliance.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void ACreatedTriggerGetsItsStatusFromThePoll()
+        {
+            EMAppliance appliance = standIn.Connect("admin", "secret");
+            try
+            {
+                Assert.Equal(CommandResponse.CommandStatus.Success, NewProject(appliance, "Kiln").Status);
+                Adapter adapter = appliance.Config.Projects["Kiln"].Adapters["Automation"];
+                CommandResponse created = standIn.Edit(appliance,
+                    new CreateTriggerCommand(appliance.Config.ConfigVersion, adapter.Path, new PLCTrigger(adapter, "Trigger")));
+                Assert.Equal(CommandResponse.CommandStatus.Success, created.Status);
+                Trigger trigger = appliance.Config.ResolveTrigger("\\Kiln\\Automation\\Trigger");
+                Assert.NotNull(trigger);
+
+                appliance.OnlineHandler.StartTriggerUpdate(trigger, TimeSpan.FromMilliseconds(200), standIn.Dispatcher);
+                Assert.True(StandIn.Eventually(() => ((TriggerStatus)trigger.ExtendedData).TriggerPath == trigger.Path));
+                appliance.OnlineHandler.StopUpdate(trigger);
             }
             finally
             {
