@@ -187,7 +187,7 @@ namespace SELLELIN.valreNo.ConfigTool
             CommandResponse cmdResponse = AppContainer.commClient.SendCommand(cmd);
             if (cmdResponse.Status == CommandResponse.CommandStatus.Success)
                 return true; // success
-            else if (cmdResponse.Status == CommandResponse.CommandStatus.LockFailed)
+            else if (cmdResponse is CompositeCommandResponse compResponse && compResponse.Responses[0].Status == CommandResponse.CommandStatus.LockFailed)
             {
                 AppContainer.ShowMessageBox("Tag list update failed. Another user is updating a tag list", "Error");
             }

@@ -482,7 +482,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void ScheduledConnectionInfoReceived(CommandResponse resp, object contextObj)
         {
             // Replies that fail or come back as another response type leave the label unchanged.
-            if (resp.Status == CommandResponse.CommandStatus.Success)
+            if (resp.Status == CommandResponse.CommandStatus.GotScheduledConnectionInfo)
             {
                 GetScheduledConnectionInfoResponse info = resp as GetScheduledConnectionInfoResponse;
                 if (info != null && AppContainer.Config != null && AppContainer.Config.ControlStatus != null)

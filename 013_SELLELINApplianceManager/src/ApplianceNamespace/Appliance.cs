@@ -1041,7 +1041,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 CommandResponse loginResponse = m_client.SendCommandAndWait(loginCmd, cancellation);
 
                 LoginResponse respObj = loginResponse as LoginResponse;
-                if (respObj == null || respObj.Status != CommandResponse.CommandStatus.Success)
+                if (respObj == null || respObj.Status != CommandResponse.CommandStatus.LoginSuccessful)
                 {
                     return false;
                 }

@@ -762,7 +762,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
                 ClearRestore(file);
                 return new StatusResult(StatusResult.Type.Success, "Restore was successful");
             }
-            else if (response != null && !gracePeriodStarted && response.Status == CommandResponse.CommandStatus.LicenseGracePeriodStarted)
+            else if (response != null && !gracePeriodStarted && response.Status == CommandResponse.CommandStatus.LicenseHWMismatch)
             {
                 // The default is given as OK on a YesNo box. Only an explicit Yes starts the
                 // retry.

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Program.Tests.Consoles;
+using SELLELIN.ApplianceManager.ServiceImplementations;
+using SELLELIN.valreNo.CommBase;
+using SELLELIN.valreNo.CommBase.Commands;
+using SELLELIN.valreNo.CommBase.DeviceClasses;
+using SELLELIN.valreNo.CommBase.Security;
+using Xunit;
+
+namespace Program.Tests.ApplianceManager
+{
+    // Inside the namespace: the appliance stand-in's namespace `Appliance` would hide the class otherwise.
+    using SELLELIN.ApplianceManager.ApplianceNamespace;
+
+    /// <summary>
+    /// 013's Appliance logs in on load with the session's credentials: the appliance stand-in's login reply
+    /// (LoginSuccessful) is taken, and the granted permissions are what the appliance's security then allows.
+    /// </summary>
+    public class ApplianceLoginTests : IDisposable
+    {
+        readonly string dataDir = Path.Combine(Path.GetTempPath(), "appmgr-login-" + Guid.NewGuid().ToString("N"));
+
+        [Fact]
+        public void LoginWithTheSessionsCredentialsIsTakenAndAuthorizes()
+        {
+            int port = ConsoleProgram.FreePort();
+            using (var standIn = new ConsoleProgram("Appliance.exe", "command 127.0.0.1 " + port + " " + ConsoleProgram.FreePort() + " \"" + dataDir + "\" admin:secret"))
+            {
+                Assert.True(standIn.WaitFor("listening"), standIn.Output);
+                var appliance = new Appliance();
+                var factories = new CommandFactorySet(new List<ICommandFactory> { new CommBaseCommandFactory(new DeviceConfigObjectFactory()) });
+                // Built through reflection: the constructor's WPF Dispatcher parameter (null here) is in WindowsBase.
+                var comm = (ClientConnection)Activator.CreateInstance(typeof(ClientConnection), appliance, "127.0.0.1", factories, port, null);
+                Assert.True(comm.Connect());
+                typeof(Appliance).GetField("m_client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(appliance, comm);
+                var session = new Session();
+                session.Login("admin", "secret");
+
+                object loggedIn = typeof(Appliance).GetMethod("Login", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(appliance, new object[] { session, CancellationToken.None });
+
+                Assert.True((bool)loggedIn);
+                Assert.True(appliance.Security.Allowed(Permission.ADMIN));
+                comm.Disconnect();
+            }
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(dataDir))
+                Directory.Delete(dataDir, true);
+        }
+    }
+}
