@@ -559,9 +559,9 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Licensing
 			CommandResponse resp = m_appliance.Comm.SendCommandAndWait( licenseCommand );
 			LicenseInfoResponse licenseInfoResp = resp as LicenseInfoResponse;
 
-			// An answer to the license query (GotLicenseInfo) means the appliance was not restarted, so the
-			// new license is not yet active.
-			if ( (licenseInfoResp != null) && (licenseInfoResp.Status == CommandResponse.CommandStatus.GotLicenseInfo) )
+			// RestartRequired from the license query means the new license is not yet active because the
+			// appliance was not restarted.
+			if ( (licenseInfoResp != null) && (licenseInfoResp.Status == CommandResponse.CommandStatus.RestartRequired) )
 			{
 				// did not update, we do not have permission from the user to restart the appliance
 				// inform and restart
