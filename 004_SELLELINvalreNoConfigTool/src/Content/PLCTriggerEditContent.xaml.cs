@@ -855,7 +855,10 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
                 break;
             case TriggerType.Scheduled:
                 foreach (object item in ScheduleContainer.Items) {
-                    ScheduledPeriodControl scheduledPeriod = item as ScheduledPeriodControl;
+                    // The items are the trigger's ScheduledPeriods; each one's control is its container's child.
+                    DependencyObject container = ScheduleContainer.ItemContainerGenerator.ContainerFromItem(item);
+                    ScheduledPeriodControl scheduledPeriod = (container != null && System.Windows.Media.VisualTreeHelper.GetChildrenCount(container) > 0)
+                        ? System.Windows.Media.VisualTreeHelper.GetChild(container, 0) as ScheduledPeriodControl : null;
                     if ((scheduledPeriod != null) && !scheduledPeriod.IsValid(out msg)) {
                         return true;
                     }
