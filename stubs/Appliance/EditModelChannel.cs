@@ -2,8 +2,9 @@
 // MassUpdateTool (016) talk to: `command ... generation=editmodel`. The TLS server, its connections, the login, the
 // command queue and the unsolicited copies to the other connections stay 021's (CommandChannel.cs); the commands are
 // 011's own classes, run against the 011 configuration this stand-in holds (<dataDir>/config.xml when present, else
-// an empty one; a ReconfigureCommand replaces it with an uploaded file): 011's Config.ExecuteCommand applies the edits with its undo list, config version and locks, 011's own
-// Execute answers Lock/Unlock/DownloadFile/GetSystemLimits/GetLicenseRecord. The appliance half that 011 does not
+// an empty one; a ReconfigureCommand replaces it with an uploaded file): 011's Config.ExecuteCommand applies the edits
+// with its undo list, config version and locks, 011's own Execute answers Lock/Unlock/DownloadFile/GetSystemLimits/
+// GetLicenseRecord. The appliance half that 011 does not
 // hold is answered below from what this stand-in holds; the licence, security and module status are the 021 stand-in's.
 using System;
 using System.Collections.Generic;

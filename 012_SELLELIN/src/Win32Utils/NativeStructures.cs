@@ -3,14 +3,22 @@ using System.Runtime.InteropServices;
 namespace Win32Utils
 {
     /// <summary>
-    /// The performance counter HiPerfTimer reads, through Stopwatch (kernel32's
-    /// QueryPerformanceCounter/Frequency on Windows; Mono has no kernel32, and every trigger's status holds a timer).
+    /// The performance counter HiPerfTimer reads, through Stopwatch (kernel32's QueryPerformanceCounter
+    /// and QueryPerformanceFrequency on Windows; Mono has no kernel32).
     /// </summary>
     public static class NativeMethods
     {
-        public static bool QueryPerformanceCounter(out long lpPerformanceCount) { lpPerformanceCount = System.Diagnostics.Stopwatch.GetTimestamp(); return true; }
+        public static bool QueryPerformanceCounter(out long lpPerformanceCount)
+        {
+            lpPerformanceCount = System.Diagnostics.Stopwatch.GetTimestamp();
+            return true;
+        }
 
-        public static bool QueryPerformanceFrequency(out long lpFrequency) { lpFrequency = System.Diagnostics.Stopwatch.Frequency; return true; }
+        public static bool QueryPerformanceFrequency(out long lpFrequency)
+        {
+            lpFrequency = System.Diagnostics.Stopwatch.Frequency;
+            return true;
+        }
     }
 
     /// <summary>

@@ -66,10 +66,10 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
                 {
                     m_timeout = value;
 
-                    string hostErr = ValidationBehavior["Timeout"];
+                    string timeoutErr = ValidationBehavior["Timeout"];
 
                     // Only go in this section if there is not an error with the Timeout text
-                    if (string.IsNullOrEmpty(hostErr))
+                    if (string.IsNullOrEmpty(timeoutErr))
                     {
                         Info.Timeout = int.Parse(value);
                     }
