@@ -318,9 +318,13 @@ namespace SELLELIN.valreNo.valreNoManager
 			}
 			else if (e.PropertyName == "Mode")
 			{
-				// Raised at connect and on every mode change: the control shows Run (click halts)
-				// while the appliance runs, Stop (click runs) otherwise.
-				mode.ShowingRun = App.CurAppliance.Mode == Config.Mode.Running;
+				// Raised at connect (on the connect thread) and on every mode change, so the control is
+				// set on the window's thread: it shows Run (click halts) while the appliance runs, Stop
+				// (click runs) otherwise.
+				Dispatcher.BeginInvoke((Action)delegate()
+				{
+					mode.ShowingRun = App.CurAppliance.Mode == Config.Mode.Running;
+				});
 			}
 		}
 
