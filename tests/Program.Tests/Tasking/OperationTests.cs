@@ -189,6 +189,8 @@ namespace Program.Tests.Tasking
             OperationWithStatus status = null;
             status = new OperationWithStatus(new OperationWithProgress<StatusResult, IProgressPercentage>((progress, token) =>
             {
+                // Started is raised after the task starts and sets Message to the Description: report after it.
+                Assert.True(SpinWait.SpinUntil(() => status.Message == "Loading", Timeout));
                 progress.Report(new ProgressDetailArgs("Downloading", 10));
                 Assert.True(SpinWait.SpinUntil(() => status.Message == "Downloading", Timeout));
                 return new StatusResult(StatusResult.Type.Error, "no link");
