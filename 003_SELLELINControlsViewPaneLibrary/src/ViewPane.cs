@@ -462,7 +462,7 @@ namespace SELLELIN.Controls.ViewPaneLibrary
             topLeft.Y = Math.Min( height, topLeft.Y );
             // The clamped rectangle keeps only the part inside the parent. Example: a 100x100 pane
             // at (-50,0) in a large parent keeps 50x100, which is 50%.
-            Point bottomRight = new Point( Math.Min( width, topLeft.X + paneWidth ), Math.Min( height, topLeft.Y + paneHeight ) );
+            Point bottomRight = new Point( Math.Max( topLeft.X, Math.Min( width, paneRect.X + paneWidth ) ), Math.Max( topLeft.Y, Math.Min( height, paneRect.Y + paneHeight ) ) );
             Rect clampedRect = new Rect( topLeft, bottomRight );
 
             //get the relation between the areas of the two rects
