@@ -134,7 +134,7 @@ namespace SELLELIN.valreNo.ConfigTool.AdapterArchitecture
 							value.Attribute, vResult.ErrorContent.ToString()));
 					}
 				}
-				root.SetAttribute(value.Attribute, value.Property.GetValue(value.WPFControl, null).ToString());
+				root.SetAttribute(value.Attribute, newValue == null ? String.Empty : newValue.ToString());
 			}
 			doc.Save("outvalues.xml");
 			return null;
