@@ -116,7 +116,8 @@ namespace SELLELIN.valreNo.ConfigTool
 
         private void Close_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            m_parent.Finished();
+            PaneManager.ClosePane(m_dlg.EditableContent.Host);
+            m_parent.Stop();
         }
     }
 }
