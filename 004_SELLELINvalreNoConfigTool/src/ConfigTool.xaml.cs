@@ -621,8 +621,9 @@ namespace SELLELIN.valreNo.ConfigTool
 		/// <param name="content">The IDialogResponse content containing the resizeable dialog.</param>
 		public static bool? ShowDialog(IDialogResponse content, string title)
 			{
-			// m_dlg is a single static field, so nested calls overwrite it.
-			// content_RequestDialogClose then acts on the most recent dialog.
+			// m_dlg is a single static field. Nested calls keep the previous dialog and put it
+			// back when they return, so content_RequestDialogClose acts on the open dialog.
+			Window previousDlg = m_dlg;
 			m_dlg = new Window();
 
 			// Create a view pane
@@ -663,7 +664,14 @@ namespace SELLELIN.valreNo.ConfigTool
 			m_dlg.Owner = configWindow;
 			// Blocks until the window closes. The result is the DialogResult set by
 			// content_RequestDialogClose, or null when closed through the view pane.
-			return m_dlg.ShowDialog();
+			try
+				{
+				return m_dlg.ShowDialog();
+				}
+			finally
+				{
+				m_dlg = previousDlg;
+				}
 			}
 
 		private static void content_RequestDialogClose(bool? result)
