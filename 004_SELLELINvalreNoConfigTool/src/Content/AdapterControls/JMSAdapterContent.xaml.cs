@@ -258,11 +258,13 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         #endregion
 
         /// <summary>
-        /// Only the first added item is read; an event with no added items would throw on the
-        /// index.
+        /// Only the first added item is read; an event with no added items is ignored.
         /// </summary>
         private void initialContextFactory_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (e.AddedItems.Count == 0)
+                return;
+
             var item = e.AddedItems[0] as ComboBoxItem;
 
             if (string.Compare(item.Content.ToString(), WAS_INITIAL_CONTEXT_FACTORY) == 0)
