@@ -34,6 +34,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public void InitializeContent(bool selectorEnabled)
         {
+            m_result = null;
             // Writing TimeToLiveControl.Text here overwrites the pane's edits each time it opens,
             // since the control instance is reused.
             TimeToLiveControl.Text = TimeToLive.ToString(CultureInfo.CurrentUICulture);
