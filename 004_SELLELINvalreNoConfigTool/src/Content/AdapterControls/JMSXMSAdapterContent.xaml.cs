@@ -158,8 +158,10 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         private void initialContextFactory_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Assumes that something was added and that the item is a ComboBoxItem; text typed
-            // into the box does not raise this event.
+            // Assumes that the added item is a ComboBoxItem; nothing is done when the selection
+            // is cleared, e.g. by text typed into the box.
+            if (e.AddedItems.Count == 0)
+                return;
             if(string.Compare ((e.AddedItems[0]  as ComboBoxItem).Content.ToString(),
                 XMS_INITIAL_CONTEXT_FACTORY) == 0 )
             {
