@@ -254,6 +254,14 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             // With it off, the certificate fields keep the values they already had.
             if (EnableSslTls)
             {
+                // The items (Tls, Tls11, Tls12, Tls13, None) are not spelled as the enum names, so
+                // the selection is mapped by its position in the list.
+                MqttAdapter.eProtocol[] protocols = { MqttAdapter.eProtocol.TLSv1_0, MqttAdapter.eProtocol.TLSv1_1,
+                    MqttAdapter.eProtocol.TLSv1_2, MqttAdapter.eProtocol.TLSv1_3, MqttAdapter.eProtocol.None };
+                if (ProtocolControl.SelectedIndex >= 0)
+                {
+                    Protocol = protocols[ProtocolControl.SelectedIndex];
+                }
                 if (Protocol == MqttAdapter.eProtocol.None)
                 {
                     InterfaceControls.Util.ShowMessageBox(
@@ -271,6 +279,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                 caSignedCertCer = CASignedCertCerControl.Text;
                 userCertCer = UserCertCerControl.Text;
                 userCertPfx = UserCertPfxControl.Text;
+            }
+            // The items V310, V311 and V500 are in the order of the enum values v3_1, v3_1_1 and v5_0_0.
+            if (MQTTVersionControl.SelectedIndex >= 0)
+            {
+                MqttVersion = MqttAdapter.eMqttProtocolVersion.v3_1 + MQTTVersionControl.SelectedIndex;
             }
             // Without a Host the pane is not closed here, but ChangesAccepted still reports the
             // outcome.
