@@ -65,14 +65,16 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             }
             set
             {
+                if (value && m_readOnly) return;
+
                 m_readOnly = value;
 
                 enableFlowControl.IsEnabled = !value;
 
                 // Setting IsEnabled directly replaces the binding, so each binding is captured
                 // first. The read-only switch must therefore go on before it goes off, or
-                // GetBindingExpression returns null and this line throws. Setting it to true twice
-                // in a row does the same, because the second pass finds no binding left.
+                // GetBindingExpression returns null and this line throws. Setting it to true while
+                // it is already true changes nothing, so the saved bindings are kept.
                 if (value)
                 {
                     m_requestTagBinding = requestTag.GetBindingExpression(UserControl.IsEnabledProperty).ParentBindingBase;
