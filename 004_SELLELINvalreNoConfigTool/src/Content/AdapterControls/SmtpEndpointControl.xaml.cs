@@ -124,6 +124,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                 {
                     editDlg.busy.StartBlocking("Validating Connection...");
                 }
+                m_endpoint.Password = password.Password;
                 ValidateConnectionCommand cmd = new ValidateConnectionCommand(m_endpoint,m_endpoint.Adapter);
                 // The response callback is sent through this control's Dispatcher, so it runs on
                 // the UI thread and may touch the dialog.
