@@ -70,6 +70,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 				TTLHours = ts.Hours;
 				TTLMinutes = ts.Minutes;
 				TTLSeconds = ts.Seconds;
+				indefinite.IsChecked = false;
 			}
 
 			// SMTP settings
@@ -79,6 +80,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 				enableSMTP.IsChecked = true;
 			} else
 			{
+				m_smtpSettings = null;
 				enableSMTP.IsChecked = false;
 			}
 		}
