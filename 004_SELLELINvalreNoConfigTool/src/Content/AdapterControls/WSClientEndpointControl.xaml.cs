@@ -38,14 +38,26 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 		{
 			get
 			{
-				// Read-only only when both host and port are disabled; the other fields are left
-				// alone by this property.
+				// Read-only only when both host and port are disabled; the setter also sets the
+				// other fields.
 				return !this.host.IsEnabled && !this.port.IsEnabled;
 			}
 			set
 			{
                 this.host.IsEnabled = !value;
                 this.port.IsEnabled = !value;
+                this.@namespace.IsEnabled = !value;
+                this.authenticated.IsEnabled = !value;
+                this.retryDelay.IsEnabled = !value;
+                // User name and password follow the Authenticated box while editable. Setting
+                // IsEnabled replaces that binding, so it is put back when leaving read-only.
+                this.username.IsEnabled = !value;
+                this.password.IsEnabled = !value;
+                if (!value)
+                {
+                    this.username.SetBinding(UIElement.IsEnabledProperty, new System.Windows.Data.Binding("IsChecked") { Source = this.authenticated });
+                    this.password.SetBinding(UIElement.IsEnabledProperty, new System.Windows.Data.Binding("IsChecked") { Source = this.authenticated });
+                }
 			}
 		}
 
