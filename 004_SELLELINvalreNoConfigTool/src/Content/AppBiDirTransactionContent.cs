@@ -721,6 +721,23 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             m_returnMapVM.OnRequestUpdate();
             // restore the old editing state ...
             m_editPath = AppContainer.Config.ResolveMessagePath(m_pathPath!);
+            if (m_editPath != null)
+            {
+                SelectedEndpoint = m_editPath.DisplayDestEndpointPath;
+                SelectedSchemaPath = m_editPath.Map.DestSchemaPath;
+                SelectedReturnEndpoint = m_editPath.DisplayReturnEndpointPath;
+                SelectedReturnSchemaPath = m_editPath.ReturnMap.SrcSchemaPath;
+                m_triggerEditHelper = new TriggerEditHelper(m_editPath, false);
+                SetTrigger(m_triggerEditHelper.CurrentTriggerDict);
+            }
+            else
+            {
+                SelectedEndpoint = Unselected;
+                SelectedSchemaPath = "";
+                SelectedReturnEndpoint = Unselected;
+                SelectedReturnSchemaPath = "";
+                SelectedTrigger = Unselected;
+            }
             OnPropertyChanged("Path");
             // force a bind so the controls pickup the reset properties
             DataContext = this;
