@@ -773,6 +773,22 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             m_editPath = AppContainer.Config.ResolveMessagePath(m_pathPath);
             OnPropertyChanged("Path");
 
+            if (m_editPath != null)
+            {
+                SelectedEndpoint = m_editPath.DisplayDestEndpointPath;
+                SelectedSchemaPath = m_editPath.ReturnMap.SrcSchemaPath;
+                SelectedReturnEndpoint = m_editPath.DisplayReturnEndpointPath;
+                m_triggerEditHelper = new TriggerEditHelper(m_editPath, false);
+                SetTrigger(m_triggerEditHelper.CurrentTriggerDict);
+            }
+            else
+            {
+                SelectedEndpoint = AppGetDataTransactionContent.Unselected;
+                SelectedSchemaPath = "";
+                SelectedReturnEndpoint = AppGetDataTransactionContent.Unselected;
+                SelectedTrigger = AppGetDataTransactionContent.Unselected;
+            }
+
             DataContext = this;
 
             // Return the locks that was acquired, since it may need to be released by a controller:
