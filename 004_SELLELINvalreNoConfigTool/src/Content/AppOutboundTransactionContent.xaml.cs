@@ -550,7 +550,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             // reread map from config because the config object may 
             // have been changed by a rename or endpoint change 
-            if (m_readonly)
+            if (m_readonly && m_editPath != null)
             {
                 m_map = AppContainer.Config.ResolveMap(m_editPath.MapPath);
                 m_mapVM.Load(m_map);
