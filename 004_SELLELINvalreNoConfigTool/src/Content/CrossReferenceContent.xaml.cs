@@ -273,19 +273,21 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             double extra = (info.Height - 140) / (MainListView.FontSize * 2);
             int extraV = (int)extra;
             itemNum = itemNum + extraV;
-            CrossReference item;
+            CrossReference item = null;
             // When the shifted index runs past the end of the filtered list, the saved index
-            // itself is scrolled to instead. That fallback still assumes the saved index fits in
-            // the current list.
-            if (itemNum >= MainListView.Items.Count)
+            // itself is scrolled to instead. If neither fits in the current list, nothing is
+            // scrolled.
+            if (itemNum >= MainListView.Items.Count || itemNum < 0)
             {
-                item = MainListView.Items.GetItemAt(info.SelectedIndex) as CrossReference;
+                if (info.SelectedIndex >= 0 && info.SelectedIndex < MainListView.Items.Count)
+                    item = MainListView.Items.GetItemAt(info.SelectedIndex) as CrossReference;
             }
             else
             {
                 item = MainListView.Items.GetItemAt(itemNum) as CrossReference;
             }
-            MainListView.ScrollIntoView(item);
+            if (item != null)
+                MainListView.ScrollIntoView(item);
 
             // The selection is set after the scroll, so the saved index refers to a row in the
             // filtered view, not in CrossReferenceCollection.
