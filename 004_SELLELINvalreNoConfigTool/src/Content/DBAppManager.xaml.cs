@@ -334,7 +334,15 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				// Paths are rewritten to the current project name before parsing, so imported
 				// references resolve against this project.
 				doc = Project.ChangeProjectNameInPaths(doc, AppContainer.Project.Name);
-				xDoc.LoadXml(doc);
+				try
+				{
+					xDoc.LoadXml(doc);
+				}
+				catch (XmlException ex)
+				{
+					error = ex.Message;
+					return null;
+				}
 				XmlElement tsConfig = xDoc.SelectSingleNode("TSConfig") as XmlElement;
 				// Accepts either an Adapter nested under a TSConfig root or an Adapter at the
 				// root.
