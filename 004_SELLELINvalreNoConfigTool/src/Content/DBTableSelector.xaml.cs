@@ -241,9 +241,15 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 // are shown in one checklist.
                 IList<DBTableInfo> tables = r.Tables;    
                 
-                foreach (var routine in r.Routines)
+                if (tables == null)
+                    tables = new List<DBTableInfo>();
+
+                if (r.Routines != null)
                 {
-                    tables.Add(routine);
+                    foreach (var routine in r.Routines)
+                    {
+                        tables.Add(routine);
+                    }
                 }
 
                 // Success here means only a ListedTablesAndRoutines status. Any other status closes the pane and
