@@ -510,8 +510,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 }
 
                 // Setup the WHERE Clause list for drawing the edit WHERE clause window and for drawing the display WHERE clause
-                whereEntries = m_editPath.ConvertWhereSchemaToWhereEntries();
-                WhereClause.Text = SELLELIN.valreNo.EditModel.MessagePath.ConvertWhereEntriesToWhereDisplay(whereEntries);
+                if (m_editPath != null)
+                {
+                    whereEntries = m_editPath.ConvertWhereSchemaToWhereEntries();
+                    WhereClause.Text = SELLELIN.valreNo.EditModel.MessagePath.ConvertWhereEntriesToWhereDisplay(whereEntries);
+                }
             }
         }
 
@@ -1340,7 +1343,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 {
                     epList.Add(adapter.Endpoints[0]);
                 }
-                else
+                else if (adapter != null)
                 {
                     foreach (var ep in adapter.Endpoints)
                     {
