@@ -134,9 +134,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					fieldGrid.ItemsSource = null;
 			}
 			// Selects the first table even when nothing was resolved; a non-empty tableName then
-			// overrides that choice.
+			// overrides that choice when a schema was resolved.
 			tables.SelectedIndex = 0;
-			if (!String.IsNullOrEmpty(tableName))
+			if (m_schema != null && !String.IsNullOrEmpty(tableName))
 				SelectTable(tableName);
 		}
 
