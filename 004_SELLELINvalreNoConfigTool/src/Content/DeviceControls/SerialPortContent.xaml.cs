@@ -183,17 +183,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content.DeviceControls
                 // until the edit command is applied or cancelled.
                 if (m_readonly == false)
                 {
-                    // Clone the device
-                    if (m_editDevice != null)
-                    {
-                        // Cloning the earlier edit copy keeps unsaved edits when edit mode is
-                        // entered again.
-                        m_editDevice = m_editDevice.Clone() as SerialPort;
-                    }
-                    else
-                    {
-                        m_editDevice = m_device.Clone() as SerialPort;
-                    }
+                    // Clone the device; entering edit mode again also starts from the stored
+                    // device state.
+                    m_editDevice = m_device.Clone() as SerialPort;
 
                     DataContext = m_editDevice;
                     UpdateCustomContent(m_editDevice);
@@ -340,8 +332,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content.DeviceControls
         /// </summary>
         public List<Lock> CancelChanges()
         {
-            // Discards the edit copy by rebinding to the stored device; m_editDevice is kept and
-            // cloned again on the next edit.
+            // Discards the edit copy by rebinding to the stored device; the next edit clones the
+            // stored device again.
             m_device = AppContainer.Config.ResolvePath(m_path) as SerialPort;
             DataContext = m_device;
             UpdateCustomContent(m_device);
@@ -492,8 +484,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content.DeviceControls
         /// <param name="e"></param>
         private void OnPortChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Assumes one added item; when the selection is only cleared, AddedItems is empty and
-            // indexing it throws.
+            // Uses the first added item; when the selection is only cleared, AddedItems is empty
+            // and nothing is renamed.
+            if (e.AddedItems.Count == 0)
+            {
+                return;
+            }
             string port = (e.AddedItems[0] as ComboBoxItem).Content.ToString();
             AssignAutoName(m_device.CreateAutoName(port));
         }
