@@ -637,11 +637,14 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         private void ImportEndpointOptsButton_OnClickEndpointOpts_Click(object sender, RoutedEventArgs e)
         {
-            // With no adapter given, the first "PLCAdapter" is used. Enumerable.First throws
-            // InvalidOperationException when no adapter has that type. The chosen adapter stays in
-            // m_adapter, so later list refreshes show only its endpoints.
-            if (m_adapter == null)
-                m_adapter = AppContainer.Project.Adapters.First(x => (x.Type() == "PLCAdapter"));
+            // With no adapter given, the first "PLCAdapter" is used. If none exists, a warning is
+            // shown and nothing is imported. The chosen adapter is used for this import only.
+            Adapter adapter = m_adapter ?? AppContainer.Project.Adapters.FirstOrDefault(x => (x.Type() == "PLCAdapter"));
+            if (adapter == null)
+            {
+                AppContainer.ShowStandardWarningMessage("No automation adapter is available for the imported endpoint.");
+                return;
+            }
             ConfigObjectCountVisitor visitor = new ConfigObjectCountVisitor();
             AppContainer.Config.accept(visitor);
             // This is the same appliance limit as for New, checked before the import dialog opens.
@@ -662,7 +665,15 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             text = Project.ChangeProjectNameInPaths(text, ((ConfigObject)AppContainer.Project).Name);
 
             XmlDocument document = new XmlDocument();
-            document.LoadXml(text);
+            try
+            {
+                document.LoadXml(text);
+            }
+            catch (XmlException)
+            {
+                AppContainer.ShowStandardWarningMessage("Imported file did not contain an endpoint.");
+                return;
+            }
             // The import must have a "TSConfig" root element. Any other root is reported as not
             // holding an endpoint.
             XmlElement element = document.SelectSingleNode("TSConfig") as XmlElement;
@@ -676,9 +687,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             // The type is compared with the CLR class name of the target adapter. A missing
             // "Adapter" element gives null here, which never matches, so that import is rejected.
-            if (adapterType != m_adapter.GetType().Name )
+            if (adapterType != adapter.GetType().Name )
             {
-                AppContainer.ShowStandardWarningMessage("Adapter type " + m_adapter.Type() +
+                AppContainer.ShowStandardWarningMessage("Adapter type " + adapter.Type() +
                                                         " does not match the type required by the imported endpoint: " +
                                                         adapterType + ".");
                 return;
@@ -687,13 +698,13 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             XmlNode endpoint = element.SelectSingleNode("Endpoint");
 
 
-            Endpoint newEndpoint = new UIConfigObjectFactory().CreateEndpoint(m_adapter, endpoint as XmlElement);
+            Endpoint newEndpoint = new UIConfigObjectFactory().CreateEndpoint(adapter, endpoint as XmlElement);
             // The name is made unique among the adapter's existing endpoints, so importing the
             // same file twice does not clash by name.
-            newEndpoint.Name = StringUtility.GetUniqueName(newEndpoint.Name, m_adapter.CheckForEndpointNameUsed);
+            newEndpoint.Name = StringUtility.GetUniqueName(newEndpoint.Name, adapter.CheckForEndpointNameUsed);
             // The command carries the current config version and the adapter path, which identify
             // where the endpoint is created.
-            CreateEndpointCommand command = new CreateEndpointCommand(((Config)AppContainer.Config).ConfigVersion, m_adapter.Path, newEndpoint);
+            CreateEndpointCommand command = new CreateEndpointCommand(((Config)AppContainer.Config).ConfigVersion, adapter.Path, newEndpoint);
             // The callback runs through the application dispatcher and only reports failures. A
             // success adds nothing more here.
             AppContainer.editCommandHandler.ExecuteCommandWithResolveReferences(command, (response, cmd, context) =>
