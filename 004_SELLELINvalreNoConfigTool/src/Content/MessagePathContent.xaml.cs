@@ -216,9 +216,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     return;
                 }
 
-                // The same display-name form that FillTriggerList uses for triggers in the active
-                // project. Duplicates are found by comparing these strings.
-                var triggerPath = $"{trigger.Adapter.Name}\\{trigger.Name}";
+                // The same display-name form that FillTriggerList uses. Duplicates are found by
+                // comparing these strings.
+                var triggerPath = trigger.Adapter.Project.IsActive ? $"{trigger.Adapter.Name}\\{trigger.Name}" : trigger.Path;
                 bool bTriggerFound = false;
                 for (int i = 0; i < TriggerList.Items.Count; ++i)
                 {
@@ -1460,7 +1460,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             //find the modified links
             foreach (var pair in triggers)
             {
-                var messagePathLink = pair.Value.GetMessagePathLink(m_editPath.Path);
+                var messagePathLink = pair.Value.GetMessagePathLink(m_pathPath ?? m_editPath.Path);
                 // Links dropped from the list are missing from messagePathLinks and are skipped
                 // here; RemoveDeletedLinks handles them.
                 if (messagePathLinks.TryGetValue(pair.Key, out CMessagePathLink editLink))
@@ -1502,7 +1502,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 {//a link has been deleted - remove it
                     // A trigger is recorded as modified only when it actually held a reference to
                     // this path.
-                    if (trigger.RemoveMessagePathReference(m_editPath.Path))
+                    if (trigger.RemoveMessagePathReference(m_pathPath ?? m_editPath.Path))
                     {
                         modifiedTriggers.Add(pair.Key, trigger);
                     }
