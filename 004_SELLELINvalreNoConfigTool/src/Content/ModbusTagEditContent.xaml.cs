@@ -466,6 +466,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 }
                 else
                 {
+                    if (m_closing)
+                    {
+                        if (m_host != null)
+                            m_host.Close();
+                        return;
+                    }
                     /// if edit was for a new tag instance and it succeeded, create another new
                     /// content and increment the offset for it automatically
                     int arrDims = 1;
