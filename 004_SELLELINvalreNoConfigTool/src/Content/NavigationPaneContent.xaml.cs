@@ -614,7 +614,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             }
 
             // restore the scroll position
-            double scrollPos = double.Parse(attribs.GetNamedItem("ScrollPos").Value);
+            double scrollPos = double.Parse(attribs.GetNamedItem("ScrollPos").Value, System.Globalization.CultureInfo.InvariantCulture);
 
             m_scrollPos = scrollPos;
 
@@ -2124,7 +2124,15 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             data = Project.ChangeProjectNameInPaths(data, AppContainer.Project.Name);
             // Project names inside paths are rewritten to the current project before parsing, so
             // references point into this project.
-            doc.LoadXml(data);
+            try
+            {
+               doc.LoadXml(data);
+            }
+            catch (XmlException ex)
+            {
+               error = ex.Message;
+               return null;
+            }
 
             // Verify the existence of adapter node
             XmlElement tsConfigElem = doc.SelectSingleNode("TSConfig") as XmlElement;
@@ -2282,7 +2290,15 @@ namespace SELLELIN.valreNo.ConfigTool.Content
          if (data != null)
          {
             XmlDocument impDoc = new XmlDocument();
-            impDoc.LoadXml(data);
+            try
+            {
+               impDoc.LoadXml(data);
+            }
+            catch (XmlException ex)
+            {
+               AppContainer.ShowMessageBox(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
+               return false;
+            }
 
             // A clipboard or file text that fails signature verification stops the paste before
             // any object is built.
@@ -2819,7 +2835,15 @@ namespace SELLELIN.valreNo.ConfigTool.Content
          }
          
          var impDoc = new XmlDocument();
-         impDoc.LoadXml(data);
+         try
+         {
+            impDoc.LoadXml(data);
+         }
+         catch (XmlException ex)
+         {
+            error = ex.Message;
+            return null;
+         }
 
          // The signature is checked on the whole file before any element is turned into an object.
          if (!EditModel.Util.VerifyXMLDoc(impDoc, out error))
@@ -2907,7 +2931,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
          }
 
          XmlNodeList mapList = transactionElem.SelectNodes("Map");
-         if (mapList == null)
+         if (mapList == null || mapList.Count == 0)
          {
             error = "Malformed XML- exported transaction didn't contain Map elements.";
             path = null;
@@ -2960,6 +2984,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
          // the path names a return map.
          data = ShowImportDialog("Map");
          var mapDoc = new XmlDocument();
+         if (data == null)
+         {
+            error = "User Cancelled";
+            return true;
+         }
          if (VerifyXml(data, mapDoc, out error))
          {
             return true;
@@ -2980,7 +3009,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content
          if (!string.IsNullOrWhiteSpace(path.ReturnMapPath))
          {
             data = ShowImportDialog("Return Map");
-            if (data != null && VerifyXml(data, mapDoc, out error))
+            if (data == null)
+            {
+               error = "User Cancelled";
+               return true;
+            }
+            if (VerifyXml(data, mapDoc, out error))
             {
                return true;
             }
@@ -2999,7 +3033,15 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
       private static bool VerifyXml(string data, XmlDocument doc, out string error)
       {
-         doc.LoadXml(data);
+         try
+         {
+            doc.LoadXml(data);
+         }
+         catch (XmlException ex)
+         {
+            error = ex.Message;
+            return true;
+         }
          if (!EditModel.Util.VerifyXMLDoc(doc, out error))
          {
             AppContainer.ShowMessageBox(error, "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
