@@ -320,7 +320,10 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             if (result.VisualHit is TextBlock)
             {
                 // overwrite existing entry in entry at mouse point
-                tmpEntry = VisualUtility.FindVisualParent<ListViewItem>(result.VisualHit).DataContext as OrderByClauseEntry;
+                ListViewItem listItem = VisualUtility.FindVisualParent<ListViewItem>(result.VisualHit);
+                if (listItem == null)
+                    return;
+                tmpEntry = listItem.DataContext as OrderByClauseEntry;
                 if (tmpEntry == null)
                     return;
 
