@@ -1131,7 +1131,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             UISchema schema = AppContainer.Config.ResolveUIPrototype(SelectedProcPath);
             // ResolveUIPrototype may return null for a procedure that no longer exists, and
             // AddProcedureParameters reads schema.Children without a check.
-            AddProcedureParameters(schema);
+            if (schema != null)
+                AddProcedureParameters(schema);
         }
 
         private void RemoveProc_Click(object sender, RoutedEventArgs e)
