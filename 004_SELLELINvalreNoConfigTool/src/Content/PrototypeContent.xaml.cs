@@ -1376,7 +1376,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 return;
             }
             UIPrototypeSchemaEntry parent = uiPrototypeEntry.Parent as UIPrototypeSchemaEntry;
-            if (parent == null || !parent.RecordSet)
+            if (parent == null || !parent.RecordSet || parent.RecordSetReadOnly)
             {
                 return;
             }
