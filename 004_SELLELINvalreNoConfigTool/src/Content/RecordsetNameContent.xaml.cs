@@ -148,6 +148,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
       if (bOk)
       {
+        m_closing = true;
         if (m_host != null)
           m_host.Close();
       }
