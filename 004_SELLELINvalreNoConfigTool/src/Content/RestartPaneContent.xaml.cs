@@ -45,6 +45,15 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         private void Closing(Object sender, ClosingEventArgs e)
         {
+            for (int i = restartList.Items.Count - 1; i >= 0; i--)
+            {
+                RestartObjectInfo obj = GetRestartObjectInfoFromListItem(restartList.Items[i] as ListBoxItem);
+                if (obj != null && obj.type == StopEntryType.Project &&
+                    AppContainer.Config.Projects.TryGetValue(obj.path, out Project project))
+                {
+                    RemoveProject(project);
+                }
+            }
             while(projects.Count > 0)
             {
                 Project proj = projects[0];
@@ -236,6 +245,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 {
                     adapter = new Adapter(project, (trigger.Adapter).Name);
                     project.Adapters.Add(adapter);
+                }
+                if (adapter.Triggers.Count == 0)
+                {
                     trigger.Adapter.Triggers.CollectionChanged += 
                                         new System.Collections.Specialized.NotifyCollectionChangedEventHandler(triggers_CollectionChanged);
                 }
@@ -315,6 +327,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 {
                     adapter = new Adapter(project, (endpoint.Adapter).Name);
                     project.Adapters.Add(adapter);
+                }
+                if (adapter.Endpoints.Count == 0)
+                {
                     endpoint.Adapter.Endpoints.CollectionChanged += 
                                         new System.Collections.Specialized.NotifyCollectionChangedEventHandler(endpoint_CollectionChanged);
                 }
@@ -743,7 +758,23 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                             break;
                         case StopEntryType.Trigger:
                             Trigger trigger = AppContainer.Config.ResolveTrigger(removeInfo.path);
-                            RemoveTrigger(trigger);
+                            if (trigger != null)
+                            {
+                                RemoveTrigger(trigger);
+                                break;
+                            }
+                            for (int i = 0; i < restartList.Items.Count; i++)
+                            {
+                                if (GetRestartObjectInfoFromListItem(restartList.Items[i] as ListBoxItem) == removeInfo)
+                                {
+                                    restartList.Items.RemoveAt(i);
+                                    break;
+                                }
+                            }
+                            if (restartList.Items.Count == 0)
+                            {
+                                PaneManager.ClosePane(Host);
+                            }
                             break;
                         case StopEntryType.Project:
                             Project project = AppContainer.Config.Projects[removeInfo.path];
