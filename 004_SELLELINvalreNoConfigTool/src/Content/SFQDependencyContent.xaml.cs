@@ -42,8 +42,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		private void Closing(object sender,ClosingEventArgs e)
 		{
 			// Each pass removes item 0 through RemoveEndpoint, which also stops its polling and
-			// drops its handlers. An entry whose path no longer resolves is never removed, so the
-			// loop only ends once every remaining entry resolves.
+			// drops its handlers. An entry whose path no longer resolves is taken straight out of
+			// the list.
 			while(this.sfqList.Items.Count>0) //we don't want to modify the collection while itterating through it, so we do this instead
 			{
 				SFQEntry entry=this.sfqList.Items[0] as SFQEntry;
@@ -53,6 +53,10 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					if(endpoint!=null)
 					{
 						this.RemoveEndpoint(endpoint);
+					}
+					else
+					{
+						this.sfqList.Items.RemoveAt(0);
 					}
 				}
 			}
@@ -118,6 +122,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				proj.Adapters.Add(adapter);
 				endpoint.Adapter.Endpoints.CollectionChanged+=new NotifyCollectionChangedEventHandler(this.endpoint_CollectionChanged);
 			}
+			adapter.Endpoints.Add(endpoint);
 
 			// This hook and the polling below run once per endpoint, and RemoveEndpoint undoes
 			// both.
