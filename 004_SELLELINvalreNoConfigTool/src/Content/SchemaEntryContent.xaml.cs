@@ -157,6 +157,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 							name.Focus();
 							AppContainer.ShowMessageBox(strError, "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None);
 						}
+						m_closing = false;
 						busy.StopBlocking();
 						return;
 					}
@@ -181,6 +182,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 							name.Focus();
 							AppContainer.ShowMessageBox(strError, "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None);
 						}
+						m_closing = false;
 						busy.StopBlocking();
 						return;
 					}
@@ -191,7 +193,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		/// <summary>
 		/// Always stops the busy overlay first. On failure with non-empty queue endpoints, those
 		/// paths are shown in the dependencies pane. An edit pane closes either way; an add pane
-		/// stays open for the next entry.
+		/// stays open for the next entry unless a close was requested and the add succeeded.
 		/// </summary>
 		public void EditSchemaEntryComplete(bool bOk, string error, System.Collections.Generic.IList<string> sfqNotEmptyEndpointPaths)
 		{
@@ -209,8 +211,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					}
 				}
 			}
-			if (!m_new)
+			if (!m_new || (bOk && m_closing))
 				OnCancel(null, null);
+			m_closing = false;
 		}
 
 		private void OnCancel(object sender, RoutedEventArgs e)
