@@ -145,18 +145,24 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         }
 
         /// <summary>
-        /// These handlers write to m_device, not to the working copy. The checkbox binding is
-        /// OneWay from whichever object is the DataContext, so the TLS choice is not carried into
-        /// m_editDevice by this code.
+        /// These handlers write to the working copy, not to m_device. The checkbox binding is
+        /// OneWay from whichever object is the DataContext, so the TLS choice is carried into
+        /// m_editDevice by this code, and nothing is written while no working copy exists.
         /// </summary>
         private void EnableTlsControl_Checked(object sender, RoutedEventArgs e)
         {
-            m_device.EnableTls = true;
+            if (m_editDevice != null)
+            {
+                m_editDevice.EnableTls = true;
+            }
         }
 
         private void EnableTlsControl_Unchecked(object sender, RoutedEventArgs e)
         {
-            m_device.EnableTls = false;
+            if (m_editDevice != null)
+            {
+                m_editDevice.EnableTls = false;
+            }
         }
 
         #region IEditableContent members
