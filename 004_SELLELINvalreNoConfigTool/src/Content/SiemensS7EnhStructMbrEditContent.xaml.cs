@@ -331,8 +331,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                             // try applying the changes
                             m_closing = true;
                             DoComplete();
-                            // This close is always cancelled; DoComplete closes the pane itself
-                            // only when the apply succeeds.
+                            // In add mode a successful apply leaves m_closing set and this close
+                            // proceeds; otherwise this close is cancelled and DoComplete closes the
+                            // pane itself only when the apply succeeds.
+                            if (m_new && m_closing)
+                                break;
                             e.Cancel = true;
                             break;
 
