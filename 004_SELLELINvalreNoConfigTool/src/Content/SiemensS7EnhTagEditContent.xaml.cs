@@ -865,6 +865,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					xDimSection.Visibility = Visibility.Visible;
 					yDimSection.Visibility = Visibility.Collapsed;
 					zDimSection.Visibility = Visibility.Collapsed;
+					yDim.Text = "0";
+					zDim.Text = "0";
 					// Counters and timers each allow a single type and only one dimension, so the
 					// selection is forced to that type.
 					oldDataType = "S5COUNT";
@@ -877,6 +879,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					xDimSection.Visibility = Visibility.Visible;
 					yDimSection.Visibility = Visibility.Collapsed;
 					zDimSection.Visibility = Visibility.Collapsed;
+					yDim.Text = "0";
+					zDim.Text = "0";
 					oldDataType = "S5TIME";
 				}
 				else
@@ -962,6 +966,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 						xDimSection.Visibility = Visibility.Visible;
 						yDimSection.Visibility = Visibility.Collapsed;
 						zDimSection.Visibility = Visibility.Collapsed;
+						yDim.Text = "0";
+						zDim.Text = "0";
 
 						// Types that exist only for data blocks fall back to BOOL when switching
 						// to an area that does not offer them.
