@@ -375,14 +375,21 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     MessageBoxResult result = AppContainer.ShowMessageBox("Do you want to apply your changes before closing?", "Apply Changes?", MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.Yes);
                     if (result == MessageBoxResult.Yes)
                     {
-                        // The close is cancelled even after Yes, because DoComplete decides
-                        // whether to close. For an existing member it closes the pane itself once
-                        // the member is accepted, and m_closing keeps that close from asking
-                        // again.
+                        // For an existing member the close is cancelled even after Yes, because
+                        // DoComplete closes the pane itself once the member is accepted, and
+                        // m_closing keeps that close from asking again. A new member that was
+                        // added lets this close go ahead.
                         this.m_closing = true;
                         this.DoComplete();
 
-                        e.Cancel = true;
+                        if (this.m_new && this.m_closing)
+                        {
+                            this.m_closing = false;
+                        }
+                        else
+                        {
+                            e.Cancel = true;
+                        }
                     }
                     else if (result == MessageBoxResult.No)
                     {
