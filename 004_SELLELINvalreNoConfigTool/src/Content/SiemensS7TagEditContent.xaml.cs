@@ -492,6 +492,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         }
         else
         {
+          // A close that was held back to apply the new tag is completed now.
+          if (m_closing && m_host != null)
+          {
+            m_host.Close();
+            return;
+          }
           // Figure out what the next S7 address should be and update the text boxes accordingly.
           int arrayCount = 1;
           int[] arrayDims = GetArrayDims();
