@@ -715,13 +715,21 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public void EditTriggerLink(string strTrigger)
         {
             FrameworkElement target = this.m_target;
-            // Every item needs a generated ListBoxItem container. ContainerFromItem returns null
+            // Items without a generated ListBoxItem container are skipped. ContainerFromItem returns null
             // for items that have not been realised, such as rows scrolled out of a virtualised
             // list.
             foreach (object item in this.triggerListBox.ItemsSource)
             {
-                ContentPresenter triggerContent = VisualUtility.FindVisualChild<ContentPresenter>(
-                    this.triggerListBox.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem);
+                ListBoxItem container = this.triggerListBox.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
+                if (container == null)
+                {
+                    continue;
+                }
+                ContentPresenter triggerContent = VisualUtility.FindVisualChild<ContentPresenter>(container);
+                if (triggerContent == null)
+                {
+                    continue;
+                }
 
                 // "triggerPathControl" must stay the x:Name of the TextBlock in the item template,
                 // or FindName returns null.
