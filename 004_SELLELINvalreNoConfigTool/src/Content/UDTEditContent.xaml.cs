@@ -313,6 +313,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					}
 					else
 					{
+						if (newStructMbr.Name != oldStructMbr.Name && m_structDef.StructMbrs.Contains(newStructMbr.Name))
+						{
+							error = "A member named '" + newStructMbr.Name + "' already exists in UDT '" + m_structDef.Name + "'";
+							return false;
+						}
 						error = "";
 						m_structDef.StructMbrs.RemoveAt(index);
 						m_structDef.StructMbrs.Insert(index, newStructMbr);
@@ -486,6 +491,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			BindingExpression nameExpr = name.GetBindingExpression(TextBox.TextProperty);
 			if (nameExpr.HasError)
 			{
+				m_closing = false;
 				name.SelectAll();
 				name.Focus();
 				AppContainer.ShowMessageBox(nameExpr.ValidationError.ErrorContent.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None);
@@ -655,6 +661,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					m_structDef.ResolveReferences((Config)AppContainer.Config, m_dev.StructDefs);
 					this.DataContext = m_structDef;
 					memberGrid.ItemsSource = m_structDef.StructMbrs;
+					if (m_closing && m_host != null)
+						m_host.Close();
 				}
 				else
 				{
