@@ -65,8 +65,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             m_device = device;
 
             // m_dev stays null when the path does not resolve to a DevInst. The context menu
-            // handler checks for null, but the CanExecute handlers and the Do* methods dereference
-            // m_dev directly.
+            // handler, the CanExecute handlers and the Do* methods all check m_dev for null before
+            // using it.
             m_dev = AppContainer.Config.ResolvePath(device) as DevInst;
 
             // The grid is filled only when a tag list exists for this device; otherwise the list
@@ -180,7 +180,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         private void NewCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            if (m_dev.CanEditTags && AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
+            if (m_dev != null && m_dev.CanEditTags && AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
             {
                 e.Handled = true;
                 e.CanExecute = true;
@@ -196,7 +196,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             // Permission is checked again here because the commands can be invoked through paths
             // other than the menu.
-            if (!m_dev.CanEditTags || !AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
+            if (m_dev == null || !m_dev.CanEditTags || !AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
                 return;
 
             UDTEditContent newUDT = new UDTEditContent();
@@ -226,7 +226,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         private void EditCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             // Only a single tag can be edited
-            if (m_dev.CanEditTags && udtGrid.SelectedItems.Count == 1 && AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
+            if (m_dev != null && m_dev.CanEditTags && udtGrid.SelectedItems.Count == 1 && AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
             {
                 e.Handled = true;
                 e.CanExecute = true;
@@ -250,7 +250,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         private void DoEditUDT()
         {
-            if (!m_dev.CanEditTags || !AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
+            if (m_dev == null || !m_dev.CanEditTags || !AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
                 return;
 
             // Several selected types cannot be edited together, so the user is told instead of one
@@ -326,7 +326,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         private void DeleteCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            if (m_dev.CanEditTags && this.udtGrid.SelectedItems.Count > 0 && AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
+            if (m_dev != null && m_dev.CanEditTags && this.udtGrid.SelectedItems.Count > 0 && AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
             {
                 e.Handled = true;
                 e.CanExecute = true;
@@ -340,7 +340,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         private void DoDelUDT()
         {
-            if (!m_dev.CanEditTags || !AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
+            if (m_dev == null || !m_dev.CanEditTags || !AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
                 return;
 
             if (this.udtGrid.SelectedItems.Count > 0)
