@@ -389,10 +389,16 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 }
 
                 // Any dragged entries left over once the last row is reached become new rows at
-                // the end. For example, 3 entries dropped on the last row fill that row and append
-                // 2 more.
+                // the end, up to the appliance limit. For example, 3 entries dropped on the last
+                // row fill that row and append 2 more.
                 for (; iNode < n; iNode++)
                 {//not enough where clauses exist, so create the rest of these entries
+                    if (entryGrid.Items.Count >= SystemLimits.Instance.MaxWhereAndOrderByClauses)
+                    {
+                        AppContainer.ShowMessageBox("Cannot add WHERE clause.\nOn this appliance the maximum number of WHERE clauses is " + SystemLimits.Instance.MaxWhereAndOrderByClauses.ToString(), "Error");
+                        break;
+                    }
+
                     if (DBSchema != null && sdo.ParentSchema is UITableSchema ||
                         DBSchema == null && sdo.ParentSchema is UIJSONSchema)
                     {
