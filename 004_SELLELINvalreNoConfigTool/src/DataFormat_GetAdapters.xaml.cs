@@ -66,6 +66,7 @@ namespace SELLELIN.valreNo.ConfigTool
 
         private void GetSource_Click(object sender, RoutedEventArgs e)
         {
+            m_parent.SourceWizard.Completed -= SourceWizard_Completed;
             m_parent.SourceWizard.Completed += new EventHandler(SourceWizard_Completed);
             m_parent.SourceWizard.Start();
 
@@ -91,6 +92,7 @@ namespace SELLELIN.valreNo.ConfigTool
 
         private void GetDestination_Click(object sender, RoutedEventArgs e)
         {
+            m_parent.DestinationWizard.Completed -= DestinationWizard_Completed;
             m_parent.DestinationWizard.Completed += new EventHandler(DestinationWizard_Completed);
             m_parent.DestinationWizard.Start();
 
