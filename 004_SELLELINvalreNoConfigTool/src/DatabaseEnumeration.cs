@@ -371,7 +371,8 @@ namespace SELLELIN.valreNo.ConfigTool
 									}
 								}
 								// As part of import, copy imported schema entries to the appropriate spot in the protoentry dictionary.
-								if( impNodeChildOfProtoGroup.Data != null
+								if( impNodeChildOfProtoGroup != null
+									&& impNodeChildOfProtoGroup.Data != null
 									&& impNodeChildOfProtoGroup.Data.Type != null
 									&& impNodeChildOfProtoGroup.Data.Type.BaseType == Config.BaseType.INT32
 									&& impNodeChildOfProtoGroup.Data.Type.XmlSchemaPath != null )
