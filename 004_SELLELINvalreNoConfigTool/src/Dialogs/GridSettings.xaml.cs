@@ -77,7 +77,10 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
             {
                 // close the control
                 if (m_host != null)
+                {
+                    m_host.Closed -= this.host_Closed;
                     m_host.Close();
+                }
                 // Host is closed before the event is raised, so handlers see the pane already
                 // gone.
                 if (ChangesAccepted != null)
