@@ -283,8 +283,8 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
 
         private bool ValidateHandshake()
         {
-            // The typed text is always prefixed here, even when it is already a full path.
-            MessagePath mp = AppContainer.Config.ResolveMessagePath(@"\" + projectName + @"\" + messagePathPath.Text);
+            // The typed text is prefixed here unless it is already a full path.
+            MessagePath mp = AppContainer.Config.ResolveMessagePath(messagePathPath.Text.StartsWith(@"\") ? messagePathPath.Text : @"\" + projectName + @"\" + messagePathPath.Text);
 
             switch (HandshakeControl.Text)
             {
@@ -318,7 +318,7 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
             if (trigger != null)
             {
                 // validate schema of message path
-                MessagePath mp = AppContainer.Config.ResolveMessagePath(@"\" + projectName + @"\" + messagePathPath.Text);
+                MessagePath mp = AppContainer.Config.ResolveMessagePath(messagePathPath.Text.StartsWith(@"\") ? messagePathPath.Text : @"\" + projectName + @"\" + messagePathPath.Text);
                 if (mp != null)
                 {
                     switch (mp.Type)
