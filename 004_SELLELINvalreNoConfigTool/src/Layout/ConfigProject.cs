@@ -65,6 +65,9 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
 		{
 			m_identifier = identifier;
 			m_type = type;
+			m_openedPages.AddRange(existingProject.m_openedPages);
+			m_closedPages.AddRange(existingProject.m_closedPages);
+			foreach (var pair in existingProject.m_unavailablePages) m_unavailablePages.Add(pair.Key, pair.Value);
 		}
 
 
