@@ -297,8 +297,9 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             {
                 // Uses the same fixed key as the edit pane, so this finds that pane whether or not
                 // it is open. Returns null when there is no active page.
-                return ActivePage.FindPaneFromKeys(typeof(SupervisoryControllerEditContent),
-                    SupervisoryControllerEditContent.CreateKeyContent("SupervisoryController"));
+                return ActivePage.FindPaneFromKeys(typeof(EditDialog),
+                    EditDialog.CreateKeyContent(typeof(SupervisoryControllerEditContent),
+                                               SupervisoryControllerEditContent.CreateKeyContent("SupervisoryController")));
 
             }
             else
