@@ -502,7 +502,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             if (!m_projects.TryGetValue(identifier, out proj) || proj.ProjectType != properties)
             {
                 proj = DefaultLayoutBuilder.BuildProject(identifier, properties);
-                m_projects.Add(proj.Identifier, proj);
+                m_projects[proj.Identifier] = proj;
             }
             if (proj != null)
                 OpenProject(proj);
@@ -529,7 +529,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
         }
         public bool CloseProject(bool forceClose)
         {
-            return CloseProject(true, true);
+            return CloseProject(forceClose, true);
         }
         private bool CloseProject(bool forceClose, bool openDefault)
         {
