@@ -434,8 +434,14 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.Functoid_Palette
                 {
                     AppContainer.ShowMessageBox("This functoid is password protected. If you export it to XML, someone could examine the XML to see how the functoid is built. Please export to a secure location or remove when finished.",
                                                 "Password Protected", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                    if (AppContainer.layout.GetFunctoidPassword() == null)
+                    string enteredPassword = AppContainer.layout.GetFunctoidPassword();
+                    if (enteredPassword == null)
                     {
+                        return;
+                    }
+                    if (enteredPassword != userFunctoid.Password)
+                    {
+                        AppContainer.ShowMessageBox("The password entered is incorrect.", "Export Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return;
                     }
                 }
