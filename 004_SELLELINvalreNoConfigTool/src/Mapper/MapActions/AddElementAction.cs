@@ -38,9 +38,8 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions {
         /// </summary>
         public override void Do() {
             VerifyNotComplete();
-            // The container is resolved from the element's own column, which may differ from
-            // Column, the column insertion is performed into.
-            newItem = new ItemAndContainer(NewElement, Map.GetCollection(this.NewElement.Column));
+            // The container is resolved from Column, the column insertion is performed into.
+            newItem = new ItemAndContainer(NewElement, Map.GetCollection(Column));
             // The returned changes record index shifts made to other items; undo and redo replay
             // them after removing or re-adding the element.
             Changes = MapperUtility.InsertItem(Map, Column, NewElement.Index, NewElement);
