@@ -74,7 +74,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions {
         public override void Dispose() {
             // While not undone the deleted items are out of the map, so their delete actions own
             // them and are disposed.
-            if (!Undone)
+            if (!Undone && m_deletes != null)
                 m_deletes.ForEach(action => { action.Dispose(); });
             base.Dispose();
         }
