@@ -34,7 +34,12 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
 			// The container is taken before the dependents are removed.
 			IList container = Map.GetCollection(m_item.Column);
 
+			List<MapItemViewModel> dependents = new List<MapItemViewModel>();
 			foreach (MapItemViewModel dependent in m_item.DependentItems)
+			{
+				dependents.Add(dependent);
+			}
+			foreach (MapItemViewModel dependent in dependents)
 			{
 				DeleteItem(dependent);
 			}
@@ -80,7 +85,6 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
 				dependent.Container.Remove(dependent.Item);
 				dependent.Item.Detach();
 			}
-			Redo();
 		}
 
 		public override void Dispose()
