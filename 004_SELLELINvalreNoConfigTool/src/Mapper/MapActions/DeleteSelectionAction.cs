@@ -8,6 +8,7 @@ using SELLELIN.valreNo.EditModel;
 using System.Windows;
 using SELLELIN.Tools;
 using System.Collections;
+using System.Linq;
 
 namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
 {
@@ -35,7 +36,9 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
 
             m_removedItems = new List<ItemAndContainer>();
 
-            foreach (var selectedItem in Map.SelectedItems)
+            // Selected connections go first, so the reversed undo brings back every item before
+            // the connections that depend on it.
+            foreach (var selectedItem in Map.SelectedItems.OrderBy(item => item is MapEntryViewModel ? 0 : 1).ToList())
             {
                 // A copy is enumerated because deleting items can change DependentItems.
                 foreach (var dependent in new List<MapItemViewModel>(selectedItem.DependentItems))
@@ -70,8 +73,9 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
 
   		protected override void OnUndo()
 		{
-            foreach (var removedItem in m_removedItems)
+            for (int i = m_removedItems.Count - 1; i >= 0; i--)
             {
+                var removedItem = m_removedItems[i];
                 removedItem.Container.Add(removedItem.Item);
                 removedItem.Item.Attach();
             }
