@@ -149,11 +149,11 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
             {
                 int difference = Mapper.GetAbsoluteRow(endPoint.Y) - Element.Index;
 
-                // Dropping on the same row changes nothing, so the action is left incomplete and
-                // OnFinished is skipped.
+                // Dropping on the same row changes nothing, so the action is left incomplete.
                 if (difference == 0)
                 {
                     Complete = false;
+                    OnFinished();
                     return;
                 }
 
