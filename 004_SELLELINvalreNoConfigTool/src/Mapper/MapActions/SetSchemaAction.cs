@@ -51,6 +51,8 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
         private UISchema m_old;
         private IList<DeleteItemAction> m_deletes;
         private DropElementsAction m_addElements;
+        private System.Action m_restoreJsonOptions;
+        private System.Action m_applyJsonOptions;
 
         public override void Do()
         {
@@ -62,7 +64,9 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
                 return;
             }
             // The map's JSON options come from the new schema and are reset to 0 for any non-JSON
-            // schema, even when the check below rejects the schema.
+            // schema; the previous options are put back when the check below rejects the schema.
+            var oldJsonOptions = Map.Map.jsonOptions;
+            m_restoreJsonOptions = () => Map.Map.jsonOptions = oldJsonOptions;
             if (Schema is UIJSONSchema)
             {
                 Map.Map.jsonOptions = (Schema as UIJSONSchema).JSONOptions;
@@ -71,6 +75,8 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
             {
                 Map.Map.jsonOptions = 0;
             }
+            var newJsonOptions = Map.Map.jsonOptions;
+            m_applyJsonOptions = () => Map.Map.jsonOptions = newJsonOptions;
 
             // An incompatible schema is reported and the column keeps its old schema; the action
             // stays incomplete.
@@ -78,6 +84,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
             {
                 const string msg = "The schema is not compatible with this column.";
                 Map.NotifyBehavior.OnNotify(false, "Validation Failed", msg);
+                m_restoreJsonOptions();
                 return;
             }
 
@@ -129,6 +136,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
             // Undo restores the old schema first, then the deleted items, then removes the copied
             // items.
             Map.SetSchema(Column, m_old);
+            m_restoreJsonOptions();
             m_deletes.ForEach(action => action.Undo());
             if (m_addElements != null)
             {
@@ -139,6 +147,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
         protected override void OnRedo()
         {
             Map.SetSchema(Column, Schema);
+            m_applyJsonOptions();
             m_deletes.ForEach(action => action.Redo());
             if (m_addElements != null)
             {
