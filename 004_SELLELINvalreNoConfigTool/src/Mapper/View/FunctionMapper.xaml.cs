@@ -149,24 +149,12 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 
         private void FunctionMapper_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Before the control is loaded, the Loaded handler does the subscribing, so only
-            // changes after load unsubscribe the old view model and subscribe the new one. This
-            // list has to match the one in Init, or handlers stay attached to the old collections.
+            // The old view model is unsubscribed, loaded or not. Before the control is loaded,
+            // the Loaded handler does the subscribing, so only changes after load subscribe the
+            // new one.
+            Unsubscribe(e.OldValue as FunctionMapVM);
             if (IsLoaded)
-            {
-                if (e.OldValue is FunctionMapVM vm)
-                {
-                    vm.InputElements.CollectionChanged -= InputsChanged;
-                    vm.Connections1.CollectionChanged -= Connections1Changed;
-                    vm.Functoids1.CollectionChanged -= Functoids1Changed;
-                    vm.FunctionParamElements.CollectionChanged -= PrototypesChanged;
-                    vm.Connections2.CollectionChanged -= Connections2Changed;
-                    vm.Functoids2.CollectionChanged -= Functoids2Changed;
-                    vm.OutputElements.CollectionChanged -= OutputsChanged;
-                }
-
                 Init();
-            }
         }
 
         private void Init()
@@ -174,6 +162,8 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
             // Subscribes all seven collections. A null or non-FunctionMapVM DataContext leaves the
             // control with no subscriptions.
             FunctionMapVM vm = ViewModel;
+            // A load after an unload finds the view model still subscribed, so it is detached first.
+            Unsubscribe(vm);
             if (vm != null)
             {
                 vm.InputElements.CollectionChanged += InputsChanged;
@@ -184,6 +174,18 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
                 vm.Functoids2.CollectionChanged += Functoids2Changed;
                 vm.OutputElements.CollectionChanged += OutputsChanged;
             }
+        }
+
+        private void Unsubscribe(FunctionMapVM vm)
+        {
+            if (vm == null) return;
+            vm.InputElements.CollectionChanged -= InputsChanged;
+            vm.Connections1.CollectionChanged -= Connections1Changed;
+            vm.Functoids1.CollectionChanged -= Functoids1Changed;
+            vm.FunctionParamElements.CollectionChanged -= PrototypesChanged;
+            vm.Connections2.CollectionChanged -= Connections2Changed;
+            vm.Functoids2.CollectionChanged -= Functoids2Changed;
+            vm.OutputElements.CollectionChanged -= OutputsChanged;
         }
 
         public FunctionMapVM ViewModel
