@@ -312,9 +312,9 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 			if (m_intDetails.Any(d => d == IntersectionDetail.FullyContains))
 				return new GeometryHitTestResult(this, IntersectionDetail.FullyContains);
 
-			// Fully inside only when every part reported inside; with no parts reported, All is
-			// true, so an empty list also returns FullyInside.
-			if (m_intDetails.All(d => d == IntersectionDetail.FullyInside))
+			// Fully inside only when every part reported inside; with no parts reported, no part
+			// was touched, so an empty list does not return FullyInside.
+			if (m_intDetails.Count > 0 && m_intDetails.All(d => d == IntersectionDetail.FullyInside))
 				return new GeometryHitTestResult(this, IntersectionDetail.FullyInside);
 			
 			// Partial overlap with any part marks the element as intersected by the rubber band.
