@@ -110,7 +110,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 
             // we're not near any item
             // adjust connection, choosing closest end to mouse point
-            return new AdjustConnectionAction(mapper, ViewModel, mouse.X <= midpoint);
+            return new AdjustConnectionAction(mapper, ViewModel, (mouse.X <= midpoint) == (X1 <= X2));
         }
 
         /// <summary>
