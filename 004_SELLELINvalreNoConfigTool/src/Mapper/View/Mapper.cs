@@ -233,7 +233,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 
             // A scroll requested before the view was loaded is remembered by the view model and
             // carried out here, once the viewport exists.
-            if(ViewModel.ScrollRequestMade)
+            if(HasViewModel && ViewModel.ScrollRequestMade)
             {
                 ViewModel.ScrollRequestMade = false;
                 ScrollToPosition(ViewModel.RequestIndex);
@@ -955,9 +955,9 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
                         {
                             if (entry.Name == AddMacro)
                             {
-                                // GetRow adds VerticalOffset to pos.Y, while pos is already
-                                // absolute here.
-                                ViewModel.DropMacro(entry, GetColumn(pos.X), GetRow(pos.Y));
+                                // pos is already absolute here, so GetAbsoluteRow is used, not
+                                // GetRow.
+                                ViewModel.DropMacro(entry, GetColumn(pos.X), GetAbsoluteRow(pos.Y));
                                 // Clearing AddMacro ends macro mode and resets the cursor through
                                 // OnMacroChanged.
                                 AddMacro = "";
@@ -975,7 +975,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
                         {
                             if (entry.Name == AddMacro)
                             {
-                                ViewModel.DropMacro(entry, GetColumn(pos.X), GetRow(pos.Y));
+                                ViewModel.DropMacro(entry, GetColumn(pos.X), GetAbsoluteRow(pos.Y));
                                 AddMacro = "";
                                 return;
                             }
