@@ -376,9 +376,8 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
 
         public IEnumerable<IConnectItem> InputItems
         {
-            // Skips the null placeholder only through input.Input; Inputs holding null would throw
-            // here when no input is set.
-            get { return Inputs.Where((input) => input.Input != null).Select((input) => input.Input); }
+            // Skips the null placeholder, and any input whose own Input is not set.
+            get { return Inputs.Where((input) => input != null && input.Input != null).Select((input) => input.Input); }
         }
 
         public IEnumerable<IConnectItem> OutputItems
@@ -748,6 +747,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
                 {
                     m_vType = value;
                     OnPropertyChanged("ValueType");
+                    OnPropertyChanged("ItemColor");
                 }
             }
         }
@@ -792,6 +792,10 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
         private bool OnCancelEdit()
         {
             LoadSettings();
+            OnPropertyChanged("Type");
+            OnPropertyChanged("TypeDescription");
+            OnPropertyChanged("ValueType");
+            OnPropertyChanged("ItemColor");
             return true;
         }
 
