@@ -544,6 +544,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
         }
       }
       catch (NullReferenceException) { }
+      catch (IndexOutOfRangeException) { }
       catch (ArgumentException) { }
       return null;
     }
