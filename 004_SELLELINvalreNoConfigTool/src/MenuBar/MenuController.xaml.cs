@@ -229,14 +229,14 @@ namespace SELLELIN.valreNo.ConfigTool.MenuBar
                 // An empty or null name means the dialog was cancelled, and nothing is written.
                 if (!String.IsNullOrEmpty(fileName))
                 {
-                    // Overwrites an existing file. Only IOException is caught and shown; other
-                    // exceptions, such as access denied, are not caught here.
+                    // Overwrites an existing file. IOException and access-denied errors are caught
+                    // and shown.
                     System.IO.StreamWriter writer = new System.IO.StreamWriter(fileName);
                     writer.Write(result);
                     writer.Close();
                 }
             }
-            catch (System.IO.IOException ex)
+            catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException)
             {
                 AppContainer.ShowMessageBox(ex.Message, "Validation Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
