@@ -28,8 +28,8 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
 		private BaseType m_type;
 		/// <summary>
 		/// Marks whether m_type was given by the caller or has already been inferred. ParseInput
-		/// sets it once it infers a type, and it stays set afterwards, so a later OK validates
-		/// against that type.
+		/// sets it once it infers a type, and it stays set after a value is accepted, so a later
+		/// OK validates against that type.
 		/// </summary>
 		private bool typeIsSet = false;
 		/// <summary>
@@ -169,6 +169,7 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
 			this.IsOpen = false;
 			if( !String.IsNullOrEmpty( valueBox.Text ) )
 			{
+				bool wasTypeSet = typeIsSet;
 				try
 				{
 					this.checkValue();
@@ -178,6 +179,7 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
 				}
 				catch( Exception ex )
 				{
+					this.typeIsSet = wasTypeSet;
 					AppContainer.ShowMessageBox( ex.Message, "Validation Failed", MessageBoxButton.OK, MessageBoxImage.Exclamation );
 					this.IsOpen = true;
 				}
