@@ -293,6 +293,14 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
         /// </summary>
         private void OnReferenceModesCreated(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                m_modes = new ISearchReplaceMode[0];
+                this.LoadingReferences = false;
+                OnPropertyChanged("Modes");
+                Finished.Raise();
+                return;
+            }
             IList<ISearchReplaceMode> modes = new List<ISearchReplaceMode>();
             if (m_tagMode.AllReferences.Any())
                 modes.Add(m_tagMode);
@@ -327,11 +335,11 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
 
         /// <summary>
         /// Ignored while a load is running, so overlapping refresh requests cannot start two
-        /// workers.
+        /// workers, and after a first load that failed before the modes were built.
         /// </summary>
         public void RefreshReferences()
         {
-            if(!LoadingReferences)
+            if(!LoadingReferences && m_mapMode != null)
             {
                 LoadingReferences = true;
                 m_worker = new BackgroundWorker();
