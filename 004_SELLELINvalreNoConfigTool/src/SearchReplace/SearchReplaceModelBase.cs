@@ -103,7 +103,8 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace {
             if (ProjectFilter == null) {
                 References = AllReferences;
             } else {
-                References = AllReferences.Where(r => ProjectFilter.Filter(r));
+                var filter = ProjectFilter;
+                References = AllReferences.Where(r => filter.Filter(r));
             }
         }
 
