@@ -147,8 +147,8 @@ namespace SELLELIN.valreNo.ConfigTool
                                 AppContainer.ShowMessageBox("The tag configuration does not match the PLC program.", "Error");
                                 return;
                             }
-                            // Created parent tags are set writeable in every case.
-                            kvp.Value.Writeable = true;
+                            // Created parent tags are set writeable; the selected tag takes the requested value.
+                            kvp.Value.Writeable = (kvp.Value.Name == clonedTag.Name && kvp.Value.Parent.Path == clonedTag.Parent.Path) ? clonedTag.Writeable : true;
                             CreateTagInstCommand cmdTagInst = new CreateTagInstCommand(AppContainer.Config.ConfigVersion, kvp.Value.Parent.Name, kvp.Value);
                             compEdit.AddCommand(cmdTagInst);
                         }
