@@ -8,8 +8,8 @@ using SELLELIN.valreNo.ConfigTool.Content;
 namespace SELLELIN.valreNo.ConfigTool.UICommands
 {
 	/// <summary>
-	/// Creates a certificate; only undo touches the UI, removing the certificate from the
-	/// certificate manager view model.
+	/// Creates a certificate; undo removes the certificate from the certificate manager
+	/// view model and redo adds it back.
 	/// </summary>
 	internal class UICreateCertCommand : CreateCertCommand
 	{
@@ -18,6 +18,11 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
 		protected override CommandResponse DoIt(string username, Config config, bool redo)
 		{
 			CommandResponse response = base.DoIt(username, config, redo);
+			// A view model built after this runs reads the certificate from the config itself.
+			if (redo && response.Status == CommandResponse.CommandStatus.Success && CertManagerVM.IsActive())
+			{
+				CertManagerVM.GetInstance().AddCert(this.Cert);
+			}
 			return response;
 		}
 
