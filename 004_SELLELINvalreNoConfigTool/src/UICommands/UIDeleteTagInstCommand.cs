@@ -74,9 +74,9 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
                 {
                     DevInst dev = config.ResolvePath(this.parentPath) as DevInst;
                     UIDevSchema taglist;
-                    // Undo does not check UserCreated; whether the tag was on the status pane is
+                    // Undo checks UserCreated as DoIt does; whether the tag was on the status pane is
                     // taken from statusTagDeleted.
-                    if (dev != null && !dev.CanEnumTags && AppContainer.Config.TagLists.TryGetValue(dev.ConfiguredName, out taglist))
+                    if (dev != null && !dev.CanEnumTags && this.deletedTagInst.UserCreated && AppContainer.Config.TagLists.TryGetValue(dev.ConfiguredName, out taglist))
                     {
                         // Pop the tag back onto the taglist, with link for item scaling
                         this.deletedTagInst.Parent = dev;
