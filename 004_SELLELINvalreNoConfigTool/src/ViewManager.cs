@@ -295,8 +295,8 @@ namespace SELLELIN.valreNo.ConfigTool
             tagListContent?.ClearSchema();
             tagListContent?.RealizeAllChildren();
 
-            // When the appliance is not connected, nothing here stops the blocking UI or releases
-            // the lock taken above.
+            // When the appliance is not connected or the device does not resolve, the blocking UI
+            // is stopped and the update is rolled back and finalized below.
             if (AppContainer.CurAppliance.IsConnected)
             {
                 DevInst devInst = AppContainer.Config.ResolvePath(devName) as DevInst;
@@ -319,8 +319,13 @@ namespace SELLELIN.valreNo.ConfigTool
                     // UI thread.
                     AppContainer.onlineCommandHandler.EnumerateDevice(devInst, Dispatcher.CurrentDispatcher, true,
                         UpdateFinished, false);
+                    return;
                 }
             }
+
+            AppContainer.configWindow.StopBlocking();
+            UndoTagListUpdate(devName);
+            FinalizeTagListUpdate(devName);
         }
 
         /// <summary>
