@@ -530,7 +530,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                         Map returnMap = null;
 
                         // undoCommand is set only when the path's maps are found. For a type not
-                        // listed, or a null map, it stays null and a null command is handed to the
+                        // listed, or a null map, it stays null and cmd alone is handed to the
                         // handler.
                         switch (path.Type)
                         {
@@ -617,7 +617,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                         view.GetBusyControl().StartBlocking("Deleting " + delType + "...");
                         // restartList is passed as the callback context so it comes back to
                         // DeletePathCompleteCallback.
-                        AppContainer.editCommandHandler.ExecuteCommandWithResolveReferences(undoCommand,
+                        AppContainer.editCommandHandler.ExecuteCommandWithResolveReferences(undoCommand ?? cmd,
                             new EditCommandCallback(DeletePathCompleteCallback),
                             view.Dispatcher,
                             restartList);
