@@ -69,9 +69,10 @@ namespace TCPTwoWayExample
                         uint magic = Utils.Util.ReadUint (client);
                         if (magic != 408715741u) {
                             Console.WriteLine ("Message missing header.  Closing connection");
-                            // This returns from ReceiveMessages, so Main exits and the server
-                            // stops. Other clients are not served after this.
-                            return;
+                            // This closes this client only, and the outer loop goes back to
+                            // Accept for the next client.
+                            client.Close ();
+                            break;
                         }
                         string message_s = Utils.Util.ReadString (client);
                         Console.WriteLine ("Received message \"" + message_s + "\", sending back");
