@@ -20,7 +20,7 @@ namespace SELLELIN.Controls
             "Pen",
             typeof(Pen),
             typeof(Arrow),
-            new FrameworkPropertyMetadata(new Pen(Brushes.Black, 2))
+            new FrameworkPropertyMetadata(new Pen(Brushes.Black, 2), FrameworkPropertyMetadataOptions.AffectsRender)
         );
 
     /// <summary>
@@ -31,7 +31,8 @@ namespace SELLELIN.Controls
             "StartPoint",
             typeof(Point),
             typeof(Arrow),
-            new FrameworkPropertyMetadata(new Point(0, 0))
+            new FrameworkPropertyMetadata(new Point(0, 0),
+                FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender)
         );
 
     /// <summary>
@@ -42,7 +43,8 @@ namespace SELLELIN.Controls
             "EndPoint",
             typeof(Point),
             typeof(Arrow),
-            new FrameworkPropertyMetadata(new Point(0, 0))
+            new FrameworkPropertyMetadata(new Point(0, 0),
+                FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender)
         );
 
     /// <summary>
@@ -195,12 +197,14 @@ namespace SELLELIN.Controls
       if(oldValue != null)
       {
         oldValue.SizeChanged -= arrow.Head_SizeChanged;
+        arrow.RemoveVisualChild(oldValue);
       }
 
       FrameworkElement newValue = args.NewValue as FrameworkElement;
       if (newValue != null)
       {
         newValue.SizeChanged += arrow.Head_SizeChanged;
+        arrow.AddVisualChild(newValue);
         
         // SizeChanged fires only after a layout pass, so the element is measured here to get its
         // centre at once. An 8×8 ellipse gives centre (4, 4).
@@ -269,12 +273,14 @@ namespace SELLELIN.Controls
       if (oldValue != null)
       {
         oldValue.SizeChanged -= arrow.Tail_SizeChanged;
+        arrow.RemoveVisualChild(oldValue);
       }
 
       FrameworkElement newValue = args.NewValue as FrameworkElement;
       if (newValue != null)
       {
         newValue.SizeChanged += arrow.Tail_SizeChanged;
+        arrow.AddVisualChild(newValue);
 
         newValue.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
         arrow.m_rotateTail.CenterX = newValue.DesiredSize.Width / 2.0;
