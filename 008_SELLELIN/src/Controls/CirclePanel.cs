@@ -64,6 +64,7 @@ namespace SELLELIN.Controls
         private List<List<UIElement>> sections;
         private Size[] sectionSizes;
         private Point[] sectionLocations;
+        private Point centerOffset;
 
 
         public Thickness CenterPadding
@@ -341,6 +342,7 @@ namespace SELLELIN.Controls
                         }
 
                         // And return the width and height, which should encompass all layouts.
+                        centerOffset = new Point(-maxLeft, -maxDown);
                         return new Size(centerWidth - maxLeft, centerHeight - maxDown);
                     }
                 }
@@ -369,15 +371,15 @@ namespace SELLELIN.Controls
         }
 
         /// <summary>
-        /// Positions are offset by half the desired size because the stored locations are relative
+        /// Positions are offset by the centre's place in the panel because the stored locations are relative
         /// to the centre item. The panel always reports DesiredSize rather than finalSize, so extra
         /// space is not centred into.
         /// </summary>
         protected override Size ArrangeOverride(Size finalSize)
         {
-            // Get the average to localize them to the center of the panel.
-            double centerWidth = DesiredSize.Width / 2;
-            double centerHeight = DesiredSize.Height / 2;
+            // Get the centre's place to localize them to the center of the panel.
+            double centerWidth = centerOffset.X;
+            double centerHeight = centerOffset.Y;
 
             for (int index = 0; index < sections.Count; index++)
             {
@@ -410,8 +412,8 @@ namespace SELLELIN.Controls
             {
                 if (sections.Count > 0)
                 {
-                    double width = DesiredSize.Width / 2;
-                    double height = DesiredSize.Height / 2;
+                    double width = centerOffset.X;
+                    double height = centerOffset.Y;
 
                     // Determine the height of the center (to make the line look better)
                     // Get the first node (as a center)
