@@ -271,7 +271,7 @@ namespace SELLELIN.Controls
         /// </summary>
         protected override void OnGotFocus(RoutedEventArgs e)
         {
-            if( m_boxes != null && m_boxes.Length > 0 )
+            if( m_boxes != null && m_boxes.Length > 0 && e.OriginalSource == this )
                 m_boxes[0].Focus();
             else
                 base.OnGotFocus(e);
