@@ -298,10 +298,11 @@ namespace SELLELIN.Controls
 
         /// <summary>
         /// The range and size are recalculated on every collection change. base.OnItemsChanged is
-        /// not called here.
+        /// called first.
         /// </summary>
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
+            base.OnItemsChanged(e);
             UpdateSelectorRange();
             UpdateSelectorSize();
         }
