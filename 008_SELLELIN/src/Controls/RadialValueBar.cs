@@ -89,11 +89,14 @@ namespace SELLELIN.Controls
             }
         }
         /// <summary>
-        /// The bar takes all the space offered and draws to fit RenderSize.
+        /// The bar takes all the finite space offered and draws to fit RenderSize.
         /// </summary>
         protected override Size MeasureOverride(Size availableSize)
         {
-            return availableSize;
+            // An infinite side takes the bar's own thickness on both sides, the least it draws in.
+            double least = 2 * BarThickness;
+            return new Size(double.IsInfinity(availableSize.Width) ? least : availableSize.Width,
+                            double.IsInfinity(availableSize.Height) ? least : availableSize.Height);
         }
         protected override Size ArrangeOverride(Size finalSize)
         {
