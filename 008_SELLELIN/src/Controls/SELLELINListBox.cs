@@ -18,6 +18,7 @@ namespace SELLELIN.Controls
         /// nothing.
         /// </summary>
         private ListBoxItem anchor = null;
+        private object anchorItem = null;
         private ListBoxItem active = null;
 
         /// <summary>
@@ -76,7 +77,7 @@ namespace SELLELIN.Controls
                         }
 
                         // Determine the beginning and ending indexes
-                        int startingIndex = ItemContainerGenerator.IndexFromContainer(anchor);
+                        int startingIndex = Items.IndexOf(anchorItem);
                         int endingIndex = ItemContainerGenerator.IndexFromContainer(active);
 
                         // Select all items from the anchor to the active index
@@ -85,7 +86,7 @@ namespace SELLELIN.Controls
 
                         for (int val = lastIndex; val <= firstIndex; val++)
                         {
-                            if (val >= 0 && val < Items.Count)
+                            if (val >= 0 && val < Items.Count && !selectedItems.Contains(Items[val]))
                             {
                                 selectedItems.Add(Items[val]);
                             }
@@ -98,6 +99,7 @@ namespace SELLELIN.Controls
                     {
                         // Normal behavior. Set the anchor.
                         anchor = active;
+                        anchorItem = ItemContainerGenerator.ItemFromContainer(active);
                         // We don't want to check if it's selected if this item is already the active one.
                         if (!selectedItems.Contains(active.DataContext))
                         {
