@@ -27,6 +27,7 @@ namespace SELLELIN.Controls
         }
 
         private ListViewItem anchor;
+        private object anchorItem;
         private ListViewItem active;
         /// <summary>
         /// The authoritative selection; the base SelectedItems is only a copy rewritten from it by
@@ -79,8 +80,12 @@ namespace SELLELIN.Controls
                         }
 
                         // determine start and end index
-                        int anchorIndex = ItemContainerGenerator.IndexFromContainer(anchor);
+                        int anchorIndex = Items.IndexOf(anchorItem);
                         int activeIndex = ItemContainerGenerator.IndexFromContainer(active);
+                        if (anchorIndex < 0)
+                        {
+                            anchorIndex = activeIndex;
+                        }
                         // The range works in either direction: anchor at index 7 and a click at
                         // index 3 select indices 3 to 7 inclusive.
                         int endIndex = Math.Max(anchorIndex, activeIndex);
@@ -89,9 +94,9 @@ namespace SELLELIN.Controls
                         // select from start to end index
                         for (int i = startIndex; i <= endIndex; ++i)
                         {
-                            // IndexFromContainer gives -1 for a container it does not know, so
+                            // IndexOf gives -1 for an item no longer in the list, so
                             // indices outside the item list are skipped.
-                            if ((i >= 0) && (i < Items.Count))
+                            if ((i >= 0) && (i < Items.Count) && !selectedItems.Contains(Items[i]))
                             {
                                 selectedItems.Add(Items[i]);
                             }
@@ -105,6 +110,7 @@ namespace SELLELIN.Controls
                         // Only a click without Shift moves the anchor, so repeated Shift-clicks
                         // all extend from the same start item.
                         anchor = active;
+                        anchorItem = ItemContainerGenerator.ItemFromContainer(active);
 
                         // if item is not yet selected -> discard current selection and select current item
                         // if item is already selected do nothing as user might want to drag multiple selected items
