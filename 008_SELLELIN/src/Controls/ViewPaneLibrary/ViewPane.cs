@@ -380,8 +380,8 @@ namespace SELLELIN.Controls.ViewPaneLibrary
             topLeft.X = Math.Min(width, topLeft.X);
             topLeft.Y = Math.Max(0, topLeft.Y);
             topLeft.Y = Math.Min(height, topLeft.Y);
-            Point visibleSummit = new Point(Math.Min(width, topLeft.X + actualwidth),
-                Math.Min(height, topLeft.Y + actualheight));
+            Point visibleSummit = new Point(Math.Max(topLeft.X, Math.Min(width, paneBounds.Right)),
+                Math.Max(topLeft.Y, Math.Min(height, paneBounds.Bottom)));
             Rect visibleBounds = new Rect(topLeft, visibleSummit);
 
             // A pane with zero area would divide by zero, so it reports 0% visible.
@@ -1879,7 +1879,7 @@ namespace SELLELIN.Controls.ViewPaneLibrary
 
         /// <summary>
         /// Subscribers are given the same size change as the pane, so they grow and shrink with it.
-        /// Auto-sized panes are skipped, and subscribed heights never go below 0.
+        /// Auto-sized panes are skipped, and subscribed widths and heights never go below 0.
         /// </summary>
         private void ContentControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
@@ -1889,7 +1889,7 @@ namespace SELLELIN.Controls.ViewPaneLibrary
                 double width = e.NewSize.Width - e.PreviousSize.Width;
                 foreach (FrameworkElement element in m_widthSubscribers)
                 {
-                    element.Width += width;
+                    element.Width = Math.Max(0, element.Width + width);
                 }
             }
             if (e.HeightChanged && !double.IsNaN(Height))
