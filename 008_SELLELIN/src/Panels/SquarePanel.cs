@@ -46,8 +46,14 @@ namespace SELLELIN.Panels
                 m_itemSize.Height = Math.Max(m_itemSize.Height, child.DesiredSize.Height);
             }
 
-            // With no children, or with zero-width children, this ratio becomes NaN or infinity
-            // and the row and column counts below are not meaningful.
+            if (Children.Count == 0 || m_itemSize.Width == 0 || m_itemSize.Height == 0)
+            {
+                m_rows = 0;
+                m_cols = 0;
+                return new Size(0, 0);
+            }
+
+            // Both cell sides are non-zero here, so this ratio is finite and positive.
             double itemRatio = m_itemSize.Height / m_itemSize.Width;
 
 
