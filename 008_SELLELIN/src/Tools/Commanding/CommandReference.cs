@@ -47,11 +47,20 @@ namespace SELLELIN.Tools.Commanding
 
             if (oldCommand != null)
             {
-                oldCommand.CanExecuteChanged -= commandReference.CanExecuteChanged;
+                oldCommand.CanExecuteChanged -= commandReference.OnInnerCanExecuteChanged;
             }
             if (newCommand != null)
             {
-                newCommand.CanExecuteChanged += commandReference.CanExecuteChanged;
+                newCommand.CanExecuteChanged += commandReference.OnInnerCanExecuteChanged;
+            }
+        }
+
+        private void OnInnerCanExecuteChanged(object sender, EventArgs e)
+        {
+            var handler = CanExecuteChanged;
+            if (handler != null)
+            {
+                handler(this, e);
             }
         }
 
