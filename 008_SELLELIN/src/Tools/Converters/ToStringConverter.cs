@@ -9,8 +9,8 @@ namespace SELLELIN.Tools.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // value is not checked for null before ToString is called.
-            return (value.ToString());
+            // A null value is converted to an empty string.
+            return (value == null ? String.Empty : value.ToString());
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
