@@ -118,6 +118,7 @@ namespace MvvmPearls.Controls {
             AddVisualChild(m_root);
             InitFront();
             InitBack();
+            base.OnInitialized(e);
         }
 
         private void BuildVisualTree() {
@@ -282,6 +283,7 @@ namespace MvvmPearls.Controls {
         /// </summary>
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo) {
             AdjustViewport3D();
+            base.OnRenderSizeChanged(sizeInfo);
         }
 
         protected override int VisualChildrenCount {
