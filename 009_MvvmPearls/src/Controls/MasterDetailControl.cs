@@ -236,14 +236,20 @@ namespace MvvmPearls.Controls
                 new UIPropertyMetadata(null, OnItemsChanged, CoerceItems));
         /// <summary>
         /// Hooks the new collection's change events and rebuilds the wrappers. The previous
-        /// collection is not unhooked here.
+        /// collection is unhooked here.
         /// </summary>
         private static void OnItemsChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             MasterDetailControl mdc = obj as MasterDetailControl;
+            INotifyCollectionChanged oldCol = args.OldValue as INotifyCollectionChanged;
+            if (oldCol != null)
+            {
+                oldCol.CollectionChanged -= mdc.OnItemsCollectionChanged;
+            }
             INotifyCollectionChanged col = mdc.Items as INotifyCollectionChanged;
             if (col != null)
             {
+                col.CollectionChanged -= mdc.OnItemsCollectionChanged;
                 col.CollectionChanged += mdc.OnItemsCollectionChanged;
             }
             mdc.UpdateItems();
@@ -300,8 +306,8 @@ namespace MvvmPearls.Controls
             {
                 if (e.OldItems != null)
                 {
-                    // The index is advanced after each RemoveAt.
-                    int index = e.OldStartingIndex;
+                    // The index is moved back after each RemoveAt.
+                    int index = e.OldStartingIndex + e.OldItems.Count - 1;
                     for (int i = 0; i < e.OldItems.Count; i++)
                     {
                         RemoveLogicalChild(m_items[index]);
@@ -310,7 +316,7 @@ namespace MvvmPearls.Controls
                         {
                             m_selector.Items.RemoveAt(index);
                         }
-                        index++;
+                        index--;
                     }
                 }
                 if (e.NewItems != null)
@@ -479,10 +485,21 @@ namespace MvvmPearls.Controls
         }
         private void MasterDetailControl_Loaded(object sender, RoutedEventArgs e)
         {
+            INotifyCollectionChanged col = this.Items as INotifyCollectionChanged;
+            if (col != null)
+            {
+                col.CollectionChanged -= this.OnItemsCollectionChanged;
+                col.CollectionChanged += this.OnItemsCollectionChanged;
+            }
             this.UpdateItems();
         }
         private void MasterDetailControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            INotifyCollectionChanged col = this.Items as INotifyCollectionChanged;
+            if (col != null)
+            {
+                col.CollectionChanged -= this.OnItemsCollectionChanged;
+            }
             this.ClearItems();
         }
         public MasterDetailControl()
