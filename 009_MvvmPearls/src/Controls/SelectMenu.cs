@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Threading;
 using MvvmPearls.Assets;
 using SELLELIN.Tools;
 
@@ -137,8 +138,13 @@ namespace MvvmPearls.Controls
         private TaskCompletionSource<object> m_selectTask;
 
         /// <summary>
+        /// True once the create item of the pending selection has been clicked.
+        /// </summary>
+        private bool m_createClicked;
+
+        /// <summary>
         /// The returned task completes with the chosen item's Tag. It completes with null for the
-        /// none option, for dismissal without a create option, or for create without a
+        /// none option, for dismissal without choosing create, or for create without a
         /// CreateOperation.
         /// </summary>
         public Task<object> Select(UIElement target = null, PlacementMode placement = PlacementMode.Bottom)
@@ -149,6 +155,7 @@ namespace MvvmPearls.Controls
             if (m_selectTask == null)
             {
                 m_selectTask = new TaskCompletionSource<object>();
+                m_createClicked = false;
 
                 var menu = BuildMenu(target, placement);
                 menu.IsOpen = true;
@@ -221,6 +228,7 @@ namespace MvvmPearls.Controls
             {
                 // The selection completes only when the task returned by the create operation
                 // finishes, not on the click.
+                m_createClicked = true;
                 var createTask = CreateOperation();
 
                 // The field is checked again because the pending selection may already have been
@@ -228,7 +236,7 @@ namespace MvvmPearls.Controls
                 createTask.ContinueWith(task => {
                     if (m_selectTask != null)
                     {
-                        if (task.IsCompleted)
+                        if (task.Status == TaskStatus.RanToCompletion)
                         {
                             m_selectTask.TrySetResult(task.Result);
                         }
@@ -261,13 +269,26 @@ namespace MvvmPearls.Controls
             var item = sender as ContextMenu;
             item.Closed -= OnMenuClosed;
 
-            // With a create option present, closing the menu leaves the task pending so that the
-            // create continuation can complete it. Otherwise dismissal yields null. After an item
+            // With a create option present, closing the menu leaves the task pending when create
+            // was clicked so that the create continuation can complete it. Otherwise dismissal
+            // yields null. After an item
             // click the field is already null, so nothing is overwritten.
             if (m_selectTask != null && !AddCreateOption)
             {
                 m_selectTask.TrySetResult(null);
                 m_selectTask = null;
+            }
+            else if (m_selectTask != null)
+            {
+                var pending = m_selectTask;
+                Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(() =>
+                {
+                    if (m_selectTask == pending && !m_createClicked)
+                    {
+                        pending.TrySetResult(null);
+                        m_selectTask = null;
+                    }
+                }));
             }
         }
     }
