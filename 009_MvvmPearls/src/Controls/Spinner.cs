@@ -228,7 +228,12 @@ namespace MvvmPearls.Controls
         {
             Spinner spinner = depObj as Spinner;
             string strValue = (string)e.NewValue;
-            spinner.Value = Int32.Parse(strValue, CultureInfo.CurrentUICulture);
+            spinner.Value = Int32.Parse(strValue,
+                NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite |
+                NumberStyles.AllowLeadingSign | NumberStyles.AllowTrailingSign |
+                NumberStyles.AllowParentheses | NumberStyles.AllowThousands |
+                NumberStyles.AllowExponent,
+                CultureInfo.CurrentUICulture);
         }
 
         /// <summary>
