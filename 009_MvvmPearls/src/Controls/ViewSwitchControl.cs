@@ -60,6 +60,7 @@ namespace MvvmPearls.Controls {
         UpdateView();
       }
       else {
+        CoerceValue(CurrentViewProperty);
         Select(CurrentView);
       }
     }
