@@ -45,7 +45,7 @@ namespace MvvmPearls.Metadata
                                             Where(p => p.Name == Preview).
                                             Where(p => p.CanRead).
                                             Where(p => p.PropertyType == typeof(bool)).
-                                            Select(p => p.GetGetMethod());
+                                            Select(p => p.GetGetMethod(true));
 
             return properties.Concat(methods);                                           
         }
