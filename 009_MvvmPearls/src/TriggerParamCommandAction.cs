@@ -23,8 +23,8 @@ namespace MvvmPearls
     /// <param name="o"></param>
     protected override void Invoke(object o)
     {
-      // Command has no default value, so an action with no bound command throws here.
-      if (Command.CanExecute(o))
+      // Command has no default value, so an action with no bound command does nothing here.
+      if (Command != null && Command.CanExecute(o))
         Command.Execute(o);
     }
 
