@@ -35,7 +35,7 @@ namespace MvvmPearls.Utilities.Converters {
       else {
         lines = NumLines;
       }
-      StringReader reader = new StringReader(value.ToString());
+      StringReader reader = new StringReader(value == null ? string.Empty : value.ToString());
       int lineCount = 0;
       // A limit of zero or less returns an empty string.
       if (lines > 0) {
