@@ -198,6 +198,8 @@ namespace MvvmPearls.ViewModels.Behaviors
                 var revert = m_revert;
                 if (revert != null)
                     revert();
+                if (m_managingModel || revert != null)
+                    IsDirty = false;
             }
         }
 
