@@ -452,7 +452,7 @@ namespace MvvmPearls.ViewModels.Behaviors
             {
                 return rules.Any( (rule) => { return !rule.Valid; } );
             }
-            return true;
+            return false;
         }
         
         /// <summary>
