@@ -416,7 +416,7 @@ namespace MvvmPearls.ViewModels.Behaviors
 				return rules.Any(rule => !rule.Item2.Valid);
 			}
 
-			return true;
+			return false;
 		}
 
 		/// <summary>
