@@ -24,8 +24,10 @@ namespace SelraTec.Controls
         {
             try
             {
-                StreamReader reader = new StreamReader(logFileName);
-                LogText.Text = reader.ReadToEnd();
+                using (StreamReader reader = new StreamReader(logFileName))
+                {
+                    LogText.Text = reader.ReadToEnd();
+                }
                 // Scrolling is queued back through the dispatcher from a task so it runs after the
                 // text has been laid out.
                 Task task = new Task(ScrollTask);
