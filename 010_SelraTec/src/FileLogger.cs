@@ -64,6 +64,7 @@ namespace SelraTec
         private TextWriter m_writer;
         private ulong m_id;
         private object m_idLock = new object();
+        private object m_writeLock = new object();
 
         public FileLogger(string logPath)
         {
@@ -253,10 +254,13 @@ namespace SelraTec
         /// </summary>
         private void Submit(string message)
         {
-            if (m_writer != null)
+            lock (m_writeLock)
             {
-                m_writer.WriteLine(message);
-                m_writer.Flush();
+                if (m_writer != null)
+                {
+                    m_writer.WriteLine(message);
+                    m_writer.Flush();
+                }
             }
         }
 
