@@ -228,9 +228,10 @@ namespace SELLELIN.valreNo.EditModel.Adapters {
                 using (OleDbCommand cmd = new OleDbCommand(dbData.SqlCommandStr, conn)) {
                     foreach (string param in dbData.Values.Keys) {
                         object o = dbData.Values[param];
-                        // DateTime values are sent as strings formatted in the current culture.
+                        // DateTime values are sent as typed date parameters.
                         if (o is DateTime) {
-                            o = ((DateTime)o).ToString();
+                            cmd.Parameters.Add(param, OleDbType.Date).Value = o;
+                            continue;
                         }
 
                         // OLE DB binds parameters by position, so the order of the dictionary keys
