@@ -366,10 +366,12 @@ namespace SELLELIN.valreNo.EditModel.Adapters
             // the credentials in AuthAdapter.
             ad.CopySettings(this);
 
+            ad.triggersAndEndpoints = new ObsConfigObjCollection<ConfigObject>();
+
             if (triggers != null)
             {
                 // The new collection has no handler yet, so these adds do not reach
-                // triggersAndEndpoints. That list is still the one shared with the source.
+                // triggersAndEndpoints. That list is filled once the handler is hooked up.
                 ad.triggers = new ObsConfigObjCollection<Trigger>();
                 foreach (Trigger t in triggers)
                 {
@@ -386,8 +388,10 @@ namespace SELLELIN.valreNo.EditModel.Adapters
             }
 
             // Runs after the rebuild and hooks the clone's handler onto the new collections. The
-            // merged list itself is not rebuilt here.
+            // clone's own merged list is then filled from the cloned children.
             ad.InitCollectionChangedNotifications();
+            ad.triggersOrEndpoints_CollectionChanged(ad.triggers, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, ad.triggers.ToList()));
+            ad.triggersOrEndpoints_CollectionChanged(ad.endpoints, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, ad.endpoints.ToList()));
 
             return ad;
         }
