@@ -741,7 +741,7 @@ namespace SELLELIN.valreNo.EditModel.Adapters
 
         /// <summary>
         /// Converts a constant into a typed JSON value. Unparsable numbers become 0. Integers are
-        /// parsed as Int32, so larger 64-bit constants also become 0.
+        /// parsed as Int64.
         /// </summary>
         private JValue GetExprJValue(WhereClauseEntry entry, string expr)
         {
@@ -765,8 +765,8 @@ namespace SELLELIN.valreNo.EditModel.Adapters
                     case Config.BaseType.INT32:
                     case Config.BaseType.INT64:
                         {
-                            int val = 0;
-                            int.TryParse(expr, out val);
+                            long val = 0;
+                            long.TryParse(expr, out val);
                             return new JValue((Int64)val);
                         }
                     case Config.BaseType.FLOAT32:
@@ -841,7 +841,7 @@ namespace SELLELIN.valreNo.EditModel.Adapters
                    
                     // A value starting with % is a macro and is resolved through whereMap to its
                     // source expression and type.
-                    if (strExpr[0] == '%')
+                    if (strExpr.Length > 0 && strExpr[0] == '%')
                     {
                         // A macro. We need to find the macro definition in the whereMap
                         strExpr = MapWhereClauseName(strExpr, whereMap, out strType);
