@@ -575,7 +575,7 @@ namespace SELLELIN.valreNo.EditModel.Adapters
                 schema.ObjectName = info.ObjectName;
 
                 using (DB2Command select = new DB2Command(
-                    "SELECT PARMNAME,TYPENAME,PARM_MODE,LENGTH FROM SYSIBM.SYSPROCPARMS WHERE SPECIFICNAME=? AND PROCSCHEMA=?",
+                    "SELECT PARMNAME,TYPENAME,PARM_MODE,LENGTH FROM SYSIBM.SYSPROCPARMS WHERE PROCNAME=? AND PROCSCHEMA=?",
                     conn))
                 {
                     select.Parameters.Add(new DB2Parameter("specificName", info.ObjectName));
