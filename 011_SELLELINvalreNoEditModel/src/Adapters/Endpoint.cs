@@ -831,6 +831,11 @@ namespace SELLELIN.valreNo.EditModel.Adapters
                 msg = "The advanced status tag definition is incorrect." + helpTip;
                 return false;
             }
+            catch (ArgumentOutOfRangeException)
+            {
+                msg = "The advanced status tag definition is incorrect." + helpTip;
+                return false;
+            }
         }
 
         public static bool ValidateResetStatsTag(TagInst tag, out string msg)
