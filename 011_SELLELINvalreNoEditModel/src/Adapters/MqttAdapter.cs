@@ -336,7 +336,7 @@ namespace SELLELIN.valreNo.EditModel.Adapters
             DeviceID = "";
             // A host ending in the Azure suffix with CloudIoT set to None is treated as Azure as
             // well; MqttEndpoint uses the same test.
-            if (CloudIoT.Equals(CLOUD_IOT_MICROSOFT_AZURE) || (CloudIoT.Equals(CLOUD_IOT_NONE) && HostStr.EndsWith(AZURE_HOSTNAME_POSTFIX))) {
+            if (CloudIoT.Equals(CLOUD_IOT_MICROSOFT_AZURE) || (CloudIoT.Equals(CLOUD_IOT_NONE) && HostStr != null && HostStr.EndsWith(AZURE_HOSTNAME_POSTFIX))) {
                 // Split the username on "/" to get the host and device ids in place.
                 if (Username.Contains("/")) {
                     // Only the part after the first "/" is kept as the device ID, and Username is
@@ -360,6 +360,10 @@ namespace SELLELIN.valreNo.EditModel.Adapters
             e.SetAttribute("CaCertificateFile", CaCertificateFile.ToString());
             e.SetAttribute("SelfSignedCertificates", UserCertificates.ToString());
 
+            e.SetAttribute("CACertPath", caCertPath);
+            e.SetAttribute("CAPath", caPath);
+            e.SetAttribute("ClientPath", clientPath);
+            e.SetAttribute("ClientKeyPassword", Util.PasswordToBase64(clientKeyPassword));
             e.SetAttribute("CASignedCertCer", caSignedCertCer);
             e.SetAttribute("SelfSignedCertCer", userCertCer);
             e.SetAttribute("SelfSignedCertPfx", userCertPfx);
