@@ -193,11 +193,15 @@ namespace SELLELIN.valreNo.EditModel.Adapters
             if (messageElem != null) {
 
                 // TryParse sets the out variable to 0 on failure, so this initial value does not
-                // act as a fallback; the property simply stays unassigned in that case.
+                // act as a fallback; the default is assigned in the else branch instead.
                 int numAttempt = 60;
                 if (int.TryParse(messageElem.GetAttribute("KeepAliveInterval"), out numAttempt))
                 {
                     KeepAliveInterval = numAttempt;
+                }
+                else
+                {
+                    KeepAliveInterval = 60;
                 }
 
                 int qos = 0;
@@ -217,11 +221,19 @@ namespace SELLELIN.valreNo.EditModel.Adapters
                 {
                     CleanSession = cleanSession;
                 }
+                else
+                {
+                    CleanSession = true;
+                }
 
                 int maxI = 20;
                 if (int.TryParse(messageElem.GetAttribute("MaxInflight"), out maxI))
                 {
                     MaxInflight = maxI;
+                }
+                else
+                {
+                    MaxInflight = 20;
                 }
 
                 bool enableLwt = false;
