@@ -165,17 +165,17 @@ namespace SELLELIN.valreNo.EditModel.Adapters
         {
             // Any failure to open, including a bad connection string, is returned as a message and
             // never thrown to the caller.
-            using (var conn = new NpgsqlConnection(this.GetConnectionString()))
+            try
             {
-                try
+                using (var conn = new NpgsqlConnection(this.GetConnectionString()))
                 {
                     conn.Open();
                     return "The connection is valid";
                 }
-                catch (Exception ex)
-                {
-                    return "Connection error: " + ex.Message;
-                }
+            }
+            catch (Exception ex)
+            {
+                return "Connection error: " + ex.Message;
             }
         }
 
@@ -521,7 +521,8 @@ namespace SELLELIN.valreNo.EditModel.Adapters
                         }
 
                         //Is this a function? Add return type
-                        if (!string.IsNullOrEmpty(info.DataType))
+                        if (!string.IsNullOrEmpty(info.DataType) &&
+                            !string.Equals(info.DataType, "void", StringComparison.OrdinalIgnoreCase))
                         {
                             NpgsqlDbType npgsqlDBType = StringToDbType(info.DataType);
                             DataType type = NpgsqlDbTypeToDataType(npgsqlDBType);
