@@ -441,6 +441,7 @@ namespace SELLELIN.valreNo.EditModel
 					}
 					AsciiSchemaEntry entry = new AsciiSchemaEntry(name, type, leftJustified, fillChar,
 						null, fixedReal, decimalDigits, decimalChar, dateFormat, 0, 0, sequenceNum);
+					entry.Parent = schema;
 					schema.Entries.Add(entry);
 					++sequenceNum;
 				}
@@ -508,6 +509,7 @@ namespace SELLELIN.valreNo.EditModel
 
                     AsciiSchemaEntry entry = new AsciiSchemaEntry(name, type, leftJustified, fillChar, termChar,
                         fixedReal, decimalDigits, decimalChar, dateFormat, offset, length, 0);
+                    entry.Parent = schema;
                     schema.Entries.Add(entry);
                 }
             }
@@ -810,9 +812,11 @@ namespace SELLELIN.valreNo.EditModel
 
                 case Config.BaseType.DATETIME:
                     DateTime theTime;
-                    // Dates are parsed with DateTime.TryParse in the current culture. DateFormat
-                    // is not used when reading.
-                    if (DateTime.TryParse(data, out theTime))
+                    // Dates are parsed in the current culture, first with DateFormat when one is
+                    // set, then with DateTime.TryParse.
+                    if ((!string.IsNullOrEmpty(DateFormat)
+                            && DateTime.TryParseExact(data, DateFormat, CultureInfo.CurrentCulture, DateTimeStyles.None, out theTime))
+                        || DateTime.TryParse(data, out theTime))
                     {
                         return theTime;
                     }
@@ -853,7 +857,8 @@ namespace SELLELIN.valreNo.EditModel
         /// <summary>
         /// A left-justified value ends at the first fill or terminator character, so a value that
         /// contains the fill character is read only up to that point. A right-justified value loses
-        /// its leading fill characters, and a field made only of fill characters becomes "".
+        /// its leading fill characters, and a field made only of fill characters becomes "", or
+        /// "0" for an integer or real field filled with '0'.
         /// </summary>
         private string TrimFill(string data)
         {
@@ -890,7 +895,7 @@ namespace SELLELIN.valreNo.EditModel
                         return data.Substring(i);
                     }
                 }
-                return "";
+                return (FillChar == '0' && (type.BaseType == Config.BaseType.INT32 || type.BaseType == Config.BaseType.FLOAT64)) ? "0" : "";
             }
         }
 
@@ -905,8 +910,8 @@ namespace SELLELIN.valreNo.EditModel
             // separately and combine once they are the right size.
             if (!FixedReal && (DecimalChar == '.'))
             {
-                // Uses the current culture's double parser.
-                return Double.Parse(value);
+                // Uses the invariant double parser, matching the period written by DoubleToString.
+                return Double.Parse(value, CultureInfo.InvariantCulture);
             }
             string decimalDigits;
             string wholeNumber;
@@ -946,7 +951,7 @@ namespace SELLELIN.valreNo.EditModel
                 wholePart = long.Parse(wholeNumber, CultureInfo.InvariantCulture);
             }
 
-            return wholePart + decimalFloat;
+            return wholeNumber.StartsWith("-", StringComparison.Ordinal) ? wholePart - decimalFloat : wholePart + decimalFloat;
         }
 
         /// <summary>
@@ -1030,9 +1035,9 @@ namespace SELLELIN.valreNo.EditModel
         {
             if (FixedReal)
             {
-                // ToString uses the current culture, and the '.' search below assumes a period
+                // ToString uses the invariant culture, so the '.' search below finds a period
                 // separator.
-                string valString = val.ToString();
+                string valString = val.ToString(CultureInfo.InvariantCulture);
                 int pointIndex = valString.IndexOf('.');
                 string decimals = "";
                 string integral;
@@ -1060,7 +1065,7 @@ namespace SELLELIN.valreNo.EditModel
             }
             else
             {
-                string valString = val.ToString();
+                string valString = val.ToString(CultureInfo.InvariantCulture);
                 int pointIndex = valString.IndexOf('.');
                 if (pointIndex > 0)
                 {
