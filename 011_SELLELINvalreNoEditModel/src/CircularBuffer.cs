@@ -54,9 +54,11 @@ namespace SELLELIN.valreNo.EditModel
 
         public object Clone()
         {
-            // MemberwiseClone copies the reference to _queue, so the clone and the original share
-            // the same queue and see each other's Adds and Reads.
-            return this.MemberwiseClone();
+            // MemberwiseClone copies the fields, then _queue is copied so the clone and the original
+            // hold separate queues (the items themselves are not cloned).
+            var clone = (CircularBuffer<T>)this.MemberwiseClone();
+            clone._queue = new Queue<T>(_queue);
+            return clone;
         }
     }
 }
