@@ -60,6 +60,17 @@ namespace SELLELIN.valreNo.EditModel.Comm
 
         public override bool CheckPermissions(string username, ISecurityProvider provider, Config config)
         {
+            foreach (string source in AllowedSources)
+            {
+                bool known = false;
+                foreach (string allowed in DefaultAllowedSources)
+                {
+                    if (allowed == source)
+                        known = true;
+                }
+                if (!known)
+                    return false;
+            }
             return true;
         }
 
