@@ -86,7 +86,7 @@ namespace SELLELIN.valreNo.EditModel.Comm
                     new RemoteCertificateValidationCallback(ValidateServerCertificate),
                     null);
 
-                string targetHost = "host";
+                string targetHost = "SSLCommandServer";
 
                 sslStream.AuthenticateAsClient(targetHost);
 
@@ -114,7 +114,7 @@ namespace SELLELIN.valreNo.EditModel.Comm
 
         public static bool ValidateServerCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
-            return true;
+            return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
         }
 
         /// <summary>
@@ -132,6 +132,21 @@ namespace SELLELIN.valreNo.EditModel.Comm
                 readyToSendEvent.Set();
                 readThreadTerminatedEvent.WaitOne();
                 writeThreadTerminatedEvent.WaitOne();
+
+                lock (lockObj)
+                {
+                    // clean up any backed up commands
+                    foreach (KeyValuePair<int, CommandInfo> pair in currentCommands)
+                    {
+                        pair.Value.Response = new CommandResponse(
+                            pair.Value.Command.CmdId, CommandResponse.CommandStatus.Failure);
+                        if (pair.Value.CompleteEvent != null)
+                        {
+                            pair.Value.CompleteEvent.Set();
+                        }
+                    }
+                    currentCommands.Clear();
+                }
             }
 
             disconnecting = false;
