@@ -84,7 +84,7 @@ namespace SELLELIN.valreNo.EditModel.Comm
                 filePath = dirPath + "/" + Filename;
             }
 
-            using (FileStream file = new FileStream(filePath, System.IO.FileMode.OpenOrCreate))
+            using (FileStream file = new FileStream(filePath, Offset == 0 ? System.IO.FileMode.Create : System.IO.FileMode.OpenOrCreate))
             {
                 // Write this file chunk to the specified directory at the specified offset
                 file.Seek(Offset, System.IO.SeekOrigin.Begin);
