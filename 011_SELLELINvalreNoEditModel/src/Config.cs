@@ -2661,7 +2661,7 @@ namespace SELLELIN.valreNo.EditModel
                 // Look for exact name match for struct name
                 if (curTag.Type.StructName == structName)
                 {
-                    structRefTags.Add(curTag.Path, curTag);
+                    structRefTags[curTag.Path] = curTag;
                 }
             }
         }
