@@ -23,7 +23,7 @@ namespace SELLELIN.valreNo.EditModel
             StringBuilder sb = new StringBuilder(256);
             sb.Append("Command=").Append(SqlCommandStr).Append(", ");
             // byte[] values are formatted by Util.BytesToLogString using maxLen. No other value is
-            // truncated, and a null value throws.
+            // truncated, and a null value is logged as "null".
             foreach (string fieldName in Values.Keys)
             {
                 sb.Append(fieldName).Append('=');
@@ -35,7 +35,7 @@ namespace SELLELIN.valreNo.EditModel
                 }
                 else
                 {
-                    valStr = val.ToString();
+                    valStr = val == null ? "null" : val.ToString();
                 }
                 sb.Append(valStr).Append(' ');
             }
@@ -45,7 +45,7 @@ namespace SELLELIN.valreNo.EditModel
 
         /// <summary>
         /// Compares Values only; SqlCommandStr is ignored. Byte arrays compare by reference, so
-        /// equal content in separate arrays counts as different. A null value of its own throws.
+        /// equal content in separate arrays counts as different. Null values equal only null.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -66,7 +66,7 @@ namespace SELLELIN.valreNo.EditModel
                 {
                     return false;
                 }
-                if (!myVal.Equals(otherVal))
+                if (!object.Equals(myVal, otherVal))
                 {
                     return false;
                 }
@@ -75,12 +75,17 @@ namespace SELLELIN.valreNo.EditModel
         }
 
         /// <summary>
-        /// Equal instances can still get different hash codes, so hash-based collections will not
-        /// treat them as the same key.
+        /// Hash code is computed from Values only, so equal instances get equal hash codes.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = 0;
+            foreach (KeyValuePair<string, object> kv in Values)
+            {
+                int valHash = kv.Value == null ? 0 : kv.Value.GetHashCode();
+                hash = unchecked(hash + (kv.Key.GetHashCode() * 31 + valHash));
+            }
+            return hash;
         }
     }
 }
