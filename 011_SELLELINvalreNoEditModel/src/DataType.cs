@@ -267,7 +267,7 @@ namespace SELLELIN.valreNo.EditModel
         /// <summary>
         /// Links StructName to a StructDef and XmlSchemaPath to a UISchema. Non-struct types get
         /// StructDef cleared. When both steps fail, reasonInvalid holds only the schema message,
-        /// because that step runs second. A null config also clears XmlSchema, including an
+        /// because that step runs second. A null config also clears XmlSchema, except an
         /// embedded auto schema.
         /// </summary>
         public bool ResolveReferences(Config config, ObsConfigObjCollection<StructDef> structDefs, out string reasonInvalid)
@@ -316,7 +316,7 @@ namespace SELLELIN.valreNo.EditModel
                 }
 
             }
-            else
+            else if (!autoXmlSchema)
             {
                 XmlSchema = null;
             }
