@@ -1319,7 +1319,7 @@ namespace SELLELIN.valreNo.EditModel
                         if (newType.ArrayDims != null)
                         {
                             // Remove the lop most subscripts from the old name leaving the array dims for the member
-                            string[] subscripts = subScripts.Split(',');
+                            string[] subscripts = string.IsNullOrEmpty(subScripts) ? new string[0] : subScripts.Split(',');
                             // The subscripts written in the name use up the outermost dimensions,
                             // so only the rightmost dimensions are kept. Example: dims 4x5x6 with
                             // "[2]" in the name leave 5x6, and "[1,2,3]" leaves no dims.
