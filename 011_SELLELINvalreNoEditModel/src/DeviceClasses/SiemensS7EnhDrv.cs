@@ -119,9 +119,8 @@ namespace SELLELIN.valreNo.EditModel.DeviceClasses
         {
             for (int i = 0; i < this.devInsts.Count; i++)
             {
-                // Assumes every child is a SiemensS7EnhDevInst; any other child type makes the
-                // cast yield null and the next line throw.
-                SiemensS7EnhDevInst devInst = devInsts[i] as SiemensS7EnhDevInst;
+                // Every child is compared by its Location, whatever its device type.
+                DevInst devInst = devInsts[i] as DevInst;
                 if (devInst.Location == location)
                 {
                     // The reference device itself may hold the location; only another device with
