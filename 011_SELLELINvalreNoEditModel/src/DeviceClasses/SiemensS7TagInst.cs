@@ -90,29 +90,29 @@ namespace SELLELIN.valreNo.EditModel.DeviceClasses
             {
                 case 'I':
                     // Skips the letter and one separator, e.g. "I 8" gives offset 8.
-                    int.TryParse(addr.Substring(2), NumberStyles.Integer, CultureInfo.InvariantCulture, out offs);
+                    int.TryParse(addr.Substring(Math.Min(2, addr.Length)), NumberStyles.Integer, CultureInfo.InvariantCulture, out offs);
                     strAddrType = "I";
                     break;
                 case 'Q':
-                    int.TryParse(addr.Substring(2), NumberStyles.Integer, CultureInfo.InvariantCulture, out offs);
+                    int.TryParse(addr.Substring(Math.Min(2, addr.Length)), NumberStyles.Integer, CultureInfo.InvariantCulture, out offs);
                     strAddrType = "Q";
                     break;
                 case 'P':
                     // Peripheral input skips two letters and the separator, e.g. "PI 256" gives
                     // offset 256.
-                    int.TryParse(addr.Substring(3), NumberStyles.Integer, CultureInfo.InvariantCulture, out offs);
-                    strAddrType = "PI";
+                    int.TryParse(addr.Substring(Math.Min(3, addr.Length)), NumberStyles.Integer, CultureInfo.InvariantCulture, out offs);
+                    strAddrType = (addr.Length > 1 && addr[1] == 'Q') ? "PQ" : "PI";
                     break;
                 case 'M':
-                    int.TryParse(addr.Substring(2), NumberStyles.Integer, CultureInfo.InvariantCulture, out offs);
+                    int.TryParse(addr.Substring(Math.Min(2, addr.Length)), NumberStyles.Integer, CultureInfo.InvariantCulture, out offs);
                     strAddrType = "M";
                     break;
                 case 'T':
-                    int.TryParse(addr.Substring(2), NumberStyles.Integer, CultureInfo.InvariantCulture, out offs);
+                    int.TryParse(addr.Substring(Math.Min(2, addr.Length)), NumberStyles.Integer, CultureInfo.InvariantCulture, out offs);
                     strAddrType = "T";
                     break;
                 case 'C':
-                    int.TryParse(addr.Substring(2), NumberStyles.Integer, CultureInfo.InvariantCulture, out offs);
+                    int.TryParse(addr.Substring(Math.Min(2, addr.Length)), NumberStyles.Integer, CultureInfo.InvariantCulture, out offs);
                     strAddrType = "C";
                     break;
                 case 'D':
