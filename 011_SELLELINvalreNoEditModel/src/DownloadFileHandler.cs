@@ -303,9 +303,9 @@ namespace SELLELIN.valreNo.EditModel
          {
             _mDownloading = false;
             // if download failed, call the callback
-            if(_mCallback != null)
+            if(!_mGetXml && _mCallback != null)
                _mCallback(null, contextObj);
-            else if(_mXMLCallback != null)
+            else if(_mGetXml && _mXMLCallback != null)
                _mXMLCallback(null, contextObj);
             return;
          }
@@ -339,9 +339,15 @@ namespace SELLELIN.valreNo.EditModel
             if (_mGetXml == true)
             {
                XmlDocument xmlDoc = new XmlDocument();
-               // A malformed XML file throws here, on the dispatcher thread, after _mDownloading
-               // has already been cleared.
-               xmlDoc.Load(_mStream);
+               // A malformed XML file yields a null document, as a failed download does.
+               try
+               {
+                  xmlDoc.Load(_mStream);
+               }
+               catch (XmlException)
+               {
+                  xmlDoc = null;
+               }
                _mXMLCallback(xmlDoc, contextObj);
             }
             else
