@@ -104,12 +104,18 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
 
         protected override CommandResponse UndoIt(string username, Config config)
         {
-            // BFUndoIt runs first; the endpoint stays on the adapter if it fails. The adapter must
-            // still resolve, or the removal throws.
+            // BFUndoIt runs first; the endpoint stays on the adapter if it fails. If the adapter
+            // no longer resolves, the undo ends with ParentMissing.
+            Adapter parent = config.ResolveAdapter(this.adapterPath);
+            if (parent == null)
+            {
+                SystemLog.Warn("# CreateEndpointCommand undo failed - parent " + this.adapterPath + " is missing");
+                return new CommandResponse(CmdId, CommandResponse.CommandStatus.ParentMissing);
+            }
             CommandResponse cmdRes = BFUndoIt(config);
             if (cmdRes.Status == CommandResponse.CommandStatus.Success)
             {
-                config.ResolveAdapter(adapterPath).Endpoints.Remove(this.endpoint.Name);
+                parent.Endpoints.Remove(this.endpoint.Name);
                 SysAuditLog(username + " undid creation of endpoint " + this.endpoint.Name);
             }
             return cmdRes;
