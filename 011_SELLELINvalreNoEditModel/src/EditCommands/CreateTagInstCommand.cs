@@ -40,9 +40,20 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
     // Check whether user has sufficient privs to execute this command, return true or false
     public override bool CheckPermissions(string username, ISecurityProvider provider, Config config)
     {
-      if (tagInst.Writeable && !provider.CheckPermission(username, Permission.EDIT_DEVTREE.Name))
+      // A writeable tag needs the automation right; any other tag needs an edit right, global or
+      // on a project, since project edits (message paths, triggers) create the tags they read.
+      if (provider.CheckPermission(username, Permission.EDIT_DEVTREE.Name))
+        return true;
+      if (tagInst.Writeable)
         return false;
-      return true;
+      if (provider.CheckPermission(username, Permission.EDIT.Name))
+        return true;
+      foreach (Project proj in config.Projects)
+      {
+        if (provider.CheckPermission(username, Permission.BuildName(proj, Permission.EDIT)))
+          return true;
+      }
+      return false;
     }
     
     // Do the Command, return a CommandResponse
