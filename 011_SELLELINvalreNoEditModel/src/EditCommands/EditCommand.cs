@@ -228,7 +228,16 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
             if (response.Status != CommandResponse.CommandStatus.Success)
                 return response;
 
-            response = DoIt(username, config, false);
+            try
+            {
+                response = DoIt(username, config, false);
+            }
+            catch
+            {
+                IList<Lock> releaseConflicts;
+                config.LockManager.ReleaseLocks(username, locks, out releaseConflicts);
+                throw;
+            }
 
             IList<Lock> conflictLocks;
             // Locks are released even when DoIt fails; a failed release turns an otherwise
