@@ -138,8 +138,8 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
 					return new Comm.CommandResponse(CmdId, Comm.CommandResponse.CommandStatus.ParentMissing);
 				}
 
-				// A duplicate name is checked only when the parent changes; a rename within the
-				// same parent goes ahead without this check.
+				// A duplicate name is checked here when the parent changes; a rename within the
+				// same parent is checked in the else branch below.
 				if (newParent.DevInsts.Contains(updatedSettings.Name))
 				{
 					SystemLog.Warn("# EditDevInstCommand failed - " + updatedSettings.Name + " already exists");
@@ -149,6 +149,12 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
 			else
 			{
 				newParent = oldParent;
+				if (oldName != updatedSettings.Name && newParent.DevInsts.Contains(updatedSettings.Name) &&
+					newParent.DevInsts[updatedSettings.Name] != updatedDev)
+				{
+					SystemLog.Warn("# EditDevInstCommand failed - " + updatedSettings.Name + " already exists");
+					return new Comm.CommandResponse(CmdId, Comm.CommandResponse.CommandStatus.ObjectAlreadyExists);
+				}
 			}
 
 			if (oldParentPath == newParentPath && oldName == updatedSettings.Name)
