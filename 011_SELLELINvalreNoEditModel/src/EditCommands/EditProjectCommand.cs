@@ -159,6 +159,10 @@ namespace SELLELIN.valreNo.EditModel.EditCommands {
             Project oldProj = config.Projects[prevSettings.Name];
 
             if (prevSettings.Name == updatedSettings.Name) {
+                if (prevSettings.Id != updatedSettings.Id && config.Projects.Any(p => p.Id == updatedSettings.Id)) {
+                    SystemLog.Warn($"# EditProjectCommand failed - Project with id {updatedSettings.Id} already exists");
+                    return new CommandResponse(this.CmdId, CommandResponse.CommandStatus.ObjectAlreadyExists);
+                }
                 oldProj.CopySettings(updatedSettings);
             }
             else {
