@@ -60,6 +60,8 @@ namespace SELLELIN.valreNo.EditModel
 				{
 					if (queue.Count > 0)
 					{
+						// Pass the signal on, since the item stays for a Dequeue waiter...
+						((AutoResetEvent)events[0]).Set();
 						// Return without removing it from the queue...
 						return queue.Peek();
 					}
@@ -78,6 +80,7 @@ namespace SELLELIN.valreNo.EditModel
 				{
 					if (queue.Count > 0)
 					{
+						if (queue.Count > 1) ((AutoResetEvent)events[0]).Set();
 						return queue.Dequeue();
 					}
 				}
@@ -106,6 +109,7 @@ namespace SELLELIN.valreNo.EditModel
 				{
 					if (queue.Count > 0)
 					{
+						if (queue.Count > 1) ((AutoResetEvent)events[0]).Set();
 						return queue.Dequeue();
 					}
 				}
