@@ -640,7 +640,7 @@ namespace SELLELIN.valreNo.EditModel.EvriRoUtils
                     startInd++;
                 }
 
-                if (fail)
+                if (fail && NextVariableGroup != null)
                 {
                     fail = NextVariableGroup.Match(text, startInd, endInd, ignoreCase);
                 }
