@@ -40,9 +40,9 @@ namespace SELLELIN.valreNo.EditModel
 
 			string resetTimeStr = elem.GetAttribute("ResetTime");
 			// An absent or empty ResetTime attribute maps to -1. A present value is parsed with
-			// the current culture, unlike NumRetries.
+			// the invariant culture, falling back to the current culture for older files.
 			if (!String.IsNullOrEmpty(resetTimeStr))
-				resetTime = int.Parse(resetTimeStr);
+				resetTime = int.TryParse(resetTimeStr, NumberStyles.Integer, CultureInfo.InvariantCulture, out resetTime) ? resetTime : int.Parse(resetTimeStr);
 			else
 				resetTime = -1;
 		}
@@ -54,7 +54,7 @@ namespace SELLELIN.valreNo.EditModel
 			elem.SetAttribute("NumRetries", NumRetries.ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
 			// -1 is written out as text and read back as -1, so an unset reset time survives a
 			// round trip.
-			elem.SetAttribute("ResetTime", resetTime.ToString());
+			elem.SetAttribute("ResetTime", resetTime.ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
 
 			foreach (string s in endpointList)
 			{
@@ -68,8 +68,10 @@ namespace SELLELIN.valreNo.EditModel
 
 		public override bool Equals(object obj)
 		{
-			// The cast throws for any argument that is not FailoverSettings, including null.
-			FailoverSettings other = ((FailoverSettings)obj);
+			// Any argument that is not FailoverSettings, including null, compares unequal.
+			FailoverSettings other = obj as FailoverSettings;
+			if (other == null)
+				return false;
 			if (NumRetries != other.NumRetries)
 				return false;
 			if (resetTime != other.resetTime)
