@@ -21,7 +21,7 @@ namespace SELLELIN.valreNo.EditModel.Functoids
         {
             get
             {
-                return new List<FunctoidParm>() { new FunctoidParm("Out", DataType.STRING) };
+                return new List<FunctoidParm>() { new FunctoidParm("Out", DataType.DATETIME) };
             }
         }
 
