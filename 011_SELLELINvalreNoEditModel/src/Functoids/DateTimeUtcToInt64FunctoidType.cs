@@ -57,8 +57,8 @@ namespace SELLELIN.valreNo.EditModel.Functoids
                 // The deltas are this machine's own local-minus-UTC clock difference. Example:
                 // local 14:30 with UTC 12:30 gives 2 and 0. With HrsOffset 5 and MinsOffset 0, the
                 // stamp then moves forward 5 - 2 = 3 hours.
-                iHrDelta = iHrs - iUTCHour;
-                iMinDelta = iMins - iUTCMin;
+                iHrDelta = (int)(Timestamp - timeStampUTC).TotalHours;
+                iMinDelta = (int)(Timestamp - timeStampUTC).TotalMinutes % 60;
 
                 iNewOffset = HrsOffset - iHrDelta;
                 iNewMinOffset = MinsOffset - iMinDelta;
@@ -79,7 +79,7 @@ namespace SELLELIN.valreNo.EditModel.Functoids
             // Never round up, even if the fractional second is greater than half
                       
             lResult = (long)System.Math.Floor(ts.TotalSeconds);
-            outParms["UTCEpochSecs"] = lResult * 1000000;
+            outParms["UTCEpochSecs"] = lResult;
             return outParms;
         }
     }
