@@ -211,9 +211,13 @@ namespace SELLELIN.valreNo.EditModel.Functoids
 			string tbl = cfgParms["Table"];
 
 
-			// Plain substring search: input "5" matches inside "A5=6" and yields "6", and the
-			// first occurrence wins.
+			// The key must start the table or follow a comma or a space, so input "5" does not
+			// match inside "A5=6"; the first matching entry wins.
 			int idxOf = tbl.IndexOf(src + "=");
+			while (idxOf > 0 && tbl[idxOf - 1] != ',' && !char.IsWhiteSpace(tbl[idxOf - 1]))
+			{
+				idxOf = tbl.IndexOf(src + "=", idxOf + 1);
+			}
 			if (idxOf > -1)
 			{
 				// For input "B7" in "A5=6,B7=5", idxOf is 5 and start is 8.
