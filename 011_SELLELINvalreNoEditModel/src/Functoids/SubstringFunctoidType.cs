@@ -48,7 +48,7 @@ namespace SELLELIN.valreNo.EditModel.Functoids
 				// A length of zero or below means take everything from Start to the end.
 				if (len > 0)
 				{
-					res["Out"] = inp.Substring(start, len);
+					res["Out"] = inp.Substring(start, Math.Min(len, inp.Length - start));
 				}
 				else
 				{
