@@ -81,11 +81,18 @@ namespace SELLELIN.valreNo.EditModel.HWModel
             EnumRackSize = 0;
 
             // Offline: walks slot addresses from 0 up until every configured device is found. The
-            // loop ends only if each DevInst is found at a numeric address.
+            // loop also ends once the highest numeric address among the DevInsts is passed.
             if (commInterfaceInfo.commClient == null)
             {
                 int numDevices = 0;
-                for (int i = 0; numDevices < DevInsts.Count; ++i)
+                int maxAddress = -1;
+                for (int d = 0; d < DevInsts.Count; d++)
+                {
+                    int parsed;
+                    if (int.TryParse(DevInsts[d].NetworkAddress, NumberStyles.Integer, CultureInfo.InvariantCulture, out parsed) && parsed > maxAddress)
+                        maxAddress = parsed;
+                }
+                for (int i = 0; numDevices < DevInsts.Count && i <= maxAddress; ++i)
                 {
                     string address = i.ToString();
                     DevInst modelDevice = GetConfiguredDevice(address);
