@@ -94,6 +94,7 @@ namespace SELLELIN.valreNo.EditModel.HWModel
 
         protected override void GetAttrs(XmlElement elem)
         {
+            base.GetAttrs(elem);
             string ioPort = elem.GetAttribute("IoPort");
             // A missing attribute, a value without the "COM" prefix or a non-numeric suffix falls
             // back to port 1.
