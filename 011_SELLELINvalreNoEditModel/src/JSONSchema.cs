@@ -120,7 +120,7 @@ namespace SELLELIN.valreNo.EditModel
             errors = new List<string>();
 
             // Deep-copies the template so that repeated calls never change EmptyDoc.
-            var jsonDoc = new JObject(this.EmptyDoc);
+            var jsonDoc = this.EmptyDoc != null ? new JObject(this.EmptyDoc) : new JObject();
 
             var stack = new Stack<ForeachFrame>();
 
@@ -297,7 +297,7 @@ namespace SELLELIN.valreNo.EditModel
                 CreateUDTEntryFromJSON(JSchemaTypeToName(baseType.Value), schema, top_mbr, ref mbrNum, list);
 
             }
-            else if (schema.Properties.Count == 1)
+            else if (schema.Properties.Count == 1 && schema.Properties.First().Value.Type == JSchemaType.Object)
             {
                 //top level isn't an array or an object, like a single string entry at the top level.
                 //sometimes you have a dict object, like a Dictionary<string, JObject>. The key is going
