@@ -55,9 +55,11 @@ namespace SELLELIN.valreNo.EditModel
 
 		public object Clone()
 		{
-			// The copy shares its SMTPSettings object with the original, so changing one changes
-			// the other.
+			// The copy gets its own SMTPSettings object, cloned from the original's.
 			var newObj = (LogNotificationSettings) this.MemberwiseClone();
+			if (SMTPSettings != null) {
+				newObj.SMTPSettings = (SMTPSettings) SMTPSettings.Clone();
+			}
 			return newObj;
 		}
 	}
