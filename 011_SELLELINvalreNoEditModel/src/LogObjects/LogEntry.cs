@@ -151,9 +151,9 @@ namespace SELLELIN.valreNo.EditModel.LogObjects
                     return string.Format(CultureInfo.InvariantCulture, "{0:M/d/yyyy},{0:h:mm:ss tt},{1},{2},{3},{4},{5},{6},{7}",
                             TimeStamp, Source, EntryType, (Category != "(0)") ? Category : "None", InstanceID, UserName ?? "N/A", MachineName, Message);
             // The level is left-aligned and padded to five characters so messages line up.
-            return string.Format(CultureInfo.InvariantCulture, "{0} [{1}] {2,-5}" +
-                    " - {3}", TimeStamp.ToString("yyyy-MM-dd HH:mm:ss,fff", CultureInfo.InvariantCulture),
-                    Thread, Level, Message);
+            return string.Format(CultureInfo.InvariantCulture, "{0} [{1}] {2} {3,-5}" +
+                    " - {4}", TimeStamp.ToString("yyyy-MM-dd HH:mm:ss,fff", CultureInfo.InvariantCulture),
+                    Thread, ID, Level, Message);
         }
   }
 
