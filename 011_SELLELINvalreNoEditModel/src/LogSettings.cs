@@ -458,9 +458,9 @@ namespace SELLELIN.valreNo.EditModel {
 
         private static void DeleteExtraLogFiles(string prefix, int numFilesToKeep)
         {
-            // Every file whose name starts with the prefix is scanned, so a log named with a
-            // longer prefix that begins the same way is counted and pruned here too.
-            string[] logFiles = Directory.GetFiles(Config.LOG_DIRECTORY, prefix + "*.*");
+            // Only files named prefix + ".log" followed by a suffix are scanned, so a log named
+            // with a longer prefix that begins the same way is not counted or pruned here.
+            string[] logFiles = Directory.GetFiles(Config.LOG_DIRECTORY, prefix + ".log.*");
 
             int maxFileNumFound = 0;
             foreach (string f in logFiles)
