@@ -388,7 +388,7 @@ namespace SELLELIN.valreNo.EditModel.ManagerObjects
             get
             {
                 string[] arr = VersionStr1.Split('.');
-                if (arr.Length >= 3 && int.TryParse(arr[ 2 ], NumberStyles.Integer, CultureInfo.InvariantCulture, out int num ))
+                if (arr.Length >= 3 && int.TryParse(new string(arr[ 2 ].TakeWhile(char.IsDigit).ToArray()), NumberStyles.Integer, CultureInfo.InvariantCulture, out int num ))
                 {
                     return num;
                 }
@@ -689,7 +689,7 @@ namespace SELLELIN.valreNo.EditModel.ManagerObjects
                     // than throwing.
                     int.TryParse(verPieces[ 0 ], out int majorVer);
                     int.TryParse(verPieces[ 1 ], out int minorVer);
-                    int.TryParse(verPieces[ 2 ], out int buildNum);
+                    int.TryParse(new string(verPieces[ 2 ].TakeWhile(char.IsDigit).ToArray()), out int buildNum);
 
                     // The heartbeat is only started for versions after 4.0.10. For example, 4.0.11
                     // and 4.1.0 qualify, while 4.0.10 and 3.9.x do not. If HeartbeatClient.Connect
