@@ -119,6 +119,7 @@ using SELLELIN.Tools;namespace SELLELIN.valreNo.EditModel {
                     // stays in place; with no destination type yet, ConstVal is left as it was
                     // until DestType is assigned.
                     if(value != null && DestType != null) InitConstVal(value);
+                    else if(value == null) constVal = null;
                     constStr = value;
                     OnPropertyChanged();
                     // ConstVal has no setter of its own, so its change is raised here together
@@ -155,13 +156,12 @@ using SELLELIN.Tools;namespace SELLELIN.valreNo.EditModel {
             this.ConstString = constStr;
         }
         /// <summary>
-        /// An index attribute that is absent reads as -1, which differs from the 0 that Export
-        /// leaves out, so a reloaded entry may not carry the index it was saved with.
+        /// An index attribute that is absent reads as 0, matching the 0 that Export leaves out.
         /// </summary>
         public MapEntry(Map map, IConfigObjectFactory factory, XmlElement elem) {
             this.parent = map;
             if(elem.HasAttribute("DestIndex")) this.destInd = int.Parse(elem.GetAttribute("DestIndex"), CultureInfo.InvariantCulture.NumberFormat);
-            else this.destInd = -1;
+            else this.destInd = 0;
             this.destName = elem.GetAttribute("DestName");
             if(this.destName.Length == 0) throw new ConfigException("DestName is required");
             XmlElement destTypeElem = (XmlElement)elem.SelectSingleNode("DestType/DataType");
@@ -169,7 +169,7 @@ using SELLELIN.Tools;namespace SELLELIN.valreNo.EditModel {
             // would not be converted on load.
             this.DestType = factory.CreateDataType(destTypeElem);
             if(elem.HasAttribute("SrcIndex")) this.srcInd = int.Parse(elem.GetAttribute("SrcIndex"), CultureInfo.InvariantCulture.NumberFormat);
-            else this.srcInd = -1;
+            else this.srcInd = 0;
             string constStr = elem.GetAttribute("ConstVal");
             // A non-empty ConstVal attribute makes the entry a constant, and then SrcName and
             // SrcType are not read at all.
@@ -486,7 +486,16 @@ using SELLELIN.Tools;namespace SELLELIN.valreNo.EditModel {
                 frame.curIndex = 0;
                 List<object> outputValues = new List<object>();
                 while(frame.curIndex < frame.maxIndex) {
-                    outputValues.Add(arrayElementEntry.GetData(mappingContext, frames, inputSchema, doc));
+                    object elementValue;
+                    try {
+                        elementValue = arrayElementEntry.GetData(mappingContext, frames, inputSchema, doc);
+                    } catch(MappingException) when(frame.curIndex >= frame.maxIndex) {
+                        // An empty array hands null to the loop body on the first pass, which the
+                        // steps in between may fail on; there is no element, so nothing is lost.
+                        while(frames.Peek() != frame) frames.Pop();
+                        break;
+                    }
+                    if(frame.curIndex < frame.maxIndex) outputValues.Add(elementValue);
                     frame.curIndex++;
                 }
                 // The frame is popped before caching, and this result is always stored even while
@@ -505,9 +514,9 @@ using SELLELIN.Tools;namespace SELLELIN.valreNo.EditModel {
                 ForeachFrame frame = frames.Peek();
                 frame.maxIndex = array.Count;
                 var outputs = new Dictionary<string, object>();
-                // An empty array still gets indexed on the first pass, since maxIndex was 1 when
-                // the loop started, so array[0] throws.
-                object elem = array[frame.curIndex];
+                // An empty array is still reached on the first pass, since maxIndex was 1 when
+                // the loop started, so no element is indexed then and null is handed back.
+                object elem = frame.curIndex < array.Count ? array[frame.curIndex] : null;
                 outputs["Element"] = elem;
                 return elem;
             }
