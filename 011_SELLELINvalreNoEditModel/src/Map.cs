@@ -537,6 +537,14 @@ namespace SELLELIN.valreNo.EditModel
                 clone.Entries.Add(new MapEntry(entry));
             }
 
+            clone.FunctoidEntries = new List<FunctoidEntry>();
+            foreach (FunctoidEntry functoid in FunctoidEntries)
+            {
+                FunctoidEntry functoidClone = (FunctoidEntry)functoid.Clone();
+                functoidClone.Parent = clone;
+                clone.FunctoidEntries.Add(functoidClone);
+            }
+
             return clone;
         }
 
