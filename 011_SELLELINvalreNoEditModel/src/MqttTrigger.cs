@@ -143,9 +143,13 @@ public class MqttTrigger : Trigger
     var messageElem = elem.SelectSingleNode("Message") as XmlElement;
     if (messageElem != null)
     {
+      KeepAliveInterval = 60;
+      CleanSession = true;
+      MaxInflight = 20;
+
       // If TryParse fails it writes 0 or false to the local; the property is assigned only on
-      // success, so it keeps its field default. For example, an unparsable KeepAliveInterval
-      // leaves 0, not 60.
+      // success, so it keeps the default set above. For example, an unparsable KeepAliveInterval
+      // leaves 60.
       var keepAliveInterval = 60;
       if (int.TryParse(messageElem.GetAttribute("KeepAliveInterval"), out keepAliveInterval))
       {
