@@ -7,6 +7,7 @@ namespace SELLELIN.valreNo.EditModel
     [Serializable]
     public class ObsConfigObjCollection<TItem> : KeyedCollection<string, TItem>, INotifyCollectionChanged where TItem : ConfigObject
     {
+        [field: NonSerialized]
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
         protected override string GetKeyForItem(TItem item)
