@@ -12,6 +12,7 @@ namespace SELLELIN.valreNo.EditModel {
     public class ObsProjStatusCollection : KeyedCollection<string, ProjectStatus>,
                         System.Collections.Specialized.INotifyCollectionChanged {
 
+        [field: System.NonSerialized]
         public event System.Collections.Specialized.NotifyCollectionChangedEventHandler
             CollectionChanged;
 
