@@ -440,17 +440,15 @@ namespace SELLELIN.valreNo.EditModel
 
                 // tl indexes the reply list and ra indexes the configured project list. They move
                 // apart once a name fails to match. Example: configured projects A,B,C and reply
-                // A,C give A at ra=0/tl=0, then B against C with no match, and the loop ends at
-                // ra=1 because the reply holds only two entries.
+                // A,C give A at ra=0/tl=0, then B against C with no match, and C at ra=2/tl=1.
                 int tl = 0;
-                for (int ra = 0; ra < projResp.ProjectStatusList.Count; ra++)
+                for (int ra = 0; ra < _mConfig.Projects.Count && tl < projResp.ProjectStatusList.Count; ra++)
                 {
                     // Walks the reply and the configured projects side by side by position. The
                     // cursor tl moves on only when the project at index ra has the same name as
                     // reply entry tl. Entries therefore stay matched only while the reply keeps
-                    // the configured order. The loop runs once per reply entry and uses that same
-                    // index on _mConfig.Projects, so it needs at least as many configured projects
-                    // as the reply holds.
+                    // the configured order. The loop runs over the configured projects and stops
+                    // once every reply entry has been matched.
                     if (_mConfig.Projects[ra].Name == projResp.ProjectStatusList[tl].ProjectStatus.ProjectName)
                     {
                         UpdateProject(_mConfig, projResp.ProjectStatusList[tl]);
@@ -1167,8 +1165,8 @@ namespace SELLELIN.valreNo.EditModel
             if (state == ProjectState.Running && overrideState)
             {
                 ProjectStatus statusObj = project.ExtendedData as ProjectStatus;
-                bool valrenoEnabled = ProjectStatus.GetControllerEnabled(statusObj.StateBits);
-                bool uiEnabled = ProjectStatus.GetUIEnabled(statusObj.StateBits);
+                bool valrenoEnabled = statusObj != null && ProjectStatus.GetControllerEnabled(statusObj.StateBits);
+                bool uiEnabled = statusObj != null && ProjectStatus.GetUIEnabled(statusObj.StateBits);
 
                 // Both enable bits differ from the requested state, so two commands go in one
                 // composite. The one keyed by project name sets the UI side and the one keyed by
@@ -1566,7 +1564,15 @@ namespace SELLELIN.valreNo.EditModel
             {
                 DownloadFileHandler dlFileHandler = new DownloadFileHandler(_mCommClient);
 
-                XmlDocument doc = dlFileHandler.DownloadXmlFile(fileResp.FileDetails);
+                XmlDocument doc = null;
+                try
+                {
+                    doc = dlFileHandler.DownloadXmlFile(fileResp.FileDetails);
+                }
+                catch (Exception)
+                {
+                    doc = null;
+                }
                 if (null != doc)
                 {
                     // FinishDevEnum touches the configuration and UI objects, so it is posted to
@@ -1575,17 +1581,26 @@ namespace SELLELIN.valreNo.EditModel
                 }
                 else
                 {
-                    // There was an error getting the device tag list, probably because of a HW mismatch
-                    DevInst dev;
-                    if (_mConfig.GlobalDevs.TryGetValue(data.DeviceName, out dev))
+                    data.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                     {
-                        dev.SetHWMismatch(true);
-                        DevInst uiDevice = _mConfig.ResolveUIDevicePath(dev.Path) as DevInst;
-                        if (null != uiDevice)
+                        // There was an error getting the device tag list, probably because of a HW mismatch
+                        DevInst dev;
+                        if (_mConfig.GlobalDevs.TryGetValue(data.DeviceName, out dev))
                         {
-                            uiDevice.SetHWMismatch(true);
+                            dev.SetHWMismatch(true);
+                            DevInst uiDevice = _mConfig.ResolveUIDevicePath(dev.Path) as DevInst;
+                            if (null != uiDevice)
+                            {
+                                uiDevice.bDeviceUpdateInProgress = false;
+                                uiDevice.SetHWMismatch(true);
+                            }
                         }
-                    }
+
+                        if (null != data.Callback)
+                        {
+                            data.Callback(data.DeviceName, false, "Device tag list download failed.");
+                        }
+                    }));
                 }
             }
             else
@@ -1643,7 +1658,7 @@ namespace SELLELIN.valreNo.EditModel
             }
             else
             {
-                FinishDevEnum(enumData.DeviceName, doc, enumData.CreateTagList, enumData.Callback);
+                enumData.Dispatcher.BeginInvoke(DispatcherPriority.Background, new FinishDeviceEnumeration(FinishDevEnum), enumData.DeviceName, doc, enumData.CreateTagList, enumData.Callback);
             }
             // Communication status is checked in either case, so a mismatch flag set above can be
             // cleared by a later good status reply.
@@ -1661,8 +1676,8 @@ namespace SELLELIN.valreNo.EditModel
                 if (null != uiDevice)
                 {
                     // This text in the failure reason is taken to mean the device has no program
-                    // loaded. FailureReason must be non-null here, or IndexOf throws.
-                    if (resp.FailureReason.IndexOf("CLXBP Object empty enumerating") != -1)
+                    // loaded. A missing failure reason is not taken as that.
+                    if (!String.IsNullOrEmpty(resp.FailureReason) && resp.FailureReason.IndexOf("CLXBP Object empty enumerating") != -1)
                     {
                         uiDevice.SetNoProgramLoaded(true);
                     }
