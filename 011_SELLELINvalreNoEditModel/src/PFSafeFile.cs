@@ -187,7 +187,11 @@ namespace SELLELIN.valreNo.EditModel
                 return;
             }
 
-            OpenExistingFile(filename, access);
+            if (!OpenExistingFile(filename, access) && hResult == (int)PFSafeFileError.SUCCESS && hResultText == "SUCCESS")
+            {
+                hResult = (int)PFSafeFileError.BAD_PARAM_FILENAME;
+                hResultText = "Power fail safe file could not be opened: " + filename;
+            }
         }
 
         /// <summary>
@@ -905,7 +909,13 @@ namespace SELLELIN.valreNo.EditModel
             }
             else
             {
-                ba = new byte[nxtInSector - SS];
+                // Whole sectors are read, as unbuffered I/O needs, and only the stored entry bytes
+                // are handed back.
+                byte[] sectors = new byte[nxtInSector - SS];
+                ReadSectors(ref sectors, 0, sectors.Length, startOffset);
+                ba = new byte[nxtIn - (SS * 2)];
+                Array.Copy(sectors, ba, ba.Length);
+                return true;
             }
             // Data is read from startOffset, which is immediately after the two tracking sectors.
             ReadSectors(ref ba, 0, ba.Length, startOffset);
