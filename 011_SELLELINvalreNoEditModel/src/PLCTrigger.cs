@@ -170,8 +170,9 @@ namespace SELLELIN.valreNo.EditModel
                     srcDev = elem.GetAttribute("_DevPath");
                     // InstId is required for event triggers; a missing or non-numeric attribute
                     // makes Int32.Parse throw and the trigger fails to load. The value goes
-                    // through the MsgInstID setter, not straight into the field.
-                    MsgInstID = Int32.Parse(elem.GetAttribute("InstId"), CultureInfo.InvariantCulture);
+                    // straight into the field, so a stored id outside the setter's 1024-4095
+                    // (event streams use 4096-65535) still loads.
+                    msgInstID = Int32.Parse(elem.GetAttribute("InstId"), CultureInfo.InvariantCulture);
                     break;
             }
 
@@ -412,8 +413,12 @@ namespace SELLELIN.valreNo.EditModel
             Variable = trigger.m_variable;
             Reference = trigger.m_reference;
             Tolerance = trigger.m_tolerance;
-            // This goes through the MsgInstID setter and its range check.
-            MsgInstID = trigger.MsgInstID;
+            // Copied past the MsgInstID setter's range check, as loading does.
+            if (msgInstID != trigger.msgInstID)
+            {
+                msgInstID = trigger.msgInstID;
+                OnPropertyChanged("MsgInstID");
+            }
             SrcDev = trigger.SrcDev;
             ScanTimer = trigger.ScanTimer;
             
@@ -1300,7 +1305,7 @@ namespace SELLELIN.valreNo.EditModel
 
             set
             {
-                if (msgInstID < 1024 || msgInstID > 4095)
+                if (value < 1024 || value > 4095)
                 {
                      throw new FormatException("Invalid message instruction format.");
                 }
