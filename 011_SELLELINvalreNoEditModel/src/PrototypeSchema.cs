@@ -166,8 +166,9 @@ namespace SELLELIN.valreNo.EditModel
 					return new RowCountEntry(procName);
 				}
 				// If no entry carries the prefix name, protoEntry is null and the loop below
-				// throws a NullReferenceException.
+				// is skipped.
 				PrototypeSchemaEntry protoEntry = (PrototypeSchemaEntry) base.GetEntry(procName);
+				if (protoEntry != null)
 				foreach (RecordSetEntry entry in protoEntry.RecordSetEntries)
 				{
 					// Record set entries are compared by their full name, prefix included, not by
