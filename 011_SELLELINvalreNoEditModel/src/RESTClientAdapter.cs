@@ -208,6 +208,7 @@ namespace SELLELIN.valreNo.EditModel
                     SetUnsafeHeaderParsing();
                 }
 
+                ServicePointManager.ServerCertificateValidationCallback -= ValidateServerCertificate;
                 ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
                 // to fix error: "Authentication failed, because the remote party has closed the transport stream"
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
