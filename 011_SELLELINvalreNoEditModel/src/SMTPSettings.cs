@@ -414,9 +414,10 @@ namespace SELLELIN.valreNo.EditModel
             {
                 using (var client = new SmtpClient())
                 {
-                    // When SSL is off, SecureSocketOptions.None disables STARTTLS too, so the
-                    // connection stays plain text.
-                    client.Connect(Profile.SmtpHost, Profile.SmtpPort, Profile.SmtpUseSslTls ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.None);
+                    // When SSL is off and a username is set, STARTTLS is used if the server offers
+                    // it, so the credentials are not sent in plain text; otherwise the connection
+                    // stays plain text.
+                    client.Connect(Profile.SmtpHost, Profile.SmtpPort, Profile.SmtpUseSslTls ? SecureSocketOptions.SslOnConnect : string.IsNullOrEmpty(Profile.SmtpUsername) ? SecureSocketOptions.None : SecureSocketOptions.StartTlsWhenAvailable);
                     // Authentication is skipped when no username is set, even if a password is
                     // present.
                     if (!string.IsNullOrEmpty(Profile.SmtpUsername))
