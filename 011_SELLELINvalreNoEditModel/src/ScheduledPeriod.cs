@@ -211,9 +211,9 @@ namespace SELLELIN.valreNo.EditModel
             {
                 if (value != m_frequency)
                 {
-                    // A Month day above 7 is reset to 1 before switching to Week. Day is set while
-                    // the frequency is still Month, so the check uses the 31 limit.
-                    if (m_frequency == ScheduledFrequency.Month && value == ScheduledFrequency.Week && m_day > 7)
+                    // A day above 7 is reset to 1 before switching to Week. Day is set while
+                    // the frequency is not yet Week, so the check uses the 31 limit.
+                    if (value == ScheduledFrequency.Week && m_day > 7)
                     {
                         this.Day = 1;
                     }
