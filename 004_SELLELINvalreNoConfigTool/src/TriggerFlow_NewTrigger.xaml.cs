@@ -83,9 +83,9 @@ namespace SELLELIN.valreNo.ConfigTool
 
         private void Close_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // Close here calls Finished, while the other steps call Stop, and the edit pane is not
-            // closed.
-            m_parent.Finished();
+            // The edit pane is closed along with the wizard so it is not left open.
+            PaneManager.ClosePane(m_dlg.EditableContent.Host);
+            m_parent.Stop();
         }
     }
 }
