@@ -232,7 +232,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                 header.FontSize = 14;
                 header.IsEnabled = false;
 
-                Uri curPath = System.Windows.Application.Current.StartupUri;
+                Uri curPath = new Uri(new Uri("pack://application:,,,/"), System.Windows.Application.Current.StartupUri);
                 Uri iconPath = new Uri(curPath.Scheme + "://" + curPath.DnsSafeHost + "/Images/cursor.png", UriKind.RelativeOrAbsolute);
 
                 header.Icon = new Image()
@@ -321,7 +321,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                 header.FontSize = 14;
                 header.IsEnabled = false;
 
-                Uri curPath = System.Windows.Application.Current.StartupUri;
+                Uri curPath = new Uri(new Uri("pack://application:,,,/"), System.Windows.Application.Current.StartupUri);
                 Uri iconPath = new Uri(curPath.Scheme + "://" + curPath.DnsSafeHost + "/Images/cursor.png", UriKind.RelativeOrAbsolute);
 
                 header.Icon = new Image()
