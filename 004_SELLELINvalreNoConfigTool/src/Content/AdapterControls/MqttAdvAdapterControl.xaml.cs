@@ -449,7 +449,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             item.FontSize = 14;
             item.IsEnabled = false;
 
-            var uri = Application.Current.StartupUri;
+            var uri = new Uri(new Uri("pack://application:,,,/"), Application.Current.StartupUri);
             // The icon URI is built from the scheme and host of the application's startup URI.
             var imageUri = new Uri(uri.Scheme + "://" + uri.DnsSafeHost + "/Images/cursor.png", UriKind.RelativeOrAbsolute);
             item.Icon = new Image()
@@ -499,7 +499,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             item.FontSize = 14;
             item.IsEnabled = false;
 
-            var uri = Application.Current.StartupUri;
+            var uri = new Uri(new Uri("pack://application:,,,/"), Application.Current.StartupUri);
             var imageUri = new Uri(uri.Scheme + "://" + uri.DnsSafeHost + "/Images/cursor.png", UriKind.RelativeOrAbsolute);
             item.Icon = new Image()
             {
@@ -546,7 +546,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             item.FontSize = 14;
             item.IsEnabled = false;
 
-            var uri = Application.Current.StartupUri;
+            var uri = new Uri(new Uri("pack://application:,,,/"), Application.Current.StartupUri);
             var imageUri = new Uri(uri.Scheme + "://" + uri.DnsSafeHost + "/Images/cursor.png", UriKind.RelativeOrAbsolute);
             item.Icon = new Image()
             {
