@@ -115,7 +115,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                 new_item.IsEnabled = false;
 
 
-                Uri myUri = System.Windows.Application.Current.StartupUri;
+                Uri myUri = new Uri(new Uri("pack://application:,,,/"), System.Windows.Application.Current.StartupUri);
                 Uri imageUri = new Uri(myUri.Scheme + "://" + myUri.DnsSafeHost + "/Images/cursor.png", System.UriKind.RelativeOrAbsolute);
                 new_item.Icon = new Image { Source = new BitmapImage(imageUri) };
                 context_menu.Items.Add(new_item);
