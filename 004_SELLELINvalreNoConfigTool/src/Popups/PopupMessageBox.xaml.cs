@@ -54,7 +54,7 @@ namespace SELLELIN.valreNo.ConfigTool.Popups
 				// The icon URIs are built from the scheme and host of the application's startup
 				// URI, so the images resolve against the application's own resources. This needs
 				// Application.Current and its StartupUri to be set.
-				Uri baseuri = Application.Current.StartupUri;
+				Uri baseuri = new Uri(new Uri("pack://application:,,,/"), Application.Current.StartupUri);
 				// The known types show a 22x22 icon. NONE, or any other value, collapses the icon
 				// and sets its size to zero so that buttonContainer_SizeChanged subtracts no width
 				// for it.
