@@ -202,7 +202,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			}
 
 			// Set up urls
-			Uri app_base = Application.Current.StartupUri;
+			Uri app_base = new Uri(new Uri("pack://application:,,,/"), Application.Current.StartupUri);
 			// Images resolve against the host of the startup URI, so they come from the
 			// application's resource host rather than the file system.
 			Uri arrow_path = new Uri(app_base.Scheme + "://" + app_base.DnsSafeHost + "/Images/OutArrow.png", UriKind.RelativeOrAbsolute);
