@@ -99,11 +99,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         }
 
         /// <summary>
-        /// Assumes the first added item is a ComboBoxItem; an empty AddedItems or a non-item value
-        /// would throw here.
+        /// Assumes the first added item is a ComboBoxItem; an event with no added items is ignored.
         /// </summary>
         private void initialContextFactory_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (e.AddedItems.Count == 0)
+                return;
             if (String.Compare((e.AddedItems[0] as ComboBoxItem).Content.ToString(), OWL_INITIAL_CONTEXT_FACTORY) == 0)
             {
                 appsvrTypeVer.Text = OWL_TYPE_VERSION;
