@@ -163,7 +163,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
 		private void initialContextFactory_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			// Assumes at least one added item; an empty list throws here.
+			// An event with no added items is ignored.
+			if (e.AddedItems.Count == 0)
+				return;
 			var item = e.AddedItems[0] as ComboBoxItem;
 
 			if (string.Compare(item.Content.ToString(), AMQ_INITIAL_CONTEXT_FACTORY) == 0)
