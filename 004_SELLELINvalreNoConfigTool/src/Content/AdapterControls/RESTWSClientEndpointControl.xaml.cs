@@ -35,6 +35,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             {
                 host.IsEnabled = !value;
                 port.IsEnabled = !value;
+                @namespace.IsEnabled = !value;
+                retryDelay.IsEnabled = !value;
             }
         }
 
