@@ -542,6 +542,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             m_mapVM.OnRequestUpdate();
             m_editPath = AppContainer.Config.ResolveMessagePath(m_pathPath);
             OnPropertyChanged("Path");
+            if (m_editPath != null)
+            {
+                SelectedEndpoint = m_editPath.DisplayDestEndpointPath;
+                SelectedSchemaPath = m_editPath.Map.DestSchemaPath;
+                m_triggerEditHelper = new TriggerEditHelper(m_editPath, false);
+                SetTrigger(m_triggerEditHelper.CurrentTriggerDict);
+            }
+            else
+            {
+                SelectedEndpoint = Unselected;
+                SelectedSchemaPath = "";
+                SelectedTrigger = Unselected;
+            }
             this.DataContext = this;
             return m_locks;
         }
