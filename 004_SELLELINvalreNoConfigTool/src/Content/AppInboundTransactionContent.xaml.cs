@@ -568,6 +568,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
       m_editPath = AppContainer.Config.ResolveMessagePath(m_pathPath);
       OnPropertyChanged("Path");
+      if (m_editPath != null)
+      {
+        this.SelectedSchemaPath = this.m_editPath.Map.SrcSchemaPath;
+        this.SelectedEndpoint = m_editPath.DisplayDestEndpointPath;
+        this.m_triggerEditHelper = new ViewModels.TriggerEditHelper(m_editPath, false);
+        this.SetTrigger(this.m_triggerEditHelper.CurrentTriggerDict);
+      }
+      else
+      {
+        this.SelectedSchemaPath = "";
+        this.SelectedEndpoint = Unselected;
+        this.SelectedTrigger = Unselected;
+      }
 
       this.DataContext = this;
 
