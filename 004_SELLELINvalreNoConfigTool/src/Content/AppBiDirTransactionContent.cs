@@ -1302,9 +1302,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 {
                     content.Add(adapter.Endpoints[0]);
                 }
-                else
+                else if (adapter != null)
                 {
-                    foreach (Endpoint endpoint in adapter!.Endpoints)
+                    foreach (Endpoint endpoint in adapter.Endpoints)
                     {
                         if (endpoint.ShortPath == shortPath)
                         {
