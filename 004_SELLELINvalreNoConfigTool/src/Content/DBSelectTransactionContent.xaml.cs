@@ -1591,7 +1591,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     editEndpoints.Add(rootAdapter.Endpoints[0]);
                 }
                 // Otherwise, select the relevant endpoint.
-                else
+                else if (rootAdapter != null)
                 {
                     foreach (Endpoint endpoint in rootAdapter.Endpoints)
                     {
