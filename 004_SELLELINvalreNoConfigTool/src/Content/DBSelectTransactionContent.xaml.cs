@@ -563,6 +563,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
                 // Set other fields - but only if we have a dbconn pointer.
                 //  A new message path does not have a dbconn pointer.....
+                if (m_editPath == null)
+                    return;
                 if (m_editPath.ReturnFromDestSchema is DBSchema dbSchema)
                 {
                     MaxRows.Text = dbSchema.MaxRows.ToString();
