@@ -632,6 +632,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 }
                 // Every change of ReadOnly reloads the trigger list and the link copies from the
                 // configuration, which discards list edits not yet applied.
+                if (m_editPath == null)
+                    return;
                 FillTriggerList();
 
                 // Max Rows is read from a DB schema, or from a JSON schema only when the
