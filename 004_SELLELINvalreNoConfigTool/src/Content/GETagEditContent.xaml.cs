@@ -609,6 +609,14 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                     return;
                 }
 
+                // A close that applied the new tag goes ahead once the tag is created.
+                if (m_closing)
+                {
+                    if (m_host != null)
+                        m_host.Close();
+                    return;
+                }
+
                 // increment the fields for the next tag creation
                 RegisterNumber.Text = IncrementRegister(RegisterType.Text, DataType.Text, RegisterNumber.Text,
                     StringSize.Text, arrDim.Text);
