@@ -504,7 +504,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			if (response.Status == CommandResponse.CommandStatus.Success)
 			{
 				// After a successful create the pane stays open with "Add" and "Done", so more
-				// tags can be added. Only an edit closes it.
+				// tags can be added, unless the create came from closing the pane.
 				if (!m_new)
 				{
 					// Close the editor
@@ -514,6 +514,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 						m_host.Close();
 					}
 					ReleaseLock();
+				}
+				// A close that applied the new tag goes ahead once the tag is created.
+				else if (m_closing && m_host != null)
+				{
+					m_host.Close();
 				}
 			}
 			else
