@@ -291,7 +291,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 if (j != 3)     // Over the right-hand side of the where clause.
                     return false;
 			
-                WhereClauseEntry w = VisualUtility.FindVisualParent<ListViewItem>(res.VisualHit).DataContext as WhereClauseEntry;
+                WhereClauseEntry w = VisualUtility.FindVisualParent<ListViewItem>(res.VisualHit)?.DataContext as WhereClauseEntry;
                 if (w == null)
                     return false;
 
@@ -347,7 +347,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 			if (res.VisualHit is TextBlock)
 			{//over a clause
-				WhereClauseEntry entry = VisualUtility.FindVisualParent<ListViewItem>(res.VisualHit).DataContext as WhereClauseEntry;
+				WhereClauseEntry entry = VisualUtility.FindVisualParent<ListViewItem>(res.VisualHit)?.DataContext as WhereClauseEntry;
                 if (entry == null)
 					return;
 
