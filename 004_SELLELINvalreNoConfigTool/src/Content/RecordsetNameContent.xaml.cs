@@ -135,6 +135,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             name.Focus();
             AppContainer.ShowMessageBox(error, "Error", MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None);
           }
+          m_closing = false;
           busy.StopBlocking();
           return;
         }
@@ -154,6 +155,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       }
       else
       {
+        m_closing = false;
         name.Focus();
         AppContainer.ShowMessageBox(error, "Error", MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None);
 
