@@ -930,6 +930,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
           this.xDimSection.Visibility = Visibility.Visible;
           this.yDimSection.Visibility = Visibility.Collapsed;
           this.zDimSection.Visibility = Visibility.Collapsed;
+          this.yDim.Text = "0";
+          this.zDim.Text = "0";
           addrType = "S5COUNT";
         }
         else if (IsAddrTypeTimer(newVal))
@@ -940,6 +942,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
           this.xDimSection.Visibility = Visibility.Visible;
           this.yDimSection.Visibility = Visibility.Collapsed;
           this.zDimSection.Visibility = Visibility.Collapsed;
+          this.yDim.Text = "0";
+          this.zDim.Text = "0";
           addrType = "S5TIME";
         }
         else
@@ -1009,6 +1013,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             this.xDimSection.Visibility = Visibility.Visible;
             this.yDimSection.Visibility = Visibility.Collapsed;
             this.zDimSection.Visibility = Visibility.Collapsed;
+            this.yDim.Text = "0";
+            this.zDim.Text = "0";
             // Outside data blocks, a previous choice that is not offered in this area (such as
             // STRING) falls back to BOOL.
             switch (addrType)
