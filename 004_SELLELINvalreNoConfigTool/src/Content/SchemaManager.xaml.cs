@@ -216,7 +216,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			foreach (object itm in schemaListBox.ItemsSource)
 			{
 				ListBoxItem lbItem = schemaListBox.ItemContainerGenerator.ContainerFromItem(itm) as ListBoxItem;
+				if (lbItem == null)
+					continue;
 				ContentPresenter cp = VisualUtility.FindVisualChild<ContentPresenter>(lbItem);
+				if (cp == null)
+					continue;
 				DataTemplate dt = cp.ContentTemplate;
 				TextBlock tb = (TextBlock)dt.FindName("SchemaNameControl", cp);
 				if (tb != null && tb.Text == schemaName)
