@@ -220,10 +220,9 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
                 return new GeometryHitTestResult(this, IntersectionDetail.FullyContains);
             }
 
-            // This check only applies when no child is fully held. With no child hits the list is
-            // empty, and All on an empty list is true, so an empty result still reports
-            // FullyInside.
-            if (m_intDetails.All(detail => detail == IntersectionDetail.FullyInside))
+            // This check only applies when no child is fully held. With no child hits no part was
+            // touched, so an empty list does not report FullyInside.
+            if (m_intDetails.Count > 0 && m_intDetails.All(detail => detail == IntersectionDetail.FullyInside))
             {
                 return new GeometryHitTestResult(this, IntersectionDetail.FullyInside);
             }
