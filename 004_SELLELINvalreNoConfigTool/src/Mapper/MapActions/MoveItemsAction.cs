@@ -146,6 +146,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
             if (offset == 0)
             {
                 Complete = false;
+                OnFinished();
                 return;
             }
 
