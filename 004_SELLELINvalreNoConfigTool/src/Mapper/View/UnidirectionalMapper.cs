@@ -108,26 +108,17 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
 
         private void UnidirectionalMapper_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Before load nothing has been subscribed yet, so there is nothing to detach and Init
-            // will run on Loaded instead.
+            // Detach from the old model first, loaded or not, so a replaced model no longer drives
+            // these column views. Before load, Init runs on Loaded instead.
+            Unsubscribe(e.OldValue as UniDirMapVM);
             if (IsLoaded)
-            {
-                if (e.OldValue is UniDirMapVM modelOld)
-                {
-                    // Detach from the old model first so a replaced model no longer drives these
-                    // column views.
-                    modelOld.InputElements.CollectionChanged -= InputsChanged;
-                    modelOld.OutputElements.CollectionChanged -= OutputsChanged;
-                    modelOld.ObsConnections.CollectionChanged -= ConnectionsChanged;
-                    modelOld.ObsFunctoids.CollectionChanged -= FunctoidsChanged;
-                }
-
                 Init();
-            }
         }
 
         private void Init()
         {
+            // A load after an unload finds the model still subscribed, so it is detached first.
+            Unsubscribe(ViewModel);
             if (ViewModel is UniDirMapVM modelNew)
             {
                 modelNew.InputElements.CollectionChanged += InputsChanged;
@@ -135,6 +126,15 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.View
                 modelNew.ObsConnections.CollectionChanged += ConnectionsChanged;
                 modelNew.ObsFunctoids.CollectionChanged += FunctoidsChanged;
             }
+        }
+
+        private void Unsubscribe(UniDirMapVM model)
+        {
+            if (model == null) return;
+            model.InputElements.CollectionChanged -= InputsChanged;
+            model.OutputElements.CollectionChanged -= OutputsChanged;
+            model.ObsConnections.CollectionChanged -= ConnectionsChanged;
+            model.ObsFunctoids.CollectionChanged -= FunctoidsChanged;
         }
 
         public UniDirMapVM ViewModel => DataContext as UniDirMapVM;
