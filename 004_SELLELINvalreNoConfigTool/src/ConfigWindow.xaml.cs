@@ -2080,7 +2080,7 @@ namespace SELLELIN.valreNo.ConfigTool
             fileProps.FileName = AppContainer.Project.Name + ".xml";
 
             string filename = InterfaceControls.Util.ShowSaveFileDialog(fileProps);
-            // Only IO errors are caught; other write exceptions propagate.
+            // IO and access-denied errors are caught; other write exceptions propagate.
             if (filename != null)
             {
                 try
@@ -2089,7 +2089,7 @@ namespace SELLELIN.valreNo.ConfigTool
                     AppContainer.ShowMessageBox("Project successfully exported.", "Information",
                 MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                 }
-                catch (System.IO.IOException f)
+                catch (Exception f) when (f is System.IO.IOException || f is UnauthorizedAccessException)
                 {
                         AppContainer.ShowMessageBox("Export project failed: " + f.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation,
                             MessageBoxResult.OK);
