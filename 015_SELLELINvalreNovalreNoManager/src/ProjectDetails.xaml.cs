@@ -675,8 +675,8 @@ namespace SELLELIN.valreNo.valreNoManager
                 {
                     try
                     {
-                        // Only IOException is caught; other failures while writing escape the
-                        // handler.
+                        // IOException and access-denied errors are caught; other failures while
+                        // writing escape the handler.
                         EditModel.Util.WriteXmlDocumentToFile(filename, doc, SELLELIN.valreNo.EditModel.PowerMode.NoBackup);
 
                         App.ShowMessageBox("Project successfully exported.",
@@ -685,7 +685,7 @@ namespace SELLELIN.valreNo.valreNoManager
                                             MessageBoxImage.Warning,
                                             MessageBoxResult.OK);
                     }
-                    catch (IOException ex)
+                    catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                     {
                         App.ShowMessageBox("Export project failed: " + ex.Message,
                                             "Error",
