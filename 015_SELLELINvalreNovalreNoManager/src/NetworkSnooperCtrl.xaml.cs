@@ -352,7 +352,7 @@ namespace SELLELIN.valreNo.valreNoManager
                     writer.Close();
                 }
             }
-            catch (IOException ex)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
                 App.ShowMessageBox(ex.Message, "Error");
             }
