@@ -805,8 +805,7 @@ namespace SELLELIN.valreNo.EditModel
 		{
 			// Members are checked by position, not by name lookup, so the UDT member order must be
 			// Count, Errors, ScanOverruns, ExeOverruns. A struct with fewer than four members
-			// makes ElementAt throw ArgumentOutOfRangeException, which the callers here do not
-			// catch.
+			// makes ElementAt throw, which the caller reports as an incorrect definition.
 			StructMbr mbr = type.StructDef.StructMbrs.ElementAt(0);
 
 			if((mbr.Name != "Count") || (mbr.Type.BaseType != Config.BaseType.INT32))
@@ -973,6 +972,11 @@ namespace SELLELIN.valreNo.EditModel
 				return false;
 			}
 			catch(NullReferenceException)
+			{
+				msg = "The advanced status tag definition is incorrect." + helpTip;
+				return false;
+			}
+			catch(ArgumentOutOfRangeException)
 			{
 				msg = "The advanced status tag definition is incorrect." + helpTip;
 				return false;
