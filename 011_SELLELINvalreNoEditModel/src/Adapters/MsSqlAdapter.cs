@@ -178,17 +178,17 @@ namespace SELLELIN.valreNo.EditModel.Adapters
         /// </summary>
         public override string ValidateConnection()
         {
-            using (SqlConnection conn = new SqlConnection(GetConnectionString()))
+            try
             {
-                try
+                using (SqlConnection conn = new SqlConnection(GetConnectionString()))
                 {
                     conn.Open();
                     return "The connection is valid";
                 }
-                catch (Exception e)
-                {
-                    return "Connection error: " + e.Message;
-                }
+            }
+            catch (Exception e)
+            {
+                return "Connection error: " + e.Message;
             }
         }
 
