@@ -167,17 +167,17 @@ namespace SELLELIN.valreNo.EditModel.Adapters
         public override string ValidateConnection()
         {
             string connectionString = GetConnectionString();
-            using (OracleConnection connection = new OracleConnection(connectionString))
+            try
             {
-                try
+                using (OracleConnection connection = new OracleConnection(connectionString))
                 {
                     connection.Open();
                     return "The connection is valid. Connection string: " + PrivateConnectionString(connectionString);
                 }
-                catch (Exception ex)
-                {
-                    return "Connection error: " + ex.Message + " Connection string: " + PrivateConnectionString(connectionString);
-                }
+            }
+            catch (Exception ex)
+            {
+                return "Connection error: " + ex.Message + " Connection string: " + PrivateConnectionString(connectionString);
             }
         }
 
