@@ -140,6 +140,18 @@ namespace SELLELIN.valreNo.EditModel.Comm
 				// wait for worker threads to die
 				_readThreadTerminatedEvent.WaitOne();
 				_writeThreadTerminatedEvent.WaitOne();
+
+				// The read thread skips its clean-up while disconnecting, so pending commands are
+				// failed here and their callers woken.
+				lock (_lockObj)
+				{
+					foreach (var v in _currentCommands)
+					{
+						v.Value.Response = new CommandResponse(v.Value.Command.CmdId, CommandResponse.CommandStatus.Failure);
+						v.Value.CompleteEvent?.Set();
+					}
+					_currentCommands.Clear();
+				}
 			}
 
 			_disconnecting = false;
