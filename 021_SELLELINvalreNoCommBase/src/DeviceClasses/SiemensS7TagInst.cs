@@ -108,29 +108,29 @@ namespace SELLELIN.valreNo.CommBase.DeviceClasses
                 case 'I':
                     // Skips the area letter plus one more character, e.g. "I 4" or "IB4" both give
                     // offset 4.
-                    int.TryParse(addr.Substring(2), NumberStyles.Integer, CultureInfo.InvariantCulture, out nOffset);
+                    int.TryParse(addr.Substring(Math.Min(2, addr.Length)), NumberStyles.Integer, CultureInfo.InvariantCulture, out nOffset);
                     strAddrType = "I";
                     break;
                 case 'Q':
-                    int.TryParse(addr.Substring(2), NumberStyles.Integer, CultureInfo.InvariantCulture, out nOffset);
+                    int.TryParse(addr.Substring(Math.Min(2, addr.Length)), NumberStyles.Integer, CultureInfo.InvariantCulture, out nOffset);
                     strAddrType = "Q";
                     break;
                 case 'P':
-                    // "P" areas are reported as "PI" and skip three characters, e.g. "PIB10" gives
-                    // offset 10.
-                    int.TryParse(addr.Substring(3), NumberStyles.Integer, CultureInfo.InvariantCulture, out nOffset);
-                    strAddrType = "PI";
+                    // "P" areas are reported as "PI" or "PQ" and skip three characters, e.g. "PIB10"
+                    // gives offset 10.
+                    int.TryParse(addr.Substring(Math.Min(3, addr.Length)), NumberStyles.Integer, CultureInfo.InvariantCulture, out nOffset);
+                    strAddrType = (addr.Length > 1 && addr[1] == 'Q') ? "PQ" : "PI";
                     break;
                 case 'M':
-                    int.TryParse(addr.Substring(2), NumberStyles.Integer, CultureInfo.InvariantCulture, out nOffset);
+                    int.TryParse(addr.Substring(Math.Min(2, addr.Length)), NumberStyles.Integer, CultureInfo.InvariantCulture, out nOffset);
                     strAddrType = "M";
                     break;
                 case 'C':
-                    int.TryParse(addr.Substring(2), NumberStyles.Integer, CultureInfo.InvariantCulture, out nOffset);
+                    int.TryParse(addr.Substring(Math.Min(2, addr.Length)), NumberStyles.Integer, CultureInfo.InvariantCulture, out nOffset);
                     strAddrType = "C";
                     break;
                 case 'T':
-                    int.TryParse(addr.Substring(2), NumberStyles.Integer, CultureInfo.InvariantCulture, out nOffset);
+                    int.TryParse(addr.Substring(Math.Min(2, addr.Length)), NumberStyles.Integer, CultureInfo.InvariantCulture, out nOffset);
                     strAddrType = "T";
                     break;
                 case 'D':
