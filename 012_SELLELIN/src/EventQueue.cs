@@ -65,6 +65,8 @@ namespace SELLELIN
                 {
                     if (queue.Count > 0)
                     {
+                        // pass the signal on, the element stays for a Dequeue waiter
+                        ((AutoResetEvent)this.events[0]).Set();
                         val = queue.Peek();
                         break;
                     }
@@ -89,6 +91,7 @@ namespace SELLELIN
                 {
                     if (queue.Count > 0)
                     {
+                        if (queue.Count > 1) ((AutoResetEvent)this.events[0]).Set();
                         val = queue.Dequeue();
                         break;
                     }
