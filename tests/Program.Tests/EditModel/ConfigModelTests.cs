@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Xml;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
+using SELLELIN.valreNo.EditModel.UISchemas;
 using Xunit;
 
 namespace Program.Tests.EditModel
@@ -53,6 +55,63 @@ namespace Program.Tests.EditModel
             Assert.IsType<AsciiSchema>(p.Schemas["Msg"]);
             Assert.Equal("In", p.Maps["Map1"].Entries[0].SrcName);
             Assert.Equal(@"\Line1\Tcp1\Out1", p.MessagePaths["Path1"].DestEndpointPath);
+        }
+
+        [Fact]
+        public void MqttCertificateSettingsSurviveASaveAndANewAdapterSavesBeforeItsHostIsSet()
+        {
+            Config config = Load("<TSConfig StartupState=\"Halted\" _CfgName=\"Plant\" _ScnrVer=\"1\" _ConfigVersion=\"7\" />");
+            var project = new Project("Line1");
+            config.AddProject(project);
+            project.AddAdapter(new MqttAdapter(project, "Broker") { HostStr = "broker.local" });
+            var doc = new XmlDocument();
+            doc.LoadXml(Save(config));
+            var saved = (XmlElement)doc.SelectSingleNode("//*[@Type='MqttAdapter']");
+            saved.SetAttribute("CACertPath", "certs/ca.pem");
+            saved.SetAttribute("ClientPath", "certs/client.pem");
+            saved.SetAttribute("ClientKeyPassword", "c2VjcmV0");
+
+            Config reloaded = Load(doc.OuterXml);
+            Project p = reloaded.Projects["Line1"];
+            p.AddAdapter(new MqttAdapter(p, "New"));
+            doc.LoadXml(Save(reloaded));
+
+            var broker = (XmlElement)doc.SelectSingleNode("//*[@Type='MqttAdapter' and @Host='broker.local']");
+            Assert.Equal("certs/ca.pem", broker.GetAttribute("CACertPath"));
+            Assert.Equal("certs/client.pem", broker.GetAttribute("ClientPath"));
+            Assert.Equal("c2VjcmV0", broker.GetAttribute("ClientKeyPassword"));
+            Assert.Equal(2, doc.SelectNodes("//*[@Type='MqttAdapter']").Count);
+        }
+
+        [Fact]
+        public void AnEmbeddedXmlSchemaOfAMapEntryComesBackFromItsXml()
+        {
+            Config config = Load("<TSConfig StartupState=\"Halted\" _CfgName=\"Plant\" _ScnrVer=\"1\" _ConfigVersion=\"7\" />");
+            var project = new Project("Line1");
+            config.AddProject(project);
+            var map = new Map(project, "Map1");
+            var orderType = new DataType(Config.BaseType.XML, DataType.AUTO_XML_SCHEMA) { XmlSchema = new UIRootXMLSchema(project, "Order") };
+            map.Entries.Add(new MapEntry("Out", orderType, "In", DataType.STRING));
+            project.AddMap(map);
+
+            Config reloaded = Load(Save(config));
+
+            Assert.NotNull(reloaded.Projects["Line1"].Maps["Map1"].Entries[0].DestType.XmlSchema);
+            Assert.Contains("UISchema", Save(reloaded));
+        }
+
+        [Fact]
+        public void ACloneOfAnAdapterKeepsItsOwnListOfTriggersAndEndpoints()
+        {
+            var adapter = new TCPAdapter(new Project("Line1"), "Tcp1", "127.0.0.1", 5000);
+            adapter.AddTrigger(new TCPTrigger(adapter) { Name = "In1" });
+            adapter.AddEndpoint(new TCPEndpoint(adapter) { Name = "Out1" });
+
+            var copy = (Adapter)adapter.Clone();
+            copy.AddEndpoint(new TCPEndpoint(copy) { Name = "Out2" });
+
+            Assert.Equal(new[] { "In1", "Out1", "Out2" }, copy.TriggersAndEndpoints.Select(o => o.Name));
+            Assert.Equal(new[] { "In1", "Out1" }, adapter.TriggersAndEndpoints.Select(o => o.Name));
         }
 
         [Fact]
