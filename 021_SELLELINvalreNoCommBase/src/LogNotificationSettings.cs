@@ -60,11 +60,14 @@ namespace SELLELIN.valreNo.CommBase
 		}
 
 		/// <summary>
-		/// Shallow copy: the clone shares the same SMTPSettings object as the original.
+		/// The clone gets its own copy of the SMTPSettings object.
 		/// </summary>
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			LogNotificationSettings clone = (LogNotificationSettings)this.MemberwiseClone();
+			if (this.SMTPSettings != null)
+				clone.SMTPSettings = (SMTPSettings)this.SMTPSettings.Clone();
+			return clone;
 		}
 	}
 	#endregion
