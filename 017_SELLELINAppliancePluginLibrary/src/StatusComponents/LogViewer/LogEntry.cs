@@ -93,9 +93,10 @@ namespace SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer
         public override string Export()
         {
             return string.Format(CultureInfo.InvariantCulture,
-                "{0} [{1}] {2,-5} - {3}", 
+                "{0} [{1}] {2} {3,-5} - {4}", 
                 this.TimeStamp.ToString("yyyy-MM-dd HH:mm:ss,fff", CultureInfo.InvariantCulture),
                 this.Thread,
+                this.ID,
                 this.Level,
                 this.Message);
         }
