@@ -102,9 +102,10 @@ namespace SELLELIN.valreNo.EditModel.Adapters
 
         public WebClient GetWebClient()
         {
-            // The handler is added to a process-wide callback on every call, so repeated calls
-            // attach it again and it affects every HTTPS request in the process. Protocol is
+            // The handler is removed before it is added to the process-wide callback, so repeated
+            // calls keep a single copy; it affects every HTTPS request in the process. Protocol is
             // forced to TLS 1.2 for all connections as well.
+            ServicePointManager.ServerCertificateValidationCallback -= ValidateServerCertificate;
             ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
