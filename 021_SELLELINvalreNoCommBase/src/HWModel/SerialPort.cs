@@ -132,6 +132,7 @@ namespace SELLELIN.valreNo.CommBase.HWModel
 
         protected override void GetAttrs(IXmlElement elem)
         {
+            base.GetAttrs(elem);
             // IoPort is stored as "COM<n>", e.g. "COM3" gives Port 3; a missing or malformed value
             // falls back to port 1.
             string portStr = elem.GetAttribute("IoPort");              
