@@ -13,6 +13,7 @@ namespace SELLELIN.valreNo.CommBase
     [Serializable]
 	public class ObsConfigObjCollection<TItem>: KeyedCollection<string, TItem>, INotifyCollectionChanged where TItem : ConfigObject
 	{
+		[field: NonSerialized]
 		public event NotifyCollectionChangedEventHandler CollectionChanged;
 
 		protected override string GetKeyForItem(TItem item)
