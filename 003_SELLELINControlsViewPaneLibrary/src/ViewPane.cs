@@ -1441,7 +1441,7 @@ namespace SELLELIN.Controls.ViewPaneLibrary
                 double delta = e.NewSize.Width - e.PreviousSize.Width;
                 foreach( FrameworkElement element in m_widthSubscribers )
                 {
-                    element.Width += delta;
+                    element.Width = Math.Max( 0, element.Width + delta );
                 }
             }
             if( e.HeightChanged && !double.IsNaN( Height ) )
@@ -1449,8 +1449,7 @@ namespace SELLELIN.Controls.ViewPaneLibrary
                 double delta = e.NewSize.Height - e.PreviousSize.Height;
                 foreach( FrameworkElement element in m_heightSubscrbers )
                 {
-                    // The height is clamped at 0, because a negative Height would throw. The width
-                    // has no such clamp.
+                    // Width and height are clamped at 0, because a negative size would throw.
                     element.Height = Math.Max( 0, element.Height + delta );
                 }
             }
