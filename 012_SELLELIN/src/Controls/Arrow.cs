@@ -41,7 +41,7 @@ namespace SELLELIN.Controls
 			"Pen",
 			typeof(Pen),
 			typeof(Arrow),
-			new FrameworkPropertyMetadata(new Pen(Brushes.Black, 2)));
+			new FrameworkPropertyMetadata(new Pen(Brushes.Black, 2), FrameworkPropertyMetadataOptions.AffectsRender));
 		public Pen Pen
 		{
 			get { return GetValue(PenProperty) as Pen; }
@@ -53,7 +53,8 @@ namespace SELLELIN.Controls
 			"StartPoint",
 			typeof(Point),
 			typeof(Arrow),
-			new FrameworkPropertyMetadata(new Point(0, 0)));
+			new FrameworkPropertyMetadata(new Point(0, 0),
+			  FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender));
 		public Point StartPoint
 		{
 			get { return (Point)GetValue(StartPointProperty); }
@@ -65,7 +66,8 @@ namespace SELLELIN.Controls
 			"EndPoint",
 			typeof(Point),
 			typeof(Arrow),
-			new FrameworkPropertyMetadata(new Point(0, 0)));
+			new FrameworkPropertyMetadata(new Point(0, 0),
+			  FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender));
 		public Point EndPoint
 		{
 			get { return (Point)GetValue(EndPointProperty); }
@@ -98,11 +100,13 @@ namespace SELLELIN.Controls
 				// Unhooking the old end element stops its size changes from moving the rotation
 				// centre of the current one.
 				oldHead.SizeChanged -= arrow.Head_SizeChanged;
+				arrow.RemoveVisualChild(oldHead);
 			}
 			var newHead = args.NewValue as FrameworkElement;
 			if (newHead != null)
 			{
 				newHead.SizeChanged += arrow.Head_SizeChanged;
+				arrow.AddVisualChild(newHead);
 
 				// Measuring with unbounded space gives the natural size before any layout pass, so
 				// the rotation centre is set immediately; an 8 by 8 ellipse gives a centre of (4,
@@ -190,11 +194,13 @@ namespace SELLELIN.Controls
 			if (oldTail != null)
 			{
 				oldTail.SizeChanged -= arrow.Tail_SizeChanged;
+				arrow.RemoveVisualChild(oldTail);
 			}
 			var newTail = args.NewValue as FrameworkElement;
 			if (newTail != null)
 			{
 				newTail.SizeChanged += arrow.Tail_SizeChanged;
+				arrow.AddVisualChild(newTail);
 
 				newTail.Measure(new Size(
 				  double.PositiveInfinity,
