@@ -82,6 +82,7 @@ namespace SELLELIN.Controls
     List<List<UIElement>> sections;
     Size[] sectionSizes;
     Point[] sectionLocations;
+    Point centerOffset;
 
     protected override Size MeasureOverride(Size availableSize)
     {
@@ -250,8 +251,9 @@ namespace SELLELIN.Controls
 
         angle += delta;
       }
-      // The size is the full extent, which is measured around the origin; ArrangeOverride assumes
-      // the layout is centred.
+      // The size is the full extent, which is measured around the origin; the origin's place in
+      // it is kept for ArrangeOverride and OnRender.
+      centerOffset = new Point(-minX, -minY);
       return new Size(maxX - minX, maxY - minY);
     }
 
@@ -276,10 +278,10 @@ namespace SELLELIN.Controls
 
     protected override Size ArrangeOverride(Size finalSize)
     {
-      // Locations are relative to the centre, so they are shifted by half the desired size.
+      // Locations are relative to the centre, so they are shifted by the centre's place in the panel.
       // finalSize is ignored, and the panel always takes its desired size.
-      double halfWidth = DesiredSize.Width / 2.0;
-      double halfHeight = DesiredSize.Height / 2.0;
+      double halfWidth = centerOffset.X;
+      double halfHeight = centerOffset.Y;
       for (int i = 0; i < sections.Count; ++i)
       {
         foreach (UIElement element in sections[i])
@@ -298,8 +300,8 @@ namespace SELLELIN.Controls
     {
       if (LinesToCenter && sections.Count > 0)
       {
-        double halfWidth = DesiredSize.Width / 2.0;
-        double halfHeight = DesiredSize.Height / 2.0;
+        double halfWidth = centerOffset.X;
+        double halfHeight = centerOffset.Y;
         // Padding is removed so that lines end at the centre item's own edge rather than the
         // padded box.
         Size centerSize = sectionSizes[0];
