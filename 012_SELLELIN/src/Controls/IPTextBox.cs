@@ -270,9 +270,10 @@ namespace SELLELIN.Controls
 			}
         protected override void OnGotFocus(RoutedEventArgs e)
         {
-            // Focus goes straight to the first box; this reads m_boxes.Length, so it expects the
-            // template to have supplied at least one part.
-            if (m_boxes.Length != 0)
+            // Focus on the control itself goes straight to the first box; focus bubbling up from a
+            // box stays there. This reads m_boxes.Length, so it expects the template to have
+            // supplied at least one part.
+            if (m_boxes.Length != 0 && e.OriginalSource == this)
             {
                 _ = m_boxes[0].Focus();
             }
