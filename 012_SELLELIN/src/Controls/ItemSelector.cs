@@ -177,10 +177,11 @@ namespace SELLELIN.Controls
 			}
 
 			/// <summary>
-			/// The base implementation is not called; only the slider range and size are refreshed.
+			/// The base implementation is called first; then the slider range and size are refreshed.
 			/// </summary>
 			protected override void OnItemsChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
 			{
+				base.OnItemsChanged(e);
 				UpdateSelectorRange();
 				UpdateSelectorSize();
 			}
