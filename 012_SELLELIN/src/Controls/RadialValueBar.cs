@@ -95,12 +95,15 @@ namespace SELLELIN.Controls
         }
 
         /// <summary>
-        /// The control takes all the space it is offered, so the ring's size follows the layout
-        /// slot.
+        /// The control takes all the finite space it is offered, so the ring's size follows the
+        /// layout slot.
         /// </summary>
         protected override Size MeasureOverride(Size availableSize)
         {
-            return availableSize;
+            // An infinite side takes the bar's own thickness on both sides, the least it draws in.
+            double least = 2 * BarThickness;
+            return new Size(double.IsInfinity(availableSize.Width) ? least : availableSize.Width,
+                            double.IsInfinity(availableSize.Height) ? least : availableSize.Height);
         }
         protected override Size ArrangeOverride(Size finalSize)
         {
