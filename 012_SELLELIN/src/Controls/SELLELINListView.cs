@@ -14,6 +14,7 @@ namespace SELLELIN.Controls
 	public class SELLELINListView : ListView
 	{
 		private ListViewItem anchor;
+		private object anchorItem;
 		private ListViewItem active;
 		private List<object> selectedItems = new List<object>();
 
@@ -78,17 +79,19 @@ namespace SELLELIN.Controls
 						if (!ctrlDown)
 							this.selectedItems.Clear();
 
-						var anchorIndex = this.ItemContainerGenerator.IndexFromContainer(this.anchor);
+						var anchorIndex = this.Items.IndexOf(this.anchorItem);
 						var activeIndex = this.ItemContainerGenerator.IndexFromContainer(this.active);
+						if (anchorIndex < 0)
+							anchorIndex = activeIndex;
 
 						var end = Math.Max(anchorIndex, activeIndex);
 						var start = Math.Min(anchorIndex, activeIndex);
-						// IndexFromContainer returns -1 for an unknown container, so the bounds
-						// check skips such indices; with anchor at 5 and click at 2, items 2
-						// through 5 are added.
+						// An anchor item no longer in the list (-1) counts as the clicked item; items
+						// already selected are not added twice. With anchor at 5 and click at 2,
+						// items 2 through 5 are added.
 						for (var index = start; index <= end; index++)
 						{
-							if (index >= 0 && index < this.Items.Count)
+							if (index >= 0 && index < this.Items.Count && !this.selectedItems.Contains(Items[index]))
 								this.selectedItems.Add(Items[index]);
 						}
 						this.active = null;
@@ -96,6 +99,7 @@ namespace SELLELIN.Controls
 					else
 					{
 						this.anchor = this.active;
+						this.anchorItem = this.ItemContainerGenerator.ItemFromContainer(this.active);
 						// A click on an already selected item is resolved on mouse up, so 'active'
 						// stays set to allow a drag without losing the multi-selection.
 						if (!this.selectedItems.Contains(this.active.DataContext))
