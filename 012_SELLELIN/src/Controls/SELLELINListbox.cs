@@ -25,6 +25,7 @@ namespace SELLELIN.Controls
 		}
 
 		ListBoxItem anchor = null;
+		object anchorItem = null;
 		ListBoxItem active = null;
 
 		/// <summary>
@@ -60,15 +61,17 @@ namespace SELLELIN.Controls
 						if (!ctrl)
 							selectedItems.Clear();
 
-						int anchorIndex = ItemContainerGenerator.IndexFromContainer(anchor);
+						int anchorIndex = Items.IndexOf(anchorItem);
 						int activeIndex = ItemContainerGenerator.IndexFromContainer(active);
+						if (anchorIndex < 0)
+							anchorIndex = activeIndex;
 
 						int max = System.Math.Max(anchorIndex, activeIndex);
 						int min = System.Math.Min(anchorIndex, activeIndex);
 
 						for (int index = min; index <= max; index++)
 						{
-							if (index >= 0 && index < Items.Count)
+							if (index >= 0 && index < Items.Count && !selectedItems.Contains(Items[index]))
 								selectedItems.Add(Items[index]);
 						}
 
@@ -77,6 +80,7 @@ namespace SELLELIN.Controls
 					else
 					{
 						anchor = active;
+						anchorItem = ItemContainerGenerator.ItemFromContainer(active);
 
 						// Clicking an already-selected item keeps the selection unchanged so it
 						// can be dragged; active stays set so mouse-up can reduce or toggle it.
