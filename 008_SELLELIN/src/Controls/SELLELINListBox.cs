@@ -79,6 +79,10 @@ namespace SELLELIN.Controls
                         // Determine the beginning and ending indexes
                         int startingIndex = Items.IndexOf(anchorItem);
                         int endingIndex = ItemContainerGenerator.IndexFromContainer(active);
+                        if (startingIndex < 0)
+                        {
+                            startingIndex = endingIndex;
+                        }
 
                         // Select all items from the anchor to the active index
                         int firstIndex = System.Math.Max(startingIndex, endingIndex);
