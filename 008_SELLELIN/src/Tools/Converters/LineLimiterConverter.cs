@@ -46,7 +46,7 @@ namespace SELLELIN.Tools.Converters
                 Lines = System.Convert.ToInt32(parameter);
             else
                 Lines = NumLines;
-            StringReader reader = new StringReader(value.ToString());
+            StringReader reader = new StringReader(value == null ? string.Empty : value.ToString());
             int curLine = 0;
             bool AreThereMore = false;
             // With zero or fewer lines the result is empty and carries no hint, since nothing was
