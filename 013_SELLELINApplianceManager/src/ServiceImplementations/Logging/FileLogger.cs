@@ -16,6 +16,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations.Logging
         private TextWriter  m_writer;
         private ulong       m_id;
         private object      m_idLock = new object();
+        private object      m_writeLock = new object();
         #endregion
 
         /// <summary>
@@ -267,12 +268,15 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations.Logging
 
         private void Submit(string message)
         {
-            if (m_writer != null)
+            lock (m_writeLock)
             {
-                m_writer.WriteLine(message);
-                // Flushing after every line keeps the file complete if the process ends without
-                // Dispose.
-                m_writer.Flush();
+                if (m_writer != null)
+                {
+                    m_writer.WriteLine(message);
+                    // Flushing after every line keeps the file complete if the process ends without
+                    // Dispose.
+                    m_writer.Flush();
+                }
             }
         }
 
