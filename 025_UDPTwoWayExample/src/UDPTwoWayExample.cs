@@ -63,13 +63,13 @@ namespace UDPTwoWayExample
                     // is replaced with the sender's address, which the reply goes to.
                     EndPoint remoteEP = bindEndPoint;
                     int receivedSize = receiveSocket.ReceiveFrom( receivedBytes, ref remoteEP );
-                    // Datagrams shorter than four bytes count as header 0, so they end the loop
-                    // like any other message without the header.
+                    // Datagrams shorter than four bytes count as header 0, so they are skipped
+                    // like any other message without the header; the next datagram is served.
                     uint header = receivedSize >= 4 ? Util.Uint32FromBytes( receivedBytes, 0 ) : 0;
                     if ( header != 408715741 )
                     {
                         Console.WriteLine( "Message missing header.  Closing connection" );
-                        break;
+                        continue;
                     }
                     if ( receivedSize < 8 )
                     {
@@ -93,7 +93,7 @@ namespace UDPTwoWayExample
                 }
                 catch ( Exception ex )
                 {
-                    // An error only skips this datagram; the loop ends only on a missing header.
+                    // An error only skips this datagram; the loop never ends.
                     Console.WriteLine( ex.Message );
                 }
             }
