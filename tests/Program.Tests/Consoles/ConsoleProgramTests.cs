@@ -24,7 +24,7 @@ namespace Program.Tests.Consoles
         }
 
         [Fact]
-        public void TcpTwoWayEchoesFramesAndStopsOnAWrongHeader()
+        public void TcpTwoWayEchoesFramesAndKeepsServingAfterAWrongHeader()
         {
             int port = ConsoleProgram.FreePort();
             using (ConsoleProgram server = new ConsoleProgram("TCPTwoWayExample.exe", port.ToString()))
@@ -38,13 +38,19 @@ namespace Program.Tests.Consoles
 
                 using (TcpClient client = new TcpClient("127.0.0.1", port))
                     client.GetStream().Write(new byte[] { 0, 0, 0, 1 }, 0, 4);
-                Assert.True(server.Exited(out _), server.Output);
-                Assert.Contains("Message missing header", server.Output);
+                Assert.True(server.WaitFor("Message missing header"), server.Output);
+
+                // Only that client is dropped: the next one is served.
+                using (ConsoleProgram endpoint = new ConsoleProgram("Appliance.exe", "tcp-endpoint 127.0.0.1 " + port + " 1"))
+                {
+                    Assert.True(endpoint.Exited(out int code));
+                    Assert.True(code == 0, endpoint.Output + server.Output);
+                }
             }
         }
 
         [Fact]
-        public void UdpSendReachesUdpTwoWayWhichStopsOnAWrongHeader()
+        public void UdpSendReachesUdpTwoWayWhichSkipsAWrongHeader()
         {
             int port = ConsoleProgram.FreePort();
             using (ConsoleProgram receiver = new ConsoleProgram("UDPTwoWayExample.exe", port.ToString()))
@@ -55,8 +61,10 @@ namespace Program.Tests.Consoles
 
                 using (UdpClient udp = new UdpClient())
                     udp.Send(new byte[8], 8, "127.0.0.1", port);
-                Assert.True(receiver.Exited(out _), receiver.Output);
-                Assert.Contains("Message missing header", receiver.Output);
+                Assert.True(receiver.WaitFor("Message missing header"), receiver.Output);
+
+                using (ConsoleProgram sender = new ConsoleProgram("UDPSendExample.exe", "127.0.0.1 " + port))
+                    Assert.True(receiver.WaitFor("<messageId>1</messageId>", 2), receiver.Output);
             }
         }
 
