@@ -132,6 +132,52 @@ namespace Program.Tests.Mvvm
         }
 
         [Fact]
+        public void PropertyWithoutRulesHasNoError()
+        {
+            var vm = new ProfileViewModel { Model = new Profile { Name = "" } };
+            var onChange = new OnChangeValidationBehavior<ProfileViewModel>(vm);
+            onChange.AddRule("Name", x => x.Model.Name, (string name) => !string.IsNullOrEmpty(name), "Name is required");
+            var onDemand = new OnDemandValidationBehavior<ProfileViewModel>(vm);
+            onDemand.AddRule("Name", x => x.Model.Name, (string name) => !string.IsNullOrEmpty(name), "Name is required");
+
+            Assert.False(onChange.HasPropertyError("DisplayName"));
+            Assert.False(onDemand.HasPropertyError("DisplayName"));
+            Assert.True(onDemand.HasPropertyError("Name"));
+        }
+
+        class Account : INotifyPropertyChanged, ICopyForEdit<Account>
+        {
+            public event PropertyChangedEventHandler PropertyChanged;
+            string m_owner;
+            public string Owner
+            {
+                get { return m_owner; }
+                set { m_owner = value; if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs("Owner")); }
+            }
+            public Account CopyForEdit() { return new Account { Owner = Owner }; }
+            public void CopyFrom(Account other) { Owner = other.Owner; }
+            public void CopyTo(Account other) { other.Owner = Owner; }
+        }
+
+        class AccountViewModel : ViewModel<Account> { }
+
+        [Fact]
+        public void EditBehaviorRevertRestoresTheCopyAndIsCleanAgain()
+        {
+            var vm = new AccountViewModel { Model = new Account { Owner = "a" } };
+            var edit = new DefaultEditBehavior<AccountViewModel, Account>(vm);
+            edit.CopyModel();
+            edit.IsDirty = false;
+
+            vm.Model.Owner = "b";
+            Assert.True(edit.IsDirty);
+            edit.Revert();
+
+            Assert.Equal("a", vm.Model.Owner);
+            Assert.False(edit.IsDirty);
+        }
+
+        [Fact]
         public void SynchronizerMatchesPendingWrapperWithArrivingModel()
         {
             var parent = new Profile { Name = "p" };
