@@ -329,8 +329,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
                 // Dropped names overwrite rows starting at the target row. Items beyond the last
                 // row are appended as Ascending. For example, 3 items dropped on row 4 of 5 fill
-                // rows 4 and 5 and append 1 row. This path does not check
-                // MaxWhereAndOrderByClauses.
+                // rows 4 and 5 and append 1 row, up to the appliance limit.
                 int range = dragObj.Entries.Count;
                 int destStartIndex = 0;
                 bool fIndexFound = false;
@@ -358,6 +357,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                 // if the new entries exceed the count of normal entrie... add
                 while (entryIndex < range)
                 {
+                    if (entryGrid.Items.Count >= SystemLimits.Instance.MaxWhereAndOrderByClauses)
+                    {
+                        AppContainer.ShowMessageBox("Cannot add ORDER BY clause.\nOn this appliance the maximum number of ORDER BY clauses is " + SystemLimits.Instance.MaxWhereAndOrderByClauses.ToString(), "Error");
+                        break;
+                    }
+
                     tmpEntry = new OrderByClauseEntry(dragObj.Entries[entryIndex].Name, "Ascending");
                     entryGrid.Items.Add(tmpEntry);
                     entryIndex++;
