@@ -273,7 +273,7 @@ namespace SELLELIN.valreNo.valreNoManager {
             try {
                 Util.SaveFileToDisk(saveLicPath, licStream);
             }
-            catch (IOException ioexcep) {
+            catch (Exception ioexcep) when (ioexcep is IOException || ioexcep is UnauthorizedAccessException) {
                 App.ShowMessageBox(ioexcep.Message, "Get license request failed", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
@@ -588,7 +588,7 @@ namespace SELLELIN.valreNo.valreNoManager {
                     Util.SaveFileToDisk(backupConfigPath, stream);
                 }
             }
-            catch (IOException ioexcep) {
+            catch (Exception ioexcep) when (ioexcep is IOException || ioexcep is UnauthorizedAccessException) {
                 App.ShowMessageBox(ioexcep.Message, "Backup Appliance Save Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
@@ -694,7 +694,7 @@ namespace SELLELIN.valreNo.valreNoManager {
                         DoUpdate();
                     }
                 }
-                catch (IOException ioexcep) {
+                catch (Exception ioexcep) when (ioexcep is IOException || ioexcep is UnauthorizedAccessException) {
                     App.ShowMessageBox(ioexcep.Message, "Backup Appliance Save Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
             }
@@ -1182,7 +1182,7 @@ namespace SELLELIN.valreNo.valreNoManager {
                 try {
                     Util.SaveFileToDisk(supportInfoSavePath, stream);
                 }
-                catch (IOException ioexcep) {
+                catch (Exception ioexcep) when (ioexcep is IOException || ioexcep is UnauthorizedAccessException) {
                     App.ShowMessageBox(ioexcep.Message, "Save support information failed", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
             } else {

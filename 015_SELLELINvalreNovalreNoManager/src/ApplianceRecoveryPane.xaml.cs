@@ -167,10 +167,10 @@ namespace SELLELIN.valreNo.valreNoManager
 
 				try
 				{
-					// Only IOException is caught here.
+					// IOException and access-denied errors are caught here.
 					Util.SaveFileToDisk(saveFileName, stream);
 				}
-				catch(IOException ioExc)
+				catch(Exception ioExc) when (ioExc is IOException || ioExc is UnauthorizedAccessException)
 				{
 					App.ShowMessageBox(ioExc.Message,
 						"Save support information failed",
@@ -262,7 +262,7 @@ namespace SELLELIN.valreNo.valreNoManager
 				{
 					Util.SaveFileToDisk(saveFileName, stream);
 				}
-				catch (IOException ioExc)
+				catch (Exception ioExc) when (ioExc is IOException || ioExc is UnauthorizedAccessException)
 				{
 					App.ShowMessageBox(ioExc.Message,
 						"Save system log failed",

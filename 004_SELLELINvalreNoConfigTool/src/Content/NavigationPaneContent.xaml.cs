@@ -2051,7 +2051,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                writer.Close();
             }
          }
-         catch (IOException e)
+         catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
          {
             AppContainer.ShowMessageBox(e.Message, "Export Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
             return;
@@ -3558,7 +3558,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                   doc.WriteContentTo(writer);
                }
             }
-            catch (IOException e)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                AppContainer.ShowMessageBox(e.Message, "Export Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
