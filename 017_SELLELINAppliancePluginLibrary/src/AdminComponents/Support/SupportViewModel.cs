@@ -182,7 +182,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Support
                     progress.Report(new ProgressPercentageArgs(100));
                     return new StatusResult(StatusResult.Type.Success, "Support files saved");
                 }
-                catch (IOException ex)
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                 {
                     insertTimer.Stop();
                     return new StatusResult(StatusResult.Type.Failure, "An error occurred while saving support files. " + ex.Message);

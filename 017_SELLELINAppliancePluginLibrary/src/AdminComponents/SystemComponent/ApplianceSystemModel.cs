@@ -300,10 +300,10 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
                             FileDialogUtility.SaveFileToDisk(filename, stream);
                             return new StatusResult(StatusResult.Type.Success, "Configuration backup was saved successfully");
                         }
-                        catch (System.IO.IOException e)
+                        catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
                         {
-                            // Only IOException is turned into a StatusResult. Any other exception
-                            // faults the returned task.
+                            // IO and access-denied errors are turned into a StatusResult. Any other
+                            // exception faults the returned task.
                             return new StatusResult(StatusResult.Type.Error, "An error occurred while saving the backup file to disc. " + e.Message);
                         }
                     });
@@ -428,12 +428,12 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
             {
                 try
                 {
-                    // Only IOException is caught. Any other exception would leave
+                    // IO and access-denied errors are caught. Any other exception would leave
                     // m_applianceBackupTask unfinished.
                     FileDialogUtility.SaveFileToDisk(filename, stream);
                     m_applianceBackupTask.SetResult(new StatusResult(StatusResult.Type.Success, "Appliance backup created successfully."));
                 }
-                catch (System.IO.IOException e)
+                catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
                 {
                     m_applianceBackupTask.SetResult(new StatusResult(StatusResult.Type.Error, e.Message));
                 }

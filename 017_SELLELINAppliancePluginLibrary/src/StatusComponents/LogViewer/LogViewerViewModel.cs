@@ -333,10 +333,10 @@ namespace SELLELIN.AppliancePluginLibrary.StatusComponents.LogViewer
                     Model.LogEntries.ForEach(entry => writer.WriteLine(entry.Export()));
                     writer.Close();
                 }
-                catch (IOException e)
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                 {
-                    // Only IOException is reported to the user; other exceptions from writing
-                    // propagate to the caller.
+                    // IO and access-denied errors are reported to the user; other exceptions from
+                    // writing propagate to the caller.
                     ServicesContainer.MessageBox.Show("An error occurred while exporting log file. " + e.Message, "Export failed", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                 }
             }
