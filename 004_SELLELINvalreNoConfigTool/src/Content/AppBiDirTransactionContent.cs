@@ -749,7 +749,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             // Maps are reloaded from the config only in read-only mode, so unsaved edits are never
             // overwritten.
-            if (m_readonly)
+            if (m_readonly && m_editPath != null)
             {
                 // force a reload
                 m_map = AppContainer.Config.ResolveMap(m_editPath!.MapPath);

@@ -801,7 +801,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public override void RefreshContents()
         {
             // This code executes when the user manually refreshes the tree view (doubeleft button on message path).
-            if (m_readonly)
+            if (m_readonly && m_editPath != null)
             {
                 //User must first cancel changes to edit anything else.
                 m_map = AppContainer.Config.ResolveMap(m_editPath.ReturnMapPath);

@@ -589,7 +589,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
     public override void RefreshContents()
     {
-      if (this.m_readonly)
+      if (this.m_readonly && this.m_editPath != null)
       {
         m_map = AppContainer.Config.ResolveMap(m_editPath.MapPath);
         m_mapVM.Load(this.m_map);

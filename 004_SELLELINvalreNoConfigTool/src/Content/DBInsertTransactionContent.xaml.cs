@@ -694,6 +694,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
             this.m_editPath = AppContainer.Config.ResolveMessagePath(this.m_pathPath);
             OnPropertyChanged("Path");
+            if (this.m_editPath != null)
+            {
+                this.SelectedEndpoint = this.m_editPath.DisplayDestEndpointPath;
+                this.SelectedSchemaPath = this.m_editPath.Map.DestSchemaPath;
+                this.m_triggerEditHelper = new TriggerEditHelper(this.m_editPath, false);
+                SetTrigger(this.m_triggerEditHelper.CurrentTriggerDict);
+            }
+            else
+            {
+                this.SelectedEndpoint = Unselected;
+                this.SelectedSchemaPath = "";
+                this.SelectedTrigger = Unselected;
+            }
             DataContext = this;
             return this.m_locks;
         }
@@ -707,7 +720,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         public override void RefreshContents()
         {
-            if (this.ReadOnly)
+            if (this.ReadOnly && this.m_editPath != null)
             {
                 this.m_map = AppContainer.Config.ResolveMap(this.m_editPath.MapPath);
                 this.m_mapVM.Load(this.m_map);

@@ -881,6 +881,21 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // Get the original MessagePath data from editableObjects
             m_editPath = AppContainer.Config.ResolveMessagePath(m_pathPath);
             OnPropertyChanged("Path");
+            if (m_editPath != null)
+            {
+                SelectedSchemaPath = m_editPath.ReturnMap.SrcSchemaPath;
+                SelectedEndpoint = m_editPath.DisplayDestEndpointPath;
+                SelectedReturnEndpoint = m_editPath.DisplayReturnEndpointPath;
+                m_triggerEditHelper = new TriggerEditHelper(m_editPath, false);
+                SetTrigger(m_triggerEditHelper.CurrentTriggerDict);
+            }
+            else
+            {
+                SelectedSchemaPath = "";
+                SelectedEndpoint = Unselected;
+                SelectedReturnEndpoint = Unselected;
+                SelectedTrigger = Unselected;
+            }
 
             DataContext = this;
 
@@ -891,7 +906,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public override void RefreshContents()
         {
             // I am not editing, so let's just refresh the contents....
-            if (m_readonly == true)
+            if (m_readonly == true && m_editPath != null)
             {
                 m_map = AppContainer.Config.ResolveMap(m_editPath.ReturnMapPath);
                 m_mapVM.Load(m_map);

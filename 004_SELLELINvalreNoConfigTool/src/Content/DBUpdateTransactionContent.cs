@@ -775,6 +775,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // is null and the result depends on ResolveMessagePath.
             m_editPath = AppContainer.Config.ResolveMessagePath(m_pathPath);
             OnPropertyChanged("Path");
+            if (m_editPath != null)
+            {
+                SelectedEndpoint = m_editPath.DisplayDestEndpointPath;
+                SelectedDBTableSchemaPath = m_editPath.Map.DestSchemaPath;
+                m_triggerEditHelper = new TriggerEditHelper(m_editPath, false);
+                SetTrigger(m_triggerEditHelper.CurrentTriggerDict);
+            }
+            else
+            {
+                SelectedEndpoint = Unselected;
+                SelectedDBTableSchemaPath = "";
+                SelectedTrigger = Unselected;
+            }
             this.DataContext = this;
             return m_locks;
         }
@@ -782,7 +795,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public override void RefreshContents()
         {
             // Only while read only; in edit mode a reload would discard unsaved map edits.
-            if (m_readonly)
+            if (m_readonly && m_editPath != null)
             {
                 // get the map associated with our path => since we can swap maps between path, we may need to get a new map
                 m_map = AppContainer.Config.ResolveMap(m_editPath.MapPath);

@@ -904,6 +904,21 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             m_returnMapVM.OnRequestUpdate();
             m_editPath = AppContainer.Config.ResolveMessagePath(m_pathPath);
             OnPropertyChanged("Path");
+            if (m_editPath != null)
+            {
+                SelectedEndpoint = m_editPath.DisplayDestEndpointPath;
+                SelectedProcPath = m_editPath.Map.DestSchemaPath;
+                SelectedReturnEndpoint = m_editPath.DisplayReturnEndpointPath;
+                m_triggerEditHelper = new ViewModels.TriggerEditHelper(m_editPath, false);
+                SetTrigger(m_triggerEditHelper.CurrentTriggerDict);
+            }
+            else
+            {
+                SelectedEndpoint = Unselected;
+                SelectedProcPath = "";
+                SelectedReturnEndpoint = Unselected;
+                SelectedTrigger = Unselected;
+            }
             DataContext = this;
 
             return m_locks;
@@ -911,7 +926,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public override void RefreshContents()
         {
-            if (m_readonly)
+            if (m_readonly && m_editPath != null)
             {
                 m_map = AppContainer.Config.ResolveMap(m_editPath.MapPath);
                 m_mapVM.Load(m_map);
