@@ -342,9 +342,8 @@ namespace SELLELIN.valreNo.EditModel.DeviceClasses
 		{
 			foreach (DevInst child in devInsts)
 			{
-				// Assumes every child is an S7 device; any other type throws a null reference
-				// here.
-				if (((child) as SiemensS7DevInst).Location == location &&
+				// Every child is compared by its Location, whatever its device type.
+				if (child.Location == location &&
 					  child != refDevice)
 				{
 					return false;

@@ -97,11 +97,11 @@ namespace SELLELIN.valreNo.CommBase.DeviceClasses
 
         public bool IsAddressUniqueOnSubnet(DevInst refDevice, String location)
         {
-            SiemensS7DevInst devInst;
+            DevInst devInst;
 
             for (int i = 0; i < this.devInsts.Count; i++)
             {
-                devInst = this.devInsts[i] as SiemensS7DevInst;
+                devInst = this.devInsts[i];
 
                 if (devInst.Location == location)
                 {
