@@ -23,9 +23,10 @@ namespace SELLELIN.Tools.Converters
         /// <returns>A new object that is the concatenation of value and ConstString</returns>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // The value is formatted with ToString, not with the culture argument. A null
-            // ConstString makes both directions pass the text through unchanged.
-            string usable = value.ToString();
+            // The value is formatted with ToString, not with the culture argument; a null value
+            // counts as an empty string. A null ConstString makes both directions pass the text
+            // through unchanged.
+            string usable = value == null ? String.Empty : value.ToString();
             if(ConstString != null)
             {
                 return usable + ConstString;

@@ -12,8 +12,8 @@ namespace SELLELIN.Tools.Converters
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // The culture argument is ignored, and a null value throws here.
-            return value.ToString();
+            // The culture argument is ignored, and a null value is converted to an empty string.
+            return value == null ? String.Empty : value.ToString();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
