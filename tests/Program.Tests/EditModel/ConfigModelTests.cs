@@ -115,6 +115,22 @@ namespace Program.Tests.EditModel
         }
 
         [Fact]
+        public void AnEventTriggerRefusesATypedIdOutOfRangeButLoadsAndCopiesAStoredOne()
+        {
+            var adapter = new AutomationAdapter(new Project("Line1"), "Automation");
+            var trigger = new PLCTrigger(adapter, "Ev", TriggerType.Event, System.TimeSpan.FromSeconds(1), null, TriggerCondition.NEVER, null);
+            Assert.Throws<System.FormatException>(() => trigger.MsgInstID = 5000);
+            trigger.MsgInstID = 2000;
+            Assert.Equal(2000, trigger.MsgInstID);
+
+            XmlElement saved = trigger.Export(new XmlDocument());
+            saved.SetAttribute("InstId", "5000");
+            var stored = new PLCTrigger(adapter, saved, new ConfigObjectFactory());
+            Assert.Equal(5000, stored.MsgInstID);
+            Assert.Equal(5000, ((PLCTrigger)stored.Clone()).MsgInstID);
+        }
+
+        [Fact]
         public void RenamingADeviceOrAStructTagRewritesTheMapReferencesToIt()
         {
             var map = new Map(null, "Map1");
