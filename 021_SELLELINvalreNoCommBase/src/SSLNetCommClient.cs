@@ -83,7 +83,7 @@ namespace SELLELIN.valreNo.CommBase
                 
                 sslStream = new SslStream(tcpclient.GetStream(), false,
                     new RemoteCertificateValidationCallback(ValidateServerCertificate), null);
-                sslStream.AuthenticateAsClient("host");
+                sslStream.AuthenticateAsClient("SSLCommandServer");
 
                 // Start the read thread to receive responses and the write thread to send commands:
                 new Thread(new ThreadStart(ReadThread)).Start();
@@ -104,7 +104,7 @@ namespace SELLELIN.valreNo.CommBase
 
         public static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            return true;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
 
 
