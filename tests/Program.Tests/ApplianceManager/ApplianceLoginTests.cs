@@ -31,6 +31,7 @@ namespace Program.Tests.ApplianceManager
             using (var standIn = new ConsoleProgram("Appliance.exe", "command 127.0.0.1 " + port + " " + ConsoleProgram.FreePort() + " \"" + dataDir + "\" admin:secret"))
             {
                 Assert.True(standIn.WaitFor("listening"), standIn.Output);
+                ConsoleProgram.TrustCertificateAuthority(dataDir);
                 var appliance = new Appliance();
                 var factories = new CommandFactorySet(new List<ICommandFactory> { new CommBaseCommandFactory(new DeviceConfigObjectFactory()) });
                 // Built through reflection: the constructor's WPF Dispatcher parameter (null here) is in WindowsBase.

@@ -97,6 +97,7 @@ namespace Program.Tests.ApplianceManager
                 {
                     if (!appliance.WaitFor("listening"))
                         throw new InvalidOperationException(appliance.Output);
+                    ConsoleProgram.TrustCertificateAuthority(dataDir);
 
                     var standIn = new ApplianceStandIn();
                     var app = (IAppliance)standIn.GetTransparentProxy();

@@ -33,6 +33,7 @@ namespace Program.Tests.CommBase
             Port = FreePort();
             appliance = new ConsoleProgram("Appliance.exe", "command 127.0.0.1 " + Port + " " + FreePort() + " \"" + DataDir + "\" admin:secret operator:op");
             Assert.True(appliance.WaitFor("listening"), appliance.Output);
+            ConsoleProgram.TrustCertificateAuthority(DataDir);
         }
 
         static int FreePort()

@@ -84,6 +84,18 @@ namespace Program.Tests.Consoles
             }
         }
 
+        /// <summary>Trusts the CA that the appliance stand-in wrote into its data folder (ca.pem) the way Mono needs:
+        /// a copy named by its subject hash in new-certs/Trust.</summary>
+        public static void TrustCertificateAuthority(string dataDir)
+        {
+            string ca = Path.Combine(dataDir, "ca.pem");
+            ProcessStartInfo hash = new ProcessStartInfo("openssl", "x509 -subject_hash -noout -in \"" + ca + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+            string trust = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "new-certs", "Trust");
+            Directory.CreateDirectory(trust);
+            using (Process p = Process.Start(hash))
+                File.Copy(ca, Path.Combine(trust, p.StandardOutput.ReadToEnd().Trim() + ".0"), true);
+        }
+
         public static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

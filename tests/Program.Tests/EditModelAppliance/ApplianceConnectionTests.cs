@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -50,13 +49,7 @@ namespace Program.Tests.EditModelAppliance
 			appliance = new ConsoleProgram("Appliance.exe", "command 127.0.0.1 " + Port + " " + FreePort() + " \"" + DataDir
 				+ "\" admin:secret operator:op generation=editmodel " + arguments);
 			Assert.True(appliance.WaitFor("listening"), appliance.Output);
-
-			string ca = Path.Combine(DataDir, "ca.pem");
-			ProcessStartInfo hash = new ProcessStartInfo("openssl", "x509 -subject_hash -noout -in \"" + ca + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
-			string trust = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "new-certs", "Trust");
-			Directory.CreateDirectory(trust);
-			using (Process p = Process.Start(hash))
-				File.Copy(ca, Path.Combine(trust, p.StandardOutput.ReadToEnd().Trim() + ".0"), true);
+			ConsoleProgram.TrustCertificateAuthority(DataDir);
 		}
 
 		/// <summary>One dispatcher thread for the test run, as a program has one UI thread (Mono's Dispatcher.Run
