@@ -79,8 +79,9 @@ namespace Program.Tests.Consoles
                 if (!process.HasExited)
                     process.Kill();
             }
-            catch (InvalidOperationException)
+            catch (Exception e) when (e is InvalidOperationException || e is System.ComponentModel.Win32Exception)
             {
+                // The program ended between the check and the kill (Mono then reports "Bad format").
             }
         }
 
