@@ -112,6 +112,24 @@ namespace SELLELIN.valreNo.EditModel.Comm
             return false;
         }
 
+        private void FailPendingCommands()
+        {
+            lock (lockObj)
+            {
+                // clean up any backed up commands
+                foreach (KeyValuePair<int, CommandInfo> pair in currentCommands)
+                {
+                    pair.Value.Response = new CommandResponse(
+                        pair.Value.Command.CmdId, CommandResponse.CommandStatus.Failure);
+                    if (pair.Value.CompleteEvent != null)
+                    {
+                        pair.Value.CompleteEvent.Set();
+                    }
+                }
+                currentCommands.Clear();
+            }
+        }
+
         public static bool ValidateServerCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
@@ -133,20 +151,7 @@ namespace SELLELIN.valreNo.EditModel.Comm
                 readThreadTerminatedEvent.WaitOne();
                 writeThreadTerminatedEvent.WaitOne();
 
-                lock (lockObj)
-                {
-                    // clean up any backed up commands
-                    foreach (KeyValuePair<int, CommandInfo> pair in currentCommands)
-                    {
-                        pair.Value.Response = new CommandResponse(
-                            pair.Value.Command.CmdId, CommandResponse.CommandStatus.Failure);
-                        if (pair.Value.CompleteEvent != null)
-                        {
-                            pair.Value.CompleteEvent.Set();
-                        }
-                    }
-                    currentCommands.Clear();
-                }
+                FailPendingCommands();
             }
 
             disconnecting = false;
@@ -324,20 +329,7 @@ namespace SELLELIN.valreNo.EditModel.Comm
 
                 lostConnection = true;
 
-                lock (lockObj)
-                {
-                    // clean up any backed up commands
-                    foreach (KeyValuePair<int, CommandInfo> pair in currentCommands)
-                    {
-                        pair.Value.Response = new CommandResponse(
-                            pair.Value.Command.CmdId, CommandResponse.CommandStatus.Failure);
-                        if (pair.Value.CompleteEvent != null)
-                        {
-                            pair.Value.CompleteEvent.Set();
-                        }
-                    }
-                    currentCommands.Clear();
-                }
+                FailPendingCommands();
 
                 if (connectionLostCallback != null)
                 {

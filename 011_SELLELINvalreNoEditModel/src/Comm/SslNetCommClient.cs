@@ -143,15 +143,7 @@ namespace SELLELIN.valreNo.EditModel.Comm
 
 				// The read thread skips its clean-up while disconnecting, so pending commands are
 				// failed here and their callers woken.
-				lock (_lockObj)
-				{
-					foreach (var v in _currentCommands)
-					{
-						v.Value.Response = new CommandResponse(v.Value.Command.CmdId, CommandResponse.CommandStatus.Failure);
-						v.Value.CompleteEvent?.Set();
-					}
-					_currentCommands.Clear();
-				}
+				FailPendingCommands();
 			}
 
 			_disconnecting = false;
@@ -351,17 +343,7 @@ namespace SELLELIN.valreNo.EditModel.Comm
 
 				// since the connection is broken, we're not going to be able to notify these commands they have a response
 				// coming, so let's tell them there is an error
-				lock (_lockObj)
-				{
-					// Every pending command gets a Failure response and is woken, so no caller
-					// waits for a reply that cannot arrive.
-					foreach (var v in _currentCommands)
-					{
-						v.Value.Response = new CommandResponse(v.Value.Command.CmdId, CommandResponse.CommandStatus.Failure);
-						v.Value.CompleteEvent?.Set();                                 // wake up any callers waiting on a command response from this client
-					}
-					_currentCommands.Clear();
-				}
+				FailPendingCommands();
 
 				// execute the connection lost callback if we have one
 				if (_connectionLostCallback != null)
@@ -377,6 +359,23 @@ namespace SELLELIN.valreNo.EditModel.Comm
 			// Set on every path, even while Disconnect is running, because Disconnect waits on
 			// this event.
 			_readThreadTerminatedEvent.Set();
+		}
+
+		/// <summary>
+		/// Every pending command gets a Failure response and is woken, so no caller waits for a
+		/// reply that cannot arrive.
+		/// </summary>
+		private void FailPendingCommands()
+		{
+			lock (_lockObj)
+			{
+				foreach (var v in _currentCommands)
+				{
+					v.Value.Response = new CommandResponse(v.Value.Command.CmdId, CommandResponse.CommandStatus.Failure);
+					v.Value.CompleteEvent?.Set();                                 // wake up any callers waiting on a command response from this client
+				}
+				_currentCommands.Clear();
+			}
 		}
 
 		private void LogError(string msg1, string msg2)
