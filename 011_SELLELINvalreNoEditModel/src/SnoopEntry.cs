@@ -25,7 +25,7 @@ namespace SELLELIN.valreNo.EditModel
 
 		/// <summary>
 		/// Data stays null with this overload, which is meant for ConnectionReceived events. Export
-		/// then passes null to Convert.ToBase64String.
+		/// then writes an empty Data attribute.
 		/// </summary>
 		public SnoopEntry(EventType type, int eventNum, DateTime timestamp, int connId)
 		{
@@ -62,7 +62,7 @@ namespace SELLELIN.valreNo.EditModel
 			entryElem.SetAttribute("Timestamp", Timestamp.ToString());
 			entryElem.SetAttribute("ConnId", ConnId.ToString());
 			entryElem.SetAttribute("Type", Type.ToString());
-			entryElem.SetAttribute("Data", Convert.ToBase64String(Data));
+			entryElem.SetAttribute("Data", Data == null ? String.Empty : Convert.ToBase64String(Data));
 			return entryElem;
 		}
 
