@@ -48,11 +48,12 @@ namespace SELLELIN.valreNo.EditModel
             this.dataSize = int.Parse(elem.GetAttribute("_TGSize"), System.Globalization.CultureInfo.InvariantCulture);
 
             // Member tags are named TagEntry under a Schema element and MbrTag under a TagGroup
-            // element, yet Export always writes them as MbrTag children.
+            // element. A group built for a message path writes MbrTag children under Schema, so
+            // both names are read there.
             System.Xml.XmlNodeList children;
             // having to handle xml elements a little differently here because we don't export the <Schema> element
             if (this.fromSchemaElement)
-                children = elem.SelectNodes("TagEntry");
+                children = elem.SelectNodes("TagEntry|MbrTag");
             else
                 children = elem.SelectNodes("MbrTag");
 
