@@ -265,7 +265,7 @@ namespace SELLELIN.valreNo.EditModel
         /// <summary>
         /// A port numbered within the hardware count replaces its COMn placeholder at position
         /// Port-1. A higher number is appended and flagged as a hardware mismatch. That appending
-        /// path reads SerialPorts without a null check.
+        /// path skips the append when there is no SerialPorts node.
         /// </summary>
         public void InsertSerialPort(DevInst devInst)
         {
@@ -275,7 +275,7 @@ namespace SELLELIN.valreNo.EditModel
                 if (serialPortAdapter.Port > SerialPorts.nPorts)
                 {
                     serialPortAdapter.bHWMismatch = true;
-                    SerialPorts.DevInsts.Add(devInst);
+                    SerialPorts?.DevInsts.Add(devInst);
                 }
                 else
                 {
