@@ -175,9 +175,9 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             elem.SetAttribute("Required", Required);
             elem.SetAttribute("DisplayType", DisplayType);
             elem.SetAttribute("IncompatibleType", IncompatibleType.ToString());
-            // Throws if CharMaxLength is null, for example on an instance that was never imported
-            // and never had the value set.
-            elem.SetAttribute("CharMaxLength", CharMaxLength.ToString());
+            // A null CharMaxLength, for example on an instance that was never imported
+            // and never had the value set, is saved as an empty string.
+            elem.SetAttribute("CharMaxLength", CharMaxLength ?? String.Empty);
             return elem;
         }
 
