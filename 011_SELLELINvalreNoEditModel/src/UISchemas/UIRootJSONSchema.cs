@@ -136,7 +136,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
 
                 objSchema.CreateJSONSchemaEntry(jsonSchemaPath, JSONSchema.BaseArrayName, parsedSchema, nodeName);
             }
-            else if (parsedSchema.Properties.Count == 0)
+            else if (parsedSchema.Properties.Count == 0 && parsedSchema.Type.HasValue)
             {
                 DataType dataType = JSONSchema.JSchemaTypeToDataType(parsedSchema.Type.Value);
                 // The type is cloned so that setting the schema paths below does not change the
