@@ -440,6 +440,16 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
                 clone.m_filteredChildren = new SortableObservableCollection<UISchema>();
             }
 
+            if (m_childPathSeparators != null)
+            {
+                clone.m_childPathSeparators = new HashSet<string>(m_childPathSeparators);
+            }
+
+            if (m_childCloseSeparators != null)
+            {
+                clone.m_childCloseSeparators = new HashSet<string>(m_childCloseSeparators);
+            }
+
             if (Children != null)
             {
                 foreach (UISchema child in Children)
@@ -494,10 +504,11 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             // only works because the copied children keep their source names.
             if (other.FilteredChildren != null)
             {
+                // AddChild has already placed every child in m_filteredChildren, so the list is
+                // started afresh before it is rebuilt.
+                m_filteredChildren = new SortableObservableCollection<UISchema>();
                 foreach (UISchema child in other.FilteredChildren)
                 {
-                    // AddChild has already placed every child in m_filteredChildren when the node
-                    // is unfiltered. Adding them again here can list a child twice.
                     UISchema clrChild = m_children[child.Name];
                     m_filteredChildren.Add(clrChild);
                 }
@@ -903,8 +914,8 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         /// <returns> The inserted child's index. </returns>
         public int InsertChild(UISchema child, int index)
         {
-            // Names are not checked for duplicates here, unlike AddChild. The same index is used
-            // for both lists, so it must be valid in the filtered list as well.
+            // Names are not checked for duplicates here, unlike AddChild. The filtered index is
+            // worked out from the shown children that come before the given index.
             child.m_parent = this;
             if (m_children == null)
             {
@@ -916,7 +927,10 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             {
                 m_filteredChildren = new SortableObservableCollection<UISchema>();
             }
-            m_filteredChildren.Insert(index, child);
+            if (!IsFiltered || child.PerformFilter(m_filters))
+            {
+                m_filteredChildren.Insert(m_children.Take(index).Count(c => m_filteredChildren.Contains(c)), child);
+            }
 
             InitSeparators(child);
             child.PropertyChanged += child_PropertyChanged;
