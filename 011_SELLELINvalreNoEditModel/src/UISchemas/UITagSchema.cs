@@ -602,11 +602,13 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             if (isArray)
             {
                 int subscript;
-                if (int.TryParse(name, NumberStyles.Integer, CultureInfo.InvariantCulture,
-                    out subscript))
+                bool parsed = DevSchema.IndexIsOctal(mbrTag.TagInst.Name)
+                    ? TryParseOctal(name, out subscript)
+                    : int.TryParse(name, NumberStyles.Integer, CultureInfo.InvariantCulture, out subscript);
+                if (parsed)
                 {
                     // Only the upper bound is checked against the first dimension. The parsed
-                    // subscript is decimal, even when the device shows octal indexes.
+                    // subscript is decimal; octal names are read in the device's numbering first.
                     if (subscript < dims[0])  // Given subscript is less then max limit.
                     {
                         return (CreateArrayChild(subscript, dims, isParentArray, EChildGenerationType.noChildren));
@@ -626,6 +628,27 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Reads a name written in octal digits into its decimal value.
+        /// </summary>
+        private static bool TryParseOctal(string text, out int value)
+        {
+            value = 0;
+            if (string.IsNullOrEmpty(text))
+            {
+                return false;
+            }
+            foreach (char c in text)
+            {
+                if (c < '0' || c > '7' || value > int.MaxValue / 8)
+                {
+                    return false;
+                }
+                value = value * 8 + (c - '0');
+            }
+            return true;
         }
 
         /// <summary>
