@@ -288,10 +288,16 @@ namespace SELLELIN.valreNo.EditModel
 		public int LoadExisting(UFL_Access how = UFL_Access.uflReadWrite)
 		{
 			var lastAccess = FileAttributes();
+			var access = ((how & UFL_Access.uflReadOnly) != 0 && (how & UFL_Access.uflReadWrite) == 0)
+				? (uint)EFileAccess.GenericRead
+				: (uint)(EFileAccess.GenericRead | EFileAccess.GenericWrite);
+			var share = ((how & UFL_Access.uflExclusive) != 0)
+				? (uint)EFileShare.None
+				: (uint)(EFileShare.Read | EFileShare.Write);
 
 			_handle = CreateFile(_filename, // File or Volume Name
-								 (uint)(EFileAccess.GenericRead | EFileAccess.GenericWrite),
-								 (uint) (EFileShare.Read | EFileShare.Write),
+								 access,
+								 share,
 								 0,
 								 (uint)ECreationDisposition.OpenExisting,
 								 lastAccess,
