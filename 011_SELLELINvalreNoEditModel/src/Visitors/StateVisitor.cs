@@ -10,6 +10,8 @@ namespace SELLELIN.valreNo.EditModel.Visitors
     {
         private ProjectState actualState;
 
+        private bool skipTriggers;
+
         public Config.Mode ApplianceMode { get; private set; }
 
         public StateVisitor(Config.Mode appMode)
@@ -22,6 +24,7 @@ namespace SELLELIN.valreNo.EditModel.Visitors
         {
             // Objects without status data of the expected type are skipped.
             var ps = proj.ExtendedData as ProjectStatus;
+            skipTriggers = ps == null;
             if (ps != null)
             {
                 if (ps.AllowedToRun)
@@ -39,7 +42,7 @@ namespace SELLELIN.valreNo.EditModel.Visitors
         public override void visit(Trigger trig)
         {
             var ts = trig.ExtendedData as TriggerStatus;
-            if (ts != null)
+            if (ts != null && !skipTriggers)
             {
 
                 // If no project has set a state yet, actualState is the enum's default value.
