@@ -203,8 +203,8 @@ namespace SELLELIN.valreNo.EditModel
                         }
                         else
                         {
-                            // For an element the text is appended to the parent selected by the
-                            // path, not to a child with the last name.
+                            // A scalar element's path ends in "/text()", so the parent selected
+                            // by the path is the element itself and the text goes into it.
                             elem.AppendChild(doc.CreateTextNode(strVal));
                         }
                     }
@@ -241,9 +241,8 @@ namespace SELLELIN.valreNo.EditModel
                 {
                     using (GZipStream gzipStream = new GZipStream(ms, CompressionMode.Compress))
                     {
-                        // ASCII encoding turns characters outside ASCII into '?', so such text is
-                        // lost in zipped documents.
-                        XmlTextWriter writer = new XmlTextWriter(gzipStream, Encoding.ASCII);
+                        // UTF-8 without a byte order mark keeps all characters in zipped documents.
+                        XmlTextWriter writer = new XmlTextWriter(gzipStream, new UTF8Encoding(false));
                         doc.WriteContentTo(writer);
                         writer.Flush();
                         gzipStream.Flush();
