@@ -152,10 +152,13 @@ namespace SELLELIN.Controls
 		  DependencyPropertyChangedEventArgs args)
 		{
 			var arrow = obj as Arrow;
+			if (arrow.Head == null)
+			{
+				return;
+			}
 			if ((bool)args.NewValue)
 			{
-				// Head is not checked for null here, so changing the flag requires a Head to be
-				// set.
+				// With no Head set, the flag takes effect when a Head is later assigned.
 				arrow.Head.RenderTransform =
 				  TransformUtility.AddTransform(
 					arrow.Head.RenderTransform,
@@ -240,6 +243,10 @@ namespace SELLELIN.Controls
 		  DependencyPropertyChangedEventArgs args)
 		{
 			var arrow = obj as Arrow;
+			if (arrow.Tail == null)
+			{
+				return;
+			}
 			if ((bool)args.NewValue)
 			{
 				arrow.Tail.RenderTransform =
@@ -406,9 +413,11 @@ namespace SELLELIN.Controls
 			// stroke count as hits.
 			var mouse = new EllipseGeometry(hitTestParameters.HitPoint, 6, 6);
 			var line = new LineGeometry(StartPoint, EndPoint);
-			// Only a partial overlap of the circle and the stroked line counts as a hit here.
+			// Any overlap of the circle and the stroked line counts as a hit here.
 			var result = line.StrokeContainsWithDetail(Pen, mouse);
-			if (result == IntersectionDetail.Intersects)
+			if (result == IntersectionDetail.Intersects ||
+			  result == IntersectionDetail.FullyContains ||
+			  result == IntersectionDetail.FullyInside)
 			{
 				return new PointHitTestResult(this, hitTestParameters.HitPoint);
 			}
