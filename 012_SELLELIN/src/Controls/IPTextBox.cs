@@ -117,11 +117,11 @@ namespace SELLELIN.Controls
                     target.m_boxes[ii].Text = "";
                 }
             }
-            // A segment count past the last box makes the index out of range, so this relies on
-            // the split count not exceeding the number of boxes.
+            // A segment past the last box is held in the last box, so focus is capped at the last
+            // box.
             if (focusOn > -1)
             {
-                var focusTextBox = target.m_boxes?[focusOn];
+                var focusTextBox = target.m_boxes != null ? target.m_boxes[Math.Min(focusOn, target.m_boxes.Length - 1)] : null;
                 if (focusTextBox == null)
                 {
                     return;
