@@ -91,11 +91,11 @@ namespace SELLELIN
                     return null;
                 }
 
-                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                Socket socket = new Socket(ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 socket.NoDelay = true;
 
                 IAsyncResult ia = socket.BeginConnect(ip, port, null, null);
-                bool bWin = ia.AsyncWaitHandle.WaitOne(connTimeoutMs * 1000, true);
+                bool bWin = ia.AsyncWaitHandle.WaitOne(connTimeoutMs, true);
 
                 bool bFailed = false;
                 if (bWin == true)
