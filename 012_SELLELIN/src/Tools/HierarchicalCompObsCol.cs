@@ -82,6 +82,12 @@ namespace SELLELIN.Tools
 
 		private void BaseListChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
+			if (e.Action == NotifyCollectionChangedAction.Reset)
+			{
+				UpdateLists();
+				return;
+			}
+
 			if (e.OldItems != null)
 			{
 				foreach (var i in e.OldItems)
@@ -94,7 +100,7 @@ namespace SELLELIN.Tools
 			{
 				// Slots exist only for items that gave a list, so the index advances only when an
 				// insert succeeds.
-				int index = e.NewStartingIndex;
+				int index = SlotIndex(e.NewStartingIndex);
 				foreach (var i in e.NewItems)
 				{
 					if (InsertList(index, i))
@@ -103,6 +109,29 @@ namespace SELLELIN.Tools
 					}
 				}
 			}
+		}
+
+		private int SlotIndex(int baseIndex)
+		{
+			var items = m_base as IEnumerable;
+			if (items == null || baseIndex < 0)
+			{
+				return baseIndex;
+			}
+			int slot = 0;
+			int seen = 0;
+			foreach (var item in items)
+			{
+				if (seen++ >= baseIndex)
+				{
+					break;
+				}
+				if (GetList(item) != null)
+				{
+					slot++;
+				}
+			}
+			return slot;
 		}
 
 		private void UpdateLists()
@@ -164,7 +193,7 @@ namespace SELLELIN.Tools
 			// Looks up the property on the runtime type. GetGetMethod returns only a public
 			// getter. A missing property, a missing getter or a value that is not
 			// INotifyCollectionChanged all give null.
-			PropertyInfo info = obj.GetType().GetProperty(m_path); 
+			PropertyInfo info = m_path == null ? null : obj.GetType().GetProperty(m_path); 
 			if (info != null)
 			{
 				var method = info.GetGetMethod();
