@@ -191,7 +191,7 @@ namespace SELLELIN.Tools
             while (it.MoveNext())
             {
                 T2 curr = selector(it.Current);
-                if (!similar.Equals(curr))
+                if (!EqualityComparer<T2>.Default.Equals(similar, curr))
                 {
                     return false;
                 }
@@ -248,12 +248,12 @@ namespace SELLELIN.Tools
 
             foreach (var item1 in e1)
             {
-                var pair = list2.FirstOrDefault(item2 => comp(item1, item2));
+                int index = list2.FindIndex(item2 => comp(item1, item2));
 
-                if (pair != null)
+                if (index >= 0)
                 {
                     same.Add(item1);
-                    list2.Remove(pair); // ensures that this item from the second list won't 
+                    list2.RemoveAt(index); // ensures that this item from the second list won't 
                                         // match an item from the first list twice
                 }
                 else
@@ -457,7 +457,7 @@ namespace SELLELIN.Tools
 
             while (b1 && b2)
             {
-                if (!i1.Current.Equals(i2.Current))
+                if (!EqualityComparer<T>.Default.Equals(i1.Current, i2.Current))
                 {
                     return false;
                 }
