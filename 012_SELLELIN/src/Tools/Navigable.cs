@@ -34,6 +34,10 @@ namespace SELLELIN.Tools
             while (items.Any())
             {
                 var nav = items.Pop();
+                if (nav.IsVisited)
+                {
+                    continue;
+                }
                 nav.IsVisited = true;
                 yield return nav.Current;
                 for (int i = nav.SuccessorCount - 1; i >= 0; i--)
@@ -57,6 +61,10 @@ namespace SELLELIN.Tools
             while (items.Any())
             {
                 var nav = items.Dequeue();
+                if (nav.IsVisited)
+                {
+                    continue;
+                }
                 nav.IsVisited = true;
                 yield return nav.Current;
                 var successors = nav.Successors;
@@ -78,7 +86,8 @@ namespace SELLELIN.Tools
 
         private static bool IsCycle<T>(INavigator<T> nav)
         {
-            // Reaching a node already flagged reports a cycle. Flags set here are not cleared.
+            // Reaching a node already flagged reports a cycle. Flags mark the current path and are
+            // cleared as a node is finished; they stay set only along a path that reports a cycle.
             if (nav.IsVisited)
             {
                 return true;
@@ -91,6 +100,7 @@ namespace SELLELIN.Tools
                     return true;
                 }
             }
+            nav.IsVisited = false;
             return false;
         }
 
