@@ -161,6 +161,7 @@ namespace SELLELIN.Tools
                 }
                 catch (ThreadAbortException)
                 {
+                    Thread.ResetAbort();
                     break;
                 }
                 catch (ThreadInterruptedException) {}
@@ -175,6 +176,7 @@ namespace SELLELIN.Tools
             {
                 // stop the thread
                 m_scheduleThread.Abort();
+                m_scheduleThread.Join();
             }
             // DO NOT clear the schedules -- the caller shouldn't have to
             // reschedule them in order to just start/stop the thread
