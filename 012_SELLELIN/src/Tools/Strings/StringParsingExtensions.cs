@@ -37,8 +37,7 @@ namespace SELLELIN.Tools.Strings
 					return false;
 				}
 				for (int i = 0; i < parts.Length; i++) {
-					// A part too large for int throws OverflowException, which neither catch block
-					// handles.
+					// A part too large for int throws OverflowException, which is caught below.
 					int num = int.Parse(parts[i], System.Globalization.CultureInfo.InvariantCulture);
 					if (num < 0 || num > 255) { // Safe to assume that each address is between 0 and 255
 						message = "Value " + (i + 1) + " is out of range.";
@@ -52,6 +51,10 @@ namespace SELLELIN.Tools.Strings
 			}
 			catch (FormatException fe) {
 				message = fe.Message;
+				return false;
+			}
+			catch (OverflowException oe) {
+				message = oe.Message;
 				return false;
 			}
 			message = "Validation successful.";
