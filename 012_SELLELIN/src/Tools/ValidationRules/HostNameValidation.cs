@@ -23,7 +23,7 @@ namespace SELLELIN.Tools.ValidationRules
             {
                 return new ValidationResult(false, "Host Name cannot be blank.");
             }
-            return Validate( value.ToString() );
+            return DoValidation( value.ToString() );
         }
 
         public static ValidationResult Validate(string str)
