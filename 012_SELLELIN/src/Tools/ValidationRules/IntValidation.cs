@@ -103,9 +103,9 @@ namespace SELLELIN.Tools.ValidationRules
 
             try
             {
-                // Empty text is accepted here whatever AllowBlank is, so the blank check in the
-                // catch is only reached for other unparsable text.
-                if ( String.IsNullOrEmpty( str ) )
+                // Empty text is accepted here only when AllowBlank is set; otherwise it reaches
+                // the parse below and is rejected in the catch.
+                if ( m_blank && String.IsNullOrEmpty( str ) )
                     return new ValidationResult( true, "Value is empty; blank entries are allowed." );
 
                 else
