@@ -100,8 +100,7 @@ namespace SELLELIN.Tools
         /// </summary>
         public bool Intersects(ValueRange<T> range)
         {
-            return range.Low.CompareTo(High) <= 0 && range.High.CompareTo(Low) >= 0 &&     // within range
-                (range.Low.CompareTo(Low) >= 0 || range.High.CompareTo(High) <= 0);   // and not extending both too low and too high
+            return range.Low.CompareTo(High) <= 0 && range.High.CompareTo(Low) >= 0;     // within range
         }
     }
 
