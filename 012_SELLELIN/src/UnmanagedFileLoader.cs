@@ -491,9 +491,9 @@ namespace SELLELIN
 		/// <returns>Win32 MAP error codes directly</returns>
 		public int GetDiskFreeSpaceInfo()
 		{
-			// Takes the first three characters as the root, so "C:\Data" gives "C:\". This only
+			// Takes the first two characters plus a backslash as the root, so "C:\Data" and "C:" give "C:\". This only
 			// works for drive-letter paths and throws if directory is null.
-			string drive = directory.Substring(0, 3);
+			string drive = directory.Substring(0, 2) + "\\";
 			bool rc = GetDiskFreeSpace(drive,
 				ref sectorsPerCluster,
 				ref bytesPerSector,
