@@ -594,6 +594,15 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 
             ServicesContainer.Log.Debug("Appliance:DoConnect CommandFactories");
 
+            // release any connection left over from an earlier attempt
+            if (this.m_client != null)
+            {
+                this.m_client.ConnectionLost -= this.ClientConnectionLost;
+                this.m_client.CommandReceived -= this.ClientCommandReceived;
+                this.m_client.Disconnect();
+                this.m_client = null;
+            }
+
             // create client connection
             this.m_client = new ClientConnection(this, this.Host.ToString(), this.CommandFactories, 4221,
                 ServicesContainer.Main.GetMainWindow().Dispatcher);
@@ -822,6 +831,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
         private StatusResult DoLoad(IProgress<ProgressDetailArgs> progress, CancellationToken cancellation)
         {
             ServicesContainer.Log.Debug("Appliance:DoLoad");
+            bool connectLocked = false;
             try
             {
                 // exist early if already loaded
@@ -892,6 +902,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                 progress.Report(new ProgressDetailArgs("Logging in...", 15));
             
                 this.Connect.Operation.Lock();
+                connectLocked = true;
             
                 if (this.Login(ServicesContainer.Session, cancellation) == false)
                 {
@@ -920,6 +931,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     // 
                     // no need to go any furhter
                     //
+                    this.Connect.Operation.Unlock();
                     string failure = "Load failed. " + UpdateManager.LastResult.Detail;
                     this.Load.Data = new LoadResult(LoadResult.Result.LoadFailed) { Message = failure };
                     return new StatusResult(StatusResult.Type.FAILED, UpdateManager.LastResult.Detail);
@@ -944,6 +956,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
                     // 
                     // no need to go any furhter
                     //
+                    this.Connect.Operation.Unlock();
                     string failure = this.UpdatePlugin.LastResult.Detail;
                     this.Load.Data = new LoadResult(LoadResult.Result.LoadFailed) { Message = failure };
                     return new StatusResult(StatusResult.Type.FAILED, this.UpdatePlugin.LastResult.Detail);
@@ -952,6 +965,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
 
                 if (Plugin == null)
                 {
+                    this.Connect.Operation.Unlock();
                     return new StatusResult(StatusResult.Type.FAILED, "Failed to get a plugin to talk to appliance. Please contact technical support for assistance!");
                 }
                 ServicesContainer.Log.Debug("Appliance:DoLoad UpdatePlugin Success");
@@ -1018,6 +1032,10 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             }
             catch (AggregateException ae)
             {
+                if (connectLocked)
+                {
+                    this.Connect.Operation.Unlock();
+                }
                 ae = ae.Flatten();
                 if (ae.InnerExceptions.All(e => e is OperationCanceledException))
                 {
