@@ -23,7 +23,7 @@ namespace SELLELIN.ApplianceManager.HomeNamespace {
     {
       IEnumerable<Appliance> appliances = ServicesContainer.Serializer.LoadAll<Appliance>(HomeNavTarget.SerializationCategory, null);
       appliances.ForEach(app => app.Connect.Start());
-      m_appliances.AddAll(appliances);
+      lock (m_appliances) m_appliances.AddAll(appliances);
     }
     #region IApplianceManager Members
     public TimeSpan ConnectDelay {
@@ -75,14 +75,18 @@ namespace SELLELIN.ApplianceManager.HomeNamespace {
     #region heartbeat members
     bool m_heartbeat;
     private void OnHeartbeat(Object state) {
-      // Runs on a thread-pool thread while the UI may change the same collection, so enumeration
-      // can overlap an add or remove.
-      var apps = m_appliances.Where(app => !app.IsDisconnected);
+      // Runs on a thread-pool thread while the UI may change the same collection, so it enumerates
+      // a copy taken under the list lock.
+      IAppliance[] snapshot;
+      lock (m_appliances) snapshot = m_appliances.ToArray();
+      var apps = snapshot.Where(app => !app.IsDisconnected);
       apps.ForEach(app =>{app.Heartbeat();});
     }
     private void OnConnect(Object state) {
       // Skips appliances whose Reconnect is still running so two connect attempts never overlap.
-      var apps = m_appliances.Where(app => app.IsDisconnected && !app.Reconnect.IsRunning);
+      IAppliance[] snapshot;
+      lock (m_appliances) snapshot = m_appliances.ToArray();
+      var apps = snapshot.Where(app => app.IsDisconnected && !app.Reconnect.IsRunning);
       apps.ForEach(app => app.Connect.Start());
     }
     #endregion
@@ -112,8 +116,12 @@ namespace SELLELIN.ApplianceManager.HomeNamespace {
         }
         // Remove(null) returns false, so with no match the new appliance is appended and saved
         // alone.
-        bool isOldApp = m_appliances.Remove(matched); // maybe replacing an old one
-        m_appliances.Add(app);
+        bool isOldApp;
+        lock (m_appliances)
+        {
+          isOldApp = m_appliances.Remove(matched); // maybe replacing an old one
+          m_appliances.Add(app);
+        }
         if (isOldApp)
           ServicesContainer.Serializer.SaveAll<Appliance>(HomeNavTarget.SerializationCategory, m_appliances.Cast<Appliance>());
         else
@@ -125,7 +133,7 @@ namespace SELLELIN.ApplianceManager.HomeNamespace {
 
     public void ClearApplianceList()
     {
-      m_appliances.Clear();
+      lock (m_appliances) m_appliances.Clear();
       ServicesContainer.Serializer.ClearRecords<Appliance>(HomeNavTarget.SerializationCategory);
     }
 
@@ -133,7 +141,7 @@ namespace SELLELIN.ApplianceManager.HomeNamespace {
     {
       if (app != null)
       {
-        m_appliances.Remove(app);
+        lock (m_appliances) m_appliances.Remove(app);
         // Already disconnected appliances are not disposed again here.
         if (!app.IsDisconnected) app.Dispose();
         ServicesContainer.Serializer.SaveAll<Appliance>(HomeNavTarget.SerializationCategory, m_appliances.Cast<Appliance>());
@@ -148,6 +156,7 @@ namespace SELLELIN.ApplianceManager.HomeNamespace {
 
     public void Dispose()
     {
+      StopHeartbeat();
       // An empty list clears the stored records rather than saving nothing, so removed appliances
       // do not return on the next Init.
       if (m_appliances.Any()) 
