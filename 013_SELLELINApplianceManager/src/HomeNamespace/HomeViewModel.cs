@@ -92,6 +92,7 @@ namespace SELLELIN.ApplianceManager.HomeNamespace
             // Counts down as each connection finishes; with two addresses the second continuation
             // to run sees zero and closes the batch.
             int addrNum = ips.Count();
+            bool anySuccessful = false;
 
             foreach (IPAddress ip in ips) {
                 IAppliance app = Model.CreateAppliance(ip);
@@ -109,12 +110,12 @@ namespace SELLELIN.ApplianceManager.HomeNamespace
 
                     lock (m_addAppLock) {
                         addrNum--;
+                        anySuccessful |= successful;
                         // Only the last continuation to finish sets the error state and clears
-                        // AddingAppliance. Its own task alone decides the error, so an earlier
-                        // success does not stop an error being reported when the last address
-                        // fails.
+                        // AddingAppliance. An error is reported only when no address connected,
+                        // and its message comes from the last task to finish.
                         if (addrNum <= 0) {
-                            if (!successful) {
+                            if (!anySuccessful) {
                                 HadConnectError = true;
                                 if (task.IsCanceled) {
                                     ConnectError = "Connect cancelled";
