@@ -206,13 +206,17 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                     m_client = m_httpClient;
                     m_isHTTPClient = true;
                 }
+                else
+                {
+                    m_client = null;
+                }
             }
             finally
             {
                 if (locked2) { Monitor.Exit(connectDone); }
             }
             
-            // If both attempts failed, m_client keeps whatever value it had before this call.
+            // If both attempts failed, m_client has been cleared, so false is returned.
             return (m_client != null) ? true : false;
         }
 
@@ -345,11 +349,16 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
         /// <summary>
         /// Works on a snapshot, because SetException can run continuations that touch
         /// m_pendingRequests. Requests that already completed are left alone. The list is cleared
-        /// afterwards.
+        /// when the snapshot is taken.
         /// </summary>
         private void AbortRequests()
         {
-            TaskCompletionSource<CommandResponse>[] pending = m_pendingRequests.ToArray();
+            TaskCompletionSource<CommandResponse>[] pending;
+            lock (m_pendingRequests)
+            {
+                pending = m_pendingRequests.ToArray();
+                m_pendingRequests.Clear();
+            }
             foreach (var request in pending)
             {
                 if (!request.Task.IsCompleted)
@@ -357,7 +366,6 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                     request.SetException(new RequestAbortedException("Request is being aborted because the communications channel has been closed."));
                 }
             }
-            m_pendingRequests.Clear();
         }
         #endregion
 
@@ -382,10 +390,13 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
         }
 
         /// <summary>
-        /// Unlike the overload above, this one has no null check on m_client.
+        /// Like the overload above, it returns Failure when no client is connected.
         /// </summary>
         public Task<CommandResponse> SendCommand(Command cmd, CancellationToken cancellation)
         {
+            if (m_client == null)
+                return TaskUtility.GenerateTaskWithValue<CommandResponse>(new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.Failure));
+
             TaskCompletionSource<CommandResponse> tcs;
             lock (m_pendingRequests)
             {
@@ -604,6 +615,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                 {
                     Command stopCmd = new AdminSetModeCommand(ConfigBase.Mode.Halted);
                     this.SendCommand(stopCmd);
+                    stopAppliance = false;
                 }
                 else
                 {
@@ -1055,6 +1067,9 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
         /// </summary>
         public CommandResponse SendCommandAndWait(Command cmd)
         {
+            if (m_client == null)
+                return new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.Failure);
+
             TaskCompletionSource<CommandResponse> tcs;
             lock(m_pendingRequests)
             {
@@ -1079,6 +1094,9 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
         /// </summary>
         public CommandResponse SendCommandAndWait(Command cmd, CancellationToken cancellation)
         {
+            if (m_client == null)
+                return new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.Failure);
+
             TaskCompletionSource<CommandResponse> tcs;
             lock (m_pendingRequests)
             {
