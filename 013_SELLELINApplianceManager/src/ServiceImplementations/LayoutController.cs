@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using SELLELIN.AppliancePluginLibrary;
 using SELLELIN.AppliancePluginLibrary.LayoutTranslators;
@@ -15,6 +16,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
     /// </summary>
     public class LayoutController : ILayoutController
     {
+        private readonly ConditionalWeakTable<IOverlay, StrongBox<Tuple<Size, IEnumerable<Tuple<Rect, ILayoutTranslator>>>>> contentLayouts = new ConditionalWeakTable<IOverlay, StrongBox<Tuple<Size, IEnumerable<Tuple<Rect, ILayoutTranslator>>>>>();
         public Rect GetArea(FrameworkElement container, FrameworkElement element)
         {
             // The host's top-left corner in container coordinates plus its rendered size gives the
@@ -210,9 +212,16 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
 
         private void RegisterForContentSizeChanges(Size limits, IEnumerable<Tuple<Rect, ILayoutTranslator>> areaTranslators, IOverlay overlay)
         {
-            // Captures the limits in effect now, so a later container resize does not update this
-            // handler. Each call adds another handler that is never removed.
-            overlay.SizeChanged += (sender, args) => Layout(limits, areaTranslators, overlay, args.NewSize, true);
+            // One handler per overlay; later calls only update the limits and translators it uses.
+            StrongBox<Tuple<Size, IEnumerable<Tuple<Rect, ILayoutTranslator>>>> box;
+            if (contentLayouts.TryGetValue(overlay, out box))
+            {
+                box.Value = Tuple.Create(limits, areaTranslators);
+                return;
+            }
+            box = new StrongBox<Tuple<Size, IEnumerable<Tuple<Rect, ILayoutTranslator>>>>(Tuple.Create(limits, areaTranslators));
+            contentLayouts.Add(overlay, box);
+            overlay.SizeChanged += (sender, args) => Layout(box.Value.Item1, box.Value.Item2, overlay, args.NewSize, true);
         }
 
         private void ConfigureOverlay(IOverlay overlay, Rect results, bool autoSize, bool flexible, Size limits)
