@@ -181,7 +181,10 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
         {
             get
             {
-                return m_plugins.AsReadOnly();
+                lock (m_plugins)
+                {
+                    return m_plugins.ToList().AsReadOnly();
+                }
             }
         }
 
@@ -307,29 +310,46 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
 
             String pluginFile = Path.Combine(pluginDir, PLUGIN_FILE);
 
-            FileStream outStream = new FileStream(pluginFile, FileMode.Create);
-
-            // download plugin and save it.
-            handler.DownloadFile(plugin, outStream, cancellation, new FileProgressCompounder(progress, currentBytes, totalBytes));
-
-            outStream.Close();
-
-            currentBytes += plugin.FileSize;
-
-            // download dependencies and save them in the same directory.
-            foreach( FileDetails dependency in dependencies )
+            FileStream outStream = null;
+            try
             {
-                String dependencyFile = Path.Combine(pluginDir, Path.GetFileName(dependency.FileName));
-                outStream = new FileStream(dependencyFile, FileMode.Create);
-                handler.DownloadFile(dependency, outStream, cancellation, new FileProgressCompounder(progress, currentBytes, totalBytes));
+                outStream = new FileStream(pluginFile, FileMode.Create);
+
+                // download plugin and save it.
+                handler.DownloadFile(plugin, outStream, cancellation, new FileProgressCompounder(progress, currentBytes, totalBytes));
+
                 outStream.Close();
 
-                currentBytes += dependency.FileSize;
+                currentBytes += plugin.FileSize;
+
+                // download dependencies and save them in the same directory.
+                foreach( FileDetails dependency in dependencies )
+                {
+                    String dependencyFile = Path.Combine(pluginDir, Path.GetFileName(dependency.FileName));
+                    outStream = new FileStream(dependencyFile, FileMode.Create);
+                    handler.DownloadFile(dependency, outStream, cancellation, new FileProgressCompounder(progress, currentBytes, totalBytes));
+                    outStream.Close();
+
+                    currentBytes += dependency.FileSize;
+                }
+            }
+            catch
+            {
+                // remove the incomplete plugin folder.
+                if (outStream != null)
+                {
+                    outStream.Close();
+                }
+                Directory.Delete(pluginDir, true);
+                throw;
             }
 
             // get new plugin and add it to the records.
-            IEnumerable<PluginRecord> records = GetPlugins( IEnumerableUtility.MakeEnum(pluginFile) );
-            m_plugins.AddAll(records);
+            IEnumerable<PluginRecord> records = GetPlugins( IEnumerableUtility.MakeEnum(pluginFile) ).ToList();
+            lock (m_plugins)
+            {
+                m_plugins.AddAll(records);
+            }
 
             // notify plugins have been downloaded.
             PluginsReloaded.Raise(this, EventArgs.Empty);
