@@ -126,6 +126,8 @@ namespace SELLELIN.ApplianceManager.SubnetScanner
       // addresses untouched.
       byte[] mask = m_maskIP.GetAddressBytes();
       byte[] low = m_netIP.GetAddressBytes();
+      if (mask.Length != low.Length)
+        return;
       byte[] high = new byte[low.Length];
       low.CopyTo(high, 0);
 
