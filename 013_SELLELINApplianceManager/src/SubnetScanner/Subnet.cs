@@ -39,8 +39,9 @@ namespace SELLELIN.ApplianceManager.SubnetScanner
         if (LowAddress == null || HighAddress == null)
           return Enumerable.Empty<byte[]>();
 
-        var low = new BigInteger(LowAddress.Reverse().ToArray());
-        var high = new BigInteger(HighAddress.Reverse().ToArray());
+        var low = new BigInteger(LowAddress.Reverse().Concat(new byte[] { 0 }).ToArray());
+        var high = new BigInteger(HighAddress.Reverse().Concat(new byte[] { 0 }).ToArray());
+        var length = LowAddress.Length;
         // The sequence starts at low and keeps adding 1 while the result is at most high, so both
         // ends are included.
         var addresses = IEnumerableUtility.RecursiveTraverse(low, (BigInteger num, out BigInteger next) =>
@@ -48,7 +49,7 @@ namespace SELLELIN.ApplianceManager.SubnetScanner
           next = num + 1;
           return next <= high;
         });
-        return addresses.Select(num => num.ToByteArray().Reverse().ToArray());
+        return addresses.Select(num => num.ToByteArray().Concat(new byte[length]).Take(length).Reverse().ToArray());
       }
     }
 
