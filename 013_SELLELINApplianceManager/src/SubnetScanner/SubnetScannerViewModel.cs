@@ -140,8 +140,8 @@ namespace SELLELIN.ApplianceManager.SubnetScanner
 
     public bool CanScan
     {
-      // Scanning is allowed only when a subnet is selected and its validation reports no error.
-      get { return SelectedSubnet != null && SelectedSubnet.Error == null; }
+      // Scanning is allowed only when no scan is running, a subnet is selected and its validation reports no error.
+      get { return !ScanProcess.IsRunning && SelectedSubnet != null && SelectedSubnet.Error == null; }
     }
 
     [Command(Preview = "CanScan")]
