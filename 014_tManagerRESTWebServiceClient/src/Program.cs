@@ -276,9 +276,18 @@ namespace tManagerRESTWebServiceClient
                 {
                     // Any failure, including an HTTP error status, leaves strResponse empty, so an
                     // empty Response line is the only sign that the call failed.
-                    Stream strm = ((HttpWebResponse)req.GetResponse()).GetResponseStream();
-                    StreamReader reader = new StreamReader(strm);
-                    strResponse = reader.ReadToEnd();
+                    using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
+                    using (Stream strm = resp.GetResponseStream())
+                    using (StreamReader reader = new StreamReader(strm))
+                    {
+                        strResponse = reader.ReadToEnd();
+                    }
+                }
+                catch (WebException ex)
+                {
+                    // An HTTP error status still carries a response that holds the connection.
+                    if (ex.Response != null)
+                        ex.Response.Close();
                 }
                 catch (Exception)
                 {
