@@ -250,7 +250,7 @@ namespace SELLELIN.valreNo.valreNoManager
         private static string QuoteArgument(string value)
         {
             if (string.IsNullOrEmpty(value))
-                return value;
+                return "\"\"";
 
             StringBuilder sb = new StringBuilder("\"");
             int backslashes = 0;
