@@ -84,7 +84,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
                 // Polling stops on every collapse, so a collapsed control shows only what endpoint
                 // events push to the small flags.
-                App.CurAppliance.OnlineHandler.StopUpdate(stat.DataContext as ConfigObject);
+                App.CurAppliance.OnlineHandler.StopUpdate(stat.DataContext as Endpoint);
 
             }
             else
@@ -125,9 +125,9 @@ namespace SELLELIN.valreNo.valreNoManager
                 //Start expanded status updates
                 App.CurAppliance.OnlineHandler.StartEndpointUpdate(stat.DataContext as Endpoint, App.POLL_PERIOD, stat.Dispatcher);
 
-                // Subscribes on every expand with no matching unsubscribe on collapse. Repeated
-                // expands add duplicate handlers, and each one calls UpdateIcons again. All of
-                // them are removed only on Unload.
+                // Subscribes on every expand, removing any earlier subscription first so only one
+                // handler is attached. It is removed on Unload.
+                App.CurAppliance.OnlineHandler.EndpointStatusUpdated -= stat.OnEndpointStatusUpdated;
                 App.CurAppliance.OnlineHandler.EndpointStatusUpdated += stat.OnEndpointStatusUpdated;
 
             }
@@ -172,9 +172,19 @@ namespace SELLELIN.valreNo.valreNoManager
             Unloaded += new RoutedEventHandler(EndpointStatusControl_Unloaded);
         }
 
+        private Boolean pollingStoppedOnUnload;
+
         private void EndpointStatusControl_Loaded(Object sender, RoutedEventArgs e)
         {
             Endpoint ep = DataContext as Endpoint;
+
+            if (pollingStoppedOnUnload && ep != null && App.CurAppliance.OnlineHandler != null)
+            {
+                pollingStoppedOnUnload = false;
+                App.CurAppliance.OnlineHandler.StartEndpointUpdate(ep, App.POLL_PERIOD, Dispatcher);
+                App.CurAppliance.OnlineHandler.EndpointStatusUpdated -= OnEndpointStatusUpdated;
+                App.CurAppliance.OnlineHandler.EndpointStatusUpdated += OnEndpointStatusUpdated;
+            }
 
             // Without an adapter and project, no permission name can be built. The control then
             // skips event subscription and keeps the menu enable states from the XAML.
@@ -222,6 +232,12 @@ namespace SELLELIN.valreNo.valreNoManager
             if (App.CurAppliance.OnlineHandler != null)
             {
                 App.CurAppliance.OnlineHandler.EndpointStatusUpdated -= OnEndpointStatusUpdated;
+
+                if (!IsCollapsed && DataContext is Endpoint)
+                {
+                    App.CurAppliance.OnlineHandler.StopUpdate(DataContext as Endpoint);
+                    pollingStoppedOnUnload = true;
+                }
             }
 
             // Bindings cleared here are not restored by the next Loaded unless the permission
@@ -308,7 +324,7 @@ namespace SELLELIN.valreNo.valreNoManager
                         MsgLostIcon.Visibility = Visibility.Visible;
                         break;
                     case EndpointEventType.EventTypeNumExpired: //Sent Q expired
-                        MsgLostIcon.Visibility = Visibility.Collapsed;
+                        MsgLostIcon.Visibility = Visibility.Visible;
                         break;
 
                 }
