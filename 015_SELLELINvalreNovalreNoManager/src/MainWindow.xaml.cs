@@ -228,15 +228,15 @@ namespace SELLELIN.valreNo.valreNoManager
 						
 						if (BrowserTab.IsExpanded)
 						{
-							ViewGrid.ColumnDefinitions[0].Width = new System.Windows.GridLength(double.Parse(widthsStr[0]), GridUnitType.Star);
+							ViewGrid.ColumnDefinitions[0].Width = new System.Windows.GridLength(double.Parse(widthsStr[0], System.Globalization.CultureInfo.InvariantCulture), GridUnitType.Star);
 						}
 						else
 						{
 							// When collapsed, the saved width is held back and only applied when
 							// the browser is expanded again.
-							browserSize = double.Parse(widthsStr[0]);
+							browserSize = double.Parse(widthsStr[0], System.Globalization.CultureInfo.InvariantCulture);
 						}
-						ViewGrid.ColumnDefinitions[1].Width = new System.Windows.GridLength(double.Parse(widthsStr[1]), GridUnitType.Star);
+						ViewGrid.ColumnDefinitions[1].Width = new System.Windows.GridLength(double.Parse(widthsStr[1], System.Globalization.CultureInfo.InvariantCulture), GridUnitType.Star);
 					}
 					else if (BrowserTab.IsExpanded)
 					{
@@ -265,7 +265,7 @@ namespace SELLELIN.valreNo.valreNoManager
 							var heightsStr = heights.Split(new char[] { ',' });
 							for (int i = 0; i < heightsStr.Length && i < ApplianceGrid.RowDefinitions.Count; ++i)
 							{
-								var value = double.Parse(heightsStr[i]);
+								var value = double.Parse(heightsStr[i], System.Globalization.CultureInfo.InvariantCulture);
 								ApplianceGrid.RowDefinitions[i].Height = new GridLength(value, GridUnitType.Star);
 							}
 						}
@@ -852,18 +852,18 @@ namespace SELLELIN.valreNo.valreNoManager
 
 			System.Xml.XmlElement browserTabNode = doc.CreateElement("BrowserTab");
 			// IsExpanded is written culture-invariant so that bool.Parse can read it back. The
-			// width values use the current culture, and Window_Loaded parses them the same way.
+			// width values are also culture-invariant, and Window_Loaded parses them the same way.
 			browserTabNode.SetAttribute("IsExpanded", BrowserTab.IsExpanded.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			string widths = null;
 			if (BrowserTab.IsExpanded)
 			{
-				widths = string.Format("{0},{1}", ViewGrid.ColumnDefinitions[0].Width.Value, ViewGrid.ColumnDefinitions[1].Width.Value);
+				widths = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", ViewGrid.ColumnDefinitions[0].Width.Value, ViewGrid.ColumnDefinitions[1].Width.Value);
 			}
 			else
 			{
 				// When collapsed, column 0 is Auto, so the remembered star size is saved in its
 				// place.
-				widths = string.Format("{0},{1}", browserSize, ViewGrid.ColumnDefinitions[1].Width.Value);
+				widths = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", browserSize, ViewGrid.ColumnDefinitions[1].Width.Value);
 			}
 			browserTabNode.SetAttribute("Widths", widths);
 			rootNode.AppendChild(browserTabNode);
@@ -872,7 +872,7 @@ namespace SELLELIN.valreNo.valreNoManager
 			string[] heights = new string[ApplianceGrid.RowDefinitions.Count];
 			for (int r = 0; r < ApplianceGrid.RowDefinitions.Count; ++r)
 			{
-				heights[r] = ApplianceGrid.RowDefinitions[r].Height.Value.ToString();
+				heights[r] = ApplianceGrid.RowDefinitions[r].Height.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 			netControlNode.SetAttribute("Heights", string.Join(",", heights));
 			rootNode.AppendChild(netControlNode);
@@ -1772,7 +1772,7 @@ namespace SELLELIN.valreNo.valreNoManager
 				else
 				{
 					string buffer;
-					using (var fsoBuffer = new System.IO.FileStream(fileName, System.IO.FileMode.Open))
+					using (var fsoBuffer = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
 					{
 						buffer = new System.IO.StreamReader(fsoBuffer).ReadToEnd();
 					}
