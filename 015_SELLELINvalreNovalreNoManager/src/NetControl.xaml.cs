@@ -403,7 +403,7 @@ namespace SELLELIN.valreNo.valreNoManager
         // view expanding/collapsing code
         void CollapseNetworkView( object sender, MouseButtonEventArgs e )
         {
-            if( e.ChangedButton == MouseButton.Left )
+            if( e.ChangedButton == MouseButton.Left && selectedSubnet != null )
             {
                 Collapse();
             }
@@ -471,6 +471,11 @@ namespace SELLELIN.valreNo.valreNoManager
 
         void ShowProperties( object sender, RoutedEventArgs e )
         {
+            if( selectedSubnet == null )
+            {
+                return;
+            }
+
             // show the properties for the current network
             SubnetViewModel viewModel = selectedSubnet;
 
@@ -487,7 +492,7 @@ namespace SELLELIN.valreNo.valreNoManager
             {
                 Expand();
             }
-            else
+            else if( selectedSubnet != null )
             {
                 Collapse();
             }
