@@ -53,7 +53,10 @@ namespace SELLELIN.valreNo.valreNoManager
 			{
 				// The host is closed before ChangesAccepted is raised.
 				if (m_host != null)
+				{
+					m_host.Closed -= new RoutedEventHandler(host_Closed);
 					m_host.Close();
+				}
 					
 				if (ChangesAccepted != null)
 					ChangesAccepted(this, new EventArgs());
@@ -105,8 +108,8 @@ namespace SELLELIN.valreNo.valreNoManager
 		}
 		
 		/// <summary>
-		/// Closing the pane after OK also lands here, because AcceptChanges closes the host.
-		/// Listeners may therefore get ChangesCanceled in addition to ChangesAccepted.
+		/// Closing the pane after OK does not land here, because AcceptChanges unhooks this handler first.
+		/// Listeners therefore get ChangesAccepted without ChangesCanceled.
 		/// </summary>
 		private void host_Closed(object sender, RoutedEventArgs e)
 		{
