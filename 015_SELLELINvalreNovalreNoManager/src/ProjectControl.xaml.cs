@@ -202,6 +202,7 @@ namespace SELLELIN.valreNo.valreNoManager
         private void UpdateIcons(bool success)
         {
             if (!success) return;   // Failed to get info from appliance
+            if (m_endpoints == null) return;   // Control unloaded or project no longer shown
 
             // Check for failover
             if (m_endpoints.Any(e => (e.ExtendedData as EndpointSFQStatus).SFQStatus.CurrentEndpointIndex != 0))
