@@ -1275,10 +1275,9 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
         {
             NotifyBehavior.OnNotify(true, "Disconnecting", "Changes to the network settings require the appliance to be restarted.");
             
-            // The period argument repeats the callback, but DoDisconnect disposes the timer on its
-            // first run. The due time of 0 means the disconnect happens almost at once, not after
-            // DISCONNECT_DELAY.
-            m_timer = new Timer(DoDisconnect, null, 0, Convert.ToInt32(DISCONNECT_DELAY.TotalMilliseconds));
+            // This is a one-shot timer: it waits DISCONNECT_DELAY and uses a period of -1 so it
+            // never repeats.
+            m_timer = new Timer(DoDisconnect, null, DISCONNECT_DELAY, TimeSpan.FromMilliseconds(-1));
         }
 
         /// <summary>
