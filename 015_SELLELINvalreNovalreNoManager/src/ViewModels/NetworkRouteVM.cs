@@ -389,9 +389,9 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 		{
 			var vm = baseVM as NetworkRouteVM;
 			int val;
-			// Any non-numeric text fails, including "Default", so a route shown with the default
-			// metric must be given a number before Apply.
-			if (!int.TryParse(vm.Metric, out val) || val < 1 || val > 9999)
+			// Outside Delete mode any non-numeric text fails, including "Default", so a route shown
+			// with the default metric must be given a number before Apply.
+			if (!vm.DeleteRoute && (!int.TryParse(vm.Metric, out val) || val < 1 || val > 9999))
 			{
 				return "Metric must contain an integer value between 1 and 9999.";
 			}
@@ -432,7 +432,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 		}
 
 		/// <summary>
-		/// Only the fields the mode allowed to change are written back. In Edit mode Metric has
+		/// Only the fields the mode allowed to change are written back. Outside Delete mode Metric has
 		/// already passed validation, so int.Parse does not meet "Default" here.
 		/// </summary>
 		private void SaveSettings()
@@ -444,7 +444,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 				Route.Persistent = Persistent;
 			}
 
-			if (EditRoute)
+			if (!DeleteRoute)
 			{
 				Route.NextHop = NextHop;
 				Route.Metric = int.Parse(Metric);
