@@ -195,6 +195,8 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
 
             if (resp.Status == CommandResponse.CommandStatus.Success)
             {
+                ((Config)m_appliance.Config).CurrentTimezone = Timezone;
+                ((Config)m_appliance.Config).DST = DST;
                 msgStr = "Appliance timezone was set successfully.";
                 NotifyBehavior.OnNotify(true, "Notify", msgStr);
             }
@@ -237,9 +239,9 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
         public void SetTimeZone()
         {
             ListTimeZonesCommand cmdListTimeZones = new ListTimeZonesCommand();
-            // This assumes m_appliance.Comm is set. Unlike OnApplyChanges, there is no check for a
-            // missing connection here.
-            m_appliance.Comm.SendCommandAsync(cmdListTimeZones, null, ListTimeZonesFinished, this.m_dispatcher);
+            // As in OnApplyChanges, nothing is sent when there is no connection.
+            if (m_appliance.Comm != null)
+                m_appliance.Comm.SendCommandAsync(cmdListTimeZones, null, ListTimeZonesFinished, this.m_dispatcher);
         }
 
         private void ListTimeZonesFinished(CommandResponse resp, object contextObj)
