@@ -379,12 +379,21 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.ClockSyncSettings {
     [Command]
     public void SetApplianceTime() {
       // Clears the previous outcome first, so only the result of this send is shown.
-      IsSettingTime = true;
       SetTimeHasError = false;
       SetTimeWasSuccessful = false;
       SetTimeErrorMessage = null;
 
-      var time = GetSetTime();
+      // A day that no longer fits the month (31 after switching to April) is reported, and
+      // nothing is sent.
+      DateTime time;
+      try {
+        time = GetSetTime();
+      } catch (FormatException) {
+        SetTimeHasError = true;
+        SetTimeErrorMessage = "Failed to set appliance time. The date is not valid.";
+        return;
+      }
+      IsSettingTime = true;
       var cmd = new SetTimeCommand(m_appliance.CurrentTimezone, m_appliance.CurrentTimezone, m_appliance.DST, m_appliance.DST, time);
       var task = m_appliance.Comm.Send(cmd, false);
 
@@ -395,7 +404,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.ClockSyncSettings {
 
         if (op.Result.Error) {
           SetTimeHasError = true;
-          SetTimeErrorMessage = "Failed to set appliance time. " + op.Exception.FlattenAndGenerateMessage(" ");
+          SetTimeErrorMessage = "Failed to set appliance time. " + (op.Exception != null ? op.Exception.FlattenAndGenerateMessage(" ") : op.Result.Detail);
         } else if (op.Result.Successful) {
           if (op.Result.Data.WasSuccessful()) {
             SetTimeWasSuccessful = true;
