@@ -617,6 +617,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.ClockSyncSettings
                         // one above it. The list keeps the same length.
                         m_enterpriseTimeSources.RemoveAt( index );
                         m_enterpriseTimeSources.Insert( index - 1, src );
+                        IsDirty = true;
                     }
                 }
                 else if( DeviceSource )
@@ -626,6 +627,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.ClockSyncSettings
                     {
                         m_deviceTimeSources.RemoveAt( index );
                         m_deviceTimeSources.Insert( index - 1, src );
+                        IsDirty = true;
                     }
                 }
             }
@@ -637,6 +639,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.ClockSyncSettings
                 {
                     m_deviceTimeDestinations.RemoveAt( index );
                     m_deviceTimeDestinations.Insert( index - 1, dest );
+                    IsDirty = true;
                 }
             }
         }
@@ -656,6 +659,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.ClockSyncSettings
                         // above ensures the item was not last.
                         m_enterpriseTimeSources.RemoveAt( index );
                         m_enterpriseTimeSources.Insert( index + 1, src );
+                        IsDirty = true;
                     }
                 }
                 else if( DeviceSource )
@@ -665,6 +669,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.ClockSyncSettings
                     {
                         m_deviceTimeSources.RemoveAt( index );
                         m_deviceTimeSources.Insert( index + 1, src );
+                        IsDirty = true;
                     }
                 }
             }
@@ -676,6 +681,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.ClockSyncSettings
                 {
                     m_deviceTimeDestinations.RemoveAt( index );
                     m_deviceTimeDestinations.Insert( index + 1, dest );
+                    IsDirty = true;
                 }
             }
         }
