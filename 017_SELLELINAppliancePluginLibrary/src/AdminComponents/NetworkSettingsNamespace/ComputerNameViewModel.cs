@@ -101,6 +101,10 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
                 // Linux appliances have no workgroup, so the flag is cleared for them.
                 WorkgroupSupported = false;
             }
+            else
+            {
+                WorkgroupSupported = true;
+            }
 
             // The workgroup is only populated once the appliance has finished loading
             m_appliance.Load.Finished += Appliance_Loaded;
