@@ -134,7 +134,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Update
             m_remotePath = "work/" + StringUtility.GetFileNameFromPath(m_localPath);
             // The choice between the firmware command and the bundle command rests only on the
             // file name ending in "fwa". Any other selected file is run as an update bundle.
-            bool isFirmwareUpdate = m_localPath.EndsWith("fwa");
+            bool isFirmwareUpdate = m_localPath.EndsWith("fwa", StringComparison.OrdinalIgnoreCase);
 
             ServicesContainer.Log.Write(LogLevel.INFO, "Start Update");
             StatusResult uploadRslt = UploadUpdateFile(progress, cancel);
