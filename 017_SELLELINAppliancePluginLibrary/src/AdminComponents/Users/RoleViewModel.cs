@@ -15,6 +15,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Users
         /// Cached once per type so each change notice reuses the same event args.
         /// </summary>
         private static PropertyChangedEventArgs _displayName = ObservableHelper.CreateArgs<RoleViewModel>(x => x.DisplayName);
+        private static PropertyChangedEventArgs _roleName = ObservableHelper.CreateArgs<RoleViewModel>(x => x.RoleName);
 
         private SecurityDB m_security;
         private Role m_role;
@@ -48,6 +49,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Users
                     // clears any role found before.
                     m_security.Roles.TryGetValue(Model, out m_role);
                     RaisePropertyChanged(_displayName);
+                    RaisePropertyChanged(_roleName);
                 }
             }
         }
@@ -60,9 +62,9 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Users
             if (m_security != null)
             {
                 m_security.Roles.TryGetValue(Model, out m_role);
-                // The notice names DisplayName, not RoleName, so bindings to RoleName see no
-                // change from here.
+                // Notify both DisplayName and RoleName so bindings to either see the change.
                 RaisePropertyChanged(_displayName);
+                RaisePropertyChanged(_roleName);
             }
         }
 
