@@ -299,7 +299,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
                     OperationDescription.RequiresApplianceStop,
                     OperationDescription.RequestStop,
                     OperationDescription.RequestRestart,
-                    OperationDescription.HandleReconnect
+                    m_handleReconnect ?? OperationDescription.HandleReconnect
                 );
             }
             else
@@ -310,7 +310,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
                     OperationDescription.RequiresApplianceStop,
                     OperationDescription.RequestStop,
                     OperationDescription.RequestRestart,
-                    OperationDescription.HandleReconnect
+                    m_handleReconnect ?? OperationDescription.HandleReconnect
                 );
             }
         }
@@ -373,8 +373,9 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         private Func<Arg1Type, Command, CommandResponse, StatusResult> m_handleResponse2;
         private Action<Arg1Type> m_handleReconnect;
 
-        // Command sent by the operation.
+        // Command sent by the operation, and the argument it was made from.
         private Command m_curCmd;
+        private Arg1Type m_curArg;
 
         /// <summary>
         /// Leaves the generator and handlers unset, so a derived class must override
@@ -472,6 +473,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
             // The argument passed to the operation goes to the generator, and the same value is
             // later handed to the response handler.
             m_curCmd = m_createCommand(arg);
+            m_curArg = arg;
             if (m_curCmd == null)
             {
                 // A null command is reported as a cancellation, not an error, and nothing is sent.
@@ -519,6 +521,8 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
 
         protected virtual Task<DataResult<CommandResponse>> SendCommand(CancellationToken token)
         {
+            Arg1Type arg = m_curArg;
+            Action handleReconnect = m_handleReconnect != null ? () => m_handleReconnect(arg) : OperationDescription.HandleReconnect;
             // Execute is used only when a stop is required; both paths receive the same flag and
             // callbacks so the link can ask for the stop, the restart and the reconnect.
             if (OperationDescription.RequiresApplianceStop)
@@ -529,7 +533,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
                     OperationDescription.RequiresApplianceStop,
                     OperationDescription.RequestStop,
                     OperationDescription.RequestRestart,
-                    OperationDescription.HandleReconnect
+                    handleReconnect
                 );
             }
             else
@@ -540,7 +544,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
                     OperationDescription.RequiresApplianceStop,
                     OperationDescription.RequestStop,
                     OperationDescription.RequestRestart,
-                    OperationDescription.HandleReconnect
+                    handleReconnect
                 );
             }
         }
