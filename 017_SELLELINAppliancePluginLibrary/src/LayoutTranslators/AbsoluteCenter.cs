@@ -81,9 +81,12 @@ namespace SELLELIN.AppliancePluginLibrary.LayoutTranslators
                 fits = false;
             }
 
-            // This overload assigns fits again, so a false set by the clamps above is lost, and
-            // only the check against the limits decides it.
-            return Layout(limits, hostArea, preferredSize, out fits);
+            // This overload assigns fits again, so a false set by the clamps above is kept
+            // and combined with the check against the limits.
+            bool clampedFits = fits;
+            var result = Layout(limits, hostArea, preferredSize, out fits);
+            fits = fits && clampedFits;
+            return result;
         }
 
         /// <summary>
