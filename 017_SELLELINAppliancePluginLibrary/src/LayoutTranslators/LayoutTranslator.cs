@@ -36,9 +36,9 @@ namespace SELLELIN.AppliancePluginLibrary.LayoutTranslators {
             if (dest.Right > limits.Width) {
                 Double overBy = dest.Right - limits.Width;
                 var shr = Math.Max(minSize.Width, dest.Width - overBy * 2);
-                // Shrinks only if the gap beside the current width still holds minSize.Width;
+                // Shrinks only if the shrunk width fits inside the limits;
                 // otherwise the panel just slides left.
-                var canShrink = (limits.Width - dest.Width) >= minSize.Width;
+                var canShrink = shr <= limits.Width;
                 if (shrink && canShrink) {
                     dest.Width = shr;
                     // Keeps the right edge flush with the limit after shrinking.
