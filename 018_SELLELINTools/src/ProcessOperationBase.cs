@@ -159,16 +159,17 @@ namespace SELLELIN.Tools
 
 			lock (this.m_lock)
 			{
-				// Stored before the duplicate check so AppendTask or CreateTask in a duplicate
-				// path can read the newest arguments.
-				this.m_lastParams = parameters;
-
 				if (this.IsRunning)
 				{
+					// Stored only for duplicate paths that start new work, so AppendTask or
+					// CreateTask there can read the newest arguments.
+					if (this.IsLocked == false && (this.DuplicateMode == DuplicateProcessMode.RunMany || this.DuplicateMode == DuplicateProcessMode.CancelAndReplace))
+						this.m_lastParams = parameters;
 					retTask = this.HandleDuplication(out raiseStarted);
 				}
 				else if (this.IsLocked == false)
 				{
+					this.m_lastParams = parameters;
 					this.IsRunning = true;
 					this.NumConcurrentTasks = 1;
 					raiseStarted = true;
