@@ -170,7 +170,8 @@ namespace SELLELIN.Tools
 
         public bool Contains(Tuple<Key1, Key2> item)
         {
-            return m_firstDict.ContainsKey(item.Item1) && m_secondDict.ContainsKey(item.Item2);
+            Key2 related;
+            return m_firstDict.TryGetValue(item.Item1, out related) && EqualityComparer<Key2>.Default.Equals(related, item.Item2);
         }
 
         public int Count
