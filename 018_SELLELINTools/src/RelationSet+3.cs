@@ -288,7 +288,7 @@ namespace SELLELIN.Tools
 
         public bool Contains(Tuple<Key1, Key2, Item> item)
         {
-            return m_firstDict.ContainsKey(item.Item1) && m_secondDict.ContainsKey(item.Item2);
+            return m_firstDict.ContainsKey(item.Item1) && EqualityComparer<Key2>.Default.Equals(m_firstDict[item.Item1].Item1, item.Item2);
         }
 
         public int Count
