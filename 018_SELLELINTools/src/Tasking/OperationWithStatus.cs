@@ -406,13 +406,14 @@ namespace SELLELIN.Tools.Tasking
 
         public void SetOperation(OperationWithProgress<StatusResult, IProgressPercentage> operation)
         {
+            m_operation = null;
             m_progressOperation = operation;
             base.SetOperation(operation);
         }
 
         /// <summary>
-        /// Returns whichever operation was assigned last through this class. If both kinds were
-        /// assigned, the plain one wins.
+        /// Returns whichever operation was assigned last through this class. Assigning a progress
+        /// operation drops any plain one set before it.
         /// </summary>
         public OperationBase<StatusResult> Operation => m_operation ?? (OperationBase<StatusResult>)m_progressOperation;
 
@@ -462,6 +463,7 @@ namespace SELLELIN.Tools.Tasking
 
         public void SetOperation(OperationWithProgress<Arg1Type, StatusResult, IProgressPercentage> operation)
         {
+            m_operation = null;
             m_progressOperation = operation;
             base.SetOperation(operation);
         }
@@ -508,6 +510,7 @@ namespace SELLELIN.Tools.Tasking
 
         public void SetOperation(OperationWithProgress<Arg1Type, Arg2Type, StatusResult, IProgressPercentage> operation)
         {
+            m_operation = null;
             m_progressOperation = operation;
             base.SetOperation(operation);
         }
@@ -554,6 +557,7 @@ namespace SELLELIN.Tools.Tasking
 
         public void SetOperation(OperationWithProgress<Arg1Type, Arg2Type, Arg3Type, StatusResult, IProgressPercentage> operation)
         {
+            m_operation = null;
             m_progressOperation = operation;
             base.SetOperation(operation);
         }
