@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace SELLELIN.Tools
@@ -12,10 +13,13 @@ public class Wait<T>
 	private Action<T> m_callback;
 	private SynchronizationContext m_context;
 
+	// Keeps pending instances, and so their timers, reachable until they fire.
+	private static readonly HashSet<Wait<T>> s_pending = new HashSet<Wait<T>>();
+
 	// static interface to instance constructor
 	public static void For<Type>(TimeSpan time, Type state, Action<Type> callback, SynchronizationContext context = null)
 	{
-		// The instance is not kept in a variable; the Timer callback delegate refers to it while
+		// The instance is not kept in a variable here; it is held in a static set while
 		// the timer is pending.
 		new Wait<Type>(time, state, callback, context);
 	}
@@ -25,14 +29,21 @@ public class Wait<T>
 		m_callback = callback;
 		m_context = context;
 
+		lock(s_pending)
+			s_pending.Add(this);
+
 		// A period of Timeout.Infinite makes the timer fire once only.
-		m_timer = new Timer(OnTimeUp, state, MathUtility.RoundToInt(time.TotalMilliseconds), Timeout.Infinite);
+		m_timer = new Timer(OnTimeUp, state, Timeout.Infinite, Timeout.Infinite);
+		m_timer.Change(MathUtility.RoundToInt(time.TotalMilliseconds), Timeout.Infinite);
 	}
 
 	private void OnTimeUp(object value)
 	{
 		m_timer.Change(Timeout.Infinite, Timeout.Infinite);
 		m_timer.Dispose();
+
+		lock(s_pending)
+			s_pending.Remove(this);
 
 		// With a context, the callback runs through Post; otherwise it runs on the timer thread.
 		if(m_context != null)
