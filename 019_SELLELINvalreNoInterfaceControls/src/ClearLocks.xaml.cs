@@ -111,7 +111,7 @@ namespace SELLELIN.valreNo.InterfaceControls
         /// </summary>
         private Lock CreateLockForEntry(int index)
         {
-            // Rows are matched to items by position, so index must also be a valid index into
+            // The caller takes index from the container generator, so it is an index into
             // Items.
             LockEntry lockEntry = lockEntries.Items[index] as LockEntry;
             if (lockEntry != null)
@@ -135,14 +135,15 @@ namespace SELLELIN.valreNo.InterfaceControls
                 List<Lock> locks = new List<Lock>();
                 int children = VisualTreeHelper.GetChildrenCount(stackPanel);
                 // When the panel virtualizes, it may hold containers for only part of the rows,
-                // and child i is then not guaranteed to be item i.
+                // and child i is then not item i, so each container's item index is looked up.
                 for (int i = 0; i < children; i++)
                 {
                     DependencyObject child = VisualTreeHelper.GetChild(stackPanel, i);
                     CheckBox box = GetCheckBox(child);
-                    if (box != null && box.IsChecked == true)
+                    int index = lockEntries.ItemContainerGenerator.IndexFromContainer(child);
+                    if (box != null && box.IsChecked == true && index >= 0)
                     {
-                        Lock createdLock = CreateLockForEntry(i);
+                        Lock createdLock = CreateLockForEntry(index);
                         if (createdLock != null)
                         {
                             locks.Add(createdLock);
