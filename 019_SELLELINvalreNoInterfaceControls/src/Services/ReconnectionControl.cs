@@ -148,13 +148,14 @@ namespace SELLELIN.valreNo.InterfaceControls.Services
                 {
                     // Connecting is derived from State, so its change is reported when entering or
                     // leaving that state.
-                    if ((m_state == ReconnectionState.Connecting) ||
-                        (value == ReconnectionState.Connecting))
+                    Boolean connectingChanged = (m_state == ReconnectionState.Connecting) ||
+                        (value == ReconnectionState.Connecting);
+
+                    m_state = value;
+                    if (connectingChanged)
                     {
                         OnPropertyChanged("Connecting");
                     }
-
-                    m_state = value;
                     OnPropertyChanged("State");
                 }
             }
@@ -410,8 +411,9 @@ namespace SELLELIN.valreNo.InterfaceControls.Services
                 {
                     ReconnectAborted(this, EventArgs.Empty);
 
+                    Boolean wasConnecting = (State == ReconnectionState.Connecting);
                     State = ReconnectionState.Aborting;
-                    if (State == ReconnectionState.Connecting)
+                    if (wasConnecting)
                     {
                         return;
                     }
