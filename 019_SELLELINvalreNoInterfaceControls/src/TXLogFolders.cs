@@ -82,7 +82,10 @@ namespace SELLELIN.valreNo.InterfaceControls
                 }
                 // Folders are unloaded before clearing so their adapter handlers are detached,
                 // including for folders that were never shown.
+                bool occupied = Count > 0;
                 this.Clear();
+                if (occupied)
+                    FireEmptied();
                 foreach (TXLogFolder folder in m_empty)
                 {
                     UnloadFolder(folder);
