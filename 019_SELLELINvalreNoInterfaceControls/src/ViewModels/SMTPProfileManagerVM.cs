@@ -30,6 +30,7 @@ namespace SELLELIN.valreNo.InterfaceControls.ViewModels
         /// child view closes, so a second prompt cannot be started on top of it.
         /// </summary>
         private bool m_busy = false;
+        private SMTPProfileVM m_promptProfile;
         private Dispatcher m_dispatcher;
         private ICollectionView m_profilesView;
         public Config m_config;
@@ -269,6 +270,7 @@ namespace SELLELIN.valreNo.InterfaceControls.ViewModels
             var tvm = new TextViewModel(this.GetUnique(this.CurrentProfileName));
             tvm.EditBehavior.Dirty = true;
             tvm.DisplayName = "Duplicate SMTP Profile";
+            m_promptProfile = this.CurrentProfile;
 
             tvm.EditBehavior.BeginEdit();
             tvm.EditBehavior.ObjectEdited += Duplicate_TextEditCompleted;
@@ -289,9 +291,9 @@ namespace SELLELIN.valreNo.InterfaceControls.ViewModels
         {
             (obj as IEditBehavior).ObjectEdited -= this.Duplicate_TextEditCompleted;
             TextViewModel tvm = (obj as IEditBehavior).Parent as TextViewModel;
-            // The selected profile is cloned here, and CreateProfile clones it again, so the copy
-            // shares no state with the original.
-            SmtpProfile settings = this.CurrentProfile.Profile.Clone() as SmtpProfile;
+            // The profile selected when the prompt opened is cloned here, and CreateProfile clones
+            // it again, so the copy shares no state with the original.
+            SmtpProfile settings = m_promptProfile.Profile.Clone() as SmtpProfile;
             settings.Name = tvm.Text;
             SMTPProfileVM profile = CreateProfile(settings);
             m_profiles.Add(profile);
@@ -314,6 +316,7 @@ namespace SELLELIN.valreNo.InterfaceControls.ViewModels
             var tvm = new TextViewModel(this.GetUnique(this.CurrentProfileName));
             tvm.EditBehavior.Dirty = true;
             tvm.DisplayName = "Rename SMTP Profile";
+            m_promptProfile = this.CurrentProfile;
 
             tvm.EditBehavior.BeginEdit();
             tvm.EditBehavior.ObjectEdited += Rename_TextEditCompleted;
@@ -336,7 +339,7 @@ namespace SELLELIN.valreNo.InterfaceControls.ViewModels
             TextViewModel tvm = (obj as IEditBehavior).Parent as TextViewModel;
             // The setter changes the wrapped profile copy only; the configuration changes on
             // apply.
-            this.CurrentProfile.Name = tvm.Text;
+            m_promptProfile.Name = tvm.Text;
             this.OnPropertyChanged("CurrentProfileName");
         }
 
