@@ -54,6 +54,9 @@ namespace SELLELIN.valreNo.CommBase
          * and write threads can be terminated when the other thread shuts down
          * due to a communications error. */
         private IList<ManualResetEvent> terminateClientEvents;
+        /** Exception raised by the listen thread while opening the listen
+         * socket, reported to the thread calling the constructor. */
+        private Exception startException;
 
         /** Abstract method which must be implemented by subclasses to create a
          * connection object for an incoming client connection. */
@@ -90,6 +93,8 @@ namespace SELLELIN.valreNo.CommBase
             Thread listenThread = new Thread(ThreadRun, 65536);
             listenThread.Start();
             startedEvent.WaitOne();
+            if (startException != null)
+                throw startException;
         }
 
         /// <summary>Method called by client reader and/or writer thread when
@@ -173,6 +178,13 @@ namespace SELLELIN.valreNo.CommBase
             {
                 listener = new TcpListener(IPAddress.Any, listenPort);
                 listener.Start();
+            }
+            catch (Exception ex)
+            {
+                systemLog.Error("Exception starting AbstractSSLServer", ex);
+                startException = ex;
+                serverThreadTerminatedEvent.Set();
+                return;
             }
             finally
             {
