@@ -286,7 +286,7 @@ namespace SELLELIN.valreNo.CommBase
                         {
                             systemLog.Info("Time sync result with " + syncSource.SNTPServer + ": " + list[0]);
                             // time sync with time server ok.
-                            if (!list[0].Contains("failure"))
+                            if (!list[0].Contains("failure") && !list[0].Contains("failed"))
                             {
                                 break;
                             }
