@@ -207,12 +207,12 @@ namespace SELLELIN.valreNo.CommBase.DeviceClasses
             ModuleFamily = (EModuleFamily)module.moduleFamily;
             ModName = module.name;
             ExName = module.exName;
-            VendorID = module.vendorId.ToString();
+            VendorID = module.vendorId.ToString("X");
             DeviceType = module.deviceType.ToString();
             ProductCode = module.productCode.ToString();
             MajorRev = module.majorRev.ToString();
             MinorRev = module.minorRev.ToString();
-            SerialNo = module.serialNo.ToString();
+            SerialNo = module.serialNo.ToString("X");
             CommonInit();
         }
 
