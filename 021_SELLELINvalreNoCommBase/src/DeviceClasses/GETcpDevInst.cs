@@ -222,7 +222,7 @@ namespace SELLELIN.valreNo.CommBase.DeviceClasses
                 bool bFound = false;
                 for (int i = 0; i < DevInsts.Count; i++)
                 {
-                    if (HWObject.CompareAddresses(createdDevice.NetworkAddress, null, UIDevices[i].NetworkAddress, null) < 0)
+                    if (HWObject.CompareAddresses(createdDevice.NetworkAddress, null, DevInsts[i].NetworkAddress, null) < 0)
                     {
                         bFound = true;
                         DevInsts.Insert(i, createdDevice);
