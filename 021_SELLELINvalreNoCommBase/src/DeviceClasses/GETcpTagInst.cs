@@ -140,6 +140,7 @@ namespace SELLELIN.valreNo.CommBase.DeviceClasses
                 case "%SC":
                 case "%S":
                 case "%G":
+                    return false;
                 case "%R":
                 case "%AI":
                 case "%AQ":
