@@ -102,10 +102,10 @@ namespace SELLELIN.valreNo.CommBase
 			ProductCode = UInt32.Parse(elem.GetAttribute("ProductCode"), CultureInfo.InvariantCulture);
 			MajorRev = UInt32.Parse(elem.GetAttribute("MajorRev"), CultureInfo.InvariantCulture);
 			MinorRev = UInt32.Parse(elem.GetAttribute("MinorRev"), CultureInfo.InvariantCulture);
-			// Parsed as a signed int and then cast, so a negative value in the XML becomes a large
-			// uint instead of failing. Export writes the unsigned form, which UInt32 could not
-			// parse back through Int32.Parse above a signed range.
-			SerialNum = (uint) Int32.Parse(elem.GetAttribute("SerialNum"), CultureInfo.InvariantCulture);
+			// Parsed as a signed long and then cast, so a negative value in the XML becomes a large
+			// uint instead of failing. Export writes the unsigned form, which also parses back here
+			// above the signed 32-bit range.
+			SerialNum = (uint) Int64.Parse(elem.GetAttribute("SerialNum"), CultureInfo.InvariantCulture);
 			Slot = UInt32.Parse(elem.GetAttribute("Slot"), CultureInfo.InvariantCulture);
 			Name = elem.GetAttribute("Name");
 			BuildStr = elem.GetAttribute("BuildStr");
