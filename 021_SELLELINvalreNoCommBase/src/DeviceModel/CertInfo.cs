@@ -54,7 +54,7 @@ namespace SELLELIN.valreNo.CommBase.DeviceModel
             IXmlElement elem = doc.CreateElement("Cert");
             elem.SetAttribute("name", name);
             elem.SetAttribute("validTo", validTo.Ticks.ToString(CultureInfo.InvariantCulture.NumberFormat));
-            elem.SetAttribute("Issuer", thumbprint);
+            elem.SetAttribute("thumbprint", thumbprint);
             return elem;
         }
     }
