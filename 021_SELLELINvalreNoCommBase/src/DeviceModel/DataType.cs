@@ -240,8 +240,8 @@ namespace SELLELIN.valreNo.CommBase.DeviceModel {
 		}
 
 		/// <summary>
-		/// Array dimensions are not carried over; the result describes one element. CHAR and INT8
-		/// both become a 1-byte BYTE. STRING, DECIMAL, DATETIME, STRUCT and the other unlisted
+		/// Array dimensions are not carried over; the result describes one element. CHAR becomes
+		/// a 1-byte BYTE and INT8 a 1-byte INT8. STRING, DECIMAL, DATETIME, STRUCT and the other unlisted
 		/// types give null, so callers must check.
 		/// </summary>
 		public BinaryDataType ConvertToBinaryDataType() {
@@ -253,6 +253,7 @@ namespace SELLELIN.valreNo.CommBase.DeviceModel {
 				case ConfigBase.BaseType.FLOAT64:
 					return new BinaryDataType ( BinaryDataType.BinaryBaseType.FLOAT64 , 8 );
 				case ConfigBase.BaseType.INT8:
+					return new BinaryDataType ( BinaryDataType.BinaryBaseType.INT8 , 1 );
 				case ConfigBase.BaseType.CHAR:
 					return new BinaryDataType ( BinaryDataType.BinaryBaseType.BYTE , 1 );
 				case ConfigBase.BaseType.INT16:
