@@ -1446,7 +1446,7 @@ namespace SELLELIN.valreNo.CommBase.DeviceModel
                             // and the trailing dimensions stay on the child type. Example: member
                             // dims [4,5,6] with subscripts "2" leaves [5,6]; "2,3,1" leaves no
                             // dims, so ArrayDims becomes null.
-                            string[] subscs = subscripts.Split(',');
+                            string[] subscs = String.IsNullOrEmpty(subscripts) ? new string[0] : subscripts.Split(',');
                             int len = newType.ArrayDims.Length - subscs.Length;
                             if (len <= 0)
                             {
