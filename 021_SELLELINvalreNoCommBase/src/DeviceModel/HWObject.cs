@@ -194,7 +194,8 @@ namespace SELLELIN.valreNo.CommBase.DeviceModel {
 		#region Device Ids
 
 		/// <summary>
-		/// Path with simply physical location (rather than configured).
+		/// Path with simply physical location (rather than configured name) for this device,
+		/// under its parent's configured path: the form ResolvePhysicalPath looks up.
 		/// Used in X2X.
 		/// </summary>
 		public string PhysicalDevicePath {
@@ -439,7 +440,7 @@ namespace SELLELIN.valreNo.CommBase.DeviceModel {
 			} else {
 				if (strAddr1 == null && strAddr2 == null)
 					return -1;
-				return strAddr1.CompareTo(strAddr2);
+				return string.Compare(strAddr1, strAddr2);
 			}
 		}
 
