@@ -1,6 +1,7 @@
 using System;
 using SELLELIN.Tools;
 using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace SELLELIN.valreNo.CommBase
 {
@@ -44,8 +45,17 @@ namespace SELLELIN.valreNo.CommBase
             return e;
         }
 
+        /// <summary>
+        /// Ping, trace route and the other diagnostics stay open to every user, as the Network
+        /// Diagnostics tool is offered to all; a route that adds or deletes changes the routing
+        /// table, so it takes the network settings' rights: ADMIN or ITADMIN.
+        /// </summary>
         public override bool CheckPermissions(string username, ISecurityProvider provider, ConfigBase cfg)
         {
+            RouteCommandInfo route = CmdInfo as RouteCommandInfo;
+            if (route != null && Regex.IsMatch(route.Args ?? "", @"(^|\s)(add|del)(\s|$)"))
+                return provider.CheckPermission(username, Security.Permission.ADMIN.Name) ||
+                       provider.CheckPermission(username, Security.Permission.ITADMIN.Name);
             return true;
         }
 
