@@ -289,9 +289,17 @@ namespace SELLELIN.valreNo.CommBase
                 return rsp;
             }
 
-            // Unlike Undo and Redo, this is not wrapped in try/finally, so an exception from DoIt
-            // leaves the locks unreleased.
-            rsp = DoIt(username, cfg, false);
+            // If DoIt throws, the locks are released before the exception is passed on.
+            try
+            {
+                rsp = DoIt(username, cfg, false);
+            }
+            catch
+            {
+                IList<Lock> unreleasedLocks;
+                cfg.LockManager.ReleaseLocks(username, locks, out unreleasedLocks);
+                throw;
+            }
 
             IList<Lock> skippedLocks;
             // Locks are released whether DoIt succeeded or not; the result only matters when DoIt
