@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
 
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase.Security;
@@ -37,20 +38,37 @@ namespace SELLELIN.valreNo.CommBase
         { 
             get 
             {
-                // The JSON is built by plain concatenation, so the values are not escaped.
+                // The JSON is built by plain concatenation, with the string values escaped.
                 string json =
-                    "{\"profileName\":\"" + newSettings.Name + "\"," +
-                     "\"host\":\"" + newSettings.Host + "\"," +
+                    "{\"profileName\":\"" + JsonEscape(newSettings.Name) + "\"," +
+                     "\"host\":\"" + JsonEscape(newSettings.Host) + "\"," +
                      "\"port\":" + newSettings.Port + "," +
-                     "\"userName\":\"" + newSettings.User+ "\"," +
-                     "\"ftpFolder\":\"" + newSettings.Folder + '\"';
+                     "\"userName\":\"" + JsonEscape(newSettings.User) + "\"," +
+                     "\"ftpFolder\":\"" + JsonEscape(newSettings.Folder) + '\"';
                 // The password is sent only when it changed.
                 if (oldSettings.Password != newSettings.Password)
-                    json += ",\"password\":\"" + newSettings.Password + '\"';
+                    json += ",\"password\":\"" + JsonEscape(newSettings.Password) + '\"';
                 json += '}';
                 return json;
             } 
         }
+        private static string JsonEscape(string s)
+        {
+            if (s == null)
+                return string.Empty;
+            StringBuilder sb = new StringBuilder(s.Length);
+            foreach (char c in s)
+            {
+                if (c == '\\' || c == '"')
+                    sb.Append('\\').Append(c);
+                else if (c < 0x20)
+                    sb.Append("\\u").Append(((int)c).ToString("x4"));
+                else
+                    sb.Append(c);
+            }
+            return sb.ToString();
+        }
+
         public EditFTPProfileCommand(ConfigBase cfg, FTPProfile oldSettings, FTPProfile newSettings)
             :base(cfg.ConfigVersion, "\\")
         {
