@@ -41,18 +41,18 @@ namespace SELLELIN.valreNo.CommBase
             {
                 // Build the JSON request data.
 
-                string strReq = "{\"profileName\":\"" + newSettings.Name + 
-                                "\",\"host\":\"" + newSettings.SMTPHost + 
+                string strReq = "{\"profileName\":\"" + JsonEscape(newSettings.Name) + 
+                                "\",\"host\":\"" + JsonEscape(newSettings.SMTPHost) + 
                                 "\",\"port\":" + newSettings.SMTPPort +
-                                ",\"userName\":\"" + newSettings.SMTPUsername +
-                                "\",\"fromAddress\":\"" + newSettings.SMTPFromAddr +
+                                ",\"userName\":\"" + JsonEscape(newSettings.SMTPUsername) +
+                                "\",\"fromAddress\":\"" + JsonEscape(newSettings.SMTPFromAddr) +
                                 "\",\"toAddresses\":" + 
                                     StringUtility.FormatJSONArrayFromString(newSettings.SMTPToAddr, ';');
                                    
                 // The password is only sent when it differs from the stored one, so an edit that
                 // leaves it untouched does not resend it.
                 if (oldSettings.SMTPPassword != newSettings.SMTPPassword)
-                    strReq += ",\"password\":\"" + newSettings.SMTPPassword + "\"";
+                    strReq += ",\"password\":\"" + JsonEscape(newSettings.SMTPPassword) + "\"";
 
                 // An empty or null CC list leaves the ccAddresses field out of the request
                 // entirely.
@@ -63,6 +63,14 @@ namespace SELLELIN.valreNo.CommBase
 
                 return strReq;
             }
+        }
+
+        private static string JsonEscape(string value)
+        {
+            if (value == null)
+                return value;
+            return value.Replace("\\", "\\\\").Replace("\"", "\\\"")
+                        .Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t");
         }
 
         // Edit constructor
