@@ -160,7 +160,12 @@ namespace SELLELIN.valreNo.CommBase
 					try
 					{
 						retry = false;
-						info.NotifyClient(DoCommand(info.Command));
+						CommandResponse cmdResponse = DoCommand(info.Command);
+						lock (lockObj)
+						{
+							currentCommands.Remove(info.Command.CmdId);
+						}
+						info.NotifyClient(cmdResponse);
 					}
 					catch (System.Exception e)
 					{
@@ -174,6 +179,16 @@ namespace SELLELIN.valreNo.CommBase
 						}
 						else
 						{
+							List<CommandInfo> pending;
+							lock (lockObj)
+							{
+								pending = new List<CommandInfo>(currentCommands.Values);
+								currentCommands.Clear();
+							}
+							foreach (CommandInfo waiting in pending)
+							{
+								waiting.NotifyClient(new CommandResponse(waiting.Command.CmdId, CommandResponse.CommandStatus.Failure, e.Message));
+							}
 							break;
 						}
 					}
@@ -538,15 +553,19 @@ namespace SELLELIN.valreNo.CommBase
 					bytes.Add(binReader.ReadByte());
 				}
 			}
-			catch(Exception)
+			catch(EndOfStreamException)
 			{
 				// This is to be expected when the read fails at EOF
+			}
+			finally
+			{
+				// Closed also when an IO error is passed on, so the connection is given back.
+				stream.Close();
+				binReader.Close();
 			}
 
 			byte[] byteArray = new byte[bytes.Count];
 			bytes.CopyTo(byteArray);
-			stream.Close();
-			binReader.Close();
 			var response = cmd.ConvertBinaryResponse(byteArray, commandFactories);
 			return response;
 		}
@@ -571,15 +590,19 @@ namespace SELLELIN.valreNo.CommBase
 					bytes.Add(binReader.ReadByte());
 				}
 			}
-			catch(Exception)
+			catch(EndOfStreamException)
 			{
 				// This is to be expected when the read fails at EOF
+			}
+			finally
+			{
+				// Closed also when an IO error is passed on, so the connection is given back.
+				stream.Close();
+				binReader.Close();
 			}
 
 			byte[] byteArray = new byte[bytes.Count];
 			bytes.CopyTo(byteArray);
-			stream.Close();
-			binReader.Close();
 			var response = cmd.ConvertMultiBinaryResponse(index, byteArray, commandFactories);
 			return response;
 		}
@@ -606,7 +629,7 @@ namespace SELLELIN.valreNo.CommBase
 			msg += xmlDoc.OuterXml;
 
 			string xml = xmlDoc.OuterXml;
-			byte[] dataStream = Encoding.ASCII.GetBytes(xml);
+			byte[] dataStream = Encoding.UTF8.GetBytes(msg);
 
 			webClient.Headers.Add("Content-Type: application/xml; charset=utf-8");
 			byte[] responseBytes = webClient.UploadData(CreateURL(cmd.URL), "POST", dataStream);
@@ -622,7 +645,7 @@ namespace SELLELIN.valreNo.CommBase
 
 		private string DoHTTPPostMethod(string url, string value)
 		{
-			byte[] dataStream = Encoding.ASCII.GetBytes(value);
+			byte[] dataStream = Encoding.UTF8.GetBytes(value);
 			webClient.Headers.Add("Content-Type: application/text; charset=utf-8");
 			byte[] responseBytes = webClient.UploadData(CreateURL(url), "POST", dataStream);
 
@@ -649,7 +672,7 @@ namespace SELLELIN.valreNo.CommBase
 
 		private string DoHTTPPutMethod(string url, string value)
 		{
-			byte[] dataStream = Encoding.ASCII.GetBytes(value);
+			byte[] dataStream = Encoding.UTF8.GetBytes(value);
 			webClient.Headers.Add("Content-Type: application/text; charset=utf-8");
 			byte[] responseBytes = webClient.UploadData(CreateURL(url), "PUT", dataStream);
 
@@ -659,7 +682,7 @@ namespace SELLELIN.valreNo.CommBase
 
 		private string DoHTTPPutMethod(string url, string value, string strHeader)
 		{
-			byte[] dataStream = Encoding.ASCII.GetBytes(value);
+			byte[] dataStream = Encoding.UTF8.GetBytes(value);
 			webClient.Headers.Add(strHeader);
 			byte[] responseBytes = webClient.UploadData(CreateURL(url), "PUT", dataStream);
 
