@@ -71,11 +71,21 @@ namespace SELLELIN.valreNo.CommBase.HWModel
 			if (!commInterfaceInfo.HasCommClient())
 			{
 				// Without a comm client, walks slot numbers upward until every configured module
-				// has been placed, so gaps in slot numbering are skipped. If a configured module's
-				// address never matches a slot string, this loop does not end.
+				// has been placed, so gaps in slot numbering are skipped. The walk stops after the
+				// highest configured slot number, so a module whose address never matches a slot
+				// string is not placed.
 				int propEnumTotal = 0;
 				int devToMap = 0;
-				while (propEnumTotal < DevInsts.Count)
+				int maxSlot = -1;
+				foreach (var configured in DevInsts)
+				{
+					int slot;
+					if (int.TryParse(configured.NetworkAddress, NumberStyles.Integer, CultureInfo.InvariantCulture, out slot) && slot > maxSlot)
+					{
+						maxSlot = slot;
+					}
+				}
+				while (propEnumTotal < DevInsts.Count && devToMap <= maxSlot)
 				{
 					string physSlot = devToMap.ToString();
 					DevInst nextConfigured = GetConfiguredDevice(physSlot);
