@@ -952,6 +952,12 @@ namespace SELLELIN.valreNo.CommBase
                 {
                     ++numWMIFailed;
                 }
+                if (oldNetworkAdapter == null)
+                {
+                    systemLog.Error("Couldn't read current settings for " + newAdapterSettings.Name);
+                    result = false;
+                    continue;
+                }
 
 				if (!(oldNetworkAdapter.Equals(newAdapterSettings)))
 				{
