@@ -90,7 +90,9 @@ namespace SELLELIN.valreNo.CommBase.Security
 			// Add all permissions from all user roles
 			foreach (string rolename in u.Roles)
 			{
-				Role role = Roles[rolename];
+				Role role;
+				if (!Roles.TryGetValue(rolename, out role))
+					continue;
 				if (role.Permissions.Contains(perm))
 					return true;
 			}
@@ -131,6 +133,9 @@ namespace SELLELIN.valreNo.CommBase.Security
 				return false;
 
 			if (r.IsPredefined && !overridePredefined)
+				return false;
+
+			if (newName != oldName && Roles.ContainsKey(newName))
 				return false;
 
 			// replace the dictionary key
