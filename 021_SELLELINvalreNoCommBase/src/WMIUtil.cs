@@ -40,7 +40,7 @@ namespace SELLELIN.valreNo.CommBase
         /// <summary>
         /// Join a domain even if the host is already joined to another domain.
         /// </summary>
-        public const uint JOIN_DOMAIN_OPT_JOIN_IF_ALREADY_JOINED = 0x00000032;
+        public const uint JOIN_DOMAIN_OPT_JOIN_IF_ALREADY_JOINED = 0x00000020;
 
         /// <summary>
         /// Deletes the machine account when leaving the host a domain.
