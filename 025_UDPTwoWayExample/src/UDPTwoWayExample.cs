@@ -17,7 +17,13 @@ namespace UDPTwoWayExample
             // try to get the port from the command line
             if ( args.Length == 1 )
             {
-                if ( !Listen( int.Parse( args[ 0 ] ) ) )
+                int listenPort;
+                if ( !int.TryParse( args[ 0 ], out listenPort ) )
+                {
+                    Console.WriteLine( "Invalid port" );
+                    return;
+                }
+                if ( !Listen( listenPort ) )
                 {
                     return;
                 }
@@ -27,7 +33,13 @@ namespace UDPTwoWayExample
             {
                 Console.Write( "Enter port:" );
                 string port = Console.ReadLine();
-                if(! Listen( int.Parse( port ) ) )
+                int listenPort;
+                if ( !int.TryParse( port, out listenPort ) )
+                {
+                    Console.WriteLine( "Invalid port" );
+                    return;
+                }
+                if(! Listen( listenPort ) )
                 {
                     return;
                 }
