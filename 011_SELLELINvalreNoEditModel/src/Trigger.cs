@@ -419,8 +419,15 @@ namespace SELLELIN.valreNo.EditModel
 
 			foreach(CMessagePathLink mpLink in messagePathLinks)
 			{
-				// This assumes every link has a resolved MessagePath. A link with an empty path,
-				// or one that failed to resolve, makes this throw NullReferenceException.
+				// A link with an empty path is skipped. A link whose path failed to resolve is
+				// reported as invalid.
+				if(mpLink.MessagePath == null)
+				{
+					if(string.IsNullOrEmpty(mpLink.MessagePathPath))
+						continue;
+					pathName = mpLink.MessagePathPath;
+					return true;
+				}
 				if(!mpLink.MessagePath.IsValid)
 				{
 					pathName = mpLink.MessagePath.Name;
