@@ -349,9 +349,9 @@ namespace SELLELIN.valreNo.EditModel
 
 		public int GetDiskFreeSpaceInfo()
 		{
-			// Passes the first three characters as the root. For example, "C:/data" becomes "C:/".
-			// Requires a non-volume filename so that _directory is set.
-			if (!GetDiskFreeSpace(_directory.Substring(0,3), ref _sectorsPerCluster, ref _bytesPerSector, 
+			// Passes the first two characters plus '/' as the root. For example, "C:/data" and "C:"
+			// become "C:/". Requires a non-volume filename so that _directory is set.
+			if (!GetDiskFreeSpace(_directory.Substring(0,2) + "/", ref _sectorsPerCluster, ref _bytesPerSector, 
 				ref _numberOfFreeClusters, ref _totalNumberOfClusters))
 			{
 				int errorCode = Marshal.GetHRForLastWin32Error();
