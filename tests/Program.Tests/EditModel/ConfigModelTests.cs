@@ -161,6 +161,47 @@ namespace Program.Tests.EditModel
         }
 
         [Fact]
+        public void ATagGroupBuiltForAMessagePathKeepsItsTagsWhenSavedAndLoaded()
+        {
+            var group = new TagGroup("Status") { FromSchemaElement = true };
+            group.Entries.Add(new MbrTag(@"Dev1\Count", 0));
+            group.Entries.Add(new MbrTag(@"Dev1\Errors", 4));
+
+            var reloaded = (TagGroup)new ConfigObjectFactory().CreateSchema(group.Export(new XmlDocument()));
+
+            Assert.Equal(new[] { @"Dev1\Count", @"Dev1\Errors" }, reloaded.Entries.Select(e => e.Name));
+        }
+
+        [Fact]
+        public void ASnoopCaptureWithAConnectionEntryIsSavedAndLoaded()
+        {
+            var entry = new SnoopEntry(SnoopEntry.EventType.ConnectionReceived, 3, System.DateTime.Now, 7);
+
+            var reloaded = new SnoopEntry(entry.Export(new XmlDocument()));
+
+            Assert.Equal(SnoopEntry.EventType.ConnectionReceived, reloaded.Type);
+            Assert.Equal(7, reloaded.ConnId);
+        }
+
+        [Fact]
+        public void AZippedXmlMessageKeepsTextOutsideAsciiInItsElement()
+        {
+            var schema = new XMLSchema("Order") { ZipDocument = true, EmptyDoc = new XmlDocument() };
+            schema.EmptyDoc.LoadXml("<Order><Name /></Order>");
+            schema.Entries.Add(new XMLSchemaEntry(@"Order\Name", DataType.STRING));
+            var map = new Map(null, "ToOrder");
+            map.Entries.Add(new MapEntry(@"Order\Name", DataType.STRING, "'Zo\u00eb M\u00fcller'"));
+
+            List<string> errors;
+            BFDocument message = schema.GetDocument(null, new BFDocument(""), map, new Dictionary<string, object>(), out errors);
+
+            Assert.Empty(errors);
+            using (var gzip = new System.IO.Compression.GZipStream(new MemoryStream((byte[])message.Data), System.IO.Compression.CompressionMode.Decompress))
+            using (var reader = new StreamReader(gzip, System.Text.Encoding.UTF8))
+                Assert.Equal("<Order><Name>Zo\u00eb M\u00fcller</Name></Order>", reader.ReadToEnd());
+        }
+
+        [Fact]
         public void ALicenceSignedWithAnotherKeyIsRefused()
         {
             var sellelinKey = new RSACryptoServiceProvider(1024);
