@@ -129,8 +129,7 @@ namespace SELLELIN.Controls
         Height = 8
       };
       // Head is assigned while IsHeadDirectional still holds its default true, so the rotation is
-      // attached first and removed again here. This must follow the Head assignment because the
-      // change callback dereferences Head.
+      // attached first and removed again here.
       IsHeadDirectional = false;
 
       Tail = new Ellipse()
@@ -240,8 +239,10 @@ namespace SELLELIN.Controls
     private static void OnHeadDirectionalChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
     {
       Arrow arrow = obj as Arrow;
-      // Requires Head to be non-null. Add and remove use the same m_rotateHead instance, so
-      // removal finds the transform added earlier.
+      // Without a Head the flag takes effect when one is assigned. Add and remove use the same
+      // m_rotateHead instance, so removal finds the transform added earlier.
+      if (arrow.Head == null)
+        return;
       if ((bool)args.NewValue)
       {
         arrow.Head.RenderTransform = TransformUtility.AddTransform(arrow.Head.RenderTransform, arrow.m_rotateHead);
@@ -309,7 +310,9 @@ namespace SELLELIN.Controls
     private static void OnTailDirectionalChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
     {
       Arrow arrow = obj as Arrow;
-      // Requires Tail to be non-null. Uses the same instance rule as the head.
+      // Same rules as for the head.
+      if (arrow.Tail == null)
+        return;
       if ((bool)args.NewValue)
       {
         arrow.Tail.RenderTransform = TransformUtility.AddTransform(arrow.Tail.RenderTransform, arrow.m_rotateTail);
@@ -473,8 +476,8 @@ namespace SELLELIN.Controls
     }
 
     /// <summary>
-    /// A hit is reported when a circle of radius 6 around the point overlaps the stroked line. Only
-    /// IntersectionDetail.Intersects counts.
+    /// A hit is reported when a circle of radius 6 around the point overlaps the stroked line, in
+    /// part or in full.
     /// </summary>
     protected override HitTestResult HitTestCore(PointHitTestParameters hitTestParameters)
     {
@@ -483,7 +486,8 @@ namespace SELLELIN.Controls
       LineGeometry line = new LineGeometry(StartPoint, EndPoint);
       IntersectionDetail detail = line.StrokeContainsWithDetail(Pen, range);
 
-      if (detail == IntersectionDetail.Intersects)
+      if (detail == IntersectionDetail.Intersects || detail == IntersectionDetail.FullyContains ||
+          detail == IntersectionDetail.FullyInside)
         return new PointHitTestResult(this, hitTestParameters.HitPoint);
 
       return null;
