@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using SELLELIN.Tools;
+using SELLELIN.Tools.Strings;
 using SELLELIN.Tools.ValidationRules;
 using SELLELIN.Tools.Validators;
 using Xunit;
@@ -55,6 +57,13 @@ namespace Program.Tests.Sellelin
         }
 
         [Fact]
+        public void IsIPIsFalseForAPartTooLargeForInt()
+        {
+            Assert.False("10.1.2.99999999999".IsIP());
+            Assert.True("10.1.2.3".IsIP());
+        }
+
+        [Fact]
         public void IntValidatorChecksBoundsAndBlank()
         {
             var validator = new IntValidator(0, 255, true);
@@ -76,6 +85,50 @@ namespace Program.Tests.Sellelin
             var regex = new RegexValidator("^[A-Z]+$") { ErrorMessage = "Upper case only", Required = true };
             Assert.Null(regex.Validate("ABC", CultureInfo.InvariantCulture));
             Assert.Equal("Upper case only", regex.Validate("abc", CultureInfo.InvariantCulture));
+        }
+    }
+
+    public class CollectionToolsTests
+    {
+        class Node
+        {
+            public ObservableCollection<string> Items { get; set; }
+        }
+
+        [Fact]
+        public void CompareMatchesValueTypesAndNullItemsCompare()
+        {
+            var result = new[] { 1, 2 }.Compare(new[] { 2, 3 }, (a, b) => a == b);
+
+            Assert.Equal(new[] { 2 }, result.Same);
+            Assert.Equal(new[] { 1 }, result.Removed);
+            Assert.Equal(new[] { 3 }, result.Added);
+            Assert.False(new[] { null, "a" }.Same(s => s));
+            Assert.True(new[] { null, "a" }.SameItems(new[] { null, "a" }));
+        }
+
+        [Fact]
+        public void HierarchicalListsFollowInsertAndClearOfTheBaseList()
+        {
+            var nodes = new ObservableCollection<Node>
+            {
+                new Node(),
+                new Node { Items = new ObservableCollection<string> { "b" } }
+            };
+            var lists = new HierarchicalCompObsCol<string>("Items") { BaseList = nodes };
+
+            nodes.Insert(1, new Node { Items = new ObservableCollection<string> { "c" } });
+            Assert.Equal(new[] { "c", "b" }, lists);
+
+            nodes.Clear();
+            Assert.Empty(lists);
+        }
+
+        [Fact]
+        public void RangeCoveringAnotherIntersectsIt()
+        {
+            Assert.True(new NumericRange(5, 10).Intersects(new NumericRange(0, 20)));
+            Assert.False(new NumericRange(5, 10).Intersects(new NumericRange(11, 20)));
         }
     }
 }
