@@ -13,17 +13,27 @@ namespace TCPTwoWayExample
         /// </summary>
         static void Main(string[] args)
         {
+            int listenPort;
             if (args.Length == 1)
             {
-                // int.Parse throws on text that is not a number. That exception is outside
-                // Listen's try, so it ends the program.
-                if (!Listen (int.Parse (args [0])))
+                // Text that is not a number is reported and ends the program.
+                if (!int.TryParse (args [0], out listenPort))
+                {
+                    Console.WriteLine ("Invalid port");
+                    return;
+                }
+                if (!Listen (listenPort))
                     return;
             } else
             {
                 Console.Write("Enter port:");
                 string port_s = Console.ReadLine ();
-                if (!Listen (int.Parse (port_s)))
+                if (!int.TryParse (port_s, out listenPort))
+                {
+                    Console.WriteLine ("Invalid port");
+                    return;
+                }
+                if (!Listen (listenPort))
                     return;
             }
 
