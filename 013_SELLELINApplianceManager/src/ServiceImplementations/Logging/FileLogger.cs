@@ -102,15 +102,14 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations.Logging
                 from param in parameters
                 select new
                     {
-                        // A null parameter throws here because GetType and ToString are called on
-                        // it.
+                        // A null parameter is described as "null" for both its type and value.
                         param = param,
-                        paramType = param.GetType().Name,
+                        paramType = param == null ? "null" : param.GetType().Name,
                     };
 
             var paramStrings =
                 from paramDesc in paramDescs
-                select GenerateParameter(paramDesc.paramType, paramDesc.param.ToString());
+                select GenerateParameter(paramDesc.paramType, paramDesc.param == null ? "null" : paramDesc.param.ToString());
 
             // Use the separator pattern to create a single parameter string.
             var separatorRegex = new Regex("%separator (?<separator>.*?)%");
@@ -126,9 +125,9 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations.Logging
 
         private string GenerateParameter(string type, string value)
         {
-            // The whole ParameterPattern, separator markup included, is used as the per-parameter
+            // The ParameterPattern, with its separator markup removed, is used as the per-parameter
             // template.
-            var paramString = ParameterPattern;
+            var paramString = Regex.Replace(ParameterPattern, "%separator .*?%", "");
             paramString = paramString.Replace("%param-type", type);
             paramString = paramString.Replace("%param-value", value);
 
