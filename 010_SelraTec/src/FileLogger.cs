@@ -73,8 +73,7 @@ namespace SelraTec
             FileStream logStream = new FileStream(logPath, FileMode.Append, FileAccess.Write);
             m_writer = new StreamWriter(logStream);
 
-            // The separator clause stays in each rendered parameter because GenerateParameter
-            // replaces only the type and value tokens.
+            // GenerateParameter drops the separator clause from each rendered parameter.
             ParameterPattern = "%param-type %param-value %separator , %";
             EnterFunctionPattern = "%timestamp: [%thread-id] %function-name( %parameters ) called [%file-path: %line-num]";
             ExitFunctionPattern = "%timestamp: [%thread-id] %function-name( %parameters ) completed [%file-path: %line-num]";
@@ -107,13 +106,13 @@ namespace SelraTec
 
         /// <summary>
         /// Each argument is rendered through ParameterPattern, and the results are joined with the
-        /// text found between "%separator " and the next "%". A null argument throws at GetType,
-        /// and no arguments gives an empty string.
+        /// text found between "%separator " and the next "%". A null argument is rendered as
+        /// "null" for type and value, and no arguments gives an empty string.
         /// </summary>
         public string Params(params object[] parameters)
         {
-            var annotatedParameters = parameters.Select(param => new { param = param, paramType = param.GetType().Name });
-            var formattedParameters = annotatedParameters.Select(e => GenerateParameter(e.paramType, e.param.ToString()));
+            var annotatedParameters = parameters.Select(param => new { param = param, paramType = param == null ? "null" : param.GetType().Name });
+            var formattedParameters = annotatedParameters.Select(e => GenerateParameter(e.paramType, e.param == null ? "null" : e.param.ToString()));
 
             // The lazy group stops at the first "%" after the separator, so "%separator , %"
             // yields ", ".
@@ -129,7 +128,7 @@ namespace SelraTec
 
         private string GenerateParameter(string type, string value)
         {
-            string param = ParameterPattern;
+            string param = Regex.Replace(ParameterPattern, "%separator .*?%", "");
             param = param.Replace("%param-type", type);
             return param.Replace("%param-value", value);
         }
