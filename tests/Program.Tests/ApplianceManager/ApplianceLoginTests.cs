@@ -50,6 +50,17 @@ namespace Program.Tests.ApplianceManager
             }
         }
 
+        [Fact]
+        public void CommandSentBeforeTheConnectionIsUpFailsInsteadOfThrowing()
+        {
+            var factories = new CommandFactorySet(new List<ICommandFactory> { new CommBaseCommandFactory(new DeviceConfigObjectFactory()) });
+            var comm = (ClientConnection)Activator.CreateInstance(typeof(ClientConnection), new Appliance(), "127.0.0.1", factories, ConsoleProgram.FreePort(), null);
+            var login = new LoginCommand("admin", "secret");
+
+            Assert.Equal(CommandResponse.CommandStatus.Failure, comm.SendCommand(login, CancellationToken.None).Result.Status);
+            Assert.Equal(CommandResponse.CommandStatus.Failure, comm.SendCommandAndWait(login, CancellationToken.None).Status);
+        }
+
         public void Dispose()
         {
             if (Directory.Exists(dataDir))

@@ -161,6 +161,22 @@ namespace Program.Tests.ApplianceManager
                 Directory.GetDirectories(pluginDir).Select(Path.GetFileName).OrderBy(name => name));
         }
 
+        [Fact]
+        public void CancelledDownloadOfANewerBuildLeavesTheOlderBuildInPlace()
+        {
+            Directory.CreateDirectory(Path.Combine(pluginDir, "eATM_Plugin_4_1_1"));
+            IPluginManager plugins = NewPluginManager(pluginDir);
+            var app = (IAppliance)new ApplianceStandIn().GetTransparentProxy();
+            var info = new GetPluginInfoResponse(1, "1", new Version(4, 1, 2), new FileDetails("plugin.dll", DateTime.Now, 1024), new FileDetails[0]);
+
+            Assert.Throws<OperationCanceledException>(() =>
+                plugins.UpdatePlugin(app, info, new CancellationToken(true), new Progress<SequentialFileProgress>()));
+
+            // The next start keeps the newest build of each version: that must be the older one, not the broken download.
+            NewPluginManager(pluginDir);
+            Assert.Equal(new[] { "eATM_Plugin_4_1_1" }, Directory.GetDirectories(pluginDir).Select(Path.GetFileName));
+        }
+
         public void Dispose()
         {
             foreach (var dir in new[] { dataDir, pluginDir })

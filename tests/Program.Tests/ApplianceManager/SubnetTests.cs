@@ -5,7 +5,7 @@ using Xunit;
 namespace Program.Tests.ApplianceManager
 {
     /// <summary>
-    /// The four ways the subnet scanner takes a range (013 SubnetScanner), on 127.0.0.0/8 only.
+    /// The four ways the subnet scanner takes a range (013 SubnetScanner), on 127.0.0.0/8 (one range runs on to 128.0.0.1).
     /// </summary>
     public class SubnetTests
     {
@@ -59,6 +59,23 @@ namespace Program.Tests.ApplianceManager
 
             Assert.Null(subnet.Error);
             Assert.Equal(new[] { "127.0.0.17", "127.0.0.18", "127.0.0.19", "127.0.0.20" }, Addresses(subnet));
+        }
+
+        [Fact]
+        public void MaskOfAnotherAddressFamilyIsAnErrorNotAnException()
+        {
+            var subnet = new MaskSubnet { NetworkAddress = "127.0.0.9", SubnetMask = "ffff::" };
+
+            Assert.Contains("Mask and network addresses must be the same length.", subnet.Error);
+        }
+
+        [Fact]
+        public void RangeAcross128Point0Point0Point0HoldsEveryAddress()
+        {
+            var subnet = new AddrRangeSubnet { FirstAddress = "127.255.255.254", SecondAddress = "128.0.0.1" };
+
+            Assert.Null(subnet.Error);
+            Assert.Equal(new[] { "127.255.255.254", "127.255.255.255", "128.0.0.0", "128.0.0.1" }, Addresses(subnet));
         }
 
         [Fact]

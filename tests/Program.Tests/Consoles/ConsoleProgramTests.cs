@@ -69,6 +69,23 @@ namespace Program.Tests.Consoles
         }
 
         [Theory]
+        [InlineData("UDPTwoWayExample.exe", "port")]
+        [InlineData("UDPTwoWayExample.exe", "")]
+        [InlineData("TCPTwoWayExample.exe", "port")]
+        [InlineData("TCPTwoWayExample.exe", "")]
+        public void TwoWayExampleReportsAPortThatIsNoNumber(string exe, string argument)
+        {
+            using (ConsoleProgram program = new ConsoleProgram(exe, argument))
+            {
+                // No argument: the program asks for the port.
+                if (argument == "")
+                    program.Type("port\n", close: true);
+                Assert.True(program.Exited(out int code), program.Output);
+                Assert.True(code == 0 && program.Output.Contains("Invalid port"), program.Output);
+            }
+        }
+
+        [Theory]
         [InlineData(@"\Project\Adapter\Trigger", "Success")]
         [InlineData(@"Project/Trigger", "Error: 1")]
         public void WebServiceClientSendsTheFieldsAndPrintsTheResult(string triggerPath, string expected)
