@@ -125,23 +125,28 @@ namespace SELLELIN.valreNo.valreNoManager
 
         private void CopyProjectImpl(Project proj)
         {
-            XmlDocument doc = new XmlDocument();
-            XmlElement elem = proj.Export(doc);
+            try
+            {
+                XmlDocument doc = new XmlDocument();
+                XmlElement elem = proj.Export(doc);
 
-            // The exported element must be the document root before signing, since the signature
-            // is computed over the document.
-            doc.AppendChild(elem);
+                // The exported element must be the document root before signing, since the signature
+                // is computed over the document.
+                doc.AppendChild(elem);
 
-            EditModel.Util.SignXMLDoc(doc);
-            DataObject projectData = new DataObject();
-            // Only the project element's markup is placed on the clipboard as text; paste later
-            // loads this text and verifies the signature it contains.
-            projectData.SetData(DataFormats.Text, elem.OuterXml);
-            Clipboard.SetDataObject(projectData);
-
-            // StopBlocking is reached only if export, signing and clipboard access succeed; an
-            // exception here leaves the busy popup shown.
-            App.MainWindow.StopBlocking();
+                EditModel.Util.SignXMLDoc(doc);
+                DataObject projectData = new DataObject();
+                // Only the project element's markup is placed on the clipboard as text; paste later
+                // loads this text and verifies the signature it contains.
+                projectData.SetData(DataFormats.Text, elem.OuterXml);
+                Clipboard.SetDataObject(projectData);
+            }
+            finally
+            {
+                // StopBlocking is reached whether or not export, signing and clipboard access
+                // succeed, so the busy popup is always removed.
+                App.MainWindow.StopBlocking();
+            }
         }
 
         // event handler for edit/open can execute
@@ -227,9 +232,15 @@ namespace SELLELIN.valreNo.valreNoManager
              && ClipboardContainsProject())
             {
                 // The project is built here only so that a clipboard text that parses as XML but
-                // cannot be turned into a project throws, letting that exception escape CanExecute
-                // rather than enabling Paste.
-                _ = GetProjectFromClipboard(out _);
+                // cannot be turned into a project leaves Paste disabled.
+                try
+                {
+                    _ = GetProjectFromClipboard(out _);
+                }
+                catch
+                {
+                    return;
+                }
                 e.CanExecute = true;
                 e.ContinueRouting = false;
                 e.Handled = true;
