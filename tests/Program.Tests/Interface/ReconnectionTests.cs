@@ -54,5 +54,44 @@ namespace Program.Tests.Interface
             Assert.Equal(2, appliance.Attempts);
             Assert.Equal(ReconnectionState.Completed, reconnect.State);
         }
+
+        /// <summary>Holds each Connect open until the test answers it.</summary>
+        class HeldAppliance : IApplianceConnectionService
+        {
+            public readonly ManualResetEvent Connecting = new ManualResetEvent(false);
+            public event EventHandler<ConnectedEventArgs> Connected;
+            public event EventHandler<DisconnectedEventArgs> Disconnected;
+
+            public void Connect(string addr, int port, Dispatcher disp)
+            {
+                Connecting.Set();
+            }
+
+            public void Disconnect()
+            {
+            }
+
+            public void Answer(ConnectionResults result)
+            {
+                Connected?.Invoke(this, new ConnectedEventArgs(result, "127.0.0.1", 4221, ""));
+            }
+        }
+
+        [Fact]
+        public void EndingDuringAnAttemptLetsTheNextReconnectStart()
+        {
+            HeldAppliance appliance = new HeldAppliance();
+            IReconnectionControlService reconnect = ReconnectionControl.GetReconnectionService(appliance, TimeSpan.FromMilliseconds(100), null);
+            reconnect.BeginReconnect("127.0.0.1", 4221, TimeSpan.Zero, true);
+            Assert.True(appliance.Connecting.WaitOne(10000));
+
+            // The reconnect is ended while the attempt is open; the appliance answers afterwards.
+            reconnect.EndReconnect();
+            appliance.Answer(ConnectionResults.CONNECT_FAILED);
+
+            Assert.Equal(ReconnectionState.Ready, reconnect.State);
+            reconnect.BeginReconnect("127.0.0.1", 4221, TimeSpan.Zero, true);
+            reconnect.EndReconnect();
+        }
     }
 }
