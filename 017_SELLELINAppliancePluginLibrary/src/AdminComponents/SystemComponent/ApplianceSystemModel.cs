@@ -230,9 +230,8 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
                 Task<Stream> stream = fileHandler.DownloadFileAsync(fileResp.FileDetails, token, progress);
                 return stream.ContinueWith(task =>
                 {
-                    // These IsFaulted and IsCanceled branches cannot run under
-                    // OnlyOnRanToCompletion. A faulted or cancelled download cancels the returned
-                    // task instead.
+                    // A faulted or cancelled download is reported through these IsFaulted and
+                    // IsCanceled branches.
                     if (task.IsFaulted)
                     {
                         return TaskUtility.GenerateTaskWithValue<StatusResult>(new StatusResult(StatusResult.Type.Error, "An error occurred while downloading the configuration backup. " + TaskUtility.FlattenAndGenerateMessage(task.Exception, " ")));
@@ -246,7 +245,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
                         return DownloadConfigFileComplete(task.Result);
                     }
                 },
-                token, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.FromCurrentSynchronizationContext()).Unwrap();
+                CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext()).Unwrap();
             }
             else
             {
@@ -340,11 +339,18 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
             cmd.AddCommand(create);
 
             Task<DataResult<CommandResponse>> task = m_appliance.Comm.Send(cmd, cancellation, false);
-            // With OnlyOnRanToCompletion, a faulted or cancelled send leaves m_applianceBackupTask
-            // unfinished.
+            // A faulted or cancelled send also sets a result on m_applianceBackupTask.
             task.ContinueWith(c =>
             {
-                if (c.Result.Error || c.Result.Cancelled)
+                if (c.IsFaulted)
+                {
+                    m_applianceBackupTask.SetResult(new StatusResult(StatusResult.Type.Error, "An error occurred while backing up the appliance. " + TaskUtility.FlattenAndGenerateMessage(c.Exception, " ")));
+                }
+                else if (c.IsCanceled)
+                {
+                    m_applianceBackupTask.SetResult(new StatusResult(StatusResult.Type.Canceled, "The backup was cancelled"));
+                }
+                else if (c.Result.Error || c.Result.Cancelled)
                 {
                     // This relies on DataResult<CommandResponse> being usable as a StatusResult.
                     // The send's error or cancellation is passed through as the final result.
@@ -355,7 +361,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
                     CreateBackupFinished(c.Result.Data, cancellation);
                 }
             },
-            cancellation, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Current);
+            CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Current);
 
             return m_applianceBackupTask.Task;
         }
@@ -378,8 +384,8 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
                 Task<Stream> stream = fileHandler.DownloadFileAsync(file, cancellation, m_applianceBackupReporter);
 
                 // Exactly one of these three continuations runs, depending on how the download
-                // ends. Only the first one honors the cancellation token.
-                stream.ContinueWith(task => DownloadBackupFileComplete(task.Result), cancellation, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Current);
+                // ends. None of them is skipped by the cancellation token.
+                stream.ContinueWith(task => DownloadBackupFileComplete(task.Result), CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Current);
                 stream.ContinueWith(task => m_applianceBackupTask.SetResult(new StatusResult(StatusResult.Type.Canceled, "The backup was cancelled")), TaskContinuationOptions.OnlyOnCanceled);
                 stream.ContinueWith(task => m_applianceBackupTask.SetResult(new StatusResult(StatusResult.Type.Error, "An error occurred while downloading the backup. " + task.Exception.Message)), TaskContinuationOptions.OnlyOnFaulted);
             }
@@ -428,12 +434,11 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.SystemComponent
             {
                 try
                 {
-                    // IO and access-denied errors are caught. Any other exception would leave
-                    // m_applianceBackupTask unfinished.
+                    // Any exception while saving is reported through m_applianceBackupTask.
                     FileDialogUtility.SaveFileToDisk(filename, stream);
                     m_applianceBackupTask.SetResult(new StatusResult(StatusResult.Type.Success, "Appliance backup created successfully."));
                 }
-                catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
+                catch (Exception e)
                 {
                     m_applianceBackupTask.SetResult(new StatusResult(StatusResult.Type.Error, e.Message));
                 }
