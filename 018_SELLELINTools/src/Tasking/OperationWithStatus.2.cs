@@ -34,8 +34,7 @@ namespace SELLELIN.Tools.Tasking
 
 		/// <summary>
 		/// Keeps the typed reference for Start and also hands the operation to the base class.
-		/// Setting one kind does not clear the other, so a plain operation set earlier still takes
-		/// precedence.
+		/// Setting a progress operation drops any plain one set before it.
 		/// </summary>
 		public void SetOperation(Operation<Arg1Type, Arg2Type, Arg3Type, Arg4Type, StatusResult> operation)
 		{
@@ -45,6 +44,7 @@ namespace SELLELIN.Tools.Tasking
 
 		public void SetOperation(OperationWithProgress<Arg1Type, Arg2Type, Arg3Type, Arg4Type, StatusResult, IProgressPercentage> operation)
 		{
+			this.m_operation = null;
 			this.m_progressOperation = operation;
 			base.SetOperation(operation);
 		}
