@@ -111,6 +111,26 @@ namespace Program.Tests.Tasking
             Assert.True(first.Wait(Timeout));
         }
 
+        [Theory]
+        [InlineData(DuplicateProcessMode.Reject)]
+        [InlineData(DuplicateProcessMode.Throw)]
+        public void DuplicateStartRefusedLeavesTheRunningArgument(DuplicateProcessMode mode)
+        {
+            // The worker reads its argument when it runs: queued behind a gate on an exclusive scheduler, it runs
+            // after the refused Start.
+            var gate = new ManualResetEventSlim();
+            var factory = new TaskFactory(new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler);
+            factory.StartNew(() => gate.Wait());
+            var op = new Operation<int, int>((x, token) => x, mode) { Factory = factory };
+
+            var first = op.Start(1);
+            Record.Exception(() => { op.Start(2); });
+            gate.Set();
+
+            Assert.True(first.Wait(Timeout));
+            Assert.Equal(1, first.Result);
+        }
+
         [Fact]
         public void DuplicateStartRunManyFinishesOnceAfterAll()
         {
