@@ -31,9 +31,8 @@ namespace SELLELIN.valreNo.CommBase.Security
         {
             get
             {
-                // Username goes into the JSON exactly as given; a quote or backslash in it changes
-                // the body.
-                return "{\"name\":\"" + Username + "\"}";
+                // Serialize quotes the user name and escapes a quote or backslash in it.
+                return "{\"name\":" + new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(Username ?? "") + "}";
             }
         }
 
