@@ -363,7 +363,8 @@ namespace SELLELIN.valreNo.EditModel
                 case Config.BaseType.FLOAT64:
                     return new BinaryDataType(BinaryDataType.BinaryBaseType.FLOAT64, 8);
                 case Config.BaseType.INT8:
-                case Config.BaseType.CHAR:  // Treat char as 8-bit signed integer
+                    return new BinaryDataType(BinaryDataType.BinaryBaseType.INT8, 1);
+                case Config.BaseType.CHAR:  // CHAR is carried as a 1-byte BYTE
                     return new BinaryDataType(BinaryDataType.BinaryBaseType.BYTE, 1);
                 case Config.BaseType.INT16:
                     return new BinaryDataType(BinaryDataType.BinaryBaseType.INT16, 2);
