@@ -218,5 +218,49 @@ namespace Program.Tests.CommBase
                 admin.Disconnect();
             }
         }
+
+        [Fact]
+        public void ServerOnAPortInUseFailsItsConstructor()
+        {
+            // The stand-in already listens on the port: the second server's listen thread cannot open it, and the failure
+            // reaches the constructor instead of ending the process.
+            string certFile = Path.Combine(appliance.DataDir, "command.pfx");
+            CommandFactorySet factories = new CommandFactorySet(new List<ICommandFactory> { new CommBaseCommandFactory(new DeviceConfigObjectFactory()) });
+            Assert.ThrowsAny<SocketException>(() => new SSLCommandServer(appliance.Port, factories, null, certFile));
+        }
+    }
+
+    /// <summary>
+    /// Devices and tags as the appliance's configuration builds them: found by their numbers, reloaded from their
+    /// export, and addressed.
+    /// </summary>
+    public class DeviceModelTests
+    {
+        [Fact]
+        public void ModulesAreFoundByTheirNumbersAndReloaded()
+        {
+            // A module from a rack enumeration is looked up by serial number and vendor id.
+            CLXBPDevInst module = new CLXBPDevInst(new CBModuleInfo(CBModuleInfo.CLX_MODFAM_LGX_CPU, 3, 1, 14, 0x6B, 20, 11, 0x1234ABCD, "CPU", "", "", ""), "CPU");
+            Assert.Same(module, module.GetDeviceFromSerialNumberAndVendorID(0x1234ABCD, 1));
+
+            // A serial number above the signed 32-bit range comes back from the export.
+            DeviceInfo info = new DeviceInfo(1, 12, 97, 2, 5, 3000000000, 0, "appliance", "build");
+            SELLELIN.Tools.IXmlDocument doc = new SELLELIN.Tools.XmlDocumentImpl();
+            Assert.Equal(3000000000, new DeviceInfo(info.Export(doc)).SerialNum);
+        }
+
+        [Fact]
+        public void DevicesAndArrayElementsAreAddressed()
+        {
+            // An INT element of an array on discrete inputs %I 10 lies 16 bits per subscript further on.
+            GETcpTagInst array = new GETcpTagInst(null, "inputs", SELLELIN.valreNo.CommBase.DeviceModel.BinaryDataType.INT16);
+            array.Address = "I 10";
+            GETcpTagInst element = new GETcpTagInst(null, "inputs[3]", SELLELIN.valreNo.CommBase.DeviceModel.BinaryDataType.INT16);
+            element.CalculateAddress(array, 3);
+            Assert.Equal("I 58", element.Address);
+
+            // A device with no network address yet sorts before the addressed ones.
+            Assert.True(SELLELIN.valreNo.CommBase.DeviceModel.HWObject.CompareAddresses(null, null, "10.0.0.5", null) < 0);
+        }
     }
 }
