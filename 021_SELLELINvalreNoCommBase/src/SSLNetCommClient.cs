@@ -80,6 +80,12 @@ namespace SELLELIN.valreNo.CommBase
             try
             {
                 TcpClient tcpclient = new TcpClient(ipAddr, port);
+
+                // A client that was connected before starts again with its events cleared.
+                disconnectEvent.Reset();
+                readThreadTerminatedEvent.Reset();
+                writeThreadTerminatedEvent.Reset();
+                readyToSendEvent.Set();
                 
                 sslStream = new SslStream(tcpclient.GetStream(), false,
                     new RemoteCertificateValidationCallback(ValidateServerCertificate), null);
