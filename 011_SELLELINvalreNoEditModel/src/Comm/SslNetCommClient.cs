@@ -77,6 +77,11 @@ namespace SELLELIN.valreNo.EditModel.Comm
 			try
 			{
 				TcpClient tcpClient = new TcpClient(_ipAddr, _port);
+				// A client that was connected before starts again with its events cleared.
+				_disconnectEvent.Reset();
+				_readThreadTerminatedEvent.Reset();
+				_writeThreadTerminatedEvent.Reset();
+				_readyToSendEvent.Set();
 				// ValidateServerCertificate accepts the server certificate only when there are no
 				// policy errors, and the connection is restricted to TLS 1.2.
 				_sslStream = new SslStream(tcpClient.GetStream(), false, ValidateServerCertificate, null);
