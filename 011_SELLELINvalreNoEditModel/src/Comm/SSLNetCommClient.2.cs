@@ -74,6 +74,12 @@ namespace SELLELIN.valreNo.EditModel.Comm
                 // Create a TCP/IP (IPv4) socket and connect to the remote host.
                 TcpClient client = new TcpClient(ipAddr, port);
 
+                // A client that was connected before starts again with its events cleared.
+                disconnectEvent.Reset();
+                readThreadTerminatedEvent.Reset();
+                writeThreadTerminatedEvent.Reset();
+                readyToSendEvent.Set();
+
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 |
                                                        SecurityProtocolType.Tls |
                                                        SecurityProtocolType.Tls11 |
