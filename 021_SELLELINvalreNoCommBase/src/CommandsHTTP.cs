@@ -43,22 +43,22 @@ namespace SELLELIN.valreNo.CommBase
 				{
 					if(FtpSettings.Profile != null)
 					{
-						json += "\"host\":\"" + FtpSettings.Profile.Host + "\",";
+						json += "\"host\":\"" + JsonEscape(FtpSettings.Profile.Host) + "\",";
 						json += "\"port\":" + FtpSettings.Profile.Port + ",";
-						json += "\"userName\":\"" + FtpSettings.Profile.User + "\",";
-						json += "\"password\":\"" + FtpSettings.Profile.Password + "\",";
-						json += "\"ftpFolder\":\"" + FtpSettings.Profile.Folder + "\"";
+						json += "\"userName\":\"" + JsonEscape(FtpSettings.Profile.User) + "\",";
+						json += "\"password\":\"" + JsonEscape(FtpSettings.Profile.Password) + "\",";
+						json += "\"ftpFolder\":\"" + JsonEscape(FtpSettings.Profile.Folder) + "\"";
 					}
 				}
 				else
 				{
 					if(SmtpSettings.Profile != null)
 					{
-						json += "\"host\":\"" + SmtpSettings.Profile.SMTPHost + "\",";
+						json += "\"host\":\"" + JsonEscape(SmtpSettings.Profile.SMTPHost) + "\",";
 						json += "\"port\":" + SmtpSettings.Profile.SMTPPort + ",";
-						json += "\"userName\":\"" + SmtpSettings.Profile.SMTPUsername + "\",";
-						json += "\"password\":\"" + SmtpSettings.Profile.SMTPPassword + "\",";
-						json += "\"fromAddress\":\"" + SmtpSettings.Profile.SMTPFromAddr + "\",";
+						json += "\"userName\":\"" + JsonEscape(SmtpSettings.Profile.SMTPUsername) + "\",";
+						json += "\"password\":\"" + JsonEscape(SmtpSettings.Profile.SMTPPassword) + "\",";
+						json += "\"fromAddress\":\"" + JsonEscape(SmtpSettings.Profile.SMTPFromAddr) + "\",";
 						json += "\"toAddresses\":" + StringUtility.FormatJSONArrayFromString(SmtpSettings.Profile.SMTPToAddr, ';') + ",";
 						// Add optional cc addresses only if set.
 						if(!string.IsNullOrEmpty(SmtpSettings.Profile.SMTPCCAddr))
@@ -73,6 +73,13 @@ namespace SELLELIN.valreNo.CommBase
 				json += "}";
 				return json;
 			}
+		}
+
+		private static string JsonEscape(string value)
+		{
+			string quoted = new JavaScriptSerializer().Serialize(value ?? "");
+			// Strips the surrounding quotes that Serialize adds to a string.
+			return quoted.Substring(1, quoted.Length - 2);
 		}
 
 
