@@ -198,7 +198,9 @@ namespace SELLELIN.valreNo.CommBase.Security
 
             foreach (string roleString in user.Roles)
             {
-                Role role = db.Roles[roleString];
+                Role role;
+                if (!db.Roles.TryGetValue(roleString, out role))
+                    continue;
                 foreach (string permString in role.Permissions)
                 {
                     result.Add(db.Permissions[permString]);
