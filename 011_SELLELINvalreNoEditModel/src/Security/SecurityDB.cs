@@ -86,7 +86,9 @@ namespace SELLELIN.valreNo.EditModel.Security
 
             foreach (string rolename in u.Roles)
             {
-                Role role = Roles[rolename];
+                Role role;
+                if (!Roles.TryGetValue(rolename, out role))
+                    continue;
                 if (role.Permissions.Contains(perm))
                     return true;
             }
