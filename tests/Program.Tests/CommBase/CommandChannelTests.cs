@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization.Json;
 using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Program.Tests.Consoles;
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.valreNo.CommBase.Commands;
@@ -193,6 +196,24 @@ namespace Program.Tests.CommBase
         }
 
         [Fact]
+        public void ConnectAgainAfterDisconnectStillSendsCommands()
+        {
+            SSLNetCommClient client = appliance.Connect();
+            client.Disconnect();
+            try
+            {
+                Assert.True(client.Connect());
+                Task<CommandResponse> mode = Task.Run(() => client.SendCommand(new GetModeCommand()));
+                Assert.True(mode.Wait(10000), "no reply on the second connection");
+                Assert.IsType<GetModeResponse>(mode.Result);
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+        }
+
+        [Fact]
         public void LicenceWithForeignSignatureIsRefused()
         {
             // Right module key, this machine, next version, not expired: only the signature (by a key that is not the
@@ -261,6 +282,94 @@ namespace Program.Tests.CommBase
 
             // A device with no network address yet sorts before the addressed ones.
             Assert.True(SELLELIN.valreNo.CommBase.DeviceModel.HWObject.CompareAddresses(null, null, "10.0.0.5", null) < 0);
+        }
+    }
+
+    /// <summary>CommBase commands and the security store on their own, without the stand-in.</summary>
+    public class CommBaseOfflineTests
+    {
+        sealed class TestConfig : ConfigBase
+        {
+            public override SELLELIN.Tools.IXmlElement Export(SELLELIN.Tools.IXmlDocument doc) { return doc.CreateElement("TSConfig"); }
+            public override bool CanApplySystemChange() { return false; }
+        }
+
+        sealed class FailingEdit : EditCommand
+        {
+            public FailingEdit(int configVersion, Lock l) : base(configVersion) { locks.Add(l); }
+            public override bool CheckPermissions(string username, ISecurityProvider provider, ConfigBase cfg) { return true; }
+            protected override CommandResponse DoIt(string username, ConfigBase cfg, bool redo) { throw new InvalidOperationException("edit failed"); }
+            protected override CommandResponse UndoIt(string username, ConfigBase cfg) { return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success); }
+        }
+
+        /// <summary>Parses the JSON (throws when it is malformed) and gives each top-level field's text.</summary>
+        static Dictionary<string, string> JsonFields(string json)
+        {
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.Load(JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(json), System.Xml.XmlDictionaryReaderQuotas.Max));
+            Dictionary<string, string> fields = new Dictionary<string, string>();
+            foreach (System.Xml.XmlNode n in doc.DocumentElement.ChildNodes)
+                fields[n.Name] = n.InnerText;
+            return fields;
+        }
+
+        [Fact]
+        public void FailedEditReleasesItsLocks()
+        {
+            TestConfig cfg = new TestConfig();
+            Lock l = new Lock(CommBaseLockType.FTP_PROFILE, "\\Ftp1");
+            Assert.Throws<InvalidOperationException>(() => new FailingEdit(cfg.ConfigVersion, l).Execute("admin", cfg));
+
+            IList<LockConflict> conflicts;
+            Assert.True(cfg.LockManager.ClaimLocks("operator", new[] { l }, out conflicts));
+        }
+
+        [Fact]
+        public void QuotesAndBackslashesStayInsideTheirJsonFields()
+        {
+            const string text = "say \"hi\" C:\\dir";
+            TestConfig cfg = new TestConfig();
+
+            FTPProfile ftpOld = new FTPProfile("Ftp1");
+            FTPProfile ftpNew = new FTPProfile("Ftp1") { Host = "ftp.example", User = text, Password = text, Folder = text };
+            Dictionary<string, string> ftp = JsonFields(new EditFTPProfileCommand(cfg, ftpOld, ftpNew).HTTPPostData);
+            Assert.Equal(text, ftp["userName"]);
+            Assert.Equal(text, ftp["password"]);
+            Assert.Equal(text, ftp["ftpFolder"]);
+
+            SMTPProfile smtpOld = new SMTPProfile("Mail1");
+            SMTPProfile smtpNew = new SMTPProfile("Mail1") { SMTPHost = "smtp.example", SMTPUsername = text, SMTPPassword = text, SMTPFromAddr = "a@example.com", SMTPToAddr = "b@example.com" };
+            Dictionary<string, string> smtp = JsonFields(new EditSMTPProfileCommand(cfg, smtpOld, smtpNew).HTTPPostData);
+            Assert.Equal(text, smtp["userName"]);
+            Assert.Equal(text, smtp["password"]);
+
+            LogSettingsBase trace = new LogSettingsBase("SYSTEM");
+            trace.SMTPSettings = new SMTPSettings("Mail1") { SMTPSubject = text, SMTPMessagePrefix = "line1\nline2" };
+            Dictionary<string, string> export = JsonFields(new EditLogSettingsCommand(cfg.ConfigVersion, trace).GetHTTPMultiPostData(2));
+            Assert.Equal(text, export["smtpMailSubject"]);
+            Assert.Equal("line1\nline2", export["smtpMailContent"]);
+
+            FTPSettings test = new FTPSettings("Ftp1");
+            test.Profile = ftpNew;
+            Dictionary<string, string> validate = JsonFields(new ValidateConnectionSettingsCommand(test).HTTPPostData);
+            Assert.Equal(text, validate["userName"]);
+        }
+
+        [Fact]
+        public void RoleNamesOutsideTheRoleTableDoNotBreakTheSecurityDB()
+        {
+            SecurityDB db = new SecurityDB();
+            db.AddDefaultRoles();
+            User u = new User("op");
+            u.Roles.Add("Imported");
+            u.Roles.Add("OT Administrators");
+            db.Users[u.Name] = u;
+            Assert.True(db.CheckPermission("op", "EditDevTree"));
+            Assert.False(db.CheckPermission("op", "Run"));
+
+            Assert.False(db.RenameRole("IT Administrators", "Administrators", "Administrators", true));
+            Assert.Contains("Run", db.Roles["Administrators"].Permissions);
+            Assert.Equal("IT Administrators", db.Roles["IT Administrators"].Name);
         }
     }
 }
