@@ -255,6 +255,19 @@ namespace SELLELIN.valreNo.CommBase
                 }
                 disconnectEvent.Set();
 
+                // Callers still waiting in SendCommand get a failure, so none waits forever.
+                List<CommandInfo> pending;
+                lock (lockObj)
+                {
+                    pending = new List<CommandInfo>(currentCommands.Values);
+                    currentCommands.Clear();
+                }
+                foreach (CommandInfo waiting in pending)
+                {
+                    if (waiting.CompleteEvent != null)
+                        waiting.NotifyClient(new CommandResponse(waiting.Command.CmdId, CommandResponse.CommandStatus.Failure));
+                }
+
                 // Notify any connection lost listeners:
                 if (connectionLostCallback != null)
                 {
