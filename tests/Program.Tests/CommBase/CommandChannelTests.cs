@@ -214,6 +214,41 @@ namespace Program.Tests.CommBase
         }
 
         [Fact]
+        public void ConnectionLostWhileACallerWaitsFailsItsCommand()
+        {
+            // A server with the stand-in's certificate that takes the command and drops the connection unanswered.
+            System.Security.Cryptography.X509Certificates.X509Certificate2 cert =
+                new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(appliance.DataDir, "command.pfx"), "");
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Task server = Task.Run(() =>
+            {
+                using (TcpClient peer = listener.AcceptTcpClient())
+                using (System.Net.Security.SslStream tls = new System.Net.Security.SslStream(peer.GetStream()))
+                {
+                    tls.AuthenticateAsServer(cert);
+                    SELLELIN.ByteUtility.ReadUint(tls);
+                    SELLELIN.ByteUtility.ReadString(tls);
+                }
+            });
+            try
+            {
+                CommandFactorySet factories = new CommandFactorySet(new List<ICommandFactory> { new CommBaseCommandFactory(new DeviceConfigObjectFactory()) });
+                SSLNetCommClient client = (SSLNetCommClient)Activator.CreateInstance(typeof(SSLNetCommClient), "127.0.0.1", port, factories, null, null, null);
+                Assert.True(client.Connect());
+                Task<CommandResponse> mode = Task.Run(() => client.SendCommand(new GetModeCommand()));
+                Assert.True(mode.Wait(10000), "the caller still waits after the connection was lost");
+                Assert.Equal(CommandResponse.CommandStatus.Failure, mode.Result.Status);
+                Assert.True(server.Wait(10000));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void LicenceWithForeignSignatureIsRefused()
         {
             // Right module key, this machine, next version, not expired: only the signature (by a key that is not the
