@@ -60,6 +60,25 @@ namespace Program.Tests.Plugin
                     return new object[] { screen.SetTimeWasSuccessful ? "set" : screen.SetTimeErrorMessage, screen.Model.CurrentTime };
                 }
             }
+
+            /// <returns>Whether the screen reports an error, then whether it still shows itself busy</returns>
+            public object[] SetDayPastMonthEnd()
+            {
+                var status = new ApplianceStatus();
+                status.UpdateApplianceStatus((GetModuleStatusResponse)Comm.SendCommandAndWait(new GetModuleStatusCommand()));
+                StandIn.Answers["get_Status"] = status;
+                using (var screen = new TimeAdminViewModel(App))
+                {
+                    // Day 31 is picked in January, then the month is switched to April.
+                    DateTimeFormatInfo format = CultureInfo.CurrentUICulture.DateTimeFormat;
+                    screen.SetYear = 2030;
+                    screen.SetMonth = format.GetMonthName(1);
+                    screen.SetDay = 31;
+                    screen.SetMonth = format.GetMonthName(4);
+                    screen.SetApplianceTime();
+                    return new object[] { screen.SetTimeHasError, screen.IsSettingTime };
+                }
+            }
         }
 
         [Fact]
@@ -72,6 +91,12 @@ namespace Program.Tests.Plugin
                 SetTimeCommand told = Assert.IsType<SetTimeCommand>(watcher.Next());
                 Assert.Equal(new object[] { true, time }, new object[] { told.SetLocalTime, told.NewLocalTime });
             }
+        }
+
+        [Fact]
+        public void ADayPastTheMonthsEndIsReportedNotThrown()
+        {
+            Assert.Equal(new object[] { true, false }, PluginHarness.Run(screens, appliance, (Runner r) => r.SetDayPastMonthEnd()));
         }
     }
 }
