@@ -406,5 +406,17 @@ namespace Program.Tests.CommBase
             Assert.Contains("Run", db.Roles["Administrators"].Permissions);
             Assert.Equal("IT Administrators", db.Roles["IT Administrators"].Name);
         }
+
+        [Fact]
+        public void DiagnosticRouteThatChangesTheTableNeedsAnAdministrator()
+        {
+            SecurityDB db = new SecurityDB();
+            db.AddDefaultRoles();
+            User u = new User("op");
+            u.Roles.Add("OT Administrators");
+            db.Users[u.Name] = u;
+            Assert.True(new DiagnosticCommand(new RouteCommandInfo("-n")).CheckPermissions("op", db, null));
+            Assert.False(new DiagnosticCommand(new RouteCommandInfo("add -net 10.1.0.0 netmask 255.255.0.0 dev eth0")).CheckPermissions("op", db, null));
+        }
     }
 }
