@@ -43,22 +43,22 @@ namespace SELLELIN.valreNo.CommBase
 				{
 					if(FtpSettings.Profile != null)
 					{
-						json += "\"host\":\"" + JsonEscape(FtpSettings.Profile.Host) + "\",";
+						json += "\"host\":\"" + CreateFTPProfileCommand.JsonEscape(FtpSettings.Profile.Host) + "\",";
 						json += "\"port\":" + FtpSettings.Profile.Port + ",";
-						json += "\"userName\":\"" + JsonEscape(FtpSettings.Profile.User) + "\",";
-						json += "\"password\":\"" + JsonEscape(FtpSettings.Profile.Password) + "\",";
-						json += "\"ftpFolder\":\"" + JsonEscape(FtpSettings.Profile.Folder) + "\"";
+						json += "\"userName\":\"" + CreateFTPProfileCommand.JsonEscape(FtpSettings.Profile.User) + "\",";
+						json += "\"password\":\"" + CreateFTPProfileCommand.JsonEscape(FtpSettings.Profile.Password) + "\",";
+						json += "\"ftpFolder\":\"" + CreateFTPProfileCommand.JsonEscape(FtpSettings.Profile.Folder) + "\"";
 					}
 				}
 				else
 				{
 					if(SmtpSettings.Profile != null)
 					{
-						json += "\"host\":\"" + JsonEscape(SmtpSettings.Profile.SMTPHost) + "\",";
+						json += "\"host\":\"" + CreateFTPProfileCommand.JsonEscape(SmtpSettings.Profile.SMTPHost) + "\",";
 						json += "\"port\":" + SmtpSettings.Profile.SMTPPort + ",";
-						json += "\"userName\":\"" + JsonEscape(SmtpSettings.Profile.SMTPUsername) + "\",";
-						json += "\"password\":\"" + JsonEscape(SmtpSettings.Profile.SMTPPassword) + "\",";
-						json += "\"fromAddress\":\"" + JsonEscape(SmtpSettings.Profile.SMTPFromAddr) + "\",";
+						json += "\"userName\":\"" + CreateFTPProfileCommand.JsonEscape(SmtpSettings.Profile.SMTPUsername) + "\",";
+						json += "\"password\":\"" + CreateFTPProfileCommand.JsonEscape(SmtpSettings.Profile.SMTPPassword) + "\",";
+						json += "\"fromAddress\":\"" + CreateFTPProfileCommand.JsonEscape(SmtpSettings.Profile.SMTPFromAddr) + "\",";
 						json += "\"toAddresses\":" + StringUtility.FormatJSONArrayFromString(SmtpSettings.Profile.SMTPToAddr, ';') + ",";
 						// Add optional cc addresses only if set.
 						if(!string.IsNullOrEmpty(SmtpSettings.Profile.SMTPCCAddr))
@@ -74,14 +74,6 @@ namespace SELLELIN.valreNo.CommBase
 				return json;
 			}
 		}
-
-		private static string JsonEscape(string value)
-		{
-			string quoted = new JavaScriptSerializer().Serialize(value ?? "");
-			// Strips the surrounding quotes that Serialize adds to a string.
-			return quoted.Substring(1, quoted.Length - 2);
-		}
-
 
 		public ValidateConnectionSettingsCommand()
 		{

@@ -39,7 +39,7 @@ namespace SELLELIN.valreNo.CommBase
             }
         }
 
-        private static string JsonEscape(string value)
+        internal static string JsonEscape(string value)
         {
             if (value == null)
                 return null;

@@ -45,22 +45,8 @@ namespace SELLELIN.valreNo.CommBase
         {
             get
             {
-                return "{\"name\":\"" + JsonEscape(Username) + "\",\"password\":\"" + JsonEscape(Password) + "\"}";
+                return "{\"name\":\"" + CreateFTPProfileCommand.JsonEscape(Username) + "\",\"password\":\"" + CreateFTPProfileCommand.JsonEscape(Password) + "\"}";
             }
-        }
-
-        private static string JsonEscape(string s)
-        {
-            if (s == null) return "";
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            foreach (char c in s)
-            {
-                if (c == '"') sb.Append("\\\"");
-                else if (c == '\\') sb.Append("\\\\");
-                else if (c < 0x20) sb.Append("\\u").Append(((int)c).ToString("x4"));
-                else sb.Append(c);
-            }
-            return sb.ToString();
         }
         
         public CreateUserCommand(string username, string password)

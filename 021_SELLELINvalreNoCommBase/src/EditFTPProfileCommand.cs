@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 
 using SELLELIN.Tools;
 using SELLELIN.valreNo.CommBase.Security;
@@ -40,35 +39,18 @@ namespace SELLELIN.valreNo.CommBase
             {
                 // The JSON is built by plain concatenation, with the string values escaped.
                 string json =
-                    "{\"profileName\":\"" + JsonEscape(newSettings.Name) + "\"," +
-                     "\"host\":\"" + JsonEscape(newSettings.Host) + "\"," +
+                    "{\"profileName\":\"" + CreateFTPProfileCommand.JsonEscape(newSettings.Name) + "\"," +
+                     "\"host\":\"" + CreateFTPProfileCommand.JsonEscape(newSettings.Host) + "\"," +
                      "\"port\":" + newSettings.Port + "," +
-                     "\"userName\":\"" + JsonEscape(newSettings.User) + "\"," +
-                     "\"ftpFolder\":\"" + JsonEscape(newSettings.Folder) + '\"';
+                     "\"userName\":\"" + CreateFTPProfileCommand.JsonEscape(newSettings.User) + "\"," +
+                     "\"ftpFolder\":\"" + CreateFTPProfileCommand.JsonEscape(newSettings.Folder) + '\"';
                 // The password is sent only when it changed.
                 if (oldSettings.Password != newSettings.Password)
-                    json += ",\"password\":\"" + JsonEscape(newSettings.Password) + '\"';
+                    json += ",\"password\":\"" + CreateFTPProfileCommand.JsonEscape(newSettings.Password) + '\"';
                 json += '}';
                 return json;
             } 
         }
-        private static string JsonEscape(string s)
-        {
-            if (s == null)
-                return string.Empty;
-            StringBuilder sb = new StringBuilder(s.Length);
-            foreach (char c in s)
-            {
-                if (c == '\\' || c == '"')
-                    sb.Append('\\').Append(c);
-                else if (c < 0x20)
-                    sb.Append("\\u").Append(((int)c).ToString("x4"));
-                else
-                    sb.Append(c);
-            }
-            return sb.ToString();
-        }
-
         public EditFTPProfileCommand(ConfigBase cfg, FTPProfile oldSettings, FTPProfile newSettings)
             :base(cfg.ConfigVersion, "\\")
         {

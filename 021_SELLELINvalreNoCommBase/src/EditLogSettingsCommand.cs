@@ -24,28 +24,6 @@ namespace SELLELIN.valreNo.CommBase
             return 1;
         }
 
-        private static string JsonEscape(string s)
-        {
-            if (s == null) return "";
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            foreach (char c in s)
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    case '\n': sb.Append("\\n"); break;
-                    case '\r': sb.Append("\\r"); break;
-                    case '\t': sb.Append("\\t"); break;
-                    default:
-                        if (c < 0x20) sb.Append("\\u" + ((int)c).ToString("x4"));
-                        else sb.Append(c);
-                        break;
-                }
-            }
-            return sb.ToString();
-        }
-
         public override string GetHTTPMultiCmdURL(int index)
         {
             if (LogSettings.Type == "AUDIT")
@@ -105,9 +83,9 @@ namespace SELLELIN.valreNo.CommBase
                             else
                             {
                                 tmp += "\"smtpExportEnabled\":true";
-                                tmp += ",\n\"smtpProfile\":\"" + JsonEscape(LogSettings.SMTPSettings.ProfileName) + "\"";
-                                tmp += ",\n\"smtpMailSubject\":\"" + JsonEscape(LogSettings.SMTPSettings.SMTPSubject) + "\"";
-                                tmp += ",\n\"smtpMailContent\":\"" + JsonEscape(LogSettings.SMTPSettings.SMTPMessagePrefix) + "\"";
+                                tmp += ",\n\"smtpProfile\":\"" + CreateFTPProfileCommand.JsonEscape(LogSettings.SMTPSettings.ProfileName) + "\"";
+                                tmp += ",\n\"smtpMailSubject\":\"" + CreateFTPProfileCommand.JsonEscape(LogSettings.SMTPSettings.SMTPSubject) + "\"";
+                                tmp += ",\n\"smtpMailContent\":\"" + CreateFTPProfileCommand.JsonEscape(LogSettings.SMTPSettings.SMTPMessagePrefix) + "\"";
                             }
 
                             if (LogSettings.FTPSettings == null)
@@ -118,7 +96,7 @@ namespace SELLELIN.valreNo.CommBase
                             else
                             {
                                 tmp += ",\n\"ftpExportEnabled\":true";
-                                tmp += ",\n\"ftpProfile\":\"" + JsonEscape(LogSettings.FTPSettings.ProfileName) + "\"";
+                                tmp += ",\n\"ftpProfile\":\"" + CreateFTPProfileCommand.JsonEscape(LogSettings.FTPSettings.ProfileName) + "\"";
                             }
 
                             tmp += "\n}";
@@ -184,9 +162,9 @@ namespace SELLELIN.valreNo.CommBase
                             else
                             {
                                 tmp += "\"smtpExportEnabled\":true";
-                                tmp += ",\n\"smtpProfile\":\"" + JsonEscape(LogSettings.SMTPSettings.ProfileName) + "\"";
-                                tmp += ",\n\"smtpMailSubject\":\"" + JsonEscape(LogSettings.SMTPSettings.SMTPSubject) + "\"";
-                                tmp += ",\n\"smtpMailContent\":\"" + JsonEscape(LogSettings.SMTPSettings.SMTPMessagePrefix) + "\"";
+                                tmp += ",\n\"smtpProfile\":\"" + CreateFTPProfileCommand.JsonEscape(LogSettings.SMTPSettings.ProfileName) + "\"";
+                                tmp += ",\n\"smtpMailSubject\":\"" + CreateFTPProfileCommand.JsonEscape(LogSettings.SMTPSettings.SMTPSubject) + "\"";
+                                tmp += ",\n\"smtpMailContent\":\"" + CreateFTPProfileCommand.JsonEscape(LogSettings.SMTPSettings.SMTPMessagePrefix) + "\"";
                             }
 
                             if (LogSettings.FTPSettings == null)
@@ -197,7 +175,7 @@ namespace SELLELIN.valreNo.CommBase
                             else
                             {
                                 tmp += ",\n\"ftpExportEnabled\":true";
-                                tmp += ",\n\"ftpProfile\":\"" + JsonEscape(LogSettings.FTPSettings.ProfileName) + "\"";
+                                tmp += ",\n\"ftpProfile\":\"" + CreateFTPProfileCommand.JsonEscape(LogSettings.FTPSettings.ProfileName) + "\"";
                             }
 
                             tmp += "\n}";
@@ -222,9 +200,9 @@ namespace SELLELIN.valreNo.CommBase
 
                                 if (LogSettings.NotificationSettings.SMTPSettings != null)
                                 {
-                                    tmp += ",\n\"smtpProfile\":\"" + JsonEscape(LogSettings.NotificationSettings.SMTPSettings.ProfileName) + "\"";
-                                    tmp += ",\n\"smtpMailSubject\":\"" + JsonEscape(LogSettings.NotificationSettings.SMTPSettings.SMTPSubject) + "\"";
-                                    tmp += ",\n\"smtpMailContent\":\"" + JsonEscape(LogSettings.NotificationSettings.SMTPSettings.SMTPMessagePrefix) + "\"";
+                                    tmp += ",\n\"smtpProfile\":\"" + CreateFTPProfileCommand.JsonEscape(LogSettings.NotificationSettings.SMTPSettings.ProfileName) + "\"";
+                                    tmp += ",\n\"smtpMailSubject\":\"" + CreateFTPProfileCommand.JsonEscape(LogSettings.NotificationSettings.SMTPSettings.SMTPSubject) + "\"";
+                                    tmp += ",\n\"smtpMailContent\":\"" + CreateFTPProfileCommand.JsonEscape(LogSettings.NotificationSettings.SMTPSettings.SMTPMessagePrefix) + "\"";
                                 }
                                 else
                                 {

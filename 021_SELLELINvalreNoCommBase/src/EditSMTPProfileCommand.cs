@@ -41,18 +41,18 @@ namespace SELLELIN.valreNo.CommBase
             {
                 // Build the JSON request data.
 
-                string strReq = "{\"profileName\":\"" + JsonEscape(newSettings.Name) + 
-                                "\",\"host\":\"" + JsonEscape(newSettings.SMTPHost) + 
+                string strReq = "{\"profileName\":\"" + CreateFTPProfileCommand.JsonEscape(newSettings.Name) + 
+                                "\",\"host\":\"" + CreateFTPProfileCommand.JsonEscape(newSettings.SMTPHost) + 
                                 "\",\"port\":" + newSettings.SMTPPort +
-                                ",\"userName\":\"" + JsonEscape(newSettings.SMTPUsername) +
-                                "\",\"fromAddress\":\"" + JsonEscape(newSettings.SMTPFromAddr) +
+                                ",\"userName\":\"" + CreateFTPProfileCommand.JsonEscape(newSettings.SMTPUsername) +
+                                "\",\"fromAddress\":\"" + CreateFTPProfileCommand.JsonEscape(newSettings.SMTPFromAddr) +
                                 "\",\"toAddresses\":" + 
                                     StringUtility.FormatJSONArrayFromString(newSettings.SMTPToAddr, ';');
                                    
                 // The password is only sent when it differs from the stored one, so an edit that
                 // leaves it untouched does not resend it.
                 if (oldSettings.SMTPPassword != newSettings.SMTPPassword)
-                    strReq += ",\"password\":\"" + JsonEscape(newSettings.SMTPPassword) + "\"";
+                    strReq += ",\"password\":\"" + CreateFTPProfileCommand.JsonEscape(newSettings.SMTPPassword) + "\"";
 
                 // An empty or null CC list leaves the ccAddresses field out of the request
                 // entirely.
@@ -63,14 +63,6 @@ namespace SELLELIN.valreNo.CommBase
 
                 return strReq;
             }
-        }
-
-        private static string JsonEscape(string value)
-        {
-            if (value == null)
-                return value;
-            return value.Replace("\\", "\\\\").Replace("\"", "\\\"")
-                        .Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t");
         }
 
         // Edit constructor

@@ -31,8 +31,8 @@ namespace SELLELIN.valreNo.CommBase.Security
         {
             get
             {
-                // Serialize quotes the user name and escapes a quote or backslash in it.
-                return "{\"name\":" + new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(Username ?? "") + "}";
+                // A quote or backslash in the user name is escaped.
+                return "{\"name\":\"" + CreateFTPProfileCommand.JsonEscape(Username) + "\"}";
             }
         }
 
