@@ -95,7 +95,7 @@ namespace TCPSendExample
 
       // The server reads this fixed value before the body; the constant is sent unchanged with
       // every message, so both ends must agree on it.
-      Util.WriteUint(socket, 408715741u);
+      Util.WriteUint(socket, Util.MAGIC_NUM);
       Util.WriteString(socket, body);
 
       // Blocks until the reply arrives, so each message waits for its status before the next is

@@ -77,7 +77,7 @@ namespace TCPTwoWayExample
                         // reply uses the same framing. The header value has to match what the
                         // client writes, or every message counts as missing its header.
                         uint magic = Utils.Util.ReadUint (client);
-                        if (magic != 408715741u) {
+                        if (magic != Utils.Util.MAGIC_NUM) {
                             Console.WriteLine ("Message missing header.  Closing connection");
                             // This closes this client only, and the outer loop goes back to
                             // Accept for the next client.
@@ -86,7 +86,7 @@ namespace TCPTwoWayExample
                         }
                         string message_s = Utils.Util.ReadString (client);
                         Console.WriteLine ("Received message \"" + message_s + "\", sending back");
-                        Utils.Util.WriteUint (client, 408715741u);
+                        Utils.Util.WriteUint (client, Utils.Util.MAGIC_NUM);
                         Utils.Util.WriteString (client, message_s);
 
                     }

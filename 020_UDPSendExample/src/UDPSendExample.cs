@@ -79,7 +79,7 @@ namespace UDPSendExample {
             int offset = 0;
 
             // append header
-            Util.AppendUint(buf, (uint)0x185C81DD, ref offset);
+            Util.AppendUint(buf, Util.MAGIC_NUM, ref offset);
 
             // append length
             Util.AppendUint(buf, (uint)body.Length, ref offset);

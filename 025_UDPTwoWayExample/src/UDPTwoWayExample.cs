@@ -78,7 +78,7 @@ namespace UDPTwoWayExample
                     // Datagrams shorter than four bytes count as header 0, so they are skipped
                     // like any other message without the header; the next datagram is served.
                     uint header = receivedSize >= 4 ? Util.Uint32FromBytes( receivedBytes, 0 ) : 0;
-                    if ( header != 408715741 )
+                    if ( header != Util.MAGIC_NUM )
                     {
                         Console.WriteLine( "Message missing header.  Closing connection" );
                         continue;
