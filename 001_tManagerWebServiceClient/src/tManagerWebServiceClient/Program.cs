@@ -19,8 +19,8 @@ namespace tManagerWebServiceClient
             String path = Console.ReadLine();
 
             //setup input/output loop
-            Boolean keepGoing = false;
-            while (!keepGoing)
+            Boolean done = false;
+            while (!done)
             {
                 //get strm info
                 Console.Write("Serial Number: ");
@@ -108,10 +108,9 @@ namespace tManagerWebServiceClient
                 Console.WriteLine();
                 Console.Write("Would you like to send more data?");
                 ConsoleKeyInfo res = Console.ReadKey();
-                // The loop variable is inverted: it becomes true to stop, so any key other than
-                // 'y' or 'Y' ends the program after this send.
+                // Any key other than 'y' or 'Y' ends the program after this send.
                 if (res.KeyChar != 'y' && res.KeyChar != 'Y')
-                    keepGoing = true;
+                    done = true;
                 Console.WriteLine();
 
             }
