@@ -48,7 +48,7 @@ namespace Program.Tests.Interface
             ManualResetEvent completed = new ManualResetEvent(false);
             reconnect.ReconnectCompleted += (sender, e) => completed.Set();
 
-            reconnect.BeginReconnect("127.0.0.1", 4221, TimeSpan.Zero, true);
+            reconnect.BeginReconnect("127.0.0.1", Subnet.CommandPort, TimeSpan.Zero, true);
 
             Assert.True(completed.WaitOne(10000));
             Assert.Equal(2, appliance.Attempts);
@@ -73,7 +73,7 @@ namespace Program.Tests.Interface
 
             public void Answer(ConnectionResults result)
             {
-                Connected?.Invoke(this, new ConnectedEventArgs(result, "127.0.0.1", 4221, ""));
+                Connected?.Invoke(this, new ConnectedEventArgs(result, "127.0.0.1", Subnet.CommandPort, ""));
             }
         }
 
@@ -82,7 +82,7 @@ namespace Program.Tests.Interface
         {
             HeldAppliance appliance = new HeldAppliance();
             IReconnectionControlService reconnect = ReconnectionControl.GetReconnectionService(appliance, TimeSpan.FromMilliseconds(100), null);
-            reconnect.BeginReconnect("127.0.0.1", 4221, TimeSpan.Zero, true);
+            reconnect.BeginReconnect("127.0.0.1", Subnet.CommandPort, TimeSpan.Zero, true);
             Assert.True(appliance.Connecting.WaitOne(10000));
 
             // The reconnect is ended while the attempt is open; the appliance answers afterwards.
@@ -90,7 +90,7 @@ namespace Program.Tests.Interface
             appliance.Answer(ConnectionResults.CONNECT_FAILED);
 
             Assert.Equal(ReconnectionState.Ready, reconnect.State);
-            reconnect.BeginReconnect("127.0.0.1", 4221, TimeSpan.Zero, true);
+            reconnect.BeginReconnect("127.0.0.1", Subnet.CommandPort, TimeSpan.Zero, true);
             reconnect.EndReconnect();
         }
     }
