@@ -135,9 +135,6 @@ namespace SELLELIN.valreNo.EditModel
         }
 
         /// <summary>
-        /// Constructor for arrays of STRUCT
-        /// </summary>
-        /// <summary>
         /// A one-dimensional array of numElems elements (the functoids' array parameters).
         /// </summary>
         public DataType(Config.BaseType bType, string structName, int numElems)
@@ -145,6 +142,9 @@ namespace SELLELIN.valreNo.EditModel
         {
         }
 
+        /// <summary>
+        /// Constructor for arrays of STRUCT
+        /// </summary>
         public DataType(Config.BaseType bType, string structName, int[] dimensions)
         {
             baseType = bType;
