@@ -768,7 +768,7 @@ namespace SELLELIN.valreNo.EditModel.Adapters
                         {
                             long val = 0;
                             long.TryParse(expr, out val);
-                            return new JValue((Int64)val);
+                            return new JValue(val);
                         }
                     case Config.BaseType.FLOAT32:
                     case Config.BaseType.FLOAT64:
