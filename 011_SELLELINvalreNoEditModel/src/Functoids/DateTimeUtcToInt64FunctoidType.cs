@@ -27,9 +27,6 @@ namespace SELLELIN.valreNo.EditModel.Functoids
             int HrsOffset = (int)parms["HrsOffset"];
             int MinsOffset = (int)parms["MinsOffset"];
 
-            int iMins = 0;
-            int iUTCHour = 0;
-            int iUTCMin = 0;
             bool bDST = false;
 
             int iHrDelta;
@@ -48,11 +45,7 @@ namespace SELLELIN.valreNo.EditModel.Functoids
             // would be measured as if its clock reading were UTC.
             if (Timestamp.Kind == DateTimeKind.Local)
             {
-                int iHrs = Timestamp.Hour;
-                iMins = Timestamp.Minute;
                 DateTime timeStampUTC = Timestamp.ToUniversalTime();
-                iUTCHour = timeStampUTC.Hour;
-                iUTCMin = timeStampUTC.Minute;
 
                 // The deltas are this machine's own local-minus-UTC clock difference. Example:
                 // local 14:30 with UTC 12:30 gives 2 and 0. With HrsOffset 5 and MinsOffset 0, the
