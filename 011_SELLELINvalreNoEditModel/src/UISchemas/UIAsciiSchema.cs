@@ -107,7 +107,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
             // Reads the root field directly, so Root must be assigned before the runtime schema is
             // built.
             AsciiSchema schema = new AsciiSchema(Name, root.FormatType);
-            // A template is copied only for the NODELIMIT format; the delimiter is copied for
+            // A template is copied only for the FixedLength format; the delimiter is copied for
             // every format.
             if (root.FormatType == AsciiSchemaType.FixedLength)
             {
@@ -120,7 +120,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
 
         public override void AddEntryToSchema(UISchema entry)
         {
-            // For NODELIMIT schemas, entries are never added to the runtime schema; the template
+            // For FixedLength schemas, entries are never added to the runtime schema; the template
             // is used instead.
             if (root.FormatType != AsciiSchemaType.FixedLength)
             {
@@ -223,7 +223,7 @@ namespace SELLELIN.valreNo.EditModel.UISchemas
         {
             get
             {
-                // A NODELIMIT schema is not treated as an input schema. Throws if root is null.
+                // A FixedLength schema is not treated as an input schema. Throws if root is null.
                 return (root.FormatType != AsciiSchemaType.FixedLength);
             }
         }
