@@ -62,10 +62,9 @@ namespace SELLELIN.valreNo.EditModel
 
         private void UpdateAppType()
         {
-            // 95 equals PROD_EATM.
             switch (ProductCode)
             {
-                case 95:
+                case PROD_EATM:
                     this.appType = ApplianceType.eATM;
                     break;
                 case 97:
