@@ -420,7 +420,7 @@ namespace SELLELIN.valreNo.EditModel.DeviceClasses
             else
             {
                 // Allows ten lock attempts in total before giving up.
-                this.deviceEnumRetries = 10;
+                this.deviceEnumRetries = SiemensS7EnhDrv.DEVICE_ENUM_RETRIES;
 
                 // CommInterfaceInfo contains important info, including the commclient and the serial port setup info
                 // asynchronously send command to the server, and then call back 
