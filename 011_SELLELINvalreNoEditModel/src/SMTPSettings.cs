@@ -442,10 +442,9 @@ namespace SELLELIN.valreNo.EditModel
                         TextBody = SMTPMessagePrefix + "\n" + str
                     };
 
-                    var smtpClient = (SmtpClient)client;
                     // The timeout is set after Connect, so it applies to authentication and
                     // sending, not to the connect itself.
-                    smtpClient.Timeout = 60 * 1000; // timeout in milliseconds
+                    client.Timeout = 60 * 1000; // timeout in milliseconds
                     
                     FileStream fileStream = null;
                     try
