@@ -178,7 +178,7 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
             EditBehavior.IsInProgress = false;
             if (resp.Status == CommandResponse.CommandStatus.Success)
             {
-                (EditBehavior as System.ComponentModel.IEditableObject).EndEdit();
+                EditBehavior.EndEdit();
                 ReconnectCallback(this, EventArgs.Empty);
                 return;
             }
