@@ -139,7 +139,7 @@ namespace SELLELIN.valreNo.InterfaceControls
         {
             // Shows help page 1 for the owning window, then records the access as an info log
             // entry through the edit handler.
-            HelpInterface.Help.ShowContextHelp(parentWindow, 1);
+            HelpInterface.Help.ShowContextHelp(parentWindow, HelpInterface.ContextIDs.ATM_Overview);
             string message = "Help Page: eATM tManager Overview, accessed from Warning Dialog";
             LogMessageEditCommand cmd = new LogMessageEditCommand(m_config.ConfigVersion, LogType.AUDIT, message);
             m_editHandler.ExecuteCommand(cmd, null, Dispatcher, null);

@@ -51,7 +51,7 @@ namespace SELLELIN.valreNo.InterfaceControls.Views
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // Opens help page 78 over the main window and logs the access.
-            HelpInterface.Help.ShowContextHelp(System.Windows.Application.Current.MainWindow, 78);
+            HelpInterface.Help.ShowContextHelp(System.Windows.Application.Current.MainWindow, HelpInterface.ContextIDs.FTP_Profiles);
             string message = "Help Page: FTP Profiles, accessed from FTP Profile Manager View";
             LogMessageEditCommand cmd = new LogMessageEditCommand(m_config.ConfigVersion, LogType.AUDIT, message);
             m_editHandler.ExecuteCommand(cmd, null, Dispatcher, null);

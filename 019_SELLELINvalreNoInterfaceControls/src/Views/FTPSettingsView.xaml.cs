@@ -82,7 +82,7 @@ namespace SELLELIN.valreNo.InterfaceControls.Views
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // The number selects the help page; each settings view passes its own.
-            HelpInterface.Help.ShowContextHelp(Application.Current.MainWindow, 79);
+            HelpInterface.Help.ShowContextHelp(Application.Current.MainWindow, HelpInterface.ContextIDs.FTP_Settings);
 
             string msg = "Help Page: FTP Settings, accessed from FTP Settings View";
             // Help use is logged as an edit command, so a view model must have been set before

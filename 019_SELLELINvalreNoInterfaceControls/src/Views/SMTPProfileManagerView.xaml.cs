@@ -77,7 +77,7 @@ namespace SELLELIN.valreNo.InterfaceControls.Views
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // Help page number for the profile manager, distinct from the settings views.
-            HelpInterface.Help.ShowContextHelp(Application.Current.MainWindow, 80);
+            HelpInterface.Help.ShowContextHelp(Application.Current.MainWindow, HelpInterface.ContextIDs.SMTP_Profiles);
 
             string msg = "Help Page: SMTP Profiles, accessed from SMTP Profile Manager View";
             // Fails if no SMTPProfileManagerVM has ever been the DataContext, since m_config and

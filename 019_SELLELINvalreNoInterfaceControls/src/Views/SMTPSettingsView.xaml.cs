@@ -155,7 +155,7 @@ namespace SELLELIN.valreNo.InterfaceControls.Views
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // Help page number for SMTP settings.
-            HelpInterface.Help.ShowContextHelp(Application.Current.MainWindow, 81);
+            HelpInterface.Help.ShowContextHelp(Application.Current.MainWindow, HelpInterface.ContextIDs.SMTP_Settings);
 
             string msg = "Help Page: SMTP Settings, accessed from SMTP Settings View";
             // Needs a prior SMTPSettingsVM DataContext, as m_config and m_editHandler start null.
