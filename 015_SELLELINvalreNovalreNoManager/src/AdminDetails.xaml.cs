@@ -1419,39 +1419,39 @@ namespace SELLELIN.valreNo.valreNoManager {
             string msg = "Help Page: eATM tManager Overview, accessed from overview page";
             switch (item.Header.ToString()) {
                 case "General":
-                    HelpInterface.Help.ShowContextHelp(App.MainWindow, 27);         //-- General Administration Help Page
+                    HelpInterface.Help.ShowContextHelp(App.MainWindow, HelpInterface.ContextIDs.General_Administration);         //-- General Administration Help Page
                     msg = "Help Page: General Administration, accessed from General Administration page";
                     break;
                 case "Network":
-                    HelpInterface.Help.ShowContextHelp(App.MainWindow, 28);         //-- Network Administration Help Page
+                    HelpInterface.Help.ShowContextHelp(App.MainWindow, HelpInterface.ContextIDs.Network_Administration);         //-- Network Administration Help Page
                     msg = "Help Page: Network Administration, accessed from Network Administration page";
                     break;
                 case "System":
-                    HelpInterface.Help.ShowContextHelp(App.MainWindow, 29);         //-- System Administration Help Page
+                    HelpInterface.Help.ShowContextHelp(App.MainWindow, HelpInterface.ContextIDs.System_Administration);         //-- System Administration Help Page
                     msg = "Help Page: System Administration, accessed from System Administration page";
                     break;
                 case "Time Management":
-                    HelpInterface.Help.ShowContextHelp(App.MainWindow, 30);         //-- Time Management Help Page
+                    HelpInterface.Help.ShowContextHelp(App.MainWindow, HelpInterface.ContextIDs.Time_Management);         //-- Time Management Help Page
                     msg = "Help Page: Time Management, accessed from Time Management page";
                     break;
                 case "License Management":
-                    HelpInterface.Help.ShowContextHelp(App.MainWindow, 31);         //-- License Management Help Page
+                    HelpInterface.Help.ShowContextHelp(App.MainWindow, HelpInterface.ContextIDs.License_Management);         //-- License Management Help Page
                     msg = "Help Page: License Management, accessed from License Management page";
                     break;
                 case "Configure Logs":
-                    HelpInterface.Help.ShowContextHelp(App.MainWindow, 32);         //-- Configure Log Help Page
+                    HelpInterface.Help.ShowContextHelp(App.MainWindow, HelpInterface.ContextIDs.Log_Configuration);         //-- Configure Log Help Page
                     msg = "Help Page: Log Configuration, accessed from Log Configuration page";
                     break;
                 case "Update":
-                    HelpInterface.Help.ShowContextHelp(App.MainWindow, 69);         //-- Update Administration Help Page
+                    HelpInterface.Help.ShowContextHelp(App.MainWindow, HelpInterface.ContextIDs.Update_Administration);         //-- Update Administration Help Page
                     msg = "Help Page: Update Administration, accessed from Update Administration page";
                     break;
                 case "Users":
-                    HelpInterface.Help.ShowContextHelp(App.MainWindow, 33);         //-- User Administration Help Page
+                    HelpInterface.Help.ShowContextHelp(App.MainWindow, HelpInterface.ContextIDs.User_Administration);         //-- User Administration Help Page
                     msg = "Help Page: User Administration, accessed from User Administration Page";
                     break;
                 default:
-                    HelpInterface.Help.ShowContextHelp(App.MainWindow, 1);          //-- Default to overview help page
+                    HelpInterface.Help.ShowContextHelp(App.MainWindow, HelpInterface.ContextIDs.ATM_Overview);          //-- Default to overview help page
                     break;
             }
 

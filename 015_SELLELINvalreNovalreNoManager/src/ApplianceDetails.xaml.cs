@@ -177,7 +177,7 @@ namespace SELLELIN.valreNo.valreNoManager
             // The same Help command is bound to every tab, so only the checked tab answers it.
             if( StatusButton.IsChecked == true )
             {
-                Help.ShowContextHelp(App.MainWindow, 26);
+                Help.ShowContextHelp(App.MainWindow, ContextIDs.Appliance_Status);
                 String msg = "Help Page: Appliance Status, accessed from Status page";
                 // Each help access is logged to the appliance at debug level.
                 App.CurAppliance.EditHandler.ExecuteCommand(new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.SYSTEM, msg), null, Dispatcher);
@@ -196,7 +196,7 @@ namespace SELLELIN.valreNo.valreNoManager
         {
             if (ProjectsButton.IsChecked == true)
             {
-                Help.ShowContextHelp(App.MainWindow, 44);
+                Help.ShowContextHelp(App.MainWindow, ContextIDs.Projects);
                 String msg = "Help Page: Projects, accessed from Projects page";
                 App.CurAppliance.EditHandler.ExecuteCommand(new LogMessageEditCommand(App.CurAppliance.Config.ConfigVersion, LogType.SYSTEM, msg), null, Dispatcher);
             }

@@ -161,7 +161,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			Help.ShowContextHelp(App.MainWindow, 93);
+			Help.ShowContextHelp(App.MainWindow, ContextIDs.Creating_a_Network_Snooper);
 
 			// Log the help interaction
 			string helpMsg = "Help Page: Creating a Network Snooper, accessed from Create Snooper Dialog";

@@ -1940,7 +1940,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            SELLELIN.HelpInterface.Help.ShowContextHelp(this, 1);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(this, SELLELIN.HelpInterface.ContextIDs.ATM_Overview);
 
             if (App.CurAppliance.IsConnected)
             {
@@ -1952,7 +1952,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
         public void ContextNetworkBrowserHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            SELLELIN.HelpInterface.Help.ShowContextHelp(this, 25);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(this, SELLELIN.HelpInterface.ContextIDs.Network_Browser);
 
             if (App.CurAppliance.IsConnected)
             {
@@ -1964,7 +1964,7 @@ namespace SELLELIN.valreNo.valreNoManager
 
         public void ContextApplianceDetailsHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            SELLELIN.HelpInterface.Help.ShowContextHelp(this, 26);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(this, SELLELIN.HelpInterface.ContextIDs.Appliance_Status);
 
             if (App.CurAppliance.IsConnected)
             {

@@ -167,7 +167,7 @@ namespace SELLELIN.valreNo.valreNoManager
             System.Windows.Input.ExecutedRoutedEventArgs e )
         {
             // 24 is the help context id for the events page.
-            Help.ShowContextHelp(App.MainWindow, 24);            
+            Help.ShowContextHelp(App.MainWindow, ContextIDs.Events_Requiring_Attention);            
 
             // Log a message to let us know that the user accessed the help
             string logMessage = "Help Page: Events Requiring Attention, accessed from Needs Attention Dialog";

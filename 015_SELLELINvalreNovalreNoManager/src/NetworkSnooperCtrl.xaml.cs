@@ -102,7 +102,7 @@ namespace SELLELIN.valreNo.valreNoManager
 		
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			Help.ShowContextHelp(App.MainWindow, 92);
+			Help.ShowContextHelp(App.MainWindow, ContextIDs.Network_Snoopers);
 			
 			// audit trail
 			string src = "Help Page: Network Snoopers, accessed from Network Snooper Ctrl page";

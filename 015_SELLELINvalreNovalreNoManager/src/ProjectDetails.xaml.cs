@@ -715,7 +715,7 @@ namespace SELLELIN.valreNo.valreNoManager
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // 44 is the help topic for this page.
-            SELLELIN.HelpInterface.Help.ShowContextHelp(App.MainWindow, 44);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(App.MainWindow, SELLELIN.HelpInterface.ContextIDs.Projects);
 
             // Log that the context sensitive help has been displayed
             string logmsg = "Help Page: Projects, accessed from Projects Details page";

@@ -277,7 +277,7 @@ namespace SELLELIN.valreNo.valreNoManager
         }
 
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e) {
-            Help.ShowContextHelp(App.MainWindow, 50);
+            Help.ShowContextHelp(App.MainWindow, ContextIDs.User_Dialog);
             
             string HelpString = "Help Page: User Dialog, accessed from Edit User Dialog";
 

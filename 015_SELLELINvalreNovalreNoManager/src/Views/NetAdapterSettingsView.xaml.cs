@@ -101,7 +101,7 @@ namespace SELLELIN.valreNo.valreNoManager.Views
             // is active.
             if (ViewModel.SimpleMode)
             {
-                Help.ShowContextHelp(App.MainWindow, 51);
+                Help.ShowContextHelp(App.MainWindow, ContextIDs.Ethernet_Settings);
 
                 // log the help page access in log file
                 string logMessage = "Help Page: Ethernet Settings, accessed from Ethernet Settings page";
@@ -112,7 +112,7 @@ namespace SELLELIN.valreNo.valreNoManager.Views
             }
             else
             {
-                Help.ShowContextHelp(App.MainWindow, 83);
+                Help.ShowContextHelp(App.MainWindow, ContextIDs.Advanced_Ethernet_Settings);
 
                 // log the help page access in log file
                 string logMessage = "Help Page: Advanced Ethernet Settings, accessed from Advanced Ethernet Settings page";

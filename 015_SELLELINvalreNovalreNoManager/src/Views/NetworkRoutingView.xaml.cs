@@ -72,7 +72,7 @@ namespace SELLELIN.valreNo.valreNoManager.Views
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // If this window has a help page, launch it immediately here
-            Help.ShowContextHelp(App.MainWindow, 84);
+            Help.ShowContextHelp(App.MainWindow, ContextIDs.Network_Routing);
 
             // Log that the help page was accessed.
             string sMessage = "Help Page: Network Routing, accessed from Network Routing page";
