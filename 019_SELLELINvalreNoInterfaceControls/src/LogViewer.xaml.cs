@@ -1195,20 +1195,20 @@ namespace SELLELIN.valreNo.InterfaceControls
             switch (m_log.LogType)
             {
                 case LogType.AUDIT:
-                    selectedContent = 20;
+                    selectedContent = ContextIDs.Audit_Log;
                     topicId = "Help Page: Audit Log, accessed from Audit Log Viewer";
                     break;
                 case LogType.SYSTEM:
-                    selectedContent = 21;
+                    selectedContent = ContextIDs.System_Log;
                     topicId = "Help Page: System Log, accessed from System Log Viewer";
                     break;
                 case LogType.TX_TRIGGER:
                 case LogType.TX_ENDPOINT:
-                    selectedContent = 22;
+                    selectedContent = ContextIDs.Transaction_Log;
                     topicId = "Help Page: Transaction Log, accessed from Transaction Log Viewer";
                     break;
                 default:
-                    selectedContent = 1;
+                    selectedContent = ContextIDs.ATM_Overview;
                     break;
             }
 
