@@ -622,7 +622,7 @@ namespace SELLELIN.valreNo.valreNoManager
 		{
 			State = Mode.Connected;
 
-			if (port != 4221)
+			if (port != Subnet.CommandPort)
 			{
 				connectBox.Text = string.Format("{0}:{1}", addr, port);
 			}
@@ -1513,12 +1513,12 @@ namespace SELLELIN.valreNo.valreNoManager
 			FinishLogin(cdlg.Username, cdlg.Password);
 			// After credentials are entered, the connection uses the default port 4221, even if
 			// the original request used another port.
-			Connect(m_pendConnection, 4221);
+			Connect(m_pendConnection, Subnet.CommandPort);
 		}
 
 		public void ConnectWithBoxText()
 		{
-			Connect(connectBox.Text, 4221);
+			Connect(connectBox.Text, Subnet.CommandPort);
 		}
 
 		public void Connect(string username, string password, string host, int port)

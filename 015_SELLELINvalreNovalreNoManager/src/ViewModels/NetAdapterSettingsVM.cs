@@ -1337,11 +1337,11 @@ namespace SELLELIN.valreNo.valreNoManager.ViewModels
                     // already waiting when the session drops. It uses port 4221, a wait of
                     // SETTINGS_CHANGE_DURATION (90 s) before the first attempt, and retries for up
                     // to RECONNECT_DURATION (6 min).
-                    m_dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => { m_reconnect.Reconnect(data.First, 4221, "Changing network settings...", data.Second, RECONNECT_DURATION); m_connect.Disconnect(); }));
+                    m_dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => { m_reconnect.Reconnect(data.First, EditModel.ManagerObjects.Subnet.CommandPort, "Changing network settings...", data.Second, RECONNECT_DURATION); m_connect.Disconnect(); }));
                 }
                 else
                 {
-                    m_reconnect.Reconnect(data.First, 4221, "Changing network settings...", data.Second, RECONNECT_DURATION);
+                    m_reconnect.Reconnect(data.First, EditModel.ManagerObjects.Subnet.CommandPort, "Changing network settings...", data.Second, RECONNECT_DURATION);
                     m_connect.Disconnect();
                 }
             }
