@@ -63,14 +63,14 @@ namespace SELLELIN.valreNo.CommBase.DeviceClasses
 			NetworkAddressText = moduleInfo.networkAddressText;
 			switch (moduleInfo.moduleType)
 			{
-				case 170:
+				case (int)ModuleType.Bridge:
 					this.IoPort = "TCP";
 					IsBridge = true;
 					IsCPU = false;
 					IPAddr = " ";
 					break;
 
-				case 171:
+				case (int)ModuleType.Node:
 					IsBridge = false;
 					IsCPU = true;
 					Node = 0;
@@ -357,7 +357,7 @@ namespace SELLELIN.valreNo.CommBase.DeviceClasses
 			modInfo[0].isInRack = false;
 			modInfo[0].networkAddressPrefix = "Node.";
 			modInfo[0].networkAddressText = "Node Number";
-			modInfo[0].moduleType = 171;
+			modInfo[0].moduleType = (int)ModuleType.Node;
 			modInfo[0].moduleName = "Modbus Node";
 
 			return modInfo;
