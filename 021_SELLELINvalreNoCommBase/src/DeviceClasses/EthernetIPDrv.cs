@@ -86,17 +86,17 @@ namespace SELLELIN.valreNo.CommBase.DeviceClasses {
 				sModules[i].networkAddressPrefix = "IP.";
 				sModules[i].networkAddressText = "IP Address";
 			}
-			sModules[0].moduleType = 129;
+			sModules[0].moduleType = (int)CLXBPDevInst.EModuleFamily.LogixRemoteEthernetBridge;
 			sModules[0].moduleName = "Logix EtherNet/IP Bridge";
-			sModules[1].moduleType = 3;
+			sModules[1].moduleType = (int)CLXBPDevInst.EModuleFamily.PLC5CPU;
 			sModules[1].moduleName = "PLC-5";
-			sModules[2].moduleType = 4;
+			sModules[2].moduleType = (int)CLXBPDevInst.EModuleFamily.SLC500CPU;
 			sModules[2].moduleName = "SLC 500";
-			sModules[3].moduleType = 9;
+			sModules[3].moduleType = (int)CLXBPDevInst.EModuleFamily.CompactLogixCPU;
 			sModules[3].moduleName = "CompactLogix";
-			sModules[4].moduleType = 10;
+			sModules[4].moduleType = (int)CLXBPDevInst.EModuleFamily.FlexLogixCPU;
 			sModules[4].moduleName = "FlexLogix";
-			sModules[5].moduleType = 12;
+			sModules[5].moduleType = (int)CLXBPDevInst.EModuleFamily.MicroLogixCPU;
 			sModules[5].moduleName = "MicroLogix";
 			return sModules;
 		}
@@ -111,9 +111,9 @@ namespace SELLELIN.valreNo.CommBase.DeviceClasses {
 				sModules[i].networkAddressPrefix = "IP.";
 				sModules[i].networkAddressText = "IP Address";
 			}
-			sModules[0].moduleType = 129;
+			sModules[0].moduleType = (int)CLXBPDevInst.EModuleFamily.LogixRemoteEthernetBridge;
 			sModules[0].moduleName = "Logix EtherNet/IP Bridge";
-			sModules[1].moduleType = 9;
+			sModules[1].moduleType = (int)CLXBPDevInst.EModuleFamily.CompactLogixCPU;
 			sModules[1].moduleName = "CompactLogix";
 			return sModules;
 		}
