@@ -94,7 +94,6 @@ namespace SELLELIN.valreNo.valreNoManager
                 // only the stored appliance changes.
                 if (value != null && !App.MainWindow.PreserveUIContext)
                 {
-                    // CR6 Change
                     // if there is anythind else than ITADMIN we can assume they have at least one project, so show
                     // the status button by default.
                     if (value.UserPermissions.Permissions.Any(permission => permission.Name != Permission.ITADMIN.Name))
@@ -131,7 +130,7 @@ namespace SELLELIN.valreNo.valreNoManager
                         AdminButton.Visibility = System.Windows.Visibility.Visible;
                         AdminDetails.Appliance = value;
 
-                        // CR6: If the status button is visible, show the spacer2
+                        // If the status button is visible, show the spacer2
                         if (StatusButton.Visibility == System.Windows.Visibility.Visible)
                         {
                             spacer2.Visibility = System.Windows.Visibility.Visible;
