@@ -604,7 +604,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             }
 
             // create client connection
-            this.m_client = new ClientConnection(this, this.Host.ToString(), this.CommandFactories, 4221,
+            this.m_client = new ClientConnection(this, this.Host.ToString(), this.CommandFactories, ClientConnection.APPLIANCE_COMMAND_PORT,
                 ServicesContainer.Main.GetMainWindow().Dispatcher);
 
             this.m_client.ConnectionLost += this.ClientConnectionLost;
@@ -1716,7 +1716,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             this.CommandFactories = locatedPlugin.CreateCommandFactorySet();
 
             // create client connection
-            this.m_client = new ClientConnection(this, this.Host.ToString(), this.CommandFactories, 4221,
+            this.m_client = new ClientConnection(this, this.Host.ToString(), this.CommandFactories, ClientConnection.APPLIANCE_COMMAND_PORT,
             ServicesContainer.Main.GetMainWindow().Dispatcher);
 
             this.m_client.ConnectionLost += this.ClientConnectionLost;
