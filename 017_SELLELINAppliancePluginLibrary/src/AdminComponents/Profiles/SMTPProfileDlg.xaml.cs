@@ -14,13 +14,12 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles
         }
 
         /// <summary>
-        /// Handler for ApplicationCommands.Help, bound in the XAML; it opens help topic 13 over the
-        /// main window.
+        /// Handler for ApplicationCommands.Help, bound in the XAML; it opens the SMTP settings help
+        /// topic over the main window.
         /// </summary>
         public void ContextHelp_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
-            const int c_HelpID = 13;
-            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), c_HelpID);
+            ServicesContainer.Help.ShowContextHelp(ServicesContainer.Main.GetMainWindow(), Help.ContextIDs.SMTP_Settings);
         }
 
         // A PasswordBox has no bindable password: the typed one goes to the profile.
