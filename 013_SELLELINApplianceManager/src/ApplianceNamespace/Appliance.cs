@@ -1760,14 +1760,14 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             }
             if (!this.Comm.IsHTTPClient())
             {
-                return this.SetMode1(cancel, mode);
+                return this.SetModeSocket(cancel, mode);
             }
             else
             {
-                return this.SetMode2(cancel, mode);
+                return this.SetModeHTTP(cancel, mode);
             }
         }
-        private Task<StatusResult> SetMode1(CancellationToken cancel, ConfigBase.Mode mode)
+        private Task<StatusResult> SetModeSocket(CancellationToken cancel, ConfigBase.Mode mode)
         {
             var cmd = new SetModeCommand(mode);
             var set1 = this.Comm.Execute(cmd, false);
@@ -1796,7 +1796,7 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
             }, cancel);
         }
 
-        private Task<StatusResult> SetMode2(CancellationToken cancel, ConfigBase.Mode mode)
+        private Task<StatusResult> SetModeHTTP(CancellationToken cancel, ConfigBase.Mode mode)
         {
             var cmd = new SetModeCommand(mode);
             var set1 = this.Comm.ExecuteAndWait(cmd, false);
