@@ -567,7 +567,7 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                 requestRestart = DefaultRestartRequest;
             }
 
-            // No stop is needed when the appliance is already Disabled. Because stopAppliance is a
+            // No stop is needed when the appliance is already Halted. Because stopAppliance is a
             // ref parameter, the caller also sees false, and HandleResponse then does not expect a
             // composite reply.
             stopAppliance = stopAppliance && m_appliance.Mode != ConfigBase.Mode.Halted;

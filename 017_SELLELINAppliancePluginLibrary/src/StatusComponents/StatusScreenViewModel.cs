@@ -112,7 +112,7 @@ namespace SELLELIN.AppliancePluginLibrary.StatusComponents
         private void OnModeChanged(IAppliance app)
         {
             ModeText = app.Mode.ToString();
-            // Only Online counts as running; every other mode shows red and makes the toggle issue
+            // Only Running counts as running; every other mode shows red and makes the toggle issue
             // Run.
             IsRunning = (app.Mode == ConfigBase.Mode.Running);
             ModeTextColor = IsRunning ? Brushes.Green : Brushes.Red;

@@ -19,7 +19,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Commands
         public override SELLELIN.valreNo.CommBase.CommandResponse Execute(string username, ConfigBase cfg)
         {
             // When the config is not an IUIConfig or has no appliance, nothing is raised, but the
-            // command still reports OKAY.
+            // command still reports Success.
             IUIConfig uiCfg = cfg as IUIConfig;
             if ((uiCfg != null) && (uiCfg.Appliance != null))
                 uiCfg.Appliance.RaiseUserDeleted(Username);

@@ -26,7 +26,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Commands
 			var uiCfg = cfg as IUIConfig;
 
 			// With a config that is not an IUIConfig, or has no appliance, nothing is raised but
-			// SUCCESS is still returned.
+			// Success is still returned.
 			if (uiCfg != null && uiCfg.Appliance != null)
 			{
 				uiCfg.Appliance.RaiseRoleRemoved(Username, Rolename);

@@ -614,7 +614,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
                 }
             }
 
-            // If all three NetBIOS flags are false, this writes Disabled.
+            // If all three NetBIOS flags are false, this writes Disable.
             if (IsNetBIOSViaDHCP)
             {
                 settings.NetBT = NetworkAdapterSettings.NetBIOSTCPSetting.EnableViaDHCP;
@@ -635,7 +635,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
             m_advNetAdapter.RestoreSettings();
             m_advLinuxNetAdapter.RestoreSettings();
 
-            // Any NetBT value other than Default or Enabled is shown as Disabled.
+            // Any NetBT value other than EnableViaDHCP or Enable is shown as disabled.
             switch (m_curSettings.NetBT)
             {
                 case NetworkAdapterSettings.NetBIOSTCPSetting.EnableViaDHCP:

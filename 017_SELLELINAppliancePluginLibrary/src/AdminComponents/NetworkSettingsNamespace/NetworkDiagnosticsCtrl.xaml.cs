@@ -517,7 +517,7 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.NetworkSettingsNamespa
 
         void Abort_Click(object sender, RoutedEventArgs e)
         {
-            // Uses the ID of the running command; the result arrives as a COMPLETED event or a
+            // Uses the ID of the running command; the result arrives as an Exited event or a
             // complete/aborted poll reply.
             AbortCommand cmd = new AbortCommand(CmdID);
             loadingCtrl.IsLoading = true;
