@@ -64,7 +64,7 @@ namespace Program.Tests.ConfigTool
             Assert.True(matching.Single(r => r.OldPath == @"\Line1\Map1").IsLegal);
             Assert.False(matching.Single(r => r.OldPath == @"\Line1\Map10").IsLegal);
 
-            // SearchRepCmdBuilder is internal to the ConfigTool (its pane creates it in PaneManager.9.cs)
+            // SearchRepCmdBuilder is internal to the ConfigTool (its pane creates it in PaneManager.PaneCreation.cs)
             var cmdBuilder = (ISearchRepCmdBuilder)System.Activator.CreateInstance(
                 typeof(ReferenceBuilder).Assembly.GetType("SELLELIN.valreNo.ConfigTool.SearchReplace.SearchRepCmdBuilder"), config);
             handler.ExecuteCommandImmediate(cmdBuilder.CreateRenameCmd(matching.Where(r => r.IsLegal)));
