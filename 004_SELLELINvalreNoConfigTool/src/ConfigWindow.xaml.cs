@@ -1051,7 +1051,7 @@ namespace SELLELIN.valreNo.ConfigTool
 
             Project project;
             // An unknown name returns silently, without a message, an unload or a layout change.
-            if (!((AppContainer.Config as Config).Projects.TryGetValue(projectName, out project)))
+            if (!(AppContainer.Config.Projects.TryGetValue(projectName, out project)))
                 return;
 
             AppContainer.LoadProject(project);

@@ -704,7 +704,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             newEndpoint.Name = StringUtility.GetUniqueName(newEndpoint.Name, adapter.CheckForEndpointNameUsed);
             // The command carries the current config version and the adapter path, which identify
             // where the endpoint is created.
-            CreateEndpointCommand command = new CreateEndpointCommand(((Config)AppContainer.Config).ConfigVersion, adapter.Path, newEndpoint);
+            CreateEndpointCommand command = new CreateEndpointCommand(AppContainer.Config.ConfigVersion, adapter.Path, newEndpoint);
             // The callback runs through the application dispatcher and only reports failures. A
             // success adds nothing more here.
             AppContainer.editCommandHandler.ExecuteCommandWithResolveReferences(command, (response, cmd, context) =>

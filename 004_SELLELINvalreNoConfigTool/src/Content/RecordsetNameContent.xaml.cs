@@ -112,7 +112,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
     private void DoComplete()
     {
       string error;
-      Config currentConfig = (Config)AppContainer.Config;
+      Config currentConfig = AppContainer.Config;
 
       if (!currentConfig.IsNameValid(name.Text, null, out error))
       {
@@ -187,7 +187,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       // The logged text names a different help page from this pane; topic 89 is what is actually
       // shown.
       string logMessage = "Help Page: Modbus Tag, accessed from Recordset Name Content page";
-      LogMessageEditCommand command = new LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion, LogType.SYSTEM, logMessage);
+      LogMessageEditCommand command = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, logMessage);
       AppContainer.CurAppliance.EditHandler.ExecuteCommand(command, null, Dispatcher, null);
     }
 

@@ -49,7 +49,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				SFQEntry entry=this.sfqList.Items[0] as SFQEntry;
 				if(entry!=null)
 				{
-					Endpoint endpoint=((Config)AppContainer.Config).ResolveEndpoint(entry.EndpointPath);
+					Endpoint endpoint=AppContainer.Config.ResolveEndpoint(entry.EndpointPath);
 					if(endpoint!=null)
 					{
 						this.RemoveEndpoint(endpoint);
@@ -90,7 +90,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		{
 			foreach(string str in endpointPaths)
 			{
-				Endpoint endpoint=((Config)AppContainer.Config).ResolveEndpoint(str);
+				Endpoint endpoint=AppContainer.Config.ResolveEndpoint(str);
 				if(endpoint!=null && this.FindEndpointInList(str)== -1)
 				{
 					this.sfqList.Items.Add(new SFQEntry(str));

@@ -41,7 +41,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		public void InitializeContent(string schemaPath)
 		{
 			this.m_schemaPath=schemaPath;
-			this.m_schema=((Config)AppContainer.Config).ResolveUISchema(schemaPath);
+			this.m_schema=AppContainer.Config.ResolveUISchema(schemaPath);
 			if(this.m_schema!=null)
 			{
 				this.schemaGrid.HierarchalItemsSource=this.m_schema.Children;
@@ -171,14 +171,14 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				}
 
 				//log to Activity Monitor
-				SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logCmd=new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion,LogType.SYSTEM,str);
+				SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logCmd=new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion,LogType.SYSTEM,str);
 				AppContainer.CurAppliance.EditHandler.ExecuteCommand(logCmd,null,this.Dispatcher,null);
 			}
 			else
 			{
 				HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,41);
 				//log to Activity Monitor
-				SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logCmd=new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion,LogType.SYSTEM,str);
+				SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logCmd=new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion,LogType.SYSTEM,str);
 				AppContainer.CurAppliance.EditHandler.ExecuteCommand(logCmd,null,this.Dispatcher,null);
 			}
 		}

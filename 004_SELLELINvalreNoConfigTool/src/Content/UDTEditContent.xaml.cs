@@ -66,7 +66,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		public void InitializeContent(string device, StructDef udt)
 		{
 			m_device = device;
-			m_dev = ((Config)AppContainer.Config).ResolvePath(device) as DevInst;
+			m_dev = AppContainer.Config.ResolvePath(device) as DevInst;
 			m_structDef = udt.Clone() as StructDef;
 			m_originalStructDef = udt;
 			this.DataContext = m_structDef;
@@ -81,10 +81,10 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			// we are creating a new struct
 			//
 			m_device = device;
-			m_dev = ((Config)AppContainer.Config).ResolvePath(device) as DevInst;
+			m_dev = AppContainer.Config.ResolvePath(device) as DevInst;
 			m_structDef = new StructDef("");
 			// need to call this here so that it'll be able to verify the (empty) struct def
-			m_structDef.ResolveReferences((Config)AppContainer.Config, m_dev.StructDefs);
+			m_structDef.ResolveReferences(AppContainer.Config, m_dev.StructDefs);
 			m_structDef.Parent = m_dev;
 			this.DataContext = m_structDef;
 			memberGrid.ItemsSource = m_structDef.StructMbrs;
@@ -217,7 +217,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		{
 			Help.ShowContextHelp(AppContainer.configWindow, (int)SELLELIN.HelpInterface.ContextIDs.Tag_List);
 			string helpPageMessage = "Help Page: Tag List, accessed from UDT Edit page";
-			LogMessageEditCommand helpPageType = new LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion, LogType.AUDIT, helpPageMessage);
+			LogMessageEditCommand helpPageType = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.AUDIT, helpPageMessage);
 			AppContainer.CurAppliance.EditHandler.ExecuteCommand(helpPageType, null, this.Dispatcher, null);
 		}
 
@@ -658,7 +658,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 					// After a successful create, the pane stays open for further Adds. Re-cloning
 					// makes the next Add send a fresh object instead of the one just created.
 					m_structDef = m_structDef.Clone() as StructDef;
-					m_structDef.ResolveReferences((Config)AppContainer.Config, m_dev.StructDefs);
+					m_structDef.ResolveReferences(AppContainer.Config, m_dev.StructDefs);
 					this.DataContext = m_structDef;
 					memberGrid.ItemsSource = m_structDef.StructMbrs;
 					if (m_closing && m_host != null)

@@ -113,18 +113,18 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             // When nested names already exist, the last one is the base for the next unique name.
             // The loop appends names until one is not a key in UserFunctoids, so a failed attempt
             // still leaves its name in the list.
-            if (((Config)AppContainer.Config).ListOfNestedUserFunctoids.Count > 0)
+            if (AppContainer.Config.ListOfNestedUserFunctoids.Count > 0)
             {
                 string newName;
                 do
                 {
                     // The count is read again on each pass because each pass appends to the list.
-                    int cnt = ((Config)AppContainer.Config).ListOfNestedUserFunctoids.Count();
-                    newName = ((Config)AppContainer.Config).ListOfNestedUserFunctoids.ElementAt(cnt - 1);
+                    int cnt = AppContainer.Config.ListOfNestedUserFunctoids.Count();
+                    newName = AppContainer.Config.ListOfNestedUserFunctoids.ElementAt(cnt - 1);
                     newName = StringUtility.GetUniqueName(newName, new StringUtility.CheckForNameUsed(AppContainer.Config.CheckForNestedFunctoidNameUsed));
-                    ((Config)AppContainer.Config).ListOfNestedUserFunctoids.Add(newName);
+                    AppContainer.Config.ListOfNestedUserFunctoids.Add(newName);
                 }
-                while (((Config)AppContainer.Config).UserFunctoids.ContainsKey(newName) == true);
+                while (AppContainer.Config.UserFunctoids.ContainsKey(newName) == true);
 
 
             }
@@ -134,14 +134,14 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 // functoid names rather than nested ones.
                 string newName = StringUtility.GetUniqueName("UserFunctoid",
                     new StringUtility.CheckForNameUsed(AppContainer.Config.CheckForFunctoidNameUsed));
-                ((Config)AppContainer.Config).ListOfNestedUserFunctoids.Add(newName);
+                AppContainer.Config.ListOfNestedUserFunctoids.Add(newName);
             }
 
 
 
             // The functoid takes the last name in the list, which is the name that one of the two
             // branches above just added.
-            UserFunctoid funct = new UserFunctoid(((Config)AppContainer.Config).ListOfNestedUserFunctoids.Last());
+            UserFunctoid funct = new UserFunctoid(AppContainer.Config.ListOfNestedUserFunctoids.Last());
 
             // The true flag and null password mark this view model as new and unprotected.
             UserFunctoidVM funcVM = new UserFunctoidVM(AppContainer.Config, funct, true, null);
@@ -194,7 +194,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                     // Locate the user functoid with the supplied name.    
                     UserFunctoid funct;
                     // An unknown name falls through and returns the null pane without any message.
-                    if (((Config)AppContainer.Config).UserFunctoids.TryGetValue(funcName, out funct) == true)
+                    if (AppContainer.Config.UserFunctoids.TryGetValue(funcName, out funct) == true)
                     {
                         UserDefFuncMapView mapView = new UserDefFuncMapView();
 
@@ -335,7 +335,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             {
                 // The map is checked before any content is built, so a stale path shows an error
                 // instead of an empty editor.
-                if (((Config)AppContainer.Config).ResolveMap(path) == null)
+                if (AppContainer.Config.ResolveMap(path) == null)
                 {
                     AppContainer.ShowMessageBox("Map could not be found.", "Error");
                     return null;
@@ -352,7 +352,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
 
                 // The map is resolved again here to pick the width; a compound map gets the wider
                 // pane.
-                if (((Config)AppContainer.Config).ResolveMap(path) as CompoundMap != null)
+                if (AppContainer.Config.ResolveMap(path) as CompoundMap != null)
                 {
                     pane = CreateContentPane(title, "Images\\mapping.png", new System.Windows.Size(16, 16), editDialog, true, 650, 400);
                 }
@@ -429,7 +429,7 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 status = ActivePage.TryActivatePane(typeof(FunctoidToolboxContainer), null, out pane);
                 if (status == PanePage.ActivePaneStatus.notFound)
                 {
-                    ((Config)AppContainer.Config).ListOfNestedUserFunctoids.Clear();
+                    AppContainer.Config.ListOfNestedUserFunctoids.Clear();
                     string title = "Functoid Toolbox";
                     FunctoidToolboxContainer content = new FunctoidToolboxContainer(AppContainer.Config);
                     // An empty size with a null image opens the toolbox without an icon.

@@ -168,7 +168,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
             List<NeedsEditInfo> editList = new List<NeedsEditInfo>();
             // EndpointInUse fills editList with the objects that reference the endpoint, and that
             // list is then shown in the needs-edit pane.
-            if (((Config)AppContainer.Config).EndpointInUse(ep.Adapter.Project.Name, ep.Path, editList))
+            if (AppContainer.Config.EndpointInUse(ep.Adapter.Project.Name, ep.Path, editList))
             {
                 AppContainer.ShowMessageBox("The endpoint '" + ep.Path + "' is currently in use.\nYou must delete all references to an endpoint before you can delete it.", "Error",
                                             MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None);
@@ -204,7 +204,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                 clearSFQ = (result == MessageBoxResult.Yes);
             }
 
-            UIDeleteEndpointCommand cmd = new UIDeleteEndpointCommand(((Config)AppContainer.Config).ConfigVersion, ep.Adapter.Path, ep.Name, clearSFQ);
+            UIDeleteEndpointCommand cmd = new UIDeleteEndpointCommand(AppContainer.Config.ConfigVersion, ep.Adapter.Path, ep.Name, clearSFQ);
             // A threshold of 1 means stop warnings appear only when the command's stop list has
             // more than one entry.
             PerformDelete("endpoint", ep.Path, cmd, 1);
@@ -226,12 +226,12 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                 // only warn if the stop count is greater than the threshold
                 if (cmd.StopList.Count > stopCountCheck)
                 {
-                    string stopWarnings = cmd.GetStopTriggersWarningList((Config)AppContainer.Config);
+                    string stopWarnings = cmd.GetStopTriggersWarningList(AppContainer.Config);
                     // An empty warning string means nothing needs stopping, so the delete goes
                     // ahead without the second prompt and runningList stays null.
                     if (stopWarnings != "")
                     {
-                        runningList = cmd.GetRunningStopEntriesList((Config)AppContainer.Config);
+                        runningList = cmd.GetRunningStopEntriesList(AppContainer.Config);
                         if (AppContainer.ShowMessageBox("The " + delType + " you are deleting has dependent objects.\nDo you wish to stop the following objects and delete the " + delType + "?\n" + stopWarnings, "Warning", 
                             MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) != MessageBoxResult.Yes)
                         {
@@ -344,7 +344,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
                 if (theEndpoint != null)
                 {
                     ConfigObjectCountVisitor visitor = new ConfigObjectCountVisitor();
-                    ((Config)AppContainer.Config).accept(visitor);
+                    AppContainer.Config.accept(visitor);
                     int maxEndpoints = SystemLimits.Instance.MaxEndpoints;
                     if (visitor.EndpointCount >= maxEndpoints)
                     {
@@ -360,7 +360,7 @@ namespace SELLELIN.valreNo.ConfigTool.ViewModels
 
                     endpointOptsManager.GetBusyControl().StartBlocking("Duplicating endpoint...");
 
-                    CreateEndpointCommand cmd = new CreateEndpointCommand(((Config)AppContainer.Config).ConfigVersion, copyParent.Path, theEndpoint);
+                    CreateEndpointCommand cmd = new CreateEndpointCommand(AppContainer.Config.ConfigVersion, copyParent.Path, theEndpoint);
                     AppContainer.editCommandHandler.ExecuteCommandWithResolveReferences(cmd, new EditCommandCallback(DuplicateEndpointCompleteCallback), endpointOptsManager.Dispatcher, null);
                 }
             }

@@ -237,7 +237,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                    // Every help view is recorded as an Info entry against the current config
                    // version.
                    string description = "Help Page: WMQ Endpoint, accessed from WMQ Endpoint Advanced Settings page";
-                   SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand emec = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, description);
+                   SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand emec = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, description);
                         AppContainer.CurAppliance.EditHandler.ExecuteCommand(emec, null, Dispatcher, null);
                 }
         }

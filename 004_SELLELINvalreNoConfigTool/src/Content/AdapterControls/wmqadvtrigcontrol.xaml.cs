@@ -169,7 +169,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                     HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, (int)SELLELIN.HelpInterface.ContextIDs.WMQ_Trigger);
 
                     string description = "Help Page: WMQ Trigger, accessed from WMQ Trigger Advanced Settings page";
-                    SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand emec = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(((Config)AppContainer.Config).ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, description);
+                    SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand emec = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, description);
                         AppContainer.CurAppliance.EditHandler.ExecuteCommand(emec, null, Dispatcher, null);
                 }
         }
