@@ -15,7 +15,7 @@ namespace SELLELIN.valreNo.ConfigTool.MenuBar
     /// </summary>
     public partial class ConnectionBar : UserControl
     {
-        public const int DefaultPort = 4221;
+        public const int DefaultPort = EditModel.ManagerObjects.Subnet.CommandPort;
 
         private string m_pendHost;
         private int m_pendPort = DefaultPort;
