@@ -95,23 +95,23 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       // and 1 output give 4 rows.
       this.RowCount = Math.Max(inputIndex, outputIndex) + 1;
       // Selection swaps the text brush, so parameter rows are recoloured along with this item.
-      this.SelectableBehavior.SelectedChanged += (EventHandler<SelectedChangedEventArgs>) ((sender, selected) =>
+      this.SelectableBehavior.SelectedChanged += (sender, selected) =>
       {
         this.OnPropertyChanged("TextColor");
         this.OnPropertyChanged("ShowSelectionOverlay");
-        this.InputParams.ForEach<FunctoidParamVM>((Action<FunctoidParamVM>) (param => param.TextColor = this.TextColor));
-        this.OutputParams.ForEach<FunctoidParamVM>((Action<FunctoidParamVM>) (param => param.TextColor = this.TextColor));
-      });
-      DataEditBehavior dataEditBehavior = new DataEditBehavior((ViewModelBase) this);
-      this.EditBehavior = (IEditBehavior) dataEditBehavior;
+        this.InputParams.ForEach<FunctoidParamVM>(param => param.TextColor = this.TextColor);
+        this.OutputParams.ForEach<FunctoidParamVM>(param => param.TextColor = this.TextColor);
+      };
+      DataEditBehavior dataEditBehavior = new DataEditBehavior(this);
+      this.EditBehavior = dataEditBehavior;
       dataEditBehavior.OnCancelEdit = new Func<bool>(this.OnCancelEdit);
       dataEditBehavior.OnEndEdit = new Func<bool>(this.OnEndEdit);
       // Settings are loaded before sync is registered, so the initial copy from the entry does not
       // go through the sync path.
       this.LoadSettings();
-      SyncBehavior syncBehavior = new SyncBehavior((ViewModelBase) this);
-      this.SyncBehavior = (ISyncBehavior) syncBehavior;
-      syncBehavior.RegisterSyncObject((INotifyPropertyChanged) this.Functoid);
+      SyncBehavior syncBehavior = new SyncBehavior(this);
+      this.SyncBehavior = syncBehavior;
+      syncBehavior.RegisterSyncObject(this.Functoid);
       // Each pair maps an entry property to the view model property it re-raises; one entry
       // property may refresh several, as IsValid does for tooltip and border.
       syncBehavior.RegisterSync("X", "X");
@@ -124,8 +124,8 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       syncBehavior.RegisterSync("IsValid", "BorderColor");
       syncBehavior.RegisterSync("IsValid", "ItemBorderSize");
       syncBehavior.RegisterSync("ReasonInvalid", "ReasonInvalid");
-      ValidationBehavior validationBehavior = new ValidationBehavior((ViewModelBase) this);
-      this.ValidationBehavior = (IValidationBehavior) validationBehavior;
+      ValidationBehavior validationBehavior = new ValidationBehavior(this);
+      this.ValidationBehavior = validationBehavior;
       // Static parameter values are checked by the step type itself; any messages are joined into
       // a single error string.
       validationBehavior.RegisterValidation("StaticParameters", new Func<ViewModelBase, string>(this.ValidateParameters));
@@ -147,7 +147,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       // Parameters are matched to the new type definition by name and data type. Matched ones keep
       // their view model and connections, with their index refreshed; a rename or type change
       // counts as remove plus add.
-      CompareIndexedResults<FunctoidParamVM, FunctoidParm> compareIndexedResults = this.InputParams.IndexedCompare<FunctoidParamVM, FunctoidParm>((IEnumerable<FunctoidParm>) functoidType.Inputs, (Func<FunctoidParamVM, FunctoidParm, bool>) ((item1, item2) => item1.Name == item2.Name && DataType.compareDataTypes(item1.Type, item2.Type)));
+      CompareIndexedResults<FunctoidParamVM, FunctoidParm> compareIndexedResults = this.InputParams.IndexedCompare<FunctoidParamVM, FunctoidParm>(functoidType.Inputs, (item1, item2) => item1.Name == item2.Name && DataType.compareDataTypes(item1.Type, item2.Type));
       foreach (Pair<int, FunctoidParamVM> pair in compareIndexedResults.Same)
       {
         pair.Second.ParamIndex = pair.First;
@@ -169,9 +169,9 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       }
       foreach (Pair<int, FunctoidParm> pair in compareIndexedResults.Added)
         inputParms.Add(new FunctoidParamVM(pair.Second, this, pair.First, true));
-      this.InputParams = (IEnumerable<FunctoidParamVM>) inputParms;
+      this.InputParams = inputParms;
       this.OnPropertyChanged("InputParams");
-      compareIndexedResults = this.OutputParams.IndexedCompare<FunctoidParamVM, FunctoidParm>((IEnumerable<FunctoidParm>) functoidType.Outputs, (Func<FunctoidParamVM, FunctoidParm, bool>) ((item1, item2) => item1.Name == item2.Name && DataType.compareDataTypes(item1.Type, item2.Type)));
+      compareIndexedResults = this.OutputParams.IndexedCompare<FunctoidParamVM, FunctoidParm>(functoidType.Outputs, (item1, item2) => item1.Name == item2.Name && DataType.compareDataTypes(item1.Type, item2.Type));
       foreach (Pair<int, FunctoidParamVM> pair in compareIndexedResults.Same)
       {
         pair.Second.ParamIndex = pair.First;
@@ -189,7 +189,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       }
       foreach (Pair<int, FunctoidParm> pair in compareIndexedResults.Added)
         outputParms.Add(new FunctoidParamVM(pair.Second, this, pair.First, false));
-      this.OutputParams = (IEnumerable<FunctoidParamVM>) outputParms;
+      this.OutputParams = outputParms;
       this.OnPropertyChanged("OutputParams");
       // Uses the rebuilt list counts, so LastIndex tracks the new parameter layout.
       this.RowCount = Math.Max(inputParms.Count, outputParms.Count) + 1;
@@ -205,7 +205,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       get => this.m_col;
       set
       {
-        if ((object) this.m_col == (object) value)
+        if (this.m_col == value)
           return;
         this.m_col = value;
         this.OnPropertyChanged(nameof (Column));
@@ -213,8 +213,8 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
         // then only the field is stored.
         if (this.Functoid is null)
           return;
-        this.InputParams.ForEach<FunctoidParamVM>((Action<FunctoidParamVM>) (param => param.Column = this.m_col));
-        this.OutputParams.ForEach<FunctoidParamVM>((Action<FunctoidParamVM>) (param => param.Column = this.m_col));
+        this.InputParams.ForEach<FunctoidParamVM>(param => param.Column = this.m_col);
+        this.OutputParams.ForEach<FunctoidParamVM>(param => param.Column = this.m_col);
       }
     }
 
@@ -269,7 +269,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
     /// </summary>
     public override int LastIndex => this.Index + this.RowCount - 1;
 
-    public bool IsUserFunctoid => ((Config) AppContainer.Config).UserFunctoids.ContainsKey(this.Functoid.TypeName);
+    public bool IsUserFunctoid => AppContainer.Config.UserFunctoids.ContainsKey(this.Functoid.TypeName);
 
     public bool HasStaticParams => this.StaticParameters.Any<StaticParmVM>();
 
@@ -281,7 +281,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       get
       {
         if (this.m_staticParms is null)
-          this.m_staticParms = (IList<StaticParmVM>) new List<StaticParmVM>();
+          this.m_staticParms = new List<StaticParmVM>();
         return this.m_staticParms;
       }
     }
@@ -302,9 +302,9 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
 
     public string ToolTip => !this.IsValid ? this.ReasonInvalid : this.Description;
 
-    public Brush TextColor => !this.SelectableBehavior.IsSelected ? (Brush) Brushes.Black : (Brush) Brushes.White;
+    public Brush TextColor => !this.SelectableBehavior.IsSelected ? Brushes.Black : Brushes.White;
 
-    public Brush BorderColor => this.IsValid ? (Brush) new SolidColorBrush(Color.FromArgb(byte.MaxValue, (byte) 69, (byte) 69, (byte) 69)) : (Brush) Brushes.Red;
+    public Brush BorderColor => this.IsValid ? new SolidColorBrush(Color.FromArgb(byte.MaxValue, 69, 69, 69)) : Brushes.Red;
 
     public double ItemBorderSize => !this.IsValid ? 2.0 : 1.0;
 
@@ -379,7 +379,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       // Static values are rebuilt from scratch, so a parameter dropped from the list is also
       // dropped from the entry.
       e.StaticParms.Clear();
-      ((ICollection<KeyValuePair<string, string>>) e.StaticParms).AddAll<KeyValuePair<string, string>, StaticParmVM>((IEnumerable<StaticParmVM>) this.StaticParameters, (Func<StaticParmVM, KeyValuePair<string, string>>) (param => new KeyValuePair<string, string>(param.Name, param.Value)));
+      e.StaticParms.AddAll<KeyValuePair<string, string>, StaticParmVM>(this.StaticParameters, param => new KeyValuePair<string, string>(param.Name, param.Value));
     }
 
     private void LoadSettings()
@@ -393,13 +393,12 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       IFunctoidType functoidType = this.Functoid.LookUpType();
       if (functoidType is null)
         return;
-      foreach (StaticParm staticParm1 in functoidType.StaticParms)
+      foreach (StaticParm parm in functoidType.StaticParms)
       {
-        StaticParm parm = staticParm1;
-        StaticParmVM staticParm2 = new StaticParmVM(parm);
+        StaticParmVM parmVM = new StaticParmVM(parm);
         if (this.Functoid.StaticParms.ContainsKey(parm.Name))
-          staticParm2.Value = this.Functoid.StaticParms[parm.Name];
-        this.StaticParameters.Add(staticParm2);
+          parmVM.Value = this.Functoid.StaticParms[parm.Name];
+        this.StaticParameters.Add(parmVM);
       }
     }
 
@@ -419,30 +418,29 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       // The copy gets its own cloned entry and freshly created static parameter view models, so
       // edits to one step do not reach the other.
       FunctoidEntry clone = this.Functoid.Clone() as FunctoidEntry;
-      FunctoidViewModel functoidViewModel1 = new FunctoidViewModel(this.Map, clone);
-      functoidViewModel1.Column = this.Column;
-      functoidViewModel1.Name = this.Name;
-      functoidViewModel1.X = this.X;
-      functoidViewModel1.Index = this.Index;
+      FunctoidViewModel copy = new FunctoidViewModel(this.Map, clone);
+      copy.Column = this.Column;
+      copy.Name = this.Name;
+      copy.X = this.X;
+      copy.Index = this.Index;
       // Values loaded from the clone are replaced with this step's current, possibly unsaved,
       // values.
-      functoidViewModel1.StaticParameters.Clear();
-      FunctoidViewModel functoidViewModel2 = functoidViewModel1;
-      ((ICollection<StaticParmVM>) functoidViewModel2.StaticParameters).AddAll<StaticParmVM, StaticParmVM>((IEnumerable<StaticParmVM>) this.StaticParameters, (Func<StaticParmVM, StaticParmVM>) (param => new StaticParmVM(param.Parm)
+      copy.StaticParameters.Clear();
+      copy.StaticParameters.AddAll<StaticParmVM, StaticParmVM>(this.StaticParameters, param => new StaticParmVM(param.Parm)
       {
         Value = param.Value
-      }));
-      return functoidViewModel2;
+      });
+      return copy;
     }
 
     public FunctoidParamVM FindInput(string name)
     {
-      return this.InputParams.FirstOrDefault<FunctoidParamVM>((Func<FunctoidParamVM, bool>) (param => param.Name == name));
+      return this.InputParams.FirstOrDefault<FunctoidParamVM>(param => param.Name == name);
     }
 
     public FunctoidParamVM FindOutput(string name)
     {
-      return this.OutputParams.FirstOrDefault<FunctoidParamVM>((Func<FunctoidParamVM, bool>) (param => param.Name == name));
+      return this.OutputParams.FirstOrDefault<FunctoidParamVM>(param => param.Name == name);
     }
 
     public override IEnumerable<IConnectItem> GetConnectItems(Facing face)
@@ -463,9 +461,9 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
       get
       {
         // Dependents are the connections attached to every input and output parameter.
-        IEnumerable<MapEntryViewModel> list1 = this.InputParams.SelectMany<FunctoidParamVM, MapEntryViewModel, MapEntryViewModel>((Func<FunctoidParamVM, IEnumerable<MapEntryViewModel>>) (input => input.Inputs), (Func<FunctoidParamVM, MapEntryViewModel, MapEntryViewModel>) ((input, connection) => connection));
-        IEnumerable<MapEntryViewModel> list2 = this.OutputParams.SelectMany<FunctoidParamVM, MapEntryViewModel, MapEntryViewModel>((Func<FunctoidParamVM, IEnumerable<MapEntryViewModel>>) (output => output.Outputs), (Func<FunctoidParamVM, MapEntryViewModel, MapEntryViewModel>) ((output, connection) => connection));
-        return list1.Concat<MapEntryViewModel>(list2).Cast<MapItemViewModel>();
+        IEnumerable<MapEntryViewModel> inputConnections = this.InputParams.SelectMany<FunctoidParamVM, MapEntryViewModel, MapEntryViewModel>(input => input.Inputs, (input, connection) => connection);
+        IEnumerable<MapEntryViewModel> outputConnections = this.OutputParams.SelectMany<FunctoidParamVM, MapEntryViewModel, MapEntryViewModel>(output => output.Outputs, (output, connection) => connection);
+        return inputConnections.Concat<MapEntryViewModel>(outputConnections).Cast<MapItemViewModel>();
       }
     }
 
@@ -494,7 +492,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
     {
       XmlElement element = doc.CreateElement(nameof (Functoid));
       element.SetAttribute("Column", this.Column.Name);
-      element.AppendChild((XmlNode) this.CreateEditEntry().Export(doc));
+      element.AppendChild(this.CreateEditEntry().Export(doc));
       return element;
     }
 
@@ -502,10 +500,10 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.ViewModel
     {
       IFunctoidType functoidType = this.Functoid.LookUpType();
       Dictionary<string, string> cfgParms = new Dictionary<string, string>();
-      ((ICollection<KeyValuePair<string, string>>) cfgParms).AddAll<KeyValuePair<string, string>, StaticParmVM>((IEnumerable<StaticParmVM>) this.StaticParameters, (Func<StaticParmVM, KeyValuePair<string, string>>) (param => new KeyValuePair<string, string>(param.Name, param.Value)));
+      cfgParms.AddAll<KeyValuePair<string, string>, StaticParmVM>(this.StaticParameters, param => new KeyValuePair<string, string>(param.Name, param.Value));
       List<string> exceptions = functoidType.ValidateCfgParms(cfgParms);
       // Null means valid; otherwise messages are concatenated with no separator.
-      return exceptions.Any<string>() ? string.Concat(exceptions.ToArray()) : (string) null;
+      return exceptions.Any<string>() ? string.Concat(exceptions.ToArray()) : null;
     }
   }
 }
