@@ -605,7 +605,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
     public int GetContextHelpID()
     {
-      return ((int)SELLELIN.HelpInterface.ContextIDs.Inbound_Transaction);
+      return (SELLELIN.HelpInterface.ContextIDs.Inbound_Transaction);
     }
 
     public XmlElement ExportEditableObject(XmlDocument xmlDoc)

@@ -683,7 +683,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, (int)SELLELIN.HelpInterface.ContextIDs.Database_Schema);
+			HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Database_Schema);
             String logMessage = "Help Page: Tables/View Details, accessed from Database Schema Content page";
             LogMessageEditCommand logMsg = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.AUDIT, logMessage);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logMsg, null, this.Dispatcher);

@@ -339,7 +339,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public int GetContextHelpID()
         {
-            return (int)SELLELIN.HelpInterface.ContextIDs.Device;
+            return SELLELIN.HelpInterface.ContextIDs.Device;
         }
         #endregion
 

@@ -1552,21 +1552,21 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             switch (m_editPath.Type)
             {
                 case MessagePathType.SQLInsert:
-                    return (int)SELLELIN.HelpInterface.ContextIDs.SQL_Insert_Message_Path;
+                    return SELLELIN.HelpInterface.ContextIDs.SQL_Insert_Message_Path;
                 case MessagePathType.SQLUpdate:
-                    return (int)SELLELIN.HelpInterface.ContextIDs.SQL_Update_Message_Path;
+                    return SELLELIN.HelpInterface.ContextIDs.SQL_Update_Message_Path;
                 case MessagePathType.SQLSelect:
-                    return (int)SELLELIN.HelpInterface.ContextIDs.SQL_Select_Message_Path;
+                    return SELLELIN.HelpInterface.ContextIDs.SQL_Select_Message_Path;
                 case MessagePathType.FunctionCall:
-                    return (int)SELLELIN.HelpInterface.ContextIDs.Function_Call_Message_Path;
+                    return SELLELIN.HelpInterface.ContextIDs.Function_Call_Message_Path;
                 case MessagePathType.UniDirectional:
-                    return (int)SELLELIN.HelpInterface.ContextIDs.Unidirectional_Message_Path;
+                    return SELLELIN.HelpInterface.ContextIDs.Unidirectional_Message_Path;
                 case MessagePathType.BiDirectional:
-                    return (int)SELLELIN.HelpInterface.ContextIDs.Bidirectional_Message_Path;
+                    return SELLELIN.HelpInterface.ContextIDs.Bidirectional_Message_Path;
                 case MessagePathType.GetData:
-                    return (int)SELLELIN.HelpInterface.ContextIDs.Get_Data_Message_Path;
+                    return SELLELIN.HelpInterface.ContextIDs.Get_Data_Message_Path;
             }
-            return (int)SELLELIN.HelpInterface.ContextIDs.Message_Paths;
+            return SELLELIN.HelpInterface.ContextIDs.Message_Paths;
         }
 
         public System.Xml.XmlElement ExportEditableObject(System.Xml.XmlDocument xmlDoc)

@@ -1112,7 +1112,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
     public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
     {
-      Help.ShowContextHelp(AppContainer.configWindow, (int)SELLELIN.HelpInterface.ContextIDs.Siemens_Tag);
+      Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Siemens_Tag);
 
       string strLog = "Help Page: Siemens Tag, accessed from Siemens Tag Edit page";
 

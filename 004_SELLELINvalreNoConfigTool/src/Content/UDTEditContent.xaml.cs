@@ -215,7 +215,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			Help.ShowContextHelp(AppContainer.configWindow, (int)SELLELIN.HelpInterface.ContextIDs.Tag_List);
+			Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Tag_List);
 			string helpPageMessage = "Help Page: Tag List, accessed from UDT Edit page";
 			LogMessageEditCommand helpPageType = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.AUDIT, helpPageMessage);
 			AppContainer.CurAppliance.EditHandler.ExecuteCommand(helpPageType, null, this.Dispatcher, null);

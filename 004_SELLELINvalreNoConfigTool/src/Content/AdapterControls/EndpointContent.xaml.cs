@@ -766,49 +766,49 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
             switch (m_endpointType)
             {
                 case "MsSqlEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.MSSQL_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.MSSQL_Endpoint;
                 case "MySqlEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.MySQL_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.MySQL_Endpoint;
                 case "PostgreSqlEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.PostgreSql_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.PostgreSql_Endpoint;
                 case "iDB2Endpoint": // fallthrough
                 case "zDB2Endpoint": // fallthrough
                 case "DB2Endpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.DB2_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.DB2_Endpoint;
                 case "AccessEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.Access_Excel_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.Access_Excel_Endpoint;
                 case "OracleEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.Oracle_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.Oracle_Endpoint;
                 case "JmsEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.JMS_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.JMS_Endpoint;
                 case "WmqEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.WMQ_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.WMQ_Endpoint;
                 case "MqttEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.MQTT_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.MQTT_Endpoint;
                 case "MsMqEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.MSMQ_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.MSMQ_Endpoint;
                 case "TCPEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.TCP_IP_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.TCP_IP_Endpoint;
                 case "SmtpNotificationEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.Email_Notification_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.Email_Notification_Endpoint;
                 case "SmtpEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.Email_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.Email_Endpoint;
                 case "FtpEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.FTP_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.FTP_Endpoint;
                 case "PLCEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.Automation_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.Automation_Endpoint;
                 case "WSClientEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.Web_Service_Client_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.Web_Service_Client_Endpoint;
                 case "RESTClientEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.REST_Client_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.REST_Client_Endpoint;
                 case "RESTWSClientEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.REST_Web_Service_Client_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.REST_Web_Service_Client_Endpoint;
                 case "CouchDBEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.CouchDB_Endpoint;
+                    return SELLELIN.HelpInterface.ContextIDs.CouchDB_Endpoint;
                 case "MongoDBEndpoint":
-                    return (int)SELLELIN.HelpInterface.ContextIDs.Adapter_Endpoints;
+                    return SELLELIN.HelpInterface.ContextIDs.Adapter_Endpoints;
                 default:
-                    return (int)SELLELIN.HelpInterface.ContextIDs.Adapter_Endpoints;
+                    return SELLELIN.HelpInterface.ContextIDs.Adapter_Endpoints;
             }
         }
 

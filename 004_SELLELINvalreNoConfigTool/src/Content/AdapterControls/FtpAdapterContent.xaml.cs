@@ -100,7 +100,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return (int)SELLELIN.HelpInterface.ContextIDs.FTP_Adapter;
+            return SELLELIN.HelpInterface.ContextIDs.FTP_Adapter;
         }
 
         public XmlElement ExportEditableObject(XmlDocument xmlDoc)

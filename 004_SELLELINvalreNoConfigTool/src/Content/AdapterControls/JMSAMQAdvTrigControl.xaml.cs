@@ -171,7 +171,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Help.ShowContextHelp(AppContainer.configWindow, (int)SELLELIN.HelpInterface.ContextIDs.JMS_Trigger);
+            Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.JMS_Trigger);
             //log to the data logger
             string helpLink = "Help Page: JMS Trigger, accessed from JMSAMQ Trigger Advanced Settings page";
             LogMessageEditCommand command = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, helpLink);

@@ -232,7 +232,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
                 #endregion
                 public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
                 {
-                   HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, (int)SELLELIN.HelpInterface.ContextIDs.WMQ_Endpoint);
+                   HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.WMQ_Endpoint);
 
                    // Every help view is recorded as an Info entry against the current config
                    // version.

@@ -166,7 +166,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
                 public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
                 {
-                    HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, (int)SELLELIN.HelpInterface.ContextIDs.WMQ_Trigger);
+                    HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.WMQ_Trigger);
 
                     string description = "Help Page: WMQ Trigger, accessed from WMQ Trigger Advanced Settings page";
                     SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand emec = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, description);
