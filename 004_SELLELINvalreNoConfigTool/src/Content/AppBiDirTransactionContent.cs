@@ -769,7 +769,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public int GetContextHelpID()
         {
-            return 133;
+            return SELLELIN.HelpInterface.ContextIDs.Bi_Directional_Transaction;
         }
 
         /// <summary>

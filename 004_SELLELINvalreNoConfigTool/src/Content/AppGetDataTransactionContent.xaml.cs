@@ -824,7 +824,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// <summary>
         /// Indicates what help screen will be shown.
         /// </summary>
-        public int GetContextHelpID() { return 134; }
+        public int GetContextHelpID() { return SELLELIN.HelpInterface.ContextIDs.Get_Data_Transaction; }
         #endregion
 
         #region IConfigToolCommand

@@ -579,7 +579,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public int GetContextHelpID()
         {
-            return 131; // see help context ids.doc
+            return SELLELIN.HelpInterface.ContextIDs.Outbound_Transaction; // see help context ids.doc
         }
 
         //Export any transaction content to Xml for the clipboard

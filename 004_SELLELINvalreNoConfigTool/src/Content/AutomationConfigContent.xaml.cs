@@ -764,7 +764,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         }
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 3);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Automation_Adapter);
             string text = "Help Page: Automation Adapter, accessed from Automation Config Content";
             LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, text);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logCmd, null, this.Dispatcher, null);

@@ -174,7 +174,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// <param name="e">ignored</param>
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Help.ShowContextHelp(AppContainer.configWindow, 124);
+            Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.Controllers);
         }
     }
 }

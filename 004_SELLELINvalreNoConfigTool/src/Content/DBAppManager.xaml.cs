@@ -299,7 +299,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 125);
+			HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.ContextIDs.Databases_Applications);
 		}
 
 		#region Adapter Import and Export

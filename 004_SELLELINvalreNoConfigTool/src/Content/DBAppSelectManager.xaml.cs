@@ -748,11 +748,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             if (m_filterType == TFilter.DB || m_filterType == TFilter.SQLOnlyDB)
             {
-                Help.ShowContextHelp(AppContainer.configWindow, 137);
+                Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.Select_Database);
             }
             else
             {
-                Help.ShowContextHelp(AppContainer.configWindow, 135);
+                Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.Select_Application);
             }
         }
     }

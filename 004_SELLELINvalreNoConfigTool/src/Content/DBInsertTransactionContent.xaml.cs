@@ -739,7 +739,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public int GetContextHelpID()
         {
-            return 127;
+            return SELLELIN.HelpInterface.ContextIDs.DB_Insert_Transaction;
         }
 
         #endregion

@@ -922,7 +922,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public int GetContextHelpID()
         {
-            return 128;
+            return SELLELIN.HelpInterface.ContextIDs.DB_Select_Transaction;
         }
 
         public XmlElement ExportEditableObject(XmlDocument xmlDoc)

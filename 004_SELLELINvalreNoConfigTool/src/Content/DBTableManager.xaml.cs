@@ -133,7 +133,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
     public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
     {
-      Help.ShowContextHelp(AppContainer.configWindow, 139);
+      Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.Select_Table);
     }
 
 

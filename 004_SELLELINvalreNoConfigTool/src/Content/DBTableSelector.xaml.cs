@@ -489,7 +489,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Help.ShowContextHelp(AppContainer.configWindow, 48);
+            Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.Database_Enumeration);
 
             string message = "Help Page: Database Enumeration, accessed from Database Enumeration Pane";
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, message), null, Dispatcher, null);

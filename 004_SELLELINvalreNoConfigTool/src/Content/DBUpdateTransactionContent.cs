@@ -812,7 +812,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public int GetContextHelpID()
         {
-            return 129;
+            return SELLELIN.HelpInterface.ContextIDs.DB_Update_Transaction;
         }
         #endregion
 

@@ -671,7 +671,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// <returns>An int value indicating the context help item.</returns>
         public int GetContextHelpID()
         {
-            return 111;
+            return SELLELIN.HelpInterface.ContextIDs.Device;
         }
 
         /// <summary>

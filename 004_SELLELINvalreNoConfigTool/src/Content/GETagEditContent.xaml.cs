@@ -1058,7 +1058,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // Display Context Sensitive Help
-            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 96);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.GE_Tag);
 
             //write to log
             string msg = "Help Page: GE Tag, accessed from GE Tag Edit page";

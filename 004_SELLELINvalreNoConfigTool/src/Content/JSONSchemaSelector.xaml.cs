@@ -201,7 +201,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public void ContextHelp_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
             // Help to display the context-sensitive help for this page
-            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 48);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Database_Enumeration);
             // Log page accessed using F1
             string message = "Help Page: Database Enumeration, accessed from Database Enumeration Pane";
             SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand cmd = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.AUDIT, message);

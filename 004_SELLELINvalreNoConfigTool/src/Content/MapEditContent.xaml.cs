@@ -389,11 +389,11 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             // Function maps and plain maps open different help pages.
             if (m_map is CompoundMap)
             {
-                return 14;
+                return SELLELIN.HelpInterface.ContextIDs.Function_Map;
             }
             else 
             {
-                return 13;
+                return SELLELIN.HelpInterface.ContextIDs.Unidirectional_Map;
             }
         }
 

@@ -415,7 +415,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public int GetContextHelpID()
         {
-            return 77;
+            return SELLELIN.HelpInterface.ContextIDs.Modbus_Device;
         }
 
         #region IExportable

@@ -4303,7 +4303,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       public void ContextAdaptersHelp_Executed(object sender, ExecutedRoutedEventArgs e)
       {
          //Determines context topic id
-         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 2);  // adapters
+         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.ContextIDs.Adapters);  // adapters
 
          // log help page
          string logMessage = "Help Page: Adapters, accessed from Adapters Navigation Pane";
@@ -4318,7 +4318,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       public void ContextMapsHelp_Executed(object sender, ExecutedRoutedEventArgs e)
       {
          //Determines context topic id
-         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 38);  // maps
+         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.ContextIDs.Maps);  // maps
 
          // log help page
          string logMessage = "Help Page: Maps, accessed from Maps Navigation Pane";
@@ -4332,7 +4332,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       public void ContextPathsHelp_Executed(object sender, ExecutedRoutedEventArgs e)
       {
          //Determines context topic id
-         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 39);  // paths
+         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.ContextIDs.Message_Paths);  // paths
 
          // log help page
          string logMessage = "Help Page: Message Paths, accessed from Message Paths Navigation Pane";
@@ -4346,7 +4346,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       public void ContextSchemasHelp_Executed(object sender, ExecutedRoutedEventArgs e)
       {
          //Determines context topic id
-         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 41);  // schemas
+         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.ContextIDs.Schemas);  // schemas
 
          // log help page
          string logMessage = "Help Page: Schemas, accessed from Schema Navigation Pane";
@@ -4360,7 +4360,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       public void ContextTagListsHelp_Executed(object sender, ExecutedRoutedEventArgs e)
       {
          //Determines context topic id
-         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 36);  // tag lists
+         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.ContextIDs.Tag_Lists);  // tag lists
 
          // log help page
          string logMessage = "Help Page: Tag Lists, accessed from Tag Lists Navigation Pane";
@@ -4374,7 +4374,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       public void ContextPrototypeGroupsHelp_Executed(object sender, ExecutedRoutedEventArgs e)
       {
          //Determines context topic id
-         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 42);  // proc/func
+         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.ContextIDs.Prototype_Groups);  // proc/func
 
          // log help page
          string logMessage = "Help Page: Procedures/Functions, accessed from Procedures/Functions Navigation Pane";
@@ -4388,7 +4388,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
       public void ContextProjectStatusHelp_Executed(object sender, ExecutedRoutedEventArgs e)
       {
          //Determines context topic id
-         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 43);  // project status
+         HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.ContextIDs.Project_Status);  // project status
 
          // log help page
          string logMessage = "Help Page: Project Status, accessed from Project Status Navigation Pane";

@@ -568,7 +568,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             // 52 is the context help ID for this pane. Each help access is also logged as an edit
             // command.
-            HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 52);
+            HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.ContextIDs.Order_By);
 
             string message = "Help Page: Order By, accessed from Order By Pane";
             LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, message);

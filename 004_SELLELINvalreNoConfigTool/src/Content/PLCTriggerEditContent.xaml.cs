@@ -812,7 +812,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content {
         /// </summary>
         /// <returns></returns>
         public int GetContextHelpID() {
-            return 4;
+            return SELLELIN.HelpInterface.ContextIDs.Automation_Trigger;
         }
 
         /// <summary>

@@ -945,7 +945,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public int GetContextHelpID()
         {
-            return 130;
+            return SELLELIN.HelpInterface.ContextIDs.Procedure_Transaction;
         }
 
         public XmlElement ExportEditableObject(XmlDocument xmlDoc)

@@ -360,7 +360,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         {
             // Help opens first and the access is then logged as an edit command on the current
             // appliance's handler.
-            Help.ShowContextHelp(AppContainer.configWindow, 90);
+            Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.Project_Settings);
 
             // Log context request.
             string logmsg = $"Help Page: Project Settings, accessed from Project Settings Content page";

@@ -1953,7 +1953,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         #region "context help"
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Help.ShowContextHelp(AppContainer.configWindow, 37);
+            Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.Prototypes);
 
             //log the help in Transaction Log
             string logDetail = "Help Page: Procedures/Functions Details, accessed from Procedures/Functions Details Page";

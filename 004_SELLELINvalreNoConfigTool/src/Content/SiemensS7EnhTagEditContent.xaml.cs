@@ -1010,7 +1010,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			Help.ShowContextHelp( AppContainer.configWindow, 88 );
+			Help.ShowContextHelp( AppContainer.configWindow, ContextIDs.Siemens_Tag );
 			string helpMsg = "Help Page: Siemens Tag, accessed from Siemens Tag Edit page";
 			LogMessageEditCommand lmec = new LogMessageEditCommand( AppContainer.Config.ConfigVersion,
 				EditModel.LogType.SYSTEM, helpMsg );

@@ -153,19 +153,19 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				switch(this.m_schema.SchemaType)
 				{
 				case EditModel.UISchemas.SchemaType.XML:
-					HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,35);
+					HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,HelpInterface.ContextIDs.XML_Schema);
 					str=@"Help Page: XML Schema, accessed from XML Schema Content page";
 					break;
 				case EditModel.UISchemas.SchemaType.JSON:
-					HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,112);
+					HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,HelpInterface.ContextIDs.JSON_Schema);
 					str=@"Help Page: XML Schema, accessed from JSON Schema Content page";
 					break;
 				case EditModel.UISchemas.SchemaType.ASCII:
-					HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,72);
+					HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,HelpInterface.ContextIDs.Ascii_Schema);
 					str=@"Help Page: ASCII Schema, accessed from ASCII Schema Content page";
 					break;
 				case EditModel.UISchemas.SchemaType.Binary:
-					HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,76);
+					HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,HelpInterface.ContextIDs.Binary_Schema);
 					str=@"Help Page: Binary Schema, accessed from Binary Schema Content page";
 					break;
 				}
@@ -176,7 +176,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			}
 			else
 			{
-				HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,41);
+				HelpInterface.Help.ShowContextHelp(AppContainer.configWindow,HelpInterface.ContextIDs.Schemas);
 				//log to Activity Monitor
 				SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand logCmd=new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion,LogType.SYSTEM,str);
 				AppContainer.CurAppliance.EditHandler.ExecuteCommand(logCmd,null,this.Dispatcher,null);

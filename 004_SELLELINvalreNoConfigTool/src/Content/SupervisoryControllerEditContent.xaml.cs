@@ -383,7 +383,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public int GetContextHelpID()
         {
-            return 70;
+            return SELLELIN.HelpInterface.ContextIDs.Supervisory_Controller_Settings;
         }
         public XmlElement ExportEditableObject(XmlDocument xmlDoc)
         {

@@ -1021,7 +1021,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 40);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Tag_List);
 
             string logMsg = "Help Page: Tag List, accessed from Tag List Content page";
             LogMessageEditCommand logCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion,

@@ -550,7 +550,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public void ContextHelp_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
-            Help.ShowContextHelp(System.Windows.Application.Current.MainWindow, 82);
+            Help.ShowContextHelp(System.Windows.Application.Current.MainWindow, ContextIDs.Tags_Status);
 
             string initiatingPage = "Help Page: Tags View, accessed from Tags View Pane";
             LogMessageEditCommand command = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, initiatingPage);

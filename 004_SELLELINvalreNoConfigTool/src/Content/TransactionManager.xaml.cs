@@ -420,7 +420,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
 			// 126 is the help topic id for this pane.
-			Help.ShowContextHelp(AppContainer.configWindow, 126);
+			Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.Transactions);
 		}
 		#endregion
 

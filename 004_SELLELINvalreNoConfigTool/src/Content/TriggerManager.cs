@@ -752,7 +752,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            SELLELIN.HelpInterface.Help.ShowContextHelp((Window)AppContainer.configWindow, 140);
+            SELLELIN.HelpInterface.Help.ShowContextHelp((Window)AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Select_Trigger);
         }
 
         #endregion Context Menu Handlers

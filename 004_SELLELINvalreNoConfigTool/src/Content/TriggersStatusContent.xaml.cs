@@ -219,7 +219,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
 		public void ContextHelp_Executed( object sender, ExecutedRoutedEventArgs e )
 		{
-			SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 47);
+			SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Trigger_Status);
 
 			string msg = "Help Page: Trigger Status, accessed from Triggers Status Content page";
 			LogMessageEditCommand cmd = new LogMessageEditCommand( AppContainer.Config.ConfigVersion, LogType.SYSTEM, msg);

@@ -161,7 +161,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // help implementation
-            Help.ShowContextHelp(AppContainer.configWindow, 40);
+            Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.Tag_List);
 
 
             // logging implementation

@@ -713,7 +713,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 53);
+            HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, HelpInterface.ContextIDs.Where_Clause);
 
             string msg = "Help Page: Where Clause, accessed from Where Clause Pane";
             LogMessageEditCommand logEdit = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, msg);

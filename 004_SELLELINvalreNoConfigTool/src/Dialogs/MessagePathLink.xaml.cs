@@ -440,7 +440,7 @@ namespace SELLELIN.valreNo.ConfigTool.Dialogs
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // show help in Microsoft .htm viewer
-            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 23);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Message_Path_Links);
 
             // log this event
             string msg = "Help Page: Message Path Links, accessed from Message Path Link Dialog";

@@ -68,7 +68,7 @@ namespace SELLELIN.valreNo.ConfigTool.SearchReplace
         /// </summary>
         private void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Help.ShowContextHelp((Window)AppContainer.configWindow, 97);
+            Help.ShowContextHelp((Window)AppContainer.configWindow, ContextIDs.Search_and_Replace);
             string message = "Help Page: Search and Replace, accessed from Search and Replace View";
             LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.AUDIT, message);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, this.Dispatcher, null);

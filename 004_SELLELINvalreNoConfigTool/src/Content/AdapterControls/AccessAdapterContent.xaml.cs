@@ -120,7 +120,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 67;
+            return SELLELIN.HelpInterface.ContextIDs.Access_Excel_Adapter;
         }
 
         /// <summary>

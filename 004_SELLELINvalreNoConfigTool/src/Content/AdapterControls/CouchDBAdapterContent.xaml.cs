@@ -119,7 +119,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 113;
+            return SELLELIN.HelpInterface.ContextIDs.CouchDB_Adapter;
         }
 
         public void ValidateSpecificContent()
@@ -304,7 +304,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         /// </summary>
         public void ContextHelp_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
-            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 113);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.CouchDB_Adapter);
         }
 
 

@@ -58,7 +58,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 59;
+            return SELLELIN.HelpInterface.ContextIDs.DB2_Adapters;
         }
 
         public XmlElement ExportEditableObject(XmlDocument xmlDoc)

@@ -247,7 +247,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-			return 6;		// ContextHelpID for JMS Settings
+			return SELLELIN.HelpInterface.ContextIDs.JMS_Adapter;		// ContextHelpID for JMS Settings
         }
 
         public XmlElement ExportEditableObject(XmlDocument xmlDoc)

@@ -195,7 +195,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 7);		// ContextHelpID for JMS Trigger
+			SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.JMS_Trigger);		// ContextHelpID for JMS Trigger
 
 			// log the opening of the help page
 			string logMsg = "Help Page: JMS Trigger, accessed from JMS Trigger Advanced Settings page";

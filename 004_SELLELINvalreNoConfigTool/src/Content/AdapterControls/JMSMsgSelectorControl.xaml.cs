@@ -269,7 +269,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Help.ShowContextHelp(AppContainer.configWindow, 8);
+            Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.JMS_Endpoint);
             string contextMsg = "Help Page: JMS Endpoint, accessed from JMS Message Selector Control page";
             LogMessageEditCommand cmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.AUDIT, contextMsg);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(cmd, null, Dispatcher, null);

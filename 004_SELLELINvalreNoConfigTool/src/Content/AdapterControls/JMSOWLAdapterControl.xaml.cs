@@ -143,7 +143,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 6;
+            return SELLELIN.HelpInterface.ContextIDs.JMS_Adapter;
         }
 
         public System.Xml.XmlElement ExportEditableObject(System.Xml.XmlDocument xmlDoc)

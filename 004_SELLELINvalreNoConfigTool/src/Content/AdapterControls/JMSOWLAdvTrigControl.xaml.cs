@@ -185,7 +185,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Help.ShowContextHelp(AppContainer.configWindow, 7);
+            Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.JMS_Trigger);
             string message = "Help Page: JMS Trigger, accessed from JMSOWL Trigger Advanced Settings page";
             LogMessageEditCommand logMessageCmd = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, SELLELIN.valreNo.EditModel.LogType.SYSTEM, message);
             AppContainer.CurAppliance.EditHandler.ExecuteCommand(logMessageCmd, null, this.Dispatcher, null);

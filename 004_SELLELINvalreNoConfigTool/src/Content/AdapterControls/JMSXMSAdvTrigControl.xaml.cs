@@ -169,7 +169,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         #region Context Help methods
         public void ContextHelp_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
-            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 7);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.JMS_Trigger);
             string logEvent = "Help Page: JMS Trigger, accessed from JMSXMS Trigger Advanced Settings page";
             SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand cmd = new SELLELIN.valreNo.EditModel.EditCommands.LogMessageEditCommand(AppContainer.Config.ConfigVersion,
                 EditModel.LogType.SYSTEM, logEvent);

@@ -103,7 +103,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         
         public int GetContextHelpID()
         {
-            return 99;
+            return SELLELIN.HelpInterface.ContextIDs.MSMQ_Adapter;
         }
 
         #region IEditableListContent Members

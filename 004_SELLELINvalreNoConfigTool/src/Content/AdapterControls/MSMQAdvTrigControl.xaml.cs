@@ -160,7 +160,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         /// <param name="e"></param>
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, 101);
+            SELLELIN.HelpInterface.Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.MSMQ_Trigger);
 
             const string MQT_TRIG_ADV_HELPPAGE = "Help Page: MSMQ Trigger, accessed from MSMQ Trigger Advanced Settings page";
 

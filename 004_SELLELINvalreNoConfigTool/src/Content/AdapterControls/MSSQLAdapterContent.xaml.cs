@@ -108,7 +108,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 9;  // mssql adapter page
+            return SELLELIN.HelpInterface.ContextIDs.MSSQL_Adapter;  // mssql adapter page
         }
 
         public void ValidateSpecificContent()

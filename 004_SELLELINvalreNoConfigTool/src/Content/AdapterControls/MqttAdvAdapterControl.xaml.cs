@@ -326,7 +326,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // The help page is shown first, and the access is then logged on the appliance.
-            Help.ShowContextHelp( AppContainer.configWindow, 115 ) ;
+            Help.ShowContextHelp( AppContainer.configWindow, ContextIDs.MQTT_Adapter ) ;
 
             //
             // Create a log message and send it to the appliance

@@ -293,7 +293,7 @@ public partial class MqttAdvEndptControl : UserControl, IPaneContent
    /// </summary>
    public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
    {
-      Help.ShowContextHelp(AppContainer.configWindow, 118); // valreNo endpoint configuration
+      Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.MQTT_Endpoint_Advanced); // valreNo endpoint configuration
 
       // send a log message for the context help
       String message = "Help Page: Mqtt Endpoint, accessed from Mqtt Endpoint Advanced Settings page";

@@ -332,7 +332,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			Help.ShowContextHelp(AppContainer.configWindow, 119); // valreNo trigger configuration
+			Help.ShowContextHelp(AppContainer.configWindow, ContextIDs.MQTT_Trigger_Advanced); // valreNo trigger configuration
 
 			// send a log message for the context help
 			String message = "Help Page: Mqtt Trigger, accessed from Mqtt Trigger Advanced Settings page";

@@ -82,7 +82,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 54;
+            return SELLELIN.HelpInterface.ContextIDs.MySQL_Adapter;
         }
         public XmlElement ExportEditableObject(XmlDocument xmlDoc)
         {

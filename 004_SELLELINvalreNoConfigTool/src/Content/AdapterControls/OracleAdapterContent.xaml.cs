@@ -40,7 +40,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 11;
+            return SELLELIN.HelpInterface.ContextIDs.Oracle_Adapter;
         }
 
         public void InitializeSpecificContent(Adapter a, ConnectionAdapterControl myParent)

@@ -100,7 +100,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         {
             // Always opens help page 104 whatever HelpContextID holds, then records the help
             // access as a log entry through the appliance's edit handler.
-            Help.ShowContextHelp(AppContainer.configWindow, 104);
+            Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Oracle_Adapter_Advanced);
             string description = "Help Page: Oracle Adapter Advanced Settings, accessed from Oracle Adapter Advanced Settings page";
 
             LogMessageEditCommand entry = new LogMessageEditCommand(AppContainer.Config.ConfigVersion, LogType.SYSTEM, description);

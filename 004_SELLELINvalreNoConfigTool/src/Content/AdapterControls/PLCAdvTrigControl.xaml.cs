@@ -160,7 +160,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 		/// </summary>
 		public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			SELLELIN.HelpInterface.Help.ShowContextHelp(SELLELIN.valreNo.ConfigTool.AppContainer.configWindow, 4);
+			SELLELIN.HelpInterface.Help.ShowContextHelp(SELLELIN.valreNo.ConfigTool.AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Automation_Trigger);
 
 			string helpCommandParamlist = "Help Page: Automation Trigger, accessed from Automation Advanced Trigger Control";
 

@@ -241,7 +241,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 143;
+            return SELLELIN.HelpInterface.ContextIDs.PostgreSql_Adapter;
         }
 
         /// <summary>

@@ -103,7 +103,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 109;
+            return SELLELIN.HelpInterface.ContextIDs.REST_Web_Service_Adapter;
         }
 
         public bool IsInvalidFields(out string msg)

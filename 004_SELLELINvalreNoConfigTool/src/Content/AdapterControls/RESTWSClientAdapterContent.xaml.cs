@@ -98,7 +98,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 107;
+            return SELLELIN.HelpInterface.ContextIDs.REST_Web_Service_Client_Adapter;
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 56;
+            return SELLELIN.HelpInterface.ContextIDs.TCP_IP_Adapter;
         }
 
         public bool IsInvalidFields(out string msg)

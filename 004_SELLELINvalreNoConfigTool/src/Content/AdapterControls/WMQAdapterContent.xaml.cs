@@ -97,7 +97,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 73;
+            return SELLELIN.HelpInterface.ContextIDs.WMQ_Adapter;
         }
 
         public XmlElement ExportEditableObject(XmlDocument xmlDoc)

@@ -117,7 +117,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         /// <returns>The ID of this adapter's help.</returns>
         public int GetContextHelpID()
         {
-            return 102;
+            return SELLELIN.HelpInterface.ContextIDs.Web_Service_Adapter;
         }
 
         /// <summary>

@@ -108,7 +108,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         /// <returns>The ID of this adapter's help.</returns>
         public int GetContextHelpID()
         {
-            return 105;
+            return SELLELIN.HelpInterface.ContextIDs.Web_Service_Client_Adapter;
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
 
         public int GetContextHelpID()
         {
-            return 59;      // ContextHelpID for iDB2 Settings
+            return SELLELIN.HelpInterface.ContextIDs.DB2_Adapters;      // ContextHelpID for iDB2 Settings
         }
 
         public XmlElement ExportEditableObject(XmlDocument xmlDoc)

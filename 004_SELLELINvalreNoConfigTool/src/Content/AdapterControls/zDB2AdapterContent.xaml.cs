@@ -78,7 +78,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content.AdapterControls
         public int GetContextHelpID()
         {
             // The help topic ID is fixed for this adapter type.
-            return 59;
+            return SELLELIN.HelpInterface.ContextIDs.DB2_Adapters;
         }
 
         /// <summary>

@@ -223,7 +223,7 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.Functoid_Palette
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // 91 is the context help id used for this panel.
-            Help.ShowContextHelp(Application.Current.MainWindow, 91);
+            Help.ShowContextHelp(Application.Current.MainWindow, ContextIDs.Functoids);
 
             string strMsg = "Help Page: Functoids, accessed from Functoid Toolbox";
             // Opening help is written to the appliance log as an information entry.
