@@ -312,12 +312,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 				// Table and column are looked up by name in both trees; a column missing from
 				// either tree is skipped, and if none is found no command is sent and no busy
 				// overlay is shown.
-				UISchema c2 = m_newSchema.FindChild(tableSchema.Name);
-				UISchema c3 = m_schema.FindChild(tableSchema.Name);
-				if (c2 != null && c3 != null)	// Find table schema in cloned schema and in original schema
+				UISchema newTable = m_newSchema.FindChild(tableSchema.Name);
+				UISchema oldTable = m_schema.FindChild(tableSchema.Name);
+				if (newTable != null && oldTable != null)	// Find table schema in cloned schema and in original schema
 				{
-					UIColumnSchema columnNewSchema = c2.FindChild(selectedColumnSchema.Name) as UIColumnSchema;
-					UIColumnSchema columnSchema = c3.FindChild(selectedColumnSchema.Name) as UIColumnSchema;
+					UIColumnSchema columnNewSchema = newTable.FindChild(selectedColumnSchema.Name) as UIColumnSchema;
+					UIColumnSchema columnSchema = oldTable.FindChild(selectedColumnSchema.Name) as UIColumnSchema;
 					if (columnSchema != null && columnNewSchema != null)	// Find column in cloned schema and in original schema
 					{
 						if (first)
@@ -424,12 +424,12 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 			// tree gets the schema, and it is null if none matched.
 			foreach (UIColumnSchema selectedColumnSchema in fieldGrid.SelectedItems)
 			{
-				UISchema c2 = m_newSchema.FindChild(tableSchema.Name);
-				UISchema c3 = m_schema.FindChild(tableSchema.Name);
-				if (c2 != null && c3 != null)	// Find table schema in cloned schema and in original schema
+				UISchema newTable = m_newSchema.FindChild(tableSchema.Name);
+				UISchema oldTable = m_schema.FindChild(tableSchema.Name);
+				if (newTable != null && oldTable != null)	// Find table schema in cloned schema and in original schema
 				{
-					UIColumnSchema columnNewSchema = c2.FindChild(selectedColumnSchema.Name) as UIColumnSchema;
-					UIColumnSchema columnSchema = c3.FindChild(selectedColumnSchema.Name) as UIColumnSchema;
+					UIColumnSchema columnNewSchema = newTable.FindChild(selectedColumnSchema.Name) as UIColumnSchema;
+					UIColumnSchema columnSchema = oldTable.FindChild(selectedColumnSchema.Name) as UIColumnSchema;
 					theColumn = columnNewSchema;
 				}
 			}
