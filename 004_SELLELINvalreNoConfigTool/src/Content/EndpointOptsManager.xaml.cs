@@ -624,7 +624,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public void ContextHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // Auto uses the Automation help topic. Every other filter shares the Itomation topic.
+            // Auto uses the Automation help topic. Every other filter shares the Adapter_Endpoints topic.
             if (m_filterType == TransactionManager.TFilter.Auto)
             {
                 Help.ShowContextHelp(AppContainer.configWindow, SELLELIN.HelpInterface.ContextIDs.Select_Automation_Endpoint); return;
