@@ -144,14 +144,8 @@ namespace SELLELIN.Tools
         }
 
         /// <summary>
-        /// Removes the first instance of an element that satisfies the predicate from
-        /// the list.
+        /// Removes the first item; false for an empty list.
         /// </summary>
-        /// <typeparam name="T">The type of element in the list</typeparam>
-        /// <param name="list">The list to remove items from</param>
-        /// <param name="predicate">The predicate to evaluate to determine
-        /// if an item should be removed</param>
-        /// <returns>Whether the item was found or not</returns>
         public static bool RemoveFirst<T>(this IList<T> list)
         {
             return list.RemoveFirst(item => true);
@@ -168,6 +162,15 @@ namespace SELLELIN.Tools
             return true;
         }
 
+        /// <summary>
+        /// Removes the first instance of an element that satisfies the predicate from
+        /// the list.
+        /// </summary>
+        /// <typeparam name="T">The type of element in the list</typeparam>
+        /// <param name="list">The list to remove items from</param>
+        /// <param name="predicate">The predicate to evaluate to determine
+        /// if an item should be removed</param>
+        /// <returns>Whether the item was found or not</returns>
         public static bool RemoveFirst<T>(this IList<T> list, Func<T, bool> predicate)
         {
             for (int i = 0; i < list.Count; i++)
