@@ -280,16 +280,16 @@ namespace SELLELIN.Controls
     {
       // Locations are relative to the centre, so they are shifted by the centre's place in the panel.
       // finalSize is ignored, and the panel always takes its desired size.
-      double halfWidth = centerOffset.X;
-      double halfHeight = centerOffset.Y;
+      double centerX = centerOffset.X;
+      double centerY = centerOffset.Y;
       for (int i = 0; i < sections.Count; ++i)
       {
         foreach (UIElement element in sections[i])
         {
           Rect rect = new Rect();
           rect.Size = element.DesiredSize;
-          rect.X = sectionLocations[i].X - (rect.Size.Width / 2.0) + halfWidth;
-          rect.Y = sectionLocations[i].Y - (rect.Size.Height / 2.0) + halfHeight;
+          rect.X = sectionLocations[i].X - (rect.Size.Width / 2.0) + centerX;
+          rect.Y = sectionLocations[i].Y - (rect.Size.Height / 2.0) + centerY;
           element.Arrange(rect);
         }
       }
@@ -300,8 +300,8 @@ namespace SELLELIN.Controls
     {
       if (LinesToCenter && sections.Count > 0)
       {
-        double halfWidth = centerOffset.X;
-        double halfHeight = centerOffset.Y;
+        double centerX = centerOffset.X;
+        double centerY = centerOffset.Y;
         // Padding is removed so that lines end at the centre item's own edge rather than the
         // padded box.
         Size centerSize = sectionSizes[0];
@@ -317,8 +317,8 @@ namespace SELLELIN.Controls
           GetEdges(sectionSizes[i], sectionLocations[i],
                    out edge1, centerSize, sectionLocations[0],
                    out edge2);
-          edge1.Offset(halfWidth, halfHeight);
-          edge2.Offset(halfWidth, halfHeight);
+          edge1.Offset(centerX, centerY);
+          edge2.Offset(centerX, centerY);
           dc.DrawLine(LinePen, edge1, edge2);
         }
       }
