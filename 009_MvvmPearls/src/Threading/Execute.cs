@@ -34,7 +34,7 @@ namespace MvvmPearls.Threading
 			if (dispatcher == null)
 				action();
 			else
-				dispatcher.BeginInvoke((Delegate)action);
+				dispatcher.BeginInvoke(action);
 		}
 
 		private static Dispatcher UIDispatcher
