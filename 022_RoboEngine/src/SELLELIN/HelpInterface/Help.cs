@@ -16,9 +16,10 @@ public static class Help {
         var parentHwnd = (IntPtr)new WindowInteropHelper(parentWindow).Handle;
 
         var strHelpFile = System.Windows.Forms.Application.StartupPath + "\\ATMHelp.chm";
-        // Command 1 opens the topic given by contextID, while ShowHelpTOC passes 2 and a zero
-        // topic to open the contents. The handle is narrowed to int for this API.
-        return helpWindow.RH_ShowLocalHelp((int)parentHwnd, strHelpFile, 1, contextID);
+        // CSH_DISPLAY_CONTEXT opens the topic given by contextID, while ShowHelpTOC passes
+        // CSH_DISPLAY_TOC and a zero topic to open the contents. The handle is narrowed to int
+        // for this API.
+        return helpWindow.RH_ShowLocalHelp((int)parentHwnd, strHelpFile, RoboHelpAPI.OptionConstants.CSH_DISPLAY_CONTEXT, contextID);
     }
 
     public static bool ShowHelpTOC(Window parentWindow) {
@@ -26,7 +27,7 @@ public static class Help {
         var parentHwnd = (IntPtr)new WindowInteropHelper(parentWindow).Handle;
 
         var strHelpFile = System.Windows.Forms.Application.StartupPath + "\\ATMHelp.chm";
-        return helpWindow.RH_ShowLocalHelp((int)parentHwnd, strHelpFile, 2, 0);
+        return helpWindow.RH_ShowLocalHelp((int)parentHwnd, strHelpFile, RoboHelpAPI.OptionConstants.CSH_DISPLAY_TOC, 0);
     }
 
 }
