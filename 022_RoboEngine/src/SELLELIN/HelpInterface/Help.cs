@@ -13,7 +13,7 @@ public static class Help {
 
     public static bool ShowContextHelp(Window parentWindow, int contextID) {
         var helpWindow = new RoboHelpAPI.CSH_API();
-        var parentHwnd = (IntPtr)new WindowInteropHelper(parentWindow).Handle;
+        var parentHwnd = new WindowInteropHelper(parentWindow).Handle;
 
         var strHelpFile = System.Windows.Forms.Application.StartupPath + "\\ATMHelp.chm";
         // CSH_DISPLAY_CONTEXT opens the topic given by contextID, while ShowHelpTOC passes
@@ -24,7 +24,7 @@ public static class Help {
 
     public static bool ShowHelpTOC(Window parentWindow) {
         var helpWindow = new RoboHelpAPI.CSH_API();
-        var parentHwnd = (IntPtr)new WindowInteropHelper(parentWindow).Handle;
+        var parentHwnd = new WindowInteropHelper(parentWindow).Handle;
 
         var strHelpFile = System.Windows.Forms.Application.StartupPath + "\\ATMHelp.chm";
         return helpWindow.RH_ShowLocalHelp((int)parentHwnd, strHelpFile, RoboHelpAPI.OptionConstants.CSH_DISPLAY_TOC, 0);
