@@ -120,12 +120,12 @@ namespace ApplianceStandIn
 	{
 		readonly EM.CommandResponse inner;
 
-		public EditModelResponse(EM.CommandResponse inner) : base(inner.CmdId, Status021(inner.Status))
+		public EditModelResponse(EM.CommandResponse inner) : base(inner.CmdId, CommBaseStatus(inner.Status))
 		{
 			this.inner = inner;
 		}
 
-		static CB.CommandResponse.CommandStatus Status021(EM.CommandResponse.CommandStatus status)
+		static CB.CommandResponse.CommandStatus CommBaseStatus(EM.CommandResponse.CommandStatus status)
 		{
 			CB.CommandResponse.CommandStatus s;
 			return Enum.TryParse(status.ToString(), out s) ? s : CB.CommandResponse.CommandStatus.Failure;
