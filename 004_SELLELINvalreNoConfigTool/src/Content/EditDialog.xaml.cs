@@ -747,8 +747,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         #endregion
 
         /// <summary>
-        /// ReadOnly is set to true right after an asynchronous apply has started, even when
-        /// validation failed, so the pane can leave edit mode while its locks are still held.
+        /// Like the Apply button: the pane leaves edit mode through ApplyComplete once the apply
+        /// has succeeded, and stays in edit mode with its locks when it fails or is declined.
         /// </summary>
         public override void PerformApplyCmd()
         {
@@ -756,8 +756,8 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             {
                 if (m_content != null)
                     this.ApplyChanges();
-
-                ReadOnly = true;
+                else
+                    ReadOnly = true;
             }
         }
 
