@@ -466,9 +466,9 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
         /// </summary>
         public ViewPane OpenMQAdapterPane(string name, bool openInEditMode)
         {
-            // Here the pane type and the key type are both MQAdapterContent, and the name
-            // parameter plays the role that path plays in the other adapters.
-            PanePage.ActivePaneStatus paneStatus = ActivePage.TryActivatePane(typeof(MQAdapterContent),
+            // The key type is MQAdapterContent inside the EditDialog, and the name parameter
+            // plays the role that path plays in the other adapters.
+            PanePage.ActivePaneStatus paneStatus = ActivePage.TryActivatePane(typeof(EditDialog),
                 EditDialog.CreateKeyContent(typeof(MQAdapterContent), MQAdapterContent.CreateKeyContent(name)), out ViewPane viewPane);
             if (paneStatus == PanePage.ActivePaneStatus.notFound)
             {
@@ -478,9 +478,8 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                 EditDialog dialog = new EditDialog();
                 dialog.OpenInEditMode = openInEditMode;
                 dialog.EditableContent = mqAdapterContent;
-                // The pane is created with the MQ content itself rather than the dialog, and it is
-                // not sticky. The dialog only receives the pane as its Host.
-                viewPane = CreateContentPane(paneTitle, "Images\\device.png", new Size(16, 16), mqAdapterContent, canResize: false);
+                // Unlike the other adapter panes, this one cannot be resized.
+                viewPane = CreateContentPane(paneTitle, "Images\\device.png", new Size(16, 16), dialog, canResize: false);
                 (dialog).Host = viewPane;
                 ActivePage.OpenPaneFromRight(viewPane);
             }
