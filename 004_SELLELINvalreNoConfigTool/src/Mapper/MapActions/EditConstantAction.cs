@@ -49,12 +49,8 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
                 OldValue = Element.Name;
                 Element.Name = box.Value;
 
-                // OldType is recorded only when the box supplies a new, different type; otherwise
-                // it keeps its prior value while Element.Type is still set to box.Type.
-                if (box.Type != null && box.Type != Element.Type)
-                {
-                    OldType = Element.Type;
-                }
+                // The previous type is kept so undo can swap it back.
+                OldType = Element.Type;
                 Element.Type = box.Type;
                 Element.Attach();
 

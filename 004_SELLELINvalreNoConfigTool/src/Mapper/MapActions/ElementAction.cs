@@ -51,8 +51,9 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
             var box = sender as ConstantBox;
             if (box.Result == true && Element.Name != box.Value)
             {
-                // The previous value is kept so undo can swap it back.
+                // The previous value and type are kept so undo can swap them back.
                 oldVal = Element.Name;
+                oldType = Element.Type;
                 Element.Name = box.Value;
 
                 if (box.Type != null && box.Type != Element.Type)
@@ -60,9 +61,6 @@ namespace SELLELIN.valreNo.ConfigTool.Mapper.MapActions
                     Element.Type = box.Type;
                 }
 
-                // oldType is read after the new type has been assigned, so it holds the new type
-                // rather than the previous one.
-                oldType = Element.Type;
                 Element.Attach();
                 ConstEdited = true;
 
