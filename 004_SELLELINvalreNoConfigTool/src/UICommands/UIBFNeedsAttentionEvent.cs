@@ -7,7 +7,7 @@ using SELLELIN.valreNo.InterfaceControls;
 namespace SELLELIN.valreNo.ConfigTool.UICommands
 {
 	/// <summary>
-	/// Records the appliance event if none is listed yet, and for a FATAL level opens a red
+	/// Records the appliance event if its id is not listed yet, and for a FATAL level opens a red
 	/// fatal-error dialog.
 	/// </summary>
 	public class UIBFNeedsAttentionEvent : BFNeedsAttentionEvent
@@ -22,9 +22,9 @@ namespace SELLELIN.valreNo.ConfigTool.UICommands
 		/// </summary>
 		public override CommandResponse Execute(string username, Config config)
 		{
-			// An entry is added only when the event list is empty, so existing entries are never
-			// duplicated by this event.
-			if (AppContainer.CurAppliance.Events.Count == 0) AppContainer.CurAppliance.Events.Add(new EventEntry(this.eventId, this.Message, log4net.Core.Level.Info));
+			// An entry is added only when the event list holds none with this id, so existing
+			// entries are never duplicated by this event.
+			if (!AppContainer.CurAppliance.Events.Contains(this.eventId)) AppContainer.CurAppliance.Events.Add(new EventEntry(this.eventId, this.Message, log4net.Core.Level.Info));
 
 			// The level is compared as an exact, case-sensitive string; any other value only
 			// records the event.
