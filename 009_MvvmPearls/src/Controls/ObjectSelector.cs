@@ -292,13 +292,14 @@ namespace MvvmPearls.Controls
     }
 
     /// <summary>
-    /// Updates run only when SelectedItem is null, that is, when the user picks from the list
-    /// rather than when SelectedItem drives the change.
+    /// Updates run only when SelectedItem still holds the previous entry's object, that is, when
+    /// the user picks from the list rather than when SelectedItem drives the change.
     /// </summary>
     private static void OnInternalSelectedItemChanged(DependencyObject depObj, DependencyPropertyChangedEventArgs args)
     {
       var ctrl = depObj as ObjectSelector;
-      if ((ctrl.SelectedItem == null) && (ctrl.InternalSelectedItem != null))
+      var oldItem = args.OldValue as ObjectSelectorWrapper<Object>;
+      if ((ctrl.SelectedItem == (oldItem != null ? oldItem.Object : null)) && (ctrl.InternalSelectedItem != null))
       {
         if (ctrl.InternalSelectedItem.Create)
         {
@@ -310,7 +311,7 @@ namespace MvvmPearls.Controls
             : null;
           Execute.OnUIThreadAsync(action);
         }
-        // For the create or none entry this writes null, which leaves SelectedItem null.
+        // For the create or none entry this writes null, which clears SelectedItem.
         ctrl.SelectedItem = ctrl.InternalSelectedItem.Object;
       }
     }
