@@ -41,6 +41,11 @@ namespace SELLELIN.valreNo.ConfigTool
 		{
 		public const string ManagerToolTitle = "valreNo Manager";
 		public const string ConfigToolTitle = "tManager eATM Project Editor";
+		/// <summary>
+		/// Environment variable in which the Manager and the Configuration Tool hand the password
+		/// to each other, so that it does not show on the command line.
+		/// </summary>
+		public const string PasswordVariable = "VALRENO_PASSWORD";
 
 		static App m_appReference;
 
@@ -208,8 +213,15 @@ namespace SELLELIN.valreNo.ConfigTool
 		void Application_Startup(object sender, StartupEventArgs e)
 			{
 			// Keeps the command-line arguments so other code can read them after startup through
-			// the static field.
+			// the static field. A password handed over in PasswordVariable is read once, taken out
+			// of the environment and added as the last argument, where it stands when given by hand.
 			args = e.Args;
+			String password = Environment.GetEnvironmentVariable(PasswordVariable);
+			if (password != null)
+				{
+				Environment.SetEnvironmentVariable(PasswordVariable, null);
+				args = args.Concat(new String[] { password }).ToArray();
+				}
 			}
 
 		// Displays the 'Scale' popup.
@@ -400,14 +412,17 @@ namespace SELLELIN.valreNo.ConfigTool
 				// Not running let's launch
 				if (AppContainer.CurAppliance.IsConnected)
 					{
-					// Pass the same app instance to the manager if we have one
-					Process.Start(System.Windows.Forms.Application.StartupPath + "\\valreNoManager",
-						String.Format(System.Globalization.CultureInfo.CurrentUICulture, "{0} {1} {2} {3}",
+					// Pass the same app instance to the manager if we have one; the password goes in
+					// the manager's own environment, not on its command line
+					ProcessStartInfo startInfo = new ProcessStartInfo(System.Windows.Forms.Application.StartupPath + "\\valreNoManager.exe",
+						String.Format(System.Globalization.CultureInfo.CurrentUICulture, "{0} {1} \"{2}\"",
 							AppContainer.CurAppliance.Host,
 							AppContainer.CurAppliance.Port,
-							AppContainer.CurAppliance.Username,
-							AppContainer.CurAppliance.Password)
+							AppContainer.CurAppliance.Username)
 						);
+					startInfo.UseShellExecute = false;
+					startInfo.EnvironmentVariables[App.PasswordVariable] = AppContainer.CurAppliance.Password;
+					Process.Start(startInfo);
 					}
 				else
 					{

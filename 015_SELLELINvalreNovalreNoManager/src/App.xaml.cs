@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -32,6 +33,11 @@ namespace SELLELIN.valreNo.valreNoManager
         public static readonly TimeSpan POLL_PERIOD = TimeSpan.FromSeconds(3);
         public const string ManagerToolTitle = "valreNo Manager";
         public const string ConfigToolTitle = "tManager eATM Project Editor";
+        /// <summary>
+        /// Environment variable in which the Manager and the Configuration Tool hand the password
+        /// to each other, so that it does not show on the command line.
+        /// </summary>
+        public const string PasswordVariable = "VALRENO_PASSWORD";
         #endregion
 
         #region Properties
@@ -231,10 +237,13 @@ namespace SELLELIN.valreNo.valreNoManager
                 if (!Win32.BringWindowToFront(ConfigToolTitle, applianceName, project))
                 {
                     string appName = System.Windows.Forms.Application.StartupPath + "\\ConfigTool.exe";
-                    // The argument order is address, port, project, user, password; the editor
-                    // reads them by position.
-                    string args = string.Format("{0} {1} {2} {3} {4}", QuoteArgument(addr), port, QuoteArgument(project), QuoteArgument(user), QuoteArgument(password));
-                    Process proc = Process.Start(appName, args);
+                    // The argument order is address, port, project, user; the editor reads them by
+                    // position and takes the password from its own environment (PasswordVariable).
+                    string args = string.Format("{0} {1} {2} {3}", QuoteArgument(addr), port, QuoteArgument(project), QuoteArgument(user));
+                    ProcessStartInfo startInfo = new ProcessStartInfo(appName, args);
+                    startInfo.UseShellExecute = false;
+                    startInfo.EnvironmentVariables[PasswordVariable] = password;
+                    Process proc = Process.Start(startInfo);
                 }
             }
             else
@@ -309,8 +318,16 @@ namespace SELLELIN.valreNo.valreNoManager
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             // args is set only when there is at least one argument, so it stays null otherwise.
+            // A password handed over in PasswordVariable is read once, taken out of the
+            // environment and added as the last argument, where it stands when given by hand.
             if (e.Args != null && e.Args.Length > 0)
                 args = e.Args;
+            string password = Environment.GetEnvironmentVariable(PasswordVariable);
+            if (args != null && password != null)
+            {
+                Environment.SetEnvironmentVariable(PasswordVariable, null);
+                args = args.Concat(new string[] { password }).ToArray();
+            }
         }
 
         /// <summary>
