@@ -47,13 +47,15 @@ namespace SELLELIN.valreNo.CommBase
 
         /// <summary>
         /// Ping, trace route and the other diagnostics stay open to every user, as the Network
-        /// Diagnostics tool is offered to all; a route that adds or deletes changes the routing
-        /// table, so it takes the network settings' rights: ADMIN or ITADMIN.
+        /// Diagnostics tool is offered to all. A route that only lists the table (no arguments or
+        /// the flags -v, -n, -e and -ee, as the Route screen sends) is open too; any other route
+        /// arguments (add, del, delete, flush ...) change the routing table, so they take the
+        /// network settings' rights: ADMIN or ITADMIN.
         /// </summary>
         public override bool CheckPermissions(string username, ISecurityProvider provider, ConfigBase cfg)
         {
             RouteCommandInfo route = CmdInfo as RouteCommandInfo;
-            if (route != null && Regex.IsMatch(route.Args ?? "", @"(^|\s)(add|del)(\s|$)"))
+            if (route != null && !Regex.IsMatch(route.Args ?? "", @"^\s*((-v|-n|-e|-ee)(\s+|$))*$"))
                 return provider.CheckPermission(username, Security.Permission.ADMIN.Name) ||
                        provider.CheckPermission(username, Security.Permission.ITADMIN.Name);
             return true;

@@ -417,6 +417,12 @@ namespace Program.Tests.CommBase
             db.Users[u.Name] = u;
             Assert.True(new DiagnosticCommand(new RouteCommandInfo("-n")).CheckPermissions("op", db, null));
             Assert.False(new DiagnosticCommand(new RouteCommandInfo("add -net 10.1.0.0 netmask 255.255.0.0 dev eth0")).CheckPermissions("op", db, null));
+            Assert.False(new DiagnosticCommand(new RouteCommandInfo("delete -net 10.1.0.0 netmask 255.255.0.0")).CheckPermissions("op", db, null));
+            Assert.False(new DiagnosticCommand(new RouteCommandInfo("flush")).CheckPermissions("op", db, null));
+            Assert.True(new DiagnosticCommand(new RouteCommandInfo("-v -ee")).CheckPermissions("op", db, null));
+            Assert.True(new DiagnosticCommand(new RouteCommandInfo()).CheckPermissions("op", db, null));
+            u.Roles.Add("IT Administrators");
+            Assert.True(new DiagnosticCommand(new RouteCommandInfo("del -net 10.1.0.0 netmask 255.255.0.0")).CheckPermissions("op", db, null));
         }
     }
 }
