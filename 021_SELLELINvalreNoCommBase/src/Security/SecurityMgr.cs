@@ -14,6 +14,14 @@ namespace SELLELIN.valreNo.CommBase.Security
 
         static HashAlgorithm hashAlg = new SHA256Managed();
 
+        /// <summary>
+        /// Salts made by CreateSalt start with this marker: HashPassword then stretches the password
+        /// with PBKDF2 (HMAC-SHA256). A stored salt without it keeps the single SHA-256 hash it was
+        /// made with, so users stored before still log in.
+        /// </summary>
+        const string PBKDF2_MARKER = "pbkdf2:";
+        const int PBKDF2_ITERATIONS = 10000;
+
         protected SecurityDB db;
 
         public abstract void Save();
@@ -32,9 +40,9 @@ namespace SELLELIN.valreNo.CommBase.Security
         public static string CreateSalt()
         {
             RNGCryptoServiceProvider rngCsp = new RNGCryptoServiceProvider();
-            byte[] saltInBytes = new byte[8];
+            byte[] saltInBytes = new byte[16];
             rngCsp.GetBytes(saltInBytes);
-            return Convert.ToBase64String(saltInBytes);
+            return PBKDF2_MARKER + Convert.ToBase64String(saltInBytes);
         }
 
         public bool AddNewUser(string username, string password)
@@ -150,6 +158,15 @@ namespace SELLELIN.valreNo.CommBase.Security
 
         public static string HashPassword(String password, String salt)
         {
+            if (salt.StartsWith(PBKDF2_MARKER, StringComparison.Ordinal))
+            {
+                byte[] pbkdf2Salt = Convert.FromBase64String(salt.Substring(PBKDF2_MARKER.Length));
+                using (Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(password, pbkdf2Salt, PBKDF2_ITERATIONS, HashAlgorithmName.SHA256))
+                {
+                    return Convert.ToBase64String(pbkdf2.GetBytes(32));
+                }
+            }
+
             int count = Encoding.UTF8.GetByteCount(password);
             byte[] saltInBytes = Convert.FromBase64String(salt);
             byte[] data = new byte[count + saltInBytes.Length];
@@ -179,6 +196,8 @@ namespace SELLELIN.valreNo.CommBase.Security
                 return false;
             }
 
+            // A fresh salt, so a user stored with the single hash moves to the stretched one.
+            user.Salt = CreateSalt();
             user.HashedPassword = HashPassword(newPassword, user.Salt);
             return true;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization.Json;
@@ -423,6 +424,37 @@ namespace Program.Tests.CommBase
             Assert.True(new DiagnosticCommand(new RouteCommandInfo()).CheckPermissions("op", db, null));
             u.Roles.Add("IT Administrators");
             Assert.True(new DiagnosticCommand(new RouteCommandInfo("del -net 10.1.0.0 netmask 255.255.0.0")).CheckPermissions("op", db, null));
+        }
+
+        sealed class TestSecurityMgr : SecurityMgr
+        {
+            public TestSecurityMgr(SecurityDB db) : base(db) { }
+            public override void Save() { }
+            public override void Load() { }
+        }
+
+        [Fact]
+        public void NewPasswordsAreStretchedAndOldSingleHashesStillLogIn()
+        {
+            byte[] oldSalt = new byte[8];
+            byte[] salted = Encoding.UTF8.GetBytes("secret").Concat(oldSalt).ToArray();
+            string oldHash = Convert.ToBase64String(new SHA256Managed().ComputeHash(salted));
+            SecurityDB db = new SecurityDB();
+            db.Users["old"] = new User("old", oldHash, Convert.ToBase64String(oldSalt));
+            TestSecurityMgr mgr = new TestSecurityMgr(db);
+            Assert.True(mgr.CheckLogin("old", "secret"));
+
+            Assert.True(mgr.AddNewUser("new", "secret"));
+            User fresh = db.Users["new"];
+            byte[] freshSalt = Convert.FromBase64String(fresh.Salt.Substring(fresh.Salt.IndexOf(':') + 1));
+            byte[] freshSalted = Encoding.UTF8.GetBytes("secret").Concat(freshSalt).ToArray();
+            Assert.NotEqual(Convert.ToBase64String(new SHA256Managed().ComputeHash(freshSalted)), fresh.HashedPassword);
+            Assert.True(mgr.CheckLogin("new", "secret"));
+
+            Assert.True(mgr.ChangePassword("old", "other"));
+            Assert.Equal(fresh.Salt.Length, db.Users["old"].Salt.Length);
+            Assert.True(mgr.CheckLogin("old", "other"));
+            Assert.False(mgr.CheckLogin("old", "secret"));
         }
     }
 }
