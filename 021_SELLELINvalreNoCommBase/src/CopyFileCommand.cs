@@ -38,7 +38,9 @@ namespace SELLELIN.valreNo.CommBase
 
         public override bool CheckPermissions(string username, ISecurityProvider provider, ConfigBase cfg)
         {
-            return true;
+            // The administration screens and the automation tag list update copy files.
+            return provider.CheckPermission(username, Security.Permission.ADMIN.Name)
+                || provider.CheckPermission(username, Security.Permission.EDIT_DEVTREE.Name);
         }
     }
 }

@@ -42,7 +42,9 @@ namespace SELLELIN.valreNo.CommBase
 
         public override bool CheckPermissions(string username, ISecurityProvider provider, ConfigBase cfg)
         {
-            return true;
+            // The administration screens and the automation tag list update delete files.
+            return provider.CheckPermission(username, Security.Permission.ADMIN.Name)
+                || provider.CheckPermission(username, Security.Permission.EDIT_DEVTREE.Name);
         }
 
         #endregion

@@ -32,11 +32,16 @@ namespace SELLELIN.valreNo.EditModel.Comm {
 
         public override bool CheckPermissions(string username, ISecurityProvider provider, Config config)
         {
-            return true;
+            // The administration screens and the automation tag list update delete files.
+            return provider.CheckPermission(username, Permission.ADMIN.Name)
+                || provider.CheckPermission(username, Permission.EDIT_DEVTREE.Name);
         }
 
         public override CommandResponse Execute(string username, Config config)
         {
+            if (!IsInsideAppFolder(Filename) || !IsInsideAppFolder(DirectoryName)) {
+                return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
+            }
             if (String.IsNullOrEmpty(DirectoryName)) {
                 File.Delete(Util.MakePath(Filename));
             } else if(String.IsNullOrEmpty(Filename)) {
@@ -46,6 +51,18 @@ namespace SELLELIN.valreNo.EditModel.Comm {
                 File.Delete(Util.MakePath(DirectoryName + @"\" + Filename));
             }
             return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
+        }
+
+        /// <summary>
+        /// True when the name, taken as Util.MakePath takes it, names something inside the appliance's
+        /// folder (not the folder itself); an empty name names nothing and passes.
+        /// </summary>
+        private static bool IsInsideAppFolder(string name)
+        {
+            if (String.IsNullOrEmpty(name)) return true;
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            string path = Path.GetFullPath(Util.MakePath(name));
+            return path.Length > folder.Length && path.StartsWith(folder, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

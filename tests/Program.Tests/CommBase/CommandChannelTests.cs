@@ -456,5 +456,30 @@ namespace Program.Tests.CommBase
             Assert.True(mgr.CheckLogin("old", "other"));
             Assert.False(mgr.CheckLogin("old", "secret"));
         }
+
+        [Fact]
+        public void FileTagAndTimeSettingCommandsNeedAnAutomationOrAdministratorRight()
+        {
+            SecurityDB db = new SecurityDB();
+            db.AddDefaultRoles();
+            User it = new User("it");
+            it.Roles.Add("IT Administrators");
+            db.Users[it.Name] = it;
+            User ot = new User("ot");
+            ot.Roles.Add("OT Administrators");
+            db.Users[ot.Name] = ot;
+            TestConfig cfg = new TestConfig();
+
+            Command[] commands =
+            {
+                new CopyFileCommand("EnumTagsDev1.xml", "TagEnumBackup.bak", true),
+                new DeleteFileCommand("TagEnumBackup.bak"),
+            };
+            foreach (Command c in commands)
+            {
+                Assert.False(c.CheckPermissions("it", db, cfg));
+                Assert.True(c.CheckPermissions("ot", db, cfg));
+            }
+        }
     }
 }

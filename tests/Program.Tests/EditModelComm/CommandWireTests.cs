@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Xml;
 using SELLELIN.valreNo.EditModel;
 using SELLELIN.valreNo.EditModel.Adapters;
@@ -62,6 +64,56 @@ namespace Program.Tests.EditModelComm
             CommandResponse got = factory.CreateCommandResponse(OverTheWire(reply.Export(new XmlDocument())));
             Assert.Equal(CommandResponse.CommandStatus.CompositeCommandFailed, got.Status);
             Assert.False(got.WasSuccessful());
+        }
+
+        [Fact]
+        public void FileTagAndTimeSettingCommandsNeedAnAutomationOrAdministratorRight()
+        {
+            SecurityDB db = new SecurityDB();
+            db.Users["editor"] = new User("editor") { Permissions = { Permission.EDIT.Name } };
+            db.Users["ot"] = new User("ot") { Permissions = { Permission.EDIT_DEVTREE.Name } };
+            db.Users["admin"] = new User("admin") { Permissions = { Permission.ADMIN.Name } };
+            Config config = new Config(new ConfigObjectFactory());
+
+            // The tag list update backs up and removes its file.
+            Command copy = factory.CreateCommand(OverTheWire(new CopyFileCommand("EnumTagsDev1.xml", "TagEnumBackup.bak", true).Export(new XmlDocument())));
+            Command delete = factory.CreateCommand(OverTheWire(new DeleteFileCommand("TagEnumBackup.bak").Export(new XmlDocument())));
+
+            foreach (Command c in new[] { copy, delete })
+            {
+                Assert.False(c.CheckPermissions("editor", db, config));
+                Assert.True(c.CheckPermissions("ot", db, config));
+            }
+            Assert.True(copy.CheckPermissions("admin", db, config));
+            Assert.True(delete.CheckPermissions("admin", db, config));
+        }
+
+        [Fact]
+        public void FileCommandsReachOnlyTheFilesOfTheApplianceFolder()
+        {
+            string name = "Wire" + Guid.NewGuid().ToString("N") + ".xml";
+            string inside = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
+            string outside = Path.GetTempFileName();
+            File.WriteAllText(inside, "<Tags />");
+            try
+            {
+                Assert.Equal(CommandResponse.CommandStatus.Success, new CopyFileCommand(name, name + ".bak", true).Execute("ot", null).Status);
+                Assert.True(File.Exists(inside + ".bak"));
+                Assert.Equal(CommandResponse.CommandStatus.Success, new DeleteFileCommand(name + ".bak").Execute("ot", null).Status);
+                Assert.False(File.Exists(inside + ".bak"));
+
+                // A full path names a file outside the folder: it is neither written nor deleted.
+                Assert.NotEqual(CommandResponse.CommandStatus.Success, new CopyFileCommand(name, outside, true).Execute("ot", null).Status);
+                Assert.NotEqual(CommandResponse.CommandStatus.Success, new DeleteFileCommand(outside).Execute("ot", null).Status);
+                Assert.True(File.Exists(outside));
+                Assert.Equal(0, new FileInfo(outside).Length);
+            }
+            finally
+            {
+                File.Delete(inside);
+                File.Delete(inside + ".bak");
+                File.Delete(outside);
+            }
         }
 
         [Fact]
