@@ -54,7 +54,8 @@ namespace SELLELIN.valreNo.CommBase
                 }
             }
 
-            return true;
+            // Any other tag edit is an automation configuration edit too, as for CreateTagInstCommand.
+            return provider.CheckPermission(username, Security.Permission.EDIT_DEVTREE.Name);
         }
 
         protected override CommandResponse DoIt(String username, ConfigBase cfg, bool redo)

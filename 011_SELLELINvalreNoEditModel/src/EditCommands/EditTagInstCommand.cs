@@ -90,7 +90,8 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
             {
                 return false;
             }
-            return true;
+            // Any other tag edit is an automation configuration edit too, as for DeleteTagInstCommand.
+            return provider.CheckPermission(username, Permission.EDIT_DEVTREE.Name);
         }
 
         #endregion

@@ -469,11 +469,15 @@ namespace Program.Tests.CommBase
             ot.Roles.Add("OT Administrators");
             db.Users[ot.Name] = ot;
             TestConfig cfg = new TestConfig();
+            SELLELIN.valreNo.CommBase.DeviceModel.DevInst dev = new SELLELIN.valreNo.CommBase.DeviceModel.DevInst(null, "Dev1");
+            SELLELIN.valreNo.CommBase.DeviceModel.TagInst speed = new SELLELIN.valreNo.CommBase.DeviceModel.TagInst(dev, "Speed", SELLELIN.valreNo.CommBase.DeviceModel.BinaryDataType.INT16);
+            SELLELIN.valreNo.CommBase.DeviceModel.TagInst rate = new SELLELIN.valreNo.CommBase.DeviceModel.TagInst(dev, "Rate", SELLELIN.valreNo.CommBase.DeviceModel.BinaryDataType.INT16);
 
             Command[] commands =
             {
                 new CopyFileCommand("EnumTagsDev1.xml", "TagEnumBackup.bak", true),
                 new DeleteFileCommand("TagEnumBackup.bak"),
+                new EditTagInstCommand(cfg, dev.Path, speed, rate, false),
             };
             foreach (Command c in commands)
             {

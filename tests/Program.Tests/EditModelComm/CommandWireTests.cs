@@ -74,12 +74,15 @@ namespace Program.Tests.EditModelComm
             db.Users["ot"] = new User("ot") { Permissions = { Permission.EDIT_DEVTREE.Name } };
             db.Users["admin"] = new User("admin") { Permissions = { Permission.ADMIN.Name } };
             Config config = new Config(new ConfigObjectFactory());
+            DevInst dev = new DevInst(null, "Dev1");
+            TagInst speed = new TagInst(dev, "Speed", BinaryDataType.INT16);
 
-            // The tag list update backs up and removes its file.
+            // The tag list update backs up and removes its file; a tag edit changes the configuration.
             Command copy = factory.CreateCommand(OverTheWire(new CopyFileCommand("EnumTagsDev1.xml", "TagEnumBackup.bak", true).Export(new XmlDocument())));
             Command delete = factory.CreateCommand(OverTheWire(new DeleteFileCommand("TagEnumBackup.bak").Export(new XmlDocument())));
+            Command editTag = factory.CreateCommand(OverTheWire(new EditTagInstCommand(config, dev.Path, speed, new TagInst(dev, "Rate", BinaryDataType.INT16), false).Export(new XmlDocument())));
 
-            foreach (Command c in new[] { copy, delete })
+            foreach (Command c in new[] { copy, delete, editTag })
             {
                 Assert.False(c.CheckPermissions("editor", db, config));
                 Assert.True(c.CheckPermissions("ot", db, config));
