@@ -36,7 +36,8 @@ namespace SELLELIN.valreNo.CommBase
 
         public override bool CheckPermissions(string username, ISecurityProvider provider, ConfigBase cfg)
         {
-            return true;
+            // Sent with the device rename (EditDevInstCommand) that it follows.
+            return provider.CheckPermission(username, Security.Permission.EDIT_DEVTREE.Name);
         }
 
         protected override CommandResponse DoIt(string username, ConfigBase cfg, bool redo)

@@ -34,7 +34,8 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
 
         public override bool CheckPermissions(string username, ISecurityProvider provider, Config config)
         {
-            return true;
+            // Sent with the device rename (EditDevInstCommand) that it follows.
+            return provider.CheckPermission(username, Permission.EDIT_DEVTREE.Name);
         }
 
         protected override CommandResponse DoIt(string username, Config config, bool redo)

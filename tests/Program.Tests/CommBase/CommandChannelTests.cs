@@ -478,6 +478,7 @@ namespace Program.Tests.CommBase
                 new CopyFileCommand("EnumTagsDev1.xml", "TagEnumBackup.bak", true),
                 new DeleteFileCommand("TagEnumBackup.bak"),
                 new EditTagInstCommand(cfg, dev.Path, speed, rate, false),
+                new TimeSettingsRenameCommand(cfg.ConfigVersion, dev.Path, @"\Dev2"),
             };
             foreach (Command c in commands)
             {

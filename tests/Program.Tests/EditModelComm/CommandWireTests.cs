@@ -77,12 +77,13 @@ namespace Program.Tests.EditModelComm
             DevInst dev = new DevInst(null, "Dev1");
             TagInst speed = new TagInst(dev, "Speed", BinaryDataType.INT16);
 
-            // The tag list update backs up and removes its file; a tag edit changes the configuration.
+            // The tag list update backs up and removes its file; a tag edit and a device rename change the configuration.
             Command copy = factory.CreateCommand(OverTheWire(new CopyFileCommand("EnumTagsDev1.xml", "TagEnumBackup.bak", true).Export(new XmlDocument())));
             Command delete = factory.CreateCommand(OverTheWire(new DeleteFileCommand("TagEnumBackup.bak").Export(new XmlDocument())));
             Command editTag = factory.CreateCommand(OverTheWire(new EditTagInstCommand(config, dev.Path, speed, new TagInst(dev, "Rate", BinaryDataType.INT16), false).Export(new XmlDocument())));
+            Command rename = factory.CreateCommand(OverTheWire(new TimeSettingsRenameCommand(config.ConfigVersion, dev.Path, @"\Dev2").Export(new XmlDocument())));
 
-            foreach (Command c in new[] { copy, delete, editTag })
+            foreach (Command c in new[] { copy, delete, editTag, rename })
             {
                 Assert.False(c.CheckPermissions("editor", db, config));
                 Assert.True(c.CheckPermissions("ot", db, config));
