@@ -90,8 +90,16 @@ namespace SELLELIN.valreNo.EditModel.EditCommands
             {
                 return false;
             }
-            // Any other tag edit is an automation configuration edit too, as for DeleteTagInstCommand.
-            return provider.CheckPermission(username, Permission.EDIT_DEVTREE.Name);
+            // Any other tag edit needs an edit right, global or on a project, as for CreateTagInstCommand.
+            if (provider.CheckPermission(username, Permission.EDIT_DEVTREE.Name) ||
+                provider.CheckPermission(username, Permission.EDIT.Name))
+                return true;
+            foreach (Project proj in config.Projects)
+            {
+                if (provider.CheckPermission(username, Permission.BuildName(proj, Permission.EDIT)))
+                    return true;
+            }
+            return false;
         }
 
         #endregion

@@ -83,11 +83,14 @@ namespace Program.Tests.EditModelComm
             Command editTag = factory.CreateCommand(OverTheWire(new EditTagInstCommand(config, dev.Path, speed, new TagInst(dev, "Rate", BinaryDataType.INT16), false).Export(new XmlDocument())));
             Command rename = factory.CreateCommand(OverTheWire(new TimeSettingsRenameCommand(config.ConfigVersion, dev.Path, @"\Dev2").Export(new XmlDocument())));
 
-            foreach (Command c in new[] { copy, delete, editTag, rename })
+            foreach (Command c in new[] { copy, delete, rename })
             {
                 Assert.False(c.CheckPermissions("editor", db, config));
                 Assert.True(c.CheckPermissions("ot", db, config));
             }
+            // A tag edit that keeps the writeable flag takes any edit right, as creating the tag does.
+            Assert.False(editTag.CheckPermissions("viewer", db, config));
+            Assert.True(editTag.CheckPermissions("editor", db, config));
             Assert.True(copy.CheckPermissions("admin", db, config));
             Assert.True(delete.CheckPermissions("admin", db, config));
         }
