@@ -69,6 +69,18 @@ namespace SELLELIN.valreNo.EditModel
         }
 
         /// <summary>
+        /// True when the name, taken as MakePath takes it, names something inside the program's
+        /// folder (not the folder itself); an empty name names nothing and passes.
+        /// </summary>
+        public static bool IsInsideAppFolder(string relativePath)
+        {
+            if (String.IsNullOrEmpty(relativePath)) return true;
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            string path = Path.GetFullPath(MakePath(relativePath));
+            return path.Length > folder.Length && path.StartsWith(folder, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
         /// Display name of a (rolled) log file: "SystemLog.log.2020-01-31" becomes
         /// "SystemLog_2020-01-31.log"; other names keep their file name.
         /// </summary>

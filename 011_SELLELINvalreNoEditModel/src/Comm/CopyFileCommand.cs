@@ -36,22 +36,11 @@ namespace SELLELIN.valreNo.EditModel.Comm {
 		}
 
 		public override CommandResponse Execute(string username, Config config) {
-			if (!IsInsideAppFolder(srcFilename) || !IsInsideAppFolder(destFilename)) {
+			if (!Util.IsInsideAppFolder(srcFilename) || !Util.IsInsideAppFolder(destFilename)) {
 				return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
 			}
 			System.IO.File.Copy(Util.MakePath(srcFilename), Util.MakePath(destFilename), overwrite);
 			return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
-		}
-
-		/// <summary>
-		/// True when the name, taken as Util.MakePath takes it, names something inside the appliance's
-		/// folder (not the folder itself); an empty name names nothing and passes.
-		/// </summary>
-		private static bool IsInsideAppFolder(string name) {
-			if (String.IsNullOrEmpty(name)) return true;
-			string folder = AppDomain.CurrentDomain.BaseDirectory;
-			string path = System.IO.Path.GetFullPath(Util.MakePath(name));
-			return path.Length > folder.Length && path.StartsWith(folder, StringComparison.OrdinalIgnoreCase);
 		}
 	}
 }

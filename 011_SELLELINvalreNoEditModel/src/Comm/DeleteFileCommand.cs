@@ -39,7 +39,7 @@ namespace SELLELIN.valreNo.EditModel.Comm {
 
         public override CommandResponse Execute(string username, Config config)
         {
-            if (!IsInsideAppFolder(Filename) || !IsInsideAppFolder(DirectoryName)) {
+            if (!Util.IsInsideAppFolder(Filename) || !Util.IsInsideAppFolder(DirectoryName)) {
                 return new CommandResponse(CmdId, CommandResponse.CommandStatus.Failure);
             }
             if (String.IsNullOrEmpty(DirectoryName)) {
@@ -51,18 +51,6 @@ namespace SELLELIN.valreNo.EditModel.Comm {
                 File.Delete(Util.MakePath(DirectoryName + @"\" + Filename));
             }
             return new CommandResponse(CmdId, CommandResponse.CommandStatus.Success);
-        }
-
-        /// <summary>
-        /// True when the name, taken as Util.MakePath takes it, names something inside the appliance's
-        /// folder (not the folder itself); an empty name names nothing and passes.
-        /// </summary>
-        private static bool IsInsideAppFolder(string name)
-        {
-            if (String.IsNullOrEmpty(name)) return true;
-            string folder = AppDomain.CurrentDomain.BaseDirectory;
-            string path = Path.GetFullPath(Util.MakePath(name));
-            return path.Length > folder.Length && path.StartsWith(folder, StringComparison.OrdinalIgnoreCase);
         }
     }
 }
