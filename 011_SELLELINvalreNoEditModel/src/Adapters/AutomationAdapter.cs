@@ -13,13 +13,13 @@ namespace SELLELIN.valreNo.EditModel.Adapters
         }
 
         /// <summary>
-        /// This constructor sets the fixed name but skips CommonInit, so InputAdapter and
-        /// OutputAdapter stay false.
+        /// This constructor sets the fixed name.
         /// </summary>
         public AutomationAdapter(Project project)
             : base(project)
         {
             this.Name = PLCAdapterName;
+            CommonInit();
         }
 
         public AutomationAdapter(Project project, String name)
