@@ -182,7 +182,16 @@ namespace SELLELIN.valreNo.EditModel.Comm
                     conn.StartThreads();
 
                     if (systemLog.IsDebugEnabled)
-                        systemLog.Debug("Connection received from " + clientSocket.RemoteEndPoint.ToString());
+                    {
+                        try
+                        {
+                            systemLog.Debug("Connection received from " + clientSocket.RemoteEndPoint.ToString());
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                            // A connection thread may already have closed the socket; that is not a shutdown.
+                        }
+                    }
                 }
                 catch (SocketException e)
                 {
