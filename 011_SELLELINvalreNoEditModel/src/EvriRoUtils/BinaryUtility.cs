@@ -39,7 +39,7 @@ namespace SELLELIN.valreNo.EditModel.EvriRoUtils
         /// <param name="index">The index of the bit to set.</param>
         /// <param name="dir">The direction to go to set the bit.</param>
         /// <param name="value">The new value of the bit.</param>
-        public static void SetBit(this Byte b, int index, Origin dir, Boolean value)
+        public static void SetBit(ref this Byte b, int index, Origin dir, Boolean value)
         {
             byte mask = 0x01;
 
@@ -49,7 +49,7 @@ namespace SELLELIN.valreNo.EditModel.EvriRoUtils
             }
 
             mask <<= index;
-            b |= mask;
+            b = value ? (byte)(b | mask) : (byte)(b & ~mask);
         }
 
     }

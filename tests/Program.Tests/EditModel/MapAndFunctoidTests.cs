@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using SELLELIN.valreNo.EditModel;
+using SELLELIN.valreNo.EditModel.EvriRoUtils;
 using SELLELIN.valreNo.EditModel.Functoids;
 using SELLELIN.valreNo.EditModel.LogObjects;
 using Xunit;
@@ -43,6 +44,15 @@ namespace Program.Tests.EditModel
             var stamp = new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc);
             Assert.Equal(86400L, Execute(new DateTimeUtcToInt64FunctoidType(), "UTCEpochSecs", null,
                 ("Timestamp", stamp), ("HrsOffset", 0), ("MinsOffset", 0)));
+        }
+
+        [Fact]
+        public void SetBitSetsAndClearsTheBitOfTheCallersByte()
+        {
+            byte b = 0x0F;
+            b.SetBit(0, BinaryUtility.Origin.Right, false);
+            b.SetBit(0, BinaryUtility.Origin.Left, true);
+            Assert.Equal((byte)0x8E, b);
         }
 
         [Fact]
