@@ -98,21 +98,22 @@ namespace SELLELIN.valreNo.EditModel
                     return;
                 }
 
-                // The file needs one full sector of free space, and this check must follow
-                // GetDiskFreeSpaceExInfo, which supplies the free byte count.
-                if (loader.BytesPerSector > loader.TotalNumberOfFreeBytes)
-                    {
-                    // Not enough space to open up a PF Safe Sector File.
-                    hResult = (int)PFSafeSectorError.BAD_SPACE;
-                    hResultText = "Insufficient space available for power fail safe sector file.";
-                    return;
-                }
-
                 hResult = loader.GetDiskFreeSpaceInfo();
                 if (hResult != 0)
                 {
                     hResultWin32 = true;
                     hResultText = "GetDiskFreeSpaceInfo error: " + hResult;
+                    return;
+                }
+
+                // The file needs one full sector of free space, and this check must follow
+                // GetDiskFreeSpaceExInfo and GetDiskFreeSpaceInfo, which supply the free byte
+                // count and the sector size.
+                if (loader.BytesPerSector > loader.TotalNumberOfFreeBytes)
+                    {
+                    // Not enough space to open up a PF Safe Sector File.
+                    hResult = (int)PFSafeSectorError.BAD_SPACE;
+                    hResultText = "Insufficient space available for power fail safe sector file.";
                     return;
                 }
 
