@@ -178,6 +178,9 @@ namespace SELLELIN.valreNo.EditModel.Comm
             CommandInfo info;
             lock (lockObj)
             {
+                // lostConnection is set before the read thread's sweep takes this lock
+                if (lostConnection)
+                    return new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.Failure);
                 cmd.CmdId = nextCmdId++;
                 info = new CommandInfo(cmd);
                 currentCommands[cmd.CmdId] = info;

@@ -173,6 +173,10 @@ namespace SELLELIN.valreNo.EditModel.Comm
 			// lock so we don't mess with ReadThread's enumeration
 			lock (_lockObj)
 			{
+				// The read thread sets _lostConnection before its sweep takes this lock, so a command
+				// that would be added after the sweep fails here instead of waiting forever.
+				if (_lostConnection)
+					return new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.Failure);
 				// Add this command to the current command list so we can notify it when the entry arrives. Use a dictionary 
 				// so we can easily find the info by the id. Need to make sure we can handle multiple commands at the same time in separate threads.
 				// Use unique ids and store them in the dict with the commandInfo. Read thread will find the matching entry and call the delegate.
