@@ -190,8 +190,18 @@ namespace SELLELIN.valreNo.CommBase
                     }
                     conn.StartThreads();
                     if (systemLog.IsDebugEnabled)
-                        systemLog.Debug("Connection received from " +
-                            socket.RemoteEndPoint.ToString());
+                    {
+                        // the connection's threads may already have closed the
+                        // socket; that must not end the accept loop
+                        try
+                        {
+                            systemLog.Debug("Connection received from " +
+                                socket.RemoteEndPoint.ToString());
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                        }
+                    }
                 }
                 catch (SocketException ex)
                 {

@@ -57,6 +57,9 @@ namespace SELLELIN.valreNo.CommBase
         /** Exception raised by the listen thread while opening the listen
          * socket, reported to the thread calling the constructor. */
         private Exception startException;
+        /** Time in milliseconds a client has to complete the SSL handshake
+         * before its connection is closed. */
+        private const int HandshakeTimeout = 10000;
 
         /** Abstract method which must be implemented by subclasses to create a
          * connection object for an incoming client connection. */
@@ -245,10 +248,13 @@ namespace SELLELIN.valreNo.CommBase
             SslStream sslStream = new SslStream(client.GetStream(), false);
             try
             {
-                sslStream.AuthenticateAsServer(serverCertificate, false,
+                // the handshake runs on the listen thread, so a client that
+                // stalls in it is dropped after HandshakeTimeout
+                if (!sslStream.AuthenticateAsServerAsync(serverCertificate, false,
                     System.Security.Authentication.SslProtocols.Tls12 |
                     System.Security.Authentication.SslProtocols.Tls11 |
-                    System.Security.Authentication.SslProtocols.Tls, true);
+                    System.Security.Authentication.SslProtocols.Tls, true).Wait(HandshakeTimeout))
+                    throw new TimeoutException("SSL handshake not completed in time");
                 return sslStream;
             }
             catch (Exception ex)

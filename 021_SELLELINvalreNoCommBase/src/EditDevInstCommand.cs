@@ -142,7 +142,14 @@ namespace SELLELIN.valreNo.CommBase
             DevInst dev = oldParentObj.DevInsts[oldName];
 			HWObject newParentObj;
             if (oldParentPath == newParentPath)
+            {
                 newParentObj = oldParentObj;    // rename
+                if (oldName != updatedSettings.Name && newParentObj.DevInsts.Contains(updatedSettings.Name))
+                {
+                    Command.systemLog.Warn("# EditDevInstCommand failed - " + updatedSettings.Name + " already exists");
+                    return new CommandResponse(CmdId, CommandResponse.CommandStatus.ObjectAlreadyExists);
+                }
+            }
             else
             {
                 newParentObj = config.ResolvePath(newParentPath) as HWObject;
@@ -152,8 +159,8 @@ namespace SELLELIN.valreNo.CommBase
                              + newParentPath + " is missing");
                     return new CommandResponse(CmdId, CommandResponse.CommandStatus.ParentMissing);
                 }
-                // The name clash is checked only for a move to another parent; a rename within the
-                // same parent is not checked here.
+                // The name clash is checked here for a move to another parent; a rename within the
+                // same parent is checked above.
                 if (newParentObj.DevInsts.Contains(updatedSettings.Name))
                 {
                     Command.systemLog.Warn("# EditDevInstCommand failed - " + updatedSettings.Name + " already exists");

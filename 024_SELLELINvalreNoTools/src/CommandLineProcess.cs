@@ -127,15 +127,15 @@ namespace SELLELIN.valreNo.Tools
 		}
 		public CommandLineProcess(string command)
 		{
-			Init(); m_proc.StartInfo.FileName = command;
+			Init(); Command = command;
 		}
 		public CommandLineProcess(string command, string arguments)
 		{
-			Init(); m_proc.StartInfo.FileName = command; m_proc.StartInfo.Arguments = arguments;
+			Init(); Command = command; Arguments = arguments;
 		}
 		public CommandLineProcess(string command, string arguments, bool useComSpec)
 		{
-			Init(); m_proc.StartInfo.FileName = command; m_proc.StartInfo.Arguments = arguments; m_bUseComSpec = useComSpec;
+			Init(); Command = command; Arguments = arguments; UseComSpec = useComSpec;
 		}
 
 		public string Command

@@ -40,7 +40,7 @@ namespace Program.Tests.CommBase
             ConsoleProgram.TrustCertificateAuthority(DataDir);
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -86,6 +86,17 @@ namespace Program.Tests.CommBase
         public CommandChannelTests(ApplianceFixture appliance)
         {
             this.appliance = appliance;
+        }
+
+        [Fact]
+        public void AClientStalledInTheHandshakeDoesNotKeepOthersOut()
+        {
+            using (new TcpClient("127.0.0.1", appliance.Port))
+            {
+                Task<SSLNetCommClient> later = Task.Run(() => appliance.Connect());
+                Assert.True(later.Wait(30000));
+                later.Result.Disconnect();
+            }
         }
 
         [Fact]
@@ -358,6 +369,57 @@ namespace Program.Tests.CommBase
 
             IList<LockConflict> conflicts;
             Assert.True(cfg.LockManager.ClaimLocks("operator", new[] { l }, out conflicts));
+        }
+
+        [Fact]
+        public void RenameOntoASiblingsNameIsRefusedAndKeepsBothDevices()
+        {
+            TestConfig cfg = new TestConfig();
+            SELLELIN.valreNo.CommBase.DeviceModel.DrvInst drv = new SELLELIN.valreNo.CommBase.DeviceModel.DrvInst("Drv1");
+            cfg.DrvInsts.Add(drv);
+            drv.DevInsts.Add(new SELLELIN.valreNo.CommBase.DeviceModel.DevInst(drv, "Dev1"));
+            drv.DevInsts.Add(new SELLELIN.valreNo.CommBase.DeviceModel.DevInst(drv, "Dev2"));
+            EditDevInstCommand rename = new EditDevInstCommand(cfg.ConfigVersion, "\\Drv1", "\\Drv1",
+                new SELLELIN.valreNo.CommBase.DeviceModel.DevInst(null, "Dev1"), new SELLELIN.valreNo.CommBase.DeviceModel.DevInst(null, "Dev2"));
+
+            Assert.Equal(CommandResponse.CommandStatus.ObjectAlreadyExists, rename.Execute("admin", cfg).Status);
+            Assert.True(drv.DevInsts.Contains("Dev1") && drv.DevInsts.Contains("Dev2"));
+        }
+
+        sealed class ClosingServer : AbstractCommServer
+        {
+            public readonly SemaphoreSlim Accepted = new SemaphoreSlim(0);
+            public ClosingServer(int port) : base("ClosingServer", port) { }
+            public override AbstractClientConnection CreateConnection(Socket socket, ManualResetEvent terminateEvent) { Accepted.Release(); return new ClosingConnection(socket, this, terminateEvent); }
+            public override bool NeedsReadThread { get { return true; } }
+            // Read again once the read thread has started: the pause lets that thread close the socket before the
+            // accept loop logs the connection.
+            public override bool NeedsWriteThread { get { Thread.Sleep(200); return false; } }
+        }
+
+        sealed class ClosingConnection : AbstractClientConnection
+        {
+            public ClosingConnection(Socket socket, AbstractCommServer server, ManualResetEvent terminateEvent) : base(socket, server, terminateEvent) { }
+            public override bool ReadMessage() { return false; }
+            public override bool WriteMessage() { return false; }
+        }
+
+        [Fact]
+        public void ServerWithDebugLoggingKeepsAcceptingAfterAConnectionClosedAtOnce()
+        {
+            log4net.Config.BasicConfigurator.Configure(new log4net.Appender.ForwardingAppender());
+            int port = ApplianceFixture.FreePort();
+            ClosingServer server = new ClosingServer(port);
+            try
+            {
+                for (int i = 0; i < 2; i++)
+                    using (new TcpClient("127.0.0.1", port))
+                        Assert.True(server.Accepted.Wait(5000));
+            }
+            finally
+            {
+                server.Terminate();
+            }
         }
 
         [Fact]

@@ -28,5 +28,18 @@ namespace Program.Tests.ValreNoTools
                 Assert.Contains("StdErr err", lines);
             }
         }
+
+        [Fact]
+        public void StartRunsTheCommandGivenToTheConstructor()
+        {
+            CommandLineProcess process = new CommandLineProcess("sh", "-c \"exit 4\"");
+            ManualResetEventSlim exited = new ManualResetEventSlim();
+            int exitCode = 0;
+            process.Exited += (sender, e) => { exitCode = e.ExitCode; exited.Set(); };
+
+            Assert.True(process.Start());
+            Assert.True(exited.Wait(10000));
+            Assert.Equal(4, exitCode);
+        }
     }
 }
