@@ -1038,7 +1038,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         private void NewCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            if (m_dev.CanEditTags && AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
+            if (m_dev != null && m_dev.CanEditTags && AppContainer.CheckPermission(Permission.EDIT_DEVTREE))
             {
                 e.Handled = true;
                 e.CanExecute = true;
@@ -1092,7 +1092,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         private void EditCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            if (m_dev.CanEditTags && tagGrid.SelectedItems.Count == 1 && CanEditDeleteSelectedItems() && AppContainer.CheckPermission( Permission.EDIT_DEVTREE ) )
+            if (m_dev != null && m_dev.CanEditTags && tagGrid.SelectedItems.Count == 1 && CanEditDeleteSelectedItems() && AppContainer.CheckPermission( Permission.EDIT_DEVTREE ) )
             {
                 e.Handled = true;
                 e.CanExecute = true;
@@ -1121,7 +1121,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         private void DoEditTag()
         {
-            if (!m_dev.CanEditTags || !AppContainer.CheckPermission( Permission.EDIT_DEVTREE ) )
+            if (m_dev == null || !m_dev.CanEditTags || !AppContainer.CheckPermission( Permission.EDIT_DEVTREE ) )
             {
                 return;
             }
@@ -1231,7 +1231,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
         /// </summary>
         private void DeleteCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            if (m_dev.CanEditTags && tagGrid.SelectedItems.Count > 0 && CanEditDeleteSelectedItems() && AppContainer.CheckPermission( Permission.EDIT_DEVTREE ) )
+            if (m_dev != null && m_dev.CanEditTags && tagGrid.SelectedItems.Count > 0 && CanEditDeleteSelectedItems() && AppContainer.CheckPermission( Permission.EDIT_DEVTREE ) )
             {
                 e.Handled = true;
                 e.CanExecute = true;
