@@ -467,23 +467,31 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                             return false;
                         }
 
-                        // re-hydrate the new tag(s)
+                        // re-hydrate the new tag(s). The commands are gathered first and queued
+                        // only once the whole tag is accepted.
+                        List<EditCommand> tagCmds = new List<EditCommand>();
                         foreach (KeyValuePair<string, StructDef> kvp in newStructs)
                         {
                             // A struct definition that is newly generated yet already present
                             // under its parent means the configuration and the controller program
-                            // disagree. The whole tag is refused before any command is queued for
-                            // it.
+                            // disagree. The whole tag is refused and taken out of the view again
+                            // (a contained tag it replaced comes back) before any command is
+                            // queued for it.
                             if (kvp.Value.Parent.StructDefs.Contains(kvp.Value.Name))
                             {
                                 AppContainer.ShowMessageBox(
                                     "The tag configuration does not match the PLC program.",
                                     "Error");
+                                this.Taglist.Remove(tagSchema);
+                                if (containingTag != null)
+                                {
+                                    this.Taglist.Add(containingTag);
+                                }
                                 return false;
                             }
 
                             CreateStructDefCommand cmd = new CreateStructDefCommand(AppContainer.Config.ConfigVersion, kvp.Value.Parent.Name, kvp.Value);
-                            compositeCmd.AddCommand(cmd);
+                            tagCmds.Add(cmd);
                         }
 
                         foreach (KeyValuePair<string, TagInst> kvp in newTags)
@@ -493,10 +501,20 @@ namespace SELLELIN.valreNo.ConfigTool.Content
                                 AppContainer.ShowMessageBox(
                                     "The tag configuration does not match the PLC program.",
                                     "Error");
+                                this.Taglist.Remove(tagSchema);
+                                if (containingTag != null)
+                                {
+                                    this.Taglist.Add(containingTag);
+                                }
                                 return false;
                             }
                             CreateTagInstCommand cmd =
                                 new CreateTagInstCommand(AppContainer.Config.ConfigVersion, kvp.Value.Parent.Name, kvp.Value);
+                            tagCmds.Add(cmd);
+                        }
+
+                        foreach (EditCommand cmd in tagCmds)
+                        {
                             compositeCmd.AddCommand(cmd);
                         }
                     }
