@@ -92,9 +92,8 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
             ViewPane editPane;
 
             // An existing pane for this module may be keyed under any of these content types, so
-            // each key is tried in turn until one is found. GE and bridge panes have no lookup of
-            // their own, but a bridge is built with DeviceEditContent, so the first key also
-            // matches it.
+            // each key is tried in turn until one is found. Bridge panes have no lookup of their
+            // own, but a bridge is built with DeviceEditContent, so the first key also matches it.
             status = ActivePage.TryActivatePane(typeof(EditDialog), EditDialog.CreateKeyContent(typeof(DeviceEditContent), DeviceEditContent.CreateKeyContent(name)), out editPane);
 
             if (status == PanePage.ActivePaneStatus.notFound)
@@ -106,6 +105,10 @@ namespace SELLELIN.valreNo.ConfigTool.Layout
                     if (status == PanePage.ActivePaneStatus.notFound)
                     {
                         status = ActivePage.TryActivatePane(typeof(EditDialog), EditDialog.CreateKeyContent(typeof(ModbusEditContent), ModbusEditContent.CreateKeyContent(name)), out editPane);
+                        if (status == PanePage.ActivePaneStatus.notFound)
+                        {
+                            status = ActivePage.TryActivatePane(typeof(EditDialog), EditDialog.CreateKeyContent(typeof(GEEditContent), GEEditContent.CreateKeyContent(name)), out editPane);
+                        }
                     }
                 }
             }
