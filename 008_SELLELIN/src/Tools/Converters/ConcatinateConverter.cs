@@ -40,15 +40,15 @@ namespace SELLELIN.Tools.Converters
         /// <param name="targetType">The type of the target property</param>
         /// <param name="parameter">Not used in this method.</param>
         /// <param name="culture">The culture to use in the converter.</param>
-        /// <returns>The value with the length of ConstString removed from its end</returns>
+        /// <returns>The value with ConstString removed from its end, or unchanged when it does not end with it</returns>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             string usable = value.ToString();
-            if (ConstString != null)
+            if (ConstString != null && usable.EndsWith(ConstString, StringComparison.Ordinal))
             {
-                // Drops as many trailing characters as ConstString has, without comparing them, so
-                // the text must still end with the suffix. For example, "12 kg" with " kg" gives
-                // "12". The result is a string whatever targetType asks for.
+                // Drops the trailing ConstString. For example, "12 kg" with " kg" gives "12",
+                // while "12" edited without the suffix stays "12". The result is a string
+                // whatever targetType asks for.
                 return usable.Substring(0, usable.Length - ConstString.Length);
             }
             return usable;
