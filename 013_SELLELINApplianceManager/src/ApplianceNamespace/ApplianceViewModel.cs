@@ -178,18 +178,19 @@ namespace SELLELIN.ApplianceManager.ApplianceNamespace
         }
 
         /// <summary>
-        /// View state is refreshed before the errors are read from the load result, so
-        /// UpdateViewState here still sees the previous HasError.
+        /// The errors are read from the load result before the view state is refreshed, so
+        /// UpdateViewState sees the HasError of this result.
         /// </summary>
         private void Reconnect_Finished(EventArgs<StatusResult> e)
         {
-            UpdateViewState();
             UpdateErrors(Model.Load.Data);
+            UpdateViewState();
         }
 
         private void Load_Finished(EventArgs<StatusResult> e)
         {
             UpdateErrors(Model.Load.Data);
+            UpdateViewState();
         }
 
         private void OnStateChanged(IAppliance app)

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using Program.Tests.Consoles;
 using SELLELIN.ApplianceManager.ServiceImplementations;
+using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.valreNo.CommBase.Commands;
 using SELLELIN.valreNo.CommBase.DeviceClasses;
@@ -59,6 +60,20 @@ namespace Program.Tests.ApplianceManager
 
             Assert.Equal(CommandResponse.CommandStatus.Failure, comm.SendCommand(login, CancellationToken.None).Result.Status);
             Assert.Equal(CommandResponse.CommandStatus.Failure, comm.SendCommandAndWait(login, CancellationToken.None).Status);
+        }
+
+        [Fact]
+        public void FailedLoadOrReconnectShowsTheErrorState()
+        {
+            var appliance = new Appliance();
+            appliance.Load.Data = new LoadResult(LoadResult.Result.LoginFailed) { Message = "User login failed" };
+
+            foreach (string handler in new[] { "Load_Finished", "Reconnect_Finished" })
+            {
+                var view = new ApplianceViewModel { Model = appliance };
+                typeof(ApplianceViewModel).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { null });
+                Assert.Equal(ApplianceViewState.Error, view.ViewState);
+            }
         }
 
         public void Dispose()
