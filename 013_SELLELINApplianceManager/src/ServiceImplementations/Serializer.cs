@@ -118,9 +118,8 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
                 {
                     // OpenOrCreate creates an empty file if none exists; loading it then throws
                     // XmlException and the store starts empty.
-                    FileStream fs = new FileStream(m_path, FileMode.OpenOrCreate, FileAccess.Read);
-                    m_doc.Load(fs);
-                    fs.Close();
+                    using (FileStream fs = new FileStream(m_path, FileMode.OpenOrCreate, FileAccess.Read))
+                        m_doc.Load(fs);
 
                     m_doc.DocumentElement.SelectNodes("Category").Select(child => new { child, elem = child as IXmlElement }).Where(a => a.elem != null).Select(a => a.elem).
                         ForEach(c => AddCategory(c));

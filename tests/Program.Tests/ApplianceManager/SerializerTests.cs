@@ -77,6 +77,16 @@ namespace Program.Tests.ApplianceManager
             Assert.Empty(reopened.LoadAll<Appliance>("Other"));
         }
 
+        [Fact]
+        public void AStoreLoadedFromAnEmptyFileSavesToIt()
+        {
+            File.WriteAllText(path, "");
+            var store = Reopened();
+            store.SaveAll("Home", SavedAppliance("127.0.0.1", "first"));
+
+            Assert.Equal("first", Reopened().Load<Appliance>("Home").Name);
+        }
+
         public void Dispose()
         {
             File.Delete(path);
