@@ -368,7 +368,8 @@ namespace MassUpdateTool
                                 psw.Add(splits[3]);
                             }
                             // The order of the lists is fixed: 0 IP, 1 version, 2 user, 3
-                            // password. PerformMassUpdate reads index 0 as the addresses.
+                            // password. PerformMassUpdate reads index 0 as the addresses, 2 and 3
+                            // as the login.
                             ret.Add(ip);
                             ret.Add(ver);
                             ret.Add(usr);
@@ -552,9 +553,12 @@ namespace MassUpdateTool
                 try
                 {
                     // The login succeeds only when the device answers LoginSuccessful. Any other
-                    // status throws and is recorded through the catch below.
-                    CommandResponse res = SendCommand(m_client, new LoginCommand("admin", "admin"), CommandResponse.CommandStatus.LoginSuccessful);
-                    WriteLoggerViewerEntry(eLogType.Info, "Logged to IP address " + m_currIPAddress + " as admin...");
+                    // status throws and is recorded through the catch below. A row without a user
+                    // logs in with the built-in admin/admin.
+                    string user = string.IsNullOrEmpty(m_lists[2][mass]) ? "admin" : m_lists[2][mass];
+                    string password = string.IsNullOrEmpty(m_lists[2][mass]) ? "admin" : m_lists[3][mass];
+                    CommandResponse res = SendCommand(m_client, new LoginCommand(user, password), CommandResponse.CommandStatus.LoginSuccessful);
+                    WriteLoggerViewerEntry(eLogType.Info, "Logged to IP address " + m_currIPAddress + " as " + user + "...");
                     res = SendCommand(m_client, new GetSystemLimitsCommand(), CommandResponse.CommandStatus.GotSystemLimits);
                     WriteLoggerViewerEntry(eLogType.Info, "Retrieved system limits from IP address " + m_currIPAddress + "...");
                     // If the limits response is of another type, the defaults from new
