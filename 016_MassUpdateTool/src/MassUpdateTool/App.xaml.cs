@@ -20,9 +20,9 @@ namespace MassUpdateTool
         public static string[] args;
 
         /// <summary>
-        /// UI-thread exceptions go to the dispatcher handler, which keeps the app running.
-        /// Exceptions on other threads go to the domain handler, which always terminates the
-        /// process.
+        /// UI-thread exceptions go to the dispatcher handler, which keeps the app running after the
+        /// first. Exceptions on other threads, and later UI-thread ones, go to the domain handler,
+        /// which always terminates the process.
         /// </summary>
         public App()
         {
@@ -34,7 +34,7 @@ namespace MassUpdateTool
 
         /// <summary>
         /// Only the first exception is logged, and no dialog is shown. Setting Handled stops the
-        /// dispatcher from escalating it, so the app carries on.
+        /// dispatcher from escalating it, so the app carries on; a later one is left unhandled.
         /// </summary>
         private void Dispatcher_UnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
@@ -42,11 +42,10 @@ namespace MassUpdateTool
             {
                 handlingEx = true;
                 HandleException(false, e.Exception);
+                e.Handled = true;
             }
-            //else: unhandled exception during handling => suppress further processing
+            //else: unhandled exception during handling => left unhandled, no further processing here
             //(FailFast will occur in domain_UnhandledException() so we don't need to call  it here)
-
-            e.Handled = true;
         }
         /// <summary>
         /// Set by whichever handler runs first and never cleared in this class, so only one
