@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Threading;
 using Program.Tests.CommBase;
 using SELLELIN.AppliancePluginLibrary.AdminComponents.Commands;
+using SELLELIN.AppliancePluginLibrary.AdminComponents.Users;
+using SELLELIN.Tools.Tasking;
 using SELLELIN.valreNo.CommBase;
 using SELLELIN.valreNo.CommBase.Commands;
 using SELLELIN.valreNo.CommBase.DeviceClasses;
@@ -15,13 +17,32 @@ namespace Program.Tests.Plugin
     /// The users screen's change list (as UserEditDlg.GetUserChanges and UserViewModel build it) sent to the appliance
     /// stand-in's command channel, and the plug-in's AdminCommandFactory reading the echo another connection receives.
     /// </summary>
+    [Collection("Plugin screens")]
     public class UserCommandTests : IClassFixture<ApplianceFixture>
     {
+        readonly PluginHarness.ScreenDomain screens;
         readonly ApplianceFixture appliance;
 
-        public UserCommandTests(ApplianceFixture appliance)
+        public UserCommandTests(PluginHarness.ScreenDomain screens, ApplianceFixture appliance)
         {
+            this.screens = screens;
             this.appliance = appliance;
+        }
+
+        public class Runner : PluginHarness.Runner
+        {
+            public Runner(string standIn) : base(standIn)
+            {
+            }
+
+            /// <returns>How the users screen's delete of <paramref name="name"/> ended</returns>
+            public string Delete(string name)
+            {
+                StandIn.Answers["get_SecurityDatabase"] = null;
+                var user = new UserViewModel { Model = new User(name), Appliance = App };
+                ((OperationWithStatus)user.DeleteOperation).Start();
+                return Outcome(user.DeleteOperation);
+            }
         }
 
         SSLNetCommClient ConnectWithPluginFactories(CommCallback unsolicited)
@@ -67,6 +88,27 @@ namespace Program.Tests.Plugin
             {
                 admin.Disconnect();
                 watcher.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void DeletingAUserIsRefusedWhileAnotherSessionHoldsItsLock()
+        {
+            SSLNetCommClient admin = appliance.Login("admin", "secret");
+            SSLNetCommClient other = appliance.Login("operator", "op");
+            try
+            {
+                Assert.True(admin.SendCommand(new AdminCreateUserCommand("held", "pw1")).WasSuccessful());
+                var locks = new List<Lock> { new Lock(CommBaseLockType.USER, "held") };
+                Assert.True(other.SendCommand(new LockCommand { Locks = locks }).WasSuccessful());
+                Assert.NotEqual("saved", PluginHarness.Run(screens, appliance, (Runner r) => r.Delete("held")));
+                Assert.True(other.SendCommand(new UnlockCommand { Locks = locks }).WasSuccessful());
+                Assert.Equal("saved", PluginHarness.Run(screens, appliance, (Runner r) => r.Delete("held")));
+            }
+            finally
+            {
+                admin.Disconnect();
+                other.Disconnect();
             }
         }
     }

@@ -183,14 +183,16 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Users
 
 			if (Model != null)
 			{
-				// Lock user in case it's in currently being edited
-				m_locks = new Lock[] { new Lock(CommBaseLockType.USER, Model.Name) };
-				task = m_app.Comm.Execute(userCmd);
+				// Lock user in case it's in currently being edited; the command is sent only once the
+				// lock is held, and the lock is released when it is answered
+				var locks = m_locks = new Lock[] { new Lock(CommBaseLockType.USER, Model.Name) };
+				task = m_app.Comm.Send(new LockCommand { Locks = locks }, token).ContinueWith(lockTask => !lockTask.Result.Successful ? lockTask :
+					m_app.Comm.Execute(userCmd, token).ContinueWith(t => { m_app.Comm.Send(new UnlockCommand { Locks = locks }); return t.Result; })).Unwrap();
 
 			}
 			else
 			{
-				task = m_app.Comm.Execute(userCmd);
+				task = m_app.Comm.Execute(userCmd, token);
 			}
 
 			return task.ContinueWith<StatusResult>(editTask => UserChangesComplete(editTask));
