@@ -10,7 +10,7 @@ namespace SELLELIN.Tools.ProgressNamespace
     {
         public long FileSize { get; private set; }            //Total size of the file to be sent; may not be available
         public bool HasFileSize { get; private set; }
-        public int BytesSent { get; private set; }            //Number of bytes that have been sent out so far
+        public long BytesSent { get; private set; }           //Number of bytes that have been sent out so far
 
         /// <summary>
         /// Example: 512 of 2048 bytes gives 25. With no known size the result is NaN, so callers
@@ -23,7 +23,7 @@ namespace SELLELIN.Tools.ProgressNamespace
                 if (HasFileSize)
                 {
                     // Multiplying by 100d makes the arithmetic floating point, so BytesSent times
-                    // 100 cannot overflow int.
+                    // 100 cannot overflow.
                     return MathUtility.RoundToInt((BytesSent * 100d) / FileSize);
                 }
                 else
@@ -33,12 +33,12 @@ namespace SELLELIN.Tools.ProgressNamespace
             }
         }
 
-        public FileProgress(int bytesSent)
+        public FileProgress(long bytesSent)
         {
             HasFileSize = false;
             BytesSent = bytesSent;
         }
-        public FileProgress(long fileSize, int bytesSent)
+        public FileProgress(long fileSize, long bytesSent)
         {
             // A size of zero or below counts as unknown, which also keeps the percentage from
             // dividing by zero.

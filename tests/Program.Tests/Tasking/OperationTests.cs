@@ -294,6 +294,9 @@ namespace Program.Tests.Tasking
             new FileProgressCompounder(sink, 1, 4).Report(new FileProgress(2000, 1000));
             Assert.False(last.HasBytes);
             Assert.Equal(37.5, last.CompletionPercent);
+
+            // A file past the int range (3 GiB) counts its bytes in full.
+            Assert.Equal(100, new FileProgress(3L << 30, 3L << 30).CompletionPercent);
         }
 
         [Fact]
