@@ -345,10 +345,13 @@ namespace SELLELIN.valreNo.InterfaceControls
         {
             get
             {
-                // The enableLog resource is used as the header only for Ecp and Tg. For other
-                // types it keeps its default IsChecked, so this getter returns null unless that
-                // shared checkbox has been ticked.
+                // The enableLog resource is used as the header only for Ecp and Tg, whose log the
+                // user can turn off. Other types can't be disabled, so their settings are always
+                // returned.
                 CheckBox enableLog = FindResource("enableLog") as CheckBox;
+
+                if (header != enableLog)
+                    return m_logSettings;
 
                 if (enableLog != null)
                 {
