@@ -115,6 +115,9 @@ namespace SELLELIN.valreNo.CommBase
 			CommandInfo info;
 			lock (lockObj)
 			{
+				// set by CommThread's failure sweep under this lock, so no command waits after it
+				if (disconnectEvent.WaitOne(0))
+					return new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.Failure);
 				cmd.CmdId = nextCmdId++;
 				info = new CommandInfo(cmd);
 				currentCommands[cmd.CmdId] = info;
@@ -182,6 +185,7 @@ namespace SELLELIN.valreNo.CommBase
 							List<CommandInfo> pending;
 							lock (lockObj)
 							{
+								disconnectEvent.Set();
 								pending = new List<CommandInfo>(currentCommands.Values);
 								currentCommands.Clear();
 							}

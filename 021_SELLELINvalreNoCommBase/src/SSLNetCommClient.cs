@@ -141,6 +141,10 @@ namespace SELLELIN.valreNo.CommBase
             CommandInfo ci;
             lock (lockObj)
             {
+                // disconnectEvent is set before the read thread's failure sweep takes this lock, so
+                // a command that would be added after the sweep fails here instead of waiting forever
+                if (disconnectEvent.WaitOne(0))
+                    return new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.Failure);
                 cmd.CmdId = nextCmdId++;
                 ci = new CommandInfo(cmd);
                 currentCommands[cmd.CmdId] = ci;

@@ -252,6 +252,8 @@ namespace Program.Tests.CommBase
                 Task<CommandResponse> mode = Task.Run(() => client.SendCommand(new GetModeCommand()));
                 Assert.True(mode.Wait(10000), "the caller still waits after the connection was lost");
                 Assert.Equal(CommandResponse.CommandStatus.Failure, mode.Result.Status);
+                Task<CommandResponse> after = Task.Run(() => client.SendCommand(new GetModeCommand()));
+                Assert.True(after.Wait(10000), "a command sent after the connection was lost waits forever");
                 Assert.True(server.Wait(10000));
             }
             finally
