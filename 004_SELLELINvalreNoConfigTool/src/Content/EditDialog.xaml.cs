@@ -780,9 +780,9 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
         public override void PerformEditCmd()
         {
-            // This only switches the UI to editable; it takes no locks, unlike the Edit button.
-            if (ReadOnly)
-                ReadOnly = false;
+            // Like the Edit button: the locks are taken first and AcquireComplete makes the pane editable.
+            if (ReadOnly && Edit_Apply.IsEnabled)
+                AcquireLocks();
         }
 
         public override void PerformNewCmd()
