@@ -710,7 +710,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             m_content.GetObjectFocus();
         }
         /// <summary>
-        /// Statuses not handled here leave the busy overlay up, and the pane stays read-only.
+        /// Every status other than Success drops the busy overlay, and the pane stays read-only.
         /// </summary>
         private void AcquireCompleteCallback(CommandResponse response, Command cmd, Object storageObj)
         {
@@ -733,6 +733,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
 
                     break;
                 case CommandResponse.CommandStatus.Failure:
+                default:
                     busy.StopBlocking();
 
                     AppContainer.ShowMessageBox("Failed to acquire locks!", "Comm Status",
