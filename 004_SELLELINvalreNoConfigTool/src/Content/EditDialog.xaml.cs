@@ -416,7 +416,7 @@ namespace SELLELIN.valreNo.ConfigTool.Content
             bContinueEdit = true;
             // Running dependents are gathered before the confirmation box, because the same list
             // is later passed to the command handler and comes back as the callback context.
-            List<StopEntry> stopTriggersList = contentCmd.GetRunningStopEntriesList(AppContainer.Config);
+            List<StopEntry> stopTriggersList = contentCmd != null ? contentCmd.GetRunningStopEntriesList(AppContainer.Config) : new List<StopEntry>();
             // The question defaults to No, so a stray Return does not stop running objects.
             if (stopTriggersList.Any() &&
                 AppContainer.ShowMessageBox("The edit you are applying has dependent objects.\nDo you " +
