@@ -375,11 +375,8 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
         /// </summary>
         private void QueueSave()
         {
-            if (!IsDirty)
-            {
-                IsDirty = true;
-                this.Save();
-            }
+            IsDirty = true;
+            this.Save();
         }
 
 

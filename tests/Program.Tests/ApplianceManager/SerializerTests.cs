@@ -87,6 +87,19 @@ namespace Program.Tests.ApplianceManager
             Assert.Equal("first", Reopened().Load<Appliance>("Home").Name);
         }
 
+        [Fact]
+        public void AChangeAfterAFailedWriteIsStillSaved()
+        {
+            var store = new Serializer(path);
+            Directory.CreateDirectory(path);
+            Assert.ThrowsAny<Exception>(() => store.SaveAll("Home", SavedAppliance("127.0.0.1", "unwritten")));
+            Directory.Delete(path);
+
+            store.SaveAll("Home", SavedAppliance("127.0.0.2", "written"));
+
+            Assert.Equal("written", Reopened().Load<Appliance>("Home").Name);
+        }
+
         public void Dispose()
         {
             File.Delete(path);
