@@ -760,7 +760,9 @@ namespace SELLELIN.ApplianceManager.ServiceImplementations
             CommandResponse resp;
             try
             {
-                resp = SendCommandAndWait(cmd, token);
+                // Result rethrows an abort from a lost link, so the restart rule below can see it;
+                // SendCommandAndWait would turn it into a Failure reply.
+                resp = SendCommand(cmd).Result;
                 return HandleResponse(resp, applianceStopped: stopAppliance, cmd: cmd);
             }
             catch (AggregateException aex)

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Threading;
 using Program.Tests.Consoles;
+using SELLELIN.AppliancePluginLibrary;
 using SELLELIN.ApplianceManager.ServiceImplementations;
 using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.valreNo.CommBase;
@@ -60,6 +62,34 @@ namespace Program.Tests.ApplianceManager
 
             Assert.Equal(CommandResponse.CommandStatus.Failure, comm.SendCommand(login, CancellationToken.None).Result.Status);
             Assert.Equal(CommandResponse.CommandStatus.Failure, comm.SendCommandAndWait(login, CancellationToken.None).Status);
+        }
+
+        /// <summary>A link that drops while the command is in flight, as when the appliance goes down to restart.</summary>
+        class DroppingClient : ICommClient
+        {
+            public ClientConnection Comm;
+            public bool Connect() { return true; }
+            public void Disconnect() { }
+            public CommandResponse SendCommand(Command cmd) { throw new NotSupportedException(); }
+            public void SendCommandAsync(Command cmd, object contextObj, CommCallback callback, Dispatcher dispatcher) { Comm.OnConnectionLost(); }
+        }
+
+        [Fact]
+        public void BlockingSendCutOffByAnAwaitedRestartSucceedsAndKeepsTheReconnect()
+        {
+            string logFile = Path.Combine(Path.GetTempPath(), "appmgr-send-" + Guid.NewGuid().ToString("N") + ".log");
+            typeof(ServicesContainer).GetProperty("Log").SetValue(null, Activator.CreateInstance(typeof(ClientConnection).Assembly
+                .GetType("SELLELIN.ApplianceManager.ServiceImplementations.Logging.FileLogger"), logFile));
+            var appliance = new Appliance();
+            var factories = new CommandFactorySet(new List<ICommandFactory> { new CommBaseCommandFactory(new DeviceConfigObjectFactory()) });
+            var comm = (ClientConnection)Activator.CreateInstance(typeof(ClientConnection), appliance, "127.0.0.1", factories, ConsoleProgram.FreePort(), null);
+            typeof(ClientConnection).GetField("m_client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(comm, new DroppingClient { Comm = comm });
+            appliance.InitiateReconnect("Restarting", TimeSpan.FromMinutes(1));
+
+            var result = comm.SendAndWait(new GetModuleStatusCommand());
+
+            Assert.True(result.Successful, result.Detail);
+            Assert.True(appliance.ReconnectInitiated);
         }
 
         [Fact]
