@@ -306,8 +306,8 @@ namespace SELLELIN.valreNo.valreNoManager
 		}
 		private void RestartComplete(CommandResponse resp, object contextObj)
 		{
-			// resp is dereferenced without a null check here, unlike CreateSupportInfoFinished.
-			if (resp.Status == CommandResponse.CommandStatus.Success)
+			// A null resp is a failure, as in CreateSupportInfoFinished.
+			if (resp != null && resp.Status == CommandResponse.CommandStatus.Success)
 			{
 				App.CurAppliance.Disconnect();
 			}
@@ -491,7 +491,7 @@ namespace SELLELIN.valreNo.valreNoManager
 			AdminDetails.SendDeleteFileCommand(contextObj as string);
 			AdminDetails.SendUnlockFileCommand("support.sellelin");
 
-			if (resp.Status == CommandResponse.CommandStatus.Success)
+			if (resp != null && resp.Status == CommandResponse.CommandStatus.Success)
 			{
 				App.ShowMessageBox("Appliance support file was successfully executed.",
 							"Information", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK);
