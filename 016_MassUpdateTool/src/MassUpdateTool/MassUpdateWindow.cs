@@ -769,14 +769,13 @@ namespace MassUpdateTool
 
         /// <summary>
         /// Final callback step. The uploaded file is deleted from the device first,
-        /// fire-and-forget, whether or not the reconfigure succeeded. resp is dereferenced without
-        /// a null check.
+        /// fire-and-forget, whether or not the reconfigure succeeded. A null resp is a failure.
         /// </summary>
         private void RestoreConfigFinished(CommandResponse resp, object contextObj)
         {
             string filename = contextObj as string;
             SendDeleteFileCommand(filename);
-            if (resp.Status == CommandResponse.CommandStatus.Success)
+            if (resp != null && resp.Status == CommandResponse.CommandStatus.Success)
             {
                 try
                 {
@@ -831,6 +830,8 @@ namespace MassUpdateTool
 
         private void ClearLogButton_Click(object sender, RoutedEventArgs evargs)
         {
+            // A reset waits for the end of a run: the worker still reads m_lists.
+            if (threadPMU != null && threadPMU.IsAlive) return;
             MassUpdateProgressLogViewer.Clear();
             WriteLoggerViewerEntry(eLogType.Info, "User has reset the Mass Update Tool and cleared the progress log viewer.");
             // be ready for the user's next configuration
