@@ -98,6 +98,12 @@ namespace SELLELIN.valreNo.EditModel.Functoids
                 ret.outputs.Add((FunctoidParm)p.Clone());
             }
 
+            ret.map = (Map)map.Clone();
+            if (inputSchema != null)
+            {
+                ret.UpdateSchema();
+            }
+
             return ret;
         }
 

@@ -108,6 +108,21 @@ namespace Program.Tests.EditModel
         }
 
         [Fact]
+        public void ACloneOfAUserFunctoidHasItsOwnMapAndSchema()
+        {
+            var functoid = new UserFunctoid("F1");
+            functoid.Inputs.Add(new FunctoidParm("A", DataType.STRING));
+            functoid.UpdateSchema();
+
+            var clone = (UserFunctoid)functoid.Clone();
+            clone.map.Entries.Add(new MapEntry("Out", DataType.STRING, "A", DataType.STRING) { Parent = clone.map });
+            clone.inputSchema.Entries.Clear();
+
+            Assert.Empty(functoid.map.Entries);
+            Assert.Single(functoid.inputSchema.Entries);
+        }
+
+        [Fact]
         public void AnExportedSystemLogLineReadsBackTheSame()
         {
             var entry = new SystemLogEntry(new[] { "2024-01-02 03:04:05,678 [12] 7 WARN  - Disk low" });
