@@ -113,7 +113,6 @@ namespace SELLELIN.valreNo.EditModel
 				callback.Invoke(contextObj);
 				return;
 			}
-			_uploading = true;
 
 			_dispatcher = dispatcher;
 
@@ -129,6 +128,8 @@ namespace SELLELIN.valreNo.EditModel
 			}
 			_position = 0;
 			var fs = new FileStream(filepath, FileMode.Open, FileAccess.Read);
+			// Set only once the file is open, so a missing or locked file leaves the handler free.
+			_uploading = true;
 			// The total length is kept only as the denominator for progress percentages.
 			_fileSize = fs.Length;
 			_fileBytesSent = 0;
@@ -187,6 +188,7 @@ namespace SELLELIN.valreNo.EditModel
 				{
 					_callback.Invoke(contextObj);
 				}
+				_uploading = false;
 				_reader.Close();
 				return;
 			}

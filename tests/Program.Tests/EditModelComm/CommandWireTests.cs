@@ -134,5 +134,34 @@ namespace Program.Tests.EditModelComm
             Assert.Equal(EndpointEventType.StateChanged, status.EventType);
             Assert.Equal(EndpointState.Running, status.State);
         }
+
+        /// <summary>Answers every command at once with a failure.</summary>
+        private sealed class RefusingClient : ICommClient
+        {
+            public bool Connect() { return true; }
+            public void Disconnect() { }
+            public CommandResponse SendCommand(Command cmd) { return new CommandResponse(cmd.CmdId, CommandResponse.CommandStatus.Failure); }
+            public void SendCommandAsync(Command cmd, object contextObj, CommCallback callback, System.Windows.Threading.Dispatcher dispatcher) { callback(SendCommand(cmd), contextObj); }
+        }
+
+        [Fact]
+        public void AnUploadThatFailsLeavesTheHandlerFreeForTheNextOne()
+        {
+            UploadFileHandler handler = new UploadFileHandler(new RefusingClient());
+            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bin");
+            Assert.ThrowsAny<IOException>(() => handler.UploadFileAsync(missing, ctx => { }, null, null));
+            Assert.False(handler.IsUploading, "a file that could not be opened left the handler uploading");
+
+            string file = Path.GetTempFileName();
+            try
+            {
+                handler.UploadFileAsync(file, ctx => { }, null, null);
+                Assert.False(handler.IsUploading, "a refused chunk left the handler uploading");
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
