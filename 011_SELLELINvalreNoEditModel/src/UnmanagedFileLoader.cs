@@ -199,10 +199,10 @@ namespace SELLELIN.valreNo.EditModel
 			}
 			else
 			{
-				// Non-volume paths are split on the last '/', so the path must contain one;
+				// Non-volume paths are split on the last '/' or '\\', so the path must contain one;
 				// otherwise n is -1 and Substring throws. For example, "C:/data/a.bin" gives
-				// _directory "C:/data".
-				int n = filename.LastIndexOf("/");
+				// _directory "C:/data", and "C:\data\a.bin" gives "C:\data".
+				int n = filename.LastIndexOfAny(new[] { '/', '\\' });
 				_directory = filename.Substring(0, n);
 				_filename = filename;
 			}
