@@ -130,6 +130,20 @@ namespace SELLELIN.valreNo.CommBase
                 // Wait for the read and write threads to finish before cleaning up
                 readThreadTerminatedEvent.WaitOne();
                 writeThreadTerminatedEvent.WaitOne();
+
+                // The read thread skips its failure sweep while disconnecting, so callers still
+                // waiting in SendCommand get their failure here.
+                List<CommandInfo> pending;
+                lock (lockObj)
+                {
+                    pending = new List<CommandInfo>(currentCommands.Values);
+                    currentCommands.Clear();
+                }
+                foreach (CommandInfo waiting in pending)
+                {
+                    if (waiting.CompleteEvent != null)
+                        waiting.NotifyClient(new CommandResponse(waiting.Command.CmdId, CommandResponse.CommandStatus.Failure));
+                }
             }
 
             disconnecting = false;

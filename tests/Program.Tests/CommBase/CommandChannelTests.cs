@@ -263,6 +263,47 @@ namespace Program.Tests.CommBase
         }
 
         [Fact]
+        public void DisconnectWhileACallerWaitsFailsItsCommand()
+        {
+            // A server with the stand-in's certificate that takes the command and keeps the connection open unanswered.
+            System.Security.Cryptography.X509Certificates.X509Certificate2 cert =
+                new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(appliance.DataDir, "command.pfx"), "");
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            ManualResetEventSlim received = new ManualResetEventSlim();
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            Task server = Task.Run(() =>
+            {
+                using (TcpClient peer = listener.AcceptTcpClient())
+                using (System.Net.Security.SslStream tls = new System.Net.Security.SslStream(peer.GetStream()))
+                {
+                    tls.AuthenticateAsServer(cert);
+                    SELLELIN.ByteUtility.ReadUint(tls);
+                    SELLELIN.ByteUtility.ReadString(tls);
+                    received.Set();
+                    done.Wait(20000);
+                }
+            });
+            try
+            {
+                CommandFactorySet factories = new CommandFactorySet(new List<ICommandFactory> { new CommBaseCommandFactory(new DeviceConfigObjectFactory()) });
+                SSLNetCommClient client = (SSLNetCommClient)Activator.CreateInstance(typeof(SSLNetCommClient), "127.0.0.1", port, factories, null, null, null);
+                Assert.True(client.Connect());
+                Task<CommandResponse> mode = Task.Run(() => client.SendCommand(new GetModeCommand()));
+                Assert.True(received.Wait(10000));
+                client.Disconnect();
+                Assert.True(mode.Wait(10000), "the caller still waits after Disconnect");
+                Assert.Equal(CommandResponse.CommandStatus.Failure, mode.Result.Status);
+            }
+            finally
+            {
+                done.Set();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void LicenceWithForeignSignatureIsRefused()
         {
             // Right module key, this machine, next version, not expired: only the signature (by a key that is not the
