@@ -41,6 +41,12 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         /// The last command sent to the appliance
         /// </summary>
         UndoableCommand m_curCmd;
+
+        /// <summary>
+        /// The operation type a run was started with; it flows with the run's task from the call
+        /// that started it, so a later Create, Edit or Delete does not change it.
+        /// </summary>
+        readonly AsyncLocal<EditCommandOperation.OperationType?> m_runType = new AsyncLocal<EditCommandOperation.OperationType?>();
         #endregion
 
         #region Constructor
@@ -115,7 +121,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         {
             CurrentOperationType = EditCommandOperation.OperationType.Create;
             // The type stays set after the call; a later plain Start(arg) repeats it.
-            return base.Start(arg);
+            return StartRun(CurrentOperationType, arg);
         }
 
         /// <summary>
@@ -126,7 +132,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         public Task<StatusResult> Edit(Arg1Type arg)
         {
             CurrentOperationType = EditCommandOperation.OperationType.Edit;
-            return base.Start(arg);
+            return StartRun(CurrentOperationType, arg);
         }
 
         /// <summary>
@@ -137,7 +143,25 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         public Task<StatusResult> Delete(Arg1Type arg)
         {
             CurrentOperationType = EditCommandOperation.OperationType.Delete;
-            return base.Start(arg);
+            return StartRun(CurrentOperationType, arg);
+        }
+
+        /// <summary>
+        /// Starts a run whose command is generated for the given type, whatever
+        /// CurrentOperationType is by the time the run generates it
+        /// </summary>
+        Task<StatusResult> StartRun(EditCommandOperation.OperationType type, Arg1Type arg)
+        {
+            m_runType.Value = type;
+            try
+            {
+                return base.Start(arg);
+            }
+            finally
+            {
+                // Only the started run keeps the type; a plain Start(arg) reads CurrentOperationType.
+                m_runType.Value = null;
+            }
         }
 
         /// <summary>
@@ -194,7 +218,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         UndoableCommand GenerateCommand(Arg1Type arg)
         {
             // A Create or Delete without its own generator falls through to the edit generator.
-            switch (CurrentOperationType)
+            switch (m_runType.Value ?? CurrentOperationType)
             {
                 case EditCommandOperation.OperationType.Create:
                 {

@@ -47,6 +47,12 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         /// The last command sent to the appliance
         /// </summary>
         UndoableCommand m_curCmd;
+
+        /// <summary>
+        /// The operation type a run was started with; it flows with the run's task from the call
+        /// that started it, so a later Create, Edit or Delete does not change it.
+        /// </summary>
+        readonly AsyncLocal<OperationType?> m_runType = new AsyncLocal<OperationType?>();
         #endregion
 
         #region Constructor
@@ -121,7 +127,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
             CurrentOperationType = OperationType.Create;
             // CurrentOperationType stays set after the call, so a later plain Start() repeats the
             // last kind of operation.
-            return base.Start();
+            return StartRun(CurrentOperationType);
         }
 
         /// <summary>
@@ -131,7 +137,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         public Task<StatusResult> Edit()
         {
             CurrentOperationType = OperationType.Edit;
-            return base.Start();
+            return StartRun(CurrentOperationType);
         }
 
         /// <summary>
@@ -141,7 +147,25 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         public Task<StatusResult> Delete()
         {
             CurrentOperationType = OperationType.Delete;
-            return base.Start();
+            return StartRun(CurrentOperationType);
+        }
+
+        /// <summary>
+        /// Starts a run whose command is generated for the given type, whatever
+        /// CurrentOperationType is by the time the run generates it
+        /// </summary>
+        Task<StatusResult> StartRun(OperationType type)
+        {
+            m_runType.Value = type;
+            try
+            {
+                return base.Start();
+            }
+            finally
+            {
+                // Only the started run keeps the type; a plain Start() reads CurrentOperationType.
+                m_runType.Value = null;
+            }
         }
 
         /// <summary>
@@ -199,7 +223,7 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         {
             // A Create or Delete without its own generator falls through to the edit generator
             // below.
-            switch (CurrentOperationType)
+            switch (m_runType.Value ?? CurrentOperationType)
             {
                 case OperationType.Create:
                 {

@@ -1,7 +1,12 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Program.Tests.CommBase;
+using SELLELIN.AppliancePluginLibrary;
 using SELLELIN.AppliancePluginLibrary.AdminComponents.Profiles;
+using SELLELIN.AppliancePluginLibrary.Appliance;
 using SELLELIN.valreNo.CommBase;
 using Xunit;
 
@@ -44,6 +49,53 @@ namespace Program.Tests.Plugin
                 profile.Save();
                 return new object[] { Outcome(profile.SMTPEditOperation), string.Join(",", App.Config.SMTPProfiles.Select(p => p.Name)) };
             }
+
+            /// <summary>Holds the tasks queued to it until RunAll runs them in their order.</summary>
+            class HeldScheduler : TaskScheduler
+            {
+                readonly List<Task> held = new List<Task>();
+
+                protected override void QueueTask(Task task)
+                {
+                    held.Add(task);
+                }
+
+                protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
+                {
+                    return false;
+                }
+
+                protected override IEnumerable<Task> GetScheduledTasks()
+                {
+                    return held.ToArray();
+                }
+
+                public void RunAll()
+                {
+                    foreach (Task task in held.ToArray())
+                        TryExecuteTask(task);
+                }
+            }
+
+            /// <returns>
+            /// The commands generated when the profile screens' edit operation (EditCommandOperation, and its form with an
+            /// argument) is asked to create and at once to delete, the runs starting only after both calls
+            /// </returns>
+            public string CreateThenDelete()
+            {
+                var held = new HeldScheduler();
+                var generated = new List<string>();
+                Func<string, EditCommand> generate = kind => { generated.Add(kind); return null; };
+                typeof(ServicesContainer).GetProperty("WorkerTasks").SetValue(null, new TaskFactory(held));
+                var plain = new EditCommandOperation(this, App.Comm, null, () => generate("create"), () => generate("edit"), () => generate("delete"));
+                var withArg = new EditCommandOperation<string>(this, App.Comm, null, p => generate("create " + p), p => generate("edit " + p), p => generate("delete " + p));
+                plain.Create();
+                plain.Delete();
+                withArg.Create("Profile");
+                withArg.Delete("Profile");
+                held.RunAll();
+                return string.Join(",", generated);
+            }
         }
 
         [Fact]
@@ -55,6 +107,12 @@ namespace Program.Tests.Plugin
                 SMTPProfile told = Assert.IsType<CreateSMTPProfileCommand>(watcher.Next()).SMTPProfile;
                 Assert.Equal(new object[] { "Profile", "mail.example.com", 25 }, new object[] { told.Name, told.SMTPHost, told.SMTPPort });
             }
+        }
+
+        [Fact]
+        public void DeleteCalledBeforeThePendingCreateRunsLeavesThatRunACreate()
+        {
+            Assert.Equal("create,delete,create Profile,delete Profile", PluginHarness.Run(screens, appliance, (Runner r) => r.CreateThenDelete()));
         }
     }
 }
