@@ -38,9 +38,10 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         IEnumerable<Lock> m_lastLocks;
 
         /// <summary>
-        /// The last command sent to the appliance
+        /// The command a run sends to the appliance; each run keeps its own, so a parallel run's
+        /// GenerateCommand does not replace it
         /// </summary>
-        UndoableCommand m_curCmd;
+        readonly AsyncLocal<UndoableCommand> m_curCmd = new AsyncLocal<UndoableCommand>();
 
         /// <summary>
         /// The operation type a run was started with; it flows with the run's task from the call
@@ -204,8 +205,8 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         /// <returns></returns>
         protected override Task<DataResult<CommandResponse>> SendCommand(CancellationToken token)
         {
-            // Sends m_curCmd from the most recent GenerateCommand call.
-            return Comm.Execute(m_curCmd, token,
+            // Sends the command this run's GenerateCommand call made.
+            return Comm.Execute(m_curCmd.Value, token,
                                 OperationDescription.RequiresApplianceStop,
                                 OperationDescription.RequestStop,
                                 OperationDescription.RequestRestart,
@@ -224,8 +225,8 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
                 {
                     if (m_createCommand != null)
                     {
-                        m_curCmd = m_createCommand(arg);
-                        return m_curCmd;
+                        m_curCmd.Value = m_createCommand(arg);
+                        return m_curCmd.Value;
                     }
                     break;
                 }
@@ -234,8 +235,8 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
                 {
                     if (m_deleteCommand != null)
                     {
-                        m_curCmd = m_deleteCommand(arg);
-                        return m_curCmd;
+                        m_curCmd.Value = m_deleteCommand(arg);
+                        return m_curCmd.Value;
                     }
                     break;
                 }
@@ -243,8 +244,8 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
 
             if (m_editCommand != null)
             {
-                m_curCmd = m_editCommand(arg);
-                return m_curCmd;
+                m_curCmd.Value = m_editCommand(arg);
+                return m_curCmd.Value;
             }
 
             // A null command goes to the base class when no generator applies.

@@ -44,9 +44,10 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         IEnumerable<Lock> m_lastLocks;
 
         /// <summary>
-        /// The last command sent to the appliance
+        /// The command a run sends to the appliance; each run keeps its own, so a parallel run's
+        /// GenerateCommand does not replace it
         /// </summary>
-        UndoableCommand m_curCmd;
+        readonly AsyncLocal<UndoableCommand> m_curCmd = new AsyncLocal<UndoableCommand>();
 
         /// <summary>
         /// The operation type a run was started with; it flows with the run's task from the call
@@ -207,9 +208,9 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
         /// <returns></returns>
         protected override Task<DataResult<CommandResponse>> SendCommand(CancellationToken token)
         {
-            // Sends m_curCmd, so it relies on GenerateCommand having run first in the same
-            // operation.
-            return Comm.Execute(m_curCmd, token,
+            // Sends the command this run's GenerateCommand call made, so it relies on
+            // GenerateCommand having run first in the same operation.
+            return Comm.Execute(m_curCmd.Value, token,
                                 OperationDescription.RequiresApplianceStop,
                                 OperationDescription.RequestStop,
                                 OperationDescription.RequestRestart,
@@ -229,8 +230,8 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
                 {
                     if (m_createCommand != null)
                     {
-                        m_curCmd = m_createCommand();
-                        return m_curCmd;
+                        m_curCmd.Value = m_createCommand();
+                        return m_curCmd.Value;
                     }
                     break;
                 }
@@ -239,8 +240,8 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
                 {
                     if (m_deleteCommand != null)
                     {
-                        m_curCmd = m_deleteCommand();
-                        return m_curCmd;
+                        m_curCmd.Value = m_deleteCommand();
+                        return m_curCmd.Value;
                     }
                     break;
                 }
@@ -248,8 +249,8 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
 
             if (m_editCommand != null)
             {
-                m_curCmd = m_editCommand();
-                return m_curCmd;
+                m_curCmd.Value = m_editCommand();
+                return m_curCmd.Value;
             }
 
             // A null command goes to the base class when no generator applies.
