@@ -36,6 +36,9 @@ namespace SELLELIN.AppliancePluginLibrary.Appliance
             // First paint skips transitions so the control appears directly in its current state
             // instead of animating into it.
             UpdateState(false);
+            // State changes before this load, or while unloaded, were not observed, so IsEnabled is
+            // set from the current state here.
+            OnApplianceStateChanged(Appliance);
         }
 
         void ApplianceStateWidget_Unloaded(object sender, RoutedEventArgs e)
