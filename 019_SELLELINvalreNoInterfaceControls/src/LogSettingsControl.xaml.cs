@@ -189,8 +189,10 @@ namespace SELLELIN.valreNo.InterfaceControls
                 }
                 else
                 {
-                    logAll.IsChecked = false;
+                    // Set before unticking: LogAll_Unchecked writes the local count into the new
+                    // settings, so it must already be their count.
                     BytesToLog = settings.BytesToLog;
+                    logAll.IsChecked = false;
                 }
             }
             else if (type == LogType.TX_TRIGGER)
@@ -225,8 +227,8 @@ namespace SELLELIN.valreNo.InterfaceControls
                 }
                 else
                 {
-                    logAll.IsChecked = false;
                     BytesToLog = settings.BytesToLog;
+                    logAll.IsChecked = false;
                 }
             }
             else 
