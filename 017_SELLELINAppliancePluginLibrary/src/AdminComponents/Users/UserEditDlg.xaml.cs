@@ -122,6 +122,15 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Users
                 MvvmPearls.Threading.Execute.OnUIThread(
                         () =>
                         {
+                            // Only now that the back end has applied the changes does the local
+                            // User take the assigned roles.
+                            if (!IsNewUser)
+                            {
+                                m_user.Roles.Clear();
+                                foreach (Role role in assignRoles)
+                                    m_user.Roles.Add(role.Name);
+                            }
+
                             // Set before closing so OnOverlayClosed does not treat this close as a
                             // cancel and raise ChangesCanceled.
                             m_closing = true;
@@ -209,7 +218,6 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Users
 				// Starts as the assigned set; every role the user already has is removed from it,
 				// so what is left are only the roles to add.
 				HashSet<string> roleReceiver = new HashSet<string>();
-				List<string> removed = new List<string>();
 
 				foreach (Role role in assignRoles)
 				{
@@ -223,23 +231,14 @@ namespace SELLELIN.AppliancePluginLibrary.AdminComponents.Users
 					if (!roleReceiver.Remove(role))
 					{
 						changeList.Add(new AdminRemoveRoleCommand(userName, role));
-						removed.Add(role);
 					}
 				}
 
-				// Removals are collected first because m_user.Roles cannot be changed while it is
-				// being enumerated.
-				foreach (string removeRole in removed)
-				{
-					m_user.Roles.Remove(removeRole);
-				}
-
+				// The local User is left as it is until the back end has applied these, so after a
+				// failed save OK builds them again (see EditOperation_Finished).
 				foreach (string role in roleReceiver)
 				{
 					changeList.Add(new AdminAddRoleCommand(userName, role));
-					// The local User is updated as commands are built, before the back end has
-					// applied them.
-					m_user.Roles.Add(role);
 				}
 			}
 
