@@ -133,20 +133,26 @@ namespace SELLELIN.valreNo.CommBase
 
                 // The read thread skips its failure sweep while disconnecting, so callers still
                 // waiting in SendCommand get their failure here.
-                List<CommandInfo> pending;
-                lock (lockObj)
-                {
-                    pending = new List<CommandInfo>(currentCommands.Values);
-                    currentCommands.Clear();
-                }
-                foreach (CommandInfo waiting in pending)
-                {
-                    if (waiting.CompleteEvent != null)
-                        waiting.NotifyClient(new CommandResponse(waiting.Command.CmdId, CommandResponse.CommandStatus.Failure));
-                }
+                FailWaitingCommands();
             }
 
             disconnecting = false;
+        }
+
+        // Callers still waiting in SendCommand get a failure, so none waits forever.
+        void FailWaitingCommands()
+        {
+            List<CommandInfo> pending;
+            lock (lockObj)
+            {
+                pending = new List<CommandInfo>(currentCommands.Values);
+                currentCommands.Clear();
+            }
+            foreach (CommandInfo waiting in pending)
+            {
+                if (waiting.CompleteEvent != null)
+                    waiting.NotifyClient(new CommandResponse(waiting.Command.CmdId, CommandResponse.CommandStatus.Failure));
+            }
         }
 
         public CommandResponse SendCommand(Command cmd)
@@ -274,17 +280,7 @@ namespace SELLELIN.valreNo.CommBase
                 disconnectEvent.Set();
 
                 // Callers still waiting in SendCommand get a failure, so none waits forever.
-                List<CommandInfo> pending;
-                lock (lockObj)
-                {
-                    pending = new List<CommandInfo>(currentCommands.Values);
-                    currentCommands.Clear();
-                }
-                foreach (CommandInfo waiting in pending)
-                {
-                    if (waiting.CompleteEvent != null)
-                        waiting.NotifyClient(new CommandResponse(waiting.Command.CmdId, CommandResponse.CommandStatus.Failure));
-                }
+                FailWaitingCommands();
 
                 // Notify any connection lost listeners:
                 if (connectionLostCallback != null)
