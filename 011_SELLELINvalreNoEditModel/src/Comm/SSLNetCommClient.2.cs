@@ -120,20 +120,16 @@ namespace SELLELIN.valreNo.EditModel.Comm
 
         private void FailPendingCommands()
         {
+            List<CommandInfo> pending;
             lock (lockObj)
             {
                 // clean up any backed up commands
-                foreach (KeyValuePair<int, CommandInfo> pair in currentCommands)
-                {
-                    pair.Value.Response = new CommandResponse(
-                        pair.Value.Command.CmdId, CommandResponse.CommandStatus.Failure);
-                    if (pair.Value.CompleteEvent != null)
-                    {
-                        pair.Value.CompleteEvent.Set();
-                    }
-                }
+                pending = new List<CommandInfo>(currentCommands.Values);
                 currentCommands.Clear();
             }
+            // waiting callers and async callbacks get Failure, outside the lock as a callback may send again
+            foreach (CommandInfo info in pending)
+                info.NotifyClient(new CommandResponse(info.Command.CmdId, CommandResponse.CommandStatus.Failure));
         }
 
         public static bool ValidateServerCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)

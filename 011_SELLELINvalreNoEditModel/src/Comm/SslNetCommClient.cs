@@ -376,15 +376,16 @@ namespace SELLELIN.valreNo.EditModel.Comm
 		/// </summary>
 		private void FailPendingCommands()
 		{
+			List<CommandInfo> pending;
 			lock (_lockObj)
 			{
-				foreach (var v in _currentCommands)
-				{
-					v.Value.Response = new CommandResponse(v.Value.Command.CmdId, CommandResponse.CommandStatus.Failure);
-					v.Value.CompleteEvent?.Set();                                 // wake up any callers waiting on a command response from this client
-				}
+				pending = new List<CommandInfo>(_currentCommands.Values);
 				_currentCommands.Clear();
 			}
+			// wake up any callers waiting on a command response from this client, and give async
+			// callers their Failure; outside the lock, as a callback may send the next command
+			foreach (var v in pending)
+				v.NotifyClient(new CommandResponse(v.Command.CmdId, CommandResponse.CommandStatus.Failure));
 		}
 
 		private void LogError(string msg1, string msg2)

@@ -251,6 +251,41 @@ namespace Program.Tests.EditModelAppliance
 		}
 
 		[Fact]
+		public void ACommandPendingWhenTheConnectionDropsGetsFailureThroughItsCallback()
+		{
+			// A server with the stand-in's certificate that takes one command and closes unanswered.
+			System.Security.Cryptography.X509Certificates.X509Certificate2 cert =
+				new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(appliance.DataDir, "command.pfx"), "");
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			System.Threading.Tasks.Task.Run(() =>
+			{
+				using (TcpClient peer = listener.AcceptTcpClient())
+				using (System.Net.Security.SslStream tls = new System.Net.Security.SslStream(peer.GetStream()))
+				{
+					tls.AuthenticateAsServer(cert);
+					SELLELIN.ByteUtility.ReadUint(tls);
+					SELLELIN.ByteUtility.ReadString(tls);
+				}
+			});
+			try
+			{
+				SslNetCommClient client = new SslNetCommClient("127.0.0.1", port, new CommandFactory(new ConfigObjectFactory()), null, null);
+				Assert.True(client.Connect());
+				CommandResponse answer = null;
+				ManualResetEvent done = new ManualResetEvent(false);
+				client.SendCommandAsync(new GetModeCommand(), null, (resp, ctx) => { answer = resp; done.Set(); });
+				Assert.True(done.WaitOne(10000), "the callback was never called");
+				Assert.Equal(CommandResponse.CommandStatus.Failure, answer.Status);
+			}
+			finally
+			{
+				listener.Stop();
+			}
+		}
+
+		[Fact]
 		public void TheHeartbeatDropsTheConnectionWhenItsAnswersStop()
 		{
 			using (StandIn silent = new StandIn("heartbeat-replies=1 heartbeat-timeout=1"))
