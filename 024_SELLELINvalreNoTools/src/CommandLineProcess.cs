@@ -714,9 +714,9 @@ namespace SELLELIN.valreNo.Tools
 			}
 			finally
 			{
-				// Output is read again on exit, so lines still buffered after the child ends are
+				// The reader thread is awaited on exit, so lines still buffered after the child ends are
 				// delivered before Exited is raised.
-				ReadProcessOutput();
+				if (m_threadRec != null && m_threadRec != Thread.CurrentThread) m_threadRec.Join();
 				StopOutputRecording();
 
 				if (bMissing) RaiseExitedEvent();

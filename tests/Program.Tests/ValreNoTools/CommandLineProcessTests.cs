@@ -41,5 +41,25 @@ namespace Program.Tests.ValreNoTools
             Assert.True(exited.Wait(10000));
             Assert.Equal(4, exitCode);
         }
+
+        [Fact]
+        public void ExitedComesAfterEveryOutputLineInOrder()
+        {
+            CommandLineProcess process = new CommandLineProcess();
+            List<string> lines = new List<string>();
+            ManualResetEventSlim exited = new ManualResetEventSlim();
+            int linesAtExit = 0;
+            // The handler takes a moment now and then, as one updating a screen would.
+            process.OutputLine += (sender, e) => { lock (lines) lines.Add(e.Text); if (lines.Count % 50 == 0) Thread.Sleep(1); };
+            process.Exited += (sender, e) => { lock (lines) linesAtExit = lines.Count; exited.Set(); };
+
+            // More than a pipe holds, so the child ends while the reader still has lines to read.
+            Assert.True(process.Start("seq", "1 20000"));
+
+            Assert.True(exited.Wait(10000));
+            Assert.Equal(20000, linesAtExit);
+            for (int i = 0; i < 20000; i++)
+                Assert.Equal((i + 1).ToString(), lines[i]);
+        }
     }
 }
