@@ -3,6 +3,7 @@ using System.Text;
 using System.Diagnostics;
 using System.Globalization;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Win32.SafeHandles;
 
 namespace SELLELIN.valreNo.Tools
@@ -580,6 +581,9 @@ namespace SELLELIN.valreNo.Tools
 			else
 			{
 				string str;
+				// Standard error is drained meanwhile, so a child filling it cannot block while
+				// standard output is read.
+				Task<string> taskErr = m_proc.StandardError.ReadToEndAsync();
 
 				try
 				{
@@ -626,7 +630,8 @@ namespace SELLELIN.valreNo.Tools
 
 				try
 				{
-					while((str = m_proc.StandardError.ReadLine()) != null)
+					System.IO.StringReader readerErr = new System.IO.StringReader(taskErr.Result);
+					while((str = readerErr.ReadLine()) != null)
 					{
 						if (m_encOutput != null)
 						{

@@ -61,5 +61,27 @@ namespace Program.Tests.ValreNoTools
             for (int i = 0; i < 20000; i++)
                 Assert.Equal((i + 1).ToString(), lines[i]);
         }
+
+        [Fact]
+        public void StartReadsMoreErrorOutputThanAPipeHoldsBeforeTheOutputEnds()
+        {
+            CommandLineProcess process = new CommandLineProcess();
+            List<string> lines = new List<string>();
+            ManualResetEventSlim exited = new ManualResetEventSlim();
+            process.OutputLine += (sender, e) => { lock (lines) lines.Add(e.OutputType + " " + e.Text); };
+            process.Exited += (sender, e) => exited.Set();
+
+            Assert.True(process.Start("sh", "-c \"seq 1 30000 >&2; echo out\""));
+
+            bool ended = exited.Wait(10000);
+            if (!ended) process.Abort();
+            Assert.True(ended);
+            lock (lines)
+            {
+                Assert.Equal(30001, lines.Count);
+                Assert.Equal("StdOut out", lines[0]);
+                Assert.Equal("StdErr 30000", lines[30000]);
+            }
+        }
     }
 }
