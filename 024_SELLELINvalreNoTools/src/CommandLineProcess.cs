@@ -572,11 +572,19 @@ namespace SELLELIN.valreNo.Tools
 		{
 			if (m_threadRec == null) return;
 
-			// With no OutputLine handler, buffered output is discarded rather than read.
+			// With no OutputLine handler, output is read to its end and dropped, so the child
+			// never blocks on a full pipe.
 			if (OutputLine == null)
 			{
-				m_proc.StandardOutput.DiscardBufferedData();
-				m_proc.StandardError.DiscardBufferedData();
+				try
+				{
+					Task<string> taskErr = m_proc.StandardError.ReadToEndAsync();
+					m_proc.StandardOutput.ReadToEnd();
+					taskErr.Wait();
+				}
+				catch
+				{
+				}
 			}
 			else
 			{

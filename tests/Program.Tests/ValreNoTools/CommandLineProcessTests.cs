@@ -43,6 +43,22 @@ namespace Program.Tests.ValreNoTools
         }
 
         [Fact]
+        public void StartWithoutAnOutputHandlerRunsAChildWithMuchOutputToItsEnd()
+        {
+            CommandLineProcess process = new CommandLineProcess();
+            ManualResetEventSlim exited = new ManualResetEventSlim();
+            int exitCode = 0;
+            process.Exited += (sender, e) => { exitCode = e.ExitCode; exited.Set(); };
+
+            Assert.True(process.Start("sh", "-c \"seq 1 30000; seq 1 30000 >&2; exit 5\""));
+
+            bool ended = exited.Wait(10000);
+            if (!ended) process.Abort();
+            Assert.True(ended);
+            Assert.Equal(5, exitCode);
+        }
+
+        [Fact]
         public void ExitedComesAfterEveryOutputLineInOrder()
         {
             CommandLineProcess process = new CommandLineProcess();
