@@ -604,10 +604,10 @@ namespace SELLELIN.valreNo.Tools
 							if (m_bBlockDosOutput)
 							{
 								// With the shell, everything up to and including the echoed
-								// command line is dropped, which hides the shell banner and
-								// prompt; the first line equal to CommandLine switches the filter
-								// off.
-								if (str != CommandLine) continue;
+								// echo off command is dropped, which hides the shell banner and
+								// prompt; the first line ending in it switches the filter off, as
+								// the command line that follows is no longer echoed.
+								if (!str.EndsWith(m_cstrEchoOff)) continue;
 								m_bBlockDosOutput = false;
 								continue;
 							}

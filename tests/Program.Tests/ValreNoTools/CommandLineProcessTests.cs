@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using SELLELIN.valreNo.Tools;
 using Xunit;
@@ -56,6 +59,42 @@ namespace Program.Tests.ValreNoTools
             if (!ended) process.Abort();
             Assert.True(ended);
             Assert.Equal(5, exitCode);
+        }
+
+        [Fact]
+        public void StartWithTheShellReportsTheCommandsOutputLines()
+        {
+            // A stand-in for the shell as it behaves with redirected input: a banner, then each line read is
+            // echoed after the prompt, and after an empty line, until echo is switched off.
+            string shell = Path.GetTempFileName();
+            File.WriteAllText(shell, "#!/bin/sh\necho 'Shell [Version 1.0]'\necho\non=1\n" +
+                "while IFS= read -r line; do\n" +
+                "  [ $on = 1 ] && echo \"$PWD>$line\"\n" +
+                "  case \"$line\" in 'echo off') on=0 ;; exit) exit 0 ;; *) eval \"$line\" ;; esac\n" +
+                "  [ $on = 1 ] && echo\n" +
+                "done\n");
+            Process.Start("chmod", "+x " + shell).WaitForExit();
+            string comSpec = Environment.GetEnvironmentVariable("COMSPEC");
+            Environment.SetEnvironmentVariable("COMSPEC", shell);
+            try
+            {
+                CommandLineProcess process = new CommandLineProcess();
+                List<string> lines = new List<string>();
+                ManualResetEventSlim exited = new ManualResetEventSlim();
+                process.OutputLine += (sender, e) => { lock (lines) lines.Add(e.OutputType + " " + e.Text); };
+                process.Exited += (sender, e) => exited.Set();
+
+                Assert.True(process.Start("echo hello", true));
+
+                Assert.True(exited.Wait(10000));
+                lock (lines)
+                    Assert.Equal(new[] { "StdOut hello" }, lines);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("COMSPEC", comSpec);
+                File.Delete(shell);
+            }
         }
 
         [Fact]
