@@ -413,7 +413,12 @@ namespace SELLELIN.valreNo.Tools
 					{
 						foreach (System.Diagnostics.Process P2 in System.Diagnostics.Process.GetProcesses())
 						{
-							if (P2.StartTime > m_proc.StartTime)
+							// A process whose start time cannot be read (a system process or
+							// another user's) is skipped, as the shell's child is never one.
+							DateTime dtStart;
+							try          { dtStart = P2.StartTime; }
+							catch        { continue; }
+							if (dtStart > m_proc.StartTime)
 							{
 								// Only names strictly longer than the command that start with it
 								// are kept, which covers a command given with its file extension.
@@ -421,7 +426,7 @@ namespace SELLELIN.valreNo.Tools
 								if (P2.ProcessName.Substring(0, L1) != m_strCommand) continue;
 
 								if (P1 == null) P1 = P2;
-								if (P2.StartTime < P1.StartTime) P1 = P2;
+								if (dtStart < P1.StartTime) P1 = P2;
 							}
 						}
 					}
@@ -429,10 +434,13 @@ namespace SELLELIN.valreNo.Tools
 					{
 						foreach (System.Diagnostics.Process P2 in PP)
 						{
-							if (P2.StartTime > m_proc.StartTime)
+							DateTime dtStart;
+							try          { dtStart = P2.StartTime; }
+							catch        { continue; }
+							if (dtStart > m_proc.StartTime)
 							{
 								if (P1 == null) P1 = P2;
-								if (P2.StartTime < P1.StartTime) P1 = P2;
+								if (dtStart < P1.StartTime) P1 = P2;
 							}
 						}
 					}
