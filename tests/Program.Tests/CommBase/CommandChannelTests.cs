@@ -225,16 +225,16 @@ namespace Program.Tests.CommBase
             }
         }
 
-        [Fact]
-        public void ConnectionLostWhileACallerWaitsFailsItsCommand()
+        /// <summary>
+        /// Starts a server with the stand-in's certificate that takes one command unanswered, sets received, then drops
+        /// the connection, once release is set when one is given.
+        /// </summary>
+        public static Task ServeOneCommandUnanswered(string dataDir, TcpListener listener, ManualResetEventSlim received, ManualResetEventSlim release)
         {
-            // A server with the stand-in's certificate that takes the command and drops the connection unanswered.
             System.Security.Cryptography.X509Certificates.X509Certificate2 cert =
-                new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(appliance.DataDir, "command.pfx"), "");
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+                new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(dataDir, "command.pfx"), "");
             listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            Task server = Task.Run(() =>
+            return Task.Run(() =>
             {
                 using (TcpClient peer = listener.AcceptTcpClient())
                 using (System.Net.Security.SslStream tls = new System.Net.Security.SslStream(peer.GetStream()))
@@ -242,8 +242,19 @@ namespace Program.Tests.CommBase
                     tls.AuthenticateAsServer(cert);
                     SELLELIN.ByteUtility.ReadUint(tls);
                     SELLELIN.ByteUtility.ReadString(tls);
+                    received.Set();
+                    if (release != null)
+                        release.Wait(20000);
                 }
             });
+        }
+
+        [Fact]
+        public void ConnectionLostWhileACallerWaitsFailsItsCommand()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            Task server = ServeOneCommandUnanswered(appliance.DataDir, listener, new ManualResetEventSlim(), null);
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             try
             {
                 CommandFactorySet factories = new CommandFactorySet(new List<ICommandFactory> { new CommBaseCommandFactory(new DeviceConfigObjectFactory()) });
@@ -265,26 +276,11 @@ namespace Program.Tests.CommBase
         [Fact]
         public void DisconnectWhileACallerWaitsFailsItsCommand()
         {
-            // A server with the stand-in's certificate that takes the command and keeps the connection open unanswered.
-            System.Security.Cryptography.X509Certificates.X509Certificate2 cert =
-                new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(appliance.DataDir, "command.pfx"), "");
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             ManualResetEventSlim received = new ManualResetEventSlim();
             ManualResetEventSlim done = new ManualResetEventSlim();
-            Task server = Task.Run(() =>
-            {
-                using (TcpClient peer = listener.AcceptTcpClient())
-                using (System.Net.Security.SslStream tls = new System.Net.Security.SslStream(peer.GetStream()))
-                {
-                    tls.AuthenticateAsServer(cert);
-                    SELLELIN.ByteUtility.ReadUint(tls);
-                    SELLELIN.ByteUtility.ReadString(tls);
-                    received.Set();
-                    done.Wait(20000);
-                }
-            });
+            ServeOneCommandUnanswered(appliance.DataDir, listener, received, done);
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             try
             {
                 CommandFactorySet factories = new CommandFactorySet(new List<ICommandFactory> { new CommBaseCommandFactory(new DeviceConfigObjectFactory()) });

@@ -253,22 +253,9 @@ namespace Program.Tests.EditModelAppliance
 		[Fact]
 		public void ACommandPendingWhenTheConnectionDropsGetsFailureThroughItsCallback()
 		{
-			// A server with the stand-in's certificate that takes one command and closes unanswered.
-			System.Security.Cryptography.X509Certificates.X509Certificate2 cert =
-				new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(appliance.DataDir, "command.pfx"), "");
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
+			Program.Tests.CommBase.CommandChannelTests.ServeOneCommandUnanswered(appliance.DataDir, listener, new ManualResetEventSlim(), null);
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			System.Threading.Tasks.Task.Run(() =>
-			{
-				using (TcpClient peer = listener.AcceptTcpClient())
-				using (System.Net.Security.SslStream tls = new System.Net.Security.SslStream(peer.GetStream()))
-				{
-					tls.AuthenticateAsServer(cert);
-					SELLELIN.ByteUtility.ReadUint(tls);
-					SELLELIN.ByteUtility.ReadString(tls);
-				}
-			});
 			try
 			{
 				SslNetCommClient client = new SslNetCommClient("127.0.0.1", port, new CommandFactory(new ConfigObjectFactory()), null, null);
