@@ -361,6 +361,7 @@ namespace SELLELIN.valreNo.Tools
 			if (command == null || command.Trim() == "") { this.Command = null; return false; }
 
 			m_strCommand = command;
+			m_strArguments = null;
 			m_bUseComSpec = useComSpec;
 			RaiseCmdLineChangedEvent();
 

@@ -84,6 +84,8 @@ namespace Program.Tests.ValreNoTools
                 process.OutputLine += (sender, e) => { lock (lines) lines.Add(e.OutputType + " " + e.Text); };
                 process.Exited += (sender, e) => exited.Set();
 
+                // The arguments of an earlier start are not typed after the command.
+                Assert.False(process.Start("no-such-command", "stale"));
                 Assert.True(process.Start("echo hello", true));
 
                 Assert.True(exited.Wait(10000));
